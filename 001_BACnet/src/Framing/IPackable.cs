@@ -1,0 +1,10 @@
+namespace Framing
+{
+    internal interface IPackable
+    {
+        /// <summary>
+        /// Returns the outgoing message packed as a byte array.
+        /// </summary>
+        byte[] Pack();
+    }
+}

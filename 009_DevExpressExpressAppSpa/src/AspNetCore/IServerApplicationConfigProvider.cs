@@ -1,0 +1,7 @@
+using System.Collections.Generic;
+
+namespace DevExpress.ExpressApp.Spa.AspNetCore {
+    public interface IServerApplicationConfigProvider {
+        IDictionary<string, object> GetServerApplicationModel();
+    }
+}

@@ -1,0 +1,5 @@
+namespace DevExpress.ExpressApp.Spa.AspNetCore {
+    public interface IXafApplicationProvider {
+        XafApplication Application { get; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace DevExpress.DashboardWpf {
+	using DevExpress.Mvvm.UI.Native;
+	using DevExpress.DashboardCommon;
+
+	public class MapDashboardLayoutItem : DashboardLayoutItem {
+		/// <summary>
+		/// Overrides the default style key so the theme supplies this container's look.
+		/// </summary>
+		static MapDashboardLayoutItem() {
+			DependencyPropertyRegistrator<MapDashboardLayoutItem>.New()
+				.OverrideDefaultStyleKey();
+		}
+	}
+}

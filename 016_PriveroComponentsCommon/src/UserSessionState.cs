@@ -1,0 +1,11 @@
+namespace Privero.Components.Common
+{
+	/// <summary>
+	/// Session state of a tracked user.
+	/// </summary>
+	public enum UserSessionState{
+		Sleep, // not in session
+		Active, // moving hand
+		Silent // hand is not moving or user's vielbility is low
+	}
+}

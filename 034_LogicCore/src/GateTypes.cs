@@ -1,0 +1,7 @@
+namespace LogicCore
+{
+    /// <summary>
+    /// Defines 3 types of gates.
+    /// </summary>
+    public enum GateTypes{ Input, Output, Generic }
+}

@@ -1,0 +1,382 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Opc.Ua;
+using UFUAModel;
+
+using Amib.Threading;
+
+namespace DorsaNex
+{
+    /// <summary>
+    /// Stores an instance of the SourceState ObjectType.
+    /// </summary>
+    public partial class SourceState : BaseObjectState
+    {
+        #region private
+        /// <summary>
+        /// Enables or disables the alarm of the condition.
+        /// </summary>
+        private ServiceResult ApplyAlarmStatus(ISystemContext c, ConditionState so, bool param1)
+        {
+            // Every handler rejects a condition whose Handle is not an AlarmStatus with
+            // BadEventIdUnknown, so a condition node without its runtime status is reported to the
+            // client as an unknown event.
+            AlarmStatus status = so.Handle as AlarmStatus;
+            if (status == null)
+            {
+                return StatusCodes.BadEventIdUnknown;
+            }
+
+            // An empty result means no alarm changed state, which is reported as already enabled
+            // or already disabled according to the requested value.
+            IList<AlarmStatus> array = status.oki52v3JR(param1);
+            if (array.Count > 0)
+            {
+                // Adding to pendingAlarms and queuing the work item happen under the same lock, so
+                // the queued callback cannot run against a list that is only partly filled.
+                lock (syncLock)
+                {
+                    pendingAlarms.AddRange(array);
+                    workerPool.QueueWorkItem(new Amib.Threading.Action(OnRefreshRequested));
+                }
+                return ServiceResult.Good;
+            }
+
+            return param1 ? StatusCodes.BadConditionAlreadyEnabled : StatusCodes.BadConditionAlreadyDisabled;
+        }
+
+        /// <summary>
+        /// Conditions are keyed by the hex string of the event id, so the byte array must match the
+        /// stored id exactly. A null id returns null, which callers report as BadEventIdUnknown.
+        /// </summary>
+        private AlarmConditionState FindConditionByEventId(byte[] param1)
+        {
+            if (param1 == null)
+            {
+                return null;
+            }
+
+            AlarmConditionState target = null;
+            lock (syncLock)
+            {
+                if (activeConditions.TryGetValue(Utils.ToHexString(param1), out target))
+                {
+                    return target;
+                }
+                else
+                {
+                    return null;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Handles the Acknowledge Method Call
+        /// </summary>
+        private ServiceResult AcknowledgeAlarm(ISystemContext c, ConditionState so, byte[] param1, LocalizedText param2)
+        {
+            AlarmConditionState target = FindConditionByEventId(param1);
+            if (target == null)
+            {
+                return StatusCodes.BadEventIdUnknown;
+            }
+
+            var status = target.Handle as AlarmStatus;
+            if (status == null)
+            {
+                return StatusCodes.BadEventIdUnknown;
+            }
+            // The alarm state changes on the AlarmStatus before the lock is taken. Only the
+            // queuing of the resulting changes is serialized.
+            IList<AlarmStatus> array = status.FoqRI3IqN(GetBranchId(target), param2, GetUserName(c));
+            lock (syncLock)
+            {
+                if (array.Count > 0)
+                {
+                    pendingAlarms.AddRange(array);
+                    workerPool.QueueWorkItem(new Amib.Threading.Action(OnReleaseRequested));
+                }
+            }
+            // An acknowledge that changes nothing is reported as BadNotSupported rather than as
+            // already acknowledged.
+            return array.Count > 0 ? ServiceResult.Good : StatusCodes.BadNotSupported;
+        }
+
+        /// <summary>
+        /// Handles the Confirm Method Call
+        /// </summary>
+        private ServiceResult ConfirmAlarm(ISystemContext c, ConditionState so, byte[] param1, LocalizedText param2)
+        {
+            AlarmConditionState target = FindConditionByEventId(param1);
+            if (target == null)
+            {
+                return StatusCodes.BadEventIdUnknown;
+            }
+
+            var status = target.Handle as AlarmStatus;
+            if (status == null)
+            {
+                return StatusCodes.BadEventIdUnknown;
+            }
+
+            // Confirm is refused unless the alarm supports acknowledgement, and it gets the same
+            // status code as the timer check below.
+            if (!status.SupportAck)
+            {
+                return StatusCodes.BadEventNotAcknowledgeable;
+            }
+
+            lock (syncLock)
+            {
+                // While a timer for this node is pending, confirm is refused, and no state change
+                // or queued work happens.
+                if (pendingTimers.ContainsKey(status.nodeId))
+                {
+                    return StatusCodes.BadEventNotAcknowledgeable;
+                }
+            }
+
+            IList<AlarmStatus> array = status.pp1nsqYBq(GetBranchId(target), param2, GetUserName(c));
+            lock (syncLock)
+            {
+                if (array.Count > 0)
+                {
+                    pendingAlarms.AddRange(array);
+                    workerPool.QueueWorkItem(new Amib.Threading.Action(OnStateChanged));
+                }
+            }
+            return array.Count > 0 ? ServiceResult.Good : StatusCodes.BadConditionBranchAlreadyAcked;
+        }
+
+        /// <summary>
+        /// Handles the Reset Method Call
+        /// </summary>
+        private ServiceResult ResetAlarm(ISystemContext c, ConditionState so, byte[] param1, LocalizedText param2)
+        {
+            AlarmConditionState target = FindConditionByEventId(param1);
+            if (target == null)
+            {
+                return StatusCodes.BadEventIdUnknown;
+            }
+
+            var status = target.Handle as AlarmStatus;
+            if (status == null)
+            {
+                return StatusCodes.BadEventIdUnknown;
+            }
+
+            if (!status.SupportReset)
+            {
+                // Reset is refused with BadEventNotAcknowledgeable, the same code used for an
+                // alarm without acknowledgement support.
+                return StatusCodes.BadEventNotAcknowledgeable;
+            }
+
+            lock (syncLock)
+            {
+                if (pendingTimers.ContainsKey(status.nodeId))
+                {
+                    return StatusCodes.BadEventNotAcknowledgeable;
+                }
+            }
+
+            var array = status.mFFOWc5xH(GetBranchId(target), param2, GetUserName(c));
+            lock (syncLock)
+            {
+                if (array.Count > 0)
+                {
+                    pendingAlarms.AddRange(array);
+                    workerPool.QueueWorkItem(new Amib.Threading.Action(OnTimerElapsed));
+                }
+            }
+            // A reset with no resulting changes is reported as BadConditionBranchAlreadyConfirmed.
+            return array.Count > 0 ? ServiceResult.Good : StatusCodes.BadConditionBranchAlreadyConfirmed;
+        }
+
+        /// <summary>
+        /// Handles the Shelve Method Call
+        /// </summary>
+        private ServiceResult ShelveAlarm(ISystemContext context, AlarmConditionState alarmConditionState, bool param1, bool param2, double param3)
+        {
+            AlarmStatus status = alarmConditionState.Handle as AlarmStatus;
+            if (status == null)
+            {
+                return StatusCodes.BadEventIdUnknown;
+            }
+
+            // The OPC UA shelving state is set before the alarm status is asked for changes, so it
+            // stays updated even when the call returns BadConditionAlreadyShelved.
+            alarmConditionState.SetShelvingState(context, param1, param2, param3);
+            IList<AlarmStatus> array = status.zhLCEIBZt(param1);
+            lock (syncLock)
+            {
+                if (array.Count > 0)
+                {
+                    pendingAlarms.AddRange(array);
+                    workerPool.QueueWorkItem(new Amib.Threading.Action(OnShutdownRequested));
+                }
+            }
+
+            return array.Count > 0 ? ServiceResult.Good : StatusCodes.BadConditionAlreadyShelved;
+        }
+
+        /// <summary>
+        /// Handles the Unshelve method call
+        /// </summary>
+        private ServiceResult UnshelveAlarm(ISystemContext context, AlarmConditionState alarmConditionState)
+        {
+            AlarmStatus status = alarmConditionState.Handle as AlarmStatus;
+            if (status == null)
+            {
+                return StatusCodes.BadEventIdUnknown;
+            }
+
+            // Unshelving clears the shelving state even if the alarm was not shelved. In that case
+            // the call returns BadConditionNotShelved after the state has already been written.
+            alarmConditionState.SetShelvingState(context, false, false, 0);
+            IList<AlarmStatus> array = status.gw13Ehsb8();
+            if (array.Count <= 0)
+            {
+                return StatusCodes.BadConditionNotShelved;
+            }
+
+            lock (syncLock)
+            {
+                pendingAlarms.AddRange(array);
+                workerPool.QueueWorkItem(new Amib.Threading.Action(OnAlarmTick));
+            }
+            return ServiceResult.Good;
+        }
+
+        /// <summary>
+        /// 处理Dialog Respond
+        /// </summary>
+        private ServiceResult RespondToDialog(ISystemContext context, DialogConditionState dialogState, int param1)
+        {
+            ServiceResult output = null;
+
+
+            lock (syncLock)
+            {
+                // The enumerator is used explicitly and disposed in finally, because the loop can
+                // return early from inside the lock.
+                Dictionary<NodeId, AlarmConditionState>.ValueCollection.Enumerator valueCollection = RetainedConditions.Values.GetEnumerator();
+                try
+                {
+                    while (valueCollection.MoveNext())
+                    {
+                        // Finding one condition without an AlarmStatus stops the whole loop, and
+                        // conditions already processed keep their changes.
+                        AlarmStatus status = valueCollection.Current.Handle as AlarmStatus;
+                        if (status == null)
+                        {
+                            output = StatusCodes.BadEventIdUnknown;
+                            return output;
+                        }
+                        else
+                        {
+                            // Only responses 0 and 1 are passed to the alarm status. Any other
+                            // value still sets the dialog response and deactivates the dialog.
+                            if (param1 == 0)
+                            {
+                                status.JC2AqgASY(false);
+                            }
+                            else if (param1 == 1)
+                            {
+                                status.JC2AqgASY(true);
+                            }
+
+                        }
+
+                        // The response, message and Retain are written once for every retained
+                        // condition, so with no retained conditions the dialog is left unchanged
+                        // but Good is still returned.
+                        dialogState.SetResponse(context, param1);
+                        dialogState.Message.Value = new LocalizedText(DorsaNex.Properties.Resources.DialogMessageDeactivated, string.Empty, DorsaNex.Properties.Resources.DialogMessageDeactivated);
+                        dialogState.Retain.Value = false;
+                    }
+                }
+                finally
+                {
+                    valueCollection.Dispose();
+                }
+
+            }
+            return ServiceResult.Good;
+        }
+
+        /// <summary>
+        /// Reports the given conditions as events.
+        /// </summary>
+        private void ReportAlarmChanges(IList<AlarmConditionState> conditions)
+        {
+            // After shutdown no change masks are cleared and no events are reported.
+            if (IsShutdown)
+            {
+                return;
+            }
+
+            foreach (AlarmConditionState condition in conditions)
+            {
+                // Change masks are cleared for every condition, even when no client monitors
+                // events, so stale changes do not build up.
+                condition.ClearChangeMasks(systemContext, true);
+
+                if (base.AreEventsMonitored)
+                {
+                    // A snapshot is reported rather than the live condition, so the event carries
+                    // the field values as they were at this point.
+                    InstanceStateSnapshot e = new InstanceStateSnapshot();
+                    e.Initialize(this.systemContext, condition);
+                    this.ReportEvent(this.systemContext, e);
+                }
+            }
+        }
+
+        private NodeId GetBranchId(AlarmConditionState c)
+        {
+            // Any missing BranchId level gives NodeId.Null, which stands for the trunk condition
+            // instead of a branch.
+            return c != null && c.BranchId != null && c.BranchId.Value != null ? c.BranchId.Value : NodeId.Null;
+        }
+
+        private static string GetUserName(ISystemContext c)
+        {
+            // A context without a user identity gives a null user name, which is passed on to the
+            // alarm status unchanged.
+            if (c.UserIdentity == null)
+            {
+                return null;
+            }
+            else
+            {
+                return c.UserIdentity.DisplayName;
+            }
+        }
+
+        private bool IsPrimaryAlarmType(AlarmStatus c)
+        {
+            if (c.type != AlarmType.Alarm && c.type != AlarmType.Alarm_Normal)
+            {
+                return false;
+            }
+            else
+            {
+                return true;
+            }
+        }
+        private bool IsSecondaryAlarmType(AlarmStatus c)
+        {
+            if (c.type != AlarmType.Event && c.type != AlarmType.Event_Normal)
+            {
+                return false;
+            }
+            else
+            {
+                return true;
+            }
+        }        
+        #endregion
+    }
+}

@@ -1,0 +1,99 @@
+using Opc.Ua;
+using Utilities.Maths;
+using UFUAModel;
+using log4net;
+using UFUA_AlarmModel;
+using UFUAStaticDefinitions.SmartThreadPool;
+using UFUAUtilities;
+
+namespace DorsaNex
+{
+    public partial class SourceState : BaseObjectState
+    {
+        /// <summary>
+        /// Only the four deadband alarm types use a deadband. The percent-of-range formats also
+        /// need the range they divide by, so a missing range turns the check off instead of failing
+        /// on null.
+        /// </summary>
+        private bool RequiresDeadband(AlarmStatus alarm)
+        {
+            if (alarm.type != AlarmType.FromClientAlarmWithRangedLevelAndDeadBand
+                && alarm.type != AlarmType.FromClientAlarmWithRangedCartesianAndDeadBand
+                && alarm.type != AlarmType.FromClientAlarmWithRetentiveValueAndDeadBand
+                && alarm.type != AlarmType.FromClientAlarmWithRetentiveCartesianAndDeadBand)
+                return false;
+            if (alarm.ExceptionDeviationFormat == ExceptionDeviationFormat.PercentOfRange)
+            {
+                if (alarm.instrumentRange != null)
+                    return true;
+                else
+                    return false;
+            }
+            if (alarm.ExceptionDeviationFormat == ExceptionDeviationFormat.PercentOfEURange)
+                return (alarm.range != null);
+            // AbsoluteValue, PercentOfValue and any other format need no range, so they always
+            // qualify here.
+            return true;
+        }
+        /// <summary>
+        /// Returns false whenever RequiresDeadband does, so an alarm without a usable deadband
+        /// never reports a value change. Formats not handled by the switch also give false.
+        /// </summary>
+        private bool IsDeviationExceeded(AlarmStatus AS, double dataValue, double deadbandValue, double lastDataValue)
+        {
+            bool isExceeded = false;
+            Deadband _deadband;
+            if (RequiresDeadband(AS))
+            {
+                switch (AS.ExceptionDeviationFormat)
+                {
+                    case ExceptionDeviationFormat.AbsoluteValue:
+                        _deadband = new Deadband(deadbandValue, dataValue, lastDataValue);
+                        _deadband.TreatEqualLikeFalse = true;
+                        isExceeded = _deadband.IsExceeded();
+                        break;
+                    case ExceptionDeviationFormat.PercentOfRange:
+                        _deadband = new Deadband(deadbandValue, dataValue, lastDataValue);
+                        _deadband.TreatEqualLikeFalse = true;
+                        // The span is High minus Low; for example, Low 0 and High 200 give 200 as
+                        // the base of the percentage. RequiresDeadband has already made sure
+                        // instrumentRange is not null.
+                        isExceeded = _deadband.IsExceeded(AS.instrumentRange.High - AS.instrumentRange.Low);
+                        break;
+
+                    case ExceptionDeviationFormat.PercentOfValue:
+                        _deadband = new Deadband(deadbandValue, dataValue, lastDataValue);
+                        _deadband.TreatEqualLikeFalse = true;
+                        isExceeded = _deadband.IsExceeded(deadbandValue);
+                        break;
+                    case ExceptionDeviationFormat.PercentOfEURange:
+                        _deadband = new Deadband(deadbandValue, dataValue, lastDataValue);
+                        _deadband.TreatEqualLikeFalse = true;
+                        // AS.range is not null here because RequiresDeadband checked it for this
+                        // format.
+                        isExceeded = _deadband.IsExceeded(AS.range.High - AS.range.Low);
+                        break;
+                }
+            }
+            return isExceeded;
+        }
+        /// <summary>
+        /// Only these five flags are compared, so a change in any other bit of state or oldState
+        /// alone returns false.
+        /// </summary>
+        private bool HasStateChanged(AlarmStatus AS)
+        {
+            if ((AS.state & AlarmStateEnum.ACTIVE) != (AS.oldState & AlarmStateEnum.ACTIVE))
+                return true;
+            if ((AS.state & AlarmStateEnum.ACKED) != (AS.oldState & AlarmStateEnum.ACKED))
+                return true;
+            if ((AS.state & AlarmStateEnum.CONFIRMED) != (AS.oldState & AlarmStateEnum.CONFIRMED))
+                return true;
+            if ((AS.state & AlarmStateEnum.SILENCED) != (AS.oldState & AlarmStateEnum.SILENCED))
+                return true;
+            if ((AS.state & AlarmStateEnum.SHELVED) != (AS.oldState & AlarmStateEnum.SHELVED))
+                return true;
+            return false;
+        }
+    }
+}

@@ -1,0 +1,332 @@
+using Amib.Threading;
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using UFUAHistorianModel;
+using Utilities;
+
+namespace AlriRex
+{
+   public partial class UFUAHistorianLogger : IDisposable
+   {
+      private void Shutdown()
+      {
+         // Set before anything else, so DequeueEntries and the priority choice in the Ensure
+         // methods see the stopped state.
+         isStopped = true;
+         // The thread reference is copied up front and joined after the lock is released.
+         Thread backgroundThread = Fxan7XSYrc;
+         List<IWorkItemsGroup> groups = new List<IWorkItemsGroup>();
+
+         object syncLock = lockObject;
+         try
+         {
+            Monitor.Enter(syncLock);
+
+            if (wakeSignal != null)
+            {
+               wakeSignal.Set();
+            }
+
+            if (entryWorkGroup != null)
+            {
+               groups.Add(entryWorkGroup);
+            }
+         }
+         finally
+         {
+            Monitor.Exit(syncLock);
+         }
+
+         // Work items are cancelled outside the lock, so cancellation callbacks that need
+         // lockObject do not block here.
+         groups.ForEach(WorkItemCanceller.Instance.CancelWorkItem);
+
+         DisposeTimers();
+
+         if (backgroundThread != null)
+         {
+            // Join only after the stop flag is set and the wake signal fires; otherwise the flush
+            // thread could stay parked on its wait and Join would never return.
+            backgroundThread.Join();
+         }
+
+         // Waits last, so items queued by the flush thread before it exited still complete.
+         threadPool.WaitForIdle();
+      }
+
+      private void DisposeTimers()
+      {
+         List<WaitHandle> waitHandles = new List<WaitHandle>();
+
+         object syncLock = lockObject;
+         try
+         {
+            Monitor.Enter(syncLock);
+
+            foreach (Timer timer in errorRetryTimers.Values)
+            {
+               AutoResetEvent disposedEvent = new AutoResetEvent(false);
+               // Firing the timer at once before disposing it means a pending retry runs now
+               // rather than waiting out its delay; the wait below then covers that callback too.
+               timer.Change(0, Timeout.Infinite);
+               timer.Dispose(disposedEvent);
+               waitHandles.Add(disposedEvent);
+            }
+
+            errorRetryTimers.Clear();
+         }
+         finally
+         {
+            Monitor.Exit(syncLock);
+         }
+
+         if (waitHandles.Count > 0)
+         {
+            // Blocks until every timer callback has finished, so no retry can run after the timers
+            // are cleared. The lock is released first so callbacks that take lockObject cannot
+            // deadlock against this wait.
+            WaitHandle.WaitAll(waitHandles.ToArray());
+         }
+      }
+
+      // Fill a DB Item with a history Item
+      private void FillAuditItem(UFUAAuditDataItem auditDataItem, UFUAHistorianLogEntity item, int dataRef)
+      {
+         auditDataItem.DataLogRef = dataRef;
+         auditDataItem.RecordDateTimeUtc = item.RecordDateTime;
+         auditDataItem.Name = item.Name;
+         auditDataItem.EventId = Guid.NewGuid();
+
+         auditDataItem.StatusCode = item.value.StatusCode.Code;
+         auditDataItem.SourceTimeStamp = item.value.SourceTimestamp;
+         auditDataItem.Value = item.resolvedValue;
+
+         auditDataItem.RecordDateTime = item.RecordDateTime.ToLocalTime();
+         // DateTime.Millisecond is always 0 to 999, so the cast to ushort cannot overflow.
+         auditDataItem.RecordDateTimeMilliseconds = (ushort)item.RecordDateTime.Millisecond;
+
+         auditDataItem.SourcePicoseconds = item.value.SourcePicoseconds;
+         auditDataItem.ServerTimeStamp = item.value.ServerTimestamp;
+
+         auditDataItem.ServerPicoseconds = item.value.ServerPicoseconds;
+         auditDataItem.ValueBefore = item.resolvedValueBefore;
+
+         auditDataItem.Status = string.Format(UniStrings.StatusCodeItem, item.value.StatusCode);
+
+         auditDataItem.Reason = item.Reason;
+         auditDataItem.UserName = item.User;
+
+         // A value that cannot be converted to double leaves dValue or dValueBefore as they were.
+         // If the first conversion throws, the second is skipped.
+         try
+         {
+            auditDataItem.dValue = Convert.ToDouble(item.value.WrappedValue.Value);
+            auditDataItem.dValueBefore = Convert.ToDouble(item.valueBefore.WrappedValue.Value);
+         }
+         catch (Exception)
+         {
+         }
+
+         // Infinity and NaN are turned into null, so only finite numbers are stored in the numeric
+         // columns.
+         if ((auditDataItem.dValue != null) && ((Double.IsInfinity(auditDataItem.dValue.Value) == true) || (Double.IsNaN(auditDataItem.dValue.Value) == true)))
+            auditDataItem.dValue = null;
+
+         if ((auditDataItem.dValueBefore != null) && ((Double.IsInfinity(auditDataItem.dValueBefore.Value) == true) || (Double.IsNaN(auditDataItem.dValueBefore.Value) == true)))
+            auditDataItem.dValueBefore = null;
+
+         // A negative RedundancyServerId leaves RedundancySyncTime unset.
+         if (configuration.RedundancyServerId >= 0)
+         {
+            auditDataItem.RedundancySyncTime = DateTime.UtcNow;
+         }
+      }
+
+      private void UpdateStatistics()
+      {
+         dataInfo.RecordEntriesPending = pendingEntries.Count;
+         dataInfo.FlushEntriesPending = deferredEntities.Count;
+         dataInfo.DischargingEntriesMode = flushPending;
+         dataInfo.DeleteEntriesPending = deleteNodeIds.Count;
+         dataInfo.DeleteEntriesRunning = completedNames.Count;
+         dataInfo.FailsEntriesPending = KvinPKYu4d.Count;
+
+         // Handlers get the previous and the new snapshot, so currentStatistics is replaced only
+         // after they return.
+         OnStatisticDataChanged(currentStatistics, dataInfo);
+         currentStatistics = dataInfo;
+      }
+
+      private void Start()
+      {
+         object syncLock = lockObject;
+
+         try
+         {
+            Monitor.Enter(syncLock);
+            if (Fxan7XSYrc == null)
+            {
+               if (wakeSignal == null)
+               {
+                  wakeSignal = new AutoResetEvent(false);
+               }
+
+               Fxan7XSYrc = new Thread(new ParameterizedThreadStart(FlushEntries));
+               Fxan7XSYrc.Start();
+            }
+            // Signals on every call, so an already running flush thread also wakes up.
+            wakeSignal.Set();
+         }
+         finally
+         {
+            Monitor.Exit(syncLock);
+         }
+      }
+
+      private void DequeueEntries()
+      {
+         object syncLock = lockObject;
+         try
+         {
+            Monitor.Enter(syncLock);
+
+            if (isStopped == true)
+               return;
+
+            if (deferredEntries.Count == 0)
+            {
+               return;
+            }
+
+            // Caps concurrent deletes at MaxDeleteProcess. With a cap of 2 and two names running,
+            // the entry stays queued.
+            if (completedNames.Count >= configuration.MaxDeleteProcess)
+            {
+               return;
+            }
+
+            UFUAHistorianLogEntity entityToDelete = deferredEntries[0];
+            deferredEntries.RemoveAt(0);
+
+            // The Contains check keeps a node id listed once even when several of its entries are
+            // queued.
+            if (completedNames.Contains(entityToDelete.NodeId) == false)
+            {
+               completedNames.Add(entityToDelete.NodeId);
+            }
+
+            deleteNodeIds.Remove(entityToDelete.NodeId);
+
+            UpdateStatistics();
+
+            if (RunDeleteTool(entityToDelete) == false)
+            {
+               // A failed delete frees its slot right away, so another entry can be taken.
+               completedNames.Remove(entityToDelete.NodeId);
+            }
+         }
+         finally
+         {
+            Monitor.Exit(syncLock);
+         }
+      }
+
+      private void EnsureDeleteWorkGroup()
+      {
+         object syncLock = lockObject;
+         try
+         {
+            Monitor.Enter(syncLock);
+
+            if (deferredEntities.Count > 0)
+            {
+               if (deleteWorkGroup == null)
+               {
+                  deleteWorkGroup = threadPool.CreateWorkItemsGroup(1, new WIGStartInfo {
+                     WorkItemPriority = isStopped ? WorkItemPriority.AboveNormal : WorkItemPriority.Normal });
+                  deleteWorkGroup.OnIdle += new WorkItemsGroupIdleHandler(OnDeleteGroupIdle);
+               }
+
+               // Concurrency is 1, so at most one pending callback is ever queued; extra calls are
+               // no-ops.
+               if (deleteWorkGroup.WaitingCallbacks < deleteWorkGroup.Concurrency)
+               {
+                  deleteWorkGroup.QueueWorkItem(new Amib.Threading.Action(CleanSafelyFiles));
+               }
+            }
+         }
+         finally
+         {
+            Monitor.Exit(syncLock);
+         }
+      }
+
+      private void OnDeleteGroupIdle(IWorkItemsGroup workItemsGroup)
+      {
+         object syncLock = lockObject;
+
+         try
+         {
+            Monitor.Enter(syncLock);
+
+            if (deferredEntities.Count > 0)
+            {
+               EnsureDeleteWorkGroup();
+            }
+         }
+         finally
+         {
+            Monitor.Exit(syncLock);
+         }
+      }
+
+      private void EnsureFailWorkGroup()
+      {
+         object syncLock = lockObject;
+         try
+         {
+            Monitor.Enter(syncLock);
+
+            if (KvinPKYu4d.Count > 0)
+            {
+               if (fRyna0T8Ns == null)
+               {
+                  fRyna0T8Ns = threadPool.CreateWorkItemsGroup(1, new WIGStartInfo {
+                     WorkItemPriority = isStopped ? WorkItemPriority.AboveNormal : WorkItemPriority.Normal });
+                  fRyna0T8Ns.OnIdle += new WorkItemsGroupIdleHandler(OnFailGroupIdle);
+               }
+
+               if (fRyna0T8Ns.WaitingCallbacks < fRyna0T8Ns.Concurrency)
+               {
+                  fRyna0T8Ns.QueueWorkItem(new Amib.Threading.Action(FlushErrorEntries));
+               }
+            }
+         }
+         finally
+         {
+            Monitor.Exit(syncLock);
+         }
+      }
+
+      private void OnFailGroupIdle(IWorkItemsGroup workItemsGroup)
+      {
+         object syncLock = lockObject;
+         try
+         {
+            Monitor.Enter(syncLock);
+
+            // The fail group is re-armed when it goes idle only while the error cache is larger
+            // than MaxErrorCacheSize; smaller backlogs wait for the next EnsureFailWorkGroup call.
+            if (KvinPKYu4d.Count > configuration.MaxErrorCacheSize)
+            {
+               EnsureFailWorkGroup();
+            }
+         }
+         finally
+         {
+            Monitor.Exit(syncLock);
+         }
+      }
+   }
+}

@@ -1,0 +1,11 @@
+namespace JalvoVo
+{
+    /// <summary>
+    /// Values are const, so callers compile them in; changing one requires rebuilding dependents.
+    /// </summary>
+    public static class Namespaces
+    {
+        public const string ServerModel = "http://vendor.example/UFUAServer/Model";
+        public const string Empty = @"http://vendor.example/UFUAServer/Empty";
+    }
+}

@@ -1,0 +1,336 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using Opc.Ua;
+using Opc.Ua.Server;
+using DorsaNex;
+using UFUAHistorianModel;
+
+namespace JalvoVo
+{
+	public partial class UANodeManager : CustomNodeManager2
+	{
+		public void OnEnabledNodeStateChangedHistorian(ISystemContext context, NodeState node, NodeStateChangeMasks changes)
+		{
+			// Only non-value changes of a switch node reach the action tags.
+			if ((changes & NodeStateChangeMasks.NonValue) == NodeStateChangeMasks.None)
+			{
+				return;
+			}
+			DataValue value = new DataValue
+			{
+				Value = null,
+				ServerTimestamp = DateTime.UtcNow,
+				SourceTimestamp = DateTime.MinValue,
+				StatusCode = StatusCodes.Good
+			};
+			node.ReadAttribute(context, 13U, NumericRange.Empty, null, value);
+			// Any nonzero value counts as on; a null value converts to 0.0 and so reads as off.
+			bool state = !(Convert.ToDouble(value.Value) == 0.0);
+			// Tags are fired in parallel, so no order among them is kept; the node must have an
+			// entry in enabledTagNodes or the indexer throws.
+			Parallel.ForEach<string>(this.enabledTagNodes[node.NodeId], tag =>
+			{
+				this.DataLoggerManager.TriggerActionTag(tag, state);
+			});
+		}
+
+		public void OnNodeStateChangedHistorian(ISystemContext context, NodeState node, NodeStateChangeMasks changes)
+		{
+			if ((changes & NodeStateChangeMasks.NonValue) != NodeStateChangeMasks.None)
+			{
+				DataValue value = new DataValue
+				{
+					Value = null,
+					ServerTimestamp = DateTime.UtcNow,
+					SourceTimestamp = DateTime.MinValue,
+					StatusCode = StatusCodes.Good
+				};
+				node.ReadAttribute(context, 13U, NumericRange.Empty, null, value);
+				if (this.IlnneLSoH2.ContainsKey(node.NodeId))
+				{
+					UFUAHistorianLogEntity ufuahistorianLogEntity = this.IlnneLSoH2[node.NodeId];
+					// The previous value is copied before being overwritten so the entry records
+					// both sides of the change.
+					ufuahistorianLogEntity.valueBefore = new DataValue(ufuahistorianLogEntity.value);
+					ufuahistorianLogEntity.value = value;
+					ufuahistorianLogEntity.User = this.GetUserName(context);
+					ufuahistorianLogEntity.Reason = null;
+					ufuahistorianLogEntity.resolvedValue = this.GetDiscreteValueText(node, value, false);
+					ufuahistorianLogEntity.resolvedValueBefore = this.GetDiscreteValueText(node, ufuahistorianLogEntity.valueBefore, false);
+					this.historianLogger.AddLogEntity(ufuahistorianLogEntity);
+				}
+			}
+		}
+
+		public void OnNodeStateChangedAudit(ISystemContext context, NodeState node, NodeStateChangeMasks changes)
+		{
+			if ((changes & NodeStateChangeMasks.NonValue) != NodeStateChangeMasks.None)
+			{
+				DataValue value = new DataValue
+				{
+					Value = null,
+					ServerTimestamp = DateTime.UtcNow,
+					SourceTimestamp = DateTime.MinValue,
+					StatusCode = StatusCodes.Good
+				};
+				node.ReadAttribute(context, 13U, NumericRange.Empty, null, value);
+				if (this.auditEntries.ContainsKey(node.NodeId) && this.mapNodeStateToAccessSettings.ContainsKey(node))
+				{
+					UFUAHistorianLogEntity ufuahistorianLogEntity = this.auditEntries[node.NodeId];
+					AccessSettings accessSettings = this.mapNodeStateToAccessSettings[node];
+					ufuahistorianLogEntity.valueBefore = new DataValue(ufuahistorianLogEntity.value);
+					ufuahistorianLogEntity.value = value;
+					ufuahistorianLogEntity.resolvedValue = this.GetDiscreteValueText(node, value, false);
+					ufuahistorianLogEntity.resolvedValueBefore = this.GetDiscreteValueText(node, ufuahistorianLogEntity.valueBefore, false);
+					// With no user identity, user and reason are cleared; when a comment is
+					// required they are left as they were.
+					if (context.UserIdentity == null)
+					{
+						ufuahistorianLogEntity.Reason = null;
+						ufuahistorianLogEntity.User = null;
+					}
+					else if (!accessSettings.IsCommentRequiredOnAudit)
+					{
+						ufuahistorianLogEntity.User = this.GetUserName(context);
+						ufuahistorianLogEntity.Reason = null;
+					}
+					this.historianLogger.AddLogEntity(ufuahistorianLogEntity);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Turns one alarm's old/new state pair into signed deltas (-1, 0, +1) for six counters,
+		/// adjusts the buzzer count, then merges the deltas per source node under syncLock.
+		/// </summary>
+		private void OnAlarmStateChanged(object sender, AlarmStateChangedArgs e)
+		{
+			if (e.oldState == e.newState)
+			{
+				return;
+			}
+			long num = 0L;
+			long num2 = 0L;
+			long num3 = 0L;
+			long num4 = 0L;
+			long num5 = 0L;
+			long num6 = 0L;
+			if ((e.oldState & AlarmState.Muted) != 0)
+			{
+				if ((e.newState & AlarmState.Muted) == 0)
+				{
+					num = -1L;
+				}
+			}
+			else if ((e.newState & AlarmState.Muted) != 0)
+			{
+				num = 1L;
+			}
+			if ((e.oldState & AlarmState.Active) != 0)
+			{
+				if ((e.newState & AlarmState.Active) == 0)
+				{
+					num2 = -1L;
+				}
+			}
+			else if ((e.newState & AlarmState.Active) != 0)
+			{
+				num2 = 1L;
+			}
+			if (num2 != 0L)
+			{
+				if ((e.newState & AlarmState.Disabled) == 0)
+				{
+					if ((e.newState & AlarmState.Audible) != 0)
+					{
+						// Activation or clearing of an enabled alarm moves its audible or silent
+						// count together with the resettable count, e.g. becoming active while
+						// audible gives num3 = num5 = 1.
+						num3 = (num5 = num2);
+					}
+					else
+					{
+						num4 = (num5 = num2);
+					}
+					// An unacknowledged alarm also moves the unacknowledged count by the same
+					// step.
+					if ((e.newState & AlarmState.Acknowledged) == 0)
+					{
+						num6 = num2;
+					}
+				}
+			}
+			else if (e.oldState != 0)
+			{
+				if ((e.newState & AlarmState.Disabled) != 0)
+				{
+					// Disabling removes the alarm from the counts it held while enabled, so a
+					// second disable adds nothing.
+					if ((e.oldState & AlarmState.Disabled) == 0)
+					{
+						if ((e.oldState & AlarmState.Audible) != 0)
+						{
+							num3 = (num5 = -1L);
+						}
+						else
+						{
+							num4 = (num5 = -1L);
+						}
+						if ((e.oldState & AlarmState.Acknowledged) == 0)
+						{
+							num6 = -1L;
+						}
+					}
+				}
+				else
+				{
+					if ((e.oldState & AlarmState.Audible) == 0)
+					{
+						if ((e.newState & AlarmState.Audible) != 0)
+						{
+							num3 = 1L;
+							// Coming back from disabled adds to the resettable count; otherwise
+							// the alarm moves from the silent count to the audible one.
+							if ((e.oldState & AlarmState.Disabled) != 0)
+							{
+								num5 = 1L;
+							}
+							else
+							{
+								num4 = -1L;
+							}
+						}
+					}
+					else if ((e.newState & AlarmState.Audible) == 0)
+					{
+						num4 = 1L;
+						if ((e.oldState & AlarmState.Disabled) != 0)
+						{
+							num5 = 1L;
+						}
+						else
+						{
+							num3 = -1L;
+						}
+					}
+					// Losing acknowledgement adds to the unacknowledged count and gaining it
+					// subtracts, the reverse of the activity rule.
+					if ((e.oldState & AlarmState.Acknowledged) != 0)
+					{
+						if ((e.newState & AlarmState.Acknowledged) == 0)
+						{
+							num6 = 1L;
+						}
+					}
+					else if ((e.newState & AlarmState.Acknowledged) != 0)
+					{
+						num6 = -1L;
+					}
+				}
+			}
+			// Only one counter drives the buzzer, chosen by alarm kind in this order: message,
+			// acknowledgeable, resettable, otherwise audible.
+			if (e.canPlay)
+			{
+				long num7 = this.activeAlarmCount;
+				if (e.isMessage)
+				{
+					this.activeAlarmCount += num3;
+				}
+				else if (e.canAck)
+				{
+					this.activeAlarmCount += num6;
+				}
+				else if (e.canReset)
+				{
+					this.activeAlarmCount += num5;
+				}
+				else
+				{
+					this.activeAlarmCount += num3;
+				}
+				// The buzzer is told to change only when the count actually moved, and plays while
+				// it is above zero.
+				if (num7 != this.activeAlarmCount)
+				{
+					Beeper.BeepState.ChangePlayState(this.activeAlarmCount > 0L);
+				}
+			}
+			// A change that alters no counter leaves the pending maps and the timer untouched.
+			if (num == 0L && num2 == 0L && num3 == 0L && num4 == 0L && num5 == 0L && num6 == 0L)
+			{
+				return;
+			}
+			SourceState source = (SourceState)sender;
+			NodeId nodeId = ((NodeState)source).NodeId;
+			bool startTimer = true;
+			object obj = this.syncLock;
+			lock (obj)
+			{
+				if (e.isMessage)
+				{
+					if (this.alarmVariables == null)
+					{
+						this.alarmVariables = new Dictionary<NodeId, ReadWriteTasks.AlarmCounts>();
+					}
+					if (this.alarmVariables.ContainsKey(nodeId))
+					{
+						// Deltas for the same node are summed until the refresh runs; if they
+						// cancel to empty the entry is dropped and no refresh is scheduled for it.
+						this.alarmVariables[nodeId].Add(num, num2, num3, num4, num5, num6);
+						if (this.alarmVariables[nodeId].IsEmpty)
+						{
+							startTimer = false;
+							this.alarmVariables.Remove(nodeId);
+						}
+					}
+					else
+					{
+						this.alarmVariables.Add(nodeId, new ReadWriteTasks.AlarmCounts(source, num, num2, num3, num4, num5, num6));
+					}
+				}
+				else
+				{
+					if (this.activeAlarmStates == null)
+					{
+						this.activeAlarmStates = new Dictionary<NodeId, ReadWriteTasks.AlarmCounts>();
+					}
+					if (this.activeAlarmStates.ContainsKey(nodeId))
+					{
+						this.activeAlarmStates[nodeId].Add(num, num2, num3, num4, num5, num6);
+						if (this.activeAlarmStates[nodeId].IsEmpty)
+						{
+							startTimer = false;
+							this.activeAlarmStates.Remove(nodeId);
+						}
+					}
+					else
+					{
+						this.activeAlarmStates.Add(nodeId, new ReadWriteTasks.AlarmCounts(source, num, num2, num3, num4, num5, num6));
+					}
+				}
+			}
+			if (startTimer)
+			{
+				this.StartSystemTagTimer();
+			}
+		}
+
+		private void StartSystemTagTimer()
+		{
+			object syncLock = this.syncLock;
+			lock (syncLock)
+			{
+				if (!this.hasActiveSampling && this.historyTimer == null)
+				{
+					// One-shot timer: the -1 ms period means it fires once after the configured
+					// delay, and a new one starts only while historyTimer is null and no sampling
+					// is active.
+					this.historyTimer = new Timer(new TimerCallback(this.RefreshMonitoredValues), this, TimeSpan.FromMilliseconds((double)Properties.Settings.Default.DelayUpdateSystemTags), TimeSpan.FromMilliseconds(-1.0));
+				}
+			}
+		}
+	}
+}

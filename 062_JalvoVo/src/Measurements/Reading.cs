@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+
+namespace Measurements
+{
+    internal struct Reading
+    {
+        public uint SequenceNumber;
+        public double Value;
+
+        /// <summary>
+        /// Null by default; copies of this struct share one dictionary instance.
+        /// </summary>
+        public Dictionary<int, double> ValuesByIndex;
+    }
+}

@@ -1,0 +1,472 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using DevExpress.Xpo;
+using DocumentManager.ComponentService;
+using MSEditor.ComponentService;
+using OPCUAViewModel;
+using ScreenManager.ComponentService;
+using StringManager.ComponentService;
+using UFProjectManager;
+using UFProjectManager.ComponentService;
+using LanroTix.ComponentService;
+using UFUAHistorianModel;
+using UFUAHistorianModel.Helpers;
+using UFUserEditor.ComponentService;
+using Utilities;
+using ScreenSettings;
+
+namespace WebNExTHMI.PlatformComponents
+{
+	public abstract partial class PlatformComponents
+	{
+		/// <summary>
+		/// Returns 0 when the project has no left screen, so callers can use the result directly as
+		/// a width. The screen document is disposed once its width has been read.
+		/// </summary>
+		public static double GetConfigurationLeftScreenWidth()
+		{
+			System.Uri screenUri = gAQ3dG5r5L.GetLeftScreen((IDocumentManager)ScreenComponent);
+			if (screenUri == null)
+			{
+				return 0.0;
+			}
+			double result;
+			using (ScreenSettings.ScreenDocument screenDocument = ScreenSettings.ScreenDocument.FromFile(Utilities.UriExtension.GetPathString(screenUri), (IDocument)gAQ3dG5r5L))
+			{
+				result = screenDocument.ScreenWidth;
+			}
+			return result;
+		}
+
+		public static string GetConfigurationRightScreen()
+		{
+			System.Uri screenUri = gAQ3dG5r5L.GetRightScreen((IDocumentManager)ScreenComponent);
+			if (screenUri == null)
+			{
+				return null;
+			}
+			// The path is made relative to the screen component. Null means no right screen is
+			// configured.
+			return Utilities.UriExtension.GetPathString(gAQ3dG5r5L.MakeRelativeUri(screenUri, (IDocumentManager)ScreenComponent));
+		}
+
+		/// <summary>
+		/// Follows the same rule as the left width: 0 means no right screen, otherwise the width is
+		/// read from the screen file.
+		/// </summary>
+		public static double GetConfigurationRightScreenWidth()
+		{
+			System.Uri rightScreenUri = gAQ3dG5r5L.GetRightScreen((IDocumentManager)ScreenComponent);
+			if (rightScreenUri == null)
+			{
+				return 0.0;
+			}
+			using (ScreenSettings.ScreenDocument screenDocument = ScreenSettings.ScreenDocument.FromFile(Utilities.UriExtension.GetPathString(rightScreenUri), (IDocument)gAQ3dG5r5L))
+			{
+				return screenDocument.ScreenWidth;
+			}
+		}
+
+		public static string GetConfigurationAppBarTopScreen()
+		{
+			System.Uri appBarTopScreenUri = gAQ3dG5r5L.GetAppBarTopScreen((IDocumentManager)ScreenComponent);
+			if (appBarTopScreenUri == null)
+			{
+				return null;
+			}
+			return Utilities.UriExtension.GetPathString(gAQ3dG5r5L.MakeRelativeUri(appBarTopScreenUri, (IDocumentManager)ScreenComponent));
+		}
+
+		public static string GetConfigurationAppBarBottomScreen()
+		{
+			System.Uri appBarBottomScreenUri = gAQ3dG5r5L.GetAppBarBottomScreen((IDocumentManager)ScreenComponent);
+			if (appBarBottomScreenUri == null)
+			{
+				return null;
+			}
+			return Utilities.UriExtension.GetPathString(gAQ3dG5r5L.MakeRelativeUri(appBarBottomScreenUri, (IDocumentManager)ScreenComponent));
+		}
+
+		public static string GetConfigurationAppBarLeftScreen()
+		{
+			System.Uri appBarLeftScreenUri = gAQ3dG5r5L.GetAppBarLeftScreen((IDocumentManager)ScreenComponent);
+			if (appBarLeftScreenUri == null)
+			{
+				return null;
+			}
+			return Utilities.UriExtension.GetPathString(gAQ3dG5r5L.MakeRelativeUri(appBarLeftScreenUri, (IDocumentManager)ScreenComponent));
+		}
+
+		public static string GetConfigurationAppBarRightScreen()
+		{
+			System.Uri appBarRightScreenUri = gAQ3dG5r5L.GetAppBarRightScreen((IDocumentManager)ScreenComponent);
+			if (appBarRightScreenUri == null)
+			{
+				return null;
+			}
+			return Utilities.UriExtension.GetPathString((System.Uri)gAQ3dG5r5L.MakeRelativeUri(appBarRightScreenUri, (IDocumentManager)ScreenComponent));
+		}
+
+		public static string GetResetStatisticsNodeId()
+		{
+			// Resolves the node id under the root tags.
+			return (string)LanroTixComponent.GetNodeIdEntityReference((IDocument)gAQ3dG5r5L, UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3094), UFUAServerInfo.Guids.RootTagsGuid.ToString());
+		}
+
+		public static string GetToggleAlarmSoundNodeId()
+		{
+			// The two alarm sound ids share one format string and differ only in the last part,
+			// and both are looked up under the system tags rather than the root tags.
+			return (string)LanroTixComponent.GetNodeIdEntityReference((IDocument)gAQ3dG5r5L, string.Format(UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(2980), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3128), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3144)), UFUAServerInfo.Guids.SystemTagsGuid.ToString());
+		}
+
+		public static string GetAlarmsSoundBuzzingNameNodeId()
+		{
+			return LanroTixComponent.GetNodeIdEntityReference((IDocument)gAQ3dG5r5L, string.Format(UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(2980), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3128), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3168)), UFUAServerInfo.Guids.SystemTagsGuid.ToString());
+		}
+
+		public static bool IsRemoteServer()
+		{
+			string sessionServer = (string)LanroTixComponent.GetSessionServer((IDocument)gAQ3dG5r5L);
+			return RealTimeConnectionManagerViewModel.IsSessionServerRemote((string)gAQ3dG5r5L.FileName, sessionServer);
+		}
+
+		/// <summary>
+		/// When user is null, no user name is passed to the auto-logout lookup.
+		/// </summary>
+		public static int GetConfigurationAutoLogoutSeconds(string user = null)
+		{
+			return UFUserEditorComponent.GetAutoLogout((IDocument)gAQ3dG5r5L, user);
+		}
+
+		public static bool GetConfigurationEnableUserManager()
+		{
+			return UFUserEditorComponent.GetUserEditor((IDocument)gAQ3dG5r5L);
+		}
+
+		public static int GetConfigurationMinRequiredPasswordLength()
+		{
+			return UFUserEditorComponent.GetMinPasswordLength((IDocument)gAQ3dG5r5L);
+		}
+
+		public static System.Collections.Generic.IEnumerable<string> GetAvailableLanguages()
+		{
+			return StringEditorComponent.GetListAvailableCultures((IDocument)gAQ3dG5r5L);
+		}
+
+		/// <summary>
+		/// This method returns the current project culture
+		/// </summary>
+		/// <returns>Current project culture</returns>
+		public static string GetProjectCulture()
+		{
+			return gAQ3dG5r5L.GetProjectCulture();
+		}
+
+		public static System.Collections.Generic.IDictionary<string, string> GetListStringForCulture(string culture)
+		{
+			return StringEditorComponent.GetListStringForCulture((IDocument)gAQ3dG5r5L, culture);
+		}
+
+		/// <summary>
+		/// The integer result from the user editor is passed back unchanged, without being turned
+		/// into a bool.
+		/// </summary>
+		public static int ValidateUser(string user, string password)
+		{
+			return UFUserEditorComponent.VerifyUser((IDocument)gAQ3dG5r5L, user, password);
+		}
+
+		public static string GetUserRole(string user)
+		{
+			return (string)UFUserEditorComponent.GetUserRole((IDocument)gAQ3dG5r5L, user);
+		}
+
+		public static int GetUserAccessLevel(string user)
+		{
+			return UFUserEditorComponent.GetUserAccessLevel((IDocument)gAQ3dG5r5L, user);
+		}
+
+		public static int GetUserAccessMask(string user)
+		{
+			return UFUserEditorComponent.GetUserAccessMask((IDocument)gAQ3dG5r5L, user);
+		}
+
+		public static string GetUserElectronicSignature(string user)
+		{
+			return (string)UFUserEditorComponent.GetElectronicSignature((IDocument)gAQ3dG5r5L, user);
+		}
+
+		public static bool UpdateUser(string user, string oldpassword, string newpassword)
+		{
+			return UFUserEditorComponent.UpdateUser((IDocument)gAQ3dG5r5L, user, oldpassword, newpassword);
+		}
+
+		public static UFProjectManagerComponent UFProjectManagerComponent
+		{
+			get
+			{
+				return zAJ3qaSgYI;
+			}
+		}
+
+		public static UFUserEditorManagerComponent UFUserEditorComponent
+		{
+			get
+			{
+				return Yxu3mhkkme;
+			}
+		}
+
+		public static StringEditorManagerComponent StringEditorComponent
+		{
+			get
+			{
+				return aE83VO1TEK;
+			}
+		}
+
+		public static LanroTixManagerComponent LanroTixComponent
+		{
+			get
+			{
+				return Umq3sHGUNg;
+			}
+		}
+
+		public static SchedulerEditorManagerComponent SchedulerComponent
+		{
+			get
+			{
+				return ucF3y7kyoH;
+			}
+		}
+
+		public static ScreenManagerComponent ScreenComponent
+		{
+			get
+			{
+				return wCt3Go3oux;
+			}
+		}
+
+		public static ReportManager.ComponentService.ReportManagerComponent ReportComponent
+		{
+			get
+			{
+				return v3U3pSGTlP;
+			}
+		}
+
+		/// <summary>
+		/// Builds the tile for one screen under the controller in sender and returns it even when
+		/// the screen is hidden, so hidden screens yield a tile with only Section set. Visible
+		/// screens are added to list and to listTilesFlat, and also to listMapPinsFlat when they
+		/// carry geo coordinates.
+		/// </summary>
+		private static TileInfo RetrieveSubLists(object sender, object pathExtension, List<TileInfo> list)
+		{
+			TileInfo tileInfo = new TileInfo
+			{
+				Section = ((IScreenController)sender).GetTitle()
+			};
+			// The path is made relative to the screen component first, because the visibility
+			// check, the tile name and the Url all work on this relative form.
+			pathExtension = gAQ3dG5r5L.MakeRelativeUri((System.Uri)pathExtension, (IDocumentManager)ScreenComponent);
+			if (gAQ3dG5r5L.IsVisible((System.Uri)pathExtension))
+			{
+				// The name is the relative path with its extension removed, the type label pieces
+				// stripped, and both slash kinds turned into spaces, so "folder/Pump" becomes
+				// "folder Pump".
+				tileInfo.Name = Path.ChangeExtension(Utilities.UriExtension.GetPathString((System.Uri)pathExtension), (string)null);
+				tileInfo.Name = tileInfo.Name.Replace(string.Format(UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(2968), ScreenComponent.TypeLabel), "");
+				tileInfo.Name = tileInfo.Name.Replace(string.Format(UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3196), ScreenComponent.TypeLabel), "");
+				tileInfo.Name = tileInfo.Name.Replace('/', ' ');
+				tileInfo.Name = tileInfo.Name.Replace('\\', ' ');
+				((IScreenController)sender).GetIdentityColor((System.Uri)pathExtension);
+				tileInfo.Url = Utilities.UriExtension.GetPathString((System.Uri)pathExtension);
+				// Any other tile size leaves all three size flags false.
+				switch (((IScreenController)sender).TileSize((System.Uri)pathExtension))
+				{
+				case TileSize.XSmall:
+					tileInfo.IsExtraSmall = true;
+					break;
+				case TileSize.Large:
+					tileInfo.IsLarge = true;
+					break;
+				case TileSize.XLarge:
+					tileInfo.IsExtraLarge = true;
+					break;
+				}
+				// The image is looked up beside the screen file under the same name with a
+				// different extension. ImageUrl is set only when that path resolves to an absolute
+				// uri and can be made relative to the application base directory; otherwise it
+				// stays unset.
+				System.Uri uri = new System.Uri(Path.ChangeExtension(Utilities.UriExtension.GetPathString((System.Uri)pathExtension), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3208)), System.UriKind.RelativeOrAbsolute);
+				System.Uri uri2 = gAQ3dG5r5L.MakeAbosoluteUri(uri, (IDocumentManager)ScreenComponent);
+				if (uri2 != null && uri2.IsAbsoluteUri)
+				{
+					uri2 = gAQ3dG5r5L.MakeRelativeUri(uri2, System.AppDomain.CurrentDomain.BaseDirectory);
+					if (uri2 != null)
+					{
+						tileInfo.ImageUrl = uri2.ToString();
+					}
+				}
+				// Section is set again after the visibility check; it holds the same controller
+				// title as the initializer.
+				tileInfo.Section = ((IScreenController)sender).GetTitle();
+				tileInfo.HasGeoCoordinates = ((IScreenController)sender).GetHasGeoCoordinates((System.Uri)pathExtension);
+				tileInfo.Latitude = ((IScreenController)sender).GetLatitude((System.Uri)pathExtension);
+				tileInfo.Longitude = ((IScreenController)sender).GetLongitude((System.Uri)pathExtension);
+				tileInfo.UsersVisibility = ((IScreenController)sender).GetUsersVisibility((System.Uri)pathExtension);
+				tileInfo.RolesVisibility = ((IScreenController)sender).GetRolesVisibility((System.Uri)pathExtension);
+				tileInfo.MinZoomLevel = ((IScreenController)sender).GetMapMinZoomLevelVisibility((System.Uri)pathExtension);
+				tileInfo.MaxZoomLevel = ((IScreenController)sender).GetMapMaxZoomLevelVisibility((System.Uri)pathExtension);
+				tileInfo.LatTag = ((IScreenController)sender).GetLatitudeTag((System.Uri)pathExtension);
+				tileInfo.LonTag = ((IScreenController)sender).GetLongitudeTag((System.Uri)pathExtension);
+				list.Add(tileInfo);
+				listTilesFlat.Add(tileInfo);
+				if (tileInfo.HasGeoCoordinates)
+				{
+					listMapPinsFlat.Add(tileInfo);
+				}
+			}
+			return tileInfo;
+		}
+
+		/// <summary>
+		/// Walks one controller depth-first. Its own screens go into list, and each child
+		/// controller adds its own tile to list, while the child's screens are collected into a
+		/// separate list that the recursion fills.
+		/// </summary>
+		private static void IterateScreenLists(object sender, List<TileInfo> list)
+		{
+			((IScreenController)sender).GetScreenLists((IDocumentManager)ScreenComponent).ForEach(delegate(System.Uri currentSender)
+			{
+				RetrieveSubLists(sender, currentSender, list);
+			});
+			((IScreenController)sender).GetScreenControllers((IDocumentManager)ScreenComponent).ForEach(delegate(IScreenController currentSender)
+			{
+				List<TileInfo> list5 = new List<TileInfo>();
+				// The child's tile is added to list even when the child is hidden, because
+				// RetrieveSubLists returns the bare tile in that case.
+				TileInfo tileInfo3 = RetrieveSubLists(currentSender, currentSender.GetFilePath(), list5);
+				list.Add(tileInfo3);
+				IterateScreenLists(currentSender, list5);
+			});
+		}
+
+		/// <summary>
+		/// Fills mapTiles from the top-level controllers. A controller's tiles are kept only when
+		/// mapTiles already has a key equal to its title; otherwise list3 is built and then
+		/// dropped, though the flat tile and pin lists still receive its entries.
+		/// </summary>
+		private static void IterateScreenControllers()
+		{
+			gAQ3dG5r5L.GetScreenControllers((IDocumentManager)ScreenComponent).ForEach(delegate(IScreenController currentSender)
+			{
+				List<TileInfo> list3 = new List<TileInfo>();
+				// This lookup depends on mapTiles being filled beforehand, so the map state pass
+				// has to run before this one.
+				List<TileInfo> list4 = ((mapTiles.ContainsKey(((IScreenController)currentSender).GetTitle())) ? mapTiles[((IScreenController)currentSender).GetTitle()] as List<TileInfo> : null);
+				IterateScreenLists(currentSender, list3);
+				list4?.AddRange(list3);
+			});
+		}
+
+		/// <summary>
+		/// Builds a tile like RetrieveSubLists, but groups it in mapTiles under a key made from its
+		/// own name instead of adding it to a caller's list. Hidden screens add nothing.
+		/// </summary>
+		private static void GetMapZoomLevelsForAllTiles(object sender, object currentSender)
+		{
+			TileInfo tileInfo = new TileInfo();
+			currentSender = gAQ3dG5r5L.MakeRelativeUri((System.Uri)currentSender, (IDocumentManager)ScreenComponent);
+			if (gAQ3dG5r5L.IsVisible((System.Uri)currentSender))
+			{
+				tileInfo.Name = Path.ChangeExtension(Utilities.UriExtension.GetPathString((System.Uri)currentSender), (string)null);
+				tileInfo.Name = tileInfo.Name.Replace(string.Format(UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(2968), ScreenComponent.TypeLabel), "");
+				tileInfo.Name = tileInfo.Name.Replace(string.Format(UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3196), ScreenComponent.TypeLabel), "");
+				tileInfo.Name = tileInfo.Name.Replace('/', ' ');
+				tileInfo.Name = tileInfo.Name.Replace('\\', ' ');
+				((IScreenController)sender).GetIdentityColor((System.Uri)currentSender);
+				tileInfo.Url = Utilities.UriExtension.GetPathString((System.Uri)currentSender);
+				switch (((IScreenController)sender).TileSize((System.Uri)currentSender))
+				{
+				case TileSize.XSmall:
+					tileInfo.IsExtraSmall = true;
+					break;
+				case TileSize.Large:
+					tileInfo.IsLarge = true;
+					break;
+				case TileSize.XLarge:
+					tileInfo.IsExtraLarge = true;
+					break;
+				}
+				System.Uri uri = new System.Uri(Path.ChangeExtension(Utilities.UriExtension.GetPathString((System.Uri)currentSender), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3208)), System.UriKind.RelativeOrAbsolute);
+				System.Uri uri2 = gAQ3dG5r5L.MakeAbosoluteUri(uri, (IDocumentManager)ScreenComponent);
+				if (uri2 != null && uri2.IsAbsoluteUri)
+				{
+					uri2 = gAQ3dG5r5L.MakeRelativeUri(uri2, System.AppDomain.CurrentDomain.BaseDirectory);
+					if (uri2 != null)
+					{
+						tileInfo.ImageUrl = (string)uri2.ToString();
+					}
+				}
+				// The section key is the tile name with any slashes turned into underscores. The
+				// name has already lost its slashes, so the key normally equals the name.
+				tileInfo.Section = tileInfo.Name;
+				tileInfo.Section = tileInfo.Section.Replace('/', '_');
+				tileInfo.Section = tileInfo.Section.Replace('\\', '_');
+				tileInfo.HasGeoCoordinates = ((IScreenController)sender).GetHasGeoCoordinates((System.Uri)currentSender);
+				tileInfo.Latitude = ((IScreenController)sender).GetLatitude((System.Uri)currentSender);
+				tileInfo.Longitude = ((IScreenController)sender).GetLongitude((System.Uri)currentSender);
+				tileInfo.UsersVisibility = ((IScreenController)sender).GetUsersVisibility((System.Uri)currentSender);
+				tileInfo.RolesVisibility = ((IScreenController)sender).GetRolesVisibility((System.Uri)currentSender);
+				tileInfo.MinZoomLevel = ((IScreenController)sender).GetMapMinZoomLevelVisibility((System.Uri)currentSender);
+				tileInfo.MaxZoomLevel = ((IScreenController)sender).GetMapMaxZoomLevelVisibility((System.Uri)currentSender);
+				tileInfo.LatTag = ((IScreenController)sender).GetLatitudeTag((System.Uri)currentSender);
+				tileInfo.LonTag = ((IScreenController)sender).GetLongitudeTag((System.Uri)currentSender);
+				// The first tile with a given section creates its bucket, and each later tile with
+				// the same name is appended to that bucket rather than replacing it.
+				if (!mapTiles.ContainsKey(tileInfo.Section))
+				{
+					mapTiles.Add(tileInfo.Section, new List<TileInfo>());
+				}
+				mapTiles[tileInfo.Section].Add(tileInfo);
+			}
+		}
+
+		/// <summary>
+		/// Recursively registers every screen under a controller and its child controllers in
+		/// mapTiles.
+		/// </summary>
+		private static void GetMapStateForScreenController(object sender)
+		{
+			IScreenController controller = (IScreenController)sender;
+			controller.GetScreenLists((IDocumentManager)ScreenComponent).ForEach(delegate(System.Uri currentInnerSender)
+			{
+				GetMapZoomLevelsForAllTiles(controller, currentInnerSender);
+			});
+			controller.GetScreenControllers((IDocumentManager)ScreenComponent).ForEach(delegate(IScreenController currentSender)
+			{
+				GetMapStateForScreenController(currentSender);
+			});
+		}
+
+		/// <summary>
+		/// threadSafe is passed unchanged to HistorianHelper, and the connection string must be a
+		/// string or the cast throws.
+		/// </summary>
+		private static IDataLayer GetDataLayerAuditDataItem(object connectionString, int threadSafe)
+		{
+			return HistorianHelper.CreateDataLayer<UFUAAuditDataItem>((string)connectionString, threadSafe);
+		}
+
+		private static IDataLayer GetDataLayerAuditLogItem(object connectionString, int threadSafe)
+		{
+			return HistorianHelper.CreateDataLayer<UFUAAuditLogItem>((string)connectionString, threadSafe);
+		}
+	}
+}

@@ -1,0 +1,19 @@
+using System.ComponentModel.DataAnnotations;
+using System.Runtime.CompilerServices;
+using System.Xml.Serialization;
+using DevExpress.Xpo;
+using JalleNex.Xpo;
+using JalleNex.Xpo.XpoModelAttributes;
+
+namespace GalvaTec
+{
+    /// <summary>
+    /// Members take implicit values 0, 1, 2, so reordering renumbers them.
+    /// </summary>
+    public enum UserLockType
+    {
+        None,
+        OnlyEditableUsers,
+        AllUsers
+    }
+}
