@@ -37,7 +37,7 @@ namespace DeployServer {
 
             services.AddDbContext<ApplicationDbContext>(options => OptionsBuild(options), ServiceLifetime.Scoped, ServiceLifetime.Scoped );
             
-            services.AddDefaultIdentity<IdentityUser>(options => options.SignIn.RequireConfirmedAccount = true)
+            services.AddDefaultIdentity<ApplicationUser>(options => options.SignIn.RequireConfirmedAccount = true)
             .AddEntityFrameworkStores<ApplicationDbContext>();
 
             services.AddControllersWithViews();
@@ -127,12 +127,12 @@ namespace DeployServer {
         }
 
         static async Task<string> CreateTestAdminAsync(IServiceProvider serviceProvider, string testUserPw, string UserName) {
-            Microsoft.AspNetCore.Identity.UserManager<IdentityUser> userManager = serviceProvider.GetService<Microsoft.AspNetCore.Identity.UserManager<IdentityUser>>();
-            IdentityUser user = null;
+            Microsoft.AspNetCore.Identity.UserManager<ApplicationUser> userManager = serviceProvider.GetService<Microsoft.AspNetCore.Identity.UserManager<ApplicationUser>>();
+            ApplicationUser user = null;
             user =  await userManager.FindByNameAsync(UserName);
             if (user == null) {
                 // Marked confirmed so the account can sign in despite RequireConfirmedAccount.
-                user = new IdentityUser() { UserName = UserName, EmailConfirmed = true };
+                user = new ApplicationUser() { UserName = UserName, EmailConfirmed = true };
                 var result =  await userManager.CreateAsync(user, testUserPw);
                 // The first Identity error, such as a rejected password, throws; through Wait() it
                 // surfaces as an AggregateException and stops startup.
