@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 using Opc.Ua;
 
 using OPCUAViewModel;
-using UnifieldRecipeExecutionContext;
+using UFRecipeExecutionContext;
 
 
 namespace CommandManager

@@ -80,7 +80,7 @@ namespace Opc.Ua.Helpers
             try
             {
                 // Text is converted to a number first so that the overflow handling below applies.
-                // A String target skips this step and returns the original value at the end.
+                // A String target skips this step and is turned into text at the end.
                 if (v is string && builtinType != BuiltInType.String)
                 {
                     // The comparison ignores case. This makes "TRUE" and "false" usable for
@@ -133,11 +133,12 @@ namespace Opc.Ua.Helpers
                                 }
                             case BuiltInType.Byte:
                                 {
-                                    // A negative value is shifted by MaxValue. For example, -1
-                                    // becomes 254 here, and 65534 for UInt16.
+                                    // A negative value wraps by MaxValue + 1, the way an 8-bit
+                                    // value overflows. For example, -1 becomes 255 here, and 65535
+                                    // for UInt16.
                                     if (dbl < 0)
                                     {
-                                        dbl = dbl + Byte.MaxValue;
+                                        dbl = dbl + Byte.MaxValue + 1;
                                     }
                                     break;
                                 }
@@ -154,7 +155,7 @@ namespace Opc.Ua.Helpers
                                 {
                                     if (dbl < 0)
                                     {
-                                        dbl = dbl + UInt16.MaxValue;
+                                        dbl = dbl + UInt16.MaxValue + 1;
                                     }
                                     break;
                                 }
@@ -171,7 +172,7 @@ namespace Opc.Ua.Helpers
                                 {
                                     if (dbl < 0)
                                     {
-                                        dbl = dbl + UInt32.MaxValue;
+                                        dbl = dbl + UInt32.MaxValue + 1;
                                     }
                                     break;
                                 }
@@ -191,12 +192,14 @@ namespace Opc.Ua.Helpers
                                 }
                             case BuiltInType.UInt64:
                                 {
+                                    // The bound is taken as a decimal: a dynamic decimal
+                                    // combined with the UInt64 constant throws OverflowException.
                                     if (dbl < 0)
                                     {
-                                        dbl = dbl + UInt64.MaxValue;
+                                        dbl = dbl + (decimal)UInt64.MaxValue + 1;
                                     }
                                     // After the shift, UInt64 values are clamped into 0..MaxValue.
-                                    if (dbl >= UInt64.MaxValue)
+                                    if (dbl >= (decimal)UInt64.MaxValue)
                                     {
                                         return UInt64.MaxValue;
                                     }
@@ -276,9 +279,14 @@ namespace Opc.Ua.Helpers
                         Single value = Convert.ToSingle(v);
                         return value;
                     }
+                case BuiltInType.String:
+                    {
+                        String value = v == null ? null : Convert.ToString(v, CultureInfo.InvariantCulture);
+                        return value;
+                    }
             }
 
-            // Built-in types not listed above, including String, return the input unconverted.
+            // Built-in types not listed above return the input unconverted.
             return original;
         }
         #endregion Public Methods

@@ -6,7 +6,7 @@ using RestoreDataManager;
 using Utilities.ConfigManager;
 using Utilities.Logger;
 using Opc.Ua;
-using QUARARIAServerInfo;
+using UFUAServerInfo;
 using AlriRex.Properties;
 using AlriRexModel;
 using AlriRexModel.Helpers;

@@ -202,10 +202,10 @@ namespace JalvoVo
             //Add history client node information
             QUARARIAHistorianLogEntity logEntity = new QUARARIAHistorianLogEntity()
             {
-                NodeId = new NodeId($"{component.NodeId.Identifier}{QUARARIAServerInfo.QUARARIAServerInfo.GetAuditTraceSuffix()}", NamespaceIndex).ToString(),
+                NodeId = new NodeId($"{component.NodeId.Identifier}{UFUAServerInfo.UFUAServerInfo.GetAuditTraceSuffix()}", NamespaceIndex).ToString(),
                 Name = ModelUtils.ConstructNameForComponent(component),
                 Description = variable.Description != null ? variable.Description.Text : null,
-                HistoricalName = $"{server.QUARARIAConfiguration.ApplicationName}{QUARARIAServerInfo.QUARARIAServerInfo.GetAuditTraceSuffix()}",
+                HistoricalName = $"{server.QUARARIAConfiguration.ApplicationName}{UFUAServerInfo.UFUAServerInfo.GetAuditTraceSuffix()}",
                 MaxAge = recordInterval,
                 HistoricalConnection = historicalConnection,
                 DataType = variable.DataType,

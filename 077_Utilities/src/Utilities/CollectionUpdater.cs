@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.ComponentModel;
 
 namespace Utilities
 {
@@ -106,11 +108,23 @@ namespace Utilities
         private int UpdateCount = 0;
 
         /// <summary>
+        /// The lock that guards the update count and the changes held back during an update.
+        /// </summary>
+        private object LockObject;
+
+        /// <summary>
+        /// Whether the collection changed during the current update; the change is announced when
+        /// the last update ends.
+        /// </summary>
+        private bool ChangedWhileUpdating = false;
+
+        /// <summary>
         /// Helper method to initialised the object.
         /// </summary>
         /// <param name="e">The lock object to use.</param>
         private void Init(object e = null)
         {
+            LockObject = e ?? new object();
         }
         #endregion
 
@@ -184,6 +198,11 @@ namespace Utilities
         /// </summary>
         public virtual void BeginUpdate()
         {
+            lock (LockObject)
+            {
+                UpdateCount++;
+                Updating = true;
+            }
         }
 
         /// <summary>
@@ -191,6 +210,46 @@ namespace Utilities
         /// </summary>
         public virtual void EndUpdate()
         {
+            lock (LockObject)
+            {
+                if (UpdateCount == 0)
+                    return;
+                if (--UpdateCount > 0)
+                    return;
+                Updating = false;
+                if (!ChangedWhileUpdating)
+                    return;
+                ChangedWhileUpdating = false;
+            }
+            // One reset stands for every change held back, so listeners re-read the collection once.
+            base.OnPropertyChanged(new PropertyChangedEventArgs("Count"));
+            base.OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
+            base.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+        }
+
+        /// <summary>
+        /// While updating, a change is noted instead of being announced.
+        /// </summary>
+        protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+        {
+            lock (LockObject)
+            {
+                if (Updating)
+                {
+                    ChangedWhileUpdating = true;
+                    return;
+                }
+            }
+            base.OnCollectionChanged(e);
+        }
+
+        /// <summary>
+        /// While updating, Count and Item[] changes are announced once at the end.
+        /// </summary>
+        protected override void OnPropertyChanged(PropertyChangedEventArgs e)
+        {
+            if (!Updating)
+                base.OnPropertyChanged(e);
         }
     }
 }

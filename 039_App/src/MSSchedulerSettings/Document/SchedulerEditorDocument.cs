@@ -350,11 +350,11 @@ namespace MSSchedulerSettings.Document
                     // with the format below, "A/B" gives "//A/B<root>[n]".
                     builder.AppendFormat("/{0}", str4, namespaceIndex);
                 }
-                display = string.Format("/{0}{1}[{2}]", builder.ToString(), MSServerInfo.MSServerInfo.GetTagsRootName(), namespaceIndex);
+                display = string.Format("/{0}{1}[{2}]", builder.ToString(), UFUAServerInfo.UFUAServerInfo.GetTagRootName(), namespaceIndex);
             }
             else
             {
-                display = string.Format("{0}{1}[{2}]", guid, MSServerInfo.MSServerInfo.GetTagsRootName(), namespaceIndex);
+                display = string.Format("{0}{1}[{2}]", guid, UFUAServerInfo.UFUAServerInfo.GetTagRootName(), namespaceIndex);
             }
             string endpointurl = this.GetAplicationName();
             return new OPCUAEntityReference(null, endpointurl, this.GetBaseAddressUrl(), display, nodeId2, string.Format("{0}.{1}", browseName, endpointurl), null, display, true);
@@ -442,7 +442,7 @@ namespace MSSchedulerSettings.Document
                         return source2[0].Path;
                     }
                 }
-                IList<string> source = MSServerInfo.MSServerInfo.GetCurrentApplicationBaseAddresses();
+                IList<string> source = UFUAServerInfo.UFUAServerInfo.GetCurrentApplicationBaseAddresses();
                 if ((source != null) && (source.Count > 0))
                 {
                     return source[0];
@@ -522,7 +522,7 @@ namespace MSSchedulerSettings.Document
 
         public string GetServiceName()
         {
-            string currentServerName = MSServerInfo.MSServerInfo.GetServerName();
+            string currentServerName = UFUAServerInfo.UFUAServerInfo.GetServerName();
             if (this.xpoSession != null)
             {
                 return string.Format("{0}/{1}", currentServerName, this.GetGeneralSettings().ApplicationName);

@@ -1,0 +1,87 @@
+using System;
+using System.ComponentModel;
+using System.Threading;
+
+namespace ViewModelLib
+{
+    /// <summary>
+    /// Base of the product's view models and documents: property-change notification, a lock
+    /// shared with the derived class, dispose through OnDispose, and a delayed "idle" call that
+    /// derived classes use as their work loop.
+    /// </summary>
+    public abstract class ViewModelBase : INotifyPropertyChanged, IDisposable
+    {
+        protected readonly object lockObject = new object();
+
+        readonly object idleLock = new object();
+        Timer idleTimer;
+        DateTime idleDueAt = DateTime.MaxValue;
+        bool disposed;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected virtual void OnPropertyChanged(string propertyName)
+        {
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
+                handler(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>
+        /// Asks for IdleExecution to run once, delay milliseconds from now. A call already due
+        /// sooner is kept, unless force is set; each run must ask again for the next one.
+        /// </summary>
+        public void PromoteIdleExecution(int delay, bool force)
+        {
+            lock (idleLock)
+            {
+                if (disposed)
+                    return;
+                DateTime due = DateTime.UtcNow.AddMilliseconds(delay);
+                if (!force && idleDueAt <= due)
+                    return;
+                idleDueAt = due;
+                if (idleTimer == null)
+                    idleTimer = new Timer(OnIdleTimer, null, delay, Timeout.Infinite);
+                else
+                    idleTimer.Change(delay, Timeout.Infinite);
+            }
+        }
+
+        void OnIdleTimer(object state)
+        {
+            lock (idleLock)
+            {
+                if (disposed)
+                    return;
+                idleDueAt = DateTime.MaxValue;
+            }
+            IdleExecution();
+        }
+
+        /// <summary>
+        /// Work done when a PromoteIdleExecution delay has run out, on a pool thread.
+        /// </summary>
+        protected virtual void IdleExecution()
+        {
+        }
+
+        public void Dispose()
+        {
+            lock (idleLock)
+            {
+                if (disposed)
+                    return;
+                disposed = true;
+                if (idleTimer != null)
+                    idleTimer.Dispose();
+                idleTimer = null;
+            }
+            OnDispose();
+        }
+
+        protected virtual void OnDispose()
+        {
+        }
+    }
+}
