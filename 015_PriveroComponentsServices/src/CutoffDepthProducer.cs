@@ -125,6 +125,55 @@ namespace Privero.Components.Services
             this.InitializeResultCollection(typeof(Image<Gray, ushort>), typeof(Image<Gray, byte>));
         }
 
+        /// <summary>
+        /// Combines each pooled depth frame and users map into one RGB bitmap: users tinted with
+        /// ActiveUserColor (the session holder) or InactiveUserColor, shaded by depth when
+        /// IsDepthVisible, only the session holder when IsActiveUserOnly; background black. A
+        /// frame missing either input is published as a null bitmap.
+        /// </summary>
+        protected override void ProcessAndUpdate(){
+            if (this.CutoffDepthUpdated == null){ return; }
+
+            lock (this)
+            {
+                foreach (var result in this.resultPool)
+                {
+                    var depth = result.Value.FirstOrDefault(CompareDepth) as Image<Gray, ushort>;
+                    var usersMap = result.Value.FirstOrDefault(CompareUsersMap) as Image<Gray, byte>;
+                    if (depth == null || usersMap == null)
+                    {
+                        this.CutoffDepthUpdated(this, new BitmapDataFlowEventArg(null, result.Key));
+                        continue;
+                    }
+
+                    if (this.IsActiveUserOnly){
+                        usersMap = usersMap.Convert<byte, byte>(usersMap, this.ConvertDepthAndUsersMapToChannel);
+                    }
+
+                    // With no session holder (label 0 is the background) every user gets the
+                    // inactive tint.
+                    bool noActiveUser = (this.activeUser == 0);
+                    Image<Gray, byte>[] channels;
+                    if (this.IsDepthVisible)
+                    {
+                        var depth8 = depth.Convert<byte>(Convert16bitTo8bitDepth);
+                        channels = noActiveUser
+                            ? new[] { depth8.Convert<byte, byte>(usersMap, this.Color8BitDepthToRedChannelInactiveOnly), depth8.Convert<byte, byte>(usersMap, this.Color8BitDepthToGreenChannelInactiveOnly), depth8.Convert<byte, byte>(usersMap, this.Color8BitDepthToBlueChannelInactiveOnly) }
+                            : new[] { depth8.Convert<byte, byte>(usersMap, this.Color8BitDepthAndUsersToRedChannel), depth8.Convert<byte, byte>(usersMap, this.Color8BitDepthAndUsersToGreenChannel), depth8.Convert<byte, byte>(usersMap, this.Color8BitDepthAndUsersToBlueChannel) };
+                    }
+                    else
+                    {
+                        channels = noActiveUser
+                            ? new[] { usersMap.Convert<byte>(this.ColorUsersMapToRedChannelInactiveOnly), usersMap.Convert<byte>(this.ColorUsersMapToGreenChannelInactiveOnly), usersMap.Convert<byte>(this.ColorUsersMapToBlueChannelInactiveOnly) }
+                            : new[] { usersMap.Convert<byte>(this.ColorUsersMapToRedChannel), usersMap.Convert<byte>(this.ColorUsersMapToGreenChannel), usersMap.Convert<byte>(this.ColorUsersMapToBlueChannel) };
+                    }
+
+                    var output = new Image<Rgb, byte>(channels).Resize(this.OutputImageWidth, this.OutputImageHeight, INTER.CV_INTER_NN);
+                    this.CutoffDepthUpdated(this, new BitmapDataFlowEventArg(output.ToBitmap(), result.Key));
+                }
+            }
+        }
+
         // comparators
 
         /// <summary>

@@ -37,6 +37,23 @@ namespace Privero.Components.Common
 		
 		// A dummy joint that stands for any of the valid hands, no one exactly.
 		// This is useful when we need to give control to a hand pointer and we don't know if it is the left or the right one.
-		AnyHand = 1000
+		AnyHand = 1000,
+
+		// Names the gesture detectors use for the same joints.
+		HandLeft = LeftHand,
+		HandRight = RightHand,
+		ElbowLeft = LeftElbow,
+		ElbowRight = RightElbow,
+		ShoulderLeft = LeftShoulder,
+		ShoulderRight = RightShoulder,
+		ShoulderCenter = Neck,
+		SpineShoulder = Neck,
+		Spine = Torso,
+		SpineMid = Torso,
+		SpineBase = Waist,
+
+		// A hand followed by the hand tracker rather than by a skeleton, and a joint not known.
+		HandSkeletonTrack = 1001,
+		Undefined = 1002
 	}
 }

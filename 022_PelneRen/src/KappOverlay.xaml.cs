@@ -6,8 +6,6 @@ namespace PelneRen
     using System.Windows.Controls;
     using System.Windows.Media;
     using PelneRen.OverlayWindow;
-    using Privero.Components.KappCursor.InputProcessing;
-    using Privero.Components.KappCursor;
 	
 
     /// <summary>

@@ -7,7 +7,6 @@ namespace PelneRen
     using System.Windows.Controls;
     using System.Windows.Media;
     using System.Windows.Media.Imaging;
-    using Common;
     using System.Windows.Threading;
     using Privero.Components.Common.Dataflow;
     using Privero.Components.Common;

@@ -12,8 +12,8 @@ namespace PelneRen
     /// </summary>
     public class KappVideoViewer : System.Windows.Controls.Control
     {
-        private KappNavigationButton btn1;
-        private KappNavigationButton btn2;
+        private EvraraNavigationButton btn1;
+        private EvraraNavigationButton btn2;
         
         private Grid gridPlay;
         private Grid gridPause;
@@ -51,9 +51,9 @@ namespace PelneRen
             Grid layoutRoot = GetTemplateChild("LayoutRoot") as Grid;
             // These casts are dereferenced at once, so a template lacking btn1, btn2 or mee throws
             // here.
-            btn1 = GetTemplateChild("btn1") as KappNavigationButton;
+            btn1 = GetTemplateChild("btn1") as EvraraNavigationButton;
             btn1.Click += OnPlayClick;
-            btn2 = GetTemplateChild("btn2") as KappNavigationButton;
+            btn2 = GetTemplateChild("btn2") as EvraraNavigationButton;
             btn2.Click += OnStopClick;
             mee = GetTemplateChild("mee") as MediaElement;
             gridPlay = GetTemplateChild("gridPlay") as Grid;

@@ -119,7 +119,7 @@ namespace Privero.Components.NIContext
                     // image.
                     foreach (object result in results.Value)
                     {
-                        if (result.GetType().Equals(typeof(Image<Gray, ushort>)))
+                        if (result != null && result.GetType().Equals(typeof(Image<Gray, ushort>)))
                         {
                             DepthUpdated(this, new DepthDataFlowEventArg(result as Image<Gray, ushort>, results.Key));
                             break;

@@ -81,7 +81,7 @@ namespace Privero.Components.NIContext
                     {
                         // Only the first colour image for each timestamp is raised, one event per
                         // timestamp.
-                        if (o.GetType().Equals(typeof(Image<Rgb, Byte>)))
+                        if (o != null && o.GetType().Equals(typeof(Image<Rgb, Byte>)))
                         {
                             ImageUpdated.Invoke(this, new ImageDataFlowEventArg(o as Image<Rgb, Byte>, entry.Key));
                             break;

@@ -99,7 +99,7 @@ namespace Privero.Components.NIContext
                 {
                     // A frame that arrived as a null result is published as an empty array so
                     // consumers still see its timestamp.
-                    if (results.Value == null)
+                    if (results.Value == null || results.Value[0] == null)
                     {
                         RawGestureUpdated(this, new RawGestureDataFlowEventArg(new RawHandGesture[0], results.Key));
                         continue;
@@ -119,7 +119,7 @@ namespace Privero.Components.NIContext
                                 // are available.
                                 if (rgni.IsHostSkeletonJointAvailable)
                                 {
-                                    rawGestures.Add(new RawHandGesture(rgni.HostSkeletonJoint.Key, new Vector3(position), new Vector3(realPosition), rgni.HostSkeletonJoint.Value, rgni.RawGestureName));
+                                    rawGestures.Add(new RawHandGesture(rgni.HostSkeletonJoint.Key, new Vector3(position), new Vector3(realPosition), (JointNameEnum)rgni.HostSkeletonJoint.Value, rgni.RawGestureName));
                                 }
 
                                 if (rgni.IsHostHandJointAvailable)

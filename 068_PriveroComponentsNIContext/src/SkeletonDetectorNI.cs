@@ -3,6 +3,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Privero.Components.Common;
 using Privero.Components.Common.Dataflow;
 using Privero.Components.Common.Detectors;
@@ -119,8 +120,8 @@ namespace Privero.Components.NIContext
                                 bool result1 = false;
                                 // Only JointNameEnum values whose integer also names an
                                 // OpenNI.SkeletonJoint are mapped, so both enums must share
-                                // numbering for those joints.
-                                foreach (int jointInt in System.Enum.GetValues(typeof(JointNameEnum)))
+                                // numbering for those joints; a value with two names is taken once.
+                                foreach (int jointInt in System.Enum.GetValues(typeof(JointNameEnum)).Cast<int>().Distinct())
                                 {
                                     if (System.Enum.IsDefined(typeof(OpenNI.SkeletonJoint), jointInt))
                                     {

@@ -78,7 +78,7 @@ namespace Privero.Components.NIContext
                     foreach (object o in entry.Value)
                     {
                         // Only the first Image<Gray, Byte> per timestamp is raised.
-                        if (o.GetType().Equals(typeof(Image<Gray, Byte>)))
+                        if (o != null && o.GetType().Equals(typeof(Image<Gray, Byte>)))
                         {
                             UsersUpdated.Invoke(this, new UsersDataFlowEventArg(o as Image<Gray, Byte>, entry.Key));
                             break;

@@ -75,7 +75,7 @@ namespace Privero.Components.Services.UserPosition
                     // empty, so polygon zones are used.
                     string fileToCheck = file.Substring(file.LastIndexOf(".") + 1).TrimEnd().ToLower(); // TrimEnd removes a trailing line feed
                     if (fileToCheck == "png" || fileToCheck == "bmp")
-                        File = n.InnerText;
+                        File = file.TrimEnd();
 
                     // Now get any image defintions
 

@@ -53,7 +53,7 @@ namespace Privero.Components.Common.Detectors
 		/// <summary>
 		/// Each type listed must arrive once per timestamp before a set counts as complete.
 		/// </summary>
-		protected void InitializeResultCollection(Type[] types)
+		protected void InitializeResultCollection(params Type[] types)
 		{
 			resultCollector = new ResultCollector(types);	
 		}
@@ -88,8 +88,9 @@ namespace Privero.Components.Common.Detectors
 		}
 		
 		/// <summary>
-		/// The handle is manual-reset and is reset only after the pool is cleared, so a Set during
-		/// a pass can be lost.
+		/// The manual-reset handle is reset before a pass, and the pass and the clearing of the pool
+		/// hold the lock that ReceiveAnyUpdate takes, so a set arriving meanwhile waits for the next
+		/// pass instead of being cleared unprocessed.
 		/// </summary>
 		protected void ProcessingThread()
 		{
@@ -104,14 +105,13 @@ namespace Privero.Components.Common.Detectors
 					return;
 				}
 				
-				ProcessAndUpdate();
+				eventWaitHandle.Reset();
 				
 				lock(this)
 				{
+					ProcessAndUpdate();
 					resultPool.Clear();	
 				}
-				
-				eventWaitHandle.Reset();
 			}
 		}
 		

@@ -8,7 +8,7 @@ namespace Privero.Components.Common.Gestures
 	/// </summary>
 	public class FingerGesture : HandJoint
 	{
-		public enum FingerGestureAction{NONE, OPEN, CLOSE};
+		public enum FingerGestureAction{NONE, OPEN, CLOSE, GrabUp, GrabDown, Mouse_Down, Mouse_Up};
 		
 		public bool IsOpen { get; private set; }
 		public bool IsOutOfRange { get; set; }  // in tracking range

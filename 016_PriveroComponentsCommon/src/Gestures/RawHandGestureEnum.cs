@@ -1,7 +1,7 @@
 namespace Privero.Components.Common.Gestures
 {
     /// <summary>
-    /// Values are 0, 1, 2 and 4, with no value 3.
+    /// Values are powers of two after None, with no value 3.
     /// </summary>
     public enum RawHandGestureEnum
     {
@@ -10,5 +10,7 @@ namespace Privero.Components.Common.Gestures
 
         Click = 2,
         RaiseHand = 4,
+        Idle = 8,
+        Unknown = 16,
     }
 }

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.ComponentModel;
-using KappCursor;
 using System.Windows.Interop;
 using System.Runtime.InteropServices;
 using System.Windows.Media.Effects;

@@ -6,7 +6,7 @@ namespace Privero.Components.NIContext.Dataflow
     /// <summary>
     /// Carries the tracked skeletons and the current poses from the context to SkeletonDetectorNI.
     /// </summary>
-    internal class SkeletonDataFlowEventArgNI : DataFlowEventArg
+    internal partial class SkeletonDataFlowEventArgNI : DataFlowEventArg
     {
         internal SkeletonDataFlowEventArgNI(List<KeyValuePair<int, Dictionary<OpenNI.SkeletonJoint, PositionInfo>>> skeletons, long timestamp, Dictionary<int, string> poses) : base(timestamp)
         {

@@ -10,16 +10,8 @@ using Emgu.CV.Structure;
 
 namespace Privero.Components.NIContext.Dataflow
 {
-	internal class SkeletonDataFlowEventArgNI : DataFlowEventArg
+	internal partial class SkeletonDataFlowEventArgNI : DataFlowEventArg
 	{
-		internal List<KeyValuePair<int, Dictionary<SkeletonJoint, PositionInfo>>> Skeletons
-		{
-			get; private set;
-		}
-		internal Dictionary<int, string> Poses
-		{
-			get; private set;
-		}
 		internal SkeletonDataFlowEventArgNI(List<KeyValuePair<int, Dictionary<SkeletonJoint, PositionInfo>>> skeletons, Dictionary<int, string> poses,
 			long timestamp) : base(timestamp)
 		{
