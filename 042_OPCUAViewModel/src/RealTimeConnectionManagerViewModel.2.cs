@@ -52,12 +52,12 @@ namespace OPCUAViewModel
                 // Session names are matched by prefix, so "Main" also takes in connections of
                 // "Main2".
                 List<RealTimeConnectionManagerViewModel> connectedManagers = ActiveConnectionsByName
-                    .Where(kp => kp.Key.StartsWith(sessionName) && kp.Value.Session != null &&
-                            kp.Value.Session.Connected).Select(kp => kp.Value).ToList();
+                    .Where(kp => kp.Key.StartsWith(sessionName) && kp.Value.SessionViewModel != null &&
+                            kp.Value.SessionViewModel.Connected).Select(kp => kp.Value).ToList();
                 // Redundancy data is only trusted when every connected manager of the session has
                 // an app name. Any blank name, or no connection at all, keeps the redirection
                 // result.
-                if (connectedManagers.Where(ctx => string.IsNullOrEmpty(ctx.AppName.Item1)).ToList().Count == 0 &&
+                if (connectedManagers.Where(ctx => string.IsNullOrEmpty(ctx.AppName)).ToList().Count == 0 &&
                     connectedManagers.Count > 0)
                 {
                     // Only the first connected manager's ServerUriArray is used, as the list of
@@ -66,12 +66,12 @@ namespace OPCUAViewModel
                     if (serverUris != null)
                     {
                         List<string> allowedHosts = serverUris.ToList();
-                        // The candidate with the highest ConnectionOrder wins. The filter takes
+                        // The candidate with the highest ServiceLevel wins. The filter takes
                         // disconnected managers as well, so a host can be picked while its link is
                         // down.
                         var lstAppnames = ActiveConnectionsByName
-                            .Where(kp => kp.Key.StartsWith(sessionName) && allowedHosts.Contains(kp.Value.AppName.Item1))
-                            .OrderByDescending(kp => kp.Value.ConnectionOrder).Select(kp => kp.Value.AppName.Item1).ToList();
+                            .Where(kp => kp.Key.StartsWith(sessionName) && allowedHosts.Contains(kp.Value.AppName))
+                            .OrderByDescending(kp => kp.Value.ServiceLevel).Select(kp => kp.Value.AppName).ToList();
                         if (lstAppnames.Count > 0)
                         {
                             sRedirectedHostName = lstAppnames[0];
@@ -158,14 +158,14 @@ namespace OPCUAViewModel
                 if (gotLock) Monitor.Exit(dctp);
 
             }
-            return lstValid.Where(ctx => ctx.Session != null &&
-                                                ctx.Session.Connected).FirstOrDefault() != null;
+            return lstValid.Where(ctx => ctx.SessionViewModel != null &&
+                                                ctx.SessionViewModel.Connected).FirstOrDefault() != null;
         }
         public static List<string> GetActiveAppNames()
         {
             lock (ActiveConnectionsByName)
             {
-                return listActiveRealTimeConnectionManagers.Select(ctx => ctx.AppName.Item1).ToList();
+                return listActiveRealTimeConnectionManagers.Select(ctx => ctx.AppName).ToList();
             }
         }
         /// <summary>
@@ -238,8 +238,8 @@ namespace OPCUAViewModel
                 // session name is updated. With bIgnoreConnection set, disconnected managers are
                 // updated too.
                 List<string> lstAppnames = ActiveConnectionsByName.Where(kp => kp.Key.Contains(sessionname) &&
-                                                (bIgnoreConnection || (kp.Value.Session != null &&
-                                                kp.Value.Session.Connected))).Select(kp => kp.Key).ToList();
+                                                (bIgnoreConnection || (kp.Value.SessionViewModel != null &&
+                                                kp.Value.SessionViewModel.Connected))).Select(kp => kp.Key).ToList();
 
                 // now check the identity of the active sessions
                 List<Exception> listExceptions = new List<Exception>();

@@ -56,9 +56,9 @@ namespace OPCUAViewModel
                 {
                     // A monitored model is returned only when the text resolves to a node id and
                     // that id has an entry.
-                    if (NodeIdsByText.ContainsKey(tmp) && Rq6Ao8onvt.ContainsKey((NodeId)NodeIdsByText[tmp].nodeId))
+                    if (NodeIdsByText.ContainsKey(tmp) && _monitoredNodeIdViewModels.ContainsKey((NodeId)NodeIdsByText[tmp].nodeId))
                     {
-                        return Rq6Ao8onvt[(NodeId)NodeIdsByText[tmp].nodeId];
+                        return _monitoredNodeIdViewModels[(NodeId)NodeIdsByText[tmp].nodeId];
                     }
                 }
             }
@@ -71,9 +71,9 @@ namespace OPCUAViewModel
                 object tmp = lockObject;
                 lock (tmp)
                 {
-                    if (Rq6Ao8onvt.ContainsKey(nodeId))
+                    if (_monitoredNodeIdViewModels.ContainsKey(nodeId))
                     {
-                        return Rq6Ao8onvt[nodeId];
+                        return _monitoredNodeIdViewModels[nodeId];
                     }
                 }
             }
@@ -213,7 +213,7 @@ namespace OPCUAViewModel
                 IsSessionLoaded = false;
                 RenewIdentity();
                 ConfigureShutdownSubscription();
-                SetServerConnectionError(HasActiveConnections());
+                SetServerConnectionError(!HasActiveConnections());
             }
             this.PromoteIdleExecution(1000, false);
         }

@@ -35,12 +35,12 @@ namespace OPCUAViewModel
             lock (this.lockObject)
             {
                 // dispose monitored items
-                foreach (var monitoredItemViewModel in Rq6Ao8onvt.Values)
+                foreach (var monitoredItemViewModel in _monitoredNodeIdViewModels.Values)
                 {
                     monitoredItemViewModel.Dispose();
                 }
 
-                Rq6Ao8onvt.Clear();
+                _monitoredNodeIdViewModels.Clear();
 
                 // dispose of all node ids
                 foreach (var node in NodeIdsByText.Values)
@@ -111,7 +111,7 @@ namespace OPCUAViewModel
 
                 // The error state is worked out again only after this connection's entries have
                 // been removed.
-                SetServerConnectionError(HasActiveConnections());
+                SetServerConnectionError(!HasActiveConnections());
             }
 
             if (SessionObserver != null)
@@ -135,9 +135,8 @@ namespace OPCUAViewModel
         {
             Dictionary<Opc.Ua.NodeId, List<UFInterfaces.IEntityReference>> idsThatAreNotIUse = null ;
 
-            // When adding, ReferencesByNodeId gets an empty list for the node if it has none. When
-            // removing, SubscriberReferencesByNodeId does. The subscriber argument is not stored
-            // here.
+            // When adding, ReferencesByNodeId gets a list for the node if it has none. When
+            // removing, SubscriberReferencesByNodeId does. The subscriber is recorded in it.
             idsThatAreNotIUse = bInUse ? ReferencesByNodeId : SubscriberReferencesByNodeId;
 
             LastRegisteredTime = DateTime.Now;
@@ -150,6 +149,11 @@ namespace OPCUAViewModel
                 {
                     itemsNotInUse = new List<UFInterfaces.IEntityReference>();
                     idsThatAreNotIUse.Add(nodeId, itemsNotInUse);
+                }
+
+                if (subscriber != null)
+                {
+                    itemsNotInUse.Add(subscriber);
                 }
 
                 // The count starts at 0 the first time a node is seen. A remove with no matching
@@ -331,7 +335,7 @@ namespace OPCUAViewModel
 
             // The discovery event is raised outside the lock, with the last argument true to mark
             // a single lookup from ResolveNodeId.
-            p13AToHAMC(new NodeIdDiscoveredEventArgs(itemsDictFinal, nodeIdDictionary, true));
+            OnNodeIdDiscoveredEvent(new NodeIdDiscoveredEventArgs(itemsDictFinal, nodeIdDictionary, true));
 
             return (Opc.Ua.NodeId)nodeIdDictionary[item].nodeId;
         }
@@ -406,7 +410,7 @@ namespace OPCUAViewModel
             // the full input dictionary.
             if (nodeIdDictionary.Count > 0)
             {
-                p13AToHAMC(new NodeIdDiscoveredEventArgs(itemsDict, nodeIdDictionary, false));
+                OnNodeIdDiscoveredEvent(new NodeIdDiscoveredEventArgs(itemsDict, nodeIdDictionary, false));
             }
         }
 

@@ -193,7 +193,7 @@ namespace OPCUAViewModel
 
             if (discovered.Count > 0)
             {
-                OnNodeIdDiscoveredUpdate(new NodeIdDiscoveredEventArgs(discovered, instVM, false));
+                OnNodeIdDiscoveredEvent(new NodeIdDiscoveredEventArgs(discovered, instVM, false));
             }
 
             if (blackListed.Count > 0)
@@ -335,7 +335,7 @@ namespace OPCUAViewModel
                 var newMonitoredItemNodeIds = new NodeIdCollection();
                 monItemNodeIds.ForEach(monItemNodeId =>
                 {
-                    bool alreadyMonitored = false;
+                    bool alreadyMonitored = _monitoredNodeIdViewModels.ContainsKey(monItemNodeId);
 
                     if (!alreadyMonitored)
                     {
@@ -359,17 +359,17 @@ namespace OPCUAViewModel
                         foreach (NodeId nodeObj in newMonItems.Keys)
                         {
                             newMonItemsVisual.Add(nodeObj, newMonItems[nodeObj]);
-                            // Adding the same NodeId twice throws, so callers must not pass nodes
-                            // that are already in readOnlyRTMonitoredItems.
-                            readOnlyRTMonitoredItems.Add(nodeObj, newMonItems[nodeObj]);
+                            // Nodes already monitored were left out above, so each NodeId is
+                            // added once.
+                            _monitoredNodeIdViewModels.Add(nodeObj, newMonItems[nodeObj]);
 
                             Int32 iSampl = GetUseCount(nodeObj);
 
-                            addedMonItems.Add(readOnlyRTMonitoredItems[nodeObj].monitoredItem);
+                            addedMonItems.Add(_monitoredNodeIdViewModels[nodeObj].monitoredItem);
                             // Nodes in use sample at the fast interval and unused ones at the slow
                             // interval; the interval is set after AddMonitoredItem has created the
                             // item.
-                            readOnlyRTMonitoredItems[nodeObj].SamplingInterval = iSampl > 0 ? iFastSamplingInterval : iSlowSamplingInterval;
+                            _monitoredNodeIdViewModels[nodeObj].SamplingInterval = iSampl > 0 ? iFastSamplingInterval : iSlowSamplingInterval;
                         }
                     }
                 }
@@ -385,9 +385,9 @@ namespace OPCUAViewModel
                     return;
                 }
 
-                foreach (NodeId nodeId in readOnlyRTMonitoredItems.Keys)
+                foreach (NodeId nodeId in _monitoredNodeIdViewModels.Keys)
                 {
-                    map.Add(nodeId, readOnlyRTMonitoredItems[nodeId]);
+                    map.Add(nodeId, _monitoredNodeIdViewModels[nodeId]);
                 }
             }
 

@@ -7,7 +7,6 @@ using Opc.Ua.Client;
 using ViewModelLib;
 using UFInterfaces;
 using Utilities;
-using SysVariablesNames;
 
 namespace OPCUAViewModel
 {
@@ -77,13 +76,13 @@ namespace OPCUAViewModel
             {
                 // At most maxCleanCount disabled items go per pass; a value of zero or less
                 // removes none.
-                List<MonitoredItemViewModel> lstMonItem = Rq6Ao8onvt.Values.Where(p => !p.IsEnabled).Take(maxCleanCount).ToList();
+                List<MonitoredItemViewModel> lstMonItem = _monitoredNodeIdViewModels.Values.Where(p => !p.IsEnabled).Take(maxCleanCount).ToList();
                 foreach (var monItem in lstMonItem)
                 {
                     // Finds the key by value; SingleOrDefault throws if the same view model is
                     // stored under two keys.
-                    NodeId removedNodeId = Rq6Ao8onvt.SingleOrDefault(p => p.Value == monItem).Key;
-                    Rq6Ao8onvt.Remove(removedNodeId);
+                    NodeId removedNodeId = _monitoredNodeIdViewModels.SingleOrDefault(p => p.Value == monItem).Key;
+                    _monitoredNodeIdViewModels.Remove(removedNodeId);
                     removedMonitoredItemViewModel.Add(monItem);
                 }
             }
@@ -92,11 +91,11 @@ namespace OPCUAViewModel
             {
                 // Only slow-rate items with no entity references are purged; fast items stay even
                 // when unreferenced.
-                List<MonitoredItemViewModel> lstMonItem = Rq6Ao8onvt.Values.Where(p => p.SamplingInterval == samplingAdjust && p.EntityReferences.Count == 0).ToList();
+                List<MonitoredItemViewModel> lstMonItem = _monitoredNodeIdViewModels.Values.Where(p => p.SamplingInterval == samplingAdjust && p.EntityReferences.Count == 0).ToList();
                 foreach (var monItem in lstMonItem)
                 {
-                    NodeId removedNodeId = Rq6Ao8onvt.SingleOrDefault(p => p.Value == monItem).Key;
-                    Rq6Ao8onvt.Remove(removedNodeId);
+                    NodeId removedNodeId = _monitoredNodeIdViewModels.SingleOrDefault(p => p.Value == monItem).Key;
+                    _monitoredNodeIdViewModels.Remove(removedNodeId);
                     removedMonitoredItemViewModel.Add(monItem);
                 }
             }
@@ -209,7 +208,7 @@ namespace OPCUAViewModel
                 NodeIdCollection nodeIdsToMonitor = new NodeIdCollection();
                 lstNodeIds.ForEach(p =>
                 {
-                    if (!Rq6Ao8onvt.ContainsKey(p))
+                    if (!_monitoredNodeIdViewModels.ContainsKey(p))
                     {
                         nodeIdsToMonitor.Add(p);
                     }
@@ -230,12 +229,12 @@ namespace OPCUAViewModel
                         foreach (var key in dictNewMonItemsVM.Keys)
                         {
                             dictFilter.Add(key, dictNewMonItemsVM[key]);
-                            Rq6Ao8onvt.Add(key, dictNewMonItemsVM[key]);
+                            _monitoredNodeIdViewModels.Add(key, dictNewMonItemsVM[key]);
                             // Nodes already in use sample at the fast rate, the rest at the slow
                             // rate.
                             bool endToAddthisNode = GetUseCount(key) > 0;
-                            monitoredItems.Add(Rq6Ao8onvt[key].monitoredItem);
-                            Rq6Ao8onvt[key].SamplingInterval = endToAddthisNode ? fastSampleInterval : slowSampleInterval;
+                            monitoredItems.Add(_monitoredNodeIdViewModels[key].monitoredItem);
+                            _monitoredNodeIdViewModels[key].SamplingInterval = endToAddthisNode ? fastSampleInterval : slowSampleInterval;
                         }
                     }
                 }
@@ -246,9 +245,9 @@ namespace OPCUAViewModel
             lock (lockObject)
             {
                 if (session == null) return;
-                foreach (var key in Rq6Ao8onvt.Keys)
+                foreach (var key in _monitoredNodeIdViewModels.Keys)
                 {
-                    dictAll.Add(key, Rq6Ao8onvt[key]);
+                    dictAll.Add(key, _monitoredNodeIdViewModels[key]);
                 }
             }
 

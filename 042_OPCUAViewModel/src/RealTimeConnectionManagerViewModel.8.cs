@@ -188,13 +188,13 @@ namespace OPCUAViewModel
             }
             if (initAll)
             {
-                UpdateMonitoredNodes(localeReferencesByNodeId, true);
+                AddNodeIdsIntoMonitoredItems(localeReferencesByNodeId, true);
             }
             // Subscriber node references are only processed when some exist, unlike the owned node
             // references, which are processed whenever initAll is set.
             if (localeSubscriberReferencesByNodeId.Count > 0)
             {
-                UpdateMonitoredNodes(localeSubscriberReferencesByNodeId, false);
+                AddNodeIdsIntoMonitoredItems(localeSubscriberReferencesByNodeId, false);
             }
         }
         void ConfigureShutdownSubscription()

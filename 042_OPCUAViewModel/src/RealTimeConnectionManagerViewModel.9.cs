@@ -1,15 +1,11 @@
 using OPCUAUtilities;
-using OPCUAUtilities.DataClasses;
-using OPCUAViewModel.DataClasses;
 using UFInterfaces;
 using OPCUAViewModel.Properties;
 using Opc.Ua;
 using Opc.Ua.Client;
-using OPCUAWPFLibrary;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Threading;
 using Utilities;
 using ViewModelLib;
 

@@ -1,7 +1,6 @@
 #region Directives
 
 using DevExpress.Xpo;
-using OPCUAUtilities.Models;
 using Opc.Ua;
 using OPCUAUtilities;
 using System;
@@ -366,7 +365,7 @@ namespace OPCUAViewModel
                 if (serverName != split[0])
                 {
                     for (int i = 1; i < split.Length; i++)
-                        serverName = string.Format("{0}" + OPCUAUtilities.Models.SessionSettings.UASchemeDelimiter + "{1}", serverName, split[i]);
+                        serverName = string.Format("{0}" + SessionSettings.UASchemeDelimiter + "{1}", serverName, split[i]);
                     var result = XpoHelpers.XpoHelper.SetDataSourceServer(settings, serverName, false);
                     // If SetDataSourceServer returns null, the original connection string is kept
                     // instead of losing it.

@@ -1,8 +1,10 @@
 // Stand-in for the OPC UA .NET stack: the application configuration (ApplicationConfiguration,
 // ServerConfiguration, SecurityConfiguration), read from the stack's XML configuration file
 // (root element ApplicationConfiguration, elements matched by name).
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 
 namespace Opc.Ua
@@ -17,8 +19,32 @@ namespace Opc.Ua
 
     public class ApplicationConfiguration
     {
+        private string applicationUri;
+
         public string ApplicationName { get; set; }
         public string ProductUri { get; set; }
+
+        /// <summary>The configured URI, else "urn:host:ApplicationName".</summary>
+        public string ApplicationUri
+        {
+            get => string.IsNullOrEmpty(applicationUri) ? "urn:" + Environment.MachineName + ":" + ApplicationName : applicationUri;
+            set => applicationUri = value;
+        }
+
+        public ApplicationType ApplicationType { get; set; }
+        public TransportQuotas TransportQuotas { get; set; } = new TransportQuotas();
+        public ClientConfiguration ClientConfiguration { get; set; } = new ClientConfiguration();
+        public CertificateValidator CertificateValidator { get; set; } = new CertificateValidator();
+
+        /// <summary>Checks that the configuration can serve the application type (a server needs base addresses).</summary>
+        public Task Validate(ApplicationType applicationType)
+        {
+            if (string.IsNullOrEmpty(ApplicationName))
+                throw new ServiceResultException(StatusCodes.BadConfigurationError, "ApplicationName must be set.");
+            if (applicationType != ApplicationType.Client && (ServerConfiguration == null || ServerConfiguration.BaseAddresses.Count == 0))
+                throw new ServiceResultException(StatusCodes.BadConfigurationError, "A server configuration with base addresses is required.");
+            return CertificateValidator.Update(SecurityConfiguration);
+        }
         public SecurityConfiguration SecurityConfiguration { get; set; } = new SecurityConfiguration();
         public ServerConfiguration ServerConfiguration { get; set; }
 
@@ -31,8 +57,19 @@ namespace Opc.Ua
             var configuration = new ApplicationConfiguration
             {
                 ApplicationName = Xml.Text(root, "ApplicationName"),
-                ProductUri = Xml.Text(root, "ProductUri")
+                ApplicationUri = Xml.Text(root, "ApplicationUri"),
+                ProductUri = Xml.Text(root, "ProductUri"),
+                ApplicationType = Xml.Enum(root, "ApplicationType", ApplicationType.Server)
             };
+            XElement quotas = Xml.Child(root, "TransportQuotas");
+            if (quotas != null)
+            {
+                configuration.TransportQuotas.OperationTimeout = Xml.Int(quotas, "OperationTimeout", configuration.TransportQuotas.OperationTimeout);
+                configuration.TransportQuotas.MaxMessageSize = Xml.Int(quotas, "MaxMessageSize", configuration.TransportQuotas.MaxMessageSize);
+            }
+            XElement client = Xml.Child(root, "ClientConfiguration");
+            if (client != null)
+                configuration.ClientConfiguration.DefaultSessionTimeout = Xml.Int(client, "DefaultSessionTimeout", configuration.ClientConfiguration.DefaultSessionTimeout);
             XElement security = Xml.Child(root, "SecurityConfiguration");
             if (security != null)
                 configuration.SecurityConfiguration = SecurityConfiguration.Read(security);
@@ -62,10 +99,37 @@ namespace Opc.Ua
 
     public class UserTokenPolicy
     {
+        public UserTokenPolicy() { }
+        public UserTokenPolicy(UserTokenType tokenType) { TokenType = tokenType; }
+
+        public string PolicyId { get; set; }
         public UserTokenType TokenType { get; set; }
     }
 
-    public class UserTokenPolicyCollection : List<UserTokenPolicy> { }
+    public class TransportQuotas
+    {
+        public int OperationTimeout { get; set; } = 120000;
+        public int MaxMessageSize { get; set; } = 4194304;
+    }
+
+    public class ClientConfiguration
+    {
+        public int DefaultSessionTimeout { get; set; } = 60000;
+    }
+
+    /// <summary>The message limits of a service channel.</summary>
+    public class ServiceMessageContext
+    {
+        public int MaxMessageSize { get; set; } = 4194304;
+        public int MaxArrayLength { get; set; } = 65535;
+        public int MaxStringLength { get; set; } = 1048576;
+    }
+
+    public class UserTokenPolicyCollection : List<UserTokenPolicy>
+    {
+        public UserTokenPolicyCollection() { }
+        public UserTokenPolicyCollection(IEnumerable<UserTokenPolicy> collection) : base(collection) { }
+    }
 
     public class SecurityConfiguration
     {
@@ -105,6 +169,12 @@ namespace Opc.Ua
         public static XElement Child(XElement parent, string name) => parent.Elements().FirstOrDefault(e => e.Name.LocalName == name);
 
         public static string Text(XElement parent, string name) => Child(parent, name)?.Value.Trim();
+
+        public static int Int(XElement parent, string name, int defaultValue)
+        {
+            int value;
+            return int.TryParse(Text(parent, name), out value) ? value : defaultValue;
+        }
 
         public static IEnumerable<XElement> Items(XElement parent, string name) => Child(parent, name)?.Elements() ?? Enumerable.Empty<XElement>();
 

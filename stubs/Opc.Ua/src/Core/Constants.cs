@@ -12,6 +12,27 @@ namespace Opc.Ua
 
     public static class Attributes
     {
+        public const uint NodeId = 1;
+        public const uint NodeClass = 2;
+        public const uint BrowseName = 3;
+        public const uint DisplayName = 4;
+        public const uint Description = 5;
+        public const uint WriteMask = 6;
+        public const uint UserWriteMask = 7;
+        public const uint IsAbstract = 8;
+        public const uint Symmetric = 9;
+        public const uint InverseName = 10;
+        public const uint ContainsNoLoops = 11;
+        public const uint EventNotifier = 12;
+        public const uint DataType = 14;
+        public const uint ValueRank = 15;
+        public const uint ArrayDimensions = 16;
+        public const uint AccessLevel = 17;
+        public const uint UserAccessLevel = 18;
+        public const uint MinimumSamplingInterval = 19;
+        public const uint Historizing = 20;
+        public const uint Executable = 21;
+        public const uint UserExecutable = 22;
         public const uint Value = 13;
     }
 
@@ -26,6 +47,12 @@ namespace Opc.Ua
         public const byte HistoryReadOrWrite = 12;
     }
 
+    public static class MinimumSamplingIntervals
+    {
+        public const double Indeterminate = -1;
+        public const double Continuous = 0;
+    }
+
     public static class EventNotifiers
     {
         public const byte None = 0;
@@ -36,6 +63,19 @@ namespace Opc.Ua
 
     public static class BrowseNames
     {
+        public const string BranchId = "BranchId";
+        public const string ClientUserId = "ClientUserId";
+        public const string Comment = "Comment";
+        public const string ConditionName = "ConditionName";
+        public const string EventId = "EventId";
+        public const string EventType = "EventType";
+        public const string Id = "Id";
+        public const string LocalTime = "LocalTime";
+        public const string Message = "Message";
+        public const string ReceiveTime = "ReceiveTime";
+        public const string Retain = "Retain";
+        public const string Severity = "Severity";
+        public const string Time = "Time";
         public const string AckedState = "AckedState";
         public const string ActiveState = "ActiveState";
         public const string AggregateConfiguration = "AggregateConfiguration";
@@ -82,6 +122,27 @@ namespace Opc.Ua
     /// <summary>Node ids of the data types.</summary>
     public static class DataTypeIds
     {
+        public static readonly NodeId Number = new NodeId(26u);
+        public static readonly NodeId Integer = new NodeId(27u);
+        public static readonly NodeId UInteger = new NodeId(28u);
+        public static readonly NodeId Enumeration = new NodeId(29u);
+        public static readonly NodeId DateTime = new NodeId(13u);
+        public static readonly NodeId Guid = new NodeId(14u);
+        public static readonly NodeId ByteString = new NodeId(15u);
+        public static readonly NodeId XmlElement = new NodeId(16u);
+        public static readonly NodeId ExpandedNodeId = new NodeId(18u);
+        public static readonly NodeId StatusCode = new NodeId(19u);
+        public static readonly NodeId QualifiedName = new NodeId(20u);
+        public static readonly NodeId Structure = new NodeId(22u);
+        public static readonly NodeId DataValue = new NodeId(23u);
+        public static readonly NodeId Duration = new NodeId(290u);
+        public static readonly NodeId UtcTime = new NodeId(294u);
+        public static readonly NodeId LocaleId = new NodeId(295u);
+        public static readonly NodeId ServerState = new NodeId(852u);
+        public static readonly NodeId RedundancySupport = new NodeId(851u);
+        public static readonly NodeId ServerStatusDataType = new NodeId(862u);
+        public static readonly NodeId BuildInfo = new NodeId(338u);
+        public static readonly NodeId TimeZoneDataType = new NodeId(8912u);
         public static readonly NodeId BaseDataType = new NodeId(24u);
         public static readonly NodeId Boolean = new NodeId(1u);
         public static readonly NodeId SByte = new NodeId(2u);
@@ -105,6 +166,21 @@ namespace Opc.Ua
     /// <summary>Node ids of the standard objects.</summary>
     public static class ObjectIds
     {
+        public static readonly NodeId AggregateFunction_Interpolative = new NodeId(2341u);
+        public static readonly NodeId AggregateFunction_Average = new NodeId(2342u);
+        public static readonly NodeId AggregateFunction_TimeAverage = new NodeId(2343u);
+        public static readonly NodeId AggregateFunction_Total = new NodeId(2344u);
+        public static readonly NodeId AggregateFunction_Minimum = new NodeId(2346u);
+        public static readonly NodeId AggregateFunction_Maximum = new NodeId(2347u);
+        public static readonly NodeId AggregateFunction_Count = new NodeId(2352u);
+        public static readonly NodeId AggregateFunction_Start = new NodeId(2357u);
+        public static readonly NodeId AggregateFunction_End = new NodeId(2358u);
+        public static readonly NodeId RootFolder = new NodeId(84u);
+        public static readonly NodeId TypesFolder = new NodeId(86u);
+        public static readonly NodeId Server_ServerCapabilities = new NodeId(2268u);
+        public static readonly NodeId Server_ServerCapabilities_OperationLimits = new NodeId(11704u);
+        public static readonly NodeId Server_ServerDiagnostics = new NodeId(2274u);
+        public static readonly NodeId Server_ServerRedundancy = new NodeId(2296u);
         public static readonly NodeId ObjectsFolder = new NodeId(85u);
         public static readonly NodeId ViewsFolder = new NodeId(87u);
         public static readonly NodeId Server = new NodeId(2253u);
@@ -114,6 +190,21 @@ namespace Opc.Ua
     /// <summary>Node ids of the standard variables of the Server object.</summary>
     public static class VariableIds
     {
+        public static readonly NodeId Server_ServerArray = new NodeId(2254u);
+        public static readonly NodeId Server_NamespaceArray = new NodeId(2255u);
+        public static readonly NodeId Server_ServerStatus = new NodeId(2256u);
+        public static readonly NodeId Server_ServerStatus_StartTime = new NodeId(2257u);
+        public static readonly NodeId Server_ServerStatus_CurrentTime = new NodeId(2258u);
+        public static readonly NodeId Server_ServerStatus_BuildInfo = new NodeId(2260u);
+        public static readonly NodeId Server_ServerStatus_BuildInfo_ProductName = new NodeId(2261u);
+        public static readonly NodeId Server_ServerStatus_BuildInfo_ProductUri = new NodeId(2262u);
+        public static readonly NodeId Server_ServerStatus_BuildInfo_ManufacturerName = new NodeId(2263u);
+        public static readonly NodeId Server_ServerStatus_BuildInfo_SoftwareVersion = new NodeId(2264u);
+        public static readonly NodeId Server_ServerStatus_BuildInfo_BuildNumber = new NodeId(2265u);
+        public static readonly NodeId Server_ServerStatus_BuildInfo_BuildDate = new NodeId(2266u);
+        public static readonly NodeId Server_ServerStatus_ShutdownReason = new NodeId(2993u);
+        public static readonly NodeId Server_Auditing = new NodeId(2994u);
+        public static readonly NodeId Server_ServerDiagnostics_EnabledFlag = new NodeId(2294u);
         public static readonly NodeId Server_ServerStatus_State = new NodeId(2259u);
         public static readonly NodeId Server_ServiceLevel = new NodeId(2267u);
         public static readonly NodeId Server_ServerStatus_SecondsTillShutdown = new NodeId(2992u);
@@ -127,6 +218,16 @@ namespace Opc.Ua
     /// <summary>Node ids of the reference types.</summary>
     public static class ReferenceTypeIds
     {
+        public static readonly NodeId References = new NodeId(31u);
+        public static readonly NodeId NonHierarchicalReferences = new NodeId(32u);
+        public static readonly NodeId HierarchicalReferences = new NodeId(33u);
+        public static readonly NodeId HasChild = new NodeId(34u);
+        public static readonly NodeId HasModellingRule = new NodeId(37u);
+        public static readonly NodeId HasTypeDefinition = new NodeId(40u);
+        public static readonly NodeId GeneratesEvent = new NodeId(41u);
+        public static readonly NodeId Aggregates = new NodeId(44u);
+        public static readonly NodeId HasSubtype = new NodeId(45u);
+        public static readonly NodeId HasOrderedComponent = new NodeId(49u);
         public static readonly NodeId Organizes = new NodeId(35u);
         public static readonly NodeId HasEventSource = new NodeId(36u);
         public static readonly NodeId HasProperty = new NodeId(46u);
@@ -139,6 +240,21 @@ namespace Opc.Ua
     /// <summary>Node ids of the variable types.</summary>
     public static class VariableTypeIds
     {
+        public static readonly NodeId BaseVariableType = new NodeId(62u);
+        public static readonly NodeId BaseDataVariableType = new NodeId(63u);
+        public static readonly NodeId DataItemType = new NodeId(2365u);
+        public static readonly NodeId AnalogItemType = new NodeId(2368u);
+        public static readonly NodeId DiscreteItemType = new NodeId(2372u);
+        public static readonly NodeId TwoStateDiscreteType = new NodeId(2373u);
+        public static readonly NodeId MultiStateDiscreteType = new NodeId(2376u);
+        public static readonly NodeId StateVariableType = new NodeId(2755u);
+        public static readonly NodeId FiniteStateVariableType = new NodeId(2760u);
+        public static readonly NodeId TransitionVariableType = new NodeId(2762u);
+        public static readonly NodeId FiniteTransitionVariableType = new NodeId(2767u);
+        public static readonly NodeId TwoStateVariableType = new NodeId(8995u);
+        public static readonly NodeId ConditionVariableType = new NodeId(9002u);
+        public static readonly NodeId ServerStatusType = new NodeId(2138u);
+        public static readonly NodeId BuildInfoType = new NodeId(3051u);
         public static readonly NodeId PropertyType = new NodeId(68u);
     }
 
@@ -253,5 +369,23 @@ namespace Opc.Ua
         public static readonly NodeId TransparentRedundancyType = new NodeId(2036u);
         public static readonly NodeId TripAlarmType = new NodeId(10751u);
         public static readonly NodeId VendorServerInfoType = new NodeId(2033u);
+    }
+
+    /// <summary>Node ids of the standard methods (conditions and their refresh).</summary>
+    public static class MethodIds
+    {
+        public static readonly NodeId ConditionType_ConditionRefresh = new NodeId(3875u);
+        public static readonly NodeId ConditionType_Enable = new NodeId(9027u);
+        public static readonly NodeId ConditionType_Disable = new NodeId(9028u);
+        public static readonly NodeId ConditionType_AddComment = new NodeId(9029u);
+        public static readonly NodeId DialogConditionType_Respond = new NodeId(9069u);
+        public static readonly NodeId AcknowledgeableConditionType_Acknowledge = new NodeId(9111u);
+        public static readonly NodeId AcknowledgeableConditionType_Confirm = new NodeId(9113u);
+        public static readonly NodeId AlarmConditionType_ShelvingState_Unshelve = new NodeId(9211u);
+        public static readonly NodeId AlarmConditionType_ShelvingState_OneShotShelve = new NodeId(9212u);
+        public static readonly NodeId AlarmConditionType_ShelvingState_TimedShelve = new NodeId(9213u);
+        public static readonly NodeId ShelvedStateMachineType_Unshelve = new NodeId(2947u);
+        public static readonly NodeId ShelvedStateMachineType_OneShotShelve = new NodeId(2948u);
+        public static readonly NodeId ShelvedStateMachineType_TimedShelve = new NodeId(2949u);
     }
 }

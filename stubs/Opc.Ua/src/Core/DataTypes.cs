@@ -96,6 +96,12 @@ namespace Opc.Ua
         public override string ToString() => Begin < 0 ? string.Empty : End < 0 ? Begin.ToString() : Begin + ":" + End;
     }
 
+    /// <summary>A read-only view of a list.</summary>
+    public class ReadOnlyList<T> : System.Collections.ObjectModel.ReadOnlyCollection<T>
+    {
+        public ReadOnlyList(IList<T> list) : base(list ?? new T[0]) { }
+    }
+
     public class UInt32Collection : List<uint>
     {
         public UInt32Collection() { }

@@ -51,7 +51,7 @@ namespace Opc.Ua
     }
 
     /// <summary>Lets a caller walk a type hierarchy up to the built-in data types.</summary>
-    public interface ITypeTable
+    public partial interface ITypeTable
     {
         /// <summary>The supertype of a type, or null at the root.</summary>
         NodeId FindSuperType(NodeId typeId);
