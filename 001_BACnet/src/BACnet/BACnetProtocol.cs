@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using DriverCodeBase;
 using DriverCodeBase.Enumerators;
-using DriverCodeBase.Exceptions;
-using DriverCodeBase.Parser;
-using DriverCodeBase.Struct;
 using UFUAModel;
 using static BACnet.BACnetEnums;
 

@@ -5,6 +5,7 @@ using DevExpress.Xpo;
 using DriverBaseInterfaces;
 using DriverCodeBase;
 using MSZ;
+using Gesrtp2Driver;
 
 namespace GESRTP2
 {
@@ -26,7 +27,7 @@ namespace GESRTP2
         /// </summary>
         public override bool Init(string strSettingPath, bool isProtected, Guid protectionCode)
         {
-            if (!ModuleView.GetModules(LicenseModuleName, null))
+            if (!MSZView.GetModules(LicenseModuleName, null))
                 throw new LicenseOptionMissingException(LicenseOptionMissingMessage);
 
             return base.Init(strSettingPath, isProtected, protectionCode);

@@ -264,14 +264,18 @@ namespace GESRTP2
             {
                 lstbytes.AddRange(this._SMSelectWrite.Pack());
             }
-            // Frames shorter than 32 bytes are zero-padded to 32, and the padding array replaces
-            // _Data. Frames of 32 bytes or more are returned unchanged and _Data keeps its old
-            // value. For example, a non-InitialRequestTB frame without SMEM selection packs 19
-            // bytes, so 13 zero bytes are added. The InitialRequestTB form packs 27 bytes, so 5
-            // are added.
+            // Frames shorter than 32 bytes are padded to 32 with _Data (the session request's
+            // enable byte is its first byte), zero-filled to the padding's length, which then
+            // replaces _Data. Frames of 32 bytes or more are returned unchanged and _Data keeps
+            // its old value. For example, a non-InitialRequestTB frame without SMEM selection packs
+            // 19 bytes, so 13 bytes are added. The InitialRequestTB form packs 27 bytes, so 5 are
+            // added.
             if (32 > lstbytes.Count())
             {
-                _Data = new byte[32 - lstbytes.Count()];
+                byte[] padding = new byte[32 - lstbytes.Count()];
+                if (_Data != null)
+                    Array.Copy(_Data, padding, Math.Min(_Data.Length, padding.Length));
+                _Data = padding;
                 lstbytes.AddRange(_Data);
             }
 

@@ -27,7 +27,7 @@ namespace MpiPcAdapter
         {
             // The licence option is checked before base initialisation, so without it the base
             // Init never runs.
-            if (!ModuleRegistry.GetModules("UAADS", null))
+            if (!MSZ.MSZView.GetModules("UAADS", null))
             {
                 throw new LicenseOptionMissingException(@"Missing License option for this driver.");
             }

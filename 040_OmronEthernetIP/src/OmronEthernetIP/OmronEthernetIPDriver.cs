@@ -20,7 +20,7 @@ namespace OmronEthernetIP
         {
             // The licence option is checked before the base initialisation runs. Without the
             // option, Init throws and the driver is never initialised.
-            if (!ModuleView.GetModules(M3000DB.Constants.OntagetConstants.OMRED_NAME, null))
+            if (!MSZView.GetModules(M3000DB.Constants.OntagetConstants.OMRED_NAME, null))
             {
                 throw new LicenseOptionMissingException(DriverCodeBase.Properties.Resources.LicenseMissingExceptionDrivers);                
             }

@@ -73,7 +73,12 @@ namespace SNMP.UdpReceive
                     if (NewDataToAnlyze.WaitOne(0, false) || ((ReceivePacketQueue != null) && (ReceivePacketQueue.Count > 0)))
                     {
                         NewDataToAnlyze.Reset();
-                        ProcessNextPacket();
+                        // The signal of a packet may come after the packet was taken on the last
+                        // pass: the queue is then empty and Dequeue would end the thread.
+                        if (ReceivePacketQueue.Count > 0)
+                        {
+                            ProcessNextPacket();
+                        }
                     }
                 }
                 finally

@@ -46,7 +46,7 @@ namespace MpiPc.Driver
         {
           if (response == (byte) 16)
           {
-            this.IfllC2aaD = DriverErrorCodes.NoError;
+            this.lastError = DriverErrorCodes.NoError;
             return true;
           }
           if (response == (byte) 2 && !this.SendByte((byte) 16))
@@ -63,7 +63,7 @@ namespace MpiPc.Driver
       buffer[0] = value;
       if (this.DeviceWrite(buffer, 1U))
         return true;
-      this.IfllC2aaD = DriverErrorCodes.WriteError;
+      this.lastError = DriverErrorCodes.WriteError;
       Thread.Sleep(1);
       return false;
     }
@@ -73,15 +73,15 @@ namespace MpiPc.Driver
       byte[] buffer = new byte[1];
       if (!this.ReadExactBytes(buffer, 1U))
       {
-        this.IfllC2aaD = DriverErrorCodes.NetworkNotConnectedOrTimeout;
+        this.lastError = DriverErrorCodes.NetworkNotConnectedOrTimeout;
         return false;
       }
       if ((int) buffer[0] != (int) expected)
       {
-        this.IfllC2aaD = DriverErrorCodes.UnexpectedResponse;
+        this.lastError = DriverErrorCodes.UnexpectedResponse;
         return false;
       }
-      this.IfllC2aaD = DriverErrorCodes.NoError;
+      this.lastError = DriverErrorCodes.NoError;
       return true;
     }
 
@@ -90,11 +90,11 @@ namespace MpiPc.Driver
       byte[] buffer = new byte[1];
       if (!this.ReadExactBytes(buffer, 1U))
       {
-        this.IfllC2aaD = DriverErrorCodes.NetworkNotConnectedOrTimeout;
+        this.lastError = DriverErrorCodes.NetworkNotConnectedOrTimeout;
         return false;
       }
       value = buffer[0];
-      this.IfllC2aaD = DriverErrorCodes.NoError;
+      this.lastError = DriverErrorCodes.NoError;
       return true;
     }
 
@@ -185,7 +185,7 @@ namespace MpiPc.Driver
 
     public bool ReadExactBytes(byte[] data, uint length)
     {
-      this.tsPRTUS4U0 = true;
+      this.isReceiving = true;
       DateTime start = DateTime.UtcNow;
       this.GetBytesToRead();
       double elapsed = (DateTime.UtcNow - start).TotalMilliseconds;
@@ -200,7 +200,7 @@ namespace MpiPc.Driver
           elapsed = (DateTime.UtcNow - start).TotalMilliseconds;
           continue;
         }
-        lock (lockThreadObject)
+        lock (lockList)
         {
           ReceiveBuffer.GetRange(0, (int) length).CopyTo(data);
           ReceiveBuffer.RemoveRange(0, (int) length);
@@ -209,7 +209,7 @@ namespace MpiPc.Driver
       }
       if (!success && !this.disposing)
         this.WaitForData();
-      this.tsPRTUS4U0 = false;
+      this.isReceiving = false;
       return success;
     }
 

@@ -324,5 +324,9 @@ namespace OmronEthernetIP.Properties
         internal static string PLCStatusPollingTimeOutOfRange => ResourceManager.GetString(CryptoHelper.LoadResourceString(7498), resourceCulture);
 
         internal static string StationErrorDuplicatedStation => ResourceManager.GetString(CryptoHelper.LoadResourceString(7562), resourceCulture);
+
+        // Called by the driver and missing here; looked up by its own name, in the resources that
+        // the assembly does not hold either.
+        internal static string WrongDriverSettingsType => ResourceManager.GetString("WrongDriverSettingsType", resourceCulture);
     }
 }
