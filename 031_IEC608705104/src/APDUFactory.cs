@@ -13,43 +13,43 @@ namespace IEC60870_5_104
         [MethodImpl(MethodImplOptions.Synchronized)]
         public static APDU StartDT()
         {
-            return new APDU(Control.STARTDT_ACT);
+            return new APDU(Control.STARTDTACT);
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
         public static APDU StartDTConf()
         {
-            return new APDU(Control.STARTDT_CON);
+            return new APDU(Control.STARTDTCON);
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
         public static APDU Test()
         {
-            return new APDU(Control.TESTFR_ACT);
+            return new APDU(Control.TESTFRACT);
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
         public static APDU TestConf()
         {
-            return new APDU(Control.TESTFR_CON);
+            return new APDU(Control.TESTFRCON);
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
         public static APDU StopDT()
         {
-            return new APDU(Control.STOPDT_ACT);
+            return new APDU(Control.STOPDTACT);
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
         public static APDU StopDTconf()
         {
-            return new APDU(Control.STOPDT_CON);
+            return new APDU(Control.STOPDTCON);
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
         public static APDU Supervisory()
         {
-            return new APDU(Control.Supervisory);
+            return new APDU(Control.SUPERVISORY);
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
@@ -71,7 +71,7 @@ namespace IEC60870_5_104
         {
             // Clock sync, interrogation and counter interrogation each carry one object with cause
             // activation and no SQ, so the object holds its own address.
-            APDU ret = new APDU(ASDUTypes.C_CS_NA_1, CausesOfTrasmission.act, false, false);
+            APDU ret = new APDU(ASDUTypes.C_CS_NA_1, CausesOfTrasmission.activation, false, false);
             iecInfoObj obj = new iecInfoObj(new C_CS_NA_1_infObj());
             ret.Asdu.Add(obj);
             return ret;
@@ -80,7 +80,7 @@ namespace IEC60870_5_104
         [MethodImpl(MethodImplOptions.Synchronized)]
         public static APDU GeneralInterrogation(CausesOfTrasmission QOI)
         {
-            APDU ret = new APDU(ASDUTypes.C_IC_NA_1, CausesOfTrasmission.act, false, false);
+            APDU ret = new APDU(ASDUTypes.C_IC_NA_1, CausesOfTrasmission.activation, false, false);
             iecInfoObj obj = new iecInfoObj(new C_IC_NA_1_infObj(QOI));
             ret.Asdu.Add(obj);
             return ret;
@@ -89,7 +89,7 @@ namespace IEC60870_5_104
         [MethodImpl(MethodImplOptions.Synchronized)]
         public static APDU CounterInterrogation(QCCRequests Request, QCCFreezes Freeze)
         {
-            APDU ret = new APDU(ASDUTypes.C_CI_NA_1, CausesOfTrasmission.act, false, false);
+            APDU ret = new APDU(ASDUTypes.C_CI_NA_1, CausesOfTrasmission.activation, false, false);
             iecInfoObj obj = new iecInfoObj(new C_CI_NA_1_infObj(Request, Freeze));
             ret.Asdu.Add(obj);
             return ret;
@@ -103,7 +103,7 @@ namespace IEC60870_5_104
         {
             // The job's type code is cast straight to the ASDU type, and its timestamp flag
             // decides whether the time tag is included.
-            APDU ret = new APDU((ASDUTypes)job.ASDUType, CausesOfTrasmission.act, false, job.WriteTimeStamp);
+            APDU ret = new APDU((ASDUTypes)job.ASDUType, CausesOfTrasmission.activation, false, job.WriteTimeStamp);
             // The address is stored in the ASDU too, but it is written only in SQ mode; with SQ
             // false the object's own address set below is the one sent.
             ret.Asdu.informationAddress = job.StartAddCtrl;

@@ -55,6 +55,7 @@ namespace IEC60870_5_104
         public ASDU(ref byte[] DataArray, ref int Offset)
         {
             addressBytes = new byte[3];
+            Init();
             Expand(ref DataArray, ref Offset);
         }
 

@@ -130,8 +130,8 @@ namespace IEC60870_5_104
 
         public override void initJobData(IEC60870_5_104CommJob job)
         {
-            object data;
-            job.GetJobData(out data);
+            object data = null;
+            job.GetJobData(ref data);
             setValue((byte[])data);
         }
     }

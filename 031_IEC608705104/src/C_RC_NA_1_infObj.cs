@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SelsaRo.UFOS.DR.DriverComm;
 
 namespace IEC60870_5_104
 {

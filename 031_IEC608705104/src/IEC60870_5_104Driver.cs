@@ -4,6 +4,7 @@ using System.Linq;
 using DevExpress.Xpo;
 using DriverBaseInterfaces;
 using DriverCodeBase;
+using IEC60870_5_104.Configuration;
 using IEC60870_5_104.Properties;
 using MSZ;
 using Opc.Ua;
@@ -156,6 +157,27 @@ namespace IEC60870_5_104
 
             return new TagSettings(session, tag);
         }
+        /// <summary>
+        /// Leaves out, with a system event, each tag whose information object does not parse or
+        /// cannot be linked as its settings say (IEC60870_5_104DynTagSettings.Validate); the
+        /// others go to their stations.
+        /// </summary>
+        public override void AddDynamics(List<TagDefinition> tags)
+        {
+            var linked = new List<TagDefinition>();
+            foreach (TagDefinition tag in tags)
+            {
+                string text = string.IsNullOrEmpty(tag.DynamicSettings) ? tag.Address : tag.DynamicSettings;
+                var settings = new IEC60870_5_104DynTagSettings();
+                string error = settings.TryParse(text) ? settings.Validate() : string.Format(DriverCodeBase.Properties.Resources.ErrorTagWithoutStation, tag.NodeId, text);
+                if (error == null)
+                    linked.Add(tag);
+                else
+                    OnSystemEvent(tag.NodeId, error, EventSeverity.Medium);
+            }
+            base.AddDynamics(linked);
+        }
+
         /// <summary>
         /// Determines whether driver allows prototype split (i.e. specifying of specific tag settings to individual driver tags).
         /// </summary>

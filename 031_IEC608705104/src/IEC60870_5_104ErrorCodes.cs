@@ -6,6 +6,10 @@ namespace IEC60870_5_104
   public enum  IEC60870_5_104ErrorCodes : int{
 
     /// <summary>
+    /// no error.
+    /// </summary>
+    NO_ERROR = 0,
+    /// <summary>
     /// error unable to write to existing connection.
     /// </summary>
     ErrorTxWrite = 1000

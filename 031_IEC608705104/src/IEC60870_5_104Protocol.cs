@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DriverBaseInterfaces;
 using DriverCodeBase.Enumerators;
 using IEC60870_5_104.Configuration;
-using IEC60870_5_104.common;
 using UFUAModel;
 
 namespace IEC60870_5_104

@@ -180,8 +180,8 @@ namespace IEC60870_5_104
 
         public override void initJobData(IEC60870_5_104CommJob job)
         {
-            object data;
-            job.GetJobData(out data);
+            object data = null;
+            job.GetJobData(ref data);
             // The state is applied before the command qualifier, and the QU mask keeps bits 0 and
             // 1, so the DPI just set is preserved.
             setValue((byte[])data);

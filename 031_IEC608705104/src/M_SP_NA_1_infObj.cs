@@ -182,8 +182,8 @@ namespace IEC60870_5_104
 
         public override void initJobData(IEC60870_5_104CommJob job)
         {
-            object data;
-            job.GetJobData(out data);
+            object data = null;
+            job.GetJobData(ref data);
             // The value is set before the qualifier, and the QU setter keeps bits 0, 1 and 7, so
             // the SPI value written just before survives.
             setValue((byte[])data);

@@ -210,8 +210,8 @@ namespace IEC60870_5_104
 
         public override void initJobData(IEC60870_5_104CommJob job)
         {
-            object data;
-            job.GetJobData(out data);
+            object data = null;
+            job.GetJobData(ref data);
             setValue((byte[])data);
             // The time tag is re-stamped with the current time of day each time a job loads,
             // replacing any earlier value.

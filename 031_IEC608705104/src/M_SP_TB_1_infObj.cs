@@ -211,8 +211,8 @@ namespace IEC60870_5_104
 
         public override void initJobData(IEC60870_5_104CommJob job)
         {
-            object data;
-            job.GetJobData(out data);
+            object data = null;
+            job.GetJobData(ref data);
             setValue((byte[])data);
             // The time tag is replaced with the current date and time whenever a job loads data.
             time = new CP56Time2a(DateTime.Now);

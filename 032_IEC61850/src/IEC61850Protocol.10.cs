@@ -305,7 +305,8 @@ namespace IEC61850
 			{
 				items[0] = result;
 			}
-			if (datatypelist.Count > 0)
+			// Without arguments ParseJobMMSData has already added the changed tags to items.
+			if (hasItems && datatypelist.Count > 0)
 			{
 				items.AddRange(datatypelist);
 			}

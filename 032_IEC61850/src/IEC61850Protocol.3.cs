@@ -1,5 +1,4 @@
 using DriverCodeBase.Enumerators;
-using UFUAModel.Tags;
 using Utilities;
 
 namespace IEC61850

@@ -1,5 +1,3 @@
-using AsynchronousDataLogger;
-
 namespace IEC61850
 {
     public partial class IEC61850Protocol

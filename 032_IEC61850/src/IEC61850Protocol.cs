@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using IEC61850.DriverCodeBase;
 
 namespace IEC61850 {
     public partial class IEC61850Protocol {

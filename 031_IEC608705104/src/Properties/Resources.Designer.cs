@@ -176,6 +176,38 @@ namespace IEC60870_5_104.Properties
 			}
 		}
 
+		internal static string InvalidChannelSettings
+		{
+			get
+			{
+				return ResourceManager.GetString("InvalidChannelSettings", resourceCulture);
+			}
+		}
+
+		internal static string InvalidStationSettings
+		{
+			get
+			{
+				return ResourceManager.GetString("InvalidStationSettings", resourceCulture);
+			}
+		}
+
+		internal static string InvalidTagSettings
+		{
+			get
+			{
+				return ResourceManager.GetString("InvalidTagSettings", resourceCulture);
+			}
+		}
+
+		internal static string NotValidSettingType
+		{
+			get
+			{
+				return ResourceManager.GetString("NotValidSettingType", resourceCulture);
+			}
+		}
+
 		internal static bool HasNoInstance()
 		{
 			return instance == null;

@@ -114,7 +114,40 @@ namespace Opc.Ua
         public event NodeStateChangedHandler StateChanged;
         /// <summary>Called for each event reported on the node.</summary>
         public NodeStateReportEventHandler OnReportEvent;
-        public bool AreEventsMonitored { get; set; }
+        private int eventsMonitored;
+
+        /// <summary>True while an event monitored item watches the node or a notifier above it.</summary>
+        public bool AreEventsMonitored
+        {
+            get => eventsMonitored > 0;
+            set => eventsMonitored = value ? Math.Max(1, eventsMonitored) : 0;
+        }
+
+        /// <summary>
+        /// Counts an event subscription in (or out) on this node and, with includeChildren, on its
+        /// children and on the nodes it notifies for (HasNotifier/HasEventSource), so a source
+        /// below a monitored area knows its events are wanted.
+        /// </summary>
+        public void SetAreEventsMonitored(ISystemContext context, bool areEventsMonitored, bool includeChildren)
+        {
+            SetAreEventsMonitored(context, areEventsMonitored, includeChildren, new HashSet<NodeState>());
+        }
+
+        private void SetAreEventsMonitored(ISystemContext context, bool areEventsMonitored, bool includeChildren, HashSet<NodeState> visited)
+        {
+            if (!visited.Add(this))
+                return;
+            eventsMonitored = Math.Max(0, eventsMonitored + (areEventsMonitored ? 1 : -1));
+            if (!includeChildren)
+                return;
+            foreach (BaseInstanceState child in Children())
+                child.SetAreEventsMonitored(context, areEventsMonitored, true, visited);
+            List<Notifier> targets;
+            lock (notifiers)
+                targets = notifiers.Where(n => !n.IsInverse).ToList();
+            foreach (Notifier notifier in targets)
+                notifier.Node.SetAreEventsMonitored(context, areEventsMonitored, true, visited);
+        }
 
         #region Children
         /// <summary>A typed child kept under its browse name (e.g. "EnabledState").</summary>

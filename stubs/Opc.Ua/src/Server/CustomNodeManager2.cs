@@ -40,11 +40,9 @@ namespace Opc.Ua.Server
             if (item.IsEventItem)
             {
                 if (EventMonitoredItems.Count == 0)
-                {
                     Node.OnReportEvent += OnReportEvent;
-                    Node.AreEventsMonitored = true;
-                }
                 EventMonitoredItems.Add(item);
+                Node.SetAreEventsMonitored(NodeManager.SystemContext, true, true);
                 return;
             }
             if (DataChangeMonitoredItems.Count == 0)
@@ -61,10 +59,11 @@ namespace Opc.Ua.Server
 
         private void RemoveItem(MonitoredItem item)
         {
-            if (EventMonitoredItems.Remove(item) && EventMonitoredItems.Count == 0)
+            if (EventMonitoredItems.Remove(item))
             {
-                Node.OnReportEvent -= OnReportEvent;
-                Node.AreEventsMonitored = false;
+                if (EventMonitoredItems.Count == 0)
+                    Node.OnReportEvent -= OnReportEvent;
+                Node.SetAreEventsMonitored(NodeManager.SystemContext, false, true);
             }
             if (DataChangeMonitoredItems.Remove(item) && DataChangeMonitoredItems.Count == 0)
                 Node.OnStateChanged -= OnMonitoredNodeChanged;
@@ -352,9 +351,22 @@ namespace Opc.Ua.Server
                     return;
                 rootNotifiers.Add(notifier);
                 notifier.OnReportEvent += OnReportEventToServer;
+                int serverItems = Server.NodeManager?.ServerEventItemCount ?? 0;
+                for (int i = 0; i < serverItems; i++)
+                    notifier.SetAreEventsMonitored(SystemContext, true, true);
             }
             if (!NodeId.IsNull(notifier.NodeId))
                 Server.NodeManager?.AddReference(ObjectIds.Server, ReferenceTypeIds.HasNotifier, false, notifier.NodeId);
+        }
+
+        /// <summary>An event item on the Server object watches the events of every root notifier's tree.</summary>
+        internal void OnServerEventsMonitored(bool monitored)
+        {
+            List<NodeState> roots;
+            lock (Lock)
+                roots = rootNotifiers.ToList();
+            foreach (NodeState notifier in roots)
+                notifier.SetAreEventsMonitored(SystemContext, monitored, true);
         }
 
         protected virtual void RemoveRootNotifier(NodeState notifier)
@@ -832,6 +844,9 @@ namespace Opc.Ua.Server
                 }
                 errors[i] = ServiceResult.Good;
                 monitoredItems[i] = item;
+                // outside the lock: the other managers' root notifiers take their own locks
+                if (item.IsEventItem && item.NodeId == ObjectIds.Server)
+                    Server.NodeManager?.ServerEventsMonitored(true);
                 OnMonitoredItemCreated(systemContext, handle, item);
             }
         }
@@ -910,6 +925,8 @@ namespace Opc.Ua.Server
                             MonitoredNodes.Remove(monitoredNode.Node.NodeId);
                     }
                 }
+                if (item.IsEventItem && item.NodeId == ObjectIds.Server)
+                    Server.NodeManager?.ServerEventsMonitored(false);
                 OnMonitoredItemDeleted(systemContext, handle, item);
             }
         }

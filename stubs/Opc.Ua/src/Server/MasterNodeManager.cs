@@ -84,8 +84,20 @@ namespace Opc.Ua.Server
                 nodeManagers.AddRange(additionalManagers.Where(m => m != null));
         }
 
+        private int serverEventItems;
+
         public IServerInternal Server { get; }
         public DiagnosticsNodeManager DiagnosticsNodeManager { get; }
+
+        /// <summary>How many event items watch the Server object.</summary>
+        internal int ServerEventItemCount => serverEventItems;
+
+        internal void ServerEventsMonitored(bool monitored)
+        {
+            System.Threading.Interlocked.Add(ref serverEventItems, monitored ? 1 : -1);
+            foreach (CustomNodeManager2 manager in nodeManagers.OfType<CustomNodeManager2>())
+                manager.OnServerEventsMonitored(monitored);
+        }
         public IList<INodeManager> NodeManagers => nodeManagers.AsReadOnly();
 
         /// <summary>Builds every address space, then joins the references they made to each other's nodes.</summary>

@@ -1,0 +1,44 @@
+using System;
+using System.IO;
+using BACnet;
+using DriverBaseInterfaces;
+using DriverCodeBase;
+using GESRTP2;
+using OmronEthernetIP;
+using SNMP;
+using Xunit;
+
+namespace IpDrivers.Tests
+{
+    public class PluginTests
+    {
+        [Theory]
+        [InlineData("GESRTP2.dll", typeof(GESRTP2Driver))]
+        [InlineData("OmronEthernetIP.dll", typeof(OmronEthernetIPDriver))]
+        [InlineData("SNMP.dll", typeof(SNMPDriver))]
+        [InlineData("BACnet.dll", typeof(BACnetDriver))]
+        public void TheServerLoadsEachDriverByItsDriverListName(string assemblyName, Type driverType)
+        {
+            string folder = Path.GetDirectoryName(typeof(PluginTests).Assembly.Location) + Path.DirectorySeparatorChar;
+
+            ICommunicationDriver driver = Assert.Single(Utilities.FindAndLoadDLL.LoadDLLs<ICommunicationDriver>(folder, assemblyName, true));
+
+            Assert.IsType(driverType, driver);
+            driver.SetAssemblyName(folder + assemblyName);
+            Assert.Equal(Path.GetFileNameWithoutExtension(assemblyName), driver.GetDriverName());
+        }
+
+        [Theory]
+        [InlineData(typeof(GESRTP2Driver))]
+        [InlineData(typeof(OmronEthernetIPDriver))]
+        public void LicensedDriversRefuseToStartWithoutTheirLicence(Type driverType)
+        {
+            var driver = (CommunicationDriver)Activator.CreateInstance(driverType);
+
+            Assert.Throws<LicenseOptionMissingException>(() => driver.Init(InMemoryConnection()));
+            Assert.Empty(driver.Channels);
+        }
+
+        private static string InMemoryConnection() => DevExpress.Xpo.DB.InMemoryDataStore.GetConnectionString(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xml"));
+    }
+}
