@@ -7,6 +7,10 @@ namespace RestoreDataManager
 	{
 		Historian,
 		EventLogger,
-		DataLogger
+		DataLogger,
+		// The names the historian logger (its audit data items) and the event logger (its audit
+		// log items) give their schemas; the restore tool reads the same numbers.
+		Redundancy = Historian,
+		UFUAHistorianData = EventLogger
 	}
 }

@@ -505,9 +505,9 @@ namespace RestoreDataManager
                         restoringList.Add(source);
                     }
                 }
-                // The configured tool name is the executable and the resolved path is its first
-                // quoted argument, ahead of the restore options.
-                process.StartInfo.FileName = RestoreDataManager.Properties.Settings.Default.RestoreToolName;
+                // The tool is a .NET program run by dotnet: its resolved path is the first quoted
+                // argument, ahead of the restore options.
+                process.StartInfo.FileName = "dotnet";
                 process.StartInfo.Arguments = string.Format(@"""{0}"" {1}", path, sb.ToString());
                 process.StartInfo.WorkingDirectory = Path.GetDirectoryName(path);
                 process.StartInfo.RedirectStandardError = true;

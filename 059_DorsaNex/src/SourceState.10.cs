@@ -36,14 +36,14 @@ namespace DorsaNex
                         }
                         pendingTimers.Clear();
 
-                        foreach (var timer in FcedpPo0Ab.Values)
+                        foreach (var timer in m_awaitTimers.Values)
                         {
                             var disposed = new AutoResetEvent(false);
                             timer.Change(0, Timeout.Infinite);
                             timer.Dispose(disposed);
                             waitHandles.Add(disposed);
                         }
-                        FcedpPo0Ab.Clear();
+                        m_awaitTimers.Clear();
 
                         pendingAlarms.Clear();
 

@@ -127,7 +127,7 @@ namespace DorsaNex
         {
             ConditionBatch batch = new ConditionBatch();
             batch.alarm = alarmstatus;
-            batch.source = this;
+            batch.owner = this;
             batch.conditions = new List<AlarmConditionState>();
 
             lock (syncLock)
@@ -282,11 +282,11 @@ namespace DorsaNex
         {
 
             // The dictionary reference is read once so that the same object is locked and written.
-            Dictionary<NodeId, AlarmStatus> pStatuses = AlarmStatuses;
+            Dictionary<NodeId, AlarmStatus> pStatuses = lastChangesToPersist;
 
             lock (pStatuses)
             {
-                AlarmStatuses[status.nodeId] = status;
+                lastChangesToPersist[status.nodeId] = status;
 
             }
 

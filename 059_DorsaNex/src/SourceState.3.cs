@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using DorsaNex.Properties;
-using QUARARIAModel;
 using Utilities;
 
 namespace DorsaNex
@@ -128,7 +127,7 @@ namespace DorsaNex
         public void SaveAlarmStatus(AlarmStatus alarmstatus)
         {
             IDisposable[] disposables;
-            IDataLayer dataLayer = CREATE_DATA_LAYER_FOR_AlarmPersistence(alarmstatus, out disposables, true, null);
+            IDataLayer dataLayer = CreateLogDataLayer(alarmstatus, out disposables, true, null);
             if (dataLayer == null)
                 return;
             try

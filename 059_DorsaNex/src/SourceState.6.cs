@@ -72,9 +72,9 @@ namespace DorsaNex
         }
 
         /// <summary>
-        /// Handles the Acknowledge Method Call
+        /// Handles the AddComment Method Call
         /// </summary>
-        private ServiceResult AcknowledgeAlarm(ISystemContext c, ConditionState so, byte[] param1, LocalizedText param2)
+        private ServiceResult AddCommentAlarm(ISystemContext c, ConditionState so, byte[] param1, LocalizedText param2)
         {
             AlarmConditionState target = FindConditionByEventId(param1);
             if (target == null)
@@ -98,15 +98,14 @@ namespace DorsaNex
                     workerPool.QueueWorkItem(new Amib.Threading.Action(OnReleaseRequested));
                 }
             }
-            // An acknowledge that changes nothing is reported as BadNotSupported rather than as
-            // already acknowledged.
+            // A comment that changes nothing (its branch is gone) is reported as BadNotSupported.
             return array.Count > 0 ? ServiceResult.Good : StatusCodes.BadNotSupported;
         }
 
         /// <summary>
-        /// Handles the Confirm Method Call
+        /// Handles the Acknowledge Method Call
         /// </summary>
-        private ServiceResult ConfirmAlarm(ISystemContext c, ConditionState so, byte[] param1, LocalizedText param2)
+        private ServiceResult AcknowledgeAlarm(ISystemContext c, ConditionState so, byte[] param1, LocalizedText param2)
         {
             AlarmConditionState target = FindConditionByEventId(param1);
             if (target == null)
@@ -120,8 +119,8 @@ namespace DorsaNex
                 return StatusCodes.BadEventIdUnknown;
             }
 
-            // Confirm is refused unless the alarm supports acknowledgement, and it gets the same
-            // status code as the timer check below.
+            // Acknowledge is refused unless the alarm supports acknowledgement, and it gets the
+            // same status code as the timer check below.
             if (!status.SupportAck)
             {
                 return StatusCodes.BadEventNotAcknowledgeable;
@@ -129,8 +128,8 @@ namespace DorsaNex
 
             lock (syncLock)
             {
-                // While a timer for this node is pending, confirm is refused, and no state change
-                // or queued work happens.
+                // While a timer for this node is pending, acknowledge is refused, and no state
+                // change or queued work happens.
                 if (pendingTimers.ContainsKey(status.nodeId))
                 {
                     return StatusCodes.BadEventNotAcknowledgeable;
@@ -150,9 +149,9 @@ namespace DorsaNex
         }
 
         /// <summary>
-        /// Handles the Reset Method Call
+        /// Handles the Confirm (reset) Method Call
         /// </summary>
-        private ServiceResult ResetAlarm(ISystemContext c, ConditionState so, byte[] param1, LocalizedText param2)
+        private ServiceResult ConfirmAlarm(ISystemContext c, ConditionState so, byte[] param1, LocalizedText param2)
         {
             AlarmConditionState target = FindConditionByEventId(param1);
             if (target == null)
@@ -357,7 +356,7 @@ namespace DorsaNex
 
         private bool IsPrimaryAlarmType(AlarmStatus c)
         {
-            if (c.type != AlarmType.Alarm && c.type != AlarmType.Alarm_Normal)
+            if (c.type == AlarmType.NoType)
             {
                 return false;
             }
@@ -368,7 +367,7 @@ namespace DorsaNex
         }
         private bool IsSecondaryAlarmType(AlarmStatus c)
         {
-            if (c.type != AlarmType.Event && c.type != AlarmType.Event_Normal)
+            if (c.type != AlarmType.NoType)
             {
                 return false;
             }

@@ -1,7 +1,7 @@
 using Opc.Ua;
 using System;
 using UFUAModel;
-using StatDef;
+using AccessLevels = Opc.Ua.AccessLevels;
 
 namespace DorsaNex
 {
@@ -44,7 +44,7 @@ namespace DorsaNex
             // AlarmConditionState with no limit properties.
             switch (AlarmStatus.type)
             {
-                case AlarmType.OffNormal:
+                case AlarmType.Trip:
                     {
                         // The NormalState property is created empty here; its value is not set in
                         // this method.
@@ -53,7 +53,7 @@ namespace DorsaNex
                         alarmConditionState = offNormal;
                         break;
                     }
-                case AlarmType.LowLow:
+                case AlarmType.ExclusiveLevel:
                     {
                         // For exclusive level alarms a limit with no value gets AccessLevels.None,
                         // so clients can neither read nor write it. For example, Limits = {100,
@@ -70,7 +70,7 @@ namespace DorsaNex
                         alarmConditionState = alarm;
                         break;
                     }
-                case AlarmType.HighLow:
+                case AlarmType.NonExclusiveLevel:
                     {
                         var alarm = new NonExclusiveLevelAlarmState(this);
                         (alarm as LimitAlarmState).HighHighLimit = new PropertyState<double>(alarm);
@@ -90,7 +90,7 @@ namespace DorsaNex
                         alarmConditionState = alarm;
                         break;
                     }
-                case AlarmType.Deviation:
+                case AlarmType.ExclusiveDeviation:
                     {
                         // Exclusive deviation alarms follow the same rule as level alarms: an
                         // unset limit gets AccessLevels.None.
@@ -124,7 +124,7 @@ namespace DorsaNex
                         alarmConditionState = alarm;
                         break;
                     }
-                case AlarmType.RateOfChange:
+                case AlarmType.ExclusiveRateOfChange:
                     {
                         var alarm = new ExclusiveRateOfChangeAlarmState(this);
                         (alarm as LimitAlarmState).HighHighLimit = new PropertyState<double>(alarm);
@@ -276,8 +276,8 @@ namespace DorsaNex
             #endregion
 
             #region LocalTime
-            // LocalTime is assigned only when CreateAlrMemberLocalTime is set, yet its Value is
-            // written further down.
+            // LocalTime is assigned only when CreateAlrMemberLocalTime is set; its Value is written
+            // further down only then.
             if (AlarmStatus.CreateAlrMemberLocalTime)
             {
                 alarmConditionState.LocalTime = new PropertyState<TimeZoneDataType>(alarmConditionState);
@@ -309,16 +309,16 @@ namespace DorsaNex
             alarmConditionState.Time.Value = System.DateTime.UtcNow;
             // ReceiveTime is copied from Time, so both carry the same UTC instant at creation.
             alarmConditionState.ReceiveTime.Value = alarmConditionState.Time.Value;
-            alarmConditionState.LocalTime.Value = Utils.GetTimeZoneInfo();
+            alarmConditionState.LocalTime?.Value = Utils.GetTimeZoneInfo();
             // BranchId holds the given branch, or null for the main condition.
             alarmConditionState.BranchId.Value = branchId;
 
             // The handlers for enable/disable, acknowledge, add-comment, confirm, shelve and timed
             // unshelve all route to this source's methods.
             alarmConditionState.OnEnableDisable = ApplyAlarmStatus;
-            alarmConditionState.OnAcknowledge = ConfirmAlarm;
-            alarmConditionState.OnAddComment = AcknowledgeAlarm;
-            alarmConditionState.OnConfirm = ResetAlarm;
+            alarmConditionState.OnAcknowledge = AcknowledgeAlarm;
+            alarmConditionState.OnAddComment = AddCommentAlarm;
+            alarmConditionState.OnConfirm = ConfirmAlarm;
             alarmConditionState.OnShelve = ShelveAlarm;
             alarmConditionState.OnTimedUnshelve = UnshelveAlarm;
 

@@ -2,6 +2,7 @@ using Opc.Ua;
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using UFUAModel;
 
 namespace DorsaNex
 {
@@ -16,7 +17,7 @@ namespace DorsaNex
         {
             AlarmUpdateContext context = new AlarmUpdateContext();
             context.owner = this;
-            context.settings = settings;
+            context.alarm = settings;
             context.value = value;
             List<AlarmStatus> alarms = new List<AlarmStatus>();
             context.alarms = alarms;
@@ -93,7 +94,7 @@ namespace DorsaNex
                             branch.SetState(AlarmState.Acknowledged, false);
                             branch.SetState(AlarmState.Confirmed | AlarmState.Active, true);
                             alarms.Add(branch);
-                            alarms.AddRange(settings.GetBranchUpdates(branchFilter));
+                            alarms.AddRange(settings.GetBranchUpdates(m_maxAlarmBranches));
                         }
                         settings.lastQuality = quality;
                         settings.lastTimeUpdated = settings.Time = DateTime.UtcNow;
@@ -329,7 +330,7 @@ namespace DorsaNex
                                 branch.SetState(AlarmState.Acknowledged, false);
                                 branch.SetState(AlarmState.Confirmed | AlarmState.Active, true);
                                 alarms.Add(branch);
-                                alarms.AddRange(settings.GetBranchUpdates(branchFilter));
+                                alarms.AddRange(settings.GetBranchUpdates(m_maxAlarmBranches));
                             }
                             else if (settings.SaveBranches && limitChanged && (settings.state & AlarmState.Active) != 0)
                             {
@@ -340,7 +341,7 @@ namespace DorsaNex
                                 branch.SetState(AlarmState.Acknowledged, false);
                                 branch.SetState(AlarmState.Confirmed | AlarmState.Active, true);
                                 alarms.Add(branch);
-                                alarms.AddRange(settings.GetBranchUpdates(branchFilter));
+                                alarms.AddRange(settings.GetBranchUpdates(m_maxAlarmBranches));
                             }
 
                             // Rate-of-change alarms keep lastValue as the start of the current

@@ -2,9 +2,6 @@ using Opc.Ua;
 using Utilities.Maths;
 using UFUAModel;
 using log4net;
-using UFUA_AlarmModel;
-using UFUAStaticDefinitions.SmartThreadPool;
-using UFUAUtilities;
 
 namespace DorsaNex
 {
@@ -17,10 +14,10 @@ namespace DorsaNex
         /// </summary>
         private bool RequiresDeadband(AlarmStatus alarm)
         {
-            if (alarm.type != AlarmType.FromClientAlarmWithRangedLevelAndDeadBand
-                && alarm.type != AlarmType.FromClientAlarmWithRangedCartesianAndDeadBand
-                && alarm.type != AlarmType.FromClientAlarmWithRetentiveValueAndDeadBand
-                && alarm.type != AlarmType.FromClientAlarmWithRetentiveCartesianAndDeadBand)
+            if (alarm.type != AlarmType.ExclusiveDeviation
+                && alarm.type != AlarmType.NonExclusiveDeviation
+                && alarm.type != AlarmType.ExclusiveRateOfChange
+                && alarm.type != AlarmType.NonExclusiveRateOfChange)
                 return false;
             if (alarm.ExceptionDeviationFormat == ExceptionDeviationFormat.PercentOfRange)
             {
@@ -83,15 +80,15 @@ namespace DorsaNex
         /// </summary>
         private bool HasStateChanged(AlarmStatus AS)
         {
-            if ((AS.state & AlarmStateEnum.ACTIVE) != (AS.oldState & AlarmStateEnum.ACTIVE))
+            if ((AS.state & AlarmState.Active) != (AS.previousState & AlarmState.Active))
                 return true;
-            if ((AS.state & AlarmStateEnum.ACKED) != (AS.oldState & AlarmStateEnum.ACKED))
+            if ((AS.state & AlarmState.Acknowledged) != (AS.previousState & AlarmState.Acknowledged))
                 return true;
-            if ((AS.state & AlarmStateEnum.CONFIRMED) != (AS.oldState & AlarmStateEnum.CONFIRMED))
+            if ((AS.state & AlarmState.Confirmed) != (AS.previousState & AlarmState.Confirmed))
                 return true;
-            if ((AS.state & AlarmStateEnum.SILENCED) != (AS.oldState & AlarmStateEnum.SILENCED))
+            if ((AS.state & AlarmState.Suppressed) != (AS.previousState & AlarmState.Suppressed))
                 return true;
-            if ((AS.state & AlarmStateEnum.SHELVED) != (AS.oldState & AlarmStateEnum.SHELVED))
+            if ((AS.state & AlarmState.Shelved) != (AS.previousState & AlarmState.Shelved))
                 return true;
             return false;
         }

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using Opc.Ua;
 using DevExpress.Xpo;
-using QUARARIAModel;
 using DorsaNex.Properties;
-using Util;
 using Amib.Threading;
 
 namespace DorsaNex
@@ -25,6 +23,8 @@ namespace DorsaNex
         private readonly Dictionary<NodeId, DateTime> lastSaveTimes;
         private readonly List<string> pendingDeletePaths;
         private readonly List<AlarmStatus> PendingAlarms;
+        private readonly Dictionary<NodeId, AlarmStatus> lastChangesToPersist;   // the statuses waiting to be saved.
+        private readonly Dictionary<NodeId, Timer> rateOfChangeTimers;            // the end of the rate-of-change window.
         private DialogConditionState ActiveDialog;
         private readonly object syncLock;
         private static List<SourceState> pendingSources;
@@ -136,6 +136,8 @@ namespace DorsaNex
             lastSaveTimes = new Dictionary<NodeId, DateTime>();
             pendingDeletePaths = new List<string>();
             PendingAlarms = new List<AlarmStatus>();
+            lastChangesToPersist = new Dictionary<NodeId, AlarmStatus>();
+            rateOfChangeTimers = new Dictionary<NodeId, Timer>();
             syncLock = new object();
             localizedLabels = new LocalizedText[]{
 					new LocalizedText(Resources.Alarm, string.Empty, Resources.Alarm),

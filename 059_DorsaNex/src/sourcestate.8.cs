@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using DorsaNex;
 using Opc.Ua;
-using Amib.Threading.Internal;
 using Amib.Threading;
 
 namespace DorsaNex

@@ -3,25 +3,24 @@ using System.IO;
 using System.Diagnostics;
 using System.Linq;
 using RestoreDataManager;
-using Utilities.ConfigManager;
 using Utilities.Logger;
 using Opc.Ua;
 using UFUAServerInfo;
 using AlriRex.Properties;
-using AlriRexModel;
-using AlriRexModel.Helpers;
+using UFUAHistorianModel;
+using UFUAHistorianModel.Helpers;
 using DevExpress.Xpo;
 using DevExpress.Xpo.DB;
-using AlriRex.XpoHelpers;
+using XpoHelpers;
 using Utilities.Maths;
 using Utilities;
 namespace AlriRex
 {
-    public partial class AlriRexLogger : IDisposable
+    public partial class UFUAHistorianLogger : IDisposable
     {
         #region BackGroundWork
 
-        private void UpdateAuditLog(AlriRexLogEntity entity)
+        private void UpdateAuditLog(UFUAHistorianLogEntity entity)
         {
             try
             {
@@ -29,7 +28,7 @@ namespace AlriRex
                 {
                     using (var uow = new UnitOfWork(connection))
                     {
-                        var existingDataLog = (from dl in new XPQuery<QUARARIAAuditDataLog>(uow)
+                        var existingDataLog = (from dl in new XPQuery<UFUAAuditDataLog>(uow)
                                                where dl.NodeId == entity.NodeId
                                                select dl).FirstOrDefault();
 
@@ -57,7 +56,7 @@ namespace AlriRex
             }
         }
 
-        private bool PassesQualityFilter(AlriRexLogEntity entity)
+        private bool PassesQualityFilter(UFUAHistorianLogEntity entity)
         {
             // When the OnlyGood filter is off, every value passes, even one with no data value.
             // When it is on, a missing value is rejected.
@@ -67,7 +66,7 @@ namespace AlriRex
             return StatusCode.IsGood(entity.value.StatusCode);
         }
 
-        private void AddRestorePointIfNeeded(AlriRexLogEntity entity)
+        private void AddRestorePointIfNeeded(UFUAHistorianLogEntity entity)
         {
             String tempConnection;
             IDataLayer connection;
@@ -93,14 +92,14 @@ namespace AlriRex
             {
                 using (var uow = new UnitOfWork(connection))
                 {
-                    var dataLogs = (from dl in new XPQuery<QUARARIAAuditDataLog>(uow)
+                    var dataLogs = (from dl in new XPQuery<UFUAAuditDataLog>(uow)
                                     where dl.NodeId == entity.NodeId
                                     select dl).ToList();
                     // A restore point is registered only when the point has a log entry and at
                     // least one recorded item. Take(1) avoids loading the whole history.
                     if (dataLogs.Count > 0)
                     {
-                        var dataItems = (from di in new XPQuery<QUARARIAAuditDataItem>(uow)
+                        var dataItems = (from di in new XPQuery<UFUAAuditDataItem>(uow)
                                          where di.DataLogRef == dataLogs[0].Oid
                                          select di).Take(1).ToList();
                         if (dataItems.Count > 0)
@@ -114,9 +113,9 @@ namespace AlriRex
         #endregion BackGroundWork
 
         #region AccessDataBase
-        private QUARARIAAuditDataItem GetLastAuditDataItem(AlriRexLogEntity entity)
+        private UFUAAuditDataItem GetLastAuditDataItem(UFUAHistorianLogEntity entity)
         {
-            QUARARIAAuditDataItem lastLoggedValue = null;
+            UFUAAuditDataItem lastLoggedValue = null;
 
             var dataLayer = GetDataLayer(entity, false);
             var uow = GetUnitOfWork(dataLayer);
@@ -130,7 +129,7 @@ namespace AlriRex
                 if (infoRef == null) return null;
 
                 var items =
-                    from i in new XPQuery<QUARARIAAuditDataItem>(uow)
+                    from i in new XPQuery<UFUAAuditDataItem>(uow)
                     where i.DataLogRef == infoRef.Oid
                     select i;
 
@@ -150,7 +149,7 @@ namespace AlriRex
         #endregion AccessDataBase
 
         #region OtherHelperMethod
-        private bool PassesDeadband(AlriRexLogEntity entity)
+        private bool PassesDeadband(UFUAHistorianLogEntity entity)
         {
             if (entity.value == null)
             {
@@ -184,9 +183,9 @@ namespace AlriRex
             // database lookup in between runs outside the lock.
             lock (lockObject)
             {
-                if (RYAbrwLj0b.ContainsKey(entity.NodeId))
+                if (nodeIntervals.ContainsKey(entity.NodeId))
                 {
-                    lastLoggedValue = RYAbrwLj0b[entity.NodeId];
+                    lastLoggedValue = nodeIntervals[entity.NodeId];
                 }
             }
 
@@ -209,7 +208,7 @@ namespace AlriRex
                 {
                     // The baseline is cached before the comparison, so later calls skip the
                     // database read even when this value is rejected.
-                    RYAbrwLj0b[entity.NodeId] = lastLoggedValue.Value;
+                    nodeIntervals[entity.NodeId] = lastLoggedValue.Value;
                 }
             }
 
@@ -251,7 +250,7 @@ namespace AlriRex
             {
                 lock (lockObject)
                 {
-                    RYAbrwLj0b[entity.NodeId] = Convert.ToDouble(entity.value.Value);
+                    nodeIntervals[entity.NodeId] = Convert.ToDouble(entity.value.Value);
                 }
             }
             return exceeded;

@@ -8,21 +8,21 @@ using System.IO;
 using System.Reflection;
 using System.Xml;
 using AlriRex.Properties;
-using AlriRexModel;
-using AlriRexModel.Helpers;
+using UFUAHistorianModel;
+using UFUAHistorianModel.Helpers;
 using Utilities.Logger;
 using XpoHelpers;
 
 namespace AlriRex
 {
-    public partial class AlriRexLogger : IDisposable
+    public partial class UFUAHistorianLogger : IDisposable
     {
         /// <summary>
         /// Grants a purge run for this node only when it has no hold yet or its hold has expired,
         /// and then sets the next hold. Returns false when purging is off, either because the item
         /// keeps data forever (MaxAge zero) or MaxDeleteProcess is zero.
         /// </summary>
-        private bool ClaimDeletionSlot(AlriRexLogEntity log)
+        private bool ClaimDeletionSlot(UFUAHistorianLogEntity log)
         {
             if (log.MaxAge == TimeSpan.Zero)
             {
@@ -76,7 +76,7 @@ namespace AlriRex
         /// Needs at least one entry, since idleLogs[0] is read first. Empties the caller's list as
         /// it goes.
         /// </summary>
-        private void FlushEntries(List<AlriRexLogEntity> idleLogs)
+        private void FlushEntries(List<UFUAHistorianLogEntity> idleLogs)
         {
             // We flush the entities to a temporary database
             string flushDateFormat = $"{idleLogs[0].HistoricalName}_{DateTime.UtcNow.Year.ToString()}_{DateTime.UtcNow.Month.ToString()}_{DateTime.UtcNow.Day.ToString()}_{DateTime.UtcNow.Hour.ToString()}_{DateTime.UtcNow.Minute.ToString()}";
@@ -84,7 +84,7 @@ namespace AlriRex
             // Kept before the loop drains the list, so the final log line reports the original
             // count.
             int totalItems = idleLogs.Count;
-            List<AlriRexLogEntity> tempRestoreIdleLogs = new List<AlriRexLogEntity>();
+            List<UFUAHistorianLogEntity> tempRestoreIdleLogs = new List<UFUAHistorianLogEntity>();
             int fileCount = 0;
             while (idleLogs.Count > 0)
             {
@@ -127,21 +127,15 @@ namespace AlriRex
                 idleLogs.RemoveRange(0, restCount);
                 try
                 {
+                    // The safe-file folder is made on the first flush.
+                    Directory.CreateDirectory(Path.GetDirectoryName(filePath));
                     var memoryStorage = new InMemoryDataStore(AutoCreateOption.DatabaseAndSchema, true);
                     using (SimpleDataLayer Layer = new SimpleDataLayer(memoryStorage))
                     using (UnitOfWork unitOfWork = new UnitOfWork(Layer))
                     {
-                        // Objects are created in the unit of work and persisted by the commit that
-                        // follows.
-                        tempRestoreIdleLogs.ForEach(log => new UFUAAuditDataItem(unitOfWork)
-                        {
-                            OpcHistorianId = log.OpcHistorianId,
-                            UpdatedTime = log.UpdatedTime,
-                            UpdatedUtcTime = log.UpdatedUtcTime,
-                            Event = log.EventValue,
-                            AdditionalData = log.AdditionalData,
-                            Deleted = log.Deleted
-                        });
+                        // The file holds the entries as the database would: each node's data log
+                        // and its data items, so the restore tool writes them back unchanged.
+                        tempRestoreIdleLogs.ForEach(log => WriteAuditItem(unitOfWork, log));
                         unitOfWork.CommitChanges();
                         // In debug-dump mode the file holds a hash of the base64 XML rather than
                         // the XML itself.
@@ -209,7 +203,7 @@ namespace AlriRex
         /// existing one is returned, or null. A creation error is traced and gives null unless
         /// throwException is set.
         /// </summary>
-        private DevExpress.Xpo.IDataLayer GetDataLayer(AlriRexLogEntity log, bool throwException = false)
+        private DevExpress.Xpo.IDataLayer GetDataLayer(UFUAHistorianLogEntity log, bool throwException = false)
         {
             DevExpress.Xpo.IDataLayer retVal = null;
             lock (dataLayers)
@@ -271,7 +265,7 @@ namespace AlriRex
         /// connection queues a work item that does the marking and returns false. This means the
         /// tool is launched on a later call.
         /// </summary>
-        private bool QueueDeletion(AlriRexLogEntity log)
+        private bool QueueDeletion(UFUAHistorianLogEntity log)
         {
             lock (lockObject)
             {
@@ -298,7 +292,7 @@ namespace AlriRex
         /// Launches the purge tool as a separate dotnet process. Returns false when the connection
         /// is not yet marked or the start fails.
         /// </summary>
-        private bool RunDeleteTool(AlriRexLogEntity log)
+        private bool RunDeleteTool(UFUAHistorianLogEntity log)
         {
             if (!QueueDeletion(log))
             {
@@ -321,6 +315,7 @@ namespace AlriRex
                 }
 
                 procDeleteTool = new Process();
+                deleteToolEntities[procDeleteTool] = log;
                 procDeleteTool.ErrorDataReceived += new DataReceivedEventHandler(ErrorDeleteDataReceived);
                 procDeleteTool.OutputDataReceived += new DataReceivedEventHandler(SuccessDeleteDataRecieved);
                 procDeleteTool.Exited += new EventHandler((o, e) => ReleaseDeleteProcess(procDeleteTool, log.NodeId));

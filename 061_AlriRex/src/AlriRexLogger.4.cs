@@ -8,22 +8,22 @@ namespace AlriRex
 
     using DevExpress.Xpo;
 
-    using AlriRexModel;
-    using AlriRexModel.Helpers;
+    using UFUAHistorianModel;
+    using UFUAHistorianModel.Helpers;
 
-    public partial class AlriRexLogger: IDisposable
+    public partial class UFUAHistorianLogger: IDisposable
     {
         private void FlushErrorEntries()
         {
-            var currentEntries = new List<AlriRexLogEntity>();
+            var currentEntries = new List<UFUAHistorianLogEntity>();
 
             // The shared error list is copied and cleared under the lock, so entries added during
             // the flush wait for the next pass instead of being lost or handled twice.
             lock (this.lockObject)
             {
-                currentEntries.AddRange(this.KvinPKYu4d);
+                currentEntries.AddRange(this.suspendedEntities);
 
-                this.KvinPKYu4d.Clear();
+                this.suspendedEntities.Clear();
 
                 this.dataInfo.FailsEntriesRunning += currentEntries.Count;
 
@@ -120,9 +120,9 @@ namespace AlriRex
 
         private sealed class EntryPersister
         {
-            public AlriRexLogger logger;
+            public UFUAHistorianLogger logger;
 
-            public AlriRexLogEntity entry;
+            public UFUAHistorianLogEntity entry;
 
             internal void Persist()
             {
@@ -167,9 +167,9 @@ namespace AlriRex
 
         private sealed class DelayedNodeUpdate
         {
-            public AlriRexLogger logger;
+            public UFUAHistorianLogger logger;
 
-            public AlriRexLogEntity entry;
+            public UFUAHistorianLogEntity entry;
 
             public DateTime scheduledTime;
 
@@ -185,17 +185,17 @@ namespace AlriRex
 
         private sealed class BatchFlushContext
         {
-            public IList<AlriRexLogEntity> pendingEntries;
+            public IList<UFUAHistorianLogEntity> pendingEntries;
 
-            public AlriRexLogger logger;
+            public UFUAHistorianLogger logger;
 
-            internal bool IsSameConnectionAsFirst(AlriRexLogEntity c)
+            internal bool IsSameConnectionAsFirst(UFUAHistorianLogEntity c)
             {
                 // This reads pendingEntries[0], so it must not be called on an empty list.
                 return c.HistoricalConnection == this.pendingEntries[0].HistoricalConnection;
             }
 
-            internal bool IsSameConnection(AlriRexLogEntity c)
+            internal bool IsSameConnection(UFUAHistorianLogEntity c)
             {
                 return c.HistoricalConnection == this.pendingEntries[0].HistoricalConnection;
             }
@@ -208,9 +208,9 @@ namespace AlriRex
 
         private sealed class IntervalTimerContext
         {
-            public AlriRexLogger logger;
+            public UFUAHistorianLogger logger;
 
-            public AlriRexLogEntity entry;
+            public UFUAHistorianLogEntity entry;
 
             public DateTime scheduledTime;
 
@@ -224,12 +224,12 @@ namespace AlriRex
 
         private sealed class EntryCapture
         {
-            public AlriRexLogEntity entry;
+            public UFUAHistorianLogEntity entry;
         }
 
         private sealed class ConnectionContext
         {
-            public AlriRexLogEntity entry;
+            public UFUAHistorianLogEntity entry;
         }
 
         private sealed class AuditLogBatch
@@ -257,17 +257,17 @@ namespace AlriRex
 
         private sealed class BatchFilter
         {
-            public List<AlriRexLogEntity> entries;
+            public List<UFUAHistorianLogEntity> entries;
 
             public List<string> connectionNames;
 
             public List<string> historicalNames;
 
-            public AlriRexLogger logger;
+            public UFUAHistorianLogger logger;
 
-            public Func<AlriRexLogEntity, bool> predicate;
+            public Func<UFUAHistorianLogEntity, bool> predicate;
 
-            internal bool Matches(AlriRexLogEntity c)
+            internal bool Matches(UFUAHistorianLogEntity c)
             {
                 // An entry passes only if it has the first entry's connection and passes both the
                 // deadband check and the quality check, in that order.
@@ -287,18 +287,18 @@ namespace AlriRex
 
         private sealed class ConnectionBatch
         {
-            public List<AlriRexLogEntity> entries;
+            public List<UFUAHistorianLogEntity> entries;
 
             public string connectionName;
 
             public BatchFilter filter;
 
-            internal bool MatchesFirstEntry(AlriRexLogEntity c)
+            internal bool MatchesFirstEntry(UFUAHistorianLogEntity c)
             {
                 return c.HistoricalConnection == this.entries[0].HistoricalConnection;
             }
 
-            internal bool MatchesConnection(AlriRexLogEntity c)
+            internal bool MatchesConnection(UFUAHistorianLogEntity c)
             {
                 return c.HistoricalConnection == this.connectionName;
             }

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
-using AlriRexModel;
+using UFUAHistorianModel;
 using UFUAServerInfo;
 using Utilities.Logger;
 using AlriRex.Properties;
@@ -14,7 +14,7 @@ using RestoreDataManager;
 
 namespace AlriRex
 {
-    public partial class AlriRexLogger : IDisposable
+    public partial class UFUAHistorianLogger : IDisposable
     {
         // Methods
         #region Methods
@@ -25,12 +25,12 @@ namespace AlriRex
         /// Adds a log entity to check and save if is required the entity.
         /// </summary>
         /// <param name="entity">The entity.</param>
-        public void AddLogEntity(AlriRexLogEntity entity)
+        public void AddLogEntity(UFUAHistorianLogEntity entity)
         {
             DelayedNodeUpdate update = new DelayedNodeUpdate();
             update.logger = this;
             update.entry = entity;
-            if (this.ACOnidD2lM)
+            if (this.isClosing)
             {
                 return;
             }
@@ -50,7 +50,7 @@ namespace AlriRex
                 this.entitiesByNodeId[update.entry.NodeId].UpdateRecordingValues(update.entry);
                 this.MarkNodeRecorded(update.entry.NodeId);
 
-                if (!this.hkin1rWNOw)
+                if (!this.enabledFlag)
                 {
                     return;
                 }
@@ -113,7 +113,7 @@ namespace AlriRex
         /// <param name="resetDeviation">Whether the exception deviation is reset.</param>
         private void RecordEntity(string nodeId, DateTime recordTime, bool resetDeviation = false)
         {
-            if (this.ACOnidD2lM)
+            if (this.isClosing)
             {
                 return;
             }
@@ -134,9 +134,9 @@ namespace AlriRex
                 System.Threading.Monitor.Enter(lockPrimitive, ref lockTaken);
                 // A clone is queued so that later updates to the live entity do not change a
                 // sample that is already pending.
-                AlriRexLogEntity entity = this.entitiesByNodeId[nodeId].Clone() as AlriRexLogEntity;
+                UFUAHistorianLogEntity entity = this.entitiesByNodeId[nodeId].Clone() as UFUAHistorianLogEntity;
                 this.MarkNodeRecorded(entity.NodeId);
-                if (this.Enabled && this.hkin1rWNOw && entity.Enabled)
+                if (this.Enabled && this.enabledFlag && entity.Enabled)
                 {
                     // The last save time is set before the cache check, so a held-back sample also
                     // restarts the minimum interval for its node.
@@ -220,7 +220,7 @@ namespace AlriRex
         /// Queues the entities of a connection to save them in history storage.
         /// </summary>
         /// <returns></returns>
-        private bool EnqueueEntities(IList<AlriRexLogEntity> entities, bool forceFlush = false, bool cachedEntity = false)
+        private bool EnqueueEntities(IList<UFUAHistorianLogEntity> entities, bool forceFlush = false, bool cachedEntity = false)
         {
             BatchFlushContext context = new BatchFlushContext();
             context.pendingEntries = entities;
@@ -241,9 +241,9 @@ namespace AlriRex
                 else
                 {
                     if ((!forceFlush)
-                                && (this.KvinPKYu4d.Count < this.configuration.MaxPendingEntities))
+                                && (this.suspendedEntities.Count < this.configuration.MaxPendingEntities))
                     {
-                        this.KvinPKYu4d.AddRange(entities);
+                        this.suspendedEntities.AddRange(entities);
                         processEntities = true;
                     }
 
@@ -258,12 +258,12 @@ namespace AlriRex
                             this.errorRetryTimers.Remove(entities[0].HistoricalConnection);
                         }
                         // Recover values of rejected connection
-                        var pendingRejectedConnectionEntities = this.KvinPKYu4d.Where(a => a.HistoricalConnection.Equals(entities[0].HistoricalConnection)).ToList();
+                        var pendingRejectedConnectionEntities = this.suspendedEntities.Where(a => a.HistoricalConnection.Equals(entities[0].HistoricalConnection)).ToList();
                         // Add it to pending list
                         pendingEntries.AddRange(pendingRejectedConnectionEntities);
                         needFlush = true;
                         // Delete from rejected connection
-                        this.KvinPKYu4d.RemoveAll(a => ((a.HistoricalConnection == entities[0].HistoricalConnection)));
+                        this.suspendedEntities.RemoveAll(a => ((a.HistoricalConnection == entities[0].HistoricalConnection)));
                         // A forced flush reports no rejection. Otherwise a batch with no error
                         // interval is reported as rejected after its held entities are moved.
                         reject = !forceFlush;
@@ -292,7 +292,7 @@ namespace AlriRex
             {
                 this.EnsureDeleteWorkGroup();
             }
-            // The fail work group is started only for new batches that were stored in KvinPKYu4d,
+            // The fail work group is started only for new batches that were stored in suspendedEntities,
             // not for entities replayed from the cache.
             if (!cachedEntity & processEntities)
             {
@@ -334,7 +334,7 @@ namespace AlriRex
                     this.enabledTimers[context.entry.NodeId].Dispose();
                     this.enabledTimers.Remove(context.entry.NodeId);
                 }
-                if (!this.hkin1rWNOw)
+                if (!this.enabledFlag)
                 {
                     return;
                 }

@@ -16,7 +16,7 @@ using DevExpress.Xpo;
 using DevExpress.Xpo.DB;
 using UFUAHistorianModel;
 using UFUAHistorianModel.Helpers;
-using UFUAHistorian.Properties;
+using AlriRex.Properties;
 using System.Xml;
 using Encryption;
 using XpoHelpers;
@@ -759,6 +759,8 @@ namespace AlriRex
 
             try
             {
+                // The safe-file folder is made on the first flush.
+                Directory.CreateDirectory(Path.GetDirectoryName(dataSource));
                 var inMemoryDataStore = new InMemoryDataStore(AutoCreateOption.DatabaseAndSchema, true);
 
                 using (var simple = new SimpleDataLayer(inMemoryDataStore))
@@ -1000,14 +1002,14 @@ namespace AlriRex
             }
         }
 
-        public IList<UFUAAuditLogItem> ReadHistory(List<UFUAEventLogEntity> uFUAEventLogEntityList, DateTime start, DateTime end, int maxValues = 0)
+        public IList<UFUAAuditLogItem> GetEvents(List<UFUAEventLogEntity> uFUAEventLogEntityList, DateTime start, DateTime end, int maxValues = 0)
         {
             var histories = new List<UFUAAuditLogItem>();
-            uFUAEventLogEntityList.ForEach(uFUAEventLogEntity => histories.AddRange(ReadHistory(uFUAEventLogEntity, start, end, maxValues)));
+            uFUAEventLogEntityList.ForEach(uFUAEventLogEntity => histories.AddRange(GetEvents(uFUAEventLogEntity, start, end, maxValues)));
             return histories;
         }
 
-        public IList<UFUAAuditLogItem> ReadHistory(UFUAEventLogEntity uFUAEventLogEntity, DateTime start, DateTime end,
+        public IList<UFUAAuditLogItem> GetEvents(UFUAEventLogEntity uFUAEventLogEntity, DateTime start, DateTime end,
                                                    int maxValues = 0)
         {
             if (!RecordsRestored(uFUAEventLogEntity))
@@ -1017,9 +1019,9 @@ namespace AlriRex
             safelyLock.WaitOne();
             try
             {
-                // This disposes the cached data layer, which remains in mapOfDataLayers and is
-                // returned to later callers.
-                using (var dataLayer = GetIDataLayer(uFUAEventLogEntity, true))
+                // The cached data layer stays open: it remains in mapOfDataLayers for later
+                // callers and is disposed with the logger.
+                var dataLayer = GetIDataLayer(uFUAEventLogEntity, true);
                 {
                     using (var uow = new UnitOfWork(dataLayer))
                     {

@@ -15,7 +15,7 @@ namespace AlriRex
          // methods see the stopped state.
          isStopped = true;
          // The thread reference is copied up front and joined after the lock is released.
-         Thread backgroundThread = Fxan7XSYrc;
+         Thread backgroundThread = workerThread;
          List<IWorkItemsGroup> groups = new List<IWorkItemsGroup>();
 
          object syncLock = lockObject;
@@ -150,7 +150,7 @@ namespace AlriRex
          dataInfo.DischargingEntriesMode = flushPending;
          dataInfo.DeleteEntriesPending = deleteNodeIds.Count;
          dataInfo.DeleteEntriesRunning = completedNames.Count;
-         dataInfo.FailsEntriesPending = KvinPKYu4d.Count;
+         dataInfo.FailsEntriesPending = suspendedEntities.Count;
 
          // Handlers get the previous and the new snapshot, so currentStatistics is replaced only
          // after they return.
@@ -165,15 +165,15 @@ namespace AlriRex
          try
          {
             Monitor.Enter(syncLock);
-            if (Fxan7XSYrc == null)
+            if (workerThread == null)
             {
                if (wakeSignal == null)
                {
                   wakeSignal = new AutoResetEvent(false);
                }
 
-               Fxan7XSYrc = new Thread(new ParameterizedThreadStart(FlushEntries));
-               Fxan7XSYrc.Start();
+               workerThread = new Thread(new ParameterizedThreadStart(FlushEntries));
+               workerThread.Start();
             }
             // Signals on every call, so an already running flush thread also wakes up.
             wakeSignal.Set();
@@ -288,18 +288,18 @@ namespace AlriRex
          {
             Monitor.Enter(syncLock);
 
-            if (KvinPKYu4d.Count > 0)
+            if (suspendedEntities.Count > 0)
             {
-               if (fRyna0T8Ns == null)
+               if (restoreWorkGroup == null)
                {
-                  fRyna0T8Ns = threadPool.CreateWorkItemsGroup(1, new WIGStartInfo {
+                  restoreWorkGroup = threadPool.CreateWorkItemsGroup(1, new WIGStartInfo {
                      WorkItemPriority = isStopped ? WorkItemPriority.AboveNormal : WorkItemPriority.Normal });
-                  fRyna0T8Ns.OnIdle += new WorkItemsGroupIdleHandler(OnFailGroupIdle);
+                  restoreWorkGroup.OnIdle += new WorkItemsGroupIdleHandler(OnFailGroupIdle);
                }
 
-               if (fRyna0T8Ns.WaitingCallbacks < fRyna0T8Ns.Concurrency)
+               if (restoreWorkGroup.WaitingCallbacks < restoreWorkGroup.Concurrency)
                {
-                  fRyna0T8Ns.QueueWorkItem(new Amib.Threading.Action(FlushErrorEntries));
+                  restoreWorkGroup.QueueWorkItem(new Amib.Threading.Action(FlushErrorEntries));
                }
             }
          }
@@ -318,7 +318,7 @@ namespace AlriRex
 
             // The fail group is re-armed when it goes idle only while the error cache is larger
             // than MaxErrorCacheSize; smaller backlogs wait for the next EnsureFailWorkGroup call.
-            if (KvinPKYu4d.Count > configuration.MaxErrorCacheSize)
+            if (suspendedEntities.Count > configuration.MaxErrorCacheSize)
             {
                EnsureFailWorkGroup();
             }

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 using Utilities;
-using Utilities.Extensions;
 using XpoHelpers;
 using RestoreDataManager;
 using UFUAServerInfo;
@@ -106,11 +105,11 @@ namespace AlriRex
         public void Dispose()
         {
             // Guards against a second Dispose, so resources are released only once.
-            if (this.ACOnidD2lM)
+            if (this.isClosing)
             {
                 return;
             }
-            this.ACOnidD2lM = true;
+            this.isClosing = true;
             this.Shutdown();
             lock (this.lockObject)
             {
@@ -124,9 +123,9 @@ namespace AlriRex
                     // called during teardown.
                     this.deleteWorkGroup.OnIdle -= new WorkItemsGroupIdleHandler(this.OnDeleteGroupIdle);
                 }
-                if (this.fRyna0T8Ns != null)
+                if (this.restoreWorkGroup != null)
                 {
-                    this.fRyna0T8Ns.OnIdle -= new WorkItemsGroupIdleHandler(this.OnFailGroupIdle);
+                    this.restoreWorkGroup.OnIdle -= new WorkItemsGroupIdleHandler(this.OnFailGroupIdle);
                 }
                 this.threadPool.Dispose();
                 foreach (var timer in this.enabledTimers.Values)

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using UFUAHistorian.Properties;
+using AlriRex.Properties;
 using UFUAHistorianModel;
 using UFUAHistorianModel.Helpers;
 using Utilities.Logger;
@@ -38,10 +38,10 @@ namespace AlriRex
 				{
 					if (isStopped)
 					{
-						// On stop, entries held in KvinPKYu4d move to the deferred list and the
+						// On stop, entries held in suspendedEntities move to the deferred list and the
 						// loop returns only after pending entries are empty.
-						deferredEntities.AddRange(KvinPKYu4d);
-						KvinPKYu4d.Clear();
+						deferredEntities.AddRange(suspendedEntities);
+						suspendedEntities.Clear();
 						EnsureDeleteWorkGroup();
 						if (pendingEntries.Count == 0)
 						{

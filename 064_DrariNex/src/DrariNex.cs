@@ -19,7 +19,7 @@ namespace DrariNex
     public class DrariNex : IDisposable
     {
         readonly object shareObject;
-        private readonly Dictionary<string, QUARARIATagLogEntity> savePersistences;
+        private readonly Dictionary<string, UFUATagLogEntity> savePersistences;
         private readonly Dictionary<string, DateTime> lastSave;
         /// <summary>
         /// Paths of database files whose backup and delete failed inside GetDataLayer. The next
@@ -36,7 +36,7 @@ namespace DrariNex
         public DrariNex(string defSettings)
         {
             shareObject = new object();
-            savePersistences = new Dictionary<string, QUARARIATagLogEntity>();
+            savePersistences = new Dictionary<string, UFUATagLogEntity>();
             lastSave = new Dictionary<string, DateTime>();
             usedDb = new List<string>();
             this.defSettings = defSettings;
@@ -48,7 +48,7 @@ namespace DrariNex
         /// allows one retry after file attributes are reset. tagName overrides the file name used
         /// in the connection string.
         /// </summary>
-        private IDataLayer GetDataLayer(QUARARIATagLogEntity tagLogEntity, out IDisposable[] disposablesDataLayer,
+        private IDataLayer GetDataLayer(UFUATagLogEntity tagLogEntity, out IDisposable[] disposablesDataLayer,
             bool hardFail = true, string tagName = null)
         {
             string dataSourceFilePath = null;
@@ -148,7 +148,7 @@ namespace DrariNex
         /// available, or when the stored row is missing or duplicated. The lock serializes file
         /// access with the saver.
         /// </summary>
-        public bool GetDataValue(QUARARIATagLogEntity entity)
+        public bool GetDataValue(UFUATagLogEntity entity)
         {
             bool lockTaken = false;
             try
@@ -256,12 +256,12 @@ namespace DrariNex
                     string[] chunks;
                     Array chunked;
 
-                    // Brace list form, for example "{1,2,3}" with size 3 gives three elements,
-                    // each converted as a scalar. Needs more than two characters, so "{}" is not
-                    // treated as a list.
+                    // Brace list form, as a Variant writes an array: for example "{1|2|3}" with
+                    // size 3 gives three elements, each converted as a scalar. Needs more than two
+                    // characters, so "{}" is not treated as a list.
                     if ((recoveredValue as string).Length > 2 && (recoveredValue as string)[0] == '{' && (recoveredValue as string)[(recoveredValue as string).Length - 1] == '}')
                     {
-                        chunks = (recoveredValue as string).Substring(1, (recoveredValue as string).Length - 2).Split(new string[] { "," }, StringSplitOptions.None);
+                        chunks = (recoveredValue as string).Substring(1, (recoveredValue as string).Length - 2).Split(new string[] { "|" }, StringSplitOptions.None);
                         chunked = Opc.Ua.TypeInfo.CreateArray(builtinType, new int[] { (int)arraySizeOneDimension });
                         for (i = 0; i < chunks.Length && i < chunked.Length; i++)
                         {
@@ -342,7 +342,7 @@ namespace DrariNex
         /// Queues entity for saving. A later entity with the same NodeId replaces an earlier
         /// unsaved one. Calls after Dispose or stop are ignored.
         /// </summary>
-        public void AddLogEntity(QUARARIATagLogEntity entity)
+        public void AddLogEntity(UFUATagLogEntity entity)
         {
             if (disposed || stop)
                 return;
@@ -364,7 +364,7 @@ namespace DrariNex
             DelayTries(TimeSpan.FromMilliseconds(Properties.Settings.Default.DelaySavePersistence));
         }
 
-        private static void CopyEntityToPersistence(TagPersistence tp, QUARARIATagLogEntity entity)
+        private static void CopyEntityToPersistence(TagPersistence tp, UFUATagLogEntity entity)
         {
             tp.NodeId = entity.NodeId;
             // Invariant culture writes '.' decimals, matching the parse in ConvertValue.
@@ -402,7 +402,7 @@ namespace DrariNex
                     {
                         try
                         {
-                            List<QUARARIATagLogEntity> listTags = new List<QUARARIATagLogEntity>();
+                            List<UFUATagLogEntity> listTags = new List<UFUATagLogEntity>();
                             bool lockTaken2 = false;
                             try
                             {
@@ -454,12 +454,12 @@ namespace DrariNex
         /// Writes each entity unless its node was saved less than delay ago. TimeSpan.Zero saves
         /// everything. Skipped entities go back to the queue.
         /// </summary>
-        private void Try(List<QUARARIATagLogEntity> entities, TimeSpan delay)
+        private void Try(List<UFUATagLogEntity> entities, TimeSpan delay)
         {
-            List<QUARARIATagLogEntity> notSavedEntities = new List<QUARARIATagLogEntity>();
+            List<UFUATagLogEntity> notSavedEntities = new List<UFUATagLogEntity>();
             while (entities.Count > 0)
             {
-                QUARARIATagLogEntity entity = entities[0];
+                UFUATagLogEntity entity = entities[0];
                 entities.RemoveAt(0);
 
                 if (delay == TimeSpan.Zero || !lastSave.ContainsKey(entity.NodeId) || DateTime.UtcNow - lastSave[entity.NodeId] > delay)
@@ -513,7 +513,7 @@ namespace DrariNex
                 {
                     while (notSavedEntities.Count > 0)
                     {
-                        QUARARIATagLogEntity entity = notSavedEntities[0];
+                        UFUATagLogEntity entity = notSavedEntities[0];
                         notSavedEntities.RemoveAt(0);
 
                         // A newer entity queued during the write takes precedence over the skipped
@@ -568,6 +568,11 @@ namespace DrariNex
                 if (lockTaken2)
                     Monitor.Exit(shareObject);
             }
+
+            // Some runtimes (Mono) signal the handler without waiting for a running callback, so
+            // a save still running is waited for here.
+            while (iSCRunning)
+                Thread.Sleep(10);
         }
 
         public void Dispose()

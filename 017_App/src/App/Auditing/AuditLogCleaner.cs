@@ -50,17 +50,17 @@ namespace App.Auditing
 						}
 						if (XpoHelper.IsMSSQlDataProvider(connection))
 						{
-							string text = string.Format("Delete FROM [dbo]._tblAuditLog WHERE EventDateTimeUtc < '{0}';", take, cutoffContext.Cutoff.ToString("o", CultureInfo.InvariantCulture));
+							string text = string.Format("Delete FROM [dbo]._tblAuditLog WHERE EventDateTimeUtc < '{1}';", take, cutoffContext.Cutoff.ToString("o", CultureInfo.InvariantCulture));
 							result = unitOfWork.ExecuteNonQuery(text);
 						}
 						else if (XpoHelper.IsMySQlDataProvider(connection))
 						{
-							string text = string.Format("DELETE FROM _tblAuditLog WHERE EventDateTimeUtc < '{0}';", take, cutoffContext.Cutoff.ToString("o", CultureInfo.InvariantCulture));
+							string text = string.Format("DELETE FROM _tblAuditLog WHERE EventDateTimeUtc < '{1}';", take, cutoffContext.Cutoff.ToString("o", CultureInfo.InvariantCulture));
 							result = unitOfWork.ExecuteNonQuery(text);
 						}
 						else if (XpoHelper.IsOracleSQlDataProvider(connection))
 						{
-							string text = string.Format("DELETE FROM [_tblAuditLog] WHERE EventDateTimeUtc < TO_TIMESTAMP_TZ('{0}', 'YYYY-MM-DD\"T\"HH24:MI:SS.FF7TZR') AND IsFromHistorian='f';", take, cutoffContext.Cutoff.ToString("o", CultureInfo.InvariantCulture));
+							string text = string.Format("DELETE FROM [_tblAuditLog] WHERE EventDateTimeUtc < TO_TIMESTAMP_TZ('{1}', 'YYYY-MM-DD\"T\"HH24:MI:SS.FF7TZR') AND IsFromHistorian='f';", take, cutoffContext.Cutoff.ToString("o", CultureInfo.InvariantCulture));
 							result = unitOfWork.ExecuteNonQuery(text);
 						}
 						else

@@ -39,15 +39,16 @@ namespace App.Configuration
 			{
 				return;
 			}
-			// Each argument's first two characters, upper-cased, form the key and the rest is the
-			// value, so "-x5" gives key "-X" and value "5". Later duplicates overwrite earlier
-			// ones.
+			// Each argument is a key and its value split at the first ':', the key upper-cased, so
+			// "-age:1.00:00:00" gives key "-AGE" and value "1.00:00:00". Later duplicates overwrite
+			// earlier ones.
 			for (int i = 0; i < args.Length; i++)
 			{
 				string text = args[i];
-				if (text.Length > 2)
+				int separator = text.IndexOf(':');
+				if (separator > 0)
 				{
-					dictionary[text.Substring(0, 2).ToUpper()] = text.Substring(2);
+					dictionary[text.Substring(0, separator).ToUpper()] = text.Substring(separator + 1);
 				}
 				else
 				{

@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using DataLoggerManager;
+using DataLoggerModel;
+using DevExpress.Xpo;
+using DevExpress.Xpo.DB;
+using Opc.Ua;
+using Xunit;
+
+namespace History.Tests
+{
+    /// <summary>The data logger as the server drives it: Init per logger from the project's
+    /// settings, the tags' first values, Start, then UpdateDataLoggerEntry on each change.</summary>
+    public class DataLoggerTests
+    {
+        private static readonly NodeId Speed = new NodeId("Line1.Speed", 2);
+
+        private static DataLoggerEntity Entity()
+        {
+            return new DataLoggerEntity
+            {
+                dataLoggerName = "Line1Log",
+                listDataColumnEntities = new List<DataColumEntity>
+                {
+                    new DataColumEntity { nodeId = Speed, columnName = "Speed", columnValue = new DataColumnValue(new List<NodeId> { Speed }, null), statusCodeColumnEnabled = true }
+                }
+            };
+        }
+
+        private static void Change(DataLogger logger, DataLoggerEntity entity, double value)
+        {
+            entity.listDataColumnEntities[0].columnValue.UpdateValue(Speed, new DataValue(new Variant(value), StatusCodes.Good, DateTime.UtcNow));
+            logger.UpdateDataLoggerEntry(entity.CreateSnapshot(), "Speed");
+        }
+
+        [Fact]
+        public void FailedTableWriteSpillsToASafelyFileAndTheRestorePutsItBack()
+        {
+            using (var stores = new Stores())
+            using (var project = new UnitOfWork(new SimpleDataLayer(new InMemoryDataStore(AutoCreateOption.DatabaseAndSchema, false))))
+            {
+                string database = stores.MySql();
+                var settings = new DataLoggerSettings(project) { Name = "Line1Log", RecordOnDataChange = true, MaxErrorBeforeFlush = 1, WaitRetryTime = 1 };
+                new DataLoggerColumn(project) { DataLoggerReference = settings, Name = "Speed", DataType = BuiltInType.Double };
+                var logger = new DataLogger(new DataLoggerConfiguration { xpoDataConnectionString = database, xpoSafeDataConnectionString = stores.File("Safe.xml"), redundancyServerId = -1, MaxRestoreProcess = 1, MaxTotalSafelyFilesSize = 1 << 20 });
+                string safely = null;
+                logger.FlushedDataSafely += (s, e) => { if (e.ErrorMessage == null) safely = e.FilePath; };
+                Assert.True(logger.Init(settings));
+                logger.Start();
+                var entity = Entity();
+                Change(logger, entity, 1);
+                Stores.WaitFor(() => Convert.ToInt32(stores.Sql("SELECT COUNT(*) FROM Line1Log")), n => n == 1);
+
+                stores.Sql("RENAME TABLE Line1Log TO Hidden_Log");
+                Change(logger, entity, 2);
+                Assert.True(System.IO.File.Exists(Stores.WaitFor(() => safely, f => f != null)));
+
+                stores.Sql("RENAME TABLE Hidden_Log TO Line1Log");
+                Thread.Sleep(1100);
+                Change(logger, entity, 3);
+                Assert.Equal(3, Stores.WaitFor(() => Convert.ToInt32(stores.Sql("SELECT COUNT(*) FROM Line1Log")), n => n == 3, 60));
+                Assert.False(Stores.WaitFor(() => System.IO.File.Exists(safely), exists => !exists));
+                logger.Dispose();
+            }
+        }
+
+        [Fact]
+        public void DataLoggerWritesItsTableOnChangeAndOnPeriod()
+        {
+            using (var stores = new Stores())
+            using (var project = new UnitOfWork(new SimpleDataLayer(new InMemoryDataStore(AutoCreateOption.DatabaseAndSchema, false))))
+            {
+                string database = stores.MySql();
+                var settings = new DataLoggerSettings(project) { Name = "Line1Log", RecordOnDataChange = true, LoggingInterval = TimeSpan.FromSeconds(1) };
+                new DataLoggerColumn(project) { DataLoggerReference = settings, Name = "Speed", DataType = BuiltInType.Double, AddStatusCodeColumn = true };
+                var logger = new DataLogger(new DataLoggerConfiguration
+                {
+                    xpoDataConnectionString = database,
+                    xpoSafeDataConnectionString = stores.File("Safe.xml"),
+                    redundancyServerId = -1,
+                    MaxRestoreProcess = 1,
+                    MaxTotalSafelyFilesSize = 1 << 20
+                });
+                Assert.True(logger.Init(settings));
+                var entity = Entity();
+                // The tag's first value reaches the logger before Start, as the server's address
+                // space is built first.
+                entity.listDataColumnEntities[0].columnValue.UpdateValue(Speed, new DataValue(new Variant(1.5), StatusCodes.Good, DateTime.UtcNow));
+                logger.UpdateDataLoggerEntry(entity.CreateSnapshot());
+                logger.Start();
+
+                // A period after the first full one records the current value.
+                Assert.Equal(1.5, Stores.WaitFor(() => (double)stores.Sql("SELECT Speed FROM Line1Log WHERE RecordingType = 'Periodic' LIMIT 1"), v => true, 10));
+                Change(logger, entity, 2.5);
+                Thread.Sleep(500);
+                logger.Dispose();
+
+                Assert.Equal(2.5, (double)stores.Sql("SELECT Speed FROM Line1Log WHERE RecordingType = 'Instantly'"));
+                Assert.Equal((long)StatusCodes.Good, Convert.ToInt64(stores.Sql("SELECT MAX(Speed_StatusCode) FROM Line1Log")));
+            }
+        }
+    }
+}

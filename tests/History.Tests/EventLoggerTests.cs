@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using AlriRex;
+using Opc.Ua;
+using UFUAHistorianModel;
+using Xunit;
+
+namespace History.Tests
+{
+    /// <summary>The event/audit logger as the server drives it: AddLogEntity for each event or
+    /// audit entry, GetEvents for the event history of one source or several.</summary>
+    public class EventLoggerTests
+    {
+        private static readonly DateTime T0 = new DateTime(2024, 5, 1, 10, 0, 0, DateTimeKind.Utc);
+
+        private static UFUAEventLogEntity Event(string connection, string source, string message, int minutes, string user = null)
+        {
+            return new UFUAEventLogEntity
+            {
+                EventConnection = connection,
+                EventId = Guid.NewGuid(),
+                EventType = ObjectTypeIds.BaseEventType,
+                SourceNode = source,
+                SourceName = source,
+                EventMessage = message,
+                UserName = user,
+                EventComment = user == null ? null : "changed by hand",
+                EventDateTime = T0.AddMinutes(minutes),
+                Severity = 500
+            };
+        }
+
+        [Theory]
+        [InlineData("file")]
+        [InlineData("mysql")]
+        public void EventsAndAuditEntriesAreLoggedAndReadBack(string kind)
+        {
+            using (var stores = new Stores())
+            {
+                string connection = stores.Store(kind);
+                using (var logger = new UFUAEventLogger(stores.Configuration(connection)))
+                {
+                    logger.AddLogEntity(Event(connection, "ns=2;s=Pump1", "Pump started", 0));
+                    logger.AddLogEntity(Event(connection, "ns=2;s=Pump1", "Pump stopped", 2));
+                    logger.AddLogEntity(Event(connection, "ns=2;s=Valve1", "Setpoint written", 1, "operator"));
+
+                    var pump = new UFUAEventLogEntity { EventConnection = connection, SourceNode = "ns=2;s=Pump1" };
+                    var valve = new UFUAEventLogEntity { EventConnection = connection, SourceNode = "ns=2;s=Valve1" };
+                    // The first read of a connection answers BadOutOfService while its schema is
+                    // being checked; the server's client reads again.
+                    IList<UFUAAuditLogItem> both = Stores.WaitFor(() => logger.GetEvents(new List<UFUAEventLogEntity> { pump, valve }, DateTime.MinValue, DateTime.MinValue), r => r.Count >= 3);
+
+                    Assert.Equal(new[] { "Pump started", "Pump stopped", "Setpoint written" }, both.Select(e => e.EventMessage));
+                    UFUAAuditLogItem audit = both[2];
+                    Assert.Equal(("operator", "changed by hand", (ushort)500), (audit.UserName, audit.EventComment, audit.Severity));
+                    Assert.Equal(T0.AddMinutes(1), audit.Time);
+                    Assert.Equal(new[] { "Pump stopped" }, logger.GetEvents(pump, T0.AddMinutes(1), T0.AddMinutes(5)).Select(e => e.EventMessage));
+                    Assert.Equal(new[] { "Pump started" }, logger.GetEvents(pump, DateTime.MinValue, DateTime.MinValue, 1).Select(e => e.EventMessage));
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using AlriRex;
+using Opc.Ua;
+using UFUAHistorianModel;
+using Xunit;
+
+namespace History.Tests
+{
+    /// <summary>The historian logger as the server drives it: Init per node, Enabled once the
+    /// server runs, AddLogEntity on each value change, then history reads, updates and deletes.</summary>
+    public class HistorianTests
+    {
+        private static readonly DateTime T0 = new DateTime(2024, 5, 1, 10, 0, 0, DateTimeKind.Utc);
+
+        private static IList<UFUAAuditDataItem> Log(UFUAHistorianLogger logger, UFUAHistorianLogEntity entity, params double[] values)
+        {
+            for (int i = 0; i < values.Length; i++)
+            {
+                Stores.Change(entity, values[i], T0.AddSeconds(10 * i));
+                logger.AddLogEntity(entity);
+            }
+            return Stores.WaitFor(() => logger.ReadHistory(entity, DateTime.MinValue, DateTime.MinValue, false), r => r.Count >= values.Length);
+        }
+
+        [Theory]
+        [InlineData("file")]
+        [InlineData("mysql")]
+        public void ValueChangesAreLoggedAndReadBackAsHistory(string kind)
+        {
+            using (var stores = new Stores())
+            {
+                string connection = stores.Store(kind);
+                using (var logger = new UFUAHistorianLogger(stores.Configuration(connection)))
+                {
+                    var entity = Stores.Entity(connection);
+                    logger.Init(entity);
+                    logger.Enabled = true;
+
+                    IList<UFUAAuditDataItem> all = Log(logger, entity, 1.5, 2.5, 3.5, 4.5);
+
+                    Assert.Equal(new[] { 1.5, 2.5, 3.5, 4.5 }, all.Select(i => i.dValue.Value));
+                    Assert.Equal(new[] { "1.5", "2.5", "3.5", "4.5" }, all.Select(i => i.Value));
+                    Assert.Equal("2.5", all[2].ValueBefore);
+                    Assert.All(all, i => Assert.Equal("operator", i.UserName));
+                    // A raw read from 10:00:15 to 10:00:25 starts at the last value before it and ends
+                    // at the first after it: the server takes its bounds from these.
+                    IList<UFUAAuditDataItem> range = logger.ReadHistory(entity, T0.AddSeconds(15), T0.AddSeconds(25), false);
+                    Assert.Equal(new[] { 2.5, 3.5, 4.5 }, range.Select(i => i.dValue.Value));
+                    // An open start reads backwards from the end: the limit keeps the latest values.
+                    IList<UFUAAuditDataItem> latest = logger.ReadHistory(entity, DateTime.MinValue, T0.AddSeconds(25), false, 1);
+                    Assert.Equal(new[] { 3.5, 4.5 }, latest.Select(i => i.dValue.Value));
+                }
+            }
+        }
+
+        [Fact]
+        public void HistoryUpdateAndDeleteChangeTheRecordedValues()
+        {
+            using (var stores = new Stores())
+            using (var logger = new UFUAHistorianLogger(stores.Configuration(stores.File("History.xml"))))
+            {
+                var entity = Stores.Entity(stores.File("History.xml"));
+                logger.Init(entity);
+                logger.Enabled = true;
+                Log(logger, entity, 1, 2);
+
+                var update = new UFUAHistorianLogEntity(entity) { User = "engineer" };
+                update.value = new DataValue(new Variant(7.0), StatusCodes.Good, T0.AddSeconds(10));
+                Assert.Equal(StatusCodes.BadEntryExists, logger.UpdateHistory(update, PerformUpdateType.Insert).Code);
+                Assert.Equal(StatusCodes.Good, logger.UpdateHistory(update, PerformUpdateType.Replace).Code);
+                update.value = new DataValue(new Variant(9.0), StatusCodes.Good, T0.AddSeconds(5));
+                Assert.Equal(StatusCodes.BadNoEntryExists, logger.UpdateHistory(update, PerformUpdateType.Replace).Code);
+                Assert.Equal(StatusCodes.GoodEntryInserted, logger.UpdateHistory(update, PerformUpdateType.Update).Code);
+
+                Assert.Equal(new[] { 1.0, 9.0, 7.0 }, logger.ReadHistory(entity, DateTime.MinValue, DateTime.MinValue, false).Select(i => i.dValue.Value));
+                Assert.Equal("engineer", logger.ReadHistory(entity, DateTime.MinValue, DateTime.MinValue, false)[2].UserName);
+
+                Assert.Equal(StatusCodes.Good, logger.DeleteHistory(entity, T0).Code);
+                Assert.Equal(StatusCodes.BadNoEntryExists, logger.DeleteHistory(entity, T0).Code);
+                Assert.Equal(new[] { 9.0, 7.0 }, logger.ReadHistory(entity, DateTime.MinValue, DateTime.MinValue, false).Select(i => i.dValue.Value));
+                // The replaced and the deleted values are what a modified read returns.
+                Assert.Equal(new[] { 1.0, 2.0 }, logger.ReadHistory(entity, DateTime.MinValue, DateTime.MinValue, true).Select(i => i.dValue.Value));
+            }
+        }
+
+        [Fact]
+        public void DeadbandAndQualityFilterLeaveOutValues()
+        {
+            using (var stores = new Stores())
+            using (var logger = new UFUAHistorianLogger(stores.Configuration(stores.File("History.xml"))))
+            {
+                var entity = Stores.Entity(stores.File("History.xml"));
+                entity.ExceptionDeviation = 1;
+                entity.OnlyGood = true;
+                logger.Init(entity);
+                logger.Enabled = true;
+                // The first value is its own baseline (not recorded); 10.4 and 10.8 stay within the
+                // absolute deadband of 1, 11.2 leaves it. The bad value moves the baseline but is
+                // not recorded.
+                foreach (double value in new[] { 10, 10.4, 10.8, 11.2 })
+                {
+                    Stores.Change(entity, value, DateTime.UtcNow);
+                    logger.AddLogEntity(entity);
+                }
+                entity.value = new DataValue(new Variant(50.0), StatusCodes.Bad, DateTime.UtcNow);
+                logger.AddLogEntity(entity);
+                Stores.Change(entity, 13, DateTime.UtcNow);
+                logger.AddLogEntity(entity);
+
+                var logged = Stores.WaitFor(() => logger.ReadHistory(entity, DateTime.MinValue, DateTime.MinValue, false), r => r.Count >= 2);
+                Assert.Equal(new[] { 11.2, 13 }, logged.Select(i => i.dValue.Value));
+            }
+        }
+    }
+}
