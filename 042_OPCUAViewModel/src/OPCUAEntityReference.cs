@@ -108,6 +108,22 @@ namespace OPCUAViewModel
         /// <summary>A relative reference names its item within an instance given when resolved.</summary>
         public bool IsRelative => !isAbsolute;
 
+        /// <summary>
+        /// True for a variable kept by a client-side sink other than the system variables' (the
+        /// temp variables of the HMI): its value lives in the client session only.
+        /// </summary>
+        public bool IsLocalVariable => appName != null && appName != SysVariables.SysNames.dataSynkName && GetDataSinkInterface(appName) != null;
+
+        [DataMember] public NodeId ParentNodeId { get; set; }
+
+        [DataMember] public List<string> ParentTypeDefinitionNameList { get; set; }
+
+        [DataMember] public NodeId TypeDefinitionNodeId { get; set; }
+
+        [DataMember] public string TypeDefinitionName { get; set; }
+
+        [DataMember] public string ParentTypeDefinitionName { get; set; }
+
         /// <summary>True once the connection has found the referenced node.</summary>
         public bool ResolvedItem => nodeIdViewModel != null;
 
@@ -244,6 +260,13 @@ namespace OPCUAViewModel
         {
             lock (DataSinks)
                 DataSinks.Clear();
+        }
+
+        /// <summary>Opens (or replaces) a sink of the sink's own name.</summary>
+        public static void AddDataSinkInterface(DataSinkInterface sink)
+        {
+            lock (DataSinks)
+                DataSinks[sink.Name] = sink;
         }
 
         /// <summary>The open sink of that name; null when none is open.</summary>

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Runtime.Serialization;
 using System.Threading;
 
 namespace ViewModelLib
@@ -7,18 +8,29 @@ namespace ViewModelLib
     /// <summary>
     /// Base of the product's view models and documents: property-change notification, a lock
     /// shared with the derived class, dispose through OnDispose, and a delayed "idle" call that
-    /// derived classes use as their work loop.
+    /// derived classes use as their work loop. It is a data contract, so that the product's
+    /// [DataContract] documents can derive from it; the serializer skips initializers, so the
+    /// locks are made again before a read.
     /// </summary>
+    [DataContract]
     public abstract class ViewModelBase : INotifyPropertyChanged, IDisposable
     {
-        protected readonly object lockObject = new object();
+        protected object lockObject = new object();
 
-        readonly object idleLock = new object();
+        object idleLock = new object();
         Timer idleTimer;
         DateTime idleDueAt = DateTime.MaxValue;
         bool disposed;
 
         public event PropertyChangedEventHandler PropertyChanged;
+
+        [OnDeserializing]
+        void OnDeserializingViewModel(StreamingContext context)
+        {
+            lockObject = new object();
+            idleLock = new object();
+            idleDueAt = DateTime.MaxValue;
+        }
 
         protected virtual void OnPropertyChanged(string propertyName)
         {

@@ -10,9 +10,11 @@ namespace LicensingModule
         /// <summary>Raised when the licence key has been read or has changed.</summary>
         public static event EventHandler KeyChangeEvent;
 
-        /// <summary>Checks the application's licence state; there is no licence to check.</summary>
-        public static void CheckState(bool atStartup, bool silent)
+        /// <summary>Checks the application's licence state: true when a valid licence is held, which
+        /// never happens here.</summary>
+        public static bool CheckState(bool atStartup, bool silent)
         {
+            return false;
         }
 
         /// <summary>Reads the licence key: none is found, which listeners are told.</summary>
@@ -33,6 +35,11 @@ namespace LicensingModule
 
         /// <summary>The licensed quantity of a module (tags, alarms, ...): none.</summary>
         public static long GetModule(string module)
+        {
+            return 0L;
+        }
+
+        public static long GetModule(string module, object option)
         {
             return 0L;
         }

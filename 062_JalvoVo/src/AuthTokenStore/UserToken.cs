@@ -3,8 +3,7 @@ namespace AuthTokenStore {
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading;
-    using nXlXvVQtj7HBkISSIK;
-    using static nXlXvVQtj7HBkISSIK.TokenState;
+    using static AuthTokenStore.TokenState;
 
     /// <summary>
     /// 登录鉴权令牌

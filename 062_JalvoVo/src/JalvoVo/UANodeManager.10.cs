@@ -5,6 +5,7 @@ using UFInterfaces;
 using Beeper;
 using System.Linq;
 using System.Reflection;
+using TypeInfo = Opc.Ua.TypeInfo;
 using System;
 using Opc.Ua;
 using Opc.Ua.Server;

@@ -1,9 +1,8 @@
 using Opc.Ua;
+using AccessLevels = Opc.Ua.AccessLevels;
 using Opc.Ua.Server;
 using System.Threading;
 using UFUAModel;
-using static UFUAModel.UFUAConstants;
-using static UFUAModel.UFUAStatusCode;
 using System.Security;
 
 namespace JalvoVo

@@ -8,10 +8,7 @@ using DorsaNex;
 using AlriRex;
 using UFUAModel;
 using JalvoVo.Properties;
-using Utilities.Communication.Endpoint;
-using Utilities.Communication.Endpoint.Enumerator;
 using Utilities.Logger;
-using Beeper.DataManipulator.ParseCode;
 using System.Diagnostics;
 using Utilities;
 

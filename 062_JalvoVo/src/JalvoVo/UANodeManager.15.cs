@@ -5,10 +5,8 @@ using System.Security.Cryptography.X509Certificates;
 using Opc.Ua;
 using Opc.Ua.Server;
 using UFInterfaces;
-using Opc.Ua.Test;
 using Utilities;
 using UFUAModel;
-using UFUAModel.V2;
 
 namespace JalvoVo {
     public partial class UANodeManager:CustomNodeManager2 {

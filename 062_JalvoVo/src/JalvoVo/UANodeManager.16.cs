@@ -317,7 +317,7 @@ namespace JalvoVo
                                     // InitDataLogger may leave DataLoggerManager null, in which
                                     // case no periodic logger is set up and Start is skipped
                                     // later.
-                                    if (DataLoggerManager != null)
+                                    if (dataLogger != null)
                                     {
                                         List<NodeId> triggerNodeIdEnableRecordingList = new List<NodeId>();
                                         List<NodeId> triggerNodeIdRecordingList = new List<NodeId>();
@@ -434,7 +434,7 @@ namespace JalvoVo
                                                     // An exception from Init is logged and treated like
                                                     // a false result. The logger is skipped, and the
                                                     // rest continue.
-                                                    isDataLoggerInitialized = DataLoggerManager.Init(uaDataLogger);
+                                                    isDataLoggerInitialized = dataLogger.Init(uaDataLogger);
                                                 }
                                                 catch (Exception e)
                                                 {
@@ -472,7 +472,7 @@ namespace JalvoVo
                                                                 // changes through
                                                                 // OnNodeEnableRecordingChangedDataLogger are what
                                                                 // switch it on.
-                                                                DataLoggerManager.EnableDataLoggerRecording(uaDataLogger.Name, false);
+                                                                dataLogger.EnableDataLoggerRecording(uaDataLogger.Name, false);
 
                                                                 // dataLoggerSettingsByNode maps a trigger node to
                                                                 // every logger using it. Both the list and its
@@ -890,7 +890,7 @@ namespace JalvoVo
                             }
                         }
 
-                        foreach (NodeId nodeId in variableAlarmActivationValueComponents_.Keys)
+                        foreach (NodeId nodeId in alarmsByGroupNode.Keys)
                         {
                             if (mapNodeIdToNodeState.ContainsKey(nodeId))
                             {
@@ -961,11 +961,11 @@ namespace JalvoVo
                     nodeStates.ForEach(ClearNodeChangeMasks);
                 }
 
-                if (DataLoggerManager != null)
+                if (dataLogger != null)
                 {
                     // The data logger manager starts only after its trigger handlers are attached
                     // and the initial node states are published.
-                    DataLoggerManager.Start();
+                    dataLogger.Start();
                 }
 
                 using (UnitOfWork unitOfWork = new UnitOfWork(UFUAServer.DefaultDataLayer))

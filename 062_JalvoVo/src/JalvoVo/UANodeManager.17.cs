@@ -10,8 +10,9 @@ using System.Runtime.CompilerServices;
 using System.Security.Policy;
 using System.ServiceModel;
 using Microsoft.Win32;
-using QUARARIAHistorian;
+using AlriRex;
 using DataLoggerManager;
+using DataLoggerModel;
 using DrariNex;
 using static UFInterfaces.Tags.TagQualities.Quality;
 using static JalvoVo.Properties.Resources;
@@ -109,7 +110,7 @@ namespace JalvoVo
          {
             // The warning is written at most once per manager, guarded by isAlarmsEnabled; it runs
             // before the null check so it can fire even when the logger already exists.
-            if (server.QUARARIAConfiguration.EnableEventDataProtection &&
+            if (server.UFUAConfiguration.EnableEventDataProtection &&
                 !server.IsRunningAsCFR21IdentityUser && !isAlarmsEnabled)
             {
                isAlarmsEnabled = true;
@@ -124,31 +125,31 @@ namespace JalvoVo
             // staying null.
             if (isShutdownRequested) return;
 
-            eventLogger = new QUARARIAEventLogger(new QUARARIAHistorianConfiguration
+            eventLogger = new UFUAEventLogger(new UFUAHistorianConfiguration
             {
-               DefaultSettings = server.QUARARIAConfiguration.EventDefaultConnection,
+               DefaultSettings = server.UFUAConfiguration.EventDefaultConnection,
                SafelySettings = server.SafeDataConnectionString,
                RedundancyServerId = -1,
                RedundancyHistoryThreadPool = 0,
-               RedundancyMaxSyncEntities = server.QUARARIAConfiguration.RedundancyMaxSyncEntities.Value,
-               MaxConcurrentAccess = server.QUARARIAConfiguration.MaxConcurrentHistoricalAccess.Value,
+               RedundancyMaxSyncEntities = server.UFUAConfiguration.RedundancyMaxSyncEntities.Value,
+               MaxConcurrentAccess = server.UFUAConfiguration.MaxConcurrentHistoricalAccess.Value,
                ErrorTimeInterval = TimeSpan.FromSeconds(
-                  server.QUARARIAConfiguration.WaitHistoryRetryTime.Value),
-               defaultMaxAge = server.QUARARIAConfiguration.EventMaxAge,
-               MaxErrorBeforeFlush = server.QUARARIAConfiguration.MaxHistoryErrorBeforeFlush.Value,
-               MaxErrorCacheSize = server.QUARARIAConfiguration.MaxHistoryErrorCacheSize.Value,
+                  server.UFUAConfiguration.WaitHistoryRetryTime.Value),
+               defaultMaxAge = server.UFUAConfiguration.EventMaxAge,
+               MaxErrorBeforeFlush = server.UFUAConfiguration.MaxHistoryErrorBeforeFlush.Value,
+               MaxErrorCacheSize = server.UFUAConfiguration.MaxHistoryErrorCacheSize.Value,
                MaxDeletingEntities =
-                  server.QUARARIAConfiguration.MaxHistoryDeletingEntities.Value,
+                  server.UFUAConfiguration.MaxHistoryDeletingEntities.Value,
                MinPendingEntities =
-                  server.QUARARIAConfiguration.MinHistoryPendingEntities.Value,
+                  server.UFUAConfiguration.MinHistoryPendingEntities.Value,
                MaxPendingEntities =
-                  server.QUARARIAConfiguration.MaxHistoryPendingEntities.Value,
-               MaxDeleteProcess = server.QUARARIAConfiguration.MaxHistoryDeleteProcess.Value,
+                  server.UFUAConfiguration.MaxHistoryPendingEntities.Value,
+               MaxDeleteProcess = server.UFUAConfiguration.MaxHistoryDeleteProcess.Value,
                MaxRestoreProcess =
-                  server.QUARARIAConfiguration.MaxHistoryRestoreProcess.Value,
+                  server.UFUAConfiguration.MaxHistoryRestoreProcess.Value,
                MaxTotalSafelyFilesSize =
-                  server.QUARARIAConfiguration.MaxHistoryTotalSafelyFilesSize.Value,
-               EnableEventDataProtection = server.QUARARIAConfiguration.EnableEventDataProtection
+                  server.UFUAConfiguration.MaxHistoryTotalSafelyFilesSize.Value,
+               EnableEventDataProtection = server.UFUAConfiguration.EnableEventDataProtection
             });
 
             // register events.
@@ -167,10 +168,10 @@ namespace JalvoVo
          lock (syncLock2)
          {
             // The data protection warning is logged only the first time it applies, guarded by
-            // qfanievBJE, and independent of whether the logger already exists.
-            if (dataProtection && !server.IsRunningAsCFR21IdentityUser && !qfanievBJE)
+            // isHistoryStarted, and independent of whether the logger already exists.
+            if (dataProtection && !server.IsRunningAsCFR21IdentityUser && !isHistoryStarted)
             {
-               qfanievBJE = true;
+               isHistoryStarted = true;
                Logger.WriteToEventLog(LoggerSource, HistorianDataProtectionNotSupported, EventLogEntryType.Warning,
                   LoggerDestination.File);
             }
@@ -180,28 +181,28 @@ namespace JalvoVo
             if (historianLogger != null) return;
             if (isShutdownRequested) return;
 
-            historianLogger = new QUARARIAHistorianLogger(new QUARARIAHistorianConfiguration
+            historianLogger = new UFUAHistorianLogger(new UFUAHistorianConfiguration
             {
-               DefaultSettings = server.QUARARIAConfiguration.HistorianDefaultConnection,
+               DefaultSettings = server.UFUAConfiguration.HistorianDefaultConnection,
                SafelySettings = server.SafeDataConnectionString,
                RedundancyServerId = -1,
                RedundancyHistoryThreadPool = 0,
-               RedundancyMaxSyncEntities = server.QUARARIAConfiguration.RedundancyMaxSyncEntities.Value,
-               MaxConcurrentAccess = server.QUARARIAConfiguration.MaxConcurrentHistoricalAccess.Value,
+               RedundancyMaxSyncEntities = server.UFUAConfiguration.RedundancyMaxSyncEntities.Value,
+               MaxConcurrentAccess = server.UFUAConfiguration.MaxConcurrentHistoricalAccess.Value,
                ErrorTimeInterval = TimeSpan.FromSeconds(
-                  server.QUARARIAConfiguration.WaitHistoryRetryTime.Value),
-               MaxErrorBeforeFlush = server.QUARARIAConfiguration.MaxHistoryErrorBeforeFlush.Value,
-               MaxErrorCacheSize = server.QUARARIAConfiguration.MaxHistoryErrorCacheSize.Value,
+                  server.UFUAConfiguration.WaitHistoryRetryTime.Value),
+               MaxErrorBeforeFlush = server.UFUAConfiguration.MaxHistoryErrorBeforeFlush.Value,
+               MaxErrorCacheSize = server.UFUAConfiguration.MaxHistoryErrorCacheSize.Value,
                MaxDeletingEntities =
-                  server.QUARARIAConfiguration.MaxHistoryDeletingEntities.Value,
+                  server.UFUAConfiguration.MaxHistoryDeletingEntities.Value,
                MinPendingEntities =
-                  server.QUARARIAConfiguration.MinHistoryPendingEntities.Value,
+                  server.UFUAConfiguration.MinHistoryPendingEntities.Value,
                MaxPendingEntities =
-                  server.QUARARIAConfiguration.MaxHistoryPendingEntities.Value,
-               MaxDeleteProcess = server.QUARARIAConfiguration.MaxHistoryDeleteProcess.Value,
-               MaxRestoreProcess = server.QUARARIAConfiguration.MaxHistoryRestoreProcess.Value,
+                  server.UFUAConfiguration.MaxHistoryPendingEntities.Value,
+               MaxDeleteProcess = server.UFUAConfiguration.MaxHistoryDeleteProcess.Value,
+               MaxRestoreProcess = server.UFUAConfiguration.MaxHistoryRestoreProcess.Value,
                MaxTotalSafelyFilesSize =
-                  server.QUARARIAConfiguration.MaxHistoryTotalSafelyFilesSize.Value
+                  server.UFUAConfiguration.MaxHistoryTotalSafelyFilesSize.Value
             });
 
             // register event to manage errors.
@@ -233,24 +234,24 @@ namespace JalvoVo
                   LoggerDestination.File);
             }
 
-            // PCFSUNTS7P is created at most once and never after shutdown is requested.
-            if (PCFSUNTS7P != null) return;
+            // dataLogger is created at most once and never after shutdown is requested.
+            if (dataLogger != null) return;
             if (isShutdownRequested) return;
 
-            PCFSUNTS7P = new DataLogger(new DataLoggerConfiguration
+            dataLogger = new DataLogger(new DataLoggerConfiguration
             {
-               xpoDataConnectionString = server.QUARARIAConfiguration.HistorianDefaultConnection,
+               xpoDataConnectionString = server.UFUAConfiguration.HistorianDefaultConnection,
                xpoSafeDataConnectionString = server.SafeDataConnectionString,
                redundancyServerId = -1,
                redundancyHistoryThreadPool = -1,
                redundancyMaxSyncRecords = -1,
-               MaxRestoreProcess = server.QUARARIAConfiguration.MaxHistoryRestoreProcess.Value,
-               MaxTotalSafelyFilesSize = server.QUARARIAConfiguration.MaxHistoryTotalSafelyFilesSize.Value
+               MaxRestoreProcess = server.UFUAConfiguration.MaxHistoryRestoreProcess.Value,
+               MaxTotalSafelyFilesSize = server.UFUAConfiguration.MaxHistoryTotalSafelyFilesSize.Value
             });
 
-            PCFSUNTS7P.ErrorStateChanged += OnDataLoggerErrorStateChanged;
+            dataLogger.ErrorStateChanged += OnDataLoggerErrorStateChanged;
 
-            PCFSUNTS7P.FlushedDataSafely += OnLoggerFlushedDataSafely;
+            dataLogger.FlushedDataSafely += OnLoggerFlushedDataSafely;
          }
       }
 

@@ -6,21 +6,15 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using DorsaNex.UANodeManagerAlarm;
-using DorsaNexModel;
-using QUARARIAHistorian;
-using QUARARIAHistorianModel;
-using QUARARIAModel;
+using AlriRex;
+using UFUAHistorianModel;
+using UFUAModel;
 using JalvoVo.Properties;
 using System.IO;
-using UserModel;
-using QUARARIAModel.Helpers;
-using StringModel.Helper;
+using UFUAModel.Helpers;
 using XpoHelpers;
-using QUARARIAHistorianModel.Helpers;
-using OpcDriverServer;
+using UFUAHistorianModel.Helpers;
 using DriverBaseInterfaces;
-using QUARARIAModel.Base;
 using System.Runtime.Caching;
 
 namespace JalvoVo
@@ -32,7 +26,7 @@ namespace JalvoVo
     {
         #region Historian Registration Methods
 
-        private void RegisterHistorianNode(string displayName, NodeId node, NodeState component, QUARARIAHistorianSettings settings, bool forceInitialization = false)
+        private void RegisterHistorianNode(string displayName, NodeId node, NodeState component, UFUAHistorianSettings settings, bool forceInitialization = false)
         {
             //Define if this is an analog type
             BaseVariableState variable = component as BaseVariableState;
@@ -65,7 +59,7 @@ namespace JalvoVo
             }
 
             //Add history client node information
-            QUARARIAHistorianLogEntity logEntity = new QUARARIAHistorianLogEntity()
+            UFUAHistorianLogEntity logEntity = new UFUAHistorianLogEntity()
             {
                 NodeId = node.ToString(),
                 Name = displayName,
@@ -73,7 +67,7 @@ namespace JalvoVo
                 HistoricalName = settings.Name,
                 MaxAge = settings.MaxAge,
                 ExceptionDeviation = settings.ExceptionDeviation,
-                HistoricalConnection = !string.IsNullOrWhiteSpace(settings.ConnectionSettings) ? settings.ConnectionSettings : server.QUARARIAConfiguration.HistorianDefaultConnection,
+                HistoricalConnection = !string.IsNullOrWhiteSpace(settings.ConnectionSettings) ? settings.ConnectionSettings : server.UFUAConfiguration.HistorianDefaultConnection,
                 DataType = variable.DataType,
                 ExceptionDeviationFormat = settings.ExceptionDeviationFormat.Value,
                 range = component is AnalogItemState && ((AnalogItemState)component).EURange != null ? ((AnalogItemState)component).EURange.Value : null,
@@ -113,12 +107,12 @@ namespace JalvoVo
 
             //Fixing Col
             if (!string.IsNullOrWhiteSpace(settings.TableName))
-                logEntity.HistoricalConnection = HistorianHelper.SetTableName<QUARARIAAuditDataItem>(logEntity.HistoricalConnection, settings.TableName);
+                logEntity.HistoricalConnection = HistorianHelper.SetTableName<UFUAAuditDataItem>(logEntity.HistoricalConnection, settings.TableName);
 
             lock (Lock)
             {
                 //Set the record State for this node
-                IlnneLSoH2.Add(node, logEntity);
+                historianEntities.Add(node, logEntity);
 
                 historianLogger.Init(logEntity);
 
@@ -195,17 +189,17 @@ namespace JalvoVo
 
             // Audit records fall back to the historian default connection when no audit connection
             // is configured.
-            string historicalConnection = server.QUARARIAConfiguration.AuditTraceDefaultConnection;
+            string historicalConnection = server.UFUAConfiguration.AuditTraceDefaultConnection;
             if (string.IsNullOrEmpty(historicalConnection))
-                historicalConnection = server.QUARARIAConfiguration.HistorianDefaultConnection;
+                historicalConnection = server.UFUAConfiguration.HistorianDefaultConnection;
 
             //Add history client node information
-            QUARARIAHistorianLogEntity logEntity = new QUARARIAHistorianLogEntity()
+            UFUAHistorianLogEntity logEntity = new UFUAHistorianLogEntity()
             {
                 NodeId = new NodeId($"{component.NodeId.Identifier}{UFUAServerInfo.UFUAServerInfo.GetAuditTraceSuffix()}", NamespaceIndex).ToString(),
                 Name = ModelUtils.ConstructNameForComponent(component),
                 Description = variable.Description != null ? variable.Description.Text : null,
-                HistoricalName = $"{server.QUARARIAConfiguration.ApplicationName}{UFUAServerInfo.UFUAServerInfo.GetAuditTraceSuffix()}",
+                HistoricalName = $"{server.UFUAConfiguration.ApplicationName}{UFUAServerInfo.UFUAServerInfo.GetAuditTraceSuffix()}",
                 MaxAge = recordInterval,
                 HistoricalConnection = historicalConnection,
                 DataType = variable.DataType,
@@ -214,7 +208,7 @@ namespace JalvoVo
                 MaxErrorBeforeFlush = 3,
                 MaxErrorCacheSize = 10000,
                 Enabled = true,
-                EnableDataProtection = server.QUARARIAConfiguration.EnableEventDataProtection,
+                EnableDataProtection = server.UFUAConfiguration.EnableEventDataProtection,
                 ArrayDimension = variableArrayDimension,
 
                 //Default values for current and before

@@ -9,6 +9,7 @@ using Opc.Ua.Server;
 using AlriRex;
 using Utilities.Logger;
 using JalvoVo.Properties;
+using static JalvoVo.Properties.Resources;
 
 namespace JalvoVo
 {
@@ -237,7 +238,7 @@ namespace JalvoVo
         /// so a later successful flush on the same connection removes this entry; if the two
         /// formats diverge, errors would never clear.
         /// </summary>
-        private void OnErrorFlushingData(object sender, ErrorFlushingDataArgs e)
+        private void OnEventErrorFlushingData(object sender, ErrorFlushingDataArgs e)
         {
             bool lastState;
             bool alert = false;

@@ -119,7 +119,7 @@ namespace JalvoVo
                     alarmStatuses.Clear();
                     sourceNodeByNode.Clear();
                     alarmsByConditionNode.Clear();
-                    alarmLookup.Clear();
+                    alarmsByGroupNode.Clear();
                     alarmsByTargetNode.Clear();
                     alarmsByEventNode.Clear();
                     alarmsBySourceNode.Clear();
@@ -132,7 +132,7 @@ namespace JalvoVo
                     metricsByNode.Clear();
                     mapNodeIdToInputArgs.Clear();
                     mapNodeIdToOutputArgs.Clear();
-                    nodeMethodMap.Clear();
+                    historianEntities.Clear();
                     auditEntries.Clear();
                     enabledTagNodes.Clear();
                     dataLoggerSettingsByNode.Clear();

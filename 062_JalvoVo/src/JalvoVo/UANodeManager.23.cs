@@ -94,8 +94,8 @@ namespace JalvoVo
         {
           EnqueueChange(new ChangeRecord
           {
-            VariableData = driver, 
-            VariableNodeId = node.NodeId,
+            Driver = driver, 
+            NodeId = node.NodeId,
             SamplingInterval = samplingInterval,
             BoolOpen = itemCount > 0,
             LastUpdateTime = DateTime.UtcNow
@@ -198,7 +198,7 @@ namespace JalvoVo
       {
         foreach (var driver in driverList)
         {
-          EnqueueChange(new ChangeRecord { VariableData = driver, VariableNodeId = node.NodeId, SamplingInterval = samplingInterval, BoolOpen = itemCount > 0, LastUpdateTime = DateTime.UtcNow });
+          EnqueueChange(new ChangeRecord { Driver = driver, NodeId = node.NodeId, SamplingInterval = samplingInterval, BoolOpen = itemCount > 0, LastUpdateTime = DateTime.UtcNow });
         }
       }
 
@@ -278,7 +278,7 @@ namespace JalvoVo
       {
         foreach (var driver in driverList)
         {
-          EnqueueChange(new ChangeRecord { VariableData = driver, VariableNodeId = node.NodeId, SamplingInterval = samplingInterval, BoolOpen = itemCount > 0, LastUpdateTime = DateTime.UtcNow });
+          EnqueueChange(new ChangeRecord { Driver = driver, NodeId = node.NodeId, SamplingInterval = samplingInterval, BoolOpen = itemCount > 0, LastUpdateTime = DateTime.UtcNow });
         }
       }
 
@@ -318,14 +318,14 @@ namespace JalvoVo
 
       // Aggregates are accepted only for nodes listed in this table; any other node is refused
       // with BadAggregateInvalidInputs.
-      if (!IlnneLSoH2.ContainsKey(handle.NodeId))
+      if (!historianEntities.ContainsKey(handle.NodeId))
       {
         return StatusCodes.BadAggregateInvalidInputs;
       }
 
       // determine the minimum processing interval that is supported by the 
       // aggregate data source.
-      nodeAggregateConfiguration = IlnneLSoH2[handle.NodeId];
+      nodeAggregateConfiguration = historianEntities[handle.NodeId];
 
       // The processing interval is raised again so it is never shorter than the stored data's
       // MinTimeInterval.

@@ -8,10 +8,8 @@ using AlriRex;
 using DorsaNex;
 using UFUAHistorianModel;
 using Utilities.Logger;
-using setting;
 using UFUAServerInfo;
 using System.Linq;
-using CoreSystem.ServerControl;
 using System.Diagnostics;
 using System.Collections;
 
@@ -252,7 +250,7 @@ namespace JalvoVo
                  HistoryReadValueId nodeToRead = nodesToRead[nodeToProcess.Index];
                  HistoryReadResult result = results[nodeToProcess.Index];
 
-                 EventReadContext lpPPcontinuationpoints = null;
+                 HistoryEventReadState lpPPcontinuationpoints = null;
 
                  // A null node is skipped without writing an error here, which leaves whatever
                  // status is already in that slot.
@@ -274,7 +272,7 @@ namespace JalvoVo
                  {
                      // A continuation point that cannot be restored fails only this item. The
                      // other nodes in the request are still read.
-                     lpPPcontinuationpoints = ValidateContinuationPoint(context, nodeToRead.ContinuationPoint);
+                     lpPPcontinuationpoints = RestoreHistoryContinuationPoint(context, nodeToRead.ContinuationPoint);
 
                      if (lpPPcontinuationpoints == null)
                      {
@@ -312,7 +310,7 @@ namespace JalvoVo
                          newvalue = (BaseEventState)lpPPcontinuationpoints.pendingEvents.First.Value;
                          lpPPcontinuationpoints.pendingEvents.RemoveFirst();
                      }
-                     values.Events.Add(CreateEventFieldList(lpPPcontinuationpoints, newvalue));
+                     values.Events.Add(BuildEventFields(lpPPcontinuationpoints, newvalue));
                  }
 
                  errors[nodeToProcess.Index] = ServiceResult.Good;
@@ -323,7 +321,7 @@ namespace JalvoVo
                      // Otherwise, events beyond the limit are not offered for a later call.
                      if ((details.StartTime != DateTime.MinValue) && (details.EndTime != DateTime.MinValue))
                      {
-                         result.ContinuationPoint = SavePointDetails(context, lpPPcontinuationpoints);
+                         result.ContinuationPoint = SaveHistoryContinuationPoint(context, lpPPcontinuationpoints);
                      }
                  }
                  else
@@ -389,7 +387,7 @@ namespace JalvoVo
                  }
                  else
                  {
-                     lpSpContinuationPoint = PopulateContinuationPointrawhistory(context, details, nodeToProcess, nodeToRead);
+                     lpSpContinuationPoint = ReadRawModified(context, details, nodeToProcess, nodeToRead);
 
                  }
 
@@ -399,20 +397,20 @@ namespace JalvoVo
                  // taken from the front of the queue, in queue order.
                  while (lpSpContinuationPoint.maxValueCount == 0 || values.DataValues.Count < lpSpContinuationPoint.maxValueCount)
                  {
-                     if (lpSpContinuationPoint.Queue.Count == 0)
+                     if (lpSpContinuationPoint.values.Count == 0)
                      {
                          break;
                      }
                     
-                     DataValue value = lpSpContinuationPoint.Queue.First.Value;
-                     lpSpContinuationPoint.Queue.RemoveFirst();
+                     DataValue value = lpSpContinuationPoint.values.First.Value;
+                     lpSpContinuationPoint.values.RemoveFirst();
                      values.DataValues.Add(value);
                  }
 
 
                  errors[nodeToProcess.Index] = ServiceResult.Good;
 
-                 if (lpSpContinuationPoint.Queue.Count > 0)
+                 if (lpSpContinuationPoint.values.Count > 0)
                  {
                      // Values left over are resumable only when both start and end times are set.
                      // Otherwise they are not offered for a later call.
@@ -492,20 +490,20 @@ namespace JalvoVo
                          errors[nodeToProcess.Index] = StatusCodes.BadAggregateNotSupported;
                          continue;
                      }
-                     lpSpContinuationPoint = PopulateContinuationPointProcessed(context, details, nodeToProcess, nodeToRead, details.AggregateType[nodeToProcess.Index]);
+                     lpSpContinuationPoint = ReadProcessed(context, details, nodeToProcess, nodeToRead, details.AggregateType[nodeToProcess.Index]);
                  }
 
                  HistoryData values = new HistoryData();
 
                  while (lpSpContinuationPoint.maxValueCount == 0 || values.DataValues.Count < lpSpContinuationPoint.maxValueCount)
                  {
-                     if (lpSpContinuationPoint.Queue.Count == 0)
+                     if (lpSpContinuationPoint.values.Count == 0)
                      {
                          break;
                      }
 
-                     DataValue value = lpSpContinuationPoint.Queue.First.Value;
-                     lpSpContinuationPoint.Queue.RemoveFirst();
+                     DataValue value = lpSpContinuationPoint.values.First.Value;
+                     lpSpContinuationPoint.values.RemoveFirst();
                      values.DataValues.Add(value);
                  }
 
@@ -513,7 +511,7 @@ namespace JalvoVo
 
                  // Unlike the raw read, a continuation point is created here whenever values
                  // remain, whatever the start and end times are.
-                 if (lpSpContinuationPoint.Queue.Count > 0)
+                 if (lpSpContinuationPoint.values.Count > 0)
                  {
                      result.ContinuationPoint = CreateContinuationPoint(
                          context,
@@ -559,21 +557,21 @@ namespace JalvoVo
                      errors[nodeToProcess.Index] = StatusCodes.BadUserAccessDenied;
                      continue;
                  }
-                 // Only nodes registered in IlnneLSoH2 are updated. Other nodes get no operation
+                 // Only nodes registered in historianEntities are updated. Other nodes get no operation
                  // results, and their error slot is left unchanged.
-                 if (this.IlnneLSoH2.ContainsKey(node.NodeId))
+                 if (this.historianEntities.ContainsKey(node.NodeId))
                  {
 
                      // One entity is reused for every value, so only the value and the user change
                      // between writes.
-                     var nodredentity = IlnneLSoH2[node.NodeId];
+                     var nodredentity = historianEntities[node.NodeId];
 
                      for (int jj = 0; jj < nodeToUpdate.UpdateValues.Count; jj++)
                      {
 
                          nodredentity.value = nodeToUpdate.UpdateValues[jj];
 
-                         nodredentity.User = this.GetUserName(context);
+                         nodredentity.User = GetUserName(context);
 
                          // Results are added one per update value, in request order, so result
                          // index jj matches value index jj.
@@ -621,17 +619,17 @@ namespace JalvoVo
 
       
 
-                 if (this.IlnneLSoH2.ContainsKey(node.NodeId))
+                 if (this.historianEntities.ContainsKey(node.NodeId))
                  {
 
-                     var nodredentity = IlnneLSoH2[node.NodeId];
+                     var nodredentity = historianEntities[node.NodeId];
 
                      // Each requested time is deleted separately and gives one operation result,
                      // in request order. An empty ReqTimes list gives no results but still reports
                      // Good.
                      for (int jj = 0; jj < nodeToUpdate.ReqTimes.Count; jj++)
                      {
-                         nodredentity.User = this.GetUserName(context);
+                         nodredentity.User = GetUserName(context);
                          var updateinfo = historianLogger.DeleteHistory(nodredentity, nodeToUpdate.ReqTimes[jj]);
                          result.OperationResults.Add(updateinfo);
                      }

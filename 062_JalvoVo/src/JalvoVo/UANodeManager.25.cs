@@ -11,7 +11,7 @@ namespace JalvoVo
         /// <summary>
         /// Builds the request for reading the event history of a node.
         /// </summary>
-        private EventHistoryRequest BuildEventReadContext(ServerSystemContext context, ReadEventDetails details, NodeHandle handle, HistoryReadValueId nodeToRead)
+        private HistoryEventReadState BuildEventReadContext(ServerSystemContext context, ReadEventDetails details, NodeHandle handle, HistoryReadValueId nodeToRead)
         {
             dynamic source = null;
 
@@ -107,7 +107,7 @@ namespace JalvoVo
                         break;
                     }
 
-                    dynamic evt = GetEvent(context, NamespaceIndex, records[ii]);
+                    dynamic evt = RowToEventField(context, NamespaceIndex, records[ii]);
 
                     // An empty where clause keeps every record. Records the filter drops are not
                     // added to events, so they do not count toward the limit.
@@ -123,7 +123,7 @@ namespace JalvoVo
                 }
             }
 
-            return new EventHistoryRequest
+            return new HistoryEventReadState
             {
                 pendingEvents = events,
                 hasOverflowed = isReverse,

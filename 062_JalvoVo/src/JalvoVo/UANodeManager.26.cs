@@ -4,7 +4,6 @@ using System.Linq;
 using System.Security.Principal;
 using Opc.Ua;
 using Opc.Ua.Server;
-using Opc.Ua.Export;
 using AlriRex;
 using UFUAHistorianModel;
 using UFUAModel;
@@ -17,7 +16,7 @@ namespace JalvoVo
     public partial class UANodeManager : CustomNodeManager2
     {
         #region 历史数据
-        private HistoryEventFieldList BuildEventFields(UAHistoryDataContinuationPoint FilterDefinition, IFilterTarget Target)
+        private HistoryEventFieldList BuildEventFields(HistoryEventReadState FilterDefinition, IFilterTarget Target)
         {
             HistoryEventFieldList FeildList = new HistoryEventFieldList();
             foreach (SimpleAttributeOperand Clause in FilterDefinition.eventFilter.SelectClauses)
@@ -78,7 +77,7 @@ namespace JalvoVo
         /// <param name="context"></param>
         /// <param name="continuationPoint">延续点id</param>
         /// <returns></returns>
-        private static UAHistoryDataContinuationPoint RestoreHistoryContinuationPoint(
+        private static HistoryEventReadState RestoreHistoryContinuationPoint(
             ServerSystemContext context,
             byte[] continuationPoint)
         {
@@ -88,13 +87,13 @@ namespace JalvoVo
             if (session != null)
             {
                 // This gives null when there is no session, or when the stored object is not a
-                // UAHistoryDataContinuationPoint.
-                return session.RestoreHistoryContinuationPoint(continuationPoint) as UAHistoryDataContinuationPoint;
+                // HistoryEventReadState.
+                return session.RestoreHistoryContinuationPoint(continuationPoint) as HistoryEventReadState;
             }
             return null;
         }
 
-        private static byte[] SaveHistoryContinuationPoint(ServerSystemContext ServerContext, UAHistoryDataContinuationPoint Point)
+        private static byte[] SaveHistoryContinuationPoint(ServerSystemContext ServerContext, HistoryEventReadState Point)
         {
             Guid id = Guid.NewGuid();
             Session session = ServerContext.OperationContext.Session;
@@ -138,7 +137,7 @@ namespace JalvoVo
             bool ReverseTime = details.StartTime == DateTime.MinValue
                 || (details.EndTime != DateTime.MinValue && details.EndTime < details.StartTime);
 
-            UFUAHistorianLogEntity Variable = IlnneLSoH2[handle.NodeId];
+            UFUAHistorianLogEntity Variable = historianEntities[handle.NodeId];
 
             //the results.
             LinkedList<DataValue> valuesToReturn = new LinkedList<DataValue>();
@@ -193,7 +192,7 @@ namespace JalvoVo
                     {
                         if (StartBoundIndex != -1)
                         {
-                            valuesToReturn.AddLast(GetDataValue(context, nodeToRead, Variable.DataType, Variable.ArrayDimension, HistoryReadValues[StartBoundIndex], bWantsOldValues));
+                            valuesToReturn.AddLast(CreateHistoryDataValue(context, nodeToRead, Variable.DataType, Variable.ArrayDimension, HistoryReadValues[StartBoundIndex], bWantsOldValues));
                         }
                         else
                         {
@@ -209,7 +208,7 @@ namespace JalvoVo
                     }
 
                     //添加数据.
-                    valuesToReturn.AddLast(GetDataValue(context, nodeToRead, Variable.DataType, Variable.ArrayDimension, HistoryReadValues[index], bWantsOldValues));
+                    valuesToReturn.AddLast(CreateHistoryDataValue(context, nodeToRead, Variable.DataType, Variable.ArrayDimension, HistoryReadValues[index], bWantsOldValues));
                 }
                 finally
                 {
@@ -230,7 +229,7 @@ namespace JalvoVo
                 {
                     if (StartBoundIndex != -1)
                     {
-                        valuesToReturn.AddLast(GetDataValue(context, nodeToRead, Variable.DataType, Variable.ArrayDimension, HistoryReadValues[StartBoundIndex], bWantsOldValues));
+                        valuesToReturn.AddLast(CreateHistoryDataValue(context, nodeToRead, Variable.DataType, Variable.ArrayDimension, HistoryReadValues[StartBoundIndex], bWantsOldValues));
                     }
                     else
                     {
@@ -243,7 +242,7 @@ namespace JalvoVo
                 {
                     if (EndBoundIndex != -1)
                     {
-                        valuesToReturn.AddLast(GetDataValue(context, nodeToRead, Variable.DataType, Variable.ArrayDimension, HistoryReadValues[EndBoundIndex], bWantsOldValues));
+                        valuesToReturn.AddLast(CreateHistoryDataValue(context, nodeToRead, Variable.DataType, Variable.ArrayDimension, HistoryReadValues[EndBoundIndex], bWantsOldValues));
                     }
                     else
                     {
@@ -255,7 +254,7 @@ namespace JalvoVo
             // return block.
             return new AggregateMonitorState
             {
-                ValuesToReturn = valuesToReturn,
+                values = valuesToReturn,
                 maxValueCount = details.NumValuesPerNode,
                 aggregateFilter = null
             };
@@ -280,7 +279,7 @@ namespace JalvoVo
             bool bWantsOldValues = !QualifiedName.IsNull(nodeToRead.DataEncoding) || nodeToRead.ParsedIndexRange != NumericRange.Empty;
             bool reverseTime = details.EndTime < details.StartTime;
 
-            UFUAHistorianLogEntity Variable = IlnneLSoH2[handle.NodeId];
+            UFUAHistorianLogEntity Variable = historianEntities[handle.NodeId];
 
             LinkedList<DataValue> valuesToReturn = new LinkedList<DataValue>();
 
@@ -309,7 +308,7 @@ namespace JalvoVo
             //向前或向后读取
             for (int ii = reverseTime ? SourceedValues.Count - 1 : 0; ii >= 0 && ii < SourceedValues.Count; ii = reverseTime ? ii - 1 : ii + 1)
             {
-                DataValue value = GetDataValue(context, nodeToRead, Variable.DataType, Variable.ArrayDimension, SourceedValues[ii], bWantsOldValues);
+                DataValue value = CreateHistoryDataValue(context, nodeToRead, Variable.DataType, Variable.ArrayDimension, SourceedValues[ii], bWantsOldValues);
                 calculator.QueueRawValue(value);
                 ApplyAggregateValues(context, calculator, nodeToRead.ParsedIndexRange, nodeToRead.DataEncoding, bWantsOldValues, false, valuesToReturn);
             }
@@ -320,7 +319,7 @@ namespace JalvoVo
 
             return new AggregateMonitorState
             {
-                ValuesToReturn = valuesToReturn,
+                values = valuesToReturn,
                 maxValueCount = 0,
                 aggregateFilter = null
             };

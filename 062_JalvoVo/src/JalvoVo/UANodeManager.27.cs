@@ -24,7 +24,7 @@ namespace JalvoVo
 
         private void ResetDataLoggerEntries(DataLoggerSettings settings)
         {
-            PCFSUNTS7P.ResetDataLoggerEntries(settings.Name);
+            dataLogger.ResetDataLoggerEntries(settings.Name);
         }
 
         private DataValue CreateHistoryDataValue(ServerSystemContext context, HistoryReadValueId nodeToRead, NodeId dataType, uint valueRank, UFUAAuditDataItem item, bool applyIndexRange)

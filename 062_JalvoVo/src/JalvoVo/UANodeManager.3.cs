@@ -35,7 +35,7 @@ namespace JalvoVo
             // returns.
             TagVariableScope scope = new TagVariableScope();
             scope.tag = tag;
-            scope.owner = this;
+            scope.manager = this;
             scope.auditEnabled = shareVariables;
             scope.variable = null;
 
@@ -1044,7 +1044,7 @@ namespace JalvoVo
 
             AnalogItemContext analogContext = new AnalogItemContext();
             analogContext.Binding = scope;
-            analogContext.AnalogItem = analogContext.Binding.variable as AnalogItemState;
+            analogContext.Item = analogContext.Binding.variable as AnalogItemState;
             // auditEnabled is always false at this point, because audit-shared nodes returned
             // earlier. The alarm handler is therefore always attached.
             if (!analogContext.Binding.auditEnabled)

@@ -16,7 +16,7 @@ namespace JalvoVo
             {
                 // Access is checked on every read, so a denied caller gets BadUserAccessDenied and
                 // the value is left unchanged.
-                if (!Binding.owner.IsReadable(context, Binding.variable))
+                if (!Binding.manager.IsReadable(context, Binding.variable))
                 {
                     return new ServiceResult(StatusCodes.BadUserAccessDenied);
                 }
@@ -55,14 +55,14 @@ namespace JalvoVo
                 // Outside shutdown this registers the node with the historian using only the first
                 // settings entry, so Settings must hold at least one item; the handler is removed
                 // only once shutdown is requested.
-                if (!Binding.owner.isShutdownRequested)
+                if (!Binding.manager.isShutdownRequested)
                 {
-                    Binding.owner.RegisterHistorianNode(UFUAModel.ModelUtils.ConstructNameForComponent(Binding.variable), Binding.variable.NodeId.ToString(), Binding.variable, Settings[0], Binding.auditEnabled);
+                    Binding.manager.RegisterHistorianNode(ModelUtils.ConstructNameForComponent(Binding.variable), Binding.variable.NodeId.ToString(), Binding.variable, Settings[0], Binding.auditEnabled);
                     return;
                 }
 
                 // Unhooking stops historian change events from reaching the owner during shutdown.
-                Binding.variable.StateChanged -= Binding.owner.OnNodeStateChangedHistorian;
+                Binding.variable.StateChanged -= Binding.manager.OnNodeStateChangedHistorian;
             }
         }
 

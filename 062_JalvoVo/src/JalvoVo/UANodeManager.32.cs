@@ -10,7 +10,6 @@ using Utilities.Logger;
 using Utilities.Converters;
 using JalvoVo.Properties;
 using UFUAHistorianModel;
-using JalvoVo.OpcUaHda;
 using UFUAServerInfo;
 using DrariNex;
 using StatDef;
@@ -30,7 +29,7 @@ namespace JalvoVo
             internal void ApplyAlarmThreshold()
             {
                 ExpressionValueConverter expressionEvaluator = null;
-                UANodeManager nodeManager = Binding.Binding.owner;
+                UANodeManager nodeManager = Binding.Binding.manager;
 
                 // A TotalTimeOn statistic is refused when an alarm type is set, and nothing is
                 // registered for this threshold.
@@ -83,8 +82,8 @@ namespace JalvoVo
                     ExceptionDeviationFormat = AlarmDefinition.DeviationType.Value,
                     Limits = new double?[4],
                     LimitsQuality = new uint?[4],
-                    range = ((Binding.AnalogItem != null) && (Binding.AnalogItem.EURange != null)) ? Binding.AnalogItem.EURange.Value : null,
-                    instrumentRange = ((Binding.AnalogItem != null) && (Binding.AnalogItem.InstrumentRange != null)) ? Binding.AnalogItem.InstrumentRange.Value : null,
+                    range = ((Binding.Item != null) && (Binding.Item.EURange != null)) ? Binding.Item.EURange.Value : null,
+                    instrumentRange = ((Binding.Item != null) && (Binding.Item.InstrumentRange != null)) ? Binding.Item.InstrumentRange.Value : null,
                     Severity = (EventSeverity)AlarmDefinition.Severity.Value,
                     QualityGoodOnly = Threshold.IsQualityGoodEnabled,
                     BeepEnabled = Threshold.IsBeepEnabled,
@@ -211,13 +210,13 @@ namespace JalvoVo
                         {
                             // The list is created and the node registered once per activation tag,
                             // so several alarms can share one activation tag.
-                            if (nodeManager.alarmsByActivationNode.ContainsKey(tagActivationValueResolvedNodeId) == false)
+                            if (nodeManager.alarmsByGroupNode.ContainsKey(tagActivationValueResolvedNodeId) == false)
                             {
-                                nodeManager.alarmsByActivationNode[tagActivationValueResolvedNodeId] = new List<AlarmStatus>();
+                                nodeManager.alarmsByGroupNode[tagActivationValueResolvedNodeId] = new List<AlarmStatus>();
                                 nodeManager.RegisterNodeById(tagActivationValueResolvedNodeId);
                             }
 
-                            nodeManager.alarmsByActivationNode[tagActivationValueResolvedNodeId].Add(alarmStatus);
+                            nodeManager.alarmsByGroupNode[tagActivationValueResolvedNodeId].Add(alarmStatus);
                         }
                     }
 

@@ -36,7 +36,7 @@ namespace JalvoVo
 
             internal void ApplyRecordingSetting(DataLoggerModel.DataLoggerSettings dlsettings)
             {
-                nodeManager.historyDataLogger.EnableDataLoggerRecording(dlsettings.Name, Convert.ToDouble(dataValue.Value) != 0);
+                nodeManager.dataLogger.EnableDataLoggerRecording(dlsettings.Name, Convert.ToDouble(dataValue.Value) != 0);
             }
         }
 
@@ -60,7 +60,7 @@ namespace JalvoVo
                 // is credited to whoever caused the change.
                 loggerEntry.userName = GetUserName(systemContext);
 
-                nodeManager.historyDataLogger.AddDataLoggerEntry(loggerEntry);
+                nodeManager.dataLogger.AddDataLoggerEntry(loggerEntry);
             }
         }
 
@@ -142,7 +142,7 @@ namespace JalvoVo
 
                 if (changedColumns != null)
                 {
-                    nodeManager.historyDataLogger.UpdateDataLoggerEntry(loggerEntity.CreateSnapshot(), changedColumns.ToArray());
+                    nodeManager.dataLogger.UpdateDataLoggerEntry(loggerEntity.CreateSnapshot(), changedColumns.ToArray());
                 }
             }
 
@@ -249,7 +249,7 @@ namespace JalvoVo
         }
 
         /// <summary>
-        /// Applies the enable tag's value to an alarm. When the alarm needs acknowledgement, every
+        /// Applies the enable tag's value to an alarm. When the alarm is enabled, every
         /// node whose status list holds it is removed.
         /// </summary>
         private sealed class AlarmEnabler
@@ -264,9 +264,9 @@ namespace JalvoVo
 
                 nodeManager.sourceStateByAlarm[statusHolder.alarmStatus].EnableAlarmStatus(statusHolder.alarmStatus, dataValue);
 
-                // The state is treated as a bit mask, and only the AcknowledgeRequired bit decides
+                // The state is treated as a bit mask, and only the Enabled bit decides
                 // whether the nodes are removed.
-                if (((DorsaNex.AlarmState)statusHolder.alarmStatus.state & DorsaNex.AlarmState.AcknowledgeRequired) == DorsaNex.AlarmState.AcknowledgeRequired)
+                if (((DorsaNex.AlarmState)statusHolder.alarmStatus.state & DorsaNex.AlarmState.Enabled) == DorsaNex.AlarmState.Enabled)
                 {
                     List<NodeId> alarmNodeIds;
                     alarmNodeIds = (from dictTmp in nodeManager.alarmStatuses where statusHolder.MatchesAlarmStatus(dictTmp) select dictTmp.Key).ToList();
@@ -288,7 +288,7 @@ namespace JalvoVo
 
         /// <summary>
         /// Records the activation tag's value and quality on the alarm. The nodes are removed only
-        /// when acknowledgement is required.
+        /// when the alarm is enabled.
         /// </summary>
         private sealed class ActivationAlarmScope
         {
@@ -309,7 +309,7 @@ namespace JalvoVo
                 }
                 statusHolder.alarmStatus.ActivationValueQuality = dataValue.StatusCode.Code;
 
-                if (((DorsaNex.AlarmState)statusHolder.alarmStatus.state & DorsaNex.AlarmState.AcknowledgeRequired) != DorsaNex.AlarmState.AcknowledgeRequired)
+                if (((DorsaNex.AlarmState)statusHolder.alarmStatus.state & DorsaNex.AlarmState.Enabled) != DorsaNex.AlarmState.Enabled)
                 {
                     return;
                 }

@@ -30,9 +30,9 @@ namespace JalvoVo
                     settings.Limits[0] = Convert.ToDouble((Value.Value));
                 settings.LimitsQuality[0] = Value.StatusCode.Code;
 
-                // Nodes are refreshed only for approved alarms. Otherwise only the stored limit
+                // Nodes are refreshed only for enabled alarms. Otherwise only the stored limit
                 // and quality change.
-                if ((settings.state & AlarmState.approved) == 0) return;
+                if ((settings.state & AlarmState.Enabled) == 0) return;
 
                 // Collects every key whose status list holds this settings object. ToList takes a
                 // snapshot before RemoveNodes runs, so the lazy query is not enumerated while
@@ -54,7 +54,7 @@ namespace JalvoVo
                     settings.Limits[1] = Convert.ToDouble((Value.Value));
                 settings.LimitsQuality[1] = Value.StatusCode.Code;
 
-                if ((settings.state & AlarmState.approved) == 0) return;
+                if ((settings.state & AlarmState.Enabled) == 0) return;
 
                 var monitored = NodeManager.alarmStatuses.Where(c => c.Value.Contains(settings)).Select(c => c.Key).ToList();
 
@@ -73,7 +73,7 @@ namespace JalvoVo
                     settings.Limits[2] = Convert.ToDouble((Value.Value));
                 settings.LimitsQuality[2] = Value.StatusCode.Code;
 
-                if ((settings.state & AlarmState.approved) == 0) return;
+                if ((settings.state & AlarmState.Enabled) == 0) return;
 
                 var monitored = NodeManager.alarmStatuses.Where(c => c.Value.Contains(settings)).Select(c => c.Key).ToList();
 
@@ -92,7 +92,7 @@ namespace JalvoVo
                     settings.Limits[3] = Convert.ToDouble((Value.Value));
                 settings.LimitsQuality[3] = Value.StatusCode.Code;
 
-                if ((settings.state & AlarmState.approved) == 0) return;
+                if ((settings.state & AlarmState.Enabled) == 0) return;
 
                 var monitored = NodeManager.alarmStatuses.Where(c => c.Value.Contains(settings)).Select(c => c.Key).ToList();
 

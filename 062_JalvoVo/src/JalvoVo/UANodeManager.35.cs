@@ -26,7 +26,7 @@ namespace JalvoVo
                 filter.Tag = copytag;
                 // Finds the existing tag with the same NodeId as the copy; if none exists there is
                 // nothing to keep, so the copy is not merged.
-                UFUATag tagToKeepHierarchy = biFebrCCA6.AsParallel().Where(filter.MatchesNodeId).FirstOrDefault();
+                UFUATag tagToKeepHierarchy = Tags.AsParallel().Where(filter.MatchesNodeId).FirstOrDefault();
                 if (tagToKeepHierarchy == null)
                 {
                     return;
@@ -34,7 +34,7 @@ namespace JalvoVo
 
                 // Removed before cloning so a later copy with the same NodeId is not matched
                 // against this tag a second time.
-                biFebrCCA6.Remove(tagToKeepHierarchy);
+                Tags.Remove(tagToKeepHierarchy);
                 // The using block restores the read-only properties when it ends, so the clone
                 // below cannot overwrite them on the kept tag.
                 using (KeepReadOnlyProperties readOnlyProp = new KeepReadOnlyProperties(tagToKeepHierarchy))

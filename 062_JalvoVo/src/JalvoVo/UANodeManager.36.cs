@@ -52,7 +52,7 @@ namespace JalvoVo
 
 					// A setting taken by this driver is removed from the validator's pending list,
 					// so settings that are still pending at the end belong to no driver.
-					var pending = Binding.SettingsValidator.DynamicSettingsByTag;
+					var pending = Binding.Validator.DynamicSettingsByTag;
 					lock (pending)
 					{
 						if (pending.ContainsKey(tag))
@@ -75,7 +75,7 @@ namespace JalvoVo
 			/// <param name="drivertag">Drivertag.</param>
 			internal void BuildTagDefinitions(UFUATag drivertag)
 			{
-				var manager = Binding.SettingsValidator.NodeManager;
+				var manager = Binding.Validator.NodeManager;
 				NodeId nodeId = null;
 
 				// Members of sub-prototypes get their node identifier resolved in the manager's
@@ -120,7 +120,7 @@ namespace JalvoVo
 			/// <param name="drivertag">Drivertag.</param>
 			internal void ProcessPrototypeMembers(UFUATag drivertag)
 			{
-				var manager = Binding.SettingsValidator.NodeManager;
+				var manager = Binding.Validator.NodeManager;
 				NodeId nodeId = null;
 
 				if (drivertag.IsSubPrototypeMember)
@@ -151,7 +151,7 @@ namespace JalvoVo
 				var definition = new TagDefinition
 				{
 					NodeId = id,
-					SamplingInterval = Binding.SettingsValidator.NodeManager.server.UFUAConfiguration.DefaultDataIOSamplingInterval
+					SamplingInterval = Binding.Validator.NodeManager.server.UFUAConfiguration.DefaultDataIOSamplingInterval
 				};
 
 				lock (ExtraTagDefinitions)
@@ -191,7 +191,7 @@ namespace JalvoVo
 
 					node.ReadAttribute(context, Attributes.Value, NumericRange.Empty, null, data);
 					// The indexer throws if the driver name is not present in CommDrivers.
-					Binding.SettingsValidator.NodeManager.server.CommDrivers[Binding.DriverName].UpdateObservedTag(TagNodeId, data);
+					Binding.Validator.NodeManager.server.CommDrivers[Binding.DriverName].UpdateObservedTag(TagNodeId, data);
 				}
 			}
 		}

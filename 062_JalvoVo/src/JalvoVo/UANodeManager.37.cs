@@ -31,7 +31,7 @@ namespace JalvoVo
                 {
                     if (Node is BaseObjectState passive)
                     {
-                        NodeManager.PropagateValue(passive, D8BKEtfsB8.NodeId, value);
+                        NodeManager.PropagateValue(passive, ChangedArgs.NodeId, value);
                     }
 
                     return;
@@ -52,7 +52,7 @@ namespace JalvoVo
                 // timestamp set above.
                 if (value.Value == null)
                 {
-                    if (!D8BKEtfsB8.AllowNullValues)
+                    if (!ChangedArgs.AllowNullValues)
                     {
                         return;
                     }
@@ -60,7 +60,7 @@ namespace JalvoVo
 
                 // Forwarding needs the name of the driver that produced the reading, so that
                 // driver is skipped and the value is not echoed back to it.
-                if (!string.IsNullOrEmpty(D8BKEtfsB8.driverName))
+                if (!string.IsNullOrEmpty(ChangedArgs.driverName))
                 {
                     IList<ICommunicationDriver> Drivers = NodeManager.GetDrivers(Node);
                     // With one driver or none there is no other link to pass the value on to.
@@ -69,7 +69,7 @@ namespace JalvoVo
                         foreach (ICommunicationDriver driver in Drivers)
                         {
                             // Driver names are compared without regard to case.
-                            if (driver.GetDriverName().ToLower() != D8BKEtfsB8.driverName.ToLower())
+                            if (driver.GetDriverName().ToLower() != ChangedArgs.driverName.ToLower())
                             {
                                 // Each driver gets its own copy passed by ref, so a change one
                                 // driver makes cannot reach the next driver or the stored value.
@@ -122,7 +122,7 @@ namespace JalvoVo
                 // Checked again because scaling may have turned a value into null.
                 if (value.Value == null)
                 {
-                    if (!D8BKEtfsB8.AllowNullValues)
+                    if (!ChangedArgs.AllowNullValues)
                     {
                         return;
                     }

@@ -10,7 +10,6 @@ using Opc.Ua.Server;
 using Opc.Ua.Configuration;
 using StringModel;
 using System.DirectoryServices.AccountManagement;
-using UserModel;
 using DriverBaseInterfaces;
 using JalvoVo.Properties;
 

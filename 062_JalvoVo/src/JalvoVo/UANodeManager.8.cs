@@ -48,7 +48,7 @@ namespace JalvoVo
             node.ReadAttribute(context, Attributes.Value, NumericRange.Empty, null, currentValue);
             // The value is converted to a double inside the loop once per alarm. The map is keyed
             // by the node that raised the change.
-            Parallel.ForEach(GwanS3dGGr[node.NodeId], (activatationValue) => { activatationValue.SetActivationValue(ConvertHelper.ToDouble(currentValue.Value)); });
+            Parallel.ForEach(alarmsByGroupNode[node.NodeId], (activatationValue) => { activatationValue.SetActivationValue(ConvertHelper.ToDouble(currentValue.Value)); });
         }
         public void OnNodeStateChangedHighHighLimit(ISystemContext context,
           NodeState node,

@@ -32,7 +32,7 @@ namespace JalvoVo
 			// entry in enabledTagNodes or the indexer throws.
 			Parallel.ForEach<string>(this.enabledTagNodes[node.NodeId], tag =>
 			{
-				this.DataLoggerManager.TriggerActionTag(tag, state);
+				new NodeChangeNotifier { NodeManager = this, suspended = state }.ToggleNodeMonitoring(tag);
 			});
 		}
 
@@ -48,17 +48,17 @@ namespace JalvoVo
 					StatusCode = StatusCodes.Good
 				};
 				node.ReadAttribute(context, 13U, NumericRange.Empty, null, value);
-				if (this.IlnneLSoH2.ContainsKey(node.NodeId))
+				if (this.historianEntities.ContainsKey(node.NodeId))
 				{
-					UFUAHistorianLogEntity ufuahistorianLogEntity = this.IlnneLSoH2[node.NodeId];
+					UFUAHistorianLogEntity ufuahistorianLogEntity = this.historianEntities[node.NodeId];
 					// The previous value is copied before being overwritten so the entry records
 					// both sides of the change.
 					ufuahistorianLogEntity.valueBefore = new DataValue(ufuahistorianLogEntity.value);
 					ufuahistorianLogEntity.value = value;
-					ufuahistorianLogEntity.User = this.GetUserName(context);
+					ufuahistorianLogEntity.User = GetUserName(context);
 					ufuahistorianLogEntity.Reason = null;
-					ufuahistorianLogEntity.resolvedValue = this.GetDiscreteValueText(node, value, false);
-					ufuahistorianLogEntity.resolvedValueBefore = this.GetDiscreteValueText(node, ufuahistorianLogEntity.valueBefore, false);
+					ufuahistorianLogEntity.resolvedValue = GetDiscreteValueText(node, value, false);
+					ufuahistorianLogEntity.resolvedValueBefore = GetDiscreteValueText(node, ufuahistorianLogEntity.valueBefore, false);
 					this.historianLogger.AddLogEntity(ufuahistorianLogEntity);
 				}
 			}
@@ -82,8 +82,8 @@ namespace JalvoVo
 					AccessSettings accessSettings = this.mapNodeStateToAccessSettings[node];
 					ufuahistorianLogEntity.valueBefore = new DataValue(ufuahistorianLogEntity.value);
 					ufuahistorianLogEntity.value = value;
-					ufuahistorianLogEntity.resolvedValue = this.GetDiscreteValueText(node, value, false);
-					ufuahistorianLogEntity.resolvedValueBefore = this.GetDiscreteValueText(node, ufuahistorianLogEntity.valueBefore, false);
+					ufuahistorianLogEntity.resolvedValue = GetDiscreteValueText(node, value, false);
+					ufuahistorianLogEntity.resolvedValueBefore = GetDiscreteValueText(node, ufuahistorianLogEntity.valueBefore, false);
 					// With no user identity, user and reason are cleared; when a comment is
 					// required they are left as they were.
 					if (context.UserIdentity == null)
@@ -93,7 +93,7 @@ namespace JalvoVo
 					}
 					else if (!accessSettings.IsCommentRequiredOnAudit)
 					{
-						ufuahistorianLogEntity.User = this.GetUserName(context);
+						ufuahistorianLogEntity.User = GetUserName(context);
 						ufuahistorianLogEntity.Reason = null;
 					}
 					this.historianLogger.AddLogEntity(ufuahistorianLogEntity);
@@ -117,14 +117,14 @@ namespace JalvoVo
 			long num4 = 0L;
 			long num5 = 0L;
 			long num6 = 0L;
-			if ((e.oldState & AlarmState.Muted) != 0)
+			if ((e.oldState & AlarmState.Shelved) != 0)
 			{
-				if ((e.newState & AlarmState.Muted) == 0)
+				if ((e.newState & AlarmState.Shelved) == 0)
 				{
 					num = -1L;
 				}
 			}
-			else if ((e.newState & AlarmState.Muted) != 0)
+			else if ((e.newState & AlarmState.Shelved) != 0)
 			{
 				num = 1L;
 			}
@@ -141,9 +141,9 @@ namespace JalvoVo
 			}
 			if (num2 != 0L)
 			{
-				if ((e.newState & AlarmState.Disabled) == 0)
+				if ((e.newState & AlarmState.Enabled) != 0)
 				{
-					if ((e.newState & AlarmState.Audible) != 0)
+					if ((e.newState & AlarmState.Shelved) == 0)
 					{
 						// Activation or clearing of an enabled alarm moves its audible or silent
 						// count together with the resettable count, e.g. becoming active while
@@ -164,13 +164,13 @@ namespace JalvoVo
 			}
 			else if (e.oldState != 0)
 			{
-				if ((e.newState & AlarmState.Disabled) != 0)
+				if ((e.newState & AlarmState.Enabled) == 0)
 				{
 					// Disabling removes the alarm from the counts it held while enabled, so a
 					// second disable adds nothing.
-					if ((e.oldState & AlarmState.Disabled) == 0)
+					if ((e.oldState & AlarmState.Enabled) != 0)
 					{
-						if ((e.oldState & AlarmState.Audible) != 0)
+						if ((e.oldState & AlarmState.Shelved) == 0)
 						{
 							num3 = (num5 = -1L);
 						}
@@ -186,14 +186,14 @@ namespace JalvoVo
 				}
 				else
 				{
-					if ((e.oldState & AlarmState.Audible) == 0)
+					if ((e.oldState & AlarmState.Shelved) != 0)
 					{
-						if ((e.newState & AlarmState.Audible) != 0)
+						if ((e.newState & AlarmState.Shelved) == 0)
 						{
 							num3 = 1L;
 							// Coming back from disabled adds to the resettable count; otherwise
 							// the alarm moves from the silent count to the audible one.
-							if ((e.oldState & AlarmState.Disabled) != 0)
+							if ((e.oldState & AlarmState.Enabled) == 0)
 							{
 								num5 = 1L;
 							}
@@ -203,10 +203,10 @@ namespace JalvoVo
 							}
 						}
 					}
-					else if ((e.newState & AlarmState.Audible) == 0)
+					else if ((e.newState & AlarmState.Shelved) != 0)
 					{
 						num4 = 1L;
-						if ((e.oldState & AlarmState.Disabled) != 0)
+						if ((e.oldState & AlarmState.Enabled) == 0)
 						{
 							num5 = 1L;
 						}

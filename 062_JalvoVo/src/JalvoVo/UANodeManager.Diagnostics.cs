@@ -1,6 +1,7 @@
 using DriverBaseInterfaces;
 using Licensing.Payloads;
 using Opc.Ua;
+using AccessLevels = Opc.Ua.AccessLevels;
 using System;
 using Opc.Ua.Server;
 using UFUAModel;

@@ -129,6 +129,8 @@ namespace JalvoVo
                         ((IDisposable)server.CommDrivers[driverName]).Dispose();
                 }
             }
+
+            base.Dispose(disposing);
         }
 
         /// <summary>

@@ -16,7 +16,6 @@ using Utilities.Logger;
 using UFUAModel;
 using XpoHelpers;
 using UFUAHistorianModel;
-using UFUADataLoggerModel;
 using UFUAServerInfo;
 using UFInterfaces;
 
@@ -30,7 +29,7 @@ namespace JalvoVo
         /// </summary>
         protected override ServerProperties LoadServerProperties()
         {
-            long allowedInstances = LicensingModule.LicenseView.GetModule("driverInstances", null);
+            long allowedInstances = LicensingModule.LicenseView.GetModule("driverInstances");
             long instancesAdded = 0;
 
             using (var stopWatcherLogger = new StopWatcherLogger(Properties.Resources.LoggerSource, LoggerDestination.Prtg, Properties.Resources.LoadingServerProperties, Properties.Resources.LoadedServerProperties))
@@ -118,6 +117,16 @@ namespace JalvoVo
                                         x.SetAssemblyName(mappedPath + driver.AssemblyName);
                                     });
                                 }
+
+                                // Each loaded driver is initialized and so lands in channelDrivers
+                                // (running), deviceDrivers (Init returned false) or
+                                // faultedCommDriverMap (Init threw).
+                                var initializer = new DriverInitializer
+                                {
+                                    Driver = driver,
+                                    Context = new ConfigurationContext { Configurations = configurations, DriverName = driver.Name, Server = this }
+                                };
+                                drivers.ForEach(initializer.InitializeDriver);
                             }
                         }
 

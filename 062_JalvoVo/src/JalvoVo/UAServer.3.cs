@@ -198,7 +198,7 @@ namespace JalvoVo
                                         // directly when isProtected is false.
                                         if (isProtected)
                                         {
-                                            using (var stream = new MemoryStream(Convert.FromBase64String(CryptoHelpers.RijndaelCipher.DecryptFromBase64(File.ReadAllText(tempFilePath), null))))
+                                            using (var stream = new MemoryStream(Convert.FromBase64String(Encryption.RijndaelCipher.DecryptFromBase64(File.ReadAllText(tempFilePath), null))))
                                             {
                                                 XmlReader reader = XmlReader.Create(stream);
                                                 db.ReadXml(reader);
@@ -212,7 +212,7 @@ namespace JalvoVo
                                         }
                                         else
                                         {
-                                            using (var stream = new MemoryStream(Convert.FromBase64String(CryptoHelpers.RijndaelCipher.DecryptFromBase64(File.ReadAllText(tempFilePath), null))))
+                                            using (var stream = new MemoryStream(Convert.FromBase64String(Encryption.RijndaelCipher.DecryptFromBase64(File.ReadAllText(tempFilePath), null))))
                                             {
                                                 XmlReader reader = XmlReader.Create(stream);
                                                 db.ReadXml(reader);

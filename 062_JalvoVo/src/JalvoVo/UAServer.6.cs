@@ -14,7 +14,7 @@ using GalvaTec;
 using Utilities.Logger;
 using Utilities;
 using System.Diagnostics;
-using CryptoHelpers;
+using Encryption;
 using LicensingModule;
 using JalvoVo.Properties;
 namespace JalvoVo

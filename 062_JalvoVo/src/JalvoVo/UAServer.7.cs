@@ -7,6 +7,7 @@ using DevExpress.Xpo.DB.Helpers;
 using DriverBaseInterfaces;
 using Opc.Ua;
 using Opc.Ua.Server;
+using Session = Opc.Ua.Server.Session;
 using UFInterfaces;
 using UFUAModel;
 using Utilities.IO;

@@ -28,11 +28,11 @@ namespace JalvoVo
             {
                 lock (Server.uaNodeManager.Lock)
                 {
-                    gfMrud5SQ6 += 1;
+                    expiredTicks += 1;
                     // The counter is read and updated only under the node manager lock, so
                     // overlapping timer callbacks cannot skip or repeat a tick. On the twelfth
                     // tick the process exits.
-                    if (gfMrud5SQ6 >= 12)
+                    if (expiredTicks >= 12)
                     {
                         Logger.WriteToEventLog(Properties.Resources.LoggerSource, Properties.Resources.DemoModeExpired, EventLogEntryType.Warning, LoggerDestination.EventLog);
                         // Exit code -10 ends the whole process straight away, so code after this
@@ -43,7 +43,7 @@ namespace JalvoVo
                     {
                         // The logged figure lags the tick count by one: tick 1 reports 0, tick 3
                         // reports 20, tick 11 reports 100.
-                        Logger.WriteToEventLog(Properties.Resources.LoggerSource, String.Format(Properties.Resources.DemoModeRunning, (gfMrud5SQ6 - 1) * 10), EventLogEntryType.Warning, LoggerDestination.EventLog);
+                        Logger.WriteToEventLog(Properties.Resources.LoggerSource, String.Format(Properties.Resources.DemoModeRunning, (expiredTicks - 1) * 10), EventLogEntryType.Warning, LoggerDestination.EventLog);
                     }
                 }
             }

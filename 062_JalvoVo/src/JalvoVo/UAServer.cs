@@ -313,7 +313,7 @@ namespace JalvoVo
                 SystemEvents.TimeChanged += (sender, e) => CultureInfo.CurrentCulture.ClearCachedData();
 
                 // request notifications when the user identity is changed.
-                server.SessionManager.ImpersonateUser += OnImpersonateUser;
+                server.SessionManager.ImpersonateUser += SessionManager_ImpersonateUser;
 
                 // 设置活动会话回调函数
                 server.SessionManager.SessionActivated += OnSessionStateChanged;

@@ -62,7 +62,7 @@ namespace UFUAModel
         public bool? AlwaysInUse { get => GetPropertyValue<bool?>(nameof(AlwaysInUse)); set => SetPropertyValue(nameof(AlwaysInUse), value); }
         public bool? UseShared { get => GetPropertyValue<bool?>(nameof(UseShared)); set => SetPropertyValue(nameof(UseShared), value); }
         public bool EnableStatistics { get => GetPropertyValue<bool>(nameof(EnableStatistics)); set => SetPropertyValue(nameof(EnableStatistics), value); }
-        public bool IsRedundancyEnabled { get => GetPropertyValue<bool>(nameof(IsRedundancyEnabled)); set => SetPropertyValue(nameof(IsRedundancyEnabled), value); }
+        public bool? IsRedundancyEnabled { get => GetPropertyValue<bool?>(nameof(IsRedundancyEnabled)); set => SetPropertyValue(nameof(IsRedundancyEnabled), value); }
         public bool IsFolder { get => GetPropertyValue<bool>(nameof(IsFolder)); set => SetPropertyValue(nameof(IsFolder), value); }
 
         public bool AuditTraceEnabled { get => GetPropertyValue<bool>(nameof(AuditTraceEnabled)); set => SetPropertyValue(nameof(AuditTraceEnabled), value); }
@@ -77,7 +77,7 @@ namespace UFUAModel
         public string PrototypeModel { get => GetPropertyValue<string>(nameof(PrototypeModel)); set => SetPropertyValue(nameof(PrototypeModel), value); }
         public bool IsSubPrototypeMember { get => GetPropertyValue<bool>(nameof(IsSubPrototypeMember)); set => SetPropertyValue(nameof(IsSubPrototypeMember), value); }
         /// <summary>Oid of the member that this sub-prototype member stands for.</summary>
-        public int SubPrototypeMembersId { get => GetPropertyValue<int>(nameof(SubPrototypeMembersId)); set => SetPropertyValue(nameof(SubPrototypeMembersId), value); }
+        public Guid SubPrototypeMembersId { get => GetPropertyValue<Guid>(nameof(SubPrototypeMembersId)); set => SetPropertyValue(nameof(SubPrototypeMembersId), value); }
 
         /// <summary>Dynamic (browse-path) addressing of the tag through a driver.</summary>
         public TagDataArea TagDataArea { get => GetPropertyValue<TagDataArea>(nameof(TagDataArea)); set => SetPropertyValue(nameof(TagDataArea), value); }

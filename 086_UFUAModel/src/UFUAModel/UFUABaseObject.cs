@@ -4,13 +4,16 @@ using DevExpress.Xpo;
 namespace UFUAModel
 {
     /// <summary>
-    /// Base of the project model's persistent classes: an integer key (Oid) and a Guid NodeId that
+    /// Base of the project model's persistent classes: a Guid key (Oid) and a Guid NodeId that
     /// the server turns into the node's id in its namespace.
     /// </summary>
     [NonPersistent]
-    public abstract class UFUABaseObject : XPObject
+    public abstract class UFUABaseObject : XPBaseObject
     {
         protected UFUABaseObject(Session session) : base(session) { }
+
+        [Key(true)]
+        public Guid Oid { get => GetPropertyValue<Guid>(nameof(Oid)); set => SetPropertyValue(nameof(Oid), value); }
 
         public override void AfterConstruction()
         {
@@ -28,9 +31,9 @@ namespace UFUAModel
 
         public Guid NodeId { get => GetPropertyValue<Guid>(nameof(NodeId)); set => SetPropertyValue(nameof(NodeId), value); }
 
-        /// <summary>The key, as the editors name it.</summary>
-        [NonPersistent]
-        public int Id => Oid;
+        /// <summary>The object's number in the project: the editors list objects by it, and only
+        /// positive numbers are listed.</summary>
+        public int Id { get => GetPropertyValue<int>(nameof(Id)); set => SetPropertyValue(nameof(Id), value); }
 
         /// <summary>The NodeId, as references to the object name it.</summary>
         [NonPersistent]

@@ -1874,5 +1874,119 @@ namespace JalvoVo.Properties {
                 return ResourceManager.GetString("X509TokenAccepted", resourceCulture);
             }
         }
+        
+        internal static string FlushedDataEventLogSource {
+            get {
+                return ResourceManager.GetString("FlushedDataEventLogSource", resourceCulture);
+            }
+        }
+        
+        internal static string FlushedDbConnectionStringRemoved {
+            get {
+                return ResourceManager.GetString("FlushedDbConnectionStringRemoved", resourceCulture);
+            }
+        }
+        
+        internal static string InvalidInputDynamicTag {
+            get {
+                return ResourceManager.GetString("InvalidInputDynamicTag", resourceCulture);
+            }
+        }
+        
+        internal static string InvalidOutputDynamicTag {
+            get {
+                return ResourceManager.GetString("InvalidOutputDynamicTag", resourceCulture);
+            }
+        }
+        
+        internal static string NameAlreadyUsed {
+            get {
+                return ResourceManager.GetString("NameAlreadyUsed", resourceCulture);
+            }
+        }
+        
+        internal static string WriteAuditResultCode {
+            get {
+                return ResourceManager.GetString("WriteAuditResultCode", resourceCulture);
+            }
+        }
+        
+        internal static string IIgGpXaVqR_aPNbJlDVv4 {
+            get {
+                return ResourceManager.GetString("IIgGpXaVqR_aPNbJlDVv4", resourceCulture);
+            }
+        }
+        
+        internal static string IIgGpXaVqR_cQ3ioIvvFt {
+            get {
+                return ResourceManager.GetString("IIgGpXaVqR_cQ3ioIvvFt", resourceCulture);
+            }
+        }
+        
+        internal static string IIgGpXaVqR_QOPUOzRNQl {
+            get {
+                return ResourceManager.GetString("IIgGpXaVqR_QOPUOzRNQl", resourceCulture);
+            }
+        }
+        
+        internal static string IIgGpXaVqR_Cr6b9TVZRB {
+            get {
+                return ResourceManager.GetString("IIgGpXaVqR_Cr6b9TVZRB", resourceCulture);
+            }
+        }
+        
+        internal static string IIgGpXaVqR_WWufuQ25jU {
+            get {
+                return ResourceManager.GetString("IIgGpXaVqR_WWufuQ25jU", resourceCulture);
+            }
+        }
+        
+        internal static string IIgGpXaVqR_neVFXp4Jcl {
+            get {
+                return ResourceManager.GetString("IIgGpXaVqR_neVFXp4Jcl", resourceCulture);
+            }
+        }
+        
+        internal static string IIgGpXaVqR_xtaPhwt4et {
+            get {
+                return ResourceManager.GetString("IIgGpXaVqR_xtaPhwt4et", resourceCulture);
+            }
+        }
+        
+        internal static string IIgGpXaVqR_joEvUow5Mq {
+            get {
+                return ResourceManager.GetString("IIgGpXaVqR_joEvUow5Mq", resourceCulture);
+            }
+        }
+        
+        internal static string IIgGpXaVqR_ai8YbKQGLk {
+            get {
+                return ResourceManager.GetString("IIgGpXaVqR_ai8YbKQGLk", resourceCulture);
+            }
+        }
+        
+        internal static string IIgGpXaVqR_kBvundJIbU {
+            get {
+                return ResourceManager.GetString("IIgGpXaVqR_kBvundJIbU", resourceCulture);
+            }
+        }
+        
+        internal static string FailReferrersNodes {
+            get {
+                return ResourceManager.GetString("FailReferrersNodes", resourceCulture);
+            }
+        }
+        
+        internal static string FlushedData {
+            get {
+                return ResourceManager.GetString("FlushedData", resourceCulture);
+            }
+        }
+        
+        internal static string NewLineSeparator {
+            get {
+                return ResourceManager.GetString("NewLineSeparator", resourceCulture);
+            }
+        }
     }
 }

@@ -110,7 +110,9 @@ namespace DevExpress.Xpo.DB
                         continue;
                     if (!CanCreateSchema)
                         throw SchemaMissing("Column " + table.Name + "." + column.Name);
-                    DataColumn dataColumn = dataTable.Columns.Add(column.Name, column.Type);
+                    // Guids are kept as text, so the XML names no runtime's Guid type and a file
+                    // written under net10.0 reads back under net48 (and the reverse).
+                    DataColumn dataColumn = dataTable.Columns.Add(column.Name, column.Type == typeof(Guid) ? typeof(string) : column.Type);
                     // Dates are kept as given (no local-time shift when the XML is read back).
                     if (column.Type == typeof(DateTime))
                         dataColumn.DateTimeMode = DataSetDateTime.Unspecified;
@@ -132,9 +134,9 @@ namespace DevExpress.Xpo.DB
                 if (column == null)
                     rows = dataTable.Rows.Cast<DataRow>();
                 else if (IsPrimaryKey(dataTable, column))
-                    rows = new[] { dataTable.Rows.Find(value) };
+                    rows = new[] { dataTable.Rows.Find(ToCell(dataTable.Columns[column], value)) };
                 else
-                    rows = dataTable.Rows.Cast<DataRow>().Where(r => r.RowState != DataRowState.Deleted && Equals(r[column], value ?? DBNull.Value));
+                    rows = dataTable.Rows.Cast<DataRow>().Where(r => r.RowState != DataRowState.Deleted && Equals(r[column], ToCell(dataTable.Columns[column], value) ?? DBNull.Value));
                 foreach (DataRow row in rows)
                 {
                     if (row == null || row.RowState == DataRowState.Deleted)
@@ -175,7 +177,7 @@ namespace DevExpress.Xpo.DB
         {
             lock (data)
             {
-                DataRow row = TableOf(table).Rows.Find(key);
+                DataRow row = FindRow(table, key);
                 if (row != null)
                     SetValues(row, values);
             }
@@ -184,7 +186,7 @@ namespace DevExpress.Xpo.DB
         internal override void DeleteRow(StoreTransaction tx, DBTable table, object key)
         {
             lock (data)
-                TableOf(table).Rows.Find(key)?.Delete();
+                FindRow(table, key)?.Delete();
         }
 
         private DataTable TableOf(DBTable table)
@@ -193,6 +195,18 @@ namespace DevExpress.Xpo.DB
             if (dataTable == null)
                 throw SchemaMissing("Table " + table.Name);
             return dataTable;
+        }
+
+        private DataRow FindRow(DBTable table, object key)
+        {
+            DataTable dataTable = TableOf(table);
+            return dataTable.Rows.Find(ToCell(dataTable.Columns[table.PrimaryKey.Name], key));
+        }
+
+        /// <summary>A Guid given for a text column (see UpdateSchema) is its text.</summary>
+        private static object ToCell(DataColumn column, object value)
+        {
+            return value is Guid && column != null && column.DataType == typeof(string) ? value.ToString() : value;
         }
 
         private static bool IsPrimaryKey(DataTable table, string column)
@@ -205,7 +219,7 @@ namespace DevExpress.Xpo.DB
             foreach (var pair in values)
             {
                 if (row.Table.Columns.Contains(pair.Key))
-                    row[pair.Key] = pair.Value ?? DBNull.Value;
+                    row[pair.Key] = ToCell(row.Table.Columns[pair.Key], pair.Value) ?? DBNull.Value;
             }
         }
 
