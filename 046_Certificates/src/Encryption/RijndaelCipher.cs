@@ -6,8 +6,16 @@ using System.Security.Cryptography;
 
 namespace Encryption
 {
-	internal class RijndaelCipher
+	public class RijndaelCipher
 	{
+		// The names the other parts' copies of this cipher gave the same operations.
+		public static string EncryptString(string plainText, byte[] key = null) => EncryptText(plainText, key);
+		public static string DecryptString(string cypherText, byte[] key = null) => DecryptText(cypherText, key);
+		public static string EncryptToBase64(string plainText, byte[] key = null) => EncryptText(plainText, key);
+		public static string DecryptFromBase64(string cypherText, byte[] key = null) => DecryptText(cypherText, key);
+		public static string Encrypt(string plainText, byte[] key = null) => EncryptText(plainText, key);
+		public static string Decrypt(string cypherText, byte[] key = null) => DecryptText(cypherText, key);
+
 		private static byte[] InitializationVector = Encoding.ASCII.GetBytes("IV_PLACEHOLDER16");
 
 		private static byte[] DefaultKey = Encoding.ASCII.GetBytes("KEY_PLACEHOLDER_0123456789ABCDEF");
@@ -42,7 +50,7 @@ namespace Encryption
 		/// <returns>
 		/// Returns encrypted string result.
 		/// </returns>
-		internal static string EncryptText(string plainText, byte[] key = null)
+		public static string EncryptText(string plainText, byte[] key = null)
 		{
 			if (string.IsNullOrEmpty(plainText))
 			{
@@ -71,7 +79,7 @@ namespace Encryption
 		/// <param name="cypherData">The cypher data to encrypt.</param>
 		/// <param name="key">The key used to encrypt; the built-in key when null.</param>
 		/// <returns>Returns encrypted data.</returns>
-		internal static byte[] EncryptBytes(byte[] cypherData, byte[] key = null)
+		public static byte[] EncryptBytes(byte[] cypherData, byte[] key = null)
 		{
 			if (cypherData == null || cypherData.Length == 0)
 			{
@@ -99,7 +107,7 @@ namespace Encryption
 		/// <param name="cypherText">The cypher text to decrypt.</param>
 		/// <param name="key">The key used to decrypt the cypher text; the built-in key when null.</param>
 		/// <returns>Returns decrypted text.</returns>
-		internal static string DecryptText(string cypherText, byte[] key = null)
+		public static string DecryptText(string cypherText, byte[] key = null)
 		{
 			if (string.IsNullOrEmpty(cypherText))
 			{
@@ -129,7 +137,7 @@ namespace Encryption
 		/// <param name="cypherData">The cypher data to decrypt.</param>
 		/// <param name="key">The key used to decrypt the cypher; the built-in key when null.</param>
 		/// <returns>Returns decrypted data.</returns>
-		internal static byte[] DecryptBytes(byte[] cypherData, byte[] key = null)
+		public static byte[] DecryptBytes(byte[] cypherData, byte[] key = null)
 		{
 			if (cypherData == null || cypherData.Length == 0)
 			{

@@ -340,7 +340,7 @@ namespace ScreenSettings
                         // The file text is decrypted from Base64 into a string, which is itself
                         // Base64 and is decoded again to get the serialized bytes. A file that is
                         // not in this format throws, and the outer catch logs it and returns null.
-                        using (MemoryStream stream = new MemoryStream(Convert.FromBase64String(StringCipher.DecryptFromBase64(File.ReadAllText(settingsPath), null))))
+                        using (MemoryStream stream = new MemoryStream(Convert.FromBase64String(RijndaelCipher.DecryptFromBase64(File.ReadAllText(settingsPath), null))))
                         {
                             returnValue = ReadFromStream(stream);
                             if (returnValue == null)
@@ -363,6 +363,8 @@ namespace ScreenSettings
                 // fullPath is not a DataMember, so it is set here after loading; FullPath, Title
                 // and the relative URI helpers depend on it.
                 returnValue.fullPath = fullPath;
+                returnValue.xamlDocument = new XamlDocument(fullPath);
+                returnValue.xamlDocument.InitializeSourceText(File.ReadAllText(fullPath));
                 return returnValue;
             }
             catch (Exception)
@@ -438,9 +440,46 @@ namespace ScreenSettings
             return MapScreenEntities.Keys.AsParallel().Where((c) => { return MapScreenEntities[c].SourceSymbolProvider == SourceSymbolProvider && MapScreenEntities[c].SourceSymbolPath == SourceSymbolPath; }).ToList();
         }
 
-        internal string GetCurrentXamlSourceText()
+        public string GetCurrentXamlSourceText()
         {
             return xamlDocument.SourceText;
+        }
+
+        public void SetCurrentXamlSourceText(string xaml)
+        {
+            xamlDocument.InitializeSourceText(xaml);
+        }
+
+        /// <summary>Set when the screen holds changes not saved yet.</summary>
+        [Browsable(false)]
+        public bool NeedsSave { get; set; }
+
+        /// <summary>
+        /// Writes the XAML text to FullPath and the settings beside it in the forms FromFile reads:
+        /// binary XML, encrypted Base64, or plain XML.
+        /// </summary>
+        public void SaveToFile(bool encrypt, bool binary)
+        {
+            File.WriteAllText(FullPath, GetCurrentXamlSourceText());
+            DataContractSerializer serializer = new DataContractSerializer(typeof(ScreenDocument));
+            using (MemoryStream stream = new MemoryStream())
+            {
+                if (binary && !encrypt)
+                {
+                    using (XmlDictionaryWriter writer = XmlDictionaryWriter.CreateBinaryWriter(stream))
+                        serializer.WriteObject(writer, this);
+                    File.WriteAllBytes(GetSettingsBinaryFileName(FullPath), stream.ToArray());
+                }
+                else
+                {
+                    serializer.WriteObject(stream, this);
+                    if (encrypt)
+                        File.WriteAllText(GetSettingsFileName(FullPath), RijndaelCipher.EncryptToBase64(Convert.ToBase64String(stream.ToArray()), null));
+                    else
+                        File.WriteAllBytes(GetSettingsFileName(FullPath), stream.ToArray());
+                }
+            }
+            NeedsSave = false;
         }
 
         public int GetCurrentXamlDocumentHash()
@@ -519,7 +558,7 @@ namespace ScreenSettings
                 string xamlSourceText = string.Empty;
                 if ((Parent != null && Parent.Protected) || !Utilities.IO.FileSystem.IsXmlFile(finalUrl))
                 {
-                    using (MemoryStream ms = new MemoryStream(Convert.FromBase64String(StringCipher.DecryptFromBase64(File.ReadAllText(finalUrl), null))))
+                    using (MemoryStream ms = new MemoryStream(Convert.FromBase64String(RijndaelCipher.DecryptFromBase64(File.ReadAllText(finalUrl), null))))
                     {
                         using (StreamReader reader = new StreamReader(ms))
                             xamlSourceText = reader.ReadToEnd();

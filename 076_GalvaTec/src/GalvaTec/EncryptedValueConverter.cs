@@ -9,7 +9,7 @@ namespace GalvaTec {
                 if (string.IsNullOrEmpty((string)value)) {
                     return null;
                 }
-                return Encryption.RijndaelCrypto.Decrypt((string)value, null);
+                return Encryption.RijndaelCipher.Decrypt((string)value, null);
             }
             return null;
         }
@@ -19,7 +19,7 @@ namespace GalvaTec {
                 if (string.IsNullOrEmpty((string)value)) {
                     return null;
                 }
-                return Encryption.RijndaelCrypto.Encrypt((string)value, null);
+                return Encryption.RijndaelCipher.Encrypt((string)value, null);
             }
             // Non-string values are stored as null instead of being converted.
             return null;

@@ -2,8 +2,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
 using DevExpress.Xpo;
-using JalleNex.Xpo;
-using JalleNex.Xpo.XpoModelAttributes;
 
 namespace GalvaTec
 {

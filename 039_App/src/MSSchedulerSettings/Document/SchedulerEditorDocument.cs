@@ -1,6 +1,6 @@
 namespace MSSchedulerSettings.Document
 {
-    using App.Cryptography;
+    using Encryption;
     using DevExpress.Xpo;
     using DevExpress.Xpo.DB.Helpers;
     using DevExpress.Xpo.Metadata;
@@ -77,16 +77,16 @@ namespace MSSchedulerSettings.Document
 
         private static string GetConnectionFromFile(string _path)
         {
-            // The file name is built as "<path>.<TypeLabel>.<DefaultProjectName><DefaultFileExt>".
+            // The file name is built as "<path>/<TypeLabel>/<DefaultProjectName><DefaultFileExt>".
             // GetFile builds the same name, and the two must stay identical so that the file
             // checked is the file loaded.
-            string str = string.Format("{0}.{1}.{2}{3}", new object[] { _path, MSSchedulerSettings.Properties.Settings.Default.TypeLabel, MSSchedulerSettings.Properties.Settings.Default.DefaultProjectName, MSSchedulerSettings.Properties.Settings.Default.DefaultFileExt });
+            string str = string.Format("{0}/{1}/{2}{3}", new object[] { _path, MSSchedulerSettings.Properties.Settings.Default.TypeLabel, MSSchedulerSettings.Properties.Settings.Default.DefaultProjectName, MSSchedulerSettings.Properties.Settings.Default.DefaultFileExt });
             return DevExpress.Xpo.DB.InMemoryDataStore.GetConnectionString(string.Format("{0}", str));
         }
 
         private static string GetFile(string _path)
         {
-            return string.Format("{0}.{1}.{2}{3}", new object[] { _path, MSSchedulerSettings.Properties.Settings.Default.TypeLabel, MSSchedulerSettings.Properties.Settings.Default.DefaultProjectName, MSSchedulerSettings.Properties.Settings.Default.DefaultFileExt });
+            return string.Format("{0}/{1}/{2}{3}", new object[] { _path, MSSchedulerSettings.Properties.Settings.Default.TypeLabel, MSSchedulerSettings.Properties.Settings.Default.DefaultProjectName, MSSchedulerSettings.Properties.Settings.Default.DefaultFileExt });
         }
 
         public static SchedulerEditorDocument FromConnectionString(string conn, DocumentManager.ComponentService.IDocument parent)
@@ -214,7 +214,7 @@ namespace MSSchedulerSettings.Document
                             // Protected documents, and any file that is not plain XML, are stored
                             // as a cipher string over the Base64 of the XML. So the read reverses
                             // the save: decrypt, Base64-decode, then parse the bytes as XML.
-                            MemoryStream stream = new MemoryStream(Convert.FromBase64String(StringCipher.DecryptString(File.ReadAllText(this.filePath), null)));
+                            MemoryStream stream = new MemoryStream(Convert.FromBase64String(RijndaelCipher.DecryptString(File.ReadAllText(this.filePath), null)));
                             try
                             {
                                 XmlReader inReader = XmlReader.Create(stream);
@@ -783,7 +783,7 @@ namespace MSSchedulerSettings.Document
                 }
                 else
                 {
-                    MemoryStream stream = new MemoryStream(Convert.FromBase64String(StringCipher.DecryptString(File.ReadAllText(filebase), null)));
+                    MemoryStream stream = new MemoryStream(Convert.FromBase64String(RijndaelCipher.DecryptString(File.ReadAllText(filebase), null)));
                     try
                     {
                         XmlReader inReader = XmlReader.Create(stream);
@@ -816,7 +816,7 @@ namespace MSSchedulerSettings.Document
             {
                 if (!Utilities.IO.FileSystem.IsXmlFile(filebase))
                 {
-                    MemoryStream stream = new MemoryStream(Convert.FromBase64String(StringCipher.DecryptString(File.ReadAllText(filebase), null)));
+                    MemoryStream stream = new MemoryStream(Convert.FromBase64String(RijndaelCipher.DecryptString(File.ReadAllText(filebase), null)));
                     try
                     {
                         XmlReader inReader = XmlReader.Create(stream);
@@ -888,7 +888,7 @@ namespace MSSchedulerSettings.Document
                     // The XML is Base64-encoded first and then encrypted as text. GetDataLayer,
                     // GetSpecificDataLayer and GetDataStore decrypt and decode in the reverse
                     // order.
-                    string location = StringCipher.EncryptString(Convert.ToBase64String(stream.ToArray()), null);
+                    string location = RijndaelCipher.EncryptString(Convert.ToBase64String(stream.ToArray()), null);
                     System.IO.File.WriteAllText(fileBase, location);
                 }
                 finally

@@ -91,7 +91,7 @@ namespace TempVariablesManager.Document
                                 // Files that are protected, or not recognised as XML, take this
                                 // path; a decryption or Base64 failure here is not caught locally
                                 // and reaches the caller of dataLayer.
-                                byte[] encodedDataText = Convert.FromBase64String(StringCipher.DecryptString(File.ReadAllText(sDataStoreFile), null));
+                                byte[] encodedDataText = Convert.FromBase64String(RijndaelCipher.DecryptString(File.ReadAllText(sDataStoreFile), null));
                                 MemoryStream stream = new MemoryStream(encodedDataText);
                                 try
                                 {

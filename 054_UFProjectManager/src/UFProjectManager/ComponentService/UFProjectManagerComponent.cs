@@ -9,13 +9,10 @@ using System.Reflection;
 using Utilities;
 using UFInterfaces;
 using UriResolver.ComponentService;
-using System.Windows;
 
 using OPCUAViewModel;
-using UFProjectManager.UFProjectDesigner.Util;
 using UFInterfaces.CoreHostComponents;
 
-using Utility;
 
 #endregion
 

@@ -1527,7 +1527,7 @@ namespace LanroTix.ComponentService
 
       try
       {
-        return document.X1EvPetbS(resolvednodeid);
+        return document.GetHistorianSettings(resolvednodeid);
       }
       catch (UnableToOpenDatabaseException ex)
       {

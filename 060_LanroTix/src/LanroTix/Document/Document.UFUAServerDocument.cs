@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using UFResources;
 using LanroTix.Helpers;
 using ViewModelLib;
 
@@ -145,7 +144,7 @@ namespace LanroTix.Document
                     var eRegistry = new Dictionary<string, string>();
 
                     (from e in new XPQuery<UFUAModel.UFUAEngineeringUnit>(cuow.UnitOfWork)
-                     select e).ToList().ForEach(eu => { eRegistry.Add(eu.Guid.ToString(), $"{eu.UnitName}[{eu.EURangeLow},{eu.EURangeHigh}]"); });
+                     select e).ToList().ForEach(eu => { eRegistry.Add(eu.Name, $"{eu.UnitName}[{eu.EURangeLow},{eu.EURangeHigh}]"); });
 
                     // Tags with no unit are skipped, so the result holds only tags that reference
                     // one.

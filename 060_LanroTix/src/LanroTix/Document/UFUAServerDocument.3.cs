@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Globalization;
-using Utilities.Helpers;
 using DevExpress.Xpo;
 using LanroTix.Helpers;
 using UFUAModel;
@@ -13,7 +12,6 @@ using UFUAServerInfo;
 using Utilities;
 using OPCUAViewModel;
 using Opc.Ua;
-using Utilities.Extensions;
 using UFUAModel.Helpers;
 
 namespace LanroTix.Document

@@ -144,15 +144,14 @@ namespace LanroTix.Document
 
 		private static string BuildInMemoryConnectionString(string fileName)
 		{
-			// Only argument {0} appears in the format, so the settings values are ignored and the
-			// file name passes through unchanged.
-			string filePath = string.Format("{0}", fileName, Settings.Default.TypeLabel, Settings.Default.DefaultProjectName, Settings.Default.DefaultFileExt);
+			// The document lies in the project folder: "<folder>/<TypeLabel>/<DefaultProjectName><DefaultFileExt>".
+			string filePath = string.Format("{0}/{1}/{2}{3}", fileName, Settings.Default.TypeLabel, Settings.Default.DefaultProjectName, Settings.Default.DefaultFileExt);
 			return InMemoryDataStore.GetConnectionString($"{filePath}");
 		}
 
 		private static string BuildDocumentFilePath(string filePath)
 		{
-			return string.Format("{0}", filePath, Settings.Default.TypeLabel, Settings.Default.DefaultProjectName, Settings.Default.DefaultFileExt);
+			return string.Format("{0}/{1}/{2}{3}", filePath, Settings.Default.TypeLabel, Settings.Default.DefaultProjectName, Settings.Default.DefaultFileExt);
 		}
 
 		public static UFUAServerDocument FromFile(string path, IDocumentManager c, IDocument parent, bool bCreateNew = true, bool bCheckEmpty = true, bool bUseCacheUow = false)

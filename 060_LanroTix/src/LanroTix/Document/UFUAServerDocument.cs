@@ -112,7 +112,7 @@ namespace LanroTix.Document
                             // Protected or non-XML files are read as encrypted text whose
                             // decrypted form is Base64; a decryption or Base64 failure here is not
                             // inside the try below and propagates to the caller.
-                            using (var stream = new MemoryStream(Convert.FromBase64String(EncryptionHelper.Decrypt(File.ReadAllText(documentFilePath), null))))
+                            using (var stream = new MemoryStream(Convert.FromBase64String(RijndaelCipher.Decrypt(File.ReadAllText(documentFilePath), null))))
                             {
                                 using (var xmlReader = System.Xml.XmlReader.Create(stream))
                                 {

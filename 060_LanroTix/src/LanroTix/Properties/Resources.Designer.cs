@@ -2022,6 +2022,15 @@ namespace LanroTix.Properties {
         }
         
         /// <summary>
+        ///   The key of a tag (by name and instance) in the entity reference cache.
+        /// </summary>
+        public static string NodeClassTag {
+            get {
+                return ResourceManager.GetString("NodeClassTag", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to General.
         /// </summary>
         public static string GeneralRibbonTitle {

@@ -607,16 +607,16 @@ namespace UFUserEditor.Document
 
         private static string OneUFUserXmlFile(string path)
         {
-            string fileName = path + "\\"
-                   + Settings.Default.TypeLabel + Settings.Default.DefaultProjectName + Settings.Default.DefaultFileExt;
+            string fileName = Path.Combine(path,
+                   Settings.Default.TypeLabel + Settings.Default.DefaultProjectName + Settings.Default.DefaultFileExt);
 
             return InMemoryDataStore.GetConnectionString("Data Source=" + fileName);
         }
 
         internal static string BuildFilePath(string path)
         {
-            return path + "\\"
-                   + Settings.Default.TypeLabel + Settings.Default.DefaultProjectName + Settings.Default.DefaultFileExt;
+            return Path.Combine(path,
+                   Settings.Default.TypeLabel + Settings.Default.DefaultProjectName + Settings.Default.DefaultFileExt);
         }
 
         public static UFUserDocument FromFile(string path, IDocumentManager c, IDocument parent, bool bCreateNew = true, bool bCheckEmpty = true, bool bCheckShared = true)
