@@ -5,12 +5,12 @@ namespace ReportAlarms
 	/// </summary>
 	public static class ParameterNames
 	{
-		public const string DateFrom = "DateFrom";
+		public const string StartDate = "StartDate";
 
-		public const string DateTo = "DateTo";
+		public const string EndDate = "EndDate";
 
 		public const string Period = "Period";
 
-		public const string Source = "Source";
+		public const string Filter = "Filter";
 	}
 }

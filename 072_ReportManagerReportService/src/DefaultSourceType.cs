@@ -1,7 +1,8 @@
 namespace ReportManager.ReportService
 {
     /// <summary>
-    /// Undefined is 0, so an unset or default-initialized value means no source.
+    /// Document is 0, so an unset or default-initialized value means the report document's own
+    /// source (the default source its data member names, if any).
     /// </summary>
-    public enum DefaultSourceType { Undefined = 0, Historian = 1, EventLog = 2 }
+    public enum DefaultSourceType { Document = 0, Historian = 1, Alarms = 2 }
 }
