@@ -127,8 +127,11 @@ namespace OPCUAViewModel
         /// <summary>True once the connection has found the referenced node.</summary>
         public bool ResolvedItem => nodeIdViewModel != null;
 
-        /// <summary>True while the monitored item holds a value that is not bad.</summary>
-        public bool IsValid => monitoredItemViewModel != null && monitoredItemViewModel.IsValid;
+        /// <summary>
+        /// True when the reference names a node: its server and the node's path or id (the recipe
+        /// executer binds only valid references; their monitored items say whether values came).
+        /// </summary>
+        public bool IsValid => !string.IsNullOrEmpty(appName ?? endpointUrl) && !string.IsNullOrEmpty(relativePath ?? nodeIdString);
 
         /// <summary>The document the reference was resolved for.</summary>
         public IDocument Document { get; private set; }

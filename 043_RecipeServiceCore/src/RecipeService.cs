@@ -1,20 +1,20 @@
 using System;
 using System.Diagnostics;
+using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using Document;
 using DocumentManager.ComponentService;
 using log4net;
 using UFInterfaces;
 using UFInterfaces.CoreHostComponents;
-using UFInterfaces.Types;
 using UFProjectManager;
 using UFProjectManager.ComponentService;
 using UFRecipeEditor.ComponentService;
 using LanroTix.ComponentService;
 using Utilities;
 using Utilities.Logger;
-using Utilities.Tracing.Raygun;
-using Utility = UFProjectManager.Utility;
 using UriResolver.ComponentService;
 using RecipeService.Core.Properties;
 
@@ -52,6 +52,50 @@ namespace RecipeService.Core
             using (new StopWatcherLogger(Resources.LoggerSource, LoggerDestination.Service, Resources.StoppingServer, Resources.StoppedServer))
             {
                 OnStoppingService(new EventArgs());
+                if (_projectDocument != null)
+                    recipeEditorManagerComponent.Terminate(null, _projectDocument);
+                IsStarted = false;
+            }
+        }
+
+        /// <summary>
+        /// Starts the service on the project the command line names first: the components join
+        /// the host, the project opens (its own documents are not run), and the recipes among its
+        /// startup logics that a service runs are run.
+        /// </summary>
+        public void StartService(string[] args)
+        {
+            using (new StopWatcherLogger(Resources.LoggerSource, LoggerDestination.Service, Resources.ServiceStarting, Resources.ServiceStarted))
+            {
+                if (args == null || args.Length == 0)
+                {
+                    log.Error(Resources.MissingCommandLine);
+                    return;
+                }
+                OnStartingService(new EventArgs());
+                try
+                {
+                    log.Info(Resources.InitializingServer);
+                    _componentHost.InternalComponents.Add(uriResolverComponent);
+                    _componentHost.InternalComponents.Add(uaEditorManagerComponent);
+                    _componentHost.Components.Add(projectManagerComponent);
+                    _componentHost.Components.Add(recipeEditorManagerComponent);
+                    log.Info(Resources.InitializedServer);
+
+                    Uri projectPath = new Uri(Path.GetFullPath(args[0]));
+                    projectManagerComponent.Execute(projectPath, null, ExecutionMode.Design, null);
+                    _projectDocument = (UFProjectDocument)projectManagerComponent.GetDocument(projectPath);
+
+                    log.Info(Resources.StartingRecipes);
+                    foreach (StartupLogic logic in _projectDocument.ListStartupLogics.Where(l => l.ExecuteAsService && string.Equals(Path.GetExtension(l.Uri.OriginalString), recipeEditorManagerComponent.FileType, StringComparison.OrdinalIgnoreCase)))
+                        OpenRunProject(logic.Uri);
+                    log.Info(Resources.StartedRecipes);
+                    IsStarted = true;
+                }
+                catch (Exception ex)
+                {
+                    log.Error(string.Format(Resources.CommunciationErrorOnStartingService, ex.Message), ex);
+                }
             }
         }
 

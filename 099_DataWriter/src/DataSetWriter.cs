@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.Common;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using DataReader.SchemaInfo;
 
 namespace DataWriter
@@ -121,6 +122,57 @@ namespace DataWriter
                             table.TableName, column.ColumnName, found, type));
                 }
             }
+        }
+
+        /// <summary>The same check for a recipe's tables (no index columns), unless cancelled.</summary>
+        public void CheckTables(DataSet schema, CancellationToken token, bool skipCheckColumnsType)
+        {
+            token.ThrowIfCancellationRequested();
+            CheckTables(schema, null, skipCheckColumnsType);
+        }
+
+        public void RemoveTable(string tableName)
+        {
+            OpenConnection();
+            Execute(connection, transaction, "DROP TABLE IF EXISTS " + schemaInfo.QuoteIdentifier(tableName));
+        }
+
+        /// <summary>Deletes the rows of the view from its table by their primary key (the key they
+        /// were read with when original is set: a deleted row has no other), then commits.</summary>
+        public void DeleteRows(DataView rows, bool original)
+        {
+            OpenConnection();
+            DataColumn key = rows.Table.PrimaryKey[0];
+            string sql = string.Format("DELETE FROM {0} WHERE {1} = @p0", schemaInfo.QuoteIdentifier(rows.Table.TableName), schemaInfo.QuoteIdentifier(key.ColumnName));
+            foreach (DataRowView row in rows)
+                using (DbCommand command = Command(sql, row.Row[key, original ? DataRowVersion.Original : DataRowVersion.Current]))
+                    command.ExecuteNonQuery();
+            Commit();
+        }
+
+        /// <summary>Writes every column but the primary key of the view's rows.</summary>
+        public void UpdateRows(DataView rows)
+        {
+            UpdateRows(rows, rows.Table.Columns.Cast<DataColumn>().Except(rows.Table.PrimaryKey).Select(c => c.ColumnName), false);
+        }
+
+        /// <summary>Writes the columns of the view's rows to the table rows of the same primary key
+        /// (the original key when original is set), then commits with the rows inserted before.</summary>
+        public void UpdateRows(DataView rows, IEnumerable<string> columns, bool original)
+        {
+            OpenConnection();
+            DataColumn key = rows.Table.PrimaryKey[0];
+            string[] names = columns.ToArray();
+            string sql = string.Format("UPDATE {0} SET {1} WHERE {2} = @p{3}", schemaInfo.QuoteIdentifier(rows.Table.TableName),
+                string.Join(", ", names.Select((n, i) => schemaInfo.QuoteIdentifier(n) + " = @p" + i)), schemaInfo.QuoteIdentifier(key.ColumnName), names.Length);
+            foreach (DataRowView row in rows)
+            {
+                if (transaction == null)
+                    transaction = connection.BeginTransaction();
+                using (DbCommand command = Command(sql, names.Select(n => row[n]).Concat(new[] { row.Row[key, original ? DataRowVersion.Original : DataRowVersion.Current] }).ToArray()))
+                    command.ExecuteNonQuery();
+            }
+            Commit();
         }
 
         /// <summary>Drops the foreign keys of the table; false when that failed.</summary>

@@ -12,12 +12,10 @@ using ViewModelLib;
 using log4net;
 using Utilities.Logger;
 using MSZ;
-using UFRecipeExecuter.RecipeEditorService;
 using System.Reflection;
 using UFRecipeSettings.Documents;
 using UFRecipeExecuter;
 using System.Windows.Forms;
-using Utilities.DiagnosticsHelper;
 
 namespace UFRecipeEditor.ComponentService
 {

@@ -116,6 +116,10 @@ namespace OpcUaRecipeBinding
 
                 lock (isDeactivate)
                 {
+                    // The value just reported may have completed the binding's use, which released
+                    // it: no watcher is left behind then.
+                    if (System.Threading.Interlocked.Read(ref deactivate) == 0)
+                        return;
                     monitoredItemViewModelObserver = new PropertyObserver<OPCUAViewModel.MonitoredItemViewModel>(opcUAEntityReference.MonitoredItemViewModel);
 
                     // Monitored mode forwards every DataValue change straight to the callback and

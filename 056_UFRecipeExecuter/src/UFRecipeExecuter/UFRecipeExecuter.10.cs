@@ -15,7 +15,6 @@ namespace UFRecipeExecuter
     using System.Threading;
     using UFInterfaces;
     using UFRecipeExecutionContext;
-    using UFRecipeSettings;
     using UFRecipeSettings.Helpers;
     using UFRecipeSettings.UFRecipeModel;
     using UFUAModel.Extensions;

@@ -26,7 +26,7 @@ namespace UFRecipeExecuter
                 this.Executer.ExecutionState = RecipeExecutionStateEnum.ReadingValues;
                 this.Executer.ApplyDataValues(this.Executer.RecipeDocument.RecipeEntity);
                 List<UFDataValueEntity> list = (from nd in this.Executer.RecipeDocument.RecipeEntity.GetFlatDataValuesCollection()
-                                                where DataValueFilters.Instance.HasValidTagReferenceAlt(nd)
+                                                where DataValueFilters.Instance.HasValidTagReference(nd)
                                                 select nd).ToList<UFDataValueEntity>();
                 ExecutionResult executionResult = new ExecutionResult
                 {
@@ -112,8 +112,8 @@ namespace UFRecipeExecuter
                                     foreach (UFGroupEntity group in groups)
                                     {
                                         List<UFDataValueEntity> list3 = (from v in @group.DataValues
-                                                                         where DataValueFilters.Instance.IsAddressedValue(v)
-                                                                         orderby DataValueFilters.Instance.GetOidAlt(v)
+                                                                         where DataValueFilters.Instance.HasCommunicationAddress(v)
+                                                                         orderby DataValueFilters.Instance.GetOid(v)
                                                                          select v).ToList<UFDataValueEntity>();
                                         if (list3.Count > 0)
                                         {
@@ -158,7 +158,7 @@ namespace UFRecipeExecuter
                                 if (executionResult.ResultState)
                                 {
                                     List<UFDataValueEntity> list4 = (from v in this.Executer.RecipeDocument.RecipeEntity.GetFlatDataValuesCollection()
-                                                                     where DataValueFilters.Instance.HasValidTagIOReferenceAlt(v)
+                                                                     where DataValueFilters.Instance.HasValidTagIOReference(v)
                                                                      select v).ToList<UFDataValueEntity>();
                                     if (list4.Count > 0)
                                     {

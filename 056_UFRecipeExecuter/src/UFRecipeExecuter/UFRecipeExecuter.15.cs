@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using UFInterfaces.RecipeInterfaces;
 using UFRecipeSettings.UFRecipeModel;
 using UFRecipeExecutionContext;
 using log4net;
@@ -22,7 +21,7 @@ namespace UFRecipeExecuter
 {
     public partial class UFRecipeExecuter : IDisposable
     {
-        private void ImportValues(RecipeExecutionContext context)
+        private void Import(RecipeExecutionContext context)
         {
             const string SEPARATOR = ";";
 
@@ -61,7 +60,7 @@ namespace UFRecipeExecuter
                 ds = resultDataSet;
 
                 dv = new DataView(ds.Tables[DataSetHelper.TableName(RecipeDocument.RecipeEntity)],
-                    string.Format("{0} = {1}", DataSetHelper.ColumnName(RecipeDocument.RecipeEntity), context.Index),
+                    string.Format("{0} = '{1}'", DataSetHelper.ColumnName(RecipeDocument.RecipeEntity), context.Index),
                     string.Empty, DataViewRowState.CurrentRows);
 
                 if (dv.Count == 0)
@@ -115,7 +114,7 @@ namespace UFRecipeExecuter
                     {
                         dv = new DataView(ds.Tables[tableIndex]);
 
-                        dv.RowFilter = string.Format("{0} = {1}", dv.Table.PrimaryKey[0].ColumnName, recipeInstanceId);
+                        dv.RowFilter = string.Format("{0} = '{1}'", dv.Table.PrimaryKey[0].ColumnName, recipeInstanceId);
                         dv.RowStateFilter = DataViewRowState.CurrentRows;
 
                         // Each table's section is five lines in file order: a skipped line, the
@@ -198,7 +197,7 @@ namespace UFRecipeExecuter
                         {
                             contextsById.Add(datavalue.NodeId,
                                 new MonitoredItemBinding(this,
-                                datavalue.TagDataValue, ValueChangeStateHandler, context));
+                                datavalue.TagDataValue, OnMonitoredItemChanged, context));
                         }
                     });
                 }

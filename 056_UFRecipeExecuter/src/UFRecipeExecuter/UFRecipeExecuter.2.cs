@@ -5,23 +5,14 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SqlClient;
 using System.Threading;
 using System.Timers;
-using UFCore.OPCUA;
-using UFDataReaderInterface;
 using UFInterfaces;
-using UFInterfaces.Helpers;
-using UFRecipeExecuter.Exceptions;
 using UFRecipeExecutionContext;
-using UFRecipeExecutionContext.Helpers;
-using UFRecipeExecutionContext.Tools;
-using UFRecipeSettings;
 using UFRecipeSettings.Documents;
 using UFRecipeSettings.Helpers;
 using LanroTix.ComponentService;
 using UFUAModel;
-using UFUAModel.TypeDesignerExtensions;
 using Utilities;
 
 
@@ -256,9 +247,10 @@ namespace UFRecipeExecuter
                 try
                 {
                     Monitor.Enter(dic, ref _lockTaken);
-                    // The finally block always leaves the state as None, so on failure the Error
-                    // set just above is overwritten before the caller sees it.
-                    dic[this.RecipeDocument.FullPath] = RecipeCheckingStateEnum.None;
+                    // A check still marked Checking ends as None; an Error set just above stays
+                    // for the caller to see.
+                    if (!dic.TryGetValue(this.RecipeDocument.FullPath, out RecipeCheckingStateEnum state) || state == RecipeCheckingStateEnum.Checking)
+                        dic[this.RecipeDocument.FullPath] = RecipeCheckingStateEnum.None;
                 }
                 finally
                 {
@@ -358,7 +350,7 @@ namespace UFRecipeExecuter
                 this.executionState = value;
                 // The field is updated before the handlers run, so they read the new state;
                 // RaiseStateChanged also gets the previous one.
-                this.OnExecutionStateChanged();
+                this.UpdateState();
                 this.RaiseStateChanged(oldState, value);
             }
         }

@@ -1,27 +1,15 @@
 using System;
 using System.Collections.Generic;
-using UFRecipeDataHistorian;
-using UFRecipeDataReader;
-using UFRecipeDataWriter;
-using UFRecipeInterfaces;
 using UFRecipeExecutionContext;
 using UFRecipeSettings.UFRecipeModel;
 using OPCUAViewModel;
 using Opc.Ua;
 using System.Threading.Tasks;
-using RecipeCommonServices.Log;
-using UFRecipeSettings;
-using UFRecipeSettings.UFRecipeModel.UFNodeReferenceCollection;
 using Opc.Ua.Client;
 using ViewModelLib;
-using UFRecipeSchemaModel.UFClasses.DynamicSchemaItem.UFTransaction;
 using System.Threading;
 using ValueEntryRecordDataContainer = System.Collections.Generic.List<System.Tuple<UFRecipeSettings.UFRecipeModel.UFDataValueEntity, System.Data.IDataParameter>>;
 using System.Linq;
-using UFRecipeExecuter.Helpers;
-using OPCUAUtilities.Helpers;
-using UFRecipeSchemaModel.UFClasses.UFDynamicSchemaItem.UFFieldItem;
-using UFRecipeSchemaModel.UFClasses.UFDynamicSchemaItem;
 using OpcUaRecipeBinding;
 using App.Recipes;
 
@@ -83,17 +71,18 @@ namespace UFRecipeExecuter
                 {
                     // List and State bindings are created with false, unlike the command tags,
                     // which pass true.
-                    monitoredItems.Add(new MonitoredItemBinding(this, RecipeDocument.RecipeEntity.TagRecipeList, OnRecipeListCallback, false));
+                    monitoredItems.Add(new MonitoredItemBinding(this, RecipeDocument.RecipeEntity.TagRecipeList, UpdateList, false));
                 }
                 if (RecipeDocument.RecipeEntity.TagRecipeState != null && RecipeDocument.RecipeEntity.TagRecipeState.IsValid)
                 {
-                    monitoredItems.Add(new MonitoredItemBinding(this, RecipeDocument.RecipeEntity.TagRecipeState, OnStateRecipeCallback, false));
+                    monitoredItems.Add(new MonitoredItemBinding(this, RecipeDocument.RecipeEntity.TagRecipeState, WriteValues, false));
                 }
             }
 
             // The timer starts only after the binding list is complete, so its first tick sees
             // every binding.
             StartSyncTimer();
+            StartVerification();
             // Clears only the Initialization bit; any other bits set in the meantime are kept.
             ExecutionState &= ~RecipeExecutionStateEnum.Initialization;
         }
@@ -192,18 +181,18 @@ namespace UFRecipeExecuter
                 list = monitoredItems.ToList();
                 if (list.Count > 0)
                 {
-                    if (lGtX4Stvme != null)
+                    if (statusTimer != null)
                     {
-                        lGtX4Stvme.Dispose();
+                        statusTimer.Dispose();
                     }
                     // Both the due time and the period are defaultSyncTimeout. For example, 500 ms
                     // gives a first tick at 500 ms and then one every 500 ms.
-                    lGtX4Stvme = new Timer(StopCommandMonitoring, this, TimeSpan.FromMilliseconds(Properties.Settings.Default.defaultSyncTimeout), TimeSpan.FromMilliseconds(Properties.Settings.Default.defaultSyncTimeout));
+                    statusTimer = new Timer(StopCommandMonitoring, this, TimeSpan.FromMilliseconds(Properties.Settings.Default.defaultSyncTimeout), TimeSpan.FromMilliseconds(Properties.Settings.Default.defaultSyncTimeout));
                 }
             }
             if (list != null && list.Count > 0)
             {
-                list.ForEach(DataValueFilters.Instance.StopItem);
+                list.ForEach(DataValueFilters.Instance.StartItem);
             }
         }
 
@@ -216,10 +205,10 @@ namespace UFRecipeExecuter
                 // The list is cleared under the lock, so a later Start begins with no old
                 // bindings; the copied items are disposed after the lock is released.
                 monitoredItems.Clear();
-                if (lGtX4Stvme != null)
+                if (statusTimer != null)
                 {
-                    lGtX4Stvme.Dispose();
-                    lGtX4Stvme = null;
+                    statusTimer.Dispose();
+                    statusTimer = null;
                 }
             }
             if (list != null && list.Count > 0)
@@ -248,7 +237,7 @@ namespace UFRecipeExecuter
             }
             if (list != null && list.Count > 0)
             {
-                list.ForEach(DataValueFilters.Instance.StopItemFromSecondSet);
+                list.ForEach(DataValueFilters.Instance.StartItem);
             }
         }
 
@@ -269,7 +258,7 @@ namespace UFRecipeExecuter
             }
             if (list != null && list.Count > 0)
             {
-                list.ForEach(DataValueFilters.Instance.DisposeItemFromSecondSet);
+                list.ForEach(DataValueFilters.Instance.DisposeItem);
             }
             ExecutionState &= ~RecipeExecutionStateEnum.ValueMonitoring;
         }

@@ -1,7 +1,6 @@
 using App.Recipes;
 using log4net;
 using OPCUAViewModel;
-using OPCUAViewModel.Events;
 using System;
 using System.Linq;
 using System.Threading;
@@ -9,6 +8,7 @@ using UFRecipeExecuter.Properties;
 using UFRecipeExecutionContext;
 using UFRecipeSettings.UFRecipeModel;
 using ViewModelLib;
+using OpcUaRecipeBinding;
 
 namespace UFRecipeExecuter
 {
@@ -26,16 +26,31 @@ namespace UFRecipeExecuter
                 if (ctx.CommandType == RecipeCommandType.Save)
                 {
                     // Save first applies the current values to the entity. Then every data value
-                    // with no TagDefinition is cleared to null under the contextsById lock.
+                    // with no value tag is cleared to null under the contextsById lock.
                     ApplyDataValues(RecipeDocument.RecipeEntity);
 
-                    var datavalues = RecipeDocument.RecipeEntity.GetFlatDataValuesCollection().Where(de => de.TagDefinition == null).ToList();
+                    var datavalues = RecipeDocument.RecipeEntity.GetFlatDataValuesCollection().Where(de => de.TagDataValue == null).ToList();
 
                     if (datavalues.Count() > 0)
                     {
                         lock (contextsById)
                         {
                             datavalues.ToList().ForEach(d => { d.SetValue(null); });
+                        }
+                    }
+
+                    // Each value tag reports its value once to ItemSubscriptionScope, which runs
+                    // the command with them all.
+                    ctx.Values = new System.Collections.Generic.Dictionary<Guid, Opc.Ua.Utilities.WrappedDataValue>();
+                    lock (contextsById)
+                    {
+                        foreach (UFDataValueEntity datavalue in RecipeDocument.RecipeEntity.GetFlatDataValuesCollection().Where(DataValueFilters.Instance.HasValidTagReference))
+                        {
+                            if (!contextsById.ContainsKey(datavalue.NodeId))
+                            {
+                                contextsById.Add(datavalue.NodeId, new MonitoredItemBinding(this, datavalue.TagDataValue, OnMonitoredItemChanged, ctx));
+                                registeredCount++;
+                            }
                         }
                     }
                 }
@@ -108,7 +123,7 @@ namespace UFRecipeExecuter
 
             try
             {
-                OnRecipeLoaded(ps);
+                EnqueueCommand(ps);
             }
             catch (Exception ex)
             {
@@ -121,7 +136,7 @@ namespace UFRecipeExecuter
             OPCUAEntityReference tag = RecipeDocument.RecipeEntity.TagRecipeIndex;
 
             // The index tag must exist and be valid; otherwise no synchronous load is started.
-            if (tag != null && ((ViewModelBase)tag).IsValid)
+            if (tag != null && tag.IsValid)
                 ExecuteSyncCommand(tag.MonitoredItemViewModel);
         }
 
@@ -225,7 +240,7 @@ namespace UFRecipeExecuter
 
         public string GetRecipeIndex()
         {
-            if (RecipeDocument.RecipeEntity.TagRecipeIndex != null && ((ViewModelBase)RecipeDocument.RecipeEntity.TagRecipeIndex).IsValid)
+            if (RecipeDocument.RecipeEntity.TagRecipeIndex != null && RecipeDocument.RecipeEntity.TagRecipeIndex.IsValid)
                 return FormatIndex(RecipeDocument.RecipeEntity.TagRecipeIndex.MonitoredItemViewModel);
 
             return null;
@@ -273,7 +288,7 @@ namespace UFRecipeExecuter
         {
             if (RecipeDocument.RecipeEntity.TagRecipeList != null)
             {
-                if (((ViewModelBase)RecipeDocument.RecipeEntity.TagRecipeList).IsValid)
+                if (RecipeDocument.RecipeEntity.TagRecipeList.IsValid)
                     return GetValidValue(RecipeDocument.RecipeEntity.TagRecipeList.MonitoredItemViewModel);
             }
 
@@ -302,7 +317,7 @@ namespace UFRecipeExecuter
 
                 try
                 {
-                    OnRecipeLoaded(step);
+                    EnqueueCommand(step);
                 }
                 catch (Exception ex)
                 {

@@ -4,8 +4,6 @@ using OPCUAViewModel;
 using System;
 using System.Threading.Tasks;
 using UFInterfaces;
-using UFInterfaces.ExecutionServices;
-using UFInterfaces.ExecutionServices.RecipeExecutionEngine;
 using ViewModelLib;
 
 namespace UFRecipeExecuter
@@ -59,7 +57,7 @@ namespace UFRecipeExecuter
         {
             var tagRecipeList = RecipeDocument.RecipeEntity.TagRecipeList;
             // Nothing is updated when the list tag is missing or its view model is invalid.
-            if (tagRecipeList == null || !((ViewModelBase)tagRecipeList).IsValid)
+            if (tagRecipeList == null || !tagRecipeList.IsValid)
                 return;
             UpdateList(tagRecipeList.MonitoredItemViewModel);
         }
@@ -69,7 +67,7 @@ namespace UFRecipeExecuter
             var tagRecipeState = RecipeDocument.RecipeEntity.TagRecipeState;
             // The state is written only when the state tag exists and is valid. Otherwise the call
             // does nothing.
-            if (tagRecipeState == null || !((ViewModelBase)tagRecipeState).IsValid)
+            if (tagRecipeState == null || !tagRecipeState.IsValid)
                 return;
             WriteValues(tagRecipeState.MonitoredItemViewModel);
         }
@@ -97,7 +95,7 @@ namespace UFRecipeExecuter
             var step = new RecipeCommandStep(state.Context, new Action(state.WriteValues));
             try
             {
-                ExecuteCommandStep(step);
+                EnqueueCommand(step);
             }
             catch (Exception ex)
             {
@@ -133,7 +131,7 @@ namespace UFRecipeExecuter
             var step = new RecipeCommandStep(closure.MonitoredItem.monitoredItem.ResolvedNodeId, new Action(closure.ImportRecipeValues));
             try
             {
-                ExecuteCommandStep(step);
+                EnqueueCommand(step);
             }
             catch (Exception ex)
             {
@@ -164,7 +162,7 @@ namespace UFRecipeExecuter
             var step = new RecipeCommandStep(closure.Context, new Action(closure.Execute2));
             try
             {
-                ExecuteCommandStep(step);
+                EnqueueCommand(step);
             }
             catch (Exception ex)
             {
@@ -198,7 +196,7 @@ namespace UFRecipeExecuter
             var step = new RecipeCommandStep(loader.MonitoredItem.monitoredItem.ResolvedNodeId, new Action(loader.LoadFromDataSet));
             try
             {
-                ExecuteCommandStep(step);
+                EnqueueCommand(step);
             }
             catch (Exception ex)
             {
@@ -249,7 +247,7 @@ namespace UFRecipeExecuter
             var step = new RecipeCommandStep(writer.MonitoredItem.monitoredItem.ResolvedNodeId, new Action(writer.WriteRecipeValues));
             try
             {
-                ExecuteCommandStep(step);
+                EnqueueCommand(step);
             }
             catch (Exception ex)
             {
@@ -272,7 +270,7 @@ namespace UFRecipeExecuter
             var step = new RecipeCommandStep(binding.MonitoredItem.monitoredItem.ResolvedNodeId, new Action(binding.BuildRowText));
             try
             {
-                ExecuteCommandStep(step);
+                EnqueueCommand(step);
             }
             catch (Exception ex)
             {
@@ -301,7 +299,7 @@ namespace UFRecipeExecuter
             var step = new RecipeCommandStep(state.MonitoredItem.monitoredItem.ResolvedNodeId, new Action(state.ReadRecipeValues));
             try
             {
-                ExecuteCommandStep(step);
+                EnqueueCommand(step);
             }
             catch (Exception ex)
             {

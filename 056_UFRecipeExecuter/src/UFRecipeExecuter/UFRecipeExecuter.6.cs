@@ -38,11 +38,6 @@ namespace UFRecipeExecuter
         private static readonly ILog log = Logger.GetDestinationLog(LoggerDestination.UFRecipeExecuter);
 
         /// <summary>
-        /// State of the executer
-        /// </summary>
-        private RecipeExecutionStateEnum ExecutionState { get; set; }
-
-        /// <summary>
         /// dispose state
         /// </summary>
         private bool disposed;
@@ -85,7 +80,7 @@ namespace UFRecipeExecuter
             RecipeCommandStep step = new RecipeCommandStep(scope.Context, scope.SaveValues);
             try
             {
-                RunStep(step);
+                EnqueueCommand(step);
             }
             catch (Exception err)
             {
@@ -119,7 +114,7 @@ namespace UFRecipeExecuter
             RecipeCommandStep step = new RecipeCommandStep(scope.Context, scope.DeleteValues);
             try
             {
-                RunStep(step);
+                EnqueueCommand(step);
             }
             catch (Exception err)
             {
@@ -228,7 +223,7 @@ namespace UFRecipeExecuter
             RecipeCommandStep step = new RecipeCommandStep(scope.Context, scope.ExportValues);
             try
             {
-                RunStep(step);
+                EnqueueCommand(step);
             }
             catch (Exception err)
             {
@@ -259,7 +254,7 @@ namespace UFRecipeExecuter
             RecipeCommandStep step = new RecipeCommandStep(scope.Context, scope.ImportValues);
             try
             {
-                RunStep(step);
+                EnqueueCommand(step);
             }
             catch (Exception err)
             {

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using log4net;
 using UFInterfaces;
 using UFRecipeExecutionContext;
-using UFRecipeSettings;
 using UFRecipeSettings.UFRecipeModel;
 using System.Collections.Generic;
 using Opc.Ua;
@@ -33,10 +32,10 @@ namespace UFRecipeExecuter
                 // Copy the items under the lock so the quality check below can run without holding
                 // it.
                 temp = monitoredItems.ToList();
-                if (temp != null && temp.Count == 0 && lGtX4Stvme != null)
+                if (temp != null && temp.Count == 0 && statusTimer != null)
                 {
-                    lGtX4Stvme.Dispose();
-                    lGtX4Stvme = null;
+                    statusTimer.Dispose();
+                    statusTimer = null;
                 }
             }
 

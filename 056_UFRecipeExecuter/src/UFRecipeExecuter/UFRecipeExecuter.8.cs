@@ -108,7 +108,7 @@ namespace UFRecipeExecuter
                 Executer.ApplyDataValues(Executer.RecipeDocument.RecipeEntity);
 
                 List<UFDataValueEntity> dataValueCollection = Executer.RecipeDocument.RecipeEntity.GetFlatDataValuesCollection()
-                    .Where(DataValueFilters.Instance.HasValidTagReferenceCopy).ToList();
+                    .Where(DataValueFilters.Instance.HasValidTagReference).ToList();
 
                 // With nothing to load, no data set or bindings are created and the command is
                 // acknowledged right away.

@@ -1,6 +1,5 @@
 using DataReader.Extensions;
 
-using DataWriter.Extensions;
 
 using log4net;
 

@@ -10,7 +10,6 @@ namespace UFRecipeExecuter
 	using global::UFRecipeExecutionContext;
 	using global::DataWriter;
 	using global::UFInterfaces;
-	using global::UFRecipeSettings;
 	using global::LanroTix.ComponentService;
 	using global::OpcUaRecipeBinding;
 	using global::CryptoServices;
@@ -22,10 +21,6 @@ namespace UFRecipeExecuter
 		string connectionString2;
 		string connectionString;
 		internal string RecipeName;
-		DataSet pendingDataSet;
-		DataSet loadedDataSet;
-		DataSet groupDataSet;
-		DataSet resultDataSet;
 		readonly List<MonitoredItemBinding> monitoredItems;
 		readonly Dictionary<Guid, MonitoredItemBinding> contextsById;
 		private bool isDisposed;
@@ -34,17 +29,13 @@ namespace UFRecipeExecuter
 		Task executionTask;
 		readonly OrderedDictionary commandQueue;
 		readonly CancellationTokenSource cancellationSource;
-		readonly ManualResetEvent resumeSignal;
 		int activeCommandCount;
 		Task loadTask;
-		static readonly ILog log;
-		static readonly Dictionary<string, RecipeCheckingStateEnum> checkingStates;
 		List<Guid> pendingIds;
 		EventHandler<StateChangedArgs> stateChangedHandler;
 		UFRecipeSettings.Documents.UFRecipeDocument recipeDocument;
 		ILanroTixManager editorManager;
 		RecipeExecutionStateEnum executionState;
-		bool disposed;
 		internal static UFRecipeExecuter Instance;
 		#endregion
 
@@ -148,9 +139,10 @@ namespace UFRecipeExecuter
 				return;
 			}
 
-			// A synchronous SaveValues waits, with no timeout, for ProcessRecipeContext to signal.
-			// The signal is then reset again before the command itself is dispatched.
-			if (data.CommandType == RecipeCommandType.SaveValues)
+			// A SaveValues that carries no values first collects them from the value tags:
+			// ProcessRecipeContext runs the command again with them, and a synchronous caller
+			// waits, with no timeout, for that run to signal.
+			if (data.CommandType == RecipeCommandType.SaveValues && data.Values == null)
 			{
 				if (data.IsSynchro)
 				{
@@ -161,6 +153,7 @@ namespace UFRecipeExecuter
 				{
 					resumeSignal.WaitOne();
 				}
+				return;
 			}
 
 			if (data.IsSynchro)
@@ -171,7 +164,10 @@ namespace UFRecipeExecuter
 			switch (data.CommandType)
 			{
 				case RecipeCommandType.ReadValues:
-					ReadValues(data);
+					ReadValues(data, parent);
+					break;
+				case RecipeCommandType.Write:
+					ExecuteCommand(data, parent);
 					break;
 				case RecipeCommandType.SaveValues:
 					SaveValues(data);
@@ -179,6 +175,8 @@ namespace UFRecipeExecuter
 				case RecipeCommandType.DeleteValues:
 					DeleteValues(data);
 					break;
+				case RecipeCommandType.Load:
+				case RecipeCommandType.ReadAndLoad:
 				case RecipeCommandType.ShowValues:
 					ShowValues(data, parent);
 					break;

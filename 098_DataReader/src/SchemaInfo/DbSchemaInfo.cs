@@ -18,6 +18,12 @@ namespace DataReader.SchemaInfo
         public string ParameterMarker => "@";
         public abstract DbProviderFactory Factory { get; }
         public abstract string QuoteIdentifier(string name);
+
+        /// <summary>True when the provider's SQL limits rows with SELECT TOP n.</summary>
+        public virtual bool IsSupportedTopKeyword => false;
+
+        /// <summary>The name of a command parameter as the provider's SQL writes it.</summary>
+        public string FormatParameterName(string name) => ParameterMarker + name;
         /// <summary>The column type that stores values of the CLR type.</summary>
         public abstract string GetColumnType(Type type);
         /// <summary>The database a connection string names.</summary>

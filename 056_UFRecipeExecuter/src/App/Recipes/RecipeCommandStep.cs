@@ -40,6 +40,14 @@ namespace App.Recipes
             {
                 switch (context.CommandType)
                 {
+                    case RecipeCommandType.Show:
+                    case RecipeCommandType.Load:
+                    case RecipeCommandType.Save:
+                    case RecipeCommandType.Remove:
+                    case RecipeCommandType.Activate:
+                    case RecipeCommandType.Read:
+                    case RecipeCommandType.Edit:
+                    case RecipeCommandType.ReadAndLoad:
                     case RecipeCommandType.PMMacro:
                         identity = $"Type:{context.CommandType}, Index:{context.Index}";
                         break;
@@ -49,6 +57,8 @@ namespace App.Recipes
                     case RecipeCommandType.SystemMacro:
                         identity = $"Type:{context.CommandType}, Index:{context.Index}";
                         break;
+                    case RecipeCommandType.Export:
+                    case RecipeCommandType.Import:
                     case RecipeCommandType.Clip:
                         identity = $"Type:{context.CommandType}, Index:{context.Index}, Value:{context.FilePathName}";
                         break;

@@ -75,6 +75,24 @@ namespace UFRecipeExecuter.Properties {
         }
         
         /// <summary>
+        ///   Cerca una stringa localizzata simile a [UFRecipeExport].
+        /// </summary>
+        internal static string ExportColumnHeader {
+            get {
+                return ResourceManager.GetString("ExportColumnHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Cerca una stringa localizzata simile a The recipe to export is not stored..
+        /// </summary>
+        internal static string ExportRowNotLoaded {
+            get {
+                return ResourceManager.GetString("ExportRowNotLoaded", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Cerca una stringa localizzata simile a [UFGroup:{0}]
         /// </summary>
         internal static string ExportGroupHeader {

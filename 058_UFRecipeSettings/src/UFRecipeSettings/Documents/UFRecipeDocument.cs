@@ -202,7 +202,7 @@ namespace UFRecipeSettings.Documents
 					// The file text is decrypted to a Base64 string, and the decoded bytes are the
 					// serialized contract. Any failure here falls through to the outer catch,
 					// which logs and returns null.
-					using (MemoryStream memoryStream = new MemoryStream(Convert.FromBase64String(Encryption.AesStringCipher.Decrypt(File.ReadAllText(fullPath), null))))
+					using (MemoryStream memoryStream = new MemoryStream(Convert.FromBase64String(Encryption.RijndaelCipher.Decrypt(File.ReadAllText(fullPath), null))))
 					{
 						uFRecipeDocument = ReadFromStream(memoryStream);
 						if (uFRecipeDocument != null)

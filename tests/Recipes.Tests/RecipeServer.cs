@@ -1,0 +1,253 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.Serialization;
+using System.Threading;
+using DocumentManager.ComponentService;
+using MySqlConnector;
+using Opc.Ua;
+using Opc.Ua.Server;
+using OPCUAViewModel;
+using UFRecipeExecuter;
+using UFRecipeSettings.Documents;
+using UFRecipeSettings.UFRecipeModel;
+using UFUAModel;
+using AccessLevels = Opc.Ua.AccessLevels;
+using DataType = UFUAModel.DataType;
+
+namespace Recipes.Tests
+{
+    /// <summary>
+    /// The stand-in's OPC UA server with a recipe's tags: index, list, state, the five command
+    /// tags, the value tags Speed and Temp that show a recipe, and the field tags SpeedIO and
+    /// TempIO a recipe is written to and read from.
+    /// </summary>
+    public sealed class RecipeServer : StandardServer
+    {
+        sealed class Manager : CustomNodeManager2
+        {
+            public readonly Dictionary<string, BaseVariableState> Tags = new Dictionary<string, BaseVariableState>();
+
+            public Manager(IServerInternal server, ApplicationConfiguration configuration) : base(server, configuration, "urn:recipes-test") { }
+
+            public override void CreateAddressSpace(IDictionary<NodeId, IList<IReference>> externalReferences)
+            {
+                lock (Lock)
+                {
+                    var folder = new FolderState(null) { NodeId = new NodeId("Recipe", NamespaceIndex), BrowseName = new QualifiedName("Recipe", NamespaceIndex), DisplayName = new LocalizedText("Recipe") };
+                    folder.AddReference(ReferenceTypeIds.Organizes, true, ObjectIds.ObjectsFolder);
+                    AddPredefinedNode(SystemContext, folder);
+                    Add(folder, new BaseDataVariableState<string>(folder) { Value = "" }, "Index", "List");
+                    Add(folder, new BaseDataVariableState<int>(folder), "State", "Load", "Save", "Delete", "Write", "Read", "Temp", "TempIO");
+                    Add(folder, new BaseDataVariableState<double>(folder), "Speed", "SpeedIO");
+                }
+            }
+
+            void Add(FolderState folder, BaseVariableState type, params string[] names)
+            {
+                foreach (string name in names)
+                {
+                    var tag = (BaseVariableState)Activator.CreateInstance(type.GetType(), folder);
+                    tag.Value = type.Value;
+                    tag.NodeId = new NodeId(name, NamespaceIndex);
+                    tag.BrowseName = new QualifiedName(name, NamespaceIndex);
+                    tag.DisplayName = new LocalizedText(name);
+                    tag.AccessLevel = tag.UserAccessLevel = AccessLevels.CurrentReadOrWrite;
+                    folder.AddChild(tag);
+                    AddPredefinedNode(SystemContext, tag);
+                    Tags[name] = tag;
+                }
+            }
+        }
+
+        Manager tags;
+
+        public RecipeServer(string application)
+        {
+            Application = application;
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Start(new ApplicationConfiguration
+            {
+                ApplicationName = application,
+                ServerConfiguration = new ServerConfiguration { BaseAddresses = { "opc.tcp://127.0.0.1:" + port } }
+            });
+            Url = GetEndpoints()[0].EndpointUrl;
+        }
+
+        public string Application { get; }
+
+        public string Url { get; }
+
+        protected override MasterNodeManager CreateMasterNodeManager(IServerInternal server, ApplicationConfiguration configuration)
+        {
+            tags = new Manager(server, configuration);
+            return new MasterNodeManager(server, configuration, null, tags);
+        }
+
+        /// <summary>A reference to a tag, as a recipe document keeps it.</summary>
+        public OPCUAEntityReference Reference(string tag)
+        {
+            return new OPCUAEntityReference("127.0.0.1", Application, Url, null, new NodeId(tag, tags.NamespaceIndex), tag, null, null, true);
+        }
+
+        public object this[string tag]
+        {
+            get { lock (tags.Lock) return tags.Tags[tag].Value; }
+            set
+            {
+                lock (tags.Lock)
+                {
+                    tags.Tags[tag].Value = value;
+                    tags.Tags[tag].ClearChangeMasks(tags.SystemContext, false);
+                }
+            }
+        }
+
+        public static bool WaitFor(Func<bool> condition, int milliseconds = 20000)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.ElapsedMilliseconds > milliseconds)
+                    return false;
+                Thread.Sleep(50);
+            }
+            return true;
+        }
+    }
+
+    /// <summary>The project a recipe belongs to: a folder; it offers no service.</summary>
+    public sealed class TestProject : IDocument
+    {
+        public TestProject(string folder, bool isProtected)
+        {
+            Folder = folder;
+            Protected = isProtected;
+        }
+
+        public string Folder { get; }
+        public event EventHandler Disposing;
+        public void OnDisposing(object sender) => Disposing?.Invoke(sender, EventArgs.Empty);
+        public IDocument Parent { get; set; }
+        public IList<IDocument> Childs => null;
+        public string ProjectType => string.Empty;
+        public string Theme => string.Empty;
+        public Uri GetSpecialFolder(SpecialFolders specialFolder) => null;
+        public Uri MakeAbosoluteUri(Uri relative) => relative.IsAbsoluteUri ? relative : new Uri(new Uri(Folder + Path.DirectorySeparatorChar), relative);
+        public IDocument UpdateParentFromUri(Uri relative) => this;
+        public Uri MakeRelativeUri(Uri absolute) => absolute;
+        public string rootBase => Folder;
+        public string rootBaseDB => Folder;
+        public bool Protected { get; }
+        public Guid Id => Guid.Empty;
+        public string Title => "RecipeProject";
+        public string FilePath => Path.Combine(Folder, "RecipeProject.UFProject");
+        public bool IsEmpty => false;
+        public bool IsRoot => true;
+        public object GetService(Type serviceType) => null;
+    }
+
+    /// <summary>
+    /// A recipe file on the tags of its own server, stored in MariaDB (PLATFORM_TEST_MYSQL,
+    /// database recipes_test): the recipe's value Speed and its group G's value Temp.
+    /// </summary>
+    public sealed class RecipeSetup : IDisposable
+    {
+        public static readonly string Connection = Environment.GetEnvironmentVariable("PLATFORM_TEST_MYSQL");
+
+        public RecipeSetup(bool encrypted = false, string connection = null)
+        {
+            string name = "Mix" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Server = new RecipeServer(name);
+            Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "RecipesTests", name);
+            Directory.CreateDirectory(Folder);
+            Project = new TestProject(Folder, encrypted);
+            Path = System.IO.Path.Combine(Folder, name + ".UFRecipe");
+
+            var document = new UFRecipeDocument { PublishingInterval = 100, FastSamplingInterval = 50 };
+            UFRecipeEntity recipe = document.RecipeEntity;
+            recipe.DataProvider = "MySql";
+            this.connection = connection;
+            recipe.ConnectionString = database = connection ?? (Connection == null ? null : new MySqlConnectionStringBuilder(Connection) { Database = "recipes_test" }.ConnectionString);
+            recipe.MaxLength = 32;
+            recipe.TagRecipeIndex = Server.Reference("Index");
+            recipe.TagRecipeList = Server.Reference("List");
+            recipe.TagRecipeState = Server.Reference("State");
+            recipe.TagRecipeLoad = Server.Reference("Load");
+            recipe.TagRecipeSave = Server.Reference("Save");
+            recipe.TagRecipeDelete = Server.Reference("Delete");
+            recipe.TagRecipeWrite = Server.Reference("Write");
+            recipe.TagRecipeRead = Server.Reference("Read");
+            recipe.DataValues.Add(Value("Speed", DataType.Double, "1.5"));
+            recipe.Groups.Add(new UFGroupEntity { NodeId = Guid.NewGuid(), Name = "G", DataValues = { Value("Temp", DataType.Int32, "20") } });
+            document.SessionName = name;
+
+            using (var stream = new MemoryStream())
+            {
+                new DataContractSerializer(typeof(UFRecipeDocument)).WriteObject(stream, document);
+                if (encrypted)
+                    File.WriteAllText(Path, Encryption.RijndaelCipher.EncryptText(Convert.ToBase64String(stream.ToArray())));
+                else
+                    File.WriteAllBytes(Path, stream.ToArray());
+            }
+        }
+
+        UFDataValueEntity Value(string tag, DataType type, string defaultValue)
+        {
+            return new UFDataValueEntity
+            {
+                NodeId = Guid.NewGuid(), Name = tag, DataType = type, DefaultValue = defaultValue, AllowNull = true, TagType = DataValueTypeEnum.Tag,
+                TagDataValue = Server.Reference(tag), TagIODataValue = Server.Reference(tag + "IO")
+            };
+        }
+
+        readonly string database;
+        readonly string connection;
+
+        public RecipeServer Server { get; }
+        public string Folder { get; }
+        public TestProject Project { get; }
+        public string Path { get; }
+
+        /// <summary>The recipe file under its project, as the recipe manager loads it.</summary>
+        public UFRecipeDocument Load()
+        {
+            UFRecipeDocument document = UFRecipeDocument.FromFile(Path, Project);
+            document.Parent = Project;
+            return document;
+        }
+
+        /// <summary>An executer on the recipe file, started, its database checked.</summary>
+        public UFRecipeExecuter.UFRecipeExecuter Start(ConcurrentQueue<StateChangedArgs> states = null)
+        {
+            var executer = new UFRecipeExecuter.UFRecipeExecuter(Load());
+            if (states != null)
+                executer.StateChanged += (sender, e) => states.Enqueue(e);
+            executer.Initialize();
+            return executer;
+        }
+
+        public void Dispose()
+        {
+            RealTimeConnectionManagerViewModel.Find(Server.Application, "127.0.0.1", Server.Application, Server.Url)?.Dispose();
+            Server.Stop();
+            Server.Dispose();
+            Directory.Delete(Folder, true);
+            // Its tables in the test database go too.
+            if (connection != null || Connection == null)
+                return;
+            using (var db = new MySqlConnection(database))
+            {
+                db.Open();
+                new MySqlCommand(string.Format("DROP TABLE IF EXISTS `{0}`, `{0}_G`", Server.Application), db).ExecuteNonQuery();
+            }
+        }
+    }
+}

@@ -1,0 +1,73 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using DocumentManager.ComponentService;
+using UFRecipeEditor.ComponentService;
+using UFRecipeExecuter;
+using UFRecipeExecutionContext;
+using Xunit;
+
+namespace Recipes.Tests
+{
+    /// <summary>The recipe manager (055) behind its licence check, and the recipe service (043).</summary>
+    [Collection("Recipes")]
+    public class ServiceTests
+    {
+        [Fact]
+        public void TheManagerRunsNoRecipeUnlicensedAndShowsABalloonWhenARecipeEntersOrLeavesAnError()
+        {
+            using (var setup = new RecipeSetup(connection: ""))
+            {
+                var manager = new RecipeEditorManagerComponent();
+                var balloons = new List<BalloonEventArgs>();
+                manager.BalloonEvent += (sender, e) => balloons.Add(e);
+
+                // The licence refuses the recipe editor: the recipe is loaded, no executer runs it.
+                manager.Execute(new Uri(setup.Path), setup.Project, ExecutionMode.Interactive, new RecipeExecutionContext { CommandType = RecipeCommandType.Show, Index = "A" });
+                Assert.Empty((IDictionary)typeof(RecipeEditorManagerComponent).GetField("executers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager));
+
+                // Behind the check, the manager follows an executer's states.
+                using (var executer = new UFRecipeExecuter.UFRecipeExecuter(setup.Load()))
+                {
+                    executer.StateChanged += (EventHandler<StateChangedArgs>)Delegate.CreateDelegate(typeof(EventHandler<StateChangedArgs>), manager, "OnExecuterStateChanged");
+                    // An export without a file fails; a delete (of nothing, no database) ends well.
+                    executer.Execute(executer.RecipeDocument, ExecutionMode.EquipmentExecute, new RecipeExecutionContext { CommandType = RecipeCommandType.ExportValues, Index = "A" });
+                    executer.Execute(executer.RecipeDocument, ExecutionMode.EquipmentExecute, new RecipeExecutionContext { CommandType = RecipeCommandType.DeleteValues, Index = "A", IsSynchro = true, Timeout = 5000 });
+                }
+                Assert.Equal(new[] { ToolTipIcon.Error, ToolTipIcon.Info }, balloons.Select(b => b.Icon).ToArray());
+                Assert.Contains(Path.GetFileNameWithoutExtension(setup.Path), balloons[0].Message);
+            }
+        }
+
+        [Fact]
+        public void TheServiceStartsOnAProjectAndStops()
+        {
+            using (var setup = new RecipeSetup())
+            {
+                string project = Path.Combine(setup.Folder, "Recipes.UFProject");
+                File.WriteAllText(project, "<UFProject xmlns:i=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns=\"http://vendor.example\"><id>" + Guid.NewGuid() +
+                    "</id><startupLogics><StartupLogic><ExecuteAsService>true</ExecuteAsService><ExecutionMode>Interactive</ExecutionMode><Uri>" + Path.GetFileName(setup.Path) +
+                    "</Uri></StartupLogic></startupLogics></UFProject>");
+                var service = new RecipeService.Core.RecipeService();
+                int starting = 0, stopping = 0;
+                service.StartingService += (sender, e) => starting++;
+                service.StoppingService += (sender, e) => stopping++;
+
+                service.StartService(new string[0]);
+                Assert.False(service.IsStarted);
+
+                // Its recipe goes to the recipe manager, whose licence check refuses it.
+                service.StartService(new[] { project });
+                Assert.True(service.IsStarted);
+                service.StopService();
+                Assert.False(service.IsStarted);
+                Assert.Equal(1, starting);
+                Assert.Equal(1, stopping);
+            }
+        }
+    }
+}
