@@ -61,5 +61,14 @@ namespace Core.Tests
             Assert.Equal(UserCommandType.ChangePassword, read.CommandType);
             Assert.Equal("User", read.Name);
         }
+
+        [Fact]
+        public void ACallMethodCommandIsSavedAndReadBack()
+        {
+            var command = new CallMethodCommand { InputParameters = new Opc.Ua.VariantCollection { new Opc.Ua.Variant(5), new Opc.Ua.Variant("on") } };
+            CallMethodCommand read = RoundTrip(command);
+            Assert.Equal(new object[] { 5, "on" }, new[] { read.InputParameters[0].Value, read.InputParameters[1].Value });
+            Assert.Null(read.OutputParameters);
+        }
     }
 }

@@ -145,24 +145,22 @@ namespace Drivers.Tests
                 driver.SystemEvent += (sender, e) => refusal = e.EventName;
                 var channel = new SerialDriverCodeBase.SerialChannel(driver, settings);
 
-                using (var device = new FileStream(deviceEnd, FileMode.Open, FileAccess.ReadWrite))
+                // Separate streams: Mono's FileStream, reading and writing a terminal through one
+                // stream, echoes back what it read.
+                using (var deviceIn = new FileStream(deviceEnd, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1))
+                using (var deviceOut = new FileStream(deviceEnd, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1))
                 {
-                    // Mono 6.8 sets DTR on every port it opens; Linux 5.13 and later answer that
-                    // ioctl on a pseudo-terminal with ENOTTY, which that Mono does not let pass.
-                    bool opened = channel.DeviceOpen();
-                    Assert.SkipWhen(!opened && refusal != null && refusal.Contains("Inappropriate ioctl"),
-                        "this runtime cannot open a pseudo-terminal as a serial port: " + refusal);
-                    Assert.True(opened);
+                    Assert.True(channel.DeviceOpen(), refusal);
                     try
                     {
                         Assert.True(channel.DeviceWrite(new byte[] { 0x10, 0x02, 0x99 }, 2));
                         var received = new byte[2];
-                        Task<int> read = device.ReadAsync(received, 0, 2);
+                        Task<int> read = deviceIn.ReadAsync(received, 0, 2);
                         Assert.True(read.Wait(5000));
                         Assert.Equal(new byte[] { 0x10, 0x02 }, received.Take(read.Result));
 
-                        device.Write(new byte[] { 0x10, 0x03, 0x13 }, 0, 3);
-                        device.Flush();
+                        deviceOut.Write(new byte[] { 0x10, 0x03, 0x13 }, 0, 3);
+                        deviceOut.Flush();
                         Assert.True(SpinWait.SpinUntil(() => channel.GetBytesToRead() == 3, 5000));
                         Assert.True(channel.NewDataToAnlyze.WaitOne(0));
                         lock (channel.lockList)
