@@ -24,6 +24,16 @@ namespace LandeVo
     {
         ADEditorDocument ADDocument;
         ADEditorManagerComponent ADManagerComponent;
+
+        /// <summary>
+        /// Opens the alarm dispatcher settings of the project (made when it has none yet); when
+        /// they cannot be read, every member answers as if no document were loaded.
+        /// </summary>
+        public AlarmDispatcher(DocumentManager.ComponentService.IDocument parent)
+        {
+            this.ADManagerComponent = new ADEditorManagerComponent();
+            this.ADDocument = this.ADManagerComponent.GetDocument(parent);
+        }
         public ADEditorManagerComponent ADComponent => this.ADManagerComponent;
         public ADReturnCode AddPlugin(string name, string assemblyname, string description = null)
         {

@@ -1,4 +1,3 @@
-using DevExpress.Printing;
 using DevExpress.Xpf.Reports.UserDesigner;
 using DevExpress.XtraPrinting;
 using DevExpress.XtraReports.Parameters;
@@ -138,10 +137,9 @@ namespace LandeVo
 
                 try
                 {
-                    // The converted value is discarded; the call only tests that the value can be
-                    // converted to the parameter type, and the original value is stored.
-                    Convert.ChangeType(value, reportParams[0].Type);
-                    reportParams[0].Value = value;
+                    // The value is stored converted to the parameter type; a value that cannot be
+                    // converted leaves the parameter unchanged.
+                    reportParams[0].Value = Convert.ChangeType(value, reportParams[0].Type);
                 }
                 catch (Exception)
                 {

@@ -2,7 +2,6 @@ namespace LandeVo
 {
     using DocumentManager.ComponentService;
     using ScreenManager.ComponentService;
-    using ScreenParameterSettings;
     using ScreenSettings;
     using ScreenSettings.Entities;
     using System;
@@ -26,7 +25,7 @@ namespace LandeVo
     using UFProjectManager.ComponentService;
     using AmazedSaint.Elastic;
     using LandeVo.Properties;
-    using global::App.Encryption;
+    using StringCipher = global::Encryption.RijndaelCipher;
     using System.Reflection;
 
     /// <summary>
@@ -49,13 +48,11 @@ namespace LandeVo
         /// </summary>
         private Dictionary<Uri, Canvas> mapCanvas = new Dictionary<Uri, Canvas>();
         /// <summary>
-        /// These three components are static and are shared by every container. Nothing in this
-        /// class assigns them, so they must be set before any screen method runs or the calls on
-        /// them fail.
+        /// These three components are static and are shared by every container.
         /// </summary>
-        private static ScreenManagerComponent screensManagerComponent;
-        private static ToolboxComponent toolboxComponent;
-        private static SymbolGalleryComponent symbolGalleryComponent;
+        private static ScreenManagerComponent screensManagerComponent = new ScreenManagerComponent();
+        private static ToolboxComponent toolboxComponent = new ToolboxComponent();
+        private static SymbolGalleryComponent symbolGalleryComponent = new SymbolGalleryComponent();
 
         public ScreenContainer(IDocument parent, UFProjectManagerComponent manager)
         {
@@ -990,8 +987,8 @@ namespace LandeVo
 
         /// <summary>
         /// Writes each changed document from its cached canvas, then disposes and evicts it so the
-        /// next access reloads from disk. Changed documents without a canvas entry stay cached and
-        /// unsaved.
+        /// next access reloads from disk. A changed document without a canvas entry (only its
+        /// settings changed) is written as it is and stays cached.
         /// </summary>
         public void Save()
         {
@@ -1019,7 +1016,10 @@ namespace LandeVo
                         continue;
 
                     if (!this.mapCanvas.ContainsKey(keys[0]))
+                    {
+                        document.SaveToFile(false, false);
                         continue;
+                    }
 
                     Canvas value = this.mapCanvas[keys[0]];
                     // Stored problematic XAML is written back onto the canvas before saving so it

@@ -28,6 +28,9 @@ namespace Utilities
         /// </summary>
         public static string[] GetGroups(string userName, bool recursive)
         {
+            // No account (a lookup made for no user) belongs to no group.
+            if (string.IsNullOrEmpty(userName))
+                return new string[0];
             string name = userName.Contains("\\") ? userName.Substring(userName.LastIndexOf('\\') + 1) : userName;
             if (Environment.OSVersion.Platform == PlatformID.Win32NT)
                 return GetWindowsGroups(name, recursive);

@@ -249,6 +249,9 @@ namespace DevExpress.Xpo
                 key.SetValue(obj, Guid.NewGuid());
         }
 
+        public System.Collections.ICollection GetObjectsToSave() { lock (sync) return newObjects.Concat(changed).Where(o => !deleted.Contains(o)).Distinct().ToList(); }
+        public System.Collections.ICollection GetObjectsToDelete() { lock (sync) return deleted.ToList(); }
+        internal bool IsObjectToDelete(object o) { lock (sync) return deleted.Contains((PersistentBase)o); }
         internal void MarkChanged(PersistentBase obj)
         {
             lock (sync)

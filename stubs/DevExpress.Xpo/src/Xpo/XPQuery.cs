@@ -117,7 +117,7 @@ namespace DevExpress.Xpo
         public int IndexOf(T item) => Items.IndexOf(item);
         public void CopyTo(T[] array, int arrayIndex) => Items.CopyTo(array, arrayIndex);
         void ICollection.CopyTo(Array array, int index) => ((ICollection)Items).CopyTo(array, index);
-        public IEnumerator<T> GetEnumerator() => Items.ToList().GetEnumerator();
+        public IEnumerator<T> GetEnumerator() => Items.Where(o => !session.IsObjectToDelete(o)).ToList().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }
