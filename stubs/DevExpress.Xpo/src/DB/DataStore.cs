@@ -101,6 +101,15 @@ namespace DevExpress.Xpo.DB.Exceptions
         }
     }
 
+    /// <summary>A SQL statement the store ran failed.</summary>
+    public class SqlExecutionErrorException : Exception
+    {
+        public SqlExecutionErrorException(string sql, string parameters, Exception innerException)
+            : base(string.Format("Executing Sql '{0}' with parameters '{1}' exception '{2}'", sql, parameters, innerException?.Message), innerException)
+        {
+        }
+    }
+
     public class SchemaCorrectionNeededException : Exception
     {
         public SchemaCorrectionNeededException(string message) : base(message) { }

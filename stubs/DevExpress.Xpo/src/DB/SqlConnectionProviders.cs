@@ -85,7 +85,7 @@ namespace DevExpress.Xpo.DB
             {
                 if (column != null)
                     command.Parameters.AddWithValue("@p0", ToParameter(value));
-                using (var reader = command.ExecuteReader())
+                using (var reader = Run(command, c => c.ExecuteReader()))
                 {
                     while (reader.Read())
                     {
@@ -108,7 +108,7 @@ namespace DevExpress.Xpo.DB
             {
                 for (int i = 0; i < names.Count; i++)
                     command.Parameters.AddWithValue("@p" + i, ToParameter(values[names[i]]));
-                command.ExecuteNonQuery();
+                Run(command, c => c.ExecuteNonQuery());
                 return table.PrimaryKey.IsIdentity && !values.ContainsKey(table.PrimaryKey.Name) ? (object)command.LastInsertedId : null;
             }
         }
@@ -123,7 +123,7 @@ namespace DevExpress.Xpo.DB
                 for (int i = 0; i < names.Count; i++)
                     command.Parameters.AddWithValue("@p" + i, ToParameter(values[names[i]]));
                 command.Parameters.AddWithValue("@key", ToParameter(key));
-                command.ExecuteNonQuery();
+                Run(command, c => c.ExecuteNonQuery());
             }
         }
 
@@ -132,14 +132,29 @@ namespace DevExpress.Xpo.DB
             using (MySqlCommand command = ((SqlTransaction)tx).Command("DELETE FROM " + Quote(table.Name) + " WHERE " + Quote(table.PrimaryKey.Name) + " = @key"))
             {
                 command.Parameters.AddWithValue("@key", ToParameter(key));
-                command.ExecuteNonQuery();
+                Run(command, c => c.ExecuteNonQuery());
             }
         }
 
         internal override int ExecuteNonQuery(StoreTransaction tx, string sql)
         {
             using (MySqlCommand command = ((SqlTransaction)tx).Command(sql))
-                return command.ExecuteNonQuery();
+                return Run(command, c => c.ExecuteNonQuery());
+        }
+
+        /// <summary>Runs a statement; a failure comes back as the store's SqlExecutionErrorException
+        /// with the statement and its parameters.</summary>
+        private static T Run<T>(MySqlCommand command, Func<MySqlCommand, T> run)
+        {
+            try
+            {
+                return run(command);
+            }
+            catch (MySqlException ex)
+            {
+                string parameters = string.Join(", ", command.Parameters.Cast<MySqlParameter>().Select(p => p.ParameterName + "=" + p.Value));
+                throw new SqlExecutionErrorException(command.CommandText, parameters, ex);
+            }
         }
 
         /// <summary>Opens a connection; a missing database is created first when AutoCreateOption
