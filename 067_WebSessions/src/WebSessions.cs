@@ -3,7 +3,7 @@ using System.Reflection;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Threading;
-using Host;
+using LicensingModule;
 
 namespace WebSessions
 {
@@ -16,7 +16,8 @@ namespace WebSessions
 
         public WebSessions(bool checkLic = false)
         {
-            if (checkLic && LicenseView.CheckState(true, false)) return;
+            // CheckState is true while a valid licence is held; without one no session is allowed.
+            if (checkLic && !LicenseView.CheckState(true, false)) return;
 
             nSessions = LicenseView.GetModule("MODULE_NAME", null);
             // A zero or negative licensed count leaves the semaphore null, and Release then does

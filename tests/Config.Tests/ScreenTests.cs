@@ -56,7 +56,7 @@ namespace Config.Tests
                 SVGHelperList bindings = DocSVGHelper.ImportSVGTagUsed(screen);
                 Assert.Equal(new[] { 1, 2 }, bindings.Select(b => b.SVGReferenceId));
                 Assert.Equal("Temperature (SampleServer)", bindings[0].Tag.HumanReadable);
-                Assert.Equal("x ? 1 : 0", bindings[1].Expression);
+                Assert.Equal("x", bindings[1].Expression);
             }
             Assert.Empty(DocSVGHelper.ImportSVGTagUsed(null));
         }

@@ -1,7 +1,5 @@
 using DevExpress.XtraReports.UI;
 using DevExpress.XtraReports.Web.Native.ClientControls;
-using DevExpress.XtraReports.Web.Native.ReportDesigner;
-using DevExpress.XtraReports.Web.ReportDesigner.Native.DataContracts;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Net.Http.Headers;

@@ -118,7 +118,7 @@ namespace DevExpress.AspNetCore.Reporting.Native {
                 services.AddSingleton<UrlResolver>(new DevExpress.Utils.Url.RelativeUrlResolver(rootPath));
             else
                 services.AddScoped<UrlResolver, WebDocumentViewerUrlResolver>();
-            services.AddScoped<IWebDocumentViewerReportResolver, WebDocumentViewerReportStorageExtensionReportResolver>();
+            services.AddScoped<IWebDocumentViewerReportResolver, Services.WebDocumentViewerReportStorageExtensionReportResolver>();
             services.AddScoped<IReportScriptsService, CoreReportScriptsService>();
             services.AddScoped<IReportDesignerLocalizationInfoProvider, ReportDesignerLocalizationInfoProviderPlatform>();
             // TryAdd keeps any accessor the application already registered.

@@ -40,7 +40,7 @@ namespace WebNExTHMI
             conf = new ConfigurationBuilder()
                     .AddJsonFile(filePath, false).Build();
 
-            Host.CreateDefaultBuilder(args)
+            Microsoft.Extensions.Hosting.Host.CreateDefaultBuilder(args)
                 .ConfigureAppConfiguration((hostingContext, config) => {
                     config.AddConfiguration(conf);
                 })

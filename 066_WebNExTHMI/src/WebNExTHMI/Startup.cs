@@ -115,8 +115,8 @@ namespace WebNExTHMI
 			
 			PlatformComponents.PlatformComponents.ForceMainPageAR = assignOpt(Configuration, "ForceMainPageAR", false);
 			
-			PlatformComponents.PlatformComponents.TensorFlowConnectTo = assignOpt(Configuration, "TensorFlowConnectTo", "http://localhost:8501/");
-			PlatformComponents.PlatformComponents.TensorFlowBindTo = assignOpt(Configuration, "TensorFlowBindTo", "0.0.0.0:8502");
+			PlatformComponents.PlatformComponents.TensorFlowConnectTo = assignOpt(Configuration, "TensorFlowConnectTo", "tcp://localhost:8501");
+			PlatformComponents.PlatformComponents.TensorFlowBindTo = assignOpt(Configuration, "TensorFlowBindTo", "tcp://0.0.0.0:8502");
 			PlatformComponents.PlatformComponents.TensorFlowTimeoutSec = assignOpt(Configuration, "TensorFlowTimeoutSec", 10);
 			PlatformComponents.PlatformComponents.ScreenDelayUnloadMSecs = assignOpt(Configuration, "ScreenDelayUnloadMSecs", 1000);
 

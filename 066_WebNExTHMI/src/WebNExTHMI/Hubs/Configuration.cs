@@ -1,7 +1,5 @@
 namespace WebNExTHMI.Hubs
 {
-    using UFUserManagerLib;
-    using Global3D;
     using Microsoft.Extensions.Configuration;
     using Mindscape.Raygun4Net;
     using Mindscape.Raygun4Net.AspNetCore;

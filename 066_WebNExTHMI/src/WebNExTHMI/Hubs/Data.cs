@@ -6,16 +6,8 @@ namespace WebNExTHMI.Hubs
     using Mindscape.Raygun4Net.AspNetCore;
     using Newtonsoft.Json;
     using System.Collections.Generic;
-    using UFProjectManagerLib;
-    using UFRecipeSettingsLib;
-    using UFUserEditorLib;
-    using UFUserManagerLib;
     using System.Security.Cryptography;
-    using ReportsLib;
-    using SysVars.LazyLoad;
-    using SysVarsClasses;
     using Utilities;
-    using Global3D;
 
     /// <summary>
     /// Carries one screen's payload between server and browser; status starts at 0, and hashOk

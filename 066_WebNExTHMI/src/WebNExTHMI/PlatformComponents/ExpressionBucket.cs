@@ -166,6 +166,10 @@ namespace WebNExTHMI.PlatformComponents {
                     if (clone1 == null) continue;
 
                     foreach (var item in clone1) {
+                        // A formula that cannot be evaluated (a parse error, a variable with no
+                        // value) is reported as an error of its reference; the worker goes on with
+                        // the others instead of ending with the exception.
+                        try {
                         if (item.Value.Item3) {
 
                             object value = item.Value.Item1.ConvertBack(item.Value.Item2, null, item.Value.Item4, CultureInfo.InvariantCulture);
@@ -205,6 +209,9 @@ namespace WebNExTHMI.PlatformComponents {
                             eventArg1.convertBack = false;
 
                             this.OnExpressionEvaluated(eventArg1);
+                        }
+                        } catch (ExpressionValueConverterException ex) {
+                            this.OnParserError(new ExpressionEvent { reference = item.Key, converter = item.Value.Item1, error = ex.Message });
                         }
                     }
                 }

@@ -98,14 +98,15 @@ namespace WebNExTHMI.PlatformComponents
                 {
                     Monitor.Enter(valueCache, ref lockTaken);
 
-                    // One entry is kept per tile Url: a newer reading of the same axis replaces
-                    // the older one, while a reading of the other axis also replaces it, so each
-                    // batch carries at most one value per tile.
-                    if (valueCache.ContainsKey(_value.Url) && valueCache[_value.Url].islat == islat)
+                    // One entry is kept per tile Url and axis: a newer reading of the same axis
+                    // replaces the older one, so each batch carries the latest latitude and
+                    // longitude of a tile.
+                    string key = _value.Url + (islat ? "|lat" : "|lon");
+                    if (valueCache.ContainsKey(key))
                     {
-                        valueCache.Remove(_value.Url);
+                        valueCache.Remove(key);
                     }
-                    valueCache.Add(_value.Url, new PushedMapData
+                    valueCache.Add(key, new PushedMapData
                     {
                         screenUri = _value.Url,
                         islat = islat,

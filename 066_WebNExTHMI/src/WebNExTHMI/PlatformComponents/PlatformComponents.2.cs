@@ -26,29 +26,29 @@ namespace WebNExTHMI.PlatformComponents
 		/// </summary>
 		public static double GetConfigurationLeftScreenWidth()
 		{
-			System.Uri screenUri = gAQ3dG5r5L.GetLeftScreen((IDocumentManager)ScreenComponent);
+			System.Uri screenUri = projectDocument.GetLeftScreen((IDocumentManager)ScreenComponent);
 			if (screenUri == null)
 			{
 				return 0.0;
 			}
 			double result;
-			using (ScreenSettings.ScreenDocument screenDocument = ScreenSettings.ScreenDocument.FromFile(Utilities.UriExtension.GetPathString(screenUri), (IDocument)gAQ3dG5r5L))
+			using (ScreenSettings.ScreenDocument screenDocument = ScreenSettings.ScreenDocument.FromFile(Utilities.UriExtension.GetPathString(screenUri), (IDocument)projectDocument))
 			{
-				result = screenDocument.ScreenWidth;
+				result = screenDocument.Width;
 			}
 			return result;
 		}
 
 		public static string GetConfigurationRightScreen()
 		{
-			System.Uri screenUri = gAQ3dG5r5L.GetRightScreen((IDocumentManager)ScreenComponent);
+			System.Uri screenUri = projectDocument.GetRightScreen((IDocumentManager)ScreenComponent);
 			if (screenUri == null)
 			{
 				return null;
 			}
 			// The path is made relative to the screen component. Null means no right screen is
 			// configured.
-			return Utilities.UriExtension.GetPathString(gAQ3dG5r5L.MakeRelativeUri(screenUri, (IDocumentManager)ScreenComponent));
+			return Utilities.UriExtension.GetPathString(projectDocument.MakeRelativeUri(screenUri, (IDocumentManager)ScreenComponent));
 		}
 
 		/// <summary>
@@ -57,79 +57,79 @@ namespace WebNExTHMI.PlatformComponents
 		/// </summary>
 		public static double GetConfigurationRightScreenWidth()
 		{
-			System.Uri rightScreenUri = gAQ3dG5r5L.GetRightScreen((IDocumentManager)ScreenComponent);
+			System.Uri rightScreenUri = projectDocument.GetRightScreen((IDocumentManager)ScreenComponent);
 			if (rightScreenUri == null)
 			{
 				return 0.0;
 			}
-			using (ScreenSettings.ScreenDocument screenDocument = ScreenSettings.ScreenDocument.FromFile(Utilities.UriExtension.GetPathString(rightScreenUri), (IDocument)gAQ3dG5r5L))
+			using (ScreenSettings.ScreenDocument screenDocument = ScreenSettings.ScreenDocument.FromFile(Utilities.UriExtension.GetPathString(rightScreenUri), (IDocument)projectDocument))
 			{
-				return screenDocument.ScreenWidth;
+				return screenDocument.Width;
 			}
 		}
 
 		public static string GetConfigurationAppBarTopScreen()
 		{
-			System.Uri appBarTopScreenUri = gAQ3dG5r5L.GetAppBarTopScreen((IDocumentManager)ScreenComponent);
+			System.Uri appBarTopScreenUri = projectDocument.GetAppBarTopScreen((IDocumentManager)ScreenComponent);
 			if (appBarTopScreenUri == null)
 			{
 				return null;
 			}
-			return Utilities.UriExtension.GetPathString(gAQ3dG5r5L.MakeRelativeUri(appBarTopScreenUri, (IDocumentManager)ScreenComponent));
+			return Utilities.UriExtension.GetPathString(projectDocument.MakeRelativeUri(appBarTopScreenUri, (IDocumentManager)ScreenComponent));
 		}
 
 		public static string GetConfigurationAppBarBottomScreen()
 		{
-			System.Uri appBarBottomScreenUri = gAQ3dG5r5L.GetAppBarBottomScreen((IDocumentManager)ScreenComponent);
+			System.Uri appBarBottomScreenUri = projectDocument.GetAppBarBottomScreen((IDocumentManager)ScreenComponent);
 			if (appBarBottomScreenUri == null)
 			{
 				return null;
 			}
-			return Utilities.UriExtension.GetPathString(gAQ3dG5r5L.MakeRelativeUri(appBarBottomScreenUri, (IDocumentManager)ScreenComponent));
+			return Utilities.UriExtension.GetPathString(projectDocument.MakeRelativeUri(appBarBottomScreenUri, (IDocumentManager)ScreenComponent));
 		}
 
 		public static string GetConfigurationAppBarLeftScreen()
 		{
-			System.Uri appBarLeftScreenUri = gAQ3dG5r5L.GetAppBarLeftScreen((IDocumentManager)ScreenComponent);
+			System.Uri appBarLeftScreenUri = projectDocument.GetAppBarLeftScreen((IDocumentManager)ScreenComponent);
 			if (appBarLeftScreenUri == null)
 			{
 				return null;
 			}
-			return Utilities.UriExtension.GetPathString(gAQ3dG5r5L.MakeRelativeUri(appBarLeftScreenUri, (IDocumentManager)ScreenComponent));
+			return Utilities.UriExtension.GetPathString(projectDocument.MakeRelativeUri(appBarLeftScreenUri, (IDocumentManager)ScreenComponent));
 		}
 
 		public static string GetConfigurationAppBarRightScreen()
 		{
-			System.Uri appBarRightScreenUri = gAQ3dG5r5L.GetAppBarRightScreen((IDocumentManager)ScreenComponent);
+			System.Uri appBarRightScreenUri = projectDocument.GetAppBarRightScreen((IDocumentManager)ScreenComponent);
 			if (appBarRightScreenUri == null)
 			{
 				return null;
 			}
-			return Utilities.UriExtension.GetPathString((System.Uri)gAQ3dG5r5L.MakeRelativeUri(appBarRightScreenUri, (IDocumentManager)ScreenComponent));
+			return Utilities.UriExtension.GetPathString((System.Uri)projectDocument.MakeRelativeUri(appBarRightScreenUri, (IDocumentManager)ScreenComponent));
 		}
 
 		public static string GetResetStatisticsNodeId()
 		{
 			// Resolves the node id under the root tags.
-			return (string)LanroTixComponent.GetNodeIdEntityReference((IDocument)gAQ3dG5r5L, UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3094), UFUAServerInfo.Guids.RootTagsGuid.ToString());
+			return (string)LanroTixComponent.GetNodeIdEntityReference((IDocument)projectDocument, UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3094), UFUAServerInfo.Guids.RootTagsGuid.ToString());
 		}
 
 		public static string GetToggleAlarmSoundNodeId()
 		{
 			// The two alarm sound ids share one format string and differ only in the last part,
 			// and both are looked up under the system tags rather than the root tags.
-			return (string)LanroTixComponent.GetNodeIdEntityReference((IDocument)gAQ3dG5r5L, string.Format(UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(2980), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3128), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3144)), UFUAServerInfo.Guids.SystemTagsGuid.ToString());
+			return (string)LanroTixComponent.GetNodeIdEntityReference((IDocument)projectDocument, string.Format(UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(2980), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3128), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3144)), UFUAServerInfo.Guids.SystemTagsGuid.ToString());
 		}
 
 		public static string GetAlarmsSoundBuzzingNameNodeId()
 		{
-			return LanroTixComponent.GetNodeIdEntityReference((IDocument)gAQ3dG5r5L, string.Format(UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(2980), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3128), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3168)), UFUAServerInfo.Guids.SystemTagsGuid.ToString());
+			return LanroTixComponent.GetNodeIdEntityReference((IDocument)projectDocument, string.Format(UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(2980), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3128), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3168)), UFUAServerInfo.Guids.SystemTagsGuid.ToString());
 		}
 
 		public static bool IsRemoteServer()
 		{
-			string sessionServer = (string)LanroTixComponent.GetSessionServer((IDocument)gAQ3dG5r5L);
-			return RealTimeConnectionManagerViewModel.IsSessionServerRemote((string)gAQ3dG5r5L.FileName, sessionServer);
+			string sessionServer = (string)LanroTixComponent.GetDefApplicationName((IDocument)projectDocument);
+			return RealTimeConnectionManagerViewModel.IsSessionServerRemote((string)projectDocument.FileName, sessionServer);
 		}
 
 		/// <summary>
@@ -137,22 +137,22 @@ namespace WebNExTHMI.PlatformComponents
 		/// </summary>
 		public static int GetConfigurationAutoLogoutSeconds(string user = null)
 		{
-			return UFUserEditorComponent.GetAutoLogout((IDocument)gAQ3dG5r5L, user);
+			return UFUserEditorComponent.GetAutoLogout((IDocument)projectDocument, user);
 		}
 
 		public static bool GetConfigurationEnableUserManager()
 		{
-			return UFUserEditorComponent.GetUserEditor((IDocument)gAQ3dG5r5L);
+			return UFUserEditorComponent.GetUserEditor((IDocument)projectDocument);
 		}
 
 		public static int GetConfigurationMinRequiredPasswordLength()
 		{
-			return UFUserEditorComponent.GetMinPasswordLength((IDocument)gAQ3dG5r5L);
+			return UFUserEditorComponent.GetMinPasswordLength((IDocument)projectDocument);
 		}
 
 		public static System.Collections.Generic.IEnumerable<string> GetAvailableLanguages()
 		{
-			return StringEditorComponent.GetListAvailableCultures((IDocument)gAQ3dG5r5L);
+			return StringEditorComponent.GetListAvailableCultures((IDocument)projectDocument);
 		}
 
 		/// <summary>
@@ -161,12 +161,12 @@ namespace WebNExTHMI.PlatformComponents
 		/// <returns>Current project culture</returns>
 		public static string GetProjectCulture()
 		{
-			return gAQ3dG5r5L.GetProjectCulture();
+			return projectDocument.GetProjectCulture();
 		}
 
 		public static System.Collections.Generic.IDictionary<string, string> GetListStringForCulture(string culture)
 		{
-			return StringEditorComponent.GetListStringForCulture((IDocument)gAQ3dG5r5L, culture);
+			return StringEditorComponent.GetListStringForCulture((IDocument)projectDocument, culture);
 		}
 
 		/// <summary>
@@ -175,39 +175,39 @@ namespace WebNExTHMI.PlatformComponents
 		/// </summary>
 		public static int ValidateUser(string user, string password)
 		{
-			return UFUserEditorComponent.VerifyUser((IDocument)gAQ3dG5r5L, user, password);
+			return UFUserEditorComponent.VerifyUser((IDocument)projectDocument, user, password);
 		}
 
 		public static string GetUserRole(string user)
 		{
-			return (string)UFUserEditorComponent.GetUserRole((IDocument)gAQ3dG5r5L, user);
+			return (string)UFUserEditorComponent.GetUserRole((IDocument)projectDocument, user);
 		}
 
 		public static int GetUserAccessLevel(string user)
 		{
-			return UFUserEditorComponent.GetUserAccessLevel((IDocument)gAQ3dG5r5L, user);
+			return UFUserEditorComponent.GetUserAccessLevel((IDocument)projectDocument, user);
 		}
 
 		public static int GetUserAccessMask(string user)
 		{
-			return UFUserEditorComponent.GetUserAccessMask((IDocument)gAQ3dG5r5L, user);
+			return UFUserEditorComponent.GetUserAccessMask((IDocument)projectDocument, user);
 		}
 
 		public static string GetUserElectronicSignature(string user)
 		{
-			return (string)UFUserEditorComponent.GetElectronicSignature((IDocument)gAQ3dG5r5L, user);
+			return (string)UFUserEditorComponent.GetElectronicSignature((IDocument)projectDocument, user);
 		}
 
 		public static bool UpdateUser(string user, string oldpassword, string newpassword)
 		{
-			return UFUserEditorComponent.UpdateUser((IDocument)gAQ3dG5r5L, user, oldpassword, newpassword);
+			return UFUserEditorComponent.UpdateUser((IDocument)projectDocument, user, oldpassword, newpassword);
 		}
 
 		public static UFProjectManagerComponent UFProjectManagerComponent
 		{
 			get
 			{
-				return zAJ3qaSgYI;
+				return _UFProjectManagerComponent;
 			}
 		}
 
@@ -215,7 +215,7 @@ namespace WebNExTHMI.PlatformComponents
 		{
 			get
 			{
-				return Yxu3mhkkme;
+				return _UFUserEditorComponent;
 			}
 		}
 
@@ -223,7 +223,7 @@ namespace WebNExTHMI.PlatformComponents
 		{
 			get
 			{
-				return aE83VO1TEK;
+				return _StringEditorComponent;
 			}
 		}
 
@@ -231,7 +231,7 @@ namespace WebNExTHMI.PlatformComponents
 		{
 			get
 			{
-				return Umq3sHGUNg;
+				return _LanroTixComponent;
 			}
 		}
 
@@ -239,7 +239,7 @@ namespace WebNExTHMI.PlatformComponents
 		{
 			get
 			{
-				return ucF3y7kyoH;
+				return _SchedulerComponent;
 			}
 		}
 
@@ -247,7 +247,7 @@ namespace WebNExTHMI.PlatformComponents
 		{
 			get
 			{
-				return wCt3Go3oux;
+				return _ScreenComponent;
 			}
 		}
 
@@ -255,7 +255,7 @@ namespace WebNExTHMI.PlatformComponents
 		{
 			get
 			{
-				return v3U3pSGTlP;
+				return _ReportComponent;
 			}
 		}
 
@@ -273,8 +273,8 @@ namespace WebNExTHMI.PlatformComponents
 			};
 			// The path is made relative to the screen component first, because the visibility
 			// check, the tile name and the Url all work on this relative form.
-			pathExtension = gAQ3dG5r5L.MakeRelativeUri((System.Uri)pathExtension, (IDocumentManager)ScreenComponent);
-			if (gAQ3dG5r5L.IsVisible((System.Uri)pathExtension))
+			pathExtension = projectDocument.MakeRelativeUri((System.Uri)pathExtension, (IDocumentManager)ScreenComponent);
+			if (projectDocument.IsVisible((System.Uri)pathExtension))
 			{
 				// The name is the relative path with its extension removed, the type label pieces
 				// stripped, and both slash kinds turned into spaces, so "folder/Pump" becomes
@@ -304,10 +304,10 @@ namespace WebNExTHMI.PlatformComponents
 				// uri and can be made relative to the application base directory; otherwise it
 				// stays unset.
 				System.Uri uri = new System.Uri(Path.ChangeExtension(Utilities.UriExtension.GetPathString((System.Uri)pathExtension), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3208)), System.UriKind.RelativeOrAbsolute);
-				System.Uri uri2 = gAQ3dG5r5L.MakeAbosoluteUri(uri, (IDocumentManager)ScreenComponent);
+				System.Uri uri2 = projectDocument.MakeAbosoluteUri(uri, (IDocumentManager)ScreenComponent);
 				if (uri2 != null && uri2.IsAbsoluteUri)
 				{
-					uri2 = gAQ3dG5r5L.MakeRelativeUri(uri2, System.AppDomain.CurrentDomain.BaseDirectory);
+					uri2 = projectDocument.MakeRelativeUri(uri2, System.AppDomain.CurrentDomain.BaseDirectory);
 					if (uri2 != null)
 					{
 						tileInfo.ImageUrl = uri2.ToString();
@@ -364,7 +364,7 @@ namespace WebNExTHMI.PlatformComponents
 		/// </summary>
 		private static void IterateScreenControllers()
 		{
-			gAQ3dG5r5L.GetScreenControllers((IDocumentManager)ScreenComponent).ForEach(delegate(IScreenController currentSender)
+			projectDocument.GetScreenControllers((IDocumentManager)ScreenComponent).ForEach(delegate(IScreenController currentSender)
 			{
 				List<TileInfo> list3 = new List<TileInfo>();
 				// This lookup depends on mapTiles being filled beforehand, so the map state pass
@@ -382,8 +382,8 @@ namespace WebNExTHMI.PlatformComponents
 		private static void GetMapZoomLevelsForAllTiles(object sender, object currentSender)
 		{
 			TileInfo tileInfo = new TileInfo();
-			currentSender = gAQ3dG5r5L.MakeRelativeUri((System.Uri)currentSender, (IDocumentManager)ScreenComponent);
-			if (gAQ3dG5r5L.IsVisible((System.Uri)currentSender))
+			currentSender = projectDocument.MakeRelativeUri((System.Uri)currentSender, (IDocumentManager)ScreenComponent);
+			if (projectDocument.IsVisible((System.Uri)currentSender))
 			{
 				tileInfo.Name = Path.ChangeExtension(Utilities.UriExtension.GetPathString((System.Uri)currentSender), (string)null);
 				tileInfo.Name = tileInfo.Name.Replace(string.Format(UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(2968), ScreenComponent.TypeLabel), "");
@@ -405,10 +405,10 @@ namespace WebNExTHMI.PlatformComponents
 					break;
 				}
 				System.Uri uri = new System.Uri(Path.ChangeExtension(Utilities.UriExtension.GetPathString((System.Uri)currentSender), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3208)), System.UriKind.RelativeOrAbsolute);
-				System.Uri uri2 = gAQ3dG5r5L.MakeAbosoluteUri(uri, (IDocumentManager)ScreenComponent);
+				System.Uri uri2 = projectDocument.MakeAbosoluteUri(uri, (IDocumentManager)ScreenComponent);
 				if (uri2 != null && uri2.IsAbsoluteUri)
 				{
-					uri2 = gAQ3dG5r5L.MakeRelativeUri(uri2, System.AppDomain.CurrentDomain.BaseDirectory);
+					uri2 = projectDocument.MakeRelativeUri(uri2, System.AppDomain.CurrentDomain.BaseDirectory);
 					if (uri2 != null)
 					{
 						tileInfo.ImageUrl = (string)uri2.ToString();

@@ -17,7 +17,7 @@ namespace WebNExTHMI.PlatformComponents
         /// </summary>
         private static IDataLayer GetOrCreateCurveItemIDataLayer(object fullName, object expression, int timerInterval)
         {
-            Dictionary<string, IDataLayer> dics = COv3Qwi1u2;
+            Dictionary<string, IDataLayer> dics = dataLayers;
 
             // Lookup, creation and insert all run under the one lock, so two requests for the same
             // name never both add it, which would make Add throw a duplicate-key exception.
@@ -25,9 +25,9 @@ namespace WebNExTHMI.PlatformComponents
             {
                 // The key is fullName as string, so a non-string fullName becomes a null key and
                 // the dictionary throws ArgumentNullException.
-                if (!COv3Qwi1u2.ContainsKey(fullName as string))
+                if (!dataLayers.ContainsKey(fullName as string))
                 {
-                    string dataSource = LanroTixComponent.GetDataLoggerConnection(gAQ3dG5r5L, fullName as string);
+                    string dataSource = LanroTixComponent.GetDataLoggerConnection(projectDocument, fullName as string);
                     // The data source string is rewritten using the expression before it is
                     // checked or used.
                     dataSource = OPCUAViewModel.RealTimeConnectionManagerViewModel.ReplaceServerRenamedOnDataSource(dataSource, expression as string);
@@ -39,13 +39,13 @@ namespace WebNExTHMI.PlatformComponents
                     IDataLayer dataLayer = HistoricalDataManagerViewModel.GetLoggerXPObjectSpaceProvider(dataSource, timerInterval);
 
                     if (dataLayer != null)
-                        COv3Qwi1u2.Add(fullName as string, dataLayer);
+                        dataLayers.Add(fullName as string, dataLayer);
 
                     return dataLayer;
                 }
                 else
                 {
-                    return COv3Qwi1u2[fullName as string];
+                    return dataLayers[fullName as string];
                 }
             }
         }
@@ -56,16 +56,16 @@ namespace WebNExTHMI.PlatformComponents
         /// </summary>
         private static IDataLayer GetOrCreateRecipeItemIDataLayer(object fullName, object expression, int timerInterval)
         {
-            Dictionary<string, IDataLayer> dics = vQa3IcCErq;
+            Dictionary<string, IDataLayer> dics = historianDataLayers;
 
             lock (dics)
             {
-                if (vQa3IcCErq.ContainsKey(fullName as string))
-                    return vQa3IcCErq[fullName as string];
+                if (historianDataLayers.ContainsKey(fullName as string))
+                    return historianDataLayers[fullName as string];
 
                 // The hard cast throws InvalidCastException for a non-string fullName, while the
                 // as string casts used elsewhere produce null.
-                string dataSource = LanroTixComponent.GetHistoricalSettingsSQLConnection(gAQ3dG5r5L, (string)fullName);
+                string dataSource = LanroTixComponent.GetHistorianConnection(projectDocument, (string)fullName);
 
                 dataSource = OPCUAViewModel.RealTimeConnectionManagerViewModel.ReplaceServerRenamedOnDataSource(dataSource, expression as string);
 
@@ -76,7 +76,7 @@ namespace WebNExTHMI.PlatformComponents
                 IDataLayer dataLayer = HistoricalDataManagerViewModel.GetLoggerXPObjectSpaceProvider(dataSource, timerInterval);
 
                 if (dataLayer != null)
-                    vQa3IcCErq.Add(fullName as string, dataLayer);
+                    historianDataLayers.Add(fullName as string, dataLayer);
 
                 return dataLayer;
             }
@@ -88,26 +88,26 @@ namespace WebNExTHMI.PlatformComponents
         /// </summary>
         private static IDataLayer CreateRecipeItemIDataLayer(object fullName, object expression, int timerInterval)
         {
-            Dictionary<string, IDataLayer> dics = vQa3IcCErq;
+            Dictionary<string, IDataLayer> dics = historianDataLayers;
 
             lock (dics)
             {
-                if (vQa3IcCErq.ContainsKey(fullName as string))
-                    return vQa3IcCErq[fullName as string];
+                if (historianDataLayers.ContainsKey(fullName as string))
+                    return historianDataLayers[fullName as string];
 
-                string dataSource = LanroTixComponent.GetHistoricalSettingsSQLConnection(gAQ3dG5r5L, (string)fullName);
+                string dataSource = LanroTixComponent.GetHistorianConnection(projectDocument, (string)fullName);
 
                 dataSource = OPCUAViewModel.RealTimeConnectionManagerViewModel.ReplaceServerRenamedOnDataSource(dataSource, expression as string);
 
                 if (string.IsNullOrEmpty(dataSource))
                     return null;
 
-                IDataLayer dataLayer = oOt3ReYeur(dataSource, timerInterval);
+                IDataLayer dataLayer = GetDataLayerAuditDataItem(dataSource, timerInterval);
 
                 if (dataLayer == null)
                     return null;
 
-                vQa3IcCErq.Add(fullName as string, dataLayer);
+                historianDataLayers.Add(fullName as string, dataLayer);
 
                 return dataLayer;
             }
@@ -121,18 +121,18 @@ namespace WebNExTHMI.PlatformComponents
         {
             List<string> sessionStrings = new List<string>() { string.Empty };
 
-            if (gAQ3dG5r5L.GetService(typeof(ILanroTixManager)) is ILanroTixManager uaEditor)
+            if (projectDocument.GetService(typeof(ILanroTixManager)) is ILanroTixManager uaEditor)
             {
                 if (showAuditTrace == true)
                 {
-                    IList<string> auditTraces = uaEditor.GetAuditTraceTagNameList(gAQ3dG5r5L, false, true);
+                    IList<string> auditTraces = uaEditor.GetAuditTraceTagNameList(projectDocument, false, true);
 
                     if (auditTraces != null)
                         sessionStrings.AddRange(auditTraces.OrderBy(x => x));
                 }
                 else
                 {
-                    IList<string> sessions = uaEditor.GetHistoricalSettingsNameList(gAQ3dG5r5L, false, true);
+                    IList<string> sessions = uaEditor.GetHistoricalSettingsNameList(projectDocument, false, true);
 
                     if (sessions != null)
                         sessionStrings.AddRange(sessions.OrderBy(x => x));

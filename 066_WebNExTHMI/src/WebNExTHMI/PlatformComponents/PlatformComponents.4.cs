@@ -68,7 +68,7 @@ namespace WebNExTHMI.PlatformComponents
 
             string connectionString;
             if (string.IsNullOrEmpty(connString))
-                connectionString = historiansettings[HistorianSettings.ConnectionStringKey];
+                connectionString = historiansettings[GetProjectTitle()];
             else
                 connectionString = connString;
             // This is the only path that returns null rather than an empty result.
@@ -103,7 +103,7 @@ namespace WebNExTHMI.PlatformComponents
                 {
                     dataLoggerConnections = new Dictionary<string, string>();
                     List<string> loggerNames = new List<string>();
-                    IList<string> settingsNames = dataLoggerManager.GetDataLoggerSettingsNameList((IDocument)activeDocument, false, true);
+                    IList<string> settingsNames = LanroTixComponent.GetDataLoggerSettingsNameList((IDocument)projectDocument, false, true);
                     if (settingsNames != null)
                         loggerNames.AddRange(settingsNames);
                     loggerNames.ForEach(new Action<string>(series.AddDataLoggerConnection));
@@ -146,7 +146,7 @@ namespace WebNExTHMI.PlatformComponents
                     return rawData;
 
                 logger.ds = null;
-                List<string> loggerSettings = ((IEnumerable<List<string>>)dataLoggerManager.GetDataLoggerSettings((IDocument)activeDocument)).ToList().Cast<List<string>>()
+                List<string> loggerSettings = ((IEnumerable<List<string>>)LanroTixComponent.GetDataLoggerSettings((IDocument)projectDocument)).ToList().Cast<List<string>>()
                     .Where(new Func<List<string>, bool>(series.IsCurrentDataLogger)).FirstOrDefault();
                 if (loggerSettings != null)
                 {
@@ -157,7 +157,7 @@ namespace WebNExTHMI.PlatformComponents
                         UtcTimeColumnName = loggerSettings[2]
                     };
                     logger.ds.Columns = new DataLoggerColumnListControl.DataLoggerColumns();
-                    var columnSettings = dataLoggerManager.GetDataLoggerColumnSettingList((IDocument)activeDocument, logger.ds.Name) as List<List<string>>;
+                    var columnSettings = LanroTixComponent.GetDataLoggerColumnSettingList((IDocument)projectDocument, logger.ds.Name) as List<List<string>>;
                     if (columnSettings != null)
                         columnSettings.ForEach(new Action<List<string>>(logger.AddColumnSetting));
                 }
@@ -201,8 +201,8 @@ namespace WebNExTHMI.PlatformComponents
                 try
                 {
                     connection.Open();
-                    DbDataAdapter adapter = DataReader.DataReader.CreateDataAdapter(dataProvider);
-                    DbSchemaInfo schema = DataReader.DataReader.GetSchemaInfo(dataProvider, dataConnectionString);
+                    DbDataAdapter adapter = DataReader.DataReader.CreateDbDataAdapter(dataProvider);
+                    DbSchemaInfo schema = DbSchemaInfoFactory.CreateSchemaInfo(dataProvider, dataConnectionString);
                     adapter.SelectCommand = DataReader.DataReader.CreateDbCommand(dataProvider);
                     adapter.SelectCommand.Connection = connection;
                     adapter.SelectCommand.CommandTimeout = commandTimeout;
@@ -212,12 +212,12 @@ namespace WebNExTHMI.PlatformComponents
                     DataSet dataSet = new DataSet();
                     // A row limit is added only for providers whose schema supports it. Otherwise
                     // every matching row is read.
-                    if (schema.SupportsTop)
+                    if (schema.IsSupportedTopKeyword)
                         query.AppendFormat(GetString(3464), desireRecord);
-                    query.AppendFormat(GetString(2818), schema.WrapObjectName(timeColumn));
-                    query.AppendFormat(GetString(3484), schema.WrapObjectName(logger.realTagname));
-                    query.AppendFormat(GetString(3498), schema.WrapObjectName(tableName), schema.WrapObjectName(timeColumn));
-                    query.AppendFormat(GetString(3564), schema.WrapObjectName(logger.realTagname));
+                    query.AppendFormat(GetString(2818), schema.QuoteIdentifier(timeColumn));
+                    query.AppendFormat(GetString(3484), schema.QuoteIdentifier(logger.realTagname));
+                    query.AppendFormat(GetString(3498), schema.QuoteIdentifier(tableName), schema.QuoteIdentifier(timeColumn));
+                    query.AppendFormat(GetString(3564), schema.QuoteIdentifier(logger.realTagname));
 
                     if (!(settings.DateTimeStart == minSqlDate && settings.DateTimeEnd == maxSqlDate))
                     {
@@ -242,9 +242,9 @@ namespace WebNExTHMI.PlatformComponents
                         endParameter.Value = endTime;
                         adapter.SelectCommand.Parameters.Add(endParameter);
 
-                        query.AppendFormat(GetString(3648), schema.WrapObjectName(timeColumn), startParameter.ParameterName, endParameter.ParameterName);
+                        query.AppendFormat(GetString(3648), schema.QuoteIdentifier(timeColumn), startParameter.ParameterName, endParameter.ParameterName);
                     }
-                    query.AppendFormat(GetString(3752), schema.WrapObjectName(timeColumn));
+                    query.AppendFormat(GetString(3752), schema.QuoteIdentifier(timeColumn));
                     adapter.SelectCommand.CommandText = query.ToString();
                     adapter.FillSchema(dataSet, SchemaType.Source, tableName);
                     adapter.Fill(dataSet, tableName);
@@ -268,7 +268,7 @@ namespace WebNExTHMI.PlatformComponents
                                 valueTime = timeStamp + series.diff;
                             else
                                 valueTime = timeStamp.ToLocalTime() + series.diff;
-                            rawData.Values.Add(new WPFPenHelpers.MyDataValue(valueTime, ToNullableDouble(row[logger.realTagname])));
+                            rawData.Values.Add(new WPFPenHelpers.MyDataValue(valueTime, TryConvertToDouble(row[logger.realTagname])));
                         }
 
                         settings.mapSeries[serieKey].numPoints = view.Count;
@@ -282,13 +282,13 @@ namespace WebNExTHMI.PlatformComponents
                             if (rawData.Values.Count > 0)
                             {
                                 //add the extra points around the time window
-                                List<WPFPenHelpers.MyDataValue> nextData = LoadBoundaryData(settings, adapter, schema, dataProvider, passjump, tableName, timeColumn, logger.realTagname, series.diff, usesourcetimestamp, series.localize, true);
-                                List<WPFPenHelpers.MyDataValue> previousData = LoadBoundaryData(settings, adapter, schema, dataProvider, passjump, tableName, timeColumn, logger.realTagname, series.diff, usesourcetimestamp, series.localize, false);
+                                List<WPFPenHelpers.MyDataValue> nextData = ReadHistoricalData(settings, adapter, schema, dataProvider, passjump, tableName, timeColumn, logger.realTagname, series.diff, usesourcetimestamp, series.localize, true);
+                                List<WPFPenHelpers.MyDataValue> previousData = ReadHistoricalData(settings, adapter, schema, dataProvider, passjump, tableName, timeColumn, logger.realTagname, series.diff, usesourcetimestamp, series.localize, false);
                                 if (nextData.Count > 0)
                                     rawData.Values.AddRange(nextData);
                                 if (previousData.Count > 0)
                                     rawData.Values.InsertRange(0, previousData);
-                                totalAggregatedData.Values = CompressValues(rawData.Values, passjump);
+                                totalAggregatedData.Values = CompressByAverage(rawData.Values, passjump);
                             }
                             // The compression figures are recorded on the series settings along
                             // with the result.
@@ -469,7 +469,7 @@ namespace WebNExTHMI.PlatformComponents
 
                 WPFPenHelpers.AggregatedValues totalAggregatedData = new WPFPenHelpers.AggregatedValues();
                 // Values are thinned by passjump.
-                totalAggregatedData.Values = CompressValues(rawData.Values, passjump);
+                totalAggregatedData.Values = CompressByAverage(rawData.Values, passjump);
                 settings.mapSeries[serieKey].compressionFactor = passjump;
                 settings.mapSeries[serieKey].numAggregatedPoints = totalAggregatedData.Values.Count;
                 return totalAggregatedData;

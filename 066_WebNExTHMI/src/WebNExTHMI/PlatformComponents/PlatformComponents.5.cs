@@ -60,9 +60,9 @@ namespace WebNExTHMI.PlatformComponents
             if (((DbSchemaInfo)schemaInfo).IsSupportedTopKeyword)
                 createSelectQuery.AppendFormat(" TOP {0}", maxRows);
 
-            createSelectQuery.AppendFormat(" {0}", ((DbSchemaInfo)schemaInfo).WrapObjectName((string)fldDateTime));
-            createSelectQuery.AppendFormat(", {0}", ((DbSchemaInfo)schemaInfo).WrapObjectName((string)fldValue));
-            createSelectQuery.AppendFormat(" FROM {0} WHERE {1} IS NOT NULL", ((DbSchemaInfo)schemaInfo).WrapObjectName((string)tableName), ((DbSchemaInfo)schemaInfo).WrapObjectName((string)fldDateTime));
+            createSelectQuery.AppendFormat(" {0}", ((DbSchemaInfo)schemaInfo).QuoteIdentifier((string)fldDateTime));
+            createSelectQuery.AppendFormat(", {0}", ((DbSchemaInfo)schemaInfo).QuoteIdentifier((string)fldValue));
+            createSelectQuery.AppendFormat(" FROM {0} WHERE {1} IS NOT NULL", ((DbSchemaInfo)schemaInfo).QuoteIdentifier((string)tableName), ((DbSchemaInfo)schemaInfo).QuoteIdentifier((string)fldDateTime));
 
             ((DbDataAdapter)dataAdapter).SelectCommand.Parameters.Clear();
 
@@ -86,7 +86,7 @@ namespace WebNExTHMI.PlatformComponents
                 startParameter.ParameterName = ((DbSchemaInfo)schemaInfo).FormatParameterName("dateStart");
                 startParameter.Value = dateStart;
                 ((DbDataAdapter)dataAdapter).SelectCommand.Parameters.Add(startParameter);
-                createSelectQuery.AppendFormat(" AND {0} >= {1}", ((DbSchemaInfo)schemaInfo).WrapObjectName((string)fldDateTime), startParameter.ParameterName);
+                createSelectQuery.AppendFormat(" AND {0} >= {1}", ((DbSchemaInfo)schemaInfo).QuoteIdentifier((string)fldDateTime), startParameter.ParameterName);
             }
             else
             {
@@ -95,10 +95,10 @@ namespace WebNExTHMI.PlatformComponents
                 endParameter.ParameterName = ((DbSchemaInfo)schemaInfo).FormatParameterName("dateEnd");
                 endParameter.Value = dateEnd;
                 ((DbDataAdapter)dataAdapter).SelectCommand.Parameters.Add(endParameter);
-                createSelectQuery.AppendFormat(" AND {0} <= {1}", ((DbSchemaInfo)schemaInfo).WrapObjectName((string)fldDateTime), endParameter.ParameterName);
+                createSelectQuery.AppendFormat(" AND {0} <= {1}", ((DbSchemaInfo)schemaInfo).QuoteIdentifier((string)fldDateTime), endParameter.ParameterName);
             }
 
-            createSelectQuery.AppendFormat(" ORDER BY {0}", ((DbSchemaInfo)schemaInfo).WrapObjectName((string)fldDateTime));
+            createSelectQuery.AppendFormat(" ORDER BY {0}", ((DbSchemaInfo)schemaInfo).QuoteIdentifier((string)fldDateTime));
 
             ((DbDataAdapter)dataAdapter).SelectCommand.CommandText = createSelectQuery.ToString();
 
@@ -141,29 +141,29 @@ namespace WebNExTHMI.PlatformComponents
 
         static bool IsHistoryReadRequired(object dataAdapter, object columnList)
         {
-            DateTime dateTimeNow = NhW7XdOsmcHS3tQ2NgW(dataAdapter);
-            DateTime timeStampOfMinute = AK9ZDIOQrlRD76VIUqa(dataAdapter);
+            DateTime dateTimeNow = GetDateTimeEnd(dataAdapter);
+            DateTime timeStampOfMinute = GetDateTimeStart(dataAdapter);
 
             // When this check on the column list fails, no history read is made, whatever the
             // times are.
-            if (!n3ZHTXj6q5EUoZwwKRI(columnList))
+            if (!GetUseTableAggregation(columnList))
                 return false;
 
-            if (!uqix4aOZ0Oxpc3TyCFH(dateTimeNow, timeStampOfMinute))
+            if (!DateTimeEquals(dateTimeNow, timeStampOfMinute))
             {
-                TimeSpan variable = zsyWTsjtFWDvIONh0iA(timeStampOfMinute, dateTimeNow);
+                TimeSpan variable = SubtractDateTimes(timeStampOfMinute, dateTimeNow);
                 // The read is refused when the gap between the two times is 10 minutes or less.
                 if (!(variable.TotalMinutes > 10))
                     return false;
             }
 
-            if (dAgckgOudnMAaTVIoMP(columnList))
+            if (GetMinAggregation(columnList))
                 return true;
 
-            if (IKiATKOdMV3lm0xV8yo(columnList))
+            if (GetMaxAggregation(columnList))
                 return true;
 
-            return EsdB4dOh4v8hRnOsNM9(columnList);
+            return GetAvgAggregation(columnList);
         }
 
         /// <summary>Уменьшает размер списка, усредняя значения по группам</summary>
@@ -199,17 +199,17 @@ namespace WebNExTHMI.PlatformComponents
 
         static bool IsHistoricalSourceAvailable(object State)
         {
-            if (M4ZoSvmhirYqpYHcHZU(oHeRPcjU7lEgZsflT5U(State)))
+            if (string.IsNullOrEmpty((string)GetSerieHistoricalName(State)))
                 return false;
 
-            if (!DUHbpMjWHuC4GgoXLfx(State))
+            if (!GetUseTableAggregation(State))
                 return false;
 
             // Without DLRSorce set, the series never counts as having a historical source.
             if (!((WPFPenHelpers.SerieSettings)State).DLRSorce)
                 return false;
 
-            return IJCtgIjIleX9aOEguMo(tnpNh3WNUfkjSqg1ZJN(), gAQ3dG5r5L, ((WPFPenHelpers.SerieSettings)State).HistoricalName);
+            return UsesAggregatedTables(LanroTixComponent, projectDocument, ((WPFPenHelpers.SerieSettings)State).HistoricalName);
         }
     }
 }

@@ -77,10 +77,10 @@ namespace WebNExTHMI.PlatformComponents
                     case ReportCommandType.Send:
                         chEmailToAdd = (string)(JToken)jobj[Tags_XtraReport.Data];
                         chEmailListTo = new Dictionary<string, string>();
-                        component = UFUserEditorComponent.GetSMTPSettings(gAQ3dG5r5L);
+                        component = UFUserEditorComponent.GetSMTPSettings(projectDocument);
                         if (!String.IsNullOrEmpty(chEmailToAdd) && chEmailToAdd.Split(':').Count() > 1)
                         {
-                            chEmailListTo = UFUserEditorComponent.GetUsersEmail(gAQ3dG5r5L, chEmailToAdd.Split(':')[1]);
+                            chEmailListTo = UFUserEditorComponent.GetUsersEmail(projectDocument, chEmailToAdd.Split(':')[1]);
                         }
                         if ((chEmailListTo == null) || chEmailListTo.Count() == 0 || component == null || component.Count != 7)
                         {

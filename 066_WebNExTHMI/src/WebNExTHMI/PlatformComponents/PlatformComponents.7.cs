@@ -30,7 +30,6 @@ using ScreenManager.ComponentService;
 using ScreenSettings;
 using StringManager;
 using SysVariables;
-using TempVariables;
 using UFProjectManager;
 using UFRecipeSettings;
 using LanroTix.ComponentService;
@@ -327,12 +326,12 @@ namespace WebNExTHMI.PlatformComponents
     }
 
     /// <summary>
-    /// Delegates to XbH3AUiNIF with the object and an int index; the result is passed through
+    /// Delegates to GetDataLayerAuditLogItem with the object and an int index; the result is passed through
     /// unchanged.
     /// </summary>
     internal static object InvokeIndexed(object c, int e)
     {
-      return XbH3AUiNIF(c, e);
+      return GetDataLayerAuditLogItem(c, e);
     }
 
     /// <summary>
@@ -727,7 +726,7 @@ namespace WebNExTHMI.PlatformComponents
 
     internal static object WrapObjectName(object c, object e)
     {
-      return ((DbSchemaInfo)c).WrapObjectName((string)e);
+      return ((DbSchemaInfo)c).QuoteIdentifier((string)e);
     }
 
     internal static object AppendFormatTwo(object c, object e, object g, object m)
@@ -869,11 +868,11 @@ namespace WebNExTHMI.PlatformComponents
     }
 
     /// <summary>
-    /// Delegates to fDq3aeiKhZ and returns its bool result.
+    /// Delegates to IsHistoricalSourceAvailable and returns its bool result.
     /// </summary>
     internal static bool EvaluateCondition(object c)
     {
-      return fDq3aeiKhZ(c);
+      return IsHistoricalSourceAvailable(c);
     }
 
     /// <summary>
@@ -1019,11 +1018,11 @@ namespace WebNExTHMI.PlatformComponents
     }
 
     /// <summary>
-    /// Delegates to Ya630PgNgc and returns its bool result.
+    /// Delegates to IsValidEmailAddress and returns its bool result.
     /// </summary>
     internal static bool InvokeObjectCheck(object c)
     {
-      return Ya630PgNgc(c);
+      return IsValidEmailAddress((string)c);
     }
 
     internal static object GetMailTo(object c)

@@ -13,13 +13,8 @@ using StringManager.ComponentService;
 using MSEditor.ComponentService;
 using DevExpress.Xpo;
 using System.Linq;
-using WebNExTHMI.Sessions;
-using Network;
-using RaygunHelper;
 using System.Text.Json;
 using ScreenManager.ComponentService;
-using Core.RuleEngine;
-using UFRecipeSettings.ComponentService;
 using Newtonsoft.Json;
 using System.Net.Http;
 using ReportManager.ComponentService;
@@ -108,6 +103,9 @@ namespace WebNExTHMI.PlatformComponents
             {
                 LoadAllScreens(projectDocument);
 
+                // The map pass fills mapTiles before the tile pass looks its sections up there.
+                projectDocument.GetScreenControllers(ScreenComponent).ForEach(GetMapStateForScreenController);
+                IterateScreenControllers();
             }
 
 
@@ -301,7 +299,7 @@ namespace WebNExTHMI.PlatformComponents
             // wins.
             eventsettings[project.Title] = coreHostComponent.GetLanroTixManagerComponent().GetEventDefaultConnection(project);
             serverentitysettings[project.Title] = coreHostComponent.GetLanroTixManagerComponent().GetServerEntityReference(project);
-            historiansettings[project.Title] = coreHostComponent.GetLanroTixManagerComponent().GetHistorianDefaultServer(project);
+            historiansettings[project.Title] = coreHostComponent.GetLanroTixManagerComponent().GetHistorianDefaultConnection(project);
             schedulersettings[project.Title] = SchedulerComponent.LoadConfiguration(project);
             // The cached settings and both data layer maps are cleared after the new settings are
             // stored, so later reads build them again from the new project.

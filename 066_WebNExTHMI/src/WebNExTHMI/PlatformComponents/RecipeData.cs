@@ -769,7 +769,11 @@ namespace WebNExTHMI.PlatformComponents
                         foreach (var newTableIndex in newValues.Keys)
                         {
                             var table = originalDataset.Tables[newTableIndex];
-                            DataRow newRow = table.NewRow();
+                            // The main table already holds the recipe's row (added above): its
+                            // values go into that row, as a second row with the same key cannot be.
+                            DataRow newRow = table == recipeTable
+                                ? recipeTable.Rows.Cast<DataRow>().First(row => row.RowState != DataRowState.Deleted && row.ItemArray[0].ToString() == newRecipeGuidString)
+                                : table.NewRow();
                             newRow[table.PrimaryKey.First().ColumnName] = newRecipeGuidString;
                             foreach (var columnValue in newValues[newTableIndex])
                             {
@@ -782,7 +786,8 @@ namespace WebNExTHMI.PlatformComponents
                                     newRow[(string)columnValue.ColumnName] = columnValue.Value;
                                 }
                             }
-                            table.Rows.Add(newRow);
+                            if (newRow.RowState == DataRowState.Detached)
+                                table.Rows.Add(newRow);
                         }
                     }
                 }

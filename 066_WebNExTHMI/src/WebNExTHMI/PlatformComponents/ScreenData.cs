@@ -18,7 +18,7 @@ using UFInterfaces;
 
 namespace WebNExTHMI.PlatformComponents
 {
-	public class ScreenData : ViewModelBase, IEntityReference
+	public partial class ScreenData : ViewModelBase, IEntityReference
 	{
 		public class SimpleScheduledEvent_Web
 		{
@@ -289,7 +289,7 @@ namespace WebNExTHMI.PlatformComponents
 			}
 			catch (Exception e)
 			{
-				_messageSender.SendAsync(ValueWriteErrorMethod, reference.HumanReadable, value, e.Message);
+				_messageSender.SendAsync(ValueWriteErrorMethod, _connectionId, reference.HumanReadable, value, e.Message);
 			}
 		}
 		/// <summary>

@@ -133,11 +133,11 @@ namespace WebNExTHMI.PlatformComponents
                 }
                 catch { }
 
-                reportDoc = new ReportAlarms.ReportAlarms(alarmReportType, (IDocument)currentDocument).GetReportDocument();
+                reportDoc = new ReportAlarms.ReportAlarms(alarmReportType, (IDocument)projectDocument).GetReportDocument();
             }
             else
             {
-                rep = MakeAbsolute(rep, null).Item1.LocalPath;
+                rep = System.IO.Path.Combine(GetProjectDocument().rootBase, MakeAbsolute(rep, null).Item1.TrimStart('/', '\\'));
                 reportDoc = ReportDocument.FromFile(rep, GetProjectDocument(), false, true);
             }
 
@@ -158,7 +158,7 @@ namespace WebNExTHMI.PlatformComponents
 
         static PlatformComponents()
         {
-            componentHost = new ComponentHost();
+            coreHostComponent = new ComponentHost();
             pluginServices = new PluginServices();
             historiansettings = new Dictionary<string, string>();
             eventsettings = new Dictionary<string, string>();
@@ -168,13 +168,13 @@ namespace WebNExTHMI.PlatformComponents
             dataLayers = new Dictionary<string, DevExpress.Xpo.IDataLayer>();
             historianDataLayers = new Dictionary<string, DevExpress.Xpo.IDataLayer>();
 
-            ufProjectManagerComponent = new UFProjectManager.ComponentService.UFProjectManagerComponent();
-            ufUserEditorComponent = new UFUserEditor.ComponentService.UFUserEditorManagerComponent();
-            stringEditorComponent = new StringManager.ComponentService.StringEditorManagerComponent();
-            lanroTixComponent = new LanroTix.ComponentService.LanroTixManagerComponent();
-            schedulerEditorComponent = new MSEditor.ComponentService.SchedulerEditorManagerComponent();
-            screenComponent = new ScreenManager.ComponentService.ScreenManagerComponent();
-            reportComponent = new ReportManager.ComponentService.ReportManagerComponent();
+            _UFProjectManagerComponent = new UFProjectManager.ComponentService.UFProjectManagerComponent();
+            _UFUserEditorComponent = new UFUserEditor.ComponentService.UFUserEditorManagerComponent();
+            _StringEditorComponent = new StringManager.ComponentService.StringEditorManagerComponent();
+            _LanroTixComponent = new LanroTix.ComponentService.LanroTixManagerComponent();
+            _SchedulerComponent = new MSEditor.ComponentService.SchedulerEditorManagerComponent();
+            _ScreenComponent = new ScreenManager.ComponentService.ScreenManagerComponent();
+            _ReportComponent = new ReportManager.ComponentService.ReportManagerComponent();
 
             listTiles = new List<TileInfo>();
             listTilesFlat = new List<TileInfo>();

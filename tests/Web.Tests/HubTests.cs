@@ -1,0 +1,46 @@
+using System.Linq;
+using WebNExTHMI.Hubs;
+using Xunit;
+
+namespace Web.Tests
+{
+    /// <summary>The hub's calls that need no open screen, on the sample project.</summary>
+    [Collection("Hmi")]
+    public class HubTests
+    {
+        readonly HmiFixture hmi;
+
+        public HubTests(HmiFixture hmi)
+        {
+            this.hmi = hmi;
+        }
+
+        [Theory]
+        [InlineData("admin", "admin123", 1, "Administrators")]
+        [InlineData("admin", "wrong", 0, "Administrators")]
+        [InlineData("nobody", "admin123", 0, "")]
+        public void UserIsValidatedAndGetsItsRole(string user, string password, int valid, string role)
+        {
+            var hub = new CoreHub();
+
+            Assert.Equal(valid, hub.ValidateUser(user, password));
+            Assert.Equal(role, hub.GetUserRole(user).role);
+        }
+
+        [Fact]
+        public void ConfigurationIsTheOpenedProjects()
+        {
+            Configuration configuration = new CoreHub().GetConfiguration();
+
+            Assert.Equal("SampleProject", configuration.projectTitle);
+            Assert.EndsWith("Screens/Main.xaml", configuration.startupScreen.Replace('\\', '/'));
+            Assert.Equal(new[] { "en-US" }, configuration.availableLanguages.ToArray());
+        }
+
+        [Fact]
+        public void LicenceGrantsNoWebSession()
+        {
+            Assert.Equal(0, CoreHub.MaxSessions);
+        }
+    }
+}

@@ -1,0 +1,128 @@
+using System;
+using System.IO;
+using System.Linq;
+using OPCUAViewModel;
+using Utilities;
+using WebNExTHMI.PlatformComponents;
+using Xunit;
+
+namespace Web.Tests
+{
+    /// <summary>
+    /// A screen a client opened (what CoreHub.LoadScreen creates once the connection holds a web
+    /// session): its bound tags' values and their changes pushed in UpdateValues, writes, write
+    /// errors and a missing screen. Binding 1 is Temperature (formula x), 2 is Line1/Pump.
+    /// </summary>
+    [Collection("Hmi")]
+    public class ScreenTests : IDisposable
+    {
+        readonly HmiFixture hmi;
+        readonly RecordingClient client = new RecordingClient();
+        readonly WebNExTHMI.Session.Session session = new WebNExTHMI.Session.Session("connection");
+
+        public ScreenTests(HmiFixture hmi)
+        {
+            this.hmi = hmi;
+        }
+
+        public void Dispose()
+        {
+            session.Dispose();
+        }
+
+        ScreenData Open(string name)
+        {
+            var screen = PlatformComponents.MakeAbsolute(name);
+            string path = Path.Combine(screen.Item2.rootBase, screen.Item1.TrimStart('/', '\\'));
+            var data = new ScreenData("screen1", client, path, screen.Item2, session, null);
+            session.Screens["screen1"] = data;
+            return data;
+        }
+
+        static bool Is(PushedData data, double value) => data.isGood && data.value != null && Convert.ToDouble(data.value) == value;
+
+        [Fact]
+        public void OpenedScreenPushesItsTagValuesAndTheirChanges()
+        {
+            hmi.Server[SampleServer.Temperature] = 21.5;
+            ScreenData screen = Open("Main");
+
+            Assert.True(SampleServer.WaitFor(() => client.Values(1).Any(v => Is(v, 21.5))), string.Join(", ", client.Messages.Select(m => m.Method)));
+            Assert.Equal("Temperature (SampleServer) (x)", screen.GetReferenceNameList()[1]);
+            Assert.Equal("screen1", client.Messages.First(m => m.Method == "UpdateValues").Args[0]);
+
+            hmi.Server[SampleServer.Temperature] = 30.25;
+            Assert.True(SampleServer.WaitFor(() => client.Values(1).Any(v => Is(v, 30.25))));
+        }
+
+        [Fact]
+        public void ValueSetOnTheScreenIsWrittenToTheServer()
+        {
+            ScreenData screen = Open("Main");
+            Assert.True(SampleServer.WaitFor(() => client.Values(1).Any(v => v.isGood)));
+
+            screen.SetValue(1, "42.5");
+
+            Assert.True(SampleServer.WaitFor(() => (double)hmi.Server[SampleServer.Temperature] == 42.5));
+        }
+
+        /// <summary>Text that is no number, for the double tag Temperature.</summary>
+        [Fact]
+        public void RefusedWriteComesBackAsValueWriteError()
+        {
+            ScreenData screen = Open("Main");
+            Assert.True(SampleServer.WaitFor(() => client.Values(1).Any(v => v.isGood)));
+
+            screen.SetValue(1, "not a number");
+
+            Assert.True(SampleServer.WaitFor(() => client.Messages.Any(m => m.Method == "ValueWriteError")));
+            var error = client.Messages.First(m => m.Method == "ValueWriteError");
+            Assert.Equal("screen1", error.Args[0]);
+            Assert.Equal("Temperature (SampleServer)", error.Args[1]);
+            Assert.Equal("not a number", error.Args[2]?.ToString());
+        }
+
+        [Fact]
+        public void UnboundIdIsRefused()
+        {
+            ScreenData screen = Open("Main");
+
+            Assert.Throws<ArgumentException>(() => screen.SetValue(99, "1"));
+        }
+
+        [Fact]
+        public void MissingScreenIsReportedAsScreenNotFound()
+        {
+            ScreenData screen = Open("Nowhere");
+
+            var message = client.Messages.Single(m => m.Method == "ScreenNotFound");
+            Assert.Equal(new object[] { "screen1", "Nowhere.xaml" }, message.Args);
+            Assert.Empty(screen.GetReferenceNameList());
+        }
+
+        /// <summary>Map pins take their position from their tags, pushed in mapvalues.</summary>
+        [Fact]
+        public void MapPinsFollowTheirTags()
+        {
+            hmi.Server[SampleServer.Temperature] = 45.0;
+            hmi.Server[SampleServer.Pump] = true;
+            var tile = new TileInfo
+            {
+                Url = "Screens/Main.xaml",
+                LatTag = XmlHelper.ToXml(Reference(SampleServer.Temperature)),
+                LonTag = XmlHelper.ToXml(Reference(SampleServer.Pump)),
+            };
+            using var map = new MapData("map1", new System.Collections.Generic.List<TileInfo> { tile }, client, PlatformComponents.GetProjectTitle());
+
+            System.Collections.Generic.IEnumerable<PushedMapData> pushed() => client.Messages.Where(m => m.Method == "mapvalues").SelectMany(m => (System.Collections.Generic.List<PushedMapData>)m.Args[1]);
+            Assert.True(SampleServer.WaitFor(() => pushed().Any(p => p.islat && p.value == 45.0 && p.screenUri == "Screens/Main.xaml")
+                && pushed().Any(p => !p.islat && p.value == 1.0)));
+            Assert.Equal("map1", client.Messages.First(m => m.Method == "mapvalues").Args[0]);
+        }
+
+        OPCUAEntityReference Reference(Guid tag)
+        {
+            return new OPCUAEntityReference(null, "SampleServer", hmi.Server.Url, null, new Opc.Ua.NodeId(tag, hmi.Server.NamespaceIndex), tag.ToString(), null, null, true);
+        }
+    }
+}

@@ -1,0 +1,134 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace Web.Tests
+{
+    /// <summary>
+    /// The built web HMI program (066's output) started with `dotnet WebNExTHMI.dll`, from its own
+    /// folder or from a copy of it, on 127.0.0.1 and a free port.
+    /// </summary>
+    public sealed class WebProgram : IDisposable
+    {
+        readonly Process process;
+
+        public WebProgram(string folder, params string[] args)
+        {
+            var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
+            info.ArgumentList.Add(Path.Combine(folder, "WebNExTHMI.dll"));
+            foreach (string arg in args)
+                info.ArgumentList.Add(arg);
+            process = Process.Start(info);
+            process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (Output) Output.AppendLine(e.Data); };
+            process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (Output) Output.AppendLine(e.Data); };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+        }
+
+        public System.Text.StringBuilder Output { get; } = new System.Text.StringBuilder();
+
+        /// <summary>The page at the root of the url, once the program answers (null when it never does).</summary>
+        public string WaitForPage(string url, int milliseconds = 60000)
+        {
+            using var http = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
+            var watch = Stopwatch.StartNew();
+            while (watch.ElapsedMilliseconds < milliseconds && !process.HasExited)
+            {
+                try
+                {
+                    return http.GetStringAsync(url).Result;
+                }
+                catch (AggregateException)
+                {
+                    Thread.Sleep(200);
+                }
+            }
+            return null;
+        }
+
+        public void Dispose()
+        {
+            try { process.Kill(true); process.WaitForExit(10000); } catch (InvalidOperationException) { }
+            process.Dispose();
+        }
+
+        /// <summary>The folder of the built program (066_WebNExTHMI/bin/[configuration]/net10.0).</summary>
+        public static string BuiltFolder
+        {
+            get
+            {
+                string configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
+                return Path.Combine(Samples.RepositoryRoot, "066_WebNExTHMI", "bin", configuration, "net10.0");
+            }
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>A settings file as AppSettings.json holds them, for a project and a port.</summary>
+        public static string Settings(string project, int port)
+        {
+            return "{ \"IPAddress\": \"127.0.0.1\", \"Port\": \"" + port + "\", \"BasePath\": " + System.Text.Json.JsonSerializer.Serialize(project) + ", \"DisableHttpsRedirection\": \"True\" }";
+        }
+
+        public static void CopyFolder(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (string file in Directory.GetFiles(from))
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)), true);
+            foreach (string dir in Directory.GetDirectories(from))
+                CopyFolder(dir, Path.Combine(to, Path.GetFileName(dir)));
+        }
+    }
+
+    /// <summary>A copy of samples/SampleProject in a temp folder, its server endpoint pointed at a given url.</summary>
+    public sealed class Samples : IDisposable
+    {
+        public const string SampleEndpoint = "opc.tcp://localhost:48400/SampleServer";
+
+        public Samples(string endpoint = null, int namespaceIndex = 2)
+        {
+            Folder = Path.Combine(Path.GetTempPath(), "WebTests", Guid.NewGuid().ToString("N"));
+            WebProgram.CopyFolder(Path.Combine(RepositoryRoot, "samples", "SampleProject"), Folder);
+            if (endpoint == null)
+                return;
+            foreach (string file in Directory.GetFiles(Folder, "*", SearchOption.AllDirectories))
+            {
+                string text = File.ReadAllText(file);
+                string changed = text.Replace(SampleEndpoint, endpoint).Replace("ns=2;g=", "ns=" + namespaceIndex + ";g=");
+                if (changed != text)
+                    File.WriteAllText(file, changed);
+            }
+        }
+
+        public string Folder { get; }
+
+        public string Project => Path.Combine(Folder, "SampleProject.UFProject");
+
+        public static string RepositoryRoot
+        {
+            get
+            {
+                for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+                    if (Directory.Exists(Path.Combine(dir.FullName, "samples", "SampleProject")))
+                        return dir.FullName;
+                throw new DirectoryNotFoundException("samples/SampleProject");
+            }
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(Folder, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+        }
+    }
+}
