@@ -104,23 +104,9 @@ namespace SNMP
             DateTime deadline = DateTime.UtcNow.AddMilliseconds(Timeout);
             while (true)
             {
-                ReceivedPacket packet = null;
-                lock (lockThreadObject)
-                {
-                    if (ReceivePacketQueue.Count > 0)
-                        packet = ReceivePacketQueue.Dequeue();
-                    else
-                        NewDataToAnlyze.Reset();
-                }
+                ReceivedPacket packet = TakePacketFrom(agent, deadline);
                 if (packet == null)
-                {
-                    TimeSpan left = deadline - DateTime.UtcNow;
-                    if (left <= TimeSpan.Zero || !NewDataToAnlyze.WaitOne(left))
-                        return DriverErrorCodes.CommunicationTimeout;
-                    continue;
-                }
-                if (!packet.RemoteEndPoint.Equals(agent))
-                    continue;
+                    return DriverErrorCodes.CommunicationTimeout;
                 SNMPMessage reply;
                 if (!SNMPProtocol.Decode(packet.Data, out reply))
                     return (DriverErrorCodes)SNMPErrorCodes.SNMPErrorMalformedReply;

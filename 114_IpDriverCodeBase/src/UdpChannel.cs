@@ -117,6 +117,33 @@ namespace IpDriverCodeBase
                 BeginDeviceRead(0);
         }
 
+        /// <summary>
+        /// Takes the next received packet that came from the given end point (others are dropped),
+        /// waiting until the deadline; null when none came in time.
+        /// </summary>
+        protected ReceivedPacket TakePacketFrom(EndPoint from, DateTime deadline)
+        {
+            while (true)
+            {
+                ReceivedPacket packet = null;
+                lock (lockThreadObject)
+                {
+                    if (ReceivePacketQueue.Count > 0)
+                        packet = ReceivePacketQueue.Dequeue();
+                    else
+                        NewDataToAnlyze.Reset();
+                }
+                if (packet == null)
+                {
+                    TimeSpan left = deadline - DateTime.UtcNow;
+                    if (left <= TimeSpan.Zero || !NewDataToAnlyze.WaitOne(left))
+                        return null;
+                }
+                else if (packet.RemoteEndPoint.Equals(from))
+                    return packet;
+            }
+        }
+
         public virtual bool DeviceWrite(byte[] data, uint length, EndPoint remoteEndPoint)
         {
             Socket open = socket;

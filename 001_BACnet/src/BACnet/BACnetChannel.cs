@@ -132,23 +132,9 @@ namespace BACnet
             DateTime deadline = DateTime.UtcNow.AddMilliseconds(Timeout);
             while (true)
             {
-                ReceivedPacket packet = null;
-                lock (lockThreadObject)
-                {
-                    if (ReceivePacketQueue.Count > 0)
-                        packet = ReceivePacketQueue.Dequeue();
-                    else
-                        NewDataToAnlyze.Reset();
-                }
+                ReceivedPacket packet = TakePacketFrom(device, deadline);
                 if (packet == null)
-                {
-                    TimeSpan left = deadline - DateTime.UtcNow;
-                    if (left <= TimeSpan.Zero || !NewDataToAnlyze.WaitOne(left))
-                        return (DriverErrorCodes)BACnetErrorCodes.ErrorBACnetTimeOut;
-                    continue;
-                }
-                if (!packet.RemoteEndPoint.Equals(device))
-                    continue;
+                    return (DriverErrorCodes)BACnetErrorCodes.ErrorBACnetTimeOut;
                 var received = new BACnetIPFrame();
                 byte[] bytes = packet.Data;
                 int offset = 0;
