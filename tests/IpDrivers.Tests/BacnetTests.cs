@@ -143,46 +143,17 @@ namespace IpDrivers.Tests
     /// and sends an Error (object, unknown-object) for others. Malformed answers with a frame that
     /// is no BACnet/IP.
     /// </summary>
-    public sealed class FakeBacnetDevice : IDisposable
+    public sealed class FakeBacnetDevice : FakeUdpDevice
     {
-        private readonly UdpClient socket = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-        private readonly Thread thread;
-
-        public FakeBacnetDevice()
-        {
-            thread = new Thread(Serve) { IsBackground = true };
-            thread.Start();
-        }
-
         public Dictionary<string, byte[]> Properties { get; } = new Dictionary<string, byte[]>();
 
         public bool Malformed { get; set; }
-
-        public int Port => ((IPEndPoint)socket.Client.LocalEndPoint).Port;
-
-        private void Serve()
-        {
-            try
-            {
-                while (true)
-                {
-                    IPEndPoint from = null;
-                    byte[] request = socket.Receive(ref from), reply;
-                    lock (this)
-                        reply = Answer(request);
-                    socket.Send(reply, reply.Length, from);
-                }
-            }
-            catch (Exception ex) when (ex is SocketException || ex is ObjectDisposedException)
-            {
-            }
-        }
 
         /// <summary>
         /// A request of the tests: BVLC (4), NPDU (2), 00 05 invoke service, 0C object (4),
         /// 19 property, then for a write 3E value 3F.
         /// </summary>
-        private byte[] Answer(byte[] request)
+        protected override byte[] Answer(byte[] request)
         {
             byte invoke = request[8], service = request[9];
             string key = BitConverter.ToString(request, 11, 4).Replace("-", "") + "-" + request[16].ToString("X2");
@@ -198,12 +169,6 @@ namespace IpDrivers.Tests
             }
             byte[] frame = new byte[] { Malformed ? (byte)0x82 : (byte)0x81, 0x0A, 0, (byte)(apdu.Length + 6), 0x01, 0x00 }.Concat(apdu).ToArray();
             return frame;
-        }
-
-        public void Dispose()
-        {
-            socket.Close();
-            thread.Join(5000);
         }
     }
 }

@@ -97,50 +97,24 @@ namespace IpDrivers.Tests
     /// writes its %R words (100) and %M bits (128), and NACKs a request outside them. Data of up
     /// to 6 bytes comes in the reply's mailbox, more after it.
     /// </summary>
-    public sealed class FakeGePlc : IDisposable
+    public sealed class FakeGePlc : FakeTcpDevice
     {
-        private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-        private readonly Thread thread;
-        private TcpClient client;
-
-        public FakeGePlc()
-        {
-            listener.Start();
-            thread = new Thread(Serve) { IsBackground = true };
-            thread.Start();
-        }
-
         public byte[] Registers { get; } = new byte[200];
 
         public byte[] Bits { get; } = new byte[16];
 
         public bool WrongReadInvokeId { get; set; }
 
-        public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
-
-        private void Serve()
+        protected override void Converse(NetworkStream stream)
         {
-            try
+            byte[] request;
+            while ((request = ReadAll(stream, 56)) != null)
             {
-                while (true)
-                {
-                    using (client = listener.AcceptTcpClient())
-                    {
-                        NetworkStream stream = client.GetStream();
-                        byte[] request;
-                        while ((request = ReadAll(stream, 56)) != null)
-                        {
-                            byte[] text = ReadAll(stream, BitConverter.ToInt32(request, 4));
-                            byte[] reply;
-                            lock (this)
-                                reply = Answer(request, text);
-                            stream.Write(reply, 0, reply.Length);
-                        }
-                    }
-                }
-            }
-            catch (Exception ex) when (ex is SocketException || ex is ObjectDisposedException || ex is InvalidOperationException || ex is System.IO.IOException)
-            {
+                byte[] text = ReadAll(stream, BitConverter.ToInt32(request, 4));
+                byte[] reply;
+                lock (this)
+                    reply = Answer(request, text);
+                stream.Write(reply, 0, reply.Length);
             }
         }
 
@@ -192,26 +166,6 @@ namespace IpDrivers.Tests
             if (!bits)
                 Array.Copy(data, 0, memory, first, count);
             return reply;
-        }
-
-        private static byte[] ReadAll(NetworkStream stream, int size)
-        {
-            var buffer = new byte[size];
-            for (int read = 0; read < size;)
-            {
-                int count = stream.Read(buffer, read, size - read);
-                if (count == 0)
-                    return null;
-                read += count;
-            }
-            return buffer;
-        }
-
-        public void Dispose()
-        {
-            listener.Stop();
-            client?.Close();
-            thread.Join(5000);
         }
     }
 }

@@ -203,21 +203,9 @@ namespace IpDrivers.Tests
     /// an unknown address gets a negative confirmation (cause 47). With BadFrames it answers an
     /// interrogation with a frame that does not start with 0x68.
     /// </summary>
-    public sealed class Outstation : IDisposable
+    public sealed class Outstation : FakeTcpDevice
     {
-        private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-        private readonly Thread thread;
-        private TcpClient client;
         private ushort sent;
-
-        public Outstation()
-        {
-            listener.Start();
-            thread = new Thread(Serve) { IsBackground = true };
-            thread.Start();
-        }
-
-        public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
 
         public bool BadFrames { get; set; }
 
@@ -229,31 +217,16 @@ namespace IpDrivers.Tests
 
         public List<byte[]> Replies { get; } = new List<byte[]>();
 
-        private void Serve()
+        protected override void Converse(NetworkStream stream)
         {
-            try
+            sent = 0;
+            byte[] head, body;
+            while ((head = ReadAll(stream, 2)) != null && (body = ReadAll(stream, head[1])) != null)
             {
-                while (true)
-                {
-                    using (client = listener.AcceptTcpClient())
-                    {
-                        NetworkStream stream = client.GetStream();
-                        sent = 0;
-                        var head = new byte[2];
-                        while (ReadAll(stream, head))
-                        {
-                            var body = new byte[head[1]];
-                            ReadAll(stream, body);
-                            if (body[0] == 0x07 || body[0] == 0x43)
-                                stream.Write(new byte[] { 0x68, 4, (byte)(body[0] == 0x07 ? 0x0B : 0x83), 0, 0, 0 }, 0, 6);
-                            else if ((body[0] & 1) == 0)
-                                Answer(stream, body.Skip(4).ToArray());
-                        }
-                    }
-                }
-            }
-            catch (Exception ex) when (ex is SocketException || ex is ObjectDisposedException || ex is InvalidOperationException || ex is IOException)
-            {
+                if (body[0] == 0x07 || body[0] == 0x43)
+                    stream.Write(new byte[] { 0x68, 4, (byte)(body[0] == 0x07 ? 0x0B : 0x83), 0, 0, 0 }, 0, 6);
+                else if ((body[0] & 1) == 0)
+                    Answer(stream, body.Skip(4).ToArray());
             }
         }
 
@@ -301,25 +274,6 @@ namespace IpDrivers.Tests
             frame.AddRange(reply);
             sent++;
             stream.Write(frame.ToArray(), 0, frame.Count);
-        }
-
-        private static bool ReadAll(NetworkStream stream, byte[] buffer)
-        {
-            for (int read = 0; read < buffer.Length;)
-            {
-                int count = stream.Read(buffer, read, buffer.Length - read);
-                if (count == 0)
-                    return false;
-                read += count;
-            }
-            return true;
-        }
-
-        public void Dispose()
-        {
-            listener.Stop();
-            client?.Close();
-            thread.Join(5000);
         }
     }
 }

@@ -179,21 +179,8 @@ namespace IpDrivers.Tests
     /// hex text) and stores a written one; an unknown variable gets the access error
     /// object-non-existent (10). With BadFrames it answers a read with a frame whose COTP header is wrong.
     /// </summary>
-    public sealed class Ied : IDisposable
+    public sealed class Ied : FakeTcpDevice
     {
-        private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-        private readonly Thread thread;
-        private TcpClient client;
-
-        public Ied()
-        {
-            listener.Start();
-            thread = new Thread(Serve) { IsBackground = true };
-            thread.Start();
-        }
-
-        public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
-
         public bool BadFrames { get; set; }
 
         public bool Associated { get; private set; }
@@ -227,28 +214,13 @@ namespace IpDrivers.Tests
             return length;
         }
 
-        private void Serve()
+        protected override void Converse(NetworkStream stream)
         {
-            try
+            byte[] head, frame;
+            while ((head = ReadAll(stream, 4)) != null && (frame = ReadAll(stream, (head[2] << 8 | head[3]) - 4)) != null)
             {
-                while (true)
-                {
-                    using (client = listener.AcceptTcpClient())
-                    {
-                        NetworkStream stream = client.GetStream();
-                        var head = new byte[4];
-                        while (ReadAll(stream, head))
-                        {
-                            var frame = new byte[(head[2] << 8 | head[3]) - 4];
-                            ReadAll(stream, frame);
-                            byte[] reply = Answer(frame);
-                            stream.Write(reply, 0, reply.Length);
-                        }
-                    }
-                }
-            }
-            catch (Exception ex) when (ex is SocketException || ex is ObjectDisposedException || ex is InvalidOperationException || ex is IOException)
-            {
+                byte[] reply = Answer(frame);
+                stream.Write(reply, 0, reply.Length);
             }
         }
 
@@ -305,25 +277,6 @@ namespace IpDrivers.Tests
             }
             byte[] mms = T(0xA1, invokeId, result);
             return Tpkt(Bytes("02 F0 80 01 00 01 00").Concat(T(0x61, T(0x30, Bytes("02 01 03"), T(0xA0, mms)))).ToArray());
-        }
-
-        private static bool ReadAll(NetworkStream stream, byte[] buffer)
-        {
-            for (int read = 0; read < buffer.Length;)
-            {
-                int count = stream.Read(buffer, read, buffer.Length - read);
-                if (count == 0)
-                    return false;
-                read += count;
-            }
-            return true;
-        }
-
-        public void Dispose()
-        {
-            listener.Stop();
-            client?.Close();
-            thread.Join(5000);
         }
     }
 }

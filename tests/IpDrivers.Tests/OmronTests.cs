@@ -102,48 +102,23 @@ namespace IpDrivers.Tests
     /// Tag messages (SendRRData) on its variables by name; an unknown name gets general status 5.
     /// WrongContext answers messages with another sender context.
     /// </summary>
-    public sealed class FakeOmronPlc : IDisposable
+    public sealed class FakeOmronPlc : FakeTcpDevice
     {
         private const uint Session = 0x11223344;
-        private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-        private readonly Thread thread;
-        private TcpClient client;
-
-        public FakeOmronPlc()
-        {
-            listener.Start();
-            thread = new Thread(Serve) { IsBackground = true };
-            thread.Start();
-        }
 
         public Dictionary<string, (ushort Type, byte[] Data)> Variables { get; } = new Dictionary<string, (ushort Type, byte[] Data)>();
 
         public bool WrongContext { get; set; }
 
-        public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
-
-        private void Serve()
+        protected override void Converse(NetworkStream stream)
         {
-            try
+            byte[] header;
+            while ((header = ReadAll(stream, 24)) != null)
             {
-                while (true)
-                {
-                    using (client = listener.AcceptTcpClient())
-                    {
-                        NetworkStream stream = client.GetStream();
-                        byte[] header;
-                        while ((header = ReadAll(stream, 24)) != null)
-                        {
-                            byte[] body = ReadAll(stream, BitConverter.ToUInt16(header, 2)), reply;
-                            lock (this)
-                                reply = Answer(header, body);
-                            stream.Write(reply, 0, reply.Length);
-                        }
-                    }
-                }
-            }
-            catch (Exception ex) when (ex is SocketException || ex is ObjectDisposedException || ex is InvalidOperationException || ex is System.IO.IOException)
-            {
+                byte[] body = ReadAll(stream, BitConverter.ToUInt16(header, 2)), reply;
+                lock (this)
+                    reply = Answer(header, body);
+                stream.Write(reply, 0, reply.Length);
             }
         }
 
@@ -176,26 +151,6 @@ namespace IpDrivers.Tests
             }
             BitConverter.GetBytes((ushort)reply.Length).CopyTo(header, 2);
             return header.Concat(reply).ToArray();
-        }
-
-        private static byte[] ReadAll(NetworkStream stream, int size)
-        {
-            var buffer = new byte[size];
-            for (int read = 0; read < size;)
-            {
-                int count = stream.Read(buffer, read, size - read);
-                if (count == 0)
-                    return null;
-                read += count;
-            }
-            return buffer;
-        }
-
-        public void Dispose()
-        {
-            listener.Stop();
-            client?.Close();
-            thread.Join(5000);
         }
     }
 }

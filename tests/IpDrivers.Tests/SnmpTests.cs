@@ -145,49 +145,20 @@ namespace IpDrivers.Tests
     /// from its variables (by dotted OID: ASN.1 type tag and content), noSuchObject for another.
     /// ErrorStatus answers with that error status, Malformed with a broken datagram.
     /// </summary>
-    public sealed class FakeSnmpAgent : IDisposable
+    public sealed class FakeSnmpAgent : FakeUdpDevice
     {
-        private readonly UdpClient socket = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-        private readonly Thread thread;
-
-        public FakeSnmpAgent()
-        {
-            thread = new Thread(Serve) { IsBackground = true };
-            thread.Start();
-        }
-
         public Dictionary<string, (byte Type, byte[] Content)> Variables { get; } = new Dictionary<string, (byte Type, byte[] Content)>();
 
         public int ErrorStatus { get; set; }
 
         public bool Malformed { get; set; }
 
-        public int Port => ((IPEndPoint)socket.Client.LocalEndPoint).Port;
-
         public static byte[] Tlv(byte tag, params byte[] content) => new[] { tag, (byte)content.Length }.Concat(content).ToArray();
 
         public static byte[] Tlv(byte tag, params byte[][] parts) => Tlv(tag, parts.SelectMany(p => p).ToArray());
 
-        private void Serve()
-        {
-            try
-            {
-                while (true)
-                {
-                    IPEndPoint from = null;
-                    byte[] request = socket.Receive(ref from), reply;
-                    lock (this)
-                        reply = Answer(request);
-                    socket.Send(reply, reply.Length, from);
-                }
-            }
-            catch (Exception ex) when (ex is SocketException || ex is ObjectDisposedException)
-            {
-            }
-        }
-
         /// <summary>Messages of the tests are short: every length is one byte, so the parts lie one after the other.</summary>
-        private byte[] Answer(byte[] request)
+        protected override byte[] Answer(byte[] request)
         {
             var parts = new List<byte[]>();
             for (int i = 0; i < request.Length; i += (request[i] & 0x20) != 0 ? 2 : 2 + request[i + 1])
@@ -203,12 +174,6 @@ namespace IpDrivers.Tests
             if (Malformed)
                 return new byte[] { 0x30, 0x10, 0x02, 0x01 };
             return Tlv(0x30, parts[1], parts[2], Tlv(0xA2, parts[4], Tlv(0x02, (byte)ErrorStatus), Tlv(0x02, 0), Tlv(0x30, Tlv(0x30, parts[9], value))));
-        }
-
-        public void Dispose()
-        {
-            socket.Close();
-            thread.Join(5000);
         }
     }
 }
