@@ -119,16 +119,7 @@ namespace IpDrivers.Tests
                 var station = new BACnetStation(driver, Device(uow, device.Port));
                 channel.AddStation(station);
                 CommJob job = station.CreateJob(driver.CreateTag(DriverRun.Tag("Temp", DataTypes.Float, "bacnet:Station=AHU;Object=ANALOG_VALUE;Property=PRESENT_VALUE;" + instance)));
-                try
-                {
-                    Assert.True(channel.DeviceOpen());
-                    byte[] data;
-                    Assert.Equal((DriverErrorCodes)expected, channel.ReadJob(job, out data));
-                }
-                finally
-                {
-                    channel.DeviceClose();
-                }
+                Assert.Equal((DriverErrorCodes)expected, DriverRun.ReadOnce(channel, job));
                 uint quality;
                 string error;
                 driver.GetDriverErrorInfo((int)expected, out quality, out error);

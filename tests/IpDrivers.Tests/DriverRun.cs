@@ -9,6 +9,7 @@ using DevExpress.Xpo;
 using DevExpress.Xpo.DB;
 using DriverBaseInterfaces;
 using DriverCodeBase;
+using DriverCodeBase.Enumerators;
 using Opc.Ua;
 
 namespace IpDrivers.Tests
@@ -89,6 +90,21 @@ namespace IpDrivers.Tests
             ArrayDimension = arrayDimension,
             DynamicSettings = settings
         };
+
+        /// <summary>Opens the channel, reads the job once and closes the channel: the read's code.</summary>
+        public static DriverErrorCodes ReadOnce(Channel channel, CommJob job)
+        {
+            try
+            {
+                Xunit.Assert.True(channel.DeviceOpen());
+                byte[] data;
+                return channel.ReadJob(job, out data);
+            }
+            finally
+            {
+                channel.DeviceClose();
+            }
+        }
 
         public static int FreeUdpPort()
         {

@@ -70,16 +70,7 @@ namespace IpDrivers.Tests
                 var station = new OmronEthernetIPStation(driver, new OmronEthernetIPStationSettings(uow) { Name = "NJ" });
                 channel.AddStation(station);
                 CommJob job = station.CreateJob(driver.CreateTag(DriverRun.Tag("Value", DataTypes.Int32, "omron:Station=NJ;Address=" + variable)));
-                try
-                {
-                    Assert.True(channel.DeviceOpen());
-                    byte[] data;
-                    Assert.Equal((DriverErrorCodes)expected, channel.ReadJob(job, out data));
-                }
-                finally
-                {
-                    channel.DeviceClose();
-                }
+                Assert.Equal((DriverErrorCodes)expected, DriverRun.ReadOnce(channel, job));
 
                 // The message texts come from CryptoHelper's hidden string table, which is not in the tree.
                 uint quality;

@@ -90,16 +90,7 @@ namespace IpDrivers.Tests
                 var station = new SNMPStation(driver, new SNMPStationSettings(uow) { Name = "Switch" });
                 channel.AddStation(station);
                 CommJob job = station.CreateJob(driver.CreateTag(DriverRun.Tag("Name", DataTypes.String, "snmp:Station=Switch;OID=" + oid)));
-                try
-                {
-                    Assert.True(channel.DeviceOpen());
-                    byte[] data;
-                    Assert.Equal((DriverErrorCodes)expected, channel.ReadJob(job, out data));
-                }
-                finally
-                {
-                    channel.DeviceClose();
-                }
+                Assert.Equal((DriverErrorCodes)expected, DriverRun.ReadOnce(channel, job));
                 uint quality;
                 string error;
                 driver.GetDriverErrorInfo((int)expected, out quality, out error);
