@@ -16,6 +16,7 @@ using Session = Opc.Ua.Client.Session;
 using AccessLevels = Opc.Ua.AccessLevels;
 using Subscription = Opc.Ua.Client.Subscription;
 using MonitoredItem = Opc.Ua.Client.MonitoredItem;
+using Platform.Tests;
 
 namespace Alarms.Tests
 {
@@ -82,11 +83,7 @@ namespace Alarms.Tests
         public AlarmServer(string folder)
         {
             this.folder = folder;
-            int port;
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = TestSupport.FreePort();
             Start(new ApplicationConfiguration
             {
                 ApplicationName = "AlarmsTest",

@@ -7,6 +7,7 @@ using Certificates;
 using Encryption;
 using TimedConnection;
 using Xunit;
+using Platform.Tests;
 
 namespace Build.Tests
 {
@@ -34,10 +35,7 @@ namespace Build.Tests
         [Fact]
         public void GivesUpOnAPortThatDoesNotAnswer()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = TestSupport.FreePort();
             var started = DateTime.UtcNow;
             Assert.ThrowsAny<Exception>(() => new TimedConnector().Connect("127.0.0.1", port, 2000));
             Assert.True(DateTime.UtcNow - started < TimeSpan.FromSeconds(4));

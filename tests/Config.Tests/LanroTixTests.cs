@@ -41,7 +41,6 @@ namespace Config.Tests
         public void UnknownTagHasNoEntityReference()
         {
             Assert.Null(server.GetTagEntityReference(sample.Project, "Missing", null, true));
-            Assert.Null(server.GetTagEntityReference(sample.Project, "Missing", null, true));
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using UFInterfaces.CoreHostComponents;
 using UFProjectManager;
 using UFProjectManager.ComponentService;
 using UriResolver.ComponentService;
+using Platform.Tests;
 
 namespace Config.Tests
 {
@@ -15,8 +16,7 @@ namespace Config.Tests
     {
         public SampleProject(params UFInterfaces.IUFInterfaceBase[] components)
         {
-            Folder = Path.Combine(Path.GetTempPath(), "ConfigTests", Guid.NewGuid().ToString("N"));
-            Copy(Source, Folder);
+            Folder = TestSupport.CopyOfSampleProject("ConfigTests");
             Host = new ComponentHost();
             Host.InternalComponents.Add(new UriResolverComponent());
             foreach (UFInterfaces.IUFInterfaceBase component in components)
@@ -24,20 +24,6 @@ namespace Config.Tests
             Manager = new UFProjectManagerComponent();
             Host.Components.Add(Manager);
             Project = (UFProjectDocument)Manager.GetDocument(ProjectUri);
-        }
-
-        public static string Source
-        {
-            get
-            {
-                for (DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
-                {
-                    string candidate = Path.Combine(dir.FullName, "samples", "SampleProject");
-                    if (Directory.Exists(candidate))
-                        return candidate;
-                }
-                throw new DirectoryNotFoundException("samples/SampleProject");
-            }
         }
 
         public string Folder { get; }
@@ -49,15 +35,6 @@ namespace Config.Tests
         public UFProjectDocument Project { get; }
 
         public Uri ProjectUri => new Uri(Path.Combine(Folder, "SampleProject.UFProject"));
-
-        static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string dir in Directory.GetDirectories(from))
-                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
-        }
 
         public void Dispose()
         {

@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
+using Platform.Tests;
 
 namespace Deploy.Tests
 {
@@ -44,10 +45,7 @@ namespace Deploy.Tests
                 new { name = "ends", fileName = "/bin/sh", commandLine = "-c \"printf 'run%0200d\\n' 0; exit 3\"", autoRestart = false }
             }));
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            Url = "http://127.0.0.1:" + TestSupport.FreePort();
 
             // SettingsMaxLength below the floor: the server keeps 500 characters of output.
             var start = new ProcessStartInfo("dotnet")

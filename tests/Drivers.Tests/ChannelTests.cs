@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using DevExpress.Xpo;
 using IpDriverCodeBase;
 using Xunit;
+using Platform.Tests;
 
 namespace Drivers.Tests
 {
@@ -59,10 +60,7 @@ namespace Drivers.Tests
         [Fact]
         public void TcpChannelDoesNotOpenWhereNothingListens()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = TestSupport.FreePort();
 
             TcpChannel channel = Tcp(port);
             Assert.False(channel.DeviceOpen());

@@ -12,6 +12,7 @@ using DriverCodeBase;
 using IpDriverCodeBase;
 using Opc.Ua;
 using Xunit;
+using Platform.Tests;
 
 namespace Drivers.Tests
 {
@@ -43,15 +44,6 @@ namespace Drivers.Tests
             }
         }
 
-        private static int ClosedPort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         private static TagDefinition Speed(string settings) => new TagDefinition
         {
             NodeId = new NodeId("Line1.Speed", 2),
@@ -74,7 +66,7 @@ namespace Drivers.Tests
         [Fact]
         public void InitMakesTheChannelsAndStationsOfTheStoredSettings()
         {
-            int port = ClosedPort();
+            int port = TestSupport.FreePort();
             SaveProject(port, "S1", "S2");
 
             Assert.True(driver.Init(Connection));
@@ -133,7 +125,7 @@ namespace Drivers.Tests
         [Fact]
         public void UnreachableDeviceGivesItsTagsAndWritesBadCommunication()
         {
-            SaveProject(ClosedPort(), "S1");
+            SaveProject(TestSupport.FreePort(), "S1");
             Assert.True(driver.Init(Connection));
 
             driver.AddDynamics(new List<TagDefinition> { Speed("test:Station=S1;LinkType=ReadWrite;Address=0") });
@@ -149,7 +141,7 @@ namespace Drivers.Tests
         [InlineData("test:Station=S9;LinkType=Output;Address=0", StatusCodes.BadNodeIdUnknown)]
         public void WriteIsRefusedForReadTagsAndTagsOfNoStation(string settings, uint expected)
         {
-            SaveProject(ClosedPort(), "S1");
+            SaveProject(TestSupport.FreePort(), "S1");
             var events = new List<SystemEventArgs>();
             driver.SystemEvent += (sender, e) => events.Add(e);
             Assert.True(driver.Init(Connection));

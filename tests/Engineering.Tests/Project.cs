@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using UFProjectManager;
 using UFProjectManager.ComponentService;
+using Platform.Tests;
 
 namespace Engineering.Tests
 {
@@ -13,24 +14,9 @@ namespace Engineering.Tests
     {
         public Project()
         {
-            Folder = Path.Combine(Path.GetTempPath(), "EngineeringTests", Guid.NewGuid().ToString("N"));
-            Copy(Source, Folder);
+            Folder = TestSupport.CopyOfSampleProject("EngineeringTests");
             Manager = new UFProjectManagerComponent();
             Document = (UFProjectDocument)Manager.GetDocument(new Uri(Path.Combine(Folder, "SampleProject.UFProject")));
-        }
-
-        static string Source
-        {
-            get
-            {
-                for (DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
-                {
-                    string candidate = Path.Combine(dir.FullName, "samples", "SampleProject");
-                    if (Directory.Exists(candidate))
-                        return candidate;
-                }
-                throw new DirectoryNotFoundException("samples/SampleProject");
-            }
         }
 
         public string Folder { get; }
@@ -38,15 +24,6 @@ namespace Engineering.Tests
         public UFProjectManagerComponent Manager { get; }
 
         public UFProjectDocument Document { get; }
-
-        static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string dir in Directory.GetDirectories(from))
-                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
-        }
 
         public void Dispose()
         {

@@ -4,6 +4,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Opc.Ua;
+using Platform.Tests;
+using Platform.Tests.OpcUa;
 using OPCUAUtilities;
 using OPCUAViewModel;
 using Utilities;
@@ -25,9 +27,9 @@ namespace OpcUaClient.Tests
                 try
                 {
                     Assert.Same(connection, RealTimeConnectionManagerViewModel.FindOrCreate("readSession", "127.0.0.1", "ReadApp", server.Url));
-                    Assert.True(TestServer.WaitFor(() => connection.SessionViewModel != null && connection.SessionViewModel.Connected));
+                    Assert.True(TestSupport.WaitFor(() => connection.SessionViewModel != null && connection.SessionViewModel.Connected));
                     // Once monitoring starts, the connection reads the redundancy values, ServiceLevel among them.
-                    Assert.True(TestServer.WaitFor(() => connection.ServiceLevel == 200));
+                    Assert.True(TestSupport.WaitFor(() => connection.ServiceLevel == 200));
                     Assert.Equal(RedundancySupport.None, connection.RedundancySupported);
                 }
                 finally
@@ -42,7 +44,7 @@ namespace OpcUaClient.Tests
         public void AUrlWhereNoServerListensGivesTheConnectionError()
         {
             OPCUAEntityReference.StartDataSinkInterfaces();
-            string url = "opc.tcp://127.0.0.1:" + FreePort();
+            string url = "opc.tcp://127.0.0.1:" + TestSupport.FreePort();
             RealTimeConnectionManagerViewModel connection = RealTimeConnectionManagerViewModel.FindOrCreate("downSession", "127.0.0.1", "DownApp", url, false);
             try
             {
@@ -50,7 +52,7 @@ namespace OpcUaClient.Tests
                 // The code's own error: the hidden text 2972 (which the stand-in gives back as its number).
                 Assert.Equal("2972", connection.LastMessage);
                 DataSinkInterface sink = OPCUAEntityReference.GetDataSinkInterface(SysVariables.SysNames.dataSynkName);
-                Assert.True(TestServer.WaitFor(() => sink.GetVariable(SysVariables.SysNames.ServerConnectionError)?.Value is bool error && error));
+                Assert.True(TestSupport.WaitFor(() => sink.GetVariable(SysVariables.SysNames.ServerConnectionError)?.Value is bool error && error));
 
                 // A connection that comes up clears the error.
                 using (TestServer server = new TestServer("UpApp"))
@@ -58,7 +60,7 @@ namespace OpcUaClient.Tests
                     RealTimeConnectionManagerViewModel up = RealTimeConnectionManagerViewModel.FindOrCreate("upSession", "127.0.0.1", "UpApp", server.Url, false);
                     try
                     {
-                        Assert.True(TestServer.WaitFor(() => sink.GetVariable(SysVariables.SysNames.ServerConnectionError)?.Value is bool error && !error));
+                        Assert.True(TestSupport.WaitFor(() => sink.GetVariable(SysVariables.SysNames.ServerConnectionError)?.Value is bool error && !error));
                     }
                     finally
                     {
@@ -96,21 +98,21 @@ namespace OpcUaClient.Tests
                     reference.Resolve(session, null);
                     reference.SetInUse(screen1, true);
                     reference.SetInUse(screen2, true);
-                    Assert.True(TestServer.WaitFor(() => reference.MonitoredItemViewModel != null && reference.NodeIdViewModel != null));
+                    Assert.True(TestSupport.WaitFor(() => reference.MonitoredItemViewModel != null && reference.NodeIdViewModel != null));
                     observer = new PropertyObserver<MonitoredItemViewModel>(reference.MonitoredItemViewModel)
                         .RegisterHandler(m => m.DataValue, m => { lock (values) values.Add(m.DataValue.Value); });
                     server.ServiceLevel = 10;
-                    Assert.True(TestServer.WaitFor(() => { lock (values) return values.Contains((byte)10); }));
+                    Assert.True(TestSupport.WaitFor(() => { lock (values) return values.Contains((byte)10); }));
 
                     // One of two users lets it go: the item stays.
                     reference.SetInUse(screen1, false);
                     Thread.Sleep(2500);
                     Assert.True(reference.MonitoredItemViewModel.IsEnabled);
                     server.ServiceLevel = 11;
-                    Assert.True(TestServer.WaitFor(() => { lock (values) return values.Contains((byte)11); }));
+                    Assert.True(TestSupport.WaitFor(() => { lock (values) return values.Contains((byte)11); }));
 
                     reference.SetInUse(screen2, false);
-                    Assert.True(TestServer.WaitFor(() => !reference.MonitoredItemViewModel.IsEnabled));
+                    Assert.True(TestSupport.WaitFor(() => !reference.MonitoredItemViewModel.IsEnabled));
                     Thread.Sleep(1000);
                     server.ServiceLevel = 12;
                     Thread.Sleep(1500);
@@ -128,7 +130,7 @@ namespace OpcUaClient.Tests
         [Fact]
         public void OnlyAForcedCleanRemovesAConnectionRegisteredJustNow()
         {
-            string url = "opc.tcp://127.0.0.1:" + FreePort();
+            string url = "opc.tcp://127.0.0.1:" + TestSupport.FreePort();
             RealTimeConnectionManagerViewModel connection = RealTimeConnectionManagerViewModel.FindOrCreate("cleanSession", "127.0.0.1", "CleanApp", url);
 
             RealTimeConnectionManagerViewModel.CleanDeadConnections(false);
@@ -153,17 +155,17 @@ namespace OpcUaClient.Tests
                 OPCUAEntityReference screen = new OPCUAEntityReference(null, "RedApp", primary.Url, "Screen1", null, "Screen1", null, null, true);
                 try
                 {
-                    Assert.True(TestServer.WaitFor(() => connection.SessionViewModel != null && connection.SessionViewModel.Connected));
+                    Assert.True(TestSupport.WaitFor(() => connection.SessionViewModel != null && connection.SessionViewModel.Connected));
                     reference.Resolve("redSession", null);
                     reference.SetInUse(screen, true);
                     primary.ServiceLevel = 100;
-                    Assert.True(TestServer.WaitFor(() => reference.MonitoredItemViewModel?.DataValue?.Value is byte level && level == 100));
+                    Assert.True(TestSupport.WaitFor(() => reference.MonitoredItemViewModel?.DataValue?.Value is byte level && level == 100));
 
                     primary.Dispose();
 
-                    Assert.True(TestServer.WaitFor(() => connection.HostName == backup.HostWithPort && connection.SessionViewModel.Connected));
+                    Assert.True(TestSupport.WaitFor(() => connection.HostName == backup.HostWithPort && connection.SessionViewModel.Connected));
                     backup.ServiceLevel = 50;
-                    Assert.True(TestServer.WaitFor(() => reference.MonitoredItemViewModel?.DataValue?.Value is byte level && level == 50));
+                    Assert.True(TestSupport.WaitFor(() => reference.MonitoredItemViewModel?.DataValue?.Value is byte level && level == 50));
                 }
                 finally
                 {
@@ -171,15 +173,6 @@ namespace OpcUaClient.Tests
                     primary.Dispose();
                 }
             }
-        }
-
-        internal static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
     }
 }

@@ -11,6 +11,7 @@ using UFRecipeExecutionContext;
 using UFRecipeSettings.Helpers;
 using UFRecipeSettings.UFRecipeModel;
 using Xunit;
+using static Platform.Tests.TestSupport;
 using static Recipes.Tests.RecipeServer;
 
 namespace Recipes.Tests

@@ -18,6 +18,7 @@ using UFRecipeSettings.UFRecipeModel;
 using UFUAModel;
 using AccessLevels = Opc.Ua.AccessLevels;
 using DataType = UFUAModel.DataType;
+using Platform.Tests;
 
 namespace Recipes.Tests
 {
@@ -69,10 +70,7 @@ namespace Recipes.Tests
         public RecipeServer(string application)
         {
             Application = application;
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = TestSupport.FreePort();
             Start(new ApplicationConfiguration
             {
                 ApplicationName = application,
@@ -108,18 +106,6 @@ namespace Recipes.Tests
                     tags.Tags[tag].ClearChangeMasks(tags.SystemContext, false);
                 }
             }
-        }
-
-        public static bool WaitFor(Func<bool> condition, int milliseconds = 20000)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (watch.ElapsedMilliseconds > milliseconds)
-                    return false;
-                Thread.Sleep(50);
-            }
-            return true;
         }
     }
 

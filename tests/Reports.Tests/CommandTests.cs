@@ -18,6 +18,7 @@ using ReportSettings.Documents;
 using UFUAHistorianModel;
 using Xunit;
 using ReportParameter = DevExpress.XtraReports.Parameters.Parameter;
+using Platform.Tests.OpcUa;
 
 namespace Reports.Tests
 {

@@ -1,6 +1,8 @@
 using System;
 using System.Threading;
 using Opc.Ua;
+using Platform.Tests;
+using Platform.Tests.OpcUa;
 using OPCUAViewModel;
 using ReportParameters;
 using Xunit;
@@ -28,7 +30,7 @@ namespace Reports.Tests
 
                 parameters.PrepareExecution("paramSession", owner, null);
 
-                Assert.True(TestServer.WaitFor(() => readyCount == 1));
+                Assert.True(TestSupport.WaitFor(() => readyCount == 1));
                 Assert.True(parameters.IsReady);
                 Assert.Equal((byte)200, parameters["Level"].Value);
                 Assert.False(string.IsNullOrEmpty((string)parameters["Product"].Value));
@@ -38,7 +40,7 @@ namespace Reports.Tests
 
                 // Released: with no user left the session stops monitoring the tags.
                 parameters.TerminateExecution(owner);
-                Assert.True(TestServer.WaitFor(() => !level.IsEnabled));
+                Assert.True(TestSupport.WaitFor(() => !level.IsEnabled));
                 Assert.Empty(level.EntityReferences);
             }
         }
@@ -57,7 +59,7 @@ namespace Reports.Tests
 
                 parameters.PrepareExecution("missingSession", owner, null);
 
-                Assert.True(TestServer.WaitFor(() => parameters["Level"].Value != null));
+                Assert.True(TestSupport.WaitFor(() => parameters["Level"].Value != null));
                 Thread.Sleep(2000);
                 Assert.False(parameters.IsReady);
                 Assert.Null(parameters["Missing"].Value);

@@ -15,6 +15,7 @@ using UFProjectManager;
 using UFProjectManager.ComponentService;
 using UriResolver.ComponentService;
 using Xunit;
+using Platform.Tests;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -36,8 +37,7 @@ namespace Reports.Tests
 
         public ReportProject()
         {
-            Folder = Path.Combine(Path.GetTempPath(), "ReportsTests", Guid.NewGuid().ToString("N"));
-            Copy(Source, Folder);
+            Folder = TestSupport.CopyOfSampleProject("ReportsTests");
             string server = Path.Combine(Folder, "UFUAServer", "Server.UFUAServer");
             File.WriteAllText(server, File.ReadAllText(server)
                 .Replace("Data Source=Historian.xml", "Data Source=" + Path.Combine(Folder, "Historian.xml"))
@@ -77,29 +77,6 @@ namespace Reports.Tests
 
         /// <summary>The messages logged at that level since the project was opened.</summary>
         public static LoggingEvent[] Logged(Level level) => log.GetEvents().Where(e => e.Level == level).ToArray();
-
-        private static string Source
-        {
-            get
-            {
-                for (DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
-                {
-                    string candidate = Path.Combine(dir.FullName, "samples", "SampleProject");
-                    if (Directory.Exists(candidate))
-                        return candidate;
-                }
-                throw new DirectoryNotFoundException("samples/SampleProject");
-            }
-        }
-
-        private static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string dir in Directory.GetDirectories(from))
-                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
-        }
 
         public void Dispose()
         {

@@ -6,6 +6,7 @@ using JalvoVo;
 using Opc.Ua;
 using Opc.Ua.Client;
 using Xunit;
+using Platform.Tests;
 
 namespace Server.Tests
 {
@@ -32,7 +33,7 @@ namespace Server.Tests
         /// <summary>Starts one more server program on its own port.</summary>
         public UAServer StartServer(out string url, out int port)
         {
-            port = FreePort();
+            port = TestSupport.FreePort();
             url = "opc.tcp://127.0.0.1:" + port;
             string database = Path.Combine(Folder, port + ".UFUAServer");
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Server.UFUAServer"), database);
@@ -53,15 +54,6 @@ namespace Server.Tests
         public NodeState Tag(string guid) => Server.UANodeManager.FindNodeInAddressSpace(new NodeId(new Guid(guid), Server.UANodeManager.NamespaceIndex));
 
         public ISystemContext Context => Server.UANodeManager.SystemContext;
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         public void Dispose()
         {

@@ -6,6 +6,7 @@ using Newtonsoft.Json.Linq;
 using WebNExTHMI.ImageDetection;
 using Xunit;
 using PC = WebNExTHMI.PlatformComponents.PlatformComponents;
+using Platform.Tests;
 
 namespace Web.Tests
 {
@@ -24,8 +25,8 @@ namespace Web.Tests
         [Fact]
         public void DetectedScreenReachesThePagesClient()
         {
-            PC.TensorFlowConnectTo = "tcp://127.0.0.1:" + WebProgram.FreePort();
-            PC.TensorFlowBindTo = "tcp://127.0.0.1:" + WebProgram.FreePort();
+            PC.TensorFlowConnectTo = "tcp://127.0.0.1:" + TestSupport.FreePort();
+            PC.TensorFlowBindTo = "tcp://127.0.0.1:" + TestSupport.FreePort();
             PC.TensorFlowTimeoutSec = 30;
             var client = new RecordingClient();
             using var detector = new ResponseSocket();
@@ -47,7 +48,7 @@ namespace Web.Tests
                 Assert.True(answer.TryReceiveFrameString(TimeSpan.FromSeconds(20), out _));
             }
 
-            Assert.True(SampleServer.WaitFor(() => client.Messages.Any(m => m.Method == "MlScreenDetected")));
+            Assert.True(TestSupport.WaitFor(() => client.Messages.Any(m => m.Method == "MlScreenDetected"), 30000));
             var detections = JObject.Parse((string)client.Messages.First(m => m.Method == "MlScreenDetected").Args[0]);
             Assert.EndsWith("Main", ((string)detections["detections"][0]["detected_screen"]).Replace('\\', '/'));
         }

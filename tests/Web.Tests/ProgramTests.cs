@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
+using Platform.Tests;
 
 namespace Web.Tests
 {
@@ -29,7 +30,7 @@ namespace Web.Tests
         [InlineData("missing")]
         public void ProgramListensWhereItsSettingsFileSaysAndOpensTheProject(string settings)
         {
-            int port = WebProgram.FreePort();
+            int port = TestSupport.FreePort();
             string programFolder = WebProgram.BuiltFolder;
             string[] args = new string[0];
             Directory.CreateDirectory(folder);
@@ -42,7 +43,7 @@ namespace Web.Tests
             else
             {
                 programFolder = Path.Combine(folder, "program");
-                WebProgram.CopyFolder(WebProgram.BuiltFolder, programFolder);
+                TestSupport.CopyFolder(WebProgram.BuiltFolder, programFolder);
                 File.WriteAllText(Path.Combine(programFolder, "AppSettings.json"), WebProgram.Settings(sample.Project, port));
                 if (settings == "missing")
                     args = new[] { "--initialsettings=" + Path.Combine(folder, "nothing-here.json") };
@@ -62,7 +63,7 @@ namespace Web.Tests
         [Fact]
         public async Task HubRefusesAConnectionPastTheLicensedSessions()
         {
-            int port = WebProgram.FreePort();
+            int port = TestSupport.FreePort();
             Directory.CreateDirectory(folder);
             string file = Path.Combine(folder, "named.json");
             File.WriteAllText(file, WebProgram.Settings(sample.Project, port));

@@ -9,6 +9,7 @@ using Opc.Ua;
 using Opc.Ua.Server;
 using WebNExTHMI.PlatformComponents;
 using Xunit;
+using Platform.Tests;
 
 namespace Web.Tests
 {
@@ -58,7 +59,7 @@ namespace Web.Tests
             Start(new ApplicationConfiguration
             {
                 ApplicationName = "SampleServer",
-                ServerConfiguration = new ServerConfiguration { BaseAddresses = { "opc.tcp://127.0.0.1:" + WebProgram.FreePort() + "/SampleServer" } }
+                ServerConfiguration = new ServerConfiguration { BaseAddresses = { "opc.tcp://127.0.0.1:" + TestSupport.FreePort() + "/SampleServer" } }
             });
             Url = GetEndpoints()[0].EndpointUrl;
         }
@@ -84,18 +85,6 @@ namespace Web.Tests
                     tags.Tags[tag].ClearChangeMasks(tags.SystemContext, false);
                 }
             }
-        }
-
-        public static bool WaitFor(Func<bool> condition, int milliseconds = 30000)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (watch.ElapsedMilliseconds > milliseconds)
-                    return false;
-                Thread.Sleep(50);
-            }
-            return true;
         }
     }
 

@@ -5,6 +5,7 @@ using OPCUAViewModel;
 using Utilities;
 using WebNExTHMI.PlatformComponents;
 using Xunit;
+using Platform.Tests;
 
 namespace Web.Tests
 {
@@ -47,23 +48,23 @@ namespace Web.Tests
             hmi.Server[SampleServer.Temperature] = 21.5;
             ScreenData screen = Open("Main");
 
-            Assert.True(SampleServer.WaitFor(() => client.Values(1).Any(v => Is(v, 21.5))), string.Join(", ", client.Messages.Select(m => m.Method)));
+            Assert.True(TestSupport.WaitFor(() => client.Values(1).Any(v => Is(v, 21.5)), 30000), string.Join(", ", client.Messages.Select(m => m.Method)));
             Assert.Equal("Temperature (SampleServer) (x)", screen.GetReferenceNameList()[1]);
             Assert.Equal("screen1", client.Messages.First(m => m.Method == "UpdateValues").Args[0]);
 
             hmi.Server[SampleServer.Temperature] = 30.25;
-            Assert.True(SampleServer.WaitFor(() => client.Values(1).Any(v => Is(v, 30.25))));
+            Assert.True(TestSupport.WaitFor(() => client.Values(1).Any(v => Is(v, 30.25)), 30000));
         }
 
         [Fact]
         public void ValueSetOnTheScreenIsWrittenToTheServer()
         {
             ScreenData screen = Open("Main");
-            Assert.True(SampleServer.WaitFor(() => client.Values(1).Any(v => v.isGood)));
+            Assert.True(TestSupport.WaitFor(() => client.Values(1).Any(v => v.isGood), 30000));
 
             screen.SetValue(1, "42.5");
 
-            Assert.True(SampleServer.WaitFor(() => (double)hmi.Server[SampleServer.Temperature] == 42.5));
+            Assert.True(TestSupport.WaitFor(() => (double)hmi.Server[SampleServer.Temperature] == 42.5, 30000));
         }
 
         /// <summary>Text that is no number, for the double tag Temperature.</summary>
@@ -71,11 +72,11 @@ namespace Web.Tests
         public void RefusedWriteComesBackAsValueWriteError()
         {
             ScreenData screen = Open("Main");
-            Assert.True(SampleServer.WaitFor(() => client.Values(1).Any(v => v.isGood)));
+            Assert.True(TestSupport.WaitFor(() => client.Values(1).Any(v => v.isGood), 30000));
 
             screen.SetValue(1, "not a number");
 
-            Assert.True(SampleServer.WaitFor(() => client.Messages.Any(m => m.Method == "ValueWriteError")));
+            Assert.True(TestSupport.WaitFor(() => client.Messages.Any(m => m.Method == "ValueWriteError"), 30000));
             var error = client.Messages.First(m => m.Method == "ValueWriteError");
             Assert.Equal("screen1", error.Args[0]);
             Assert.Equal("Temperature (SampleServer)", error.Args[1]);
@@ -115,8 +116,8 @@ namespace Web.Tests
             using var map = new MapData("map1", new System.Collections.Generic.List<TileInfo> { tile }, client, PlatformComponents.GetProjectTitle());
 
             System.Collections.Generic.IEnumerable<PushedMapData> pushed() => client.Messages.Where(m => m.Method == "mapvalues").SelectMany(m => (System.Collections.Generic.List<PushedMapData>)m.Args[1]);
-            Assert.True(SampleServer.WaitFor(() => pushed().Any(p => p.islat && p.value == 45.0 && p.screenUri == "Screens/Main.xaml")
-                && pushed().Any(p => !p.islat && p.value == 1.0)));
+            Assert.True(TestSupport.WaitFor(() => pushed().Any(p => p.islat && p.value == 45.0 && p.screenUri == "Screens/Main.xaml")
+                && pushed().Any(p => !p.islat && p.value == 1.0), 30000));
             Assert.Equal("map1", client.Messages.First(m => m.Method == "mapvalues").Args[0]);
         }
 

@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
+using Platform.Tests;
 
 namespace Web.Tests
 {
@@ -62,32 +63,14 @@ namespace Web.Tests
             get
             {
                 string configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
-                return Path.Combine(Samples.RepositoryRoot, "066_WebNExTHMI", "bin", configuration, "net10.0");
+                return Path.Combine(TestSupport.RepositoryRoot, "066_WebNExTHMI", "bin", configuration, "net10.0");
             }
-        }
-
-        public static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         /// <summary>A settings file as AppSettings.json holds them, for a project and a port.</summary>
         public static string Settings(string project, int port)
         {
             return "{ \"IPAddress\": \"127.0.0.1\", \"Port\": \"" + port + "\", \"BasePath\": " + System.Text.Json.JsonSerializer.Serialize(project) + ", \"DisableHttpsRedirection\": \"True\" }";
-        }
-
-        public static void CopyFolder(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)), true);
-            foreach (string dir in Directory.GetDirectories(from))
-                CopyFolder(dir, Path.Combine(to, Path.GetFileName(dir)));
         }
     }
 
@@ -98,8 +81,7 @@ namespace Web.Tests
 
         public Samples(string endpoint = null, int namespaceIndex = 2)
         {
-            Folder = Path.Combine(Path.GetTempPath(), "WebTests", Guid.NewGuid().ToString("N"));
-            WebProgram.CopyFolder(Path.Combine(RepositoryRoot, "samples", "SampleProject"), Folder);
+            Folder = TestSupport.CopyOfSampleProject("WebTests");
             if (endpoint == null)
                 return;
             foreach (string file in Directory.GetFiles(Folder, "*", SearchOption.AllDirectories))
@@ -114,17 +96,6 @@ namespace Web.Tests
         public string Folder { get; }
 
         public string Project => Path.Combine(Folder, "SampleProject.UFProject");
-
-        public static string RepositoryRoot
-        {
-            get
-            {
-                for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-                    if (Directory.Exists(Path.Combine(dir.FullName, "samples", "SampleProject")))
-                        return dir.FullName;
-                throw new DirectoryNotFoundException("samples/SampleProject");
-            }
-        }
 
         public void Dispose()
         {

@@ -1,10 +1,8 @@
 using System;
-using System.Diagnostics;
-using System.Threading;
 using Opc.Ua;
 using Opc.Ua.Server;
 
-namespace OpcUaClient.Tests
+namespace Platform.Tests.OpcUa
 {
     /// <summary>
     /// The Opc.Ua stand-in's own server (its standard nodes) on 127.0.0.1, on a free port (named:
@@ -19,7 +17,7 @@ namespace OpcUaClient.Tests
             server.Start(new ApplicationConfiguration
             {
                 ApplicationName = applicationName,
-                ServerConfiguration = new ServerConfiguration { BaseAddresses = { "opc.tcp://127.0.0.1:" + ConnectionTests.FreePort() } }
+                ServerConfiguration = new ServerConfiguration { BaseAddresses = { "opc.tcp://127.0.0.1:" + TestSupport.FreePort() } }
             });
             Url = server.GetEndpoints()[0].EndpointUrl;
             HostWithPort = new Uri(Url).Authority;
@@ -40,19 +38,6 @@ namespace OpcUaClient.Tests
         {
             server.Stop();
             server.Dispose();
-        }
-
-        /// <summary>Waits up to 20 s for a condition.</summary>
-        public static bool WaitFor(Func<bool> condition, int milliseconds = 20000)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (watch.ElapsedMilliseconds > milliseconds)
-                    return false;
-                Thread.Sleep(50);
-            }
-            return true;
         }
     }
 }
