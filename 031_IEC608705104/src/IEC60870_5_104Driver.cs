@@ -158,24 +158,17 @@ namespace IEC60870_5_104
             return new TagSettings(session, tag);
         }
         /// <summary>
-        /// Leaves out, with a system event, each tag whose information object does not parse or
-        /// cannot be linked as its settings say (IEC60870_5_104DynTagSettings.Validate); the
-        /// others go to their stations.
+        /// AddDynamics leaves out, with a system event, each tag whose information object does not
+        /// parse or cannot be linked as its settings say (IEC60870_5_104DynTagSettings.Validate).
         /// </summary>
-        public override void AddDynamics(List<TagDefinition> tags)
+        protected override DynTagSettings CreateDynTagSettings()
         {
-            var linked = new List<TagDefinition>();
-            foreach (TagDefinition tag in tags)
-            {
-                string text = string.IsNullOrEmpty(tag.DynamicSettings) ? tag.Address : tag.DynamicSettings;
-                var settings = new IEC60870_5_104DynTagSettings();
-                string error = settings.TryParse(text) ? settings.Validate() : string.Format(DriverCodeBase.Properties.Resources.ErrorTagWithoutStation, tag.NodeId, text);
-                if (error == null)
-                    linked.Add(tag);
-                else
-                    OnSystemEvent(tag.NodeId, error, EventSeverity.Medium);
-            }
-            base.AddDynamics(linked);
+            return new IEC60870_5_104DynTagSettings();
+        }
+
+        protected override string ValidateDynTagSettings(DynTagSettings settings, TagDefinition tag)
+        {
+            return ((IEC60870_5_104DynTagSettings)settings).Validate();
         }
 
         /// <summary>

@@ -40,7 +40,7 @@ namespace IEC60870_5_104
         public override CommJob CreateJob(Tag tag)
         {
             var settings = new IEC60870_5_104DynTagSettings();
-            settings.TryParse(string.IsNullOrEmpty(tag.TagNode.DynamicSettings) ? tag.TagNode.Address : tag.TagNode.DynamicSettings);
+            settings.TryParse(DynTagSettings.SettingsOf(tag.TagNode));
             return new IEC60870_5_104CommJob(this, tag, settings);
         }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using DriverCodeBase;
 
@@ -53,7 +54,7 @@ namespace IEC61850
         {
             if (data == null || tagIndex < 0 || tagIndex >= TagsList.Count)
                 return;
-            new CommJob(Station, TagsList[tagIndex]).SetJobData(data, ref changed);
+            SetTagData(TagsList[tagIndex], data, DateTime.UtcNow, changed);
         }
 
         /// <summary>Bytes of the encoded value to write (without tag and length), or -1 when it cannot be encoded.</summary>

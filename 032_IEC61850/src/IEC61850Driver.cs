@@ -83,23 +83,17 @@ namespace IEC61850
         }
 
         /// <summary>
-        /// Leaves out, with a system event, each tag whose data attribute does not parse or cannot
-        /// be linked as its settings say (IEC61850DynTagSettings.Validate); the others go to their stations.
+        /// AddDynamics leaves out, with a system event, each tag whose data attribute does not parse
+        /// or cannot be linked as its settings say (IEC61850DynTagSettings.Validate).
         /// </summary>
-        public override void AddDynamics(List<TagDefinition> tags)
+        protected override DynTagSettings CreateDynTagSettings()
         {
-            var linked = new List<TagDefinition>();
-            foreach (TagDefinition tag in tags)
-            {
-                string text = string.IsNullOrEmpty(tag.DynamicSettings) ? tag.Address : tag.DynamicSettings;
-                var settings = new IEC61850DynTagSettings();
-                string error = settings.TryParse(text) ? settings.Validate(tag.Name ?? Convert.ToString(tag.NodeId)) : string.Format(DriverCodeBase.Properties.Resources.ErrorTagWithoutStation, tag.NodeId, text);
-                if (error == null)
-                    linked.Add(tag);
-                else
-                    OnSystemEvent(tag.NodeId, error, EventSeverity.Medium);
-            }
-            base.AddDynamics(linked);
+            return new IEC61850DynTagSettings();
+        }
+
+        protected override string ValidateDynTagSettings(DynTagSettings settings, TagDefinition tag)
+        {
+            return ((IEC61850DynTagSettings)settings).Validate(tag.Name ?? Convert.ToString(tag.NodeId));
         }
 
         /// <summary>

@@ -76,7 +76,7 @@ namespace IEC61850
         public override CommJob CreateJob(Tag tag)
         {
             var settings = new IEC61850DynTagSettings();
-            settings.TryParse(string.IsNullOrEmpty(tag.TagNode.DynamicSettings) ? tag.TagNode.Address : tag.TagNode.DynamicSettings);
+            settings.TryParse(DynTagSettings.SettingsOf(tag.TagNode));
             return new IEC61850CommJob(this, tag, settings);
         }
 

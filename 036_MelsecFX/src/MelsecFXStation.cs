@@ -9,10 +9,5 @@ namespace MelsecFX
             : base(driver, settings)
         {
         }
-
-        public override CommJob CreateJob(Tag tag)
-        {
-            return new CommJob(this, tag);
-        }
     }
 }

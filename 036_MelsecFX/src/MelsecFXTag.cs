@@ -25,7 +25,7 @@ namespace MelsecFX
             : base(tagNode, byteOffset, bitOffset)
         {
             var settings = new DynTagSettings();
-            settings.TryParse(string.IsNullOrEmpty(tagNode.DynamicSettings) ? tagNode.Address : tagNode.DynamicSettings);
+            settings.TryParse(DynTagSettings.SettingsOf(tagNode));
             string address;
             Match match = AddressPattern.Match(settings.Values.TryGetValue("Address", out address) ? address : string.Empty);
             if (!match.Success)

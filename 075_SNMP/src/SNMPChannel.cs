@@ -58,7 +58,7 @@ namespace SNMP
                 return (DriverErrorCodes)SNMPErrorCodes.SNMPErrorDataTypeMismatch;
             try
             {
-                data = SNMPProtocol.ToJobData(job, binding.Value);
+                data = CommJob.ToJobData(job.TagsList[0], binding.Value);
             }
             catch (Exception ex) when (ex is OverflowException || ex is FormatException || ex is InvalidCastException)
             {
@@ -96,12 +96,9 @@ namespace SNMP
                 return (DriverErrorCodes)SNMPErrorCodes.SNMPErrorOidMismatch;
             int id = ++requestId;
             byte[] request = SNMPProtocol.Encode(SnmpSettings.Version, SnmpSettings.Community, pduType, id, job.Oid.oidIntValues, valueType, value);
-            lock (lockThreadObject)
-                ReceivePacketQueue.Clear();
-            NewDataToAnlyze.Reset();
-            if (!DeviceWrite(request, (uint)request.Length, agent))
+            DateTime deadline;
+            if (!SendRequest(request, agent, out deadline))
                 return DriverErrorCodes.WriteError;
-            DateTime deadline = DateTime.UtcNow.AddMilliseconds(Timeout);
             while (true)
             {
                 ReceivedPacket packet = TakePacketFrom(agent, deadline);
@@ -147,7 +144,7 @@ namespace SNMP
                         try
                         {
                             List<Tag> changed = args.ChangedTags;
-                            job.SetJobData(SNMPProtocol.ToJobData(job, binding.Value), ref changed);
+                            job.SetJobData(CommJob.ToJobData(job.TagsList[0], binding.Value), ref changed);
                         }
                         catch (Exception ex) when (ex is OverflowException || ex is FormatException || ex is InvalidCastException)
                         {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Text;
-using DriverCodeBase;
-using Opc.Ua;
 
 namespace SNMP
 {
@@ -256,24 +254,6 @@ namespace SNMP
                 default:
                     return null;
             }
-        }
-
-        /// <summary>
-        /// A value as the data of its job (CommJob.SetJobData): little-endian in the tag's type,
-        /// a string as its characters, at least as long as the tag.
-        /// </summary>
-        public static byte[] ToJobData(CommJob job, object value)
-        {
-            Tag tag = job.TagsList[0];
-            if (tag.BuiltInType == DataTypes.String)
-            {
-                byte[] text = Encoding.ASCII.GetBytes(Convert.ToString(value));
-                Array.Resize(ref text, Math.Max(text.Length, (int)tag.ElementSize));
-                return text;
-            }
-            object data = null;
-            new CommJob(job.Station, tag) { WriteValue = value }.GetJobData(ref data);
-            return (byte[])data;
         }
     }
 }

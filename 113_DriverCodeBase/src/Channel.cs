@@ -159,16 +159,13 @@ namespace DriverCodeBase
             }
         }
 
-        /// <summary>Runs one read job and reports its outcome.</summary>
-        public void ExecuteRead(CommJob job)
+        /// <summary>Runs one read job and reports its outcome; the caller (WorkingThread) holds the line.</summary>
+        private void ExecuteRead(CommJob job)
         {
             var args = new ExecutedJobArgs { Job = job };
             byte[] data;
-            lock (lineLock)
-            {
-                args.ErrorCode = ReadJob(job, out data);
-                job.LastExecution = DateTime.UtcNow;
-            }
+            args.ErrorCode = ReadJob(job, out data);
+            job.LastExecution = DateTime.UtcNow;
             if (args.ErrorCode == DriverErrorCodes.NoError && data != null)
             {
                 var items = new List<object>();

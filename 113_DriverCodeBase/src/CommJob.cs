@@ -67,16 +67,24 @@ namespace DriverCodeBase
         {
             DateTime now = DateTime.UtcNow;
             foreach (Tag tag in TagsList)
-            {
-                object value;
-                if (!TryDecode(tag, data, out value))
-                    continue;
-                DataValue old = tag.Value;
-                if (old != null && StatusCode.IsGood(old.StatusCode) && Utils.IsEqual(old.Value, value))
-                    continue;
-                tag.Value = new DataValue(new Variant(value), StatusCodes.Good, now, now);
-                tags.Add(tag);
-            }
+                SetTagData(tag, data, now, tags);
+        }
+
+        /// <summary>
+        /// Takes one tag's value from data (at its offset, as SetJobData does for each tag of a job)
+        /// with the time now, and adds the tag to changed when its value or quality changed. A tag
+        /// whose bytes are not all in data is skipped.
+        /// </summary>
+        public static void SetTagData(Tag tag, byte[] data, DateTime now, List<Tag> changed)
+        {
+            object value;
+            if (!TryDecode(tag, data, out value))
+                return;
+            DataValue old = tag.Value;
+            if (old != null && StatusCode.IsGood(old.StatusCode) && Utils.IsEqual(old.Value, value))
+                return;
+            tag.Value = new DataValue(new Variant(value), StatusCodes.Good, now, now);
+            changed.Add(tag);
         }
 
         /// <summary>
@@ -89,6 +97,24 @@ namespace DriverCodeBase
             if (TagsList.Count > 0)
                 Encode(TagsList[0], WriteValue, buffer);
             data = buffer;
+        }
+
+        /// <summary>
+        /// A value as the data of a job of the one tag (what SetJobData takes): a string as its
+        /// ASCII characters, at least ElementSize bytes long; any other type as GetJobData encodes
+        /// it, at the tag's place in ByteOffset + Size bytes.
+        /// </summary>
+        public static byte[] ToJobData(Tag tag, object value)
+        {
+            if (tag.BuiltInType == DataTypes.String)
+            {
+                byte[] text = Encoding.ASCII.GetBytes(Convert.ToString(value));
+                Array.Resize(ref text, Math.Max(text.Length, (int)tag.ElementSize));
+                return text;
+            }
+            byte[] buffer = new byte[tag.ByteOffset + tag.Size];
+            Encode(tag, value, buffer);
+            return buffer;
         }
 
         private static bool TryDecode(Tag tag, byte[] data, out object value)

@@ -95,11 +95,12 @@ namespace DriverCodeBase
 
         public abstract void SaveDriverSettings(IDataLayer idl);
 
-        /// <summary>Copies the loaded settings into the row to save.</summary>
+        /// <summary>
+        /// The row to save: the base row holds nothing to copy besides its channels, which are
+        /// saved with their own rows; a driver's override calls it before checking the row's type.
+        /// </summary>
         public virtual void SaveDriverSettings(DriverSettings settings)
         {
-            if (Settings != null && !ReferenceEquals(Settings, settings))
-                settings.CopyProperties(Settings);
         }
 
         public virtual List<ChangeTag> LoadChangeSettings(IDataLayer idl)
@@ -205,7 +206,7 @@ namespace DriverCodeBase
         {
             var settings = new DynTagSettings();
             linkType = LinkType.Input;
-            if (!settings.TryParse(string.IsNullOrEmpty(tag.DynamicSettings) ? tag.Address : tag.DynamicSettings))
+            if (!settings.TryParse(DynTagSettings.SettingsOf(tag)))
                 return null;
             linkType = settings.TagLinkType;
             return Channels.SelectMany(c => c.Stations).FirstOrDefault(s => string.Equals(s.Name, settings.Station, StringComparison.OrdinalIgnoreCase));
@@ -219,12 +220,14 @@ namespace DriverCodeBase
 
         /// <summary>
         /// Gives each tag to the station its settings name (tags naming none are reported and
-        /// left out); the stations' jobs are rebuilt and polled from then on.
+        /// left out); the stations' jobs are rebuilt and polled from then on. A driver with
+        /// settings of its own (CreateDynTagSettings) first leaves out, with a system event, each
+        /// tag whose settings do not parse or do not pass ValidateDynTagSettings.
         /// </summary>
         public virtual void AddDynamics(List<TagDefinition> tags)
         {
             var byStation = new Dictionary<Station, List<Tag>>();
-            foreach (TagDefinition definition in tags)
+            foreach (TagDefinition definition in LinkableTags(tags))
             {
                 LinkType linkType;
                 Station station = FindStation(definition, out linkType);
@@ -241,6 +244,43 @@ namespace DriverCodeBase
             }
             foreach (var pair in byStation)
                 pair.Key.AddTags(pair.Value);
+        }
+
+        /// <summary>
+        /// The driver's own settings of a tag, which AddDynamics parses and checks before linking
+        /// the tag; the base has none (null) and links every tag.
+        /// </summary>
+        protected virtual DynTagSettings CreateDynTagSettings()
+        {
+            return null;
+        }
+
+        /// <summary>The reason a tag whose settings parsed cannot be linked as they say, or null.</summary>
+        protected virtual string ValidateDynTagSettings(DynTagSettings settings, TagDefinition tag)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// The tags AddDynamics links: with no settings of the driver's own, tags itself; else each
+        /// tag whose settings parse and pass ValidateDynTagSettings, the others reported.
+        /// </summary>
+        private List<TagDefinition> LinkableTags(List<TagDefinition> tags)
+        {
+            if (CreateDynTagSettings() == null)
+                return tags;
+            var linked = new List<TagDefinition>();
+            foreach (TagDefinition tag in tags)
+            {
+                string text = DynTagSettings.SettingsOf(tag);
+                DynTagSettings settings = CreateDynTagSettings();
+                string error = settings.TryParse(text) ? ValidateDynTagSettings(settings, tag) : string.Format(Properties.Resources.ErrorTagWithoutStation, tag.NodeId, text);
+                if (error == null)
+                    linked.Add(tag);
+                else
+                    OnSystemEvent(tag.NodeId, error, EventSeverity.Medium);
+            }
+            return linked;
         }
 
         public virtual void InUseDynamics(List<TagDefinition> tags, bool inUse)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using DriverBaseInterfaces;
 using DriverCodeBase.Enumerators;
 
 namespace DriverCodeBase
@@ -28,6 +29,12 @@ namespace DriverCodeBase
 
         /// <summary>Every key of the settings with its value, keys compared ignoring case.</summary>
         public Dictionary<string, string> Values { get; private set; }
+
+        /// <summary>The settings text of a tag: its dynamic settings, or its address when it has none.</summary>
+        public static string SettingsOf(TagDefinition tag)
+        {
+            return string.IsNullOrEmpty(tag.DynamicSettings) ? tag.Address : tag.DynamicSettings;
+        }
 
         /// <summary>
         /// Reads the settings text; false when it names no station or holds a part that is no

@@ -50,7 +50,11 @@ namespace DriverCodeBase
             throw new NotSupportedException();
         }
 
-        public abstract CommJob CreateJob(Tag tag);
+        /// <summary>The job of a tag; the base job serves the one tag.</summary>
+        public virtual CommJob CreateJob(Tag tag)
+        {
+            return new CommJob(this, tag);
+        }
 
         public virtual Tag CreateTag(TagDefinition tagDefinition)
         {

@@ -29,12 +29,5 @@ namespace IpDriverCodeBase
             get { return port; }
             set { SetPropertyValue(nameof(Port), ref port, value); }
         }
-
-        public void CopyProperties(TcpChannelSettings ch)
-        {
-            base.CopyProperties(ch);
-            IPAddress = ch.IPAddress;
-            Port = ch.Port;
-        }
     }
 }

@@ -118,6 +118,22 @@ namespace IpDriverCodeBase
         }
 
         /// <summary>
+        /// Sends a request datagram to a device after dropping the packets received so far; false
+        /// when it cannot be sent. The reply is due by deadline, Timeout after the send.
+        /// </summary>
+        protected bool SendRequest(byte[] frame, EndPoint to, out DateTime deadline)
+        {
+            deadline = DateTime.MinValue;
+            lock (lockThreadObject)
+                ReceivePacketQueue.Clear();
+            NewDataToAnlyze.Reset();
+            if (!DeviceWrite(frame, (uint)frame.Length, to))
+                return false;
+            deadline = DateTime.UtcNow.AddMilliseconds(Timeout);
+            return true;
+        }
+
+        /// <summary>
         /// Takes the next received packet that came from the given end point (others are dropped),
         /// waiting until the deadline; null when none came in time.
         /// </summary>

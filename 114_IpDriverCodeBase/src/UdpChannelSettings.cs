@@ -22,11 +22,5 @@ namespace IpDriverCodeBase
             get { return localHostPort; }
             set { SetPropertyValue(nameof(LocalHostPort), ref localHostPort, value); }
         }
-
-        public void CopyProperties(UdpChannelSettings ch)
-        {
-            base.CopyProperties(ch);
-            LocalHostPort = ch.LocalHostPort;
-        }
     }
 }

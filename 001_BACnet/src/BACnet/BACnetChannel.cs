@@ -3,11 +3,9 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using DriverCodeBase;
 using DriverCodeBase.Enumerators;
 using IpDriverCodeBase;
-using Opc.Ua;
 using static BACnet.BACnetEnums;
 
 namespace BACnet
@@ -47,18 +45,11 @@ namespace BACnet
                 return (DriverErrorCodes)BACnetErrorCodes.ErrorProtocolError;
             if (value.ApplicationTag == BACnetApplicationTag.BIT_STRING || value.ApplicationTag == BACnetApplicationTag.BOOLEAN)
                 data = value.ApplicationTag == BACnetApplicationTag.BOOLEAN ? value.Data : (byte[])value.Value;
-            else if (job.TagsList[0].BuiltInType == DataTypes.String)
-            {
-                data = Encoding.ASCII.GetBytes(Convert.ToString(value.Value));
-                Array.Resize(ref data, Math.Max(data.Length, (int)job.TagsList[0].ElementSize));
-            }
             else
             {
                 try
                 {
-                    object converted = null;
-                    new CommJob(job.Station, job.TagsList[0]) { WriteValue = value.Value }.GetJobData(ref converted);
-                    data = (byte[])converted;
+                    data = CommJob.ToJobData(job.TagsList[0], value.Value);
                 }
                 catch (Exception ex) when (ex is OverflowException || ex is InvalidCastException || ex is FormatException)
                 {
@@ -123,13 +114,10 @@ namespace BACnet
                 request.ServiceRequest.Add(new ServiceTag(3) { isClosing = true });
             }
             byte[] frame = new BACnetIPFrame(npdu).Pack();
-            lock (lockThreadObject)
-                ReceivePacketQueue.Clear();
-            NewDataToAnlyze.Reset();
-            if (!DeviceWrite(frame, (uint)frame.Length, device))
+            DateTime deadline;
+            if (!SendRequest(frame, device, out deadline))
                 return (DriverErrorCodes)BACnetErrorCodes.ErrorTxWrite;
 
-            DateTime deadline = DateTime.UtcNow.AddMilliseconds(Timeout);
             while (true)
             {
                 ReceivedPacket packet = TakePacketFrom(device, deadline);

@@ -8,10 +8,5 @@ namespace OmronEthernetIP
         public OmronEthernetIPStation(CommunicationDriver driver, OmronEthernetIPStationSettings settings) : base(driver, settings)
         {
         }
-
-        public override CommJob CreateJob(Tag tag)
-        {
-            return new CommJob(this, tag);
-        }
     }
 }

@@ -22,13 +22,5 @@ namespace DriverCodeBase
         {
             get { return GetCollection<ChannelSettings>(nameof(ChannelSettings)); }
         }
-
-        /// <summary>
-        /// The base row holds no value of its own besides its channels, which are saved with
-        /// their own rows; a driver's settings class copies its fields.
-        /// </summary>
-        public virtual void CopyProperties(DriverSettings settings)
-        {
-        }
     }
 }

@@ -22,6 +22,12 @@ namespace Toolbox.ComponentService
         /// <summary>The item's drop settings (settings document XML); empty when it has none.</summary>
         public string GetCurrentDropSettings(string item)
         {
+            return ReadDropSettings(item);
+        }
+
+        /// <summary>The text of the settings document beside an item or symbol; empty when there is none.</summary>
+        internal static string ReadDropSettings(string item)
+        {
             string settings = ScreenDocument.GetSettingsFileName(item);
             return File.Exists(settings) ? File.ReadAllText(settings) : string.Empty;
         }
@@ -54,8 +60,7 @@ namespace Toolbox.ComponentService
         /// <summary>The symbol's drop settings as stored; empty when it has none.</summary>
         public string GetCurrentDropSettings(string item)
         {
-            string settings = ScreenDocument.GetSettingsFileName(item);
-            return File.Exists(settings) ? File.ReadAllText(settings) : string.Empty;
+            return ToolboxComponent.ReadDropSettings(item);
         }
     }
 }
