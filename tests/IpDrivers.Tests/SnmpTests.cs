@@ -13,6 +13,7 @@ using IpDriverCodeBase;
 using Opc.Ua;
 using SNMP;
 using Xunit;
+using Platform.Tests;
 
 namespace IpDrivers.Tests
 {
@@ -112,6 +113,8 @@ namespace IpDrivers.Tests
                 run.Start();
                 run.Driver.AddDynamics(new List<TagDefinition> { DriverRun.Tag("Alarm", DataTypes.Int32, "snmp:Station=Switch;LinkType=Input;OID=1.3.6.1.4.1.9.2") });
                 Assert.Equal(1, run.Next("Alarm", v => StatusCode.IsGood(v.StatusCode)).Value);
+                // The trap channel binds its port on its own thread: the trap is sent once it listens.
+                Assert.True(TestSupport.WaitFor(() => System.Net.NetworkInformation.IPGlobalProperties.GetIPGlobalProperties().GetActiveUdpListeners().Any(e => e.Port == trapPort)));
 
                 byte[] binding = FakeSnmpAgent.Tlv(0x30, FakeSnmpAgent.Tlv(0x30, FakeSnmpAgent.Tlv(0x06, 0x2B, 6, 1, 4, 1, 9, 2), FakeSnmpAgent.Tlv(0x02, 42)));
                 byte[] pdu = inform

@@ -26,7 +26,7 @@ namespace MpiPcAdapter
             Format = Step7Format.frmInvalid;
             Area = Step7Area.aInvalid;
             var settings = new DynTagSettings();
-            settings.TryParse(string.IsNullOrEmpty(tagNode.DynamicSettings) ? tagNode.Address : tagNode.DynamicSettings);
+            settings.TryParse(DynTagSettings.SettingsOf(tagNode));
             string address;
             Match match = AddressPattern.Match(settings.Values.TryGetValue("Address", out address) ? address : string.Empty);
             if (!match.Success)
