@@ -9,18 +9,13 @@ namespace OPCUAViewModel
     /// </summary>
     public class NodeIdDiscoveredEventArgs : EventArgs
     {
-        private readonly Dictionary<string, NodeId> nodeIds;
         private readonly Dictionary<string, NodeIdViewModel> nodeIdViewModels;
 
+        /// <summary>Only the view models are kept: the handlers read nothing else.</summary>
         public NodeIdDiscoveredEventArgs(Dictionary<string, NodeId> nodeIds, Dictionary<string, NodeIdViewModel> nodeIdViewModels, bool isSingleLookup)
         {
-            this.nodeIds = nodeIds;
             this.nodeIdViewModels = nodeIdViewModels;
-            IsSingleLookup = isSingleLookup;
         }
-
-        /// <summary>True when one item was looked up by itself rather than in a batch.</summary>
-        public bool IsSingleLookup { get; }
 
         public NodeIdViewModel GetNodeIdViewModel(string item)
         {

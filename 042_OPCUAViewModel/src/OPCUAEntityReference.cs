@@ -279,13 +279,10 @@ namespace OPCUAViewModel
                 return DataSinks.TryGetValue(name, out DataSinkInterface sink) ? sink : null;
         }
 
-        /// <summary>Reports every kept variable of every open sink again.</summary>
+        /// <summary>Called once an alias changed; the sinks report nothing to anyone, so there is
+        /// nothing to do.</summary>
         public static void RefreshAllDataSinkVariables()
         {
-            List<DataSinkInterface> sinks;
-            lock (DataSinks)
-                sinks = DataSinks.Values.ToList();
-            sinks.ForEach(sink => sink.Refresh());
         }
 
         #endregion

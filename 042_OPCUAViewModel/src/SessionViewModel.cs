@@ -24,7 +24,6 @@ namespace OPCUAViewModel
         private static readonly ApplicationConfiguration ClientConfiguration = new ApplicationConfiguration { ApplicationName = typeof(SessionViewModel).Assembly.GetName().Name };
 
         private readonly string key;
-        private readonly List<SubscriptionViewModel> subscriptions = new List<SubscriptionViewModel>();
         private EndpointDescription endpoint;
         private Session session;
         private bool connected;
@@ -175,7 +174,6 @@ namespace OPCUAViewModel
             {
                 closing = session;
                 session = null;
-                subscriptions.Clear();
             }
             if (closing == null)
                 return;
@@ -213,10 +211,7 @@ namespace OPCUAViewModel
                 Subscription created = new Subscription { DisplayName = name, PublishingEnabled = true };
                 current.AddSubscription(created);
                 created.Create();
-                SubscriptionViewModel subscription = new SubscriptionViewModel(this, created);
-                lock (lockObject)
-                    subscriptions.Add(subscription);
-                return subscription;
+                return new SubscriptionViewModel(this, created);
             }
             catch (Exception ex)
             {
@@ -227,8 +222,6 @@ namespace OPCUAViewModel
 
         public void RemoveSubscription(SubscriptionViewModel subscription)
         {
-            lock (lockObject)
-                subscriptions.Remove(subscription);
             Session current = session;
             try
             {

@@ -37,26 +37,18 @@ namespace OPCUAViewModel
             set => subscription.PublishingEnabled = value;
         }
 
-        /// <summary>The server's operation limits, read once it is connected.</summary>
-        public uint MaxNodesPerBrowse { get; private set; }
-
-        public uint MaxMonitoredItemsPerCall { get; private set; }
-
-        public uint MaxNodesPerTranslateBrowsePaths { get; private set; }
-
+        /// <summary>Told the server's operation limits once it is connected; nothing here is
+        /// bounded by them, so they are not kept.</summary>
         public void SetMaxNodesPerBrowse(uint value)
         {
-            MaxNodesPerBrowse = value;
         }
 
         public void SetMaxMonitoredItemsPerCall(uint value)
         {
-            MaxMonitoredItemsPerCall = value;
         }
 
         public void SetMaxNodesPerTranslateBrowsePaths(uint value)
         {
-            MaxNodesPerTranslateBrowsePaths = value;
         }
 
         public SessionViewModel GetSessionViewModelParent()

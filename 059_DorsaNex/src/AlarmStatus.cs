@@ -274,9 +274,16 @@ namespace DorsaNex
         /// <summary>Enables or disables the alarm (Enable/Disable method); empty when it already is.</summary>
         public IList<AlarmStatus> oki52v3JR(bool enable)
         {
-            if (!SetState(AlarmState.Enabled, enable))
+            return ChangeOwnState(AlarmState.Enabled, enable, ref EnableTime);
+        }
+
+        /// <summary>Sets or clears a flag of the alarm itself, stamping Time and <paramref name="stateTime"/>
+        /// with now; empty when the flag already is so.</summary>
+        private IList<AlarmStatus> ChangeOwnState(AlarmState flag, bool value, ref DateTime stateTime)
+        {
+            if (!SetState(flag, value))
                 return new List<AlarmStatus>();
-            EnableTime = Time = DateTime.UtcNow;
+            stateTime = Time = DateTime.UtcNow;
             return new List<AlarmStatus> { CreateSnapshot(true) };
         }
 
@@ -299,24 +306,28 @@ namespace DorsaNex
         /// <summary>Acknowledges (Acknowledge method); empty when already acknowledged.</summary>
         public IList<AlarmStatus> pp1nsqYBq(NodeId branchId, LocalizedText comment, string user)
         {
-            AlarmStatus target = FindTarget(branchId);
-            if (target == null || !target.SetState(AlarmState.Acknowledged, true))
-                return new List<AlarmStatus>();
-            SetComment(target, comment, user);
-            target.AcknowledgeTime = target.Time;
-            if (IsDeletable(target))
-                target.SetState(AlarmState.Deleted, true);
-            return ActionSnapshot(target, comment, user);
+            return SetTargetState(branchId, AlarmState.Acknowledged, comment, user, target => target.AcknowledgeTime = target.Time);
         }
 
         /// <summary>Confirms, that is resets (Confirm method); empty when already confirmed.</summary>
         public IList<AlarmStatus> mFFOWc5xH(NodeId branchId, LocalizedText comment, string user)
         {
+            return SetTargetState(branchId, AlarmState.Confirmed, comment, user, target => target.ConfirmTime = target.Time);
+        }
+
+        /// <summary>
+        /// Sets a flag of the alarm or one of its branches from an operator action, with its
+        /// comment, user and time (<paramref name="stampTime"/> copies that time to the flag's
+        /// own); a target left with nothing pending is marked deleted. Empty for an unknown branch
+        /// or when the flag is already set.
+        /// </summary>
+        private IList<AlarmStatus> SetTargetState(NodeId branchId, AlarmState flag, LocalizedText comment, string user, Action<AlarmStatus> stampTime)
+        {
             AlarmStatus target = FindTarget(branchId);
-            if (target == null || !target.SetState(AlarmState.Confirmed, true))
+            if (target == null || !target.SetState(flag, true))
                 return new List<AlarmStatus>();
             SetComment(target, comment, user);
-            target.ConfirmTime = target.Time;
+            stampTime(target);
             if (IsDeletable(target))
                 target.SetState(AlarmState.Deleted, true);
             return ActionSnapshot(target, comment, user);
@@ -325,10 +336,7 @@ namespace DorsaNex
         /// <summary>Shelves or unshelves (Shelve methods); empty when it already is.</summary>
         public IList<AlarmStatus> zhLCEIBZt(bool shelve)
         {
-            if (!SetState(AlarmState.Shelved, shelve))
-                return new List<AlarmStatus>();
-            ShelvingTime = Time = DateTime.UtcNow;
-            return new List<AlarmStatus> { CreateSnapshot(true) };
+            return ChangeOwnState(AlarmState.Shelved, shelve, ref ShelvingTime);
         }
 
         /// <summary>Ends a timed shelving; empty when not shelved.</summary>

@@ -149,22 +149,7 @@ namespace AlriRex
         /// log (made, and committed to get its Oid, when the node has none yet).</summary>
         private void WriteAuditItem(UnitOfWork session, UFUAHistorianLogEntity entity)
         {
-            AuditDataLogInfo info = HistorianHelper.GetAuditDataLogInfo(entity.NodeId, session);
-            int dataRef;
-            if (info != null)
-                dataRef = info.Oid;
-            else
-            {
-                var dataLog = new UFUAAuditDataLog(session)
-                {
-                    NodeId = entity.NodeId,
-                    Name = entity.Name,
-                    HistoricalName = entity.HistoricalName,
-                    Description = entity.Description
-                };
-                session.CommitChanges();
-                dataRef = dataLog.Oid;
-            }
+            int dataRef = HistorianHelper.GetOrCreateAuditDataLogOid(session, entity.NodeId, entity.Name, entity.HistoricalName, entity.Description);
             FillAuditItem(new UFUAAuditDataItem(session), entity, dataRef);
         }
 

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using Opc.Ua;
 
 namespace AlarmModel
@@ -14,7 +13,6 @@ namespace AlarmModel
     public class AlarmConditionRoot : BaseObjectState
     {
         private readonly ushort namespaceIndex;
-        private readonly Dictionary<NodeId, double> subscriptions = new Dictionary<NodeId, double>();
 
         public AlarmConditionRoot(NodeState parent, ISystemContext context, ushort namespaceIndex) : base(parent)
         {
@@ -95,17 +93,15 @@ namespace AlarmModel
         public BaseDataVariableState<bool> DischargingEventEntriesMode { get; }
         public MethodState RuntimeAlarmSettingsUpdateMethod { get; }
 
-        /// <summary>The fastest sampling interval clients ask for on a node of the server, while any do.</summary>
+        /// <summary>Told the fastest sampling interval clients ask for on a node of the server;
+        /// the panel shows nothing of it.</summary>
         public void UpdateSubscription(ISystemContext context, NodeState node, double samplingInterval)
         {
-            lock (subscriptions)
-                subscriptions[node.NodeId] = samplingInterval;
         }
 
+        /// <summary>Told that clients no longer sample a node; the panel shows nothing of it.</summary>
         public void RemoveSubscription(ISystemContext context, NodeState node)
         {
-            lock (subscriptions)
-                subscriptions.Remove(node.NodeId);
         }
 
         private BaseDataVariableState<T> Add<T>(string name, T value, byte accessLevel = AccessLevels.CurrentRead)

@@ -16,6 +16,12 @@ namespace DataLoggerManager
     internal class ManagedDataLogger : IDisposable
     {
         private const string UtcTimeColumn = "DateTimeUtc";
+        // Suffixes of the extra columns a logged column may have, after the column's name.
+        private const string SourceTimeStampSuffix = "_SourceTimeStamp";
+        private const string ServerTimeStampSuffix = "_ServerTimeStamp";
+        private const string StatusCodeSuffix = "_StatusCode";
+        private const string UserSuffix = "_User";
+        private const string StringValueSuffix = "_StringValue";
         private readonly object sync = new object();
         private readonly DataTable buffer;
         private readonly int redundancyServerId;
@@ -35,15 +41,15 @@ namespace DataLoggerManager
             {
                 AddColumn(column.ColumnName, ValueType(column.DataType));
                 if (column.AddSourceTimeStampColumn)
-                    AddColumn(column.ColumnName + "_SourceTimeStamp", typeof(DateTime));
+                    AddColumn(column.ColumnName + SourceTimeStampSuffix, typeof(DateTime));
                 if (column.AddServerTimeStampColumn)
-                    AddColumn(column.ColumnName + "_ServerTimeStamp", typeof(DateTime));
+                    AddColumn(column.ColumnName + ServerTimeStampSuffix, typeof(DateTime));
                 if (column.AddStatusCodeColumn)
-                    AddColumn(column.ColumnName + "_StatusCode", typeof(long));
+                    AddColumn(column.ColumnName + StatusCodeSuffix, typeof(long));
                 if (column.AddUserColumn)
-                    AddColumn(column.ColumnName + "_User", typeof(string));
+                    AddColumn(column.ColumnName + UserSuffix, typeof(string));
                 if (column.AddStringValueColumn)
-                    AddColumn(column.ColumnName + "_StringValue", typeof(string));
+                    AddColumn(column.ColumnName + StringValueSuffix, typeof(string));
             }
             if (redundancyServerId >= 0)
                 AddColumn("RedundancySyncTime", typeof(DateTime));
@@ -142,11 +148,11 @@ namespace DataLoggerManager
                     if (value == null)
                         continue;
                     row[column.columnName] = ToColumn(value.Value, buffer.Columns[column.columnName].DataType);
-                    SetExtra(row, column.columnName + "_SourceTimeStamp", column.sourceTimeStampColumnEnabled, value.SourceTimestamp);
-                    SetExtra(row, column.columnName + "_ServerTimeStamp", column.serverTimeStampColumnEnabled, value.ServerTimestamp);
-                    SetExtra(row, column.columnName + "_StatusCode", column.statusCodeColumnEnabled, (long)value.StatusCode.Code);
-                    SetExtra(row, column.columnName + "_User", column.userColumnEnabled, column.userName);
-                    SetExtra(row, column.columnName + "_StringValue", column.stringValueColumnEnabled, column.stringValue);
+                    SetExtra(row, column.columnName + SourceTimeStampSuffix, column.sourceTimeStampColumnEnabled, value.SourceTimestamp);
+                    SetExtra(row, column.columnName + ServerTimeStampSuffix, column.serverTimeStampColumnEnabled, value.ServerTimestamp);
+                    SetExtra(row, column.columnName + StatusCodeSuffix, column.statusCodeColumnEnabled, (long)value.StatusCode.Code);
+                    SetExtra(row, column.columnName + UserSuffix, column.userColumnEnabled, column.userName);
+                    SetExtra(row, column.columnName + StringValueSuffix, column.stringValueColumnEnabled, column.stringValue);
                 }
                 buffer.Rows.Add(row);
             }

@@ -11,6 +11,7 @@ using RestoreDataManager;
 using UFUAHistorianModel;
 using UFUAHistorianModel.Helpers;
 using Utilities;
+using XpoHelpers;
 
 namespace RestoreData
 {
@@ -73,14 +74,7 @@ namespace RestoreData
             Copy<UFUAAuditDataItem>(source, destination, redundancy, (from, to, item) =>
             {
                 UFUAAuditDataLog log = from.GetObjectByKey<UFUAAuditDataLog>(item.DataLogRef);
-                AuditDataLogInfo target = HistorianHelper.GetAuditDataLogInfo(log.NodeId, to);
-                if (target == null)
-                {
-                    var created = new UFUAAuditDataLog(to) { NodeId = log.NodeId, Name = log.Name, HistoricalName = log.HistoricalName, Description = log.Description };
-                    to.CommitChanges();
-                    target = new AuditDataLogInfo { Oid = created.Oid, NodeId = created.NodeId };
-                }
-                item.DataLogRef = target.Oid;
+                item.DataLogRef = HistorianHelper.GetOrCreateAuditDataLogOid(to, log.NodeId, log.Name, log.HistoricalName, log.Description);
             });
         }
 
@@ -94,11 +88,11 @@ namespace RestoreData
             using (var to = new UnitOfWork(destinationLayer))
             {
                 XPClassInfo classInfo = to.GetClassInfo(typeof(T));
+                // The members but the key; the copied classes reference no other objects.
+                var cloner = new CloneIXPSimpleObjectHelper(from, to, false, false, false, false);
                 foreach (T item in new XPQuery<T>(from).ToList())
                 {
-                    var copy = (T)Activator.CreateInstance(typeof(T), to);
-                    foreach (XPMemberInfo member in classInfo.PersistentProperties.Where(m => !m.IsKey))
-                        member.SetValue(copy, member.GetValue(item));
+                    T copy = cloner.Clone(item, false, null);
                     if (redundancy)
                         classInfo.FindMember("RedundancySyncTime")?.SetValue(copy, DateTime.UtcNow);
                     adjust(from, to, copy);

@@ -8,6 +8,6 @@ namespace JalvoVo
         public const string ServerModel = "http://vendor.example/UFUAServer/Model";
         public const string Empty = @"http://vendor.example/UFUAServer/Empty";
         /// <summary>The OPC UA standard namespace (index 0).</summary>
-        public const string OpcUa = "http://opcfoundation.org/UA/";
+        public const string OpcUa = Opc.Ua.Namespaces.OpcUa;
     }
 }

@@ -173,7 +173,7 @@ namespace JalvoVo
                                 methodState.OutputArguments.ValueRank = 1;
 
                                 List<Argument> outputArguments = new List<Argument>();
-                                foreach (UFUATag member in outputPrototype.Members.AsParallel().OrderBy(DelegateCache.Instance.GetTagOidKey).ToList())
+                                foreach (UFUATag member in outputPrototype.Members.AsParallel().OrderBy(DelegateCache.Instance.GetTagOid).ToList())
                                 {
                                     Argument argument = new Argument { Name = member.Name, Description = member.Description };
                                     DataType? memberDataType = member.DataType;
@@ -394,7 +394,7 @@ namespace JalvoVo
             else if (modelType == ModelType.TwoStateDiscrete)
             {
                 TwoStateDiscreteState state = nVariable as TwoStateDiscreteState;
-                List<UFUAEnumString> stateStrings = enumStrings.Where(scope.MatchesEnumTagOid).OrderBy(DelegateCache.Instance.GetEnumStringOidKey).ToList();
+                List<UFUAEnumString> stateStrings = enumStrings.Where(scope.MatchesEnumTagOid).OrderBy(DelegateCache.Instance.GetEnumStringOid).ToList();
                 // At least two strings are needed. After sorting by Oid, index 0 is the false text
                 // and index 1 is the true text. Any strings beyond the second are ignored.
                 if (stateStrings.Count >= 2)

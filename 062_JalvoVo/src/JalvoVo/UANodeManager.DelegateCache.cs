@@ -14,9 +14,7 @@ namespace JalvoVo
             internal static readonly DelegateCache Instance = new DelegateCache();
 
             internal Guid GetTagOid(UFUATag tag) => tag.Oid;
-            internal Guid GetTagOidKey(UFUATag tag) => tag.Oid;
             internal int GetEnumStringOid(UFUAEnumString text) => text.Oid;
-            internal int GetEnumStringOidKey(UFUAEnumString text) => text.Oid;
             internal int GetTagEntityReferenceOid(DorsaNexAliasTag alias) => alias.Oid;
             internal TagEntityReference GetTagEntityOfReference(DorsaNexAliasTag alias) => alias.TagEntity;
             internal bool IsDataProtectionEnabled(UFUAHistorianSettings settings) => settings.EnableDataProtection;

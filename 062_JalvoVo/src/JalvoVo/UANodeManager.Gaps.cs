@@ -53,18 +53,8 @@ namespace JalvoVo
             }
         }
 
-        private void UpdateInputAddressStatus(int tagId, uint statusCode)
-        {
-            UpdateAddressStatus(tagId, statusCode);
-        }
-
-        private void UpdateOutputAddressStatus(int tagId, uint statusCode)
-        {
-            UpdateAddressStatus(tagId, statusCode);
-        }
-
         /// <summary>Gives the node of a dynamic tag (by the tag's Id) and its children a status.</summary>
-        private void UpdateAddressStatus(int tagId, uint statusCode)
+        private void UpdateInputAddressStatus(int tagId, uint statusCode)
         {
             using (UnitOfWork unitOfWork = new UnitOfWork(UFUAServer.DefaultDataLayer))
             {
@@ -73,6 +63,9 @@ namespace JalvoVo
                     SetNodeStatusRecursive(FromGuidToNodeId(tag.NodeId), statusCode, true);
             }
         }
+
+        /// <summary>An output tag's node is given its status as an input tag's is.</summary>
+        private void UpdateOutputAddressStatus(int tagId, uint statusCode) => UpdateInputAddressStatus(tagId, statusCode);
 
         /// <summary>
         /// Lets an on-change data logger record on every change of its columns: each valid column's

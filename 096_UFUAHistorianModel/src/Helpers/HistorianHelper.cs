@@ -102,6 +102,18 @@ namespace UFUAHistorianModel.Helpers
                 .Select(l => new AuditDataLogInfo { Oid = l.Oid, NodeId = l.NodeId }).FirstOrDefault();
         }
 
+        /// <summary>The Oid of a node's data log; when the node has none yet, one is made with
+        /// these texts and the session committed to get its Oid.</summary>
+        public static int GetOrCreateAuditDataLogOid(UnitOfWork session, string nodeId, string name, string historicalName, string description)
+        {
+            AuditDataLogInfo info = GetAuditDataLogInfo(nodeId, session);
+            if (info != null)
+                return info.Oid;
+            var dataLog = new UFUAAuditDataLog(session) { NodeId = nodeId, Name = name, HistoricalName = historicalName, Description = description };
+            session.CommitChanges();
+            return dataLog.Oid;
+        }
+
         /// <summary>The connection with the table that a historian's items of T go to.</summary>
         public static string SetTableName<T>(string connection, string tableName)
         {
