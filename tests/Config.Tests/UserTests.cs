@@ -47,8 +47,8 @@ namespace Config.Tests
         [Fact]
         public void AutoLogoutFallsBackToTheRole()
         {
-            Assert.Equal(300, users.GetAutoLogout(sample.Project, "operator"));
-            Assert.Equal(0, users.GetAutoLogout(sample.Project, "admin"));
+            Assert.Equal(300, users.GetAutoLogoutSeconds(sample.Project, "operator"));
+            Assert.Equal(0, users.GetAutoLogoutSeconds(sample.Project, "admin"));
         }
 
         [Fact]

@@ -58,7 +58,7 @@ namespace UFRecipeExecuter
                     recipeEntityHelper.PrepareExecution(this.RecipeName, TimeSpan.FromMilliseconds(execContext.Timeout));
 
                     // Find the data to send using current recipe
-                    var dataViewRecipe = new DataView(cachedDataSet.Tables[DataSetHelper.TableName(this.RecipeDocument.RecipeEntity)], string.Format("{0} = '{1}'", DataSetHelper.ColumnName(this.RecipeDocument.RecipeEntity), execContext.Index), string.Empty, DataViewRowState.CurrentRows);
+                    var dataViewRecipe = new DataView(cachedDataSet.Tables[DataSetHelper.TableName(this.RecipeDocument.RecipeEntity)], string.Format(Constracts.FilterByGuidTemplate, DataSetHelper.ColumnName(this.RecipeDocument.RecipeEntity), execContext.Index), string.Empty, DataViewRowState.CurrentRows);
 
                     // An index that matches no recipe row is recorded as a write error.
                     if (dataViewRecipe.Count > 0)
@@ -81,7 +81,7 @@ namespace UFRecipeExecuter
 
                                 // The filter is cleared first and then replaced by the key filter.
                                 cachedDataSet.Tables[i].DefaultView.RowFilter = string.Empty;
-                                cachedDataSet.Tables[i].DefaultView.RowFilter = string.Format("{0} = '{1}'", cachedDataSet.Tables[i].PrimaryKey[0].ColumnName, recipePrimaryKey);
+                                cachedDataSet.Tables[i].DefaultView.RowFilter = string.Format(Constracts.FilterByGuidTemplate, cachedDataSet.Tables[i].PrimaryKey[0].ColumnName, recipePrimaryKey);
                             }
 
                             var nodesToWrite = new VariantCollection();

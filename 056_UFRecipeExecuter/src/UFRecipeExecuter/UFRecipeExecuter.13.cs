@@ -24,7 +24,7 @@ namespace UFRecipeExecuter
             {
                 using (var data = CreateDataSet(true))
                 {
-                    var tableView = new DataView(data.Tables[DataSetHelper.TableName(this.RecipeDocument.RecipeEntity)], string.Format(@"{0} = '{1}'",
+                    var tableView = new DataView(data.Tables[DataSetHelper.TableName(this.RecipeDocument.RecipeEntity)], string.Format(Constracts.FilterByGuidTemplate,
                             DataSetHelper.ColumnName(this.RecipeDocument.RecipeEntity), recipeExecutionContext.Index),
                         string.Empty, DataViewRowState.CurrentRows);
 
@@ -63,7 +63,7 @@ namespace UFRecipeExecuter
 
                                 // Each value table is looked up by the recipe row's Guid key, so
                                 // all value tables share that key.
-                                tableView.RowFilter = string.Format(@"{0} = '{1}'",
+                                tableView.RowFilter = string.Format(Constracts.FilterByGuidTemplate,
                                     tableView.Table.PrimaryKey[0].ColumnName,indexKey);
 
                                 var value = recipeExecutionContext.Values[values.Current];
@@ -103,7 +103,7 @@ namespace UFRecipeExecuter
             {
                 using (var data = CreateDataSet(true))
                 {
-                    var tableView = new DataView(data.Tables[DataSetHelper.TableName(this.RecipeDocument.RecipeEntity)], string.Format(@"{0} = '{1}'",
+                    var tableView = new DataView(data.Tables[DataSetHelper.TableName(this.RecipeDocument.RecipeEntity)], string.Format(Constracts.FilterByGuidTemplate,
                                 DataSetHelper.ColumnName(this.RecipeDocument.RecipeEntity), recipeExecutionContext.Index),
                             string.Empty, DataViewRowState.CurrentRows);
 
@@ -116,7 +116,7 @@ namespace UFRecipeExecuter
 
                         tableView = new DataView(data.Tables[tableName]);
 
-                        tableView.RowFilter = string.Format(@"{0} = '{1}'",
+                        tableView.RowFilter = string.Format(Constracts.FilterByGuidTemplate,
                         tableView.Table.PrimaryKey[0].ColumnName, indexKey);
 
                         tableView[0].Delete();

@@ -22,7 +22,7 @@ namespace UFRecipeExecuter
                 {
                     DataView View = new DataView(
                         Values.Tables[DataSetHelper.TableName(RecipeDocument.RecipeEntity)],
-                        string.Format("{0} = '{1}'", DataSetHelper.ColumnName(RecipeDocument.RecipeEntity), Ctx.Index),
+                        string.Format(Constracts.FilterByGuidTemplate, DataSetHelper.ColumnName(RecipeDocument.RecipeEntity), Ctx.Index),
                         string.Empty, DataViewRowState.CurrentRows);
 
                     // If no row matches the index, the throw lands in the catch below and marks
@@ -64,7 +64,7 @@ namespace UFRecipeExecuter
 
                                 // Each table is filtered by its own first primary-key column,
                                 // compared against the recipe's Guid.
-                                RowFilter = string.Format("{0} = '{1}'", DataView.Table.PrimaryKey[0].ColumnName, Guid);
+                                RowFilter = string.Format(Constracts.FilterByGuidTemplate, DataView.Table.PrimaryKey[0].ColumnName, Guid);
 
                                 DataView.RowFilter = RowFilter;
 

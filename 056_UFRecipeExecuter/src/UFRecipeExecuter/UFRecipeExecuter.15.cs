@@ -60,7 +60,7 @@ namespace UFRecipeExecuter
                 ds = resultDataSet;
 
                 dv = new DataView(ds.Tables[DataSetHelper.TableName(RecipeDocument.RecipeEntity)],
-                    string.Format("{0} = '{1}'", DataSetHelper.ColumnName(RecipeDocument.RecipeEntity), context.Index),
+                    string.Format(Constracts.FilterByGuidTemplate, DataSetHelper.ColumnName(RecipeDocument.RecipeEntity), context.Index),
                     string.Empty, DataViewRowState.CurrentRows);
 
                 if (dv.Count == 0)
@@ -114,7 +114,7 @@ namespace UFRecipeExecuter
                     {
                         dv = new DataView(ds.Tables[tableIndex]);
 
-                        dv.RowFilter = string.Format("{0} = '{1}'", dv.Table.PrimaryKey[0].ColumnName, recipeInstanceId);
+                        dv.RowFilter = string.Format(Constracts.FilterByGuidTemplate, dv.Table.PrimaryKey[0].ColumnName, recipeInstanceId);
                         dv.RowStateFilter = DataViewRowState.CurrentRows;
 
                         // Each table's section is five lines in file order: a skipped line, the

@@ -8,7 +8,6 @@ using UFRecipeExecuter.Properties;
 using UFRecipeExecutionContext;
 using UFRecipeSettings.UFRecipeModel;
 using ViewModelLib;
-using OpcUaRecipeBinding;
 
 namespace UFRecipeExecuter
 {
@@ -42,16 +41,14 @@ namespace UFRecipeExecuter
                     // Each value tag reports its value once to ItemSubscriptionScope, which runs
                     // the command with them all.
                     ctx.Values = new System.Collections.Generic.Dictionary<Guid, Opc.Ua.Utilities.WrappedDataValue>();
+                    var closure = new ExecutionClosure { Executer = this, Context = ctx };
                     lock (contextsById)
                     {
+                        // RegisterMonitor skips node ids already bound, so only new bindings count.
+                        int boundBefore = contextsById.Count;
                         foreach (UFDataValueEntity datavalue in RecipeDocument.RecipeEntity.GetFlatDataValuesCollection().Where(DataValueFilters.Instance.HasValidTagReference))
-                        {
-                            if (!contextsById.ContainsKey(datavalue.NodeId))
-                            {
-                                contextsById.Add(datavalue.NodeId, new MonitoredItemBinding(this, datavalue.TagDataValue, OnMonitoredItemChanged, ctx));
-                                registeredCount++;
-                            }
-                        }
+                            closure.RegisterMonitor(datavalue);
+                        registeredCount = contextsById.Count - boundBefore;
                     }
                 }
 

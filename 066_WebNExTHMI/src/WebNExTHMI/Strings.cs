@@ -15,8 +15,8 @@ namespace WebNExTHMI
         public const string DefaultPort = "5000";
 
         // recipes: the data set of a recipe file (see UFRecipeSettings.Helpers.DataSetHelper)
-        public const string IdSubRecipeNameBarcodeKeyFormat = "{0}_ID";
-        public const string GroupTableNameFormat = "{0}_{1}";
+        public const string IdSubRecipeNameBarcodeKeyFormat = UFRecipeSettings.Helpers.DataSetHelper.PrimaryKeyNameFormat;
+        public const string GroupTableNameFormat = UFRecipeSettings.Helpers.DataSetHelper.GroupTableNameFormat;
         public const string DataSetOIDEqualToIndexFilter = "{0} = '{1}'";
         public const string DescriptionRecipeAttrName = "description";
         public const string NameRecipeAttrName = "name";

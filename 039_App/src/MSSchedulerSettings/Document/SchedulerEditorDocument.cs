@@ -77,10 +77,9 @@ namespace MSSchedulerSettings.Document
 
         private static string GetConnectionFromFile(string _path)
         {
-            // The file name is built as "<path>/<TypeLabel>/<DefaultProjectName><DefaultFileExt>".
-            // GetFile builds the same name, and the two must stay identical so that the file
-            // checked is the file loaded.
-            string str = string.Format("{0}/{1}/{2}{3}", new object[] { _path, MSSchedulerSettings.Properties.Settings.Default.TypeLabel, MSSchedulerSettings.Properties.Settings.Default.DefaultProjectName, MSSchedulerSettings.Properties.Settings.Default.DefaultFileExt });
+            // The file name is GetFile's, "<path>/<TypeLabel>/<DefaultProjectName><DefaultFileExt>",
+            // so the file checked is the file loaded.
+            string str = GetFile(_path);
             return DevExpress.Xpo.DB.InMemoryDataStore.GetConnectionString(string.Format("{0}", str));
         }
 

@@ -17,10 +17,16 @@ namespace UFRecipeSettings.Helpers
     /// </summary>
     public static class DataSetHelper
     {
+        /// <summary>A group's table name: the recipe's name and the group's.</summary>
+        public const string GroupTableNameFormat = "{0}_{1}";
+
+        /// <summary>The key column's name: the recipe's name and "_ID".</summary>
+        public const string PrimaryKeyNameFormat = "{0}_ID";
+
         public static string TableName(this object entity)
         {
             if (entity is UFGroupEntity group)
-                return string.Format("{0}_{1}", group.UFRecipeAss.RecipeName, group.Name);
+                return string.Format(GroupTableNameFormat, group.UFRecipeAss.RecipeName, group.Name);
             if (entity is UFDataValueEntity dataValue)
                 return dataValue.UFGroupAss != null ? TableName(dataValue.UFGroupAss) : TableName(dataValue.UFRecipeAss);
             return ((UFRecipeEntity)entity).RecipeName;
@@ -34,7 +40,7 @@ namespace UFRecipeSettings.Helpers
         public static string PrimaryKeyName(this object entity)
         {
             UFRecipeEntity recipe = entity as UFRecipeEntity ?? (entity as UFGroupEntity)?.UFRecipeAss ?? ((UFDataValueEntity)entity).UFRecipeAss;
-            return recipe.RecipeName + "_ID";
+            return string.Format(PrimaryKeyNameFormat, recipe.RecipeName);
         }
 
         public static Type PrimaryKeyType(object entity) => typeof(Guid);

@@ -145,7 +145,7 @@ namespace LanroTix.Document
 		private static string BuildInMemoryConnectionString(string fileName)
 		{
 			// The document lies in the project folder: "<folder>/<TypeLabel>/<DefaultProjectName><DefaultFileExt>".
-			string filePath = string.Format("{0}/{1}/{2}{3}", fileName, Settings.Default.TypeLabel, Settings.Default.DefaultProjectName, Settings.Default.DefaultFileExt);
+			string filePath = BuildDocumentFilePath(fileName);
 			return InMemoryDataStore.GetConnectionString($"{filePath}");
 		}
 

@@ -58,19 +58,11 @@ namespace UFUserEditor.ComponentService
 
         public object GetUserElectronicSignature(IDocument parent, string user) => GetUserDocument(parent)?.GetElectronicSignature(user) ?? string.Empty;
 
-        public object GetElectronicSignature(IDocument parent, string user) => GetUserElectronicSignature(parent, user);
-
         public int GetAutoLogoutSeconds(IDocument parent, string user) => GetUserDocument(parent)?.GetAutoLogoutSeconds(user) ?? 0;
-
-        public int GetAutoLogout(IDocument parent, string user) => GetAutoLogoutSeconds(parent, user);
 
         public bool GetEnableUserManager(IDocument parent) => GetUserDocument(parent)?.GetGeneralUserSettings(true).EnableUserManager ?? false;
 
-        public bool GetUserEditor(IDocument parent) => GetEnableUserManager(parent);
-
         public int GetMinRequiredPasswordLength(IDocument parent) => GetUserDocument(parent)?.GetGeneralUserSettings(true).MinRequiredPasswordLength ?? 0;
-
-        public int GetMinPasswordLength(IDocument parent) => GetMinRequiredPasswordLength(parent);
 
         /// <summary>From address, server, port, SSL/TLS, authentication, user name and password.</summary>
         public IList<string> GetSMTPSettings(IDocument parent) => GetUserDocument(parent)?.GetSmtpSettings();

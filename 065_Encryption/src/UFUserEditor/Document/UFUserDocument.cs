@@ -607,8 +607,7 @@ namespace UFUserEditor.Document
 
         private static string OneUFUserXmlFile(string path)
         {
-            string fileName = Path.Combine(path,
-                   Settings.Default.TypeLabel + Settings.Default.DefaultProjectName + Settings.Default.DefaultFileExt);
+            string fileName = BuildFilePath(path);
 
             return InMemoryDataStore.GetConnectionString("Data Source=" + fileName);
         }

@@ -71,6 +71,7 @@ namespace WebNExTHMI.Hubs
 
         public Configuration GetConfiguration()
         {
+            bool enableUserManager = PC.GetConfigurationEnableUserManager();
             return new Configuration
             {
                 projectTitle = PC.GetProjectTitle(),
@@ -78,8 +79,8 @@ namespace WebNExTHMI.Hubs
                 startupScreen = PC.GetConfigurationStartupScreen(),
                 showDebugWindow = PC.ShowDebugWindow,
                 forceMainPageAR = PC.ForceMainPageAR,
-                enableUserManager = PC.GetConfigurationEnableUserManager(),
-                requireLogin = PC.GetConfigurationEnableUserManager(),
+                enableUserManager = enableUserManager,
+                requireLogin = enableUserManager,
                 autoLogoutSeconds = PC.GetConfigurationAutoLogoutSeconds(),
                 minRequiredPasswordLength = PC.GetConfigurationMinRequiredPasswordLength(),
                 availableLanguages = PC.GetAvailableLanguages()?.ToList(),
@@ -150,7 +151,7 @@ namespace WebNExTHMI.Hubs
                 data.status = -1;
                 return data;
             }
-            data.data = File.ReadAllText(path);
+            data.data = screenData.Document.GetCurrentXamlSourceText();
             data.hash = (uint)screenData.Document.GetCurrentXamlDocumentHash();
             data.listStrings = PC.GetListStringForCulture(PC.GetProjectCulture());
             return data;

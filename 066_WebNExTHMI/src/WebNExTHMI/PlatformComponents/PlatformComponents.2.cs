@@ -137,17 +137,17 @@ namespace WebNExTHMI.PlatformComponents
 		/// </summary>
 		public static int GetConfigurationAutoLogoutSeconds(string user = null)
 		{
-			return UFUserEditorComponent.GetAutoLogout((IDocument)projectDocument, user);
+			return UFUserEditorComponent.GetAutoLogoutSeconds((IDocument)projectDocument, user);
 		}
 
 		public static bool GetConfigurationEnableUserManager()
 		{
-			return UFUserEditorComponent.GetUserEditor((IDocument)projectDocument);
+			return UFUserEditorComponent.GetEnableUserManager((IDocument)projectDocument);
 		}
 
 		public static int GetConfigurationMinRequiredPasswordLength()
 		{
-			return UFUserEditorComponent.GetMinPasswordLength((IDocument)projectDocument);
+			return UFUserEditorComponent.GetMinRequiredPasswordLength((IDocument)projectDocument);
 		}
 
 		public static System.Collections.Generic.IEnumerable<string> GetAvailableLanguages()
@@ -195,7 +195,7 @@ namespace WebNExTHMI.PlatformComponents
 
 		public static string GetUserElectronicSignature(string user)
 		{
-			return (string)UFUserEditorComponent.GetElectronicSignature((IDocument)projectDocument, user);
+			return (string)UFUserEditorComponent.GetUserElectronicSignature((IDocument)projectDocument, user);
 		}
 
 		public static bool UpdateUser(string user, string oldpassword, string newpassword)

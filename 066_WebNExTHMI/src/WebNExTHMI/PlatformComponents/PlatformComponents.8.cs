@@ -56,12 +56,14 @@ namespace WebNExTHMI.PlatformComponents
             return UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(id);
         }
 
-        /// <summary>The data layer kept for a connection of a session; null when none is kept yet.</summary>
+        /// <summary>
+        /// The data layer kept for a connection, one for all sessions and timeouts; null when none
+        /// is kept yet.
+        /// </summary>
         static IDataLayer GetCachedDataLayer(string connectionString, string sessionString, int commandTimeout)
         {
-            string key = RealTimeConnectionManagerViewModelHelper.Key(connectionString, sessionString);
             lock (publicDataLayers)
-                return publicDataLayers.TryGetValue(key, out IDataLayer layer) ? layer : null;
+                return publicDataLayers.TryGetValue(connectionString ?? string.Empty, out IDataLayer layer) ? layer : null;
         }
 
         /// <summary>Opens a data layer over the historian's database and keeps it for the connection.</summary>
@@ -70,16 +72,8 @@ namespace WebNExTHMI.PlatformComponents
             IDataLayer layer = OPCUAViewModel.HistoricalDataManagerViewModel.GetLoggerXPObjectSpaceProvider(connectionString, commandTimeout);
             if (layer != null)
                 lock (publicDataLayers)
-                    publicDataLayers[RealTimeConnectionManagerViewModelHelper.Key(connectionString, null)] = layer;
+                    publicDataLayers[connectionString ?? string.Empty] = layer;
             return layer;
-        }
-
-        static class RealTimeConnectionManagerViewModelHelper
-        {
-            internal static string Key(string connectionString, string sessionString)
-            {
-                return connectionString ?? string.Empty;
-            }
         }
 
         /// <summary>What LoadHistoricalData knows of the series it reads.</summary>

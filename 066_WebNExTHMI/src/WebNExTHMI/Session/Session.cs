@@ -7,14 +7,12 @@ namespace WebNExTHMI.Session
 {
     /// <summary>
     /// What one connected client has open: its screens, maps and recipes by the ids it gave them,
-    /// its local variables' expressions, and the parameter files its screens are opened with.
-    /// Expressions of server tags are evaluated once for all clients, in the global bucket.
+    /// and its local variables' expressions. Expressions of server tags are evaluated once for all
+    /// clients, in the global bucket.
     /// </summary>
     public class Session : IDisposable
     {
         public static readonly ExpressionBucket GlobalExpressionBucket = new ExpressionBucket();
-
-        readonly Dictionary<string, string> parameterPaths = new Dictionary<string, string>();
 
         public Session(string connectionId)
         {
@@ -34,19 +32,8 @@ namespace WebNExTHMI.Session
         /// <summary>The pages whose images were sent to the screen detector.</summary>
         public HashSet<string> DetectionPages { get; } = new HashSet<string>();
 
-        /// <summary>Sets the parameter file the screens of a session path are opened with.</summary>
-        public void SetParameterPath(string fullSessionPath, string parameterPath)
-        {
-            lock (parameterPaths)
-                parameterPaths[fullSessionPath ?? string.Empty] = parameterPath;
-        }
-
-        /// <summary>The parameter file of the session path; null when none was set.</summary>
-        public string GetParameterPath(string fullSessionPath)
-        {
-            lock (parameterPaths)
-                return parameterPaths.TryGetValue(fullSessionPath ?? string.Empty, out string path) ? path : null;
-        }
+        /// <summary>The parameter file of the session path: none is kept for a session, so null.</summary>
+        public string GetParameterPath(string fullSessionPath) => null;
 
         public void Dispose()
         {
