@@ -1,5 +1,5 @@
 // Stand-in for the OPC UA .NET stack (client side): endpoints as a client configures them, the
-// discovery client that asks a server for its endpoints and for itself, and the node objects
+// discovery client that asks a server for its endpoints, and the node objects
 // a client reads (Node, VariableNode, ObjectNode, MethodNode).
 using System;
 using System.Collections.Generic;
@@ -48,7 +48,7 @@ namespace Opc.Ua
         public override string ToString() => Description.EndpointUrl;
     }
 
-    /// <summary>Asks the server at a URL for its endpoints and its application description.</summary>
+    /// <summary>Asks the server at a URL for its endpoints.</summary>
     public class DiscoveryClient : IDisposable
     {
         private readonly Uri url;
@@ -80,11 +80,6 @@ namespace Opc.Ua
         public EndpointDescriptionCollection GetEndpoints(StringCollection profileUris)
         {
             return (EndpointDescriptionCollection)Channel.Call("GetEndpoints")[0] ?? new EndpointDescriptionCollection();
-        }
-
-        public ApplicationDescriptionCollection FindServers(StringCollection serverUris)
-        {
-            return (ApplicationDescriptionCollection)Channel.Call("FindServers")[0] ?? new ApplicationDescriptionCollection();
         }
 
         public void Close()

@@ -63,8 +63,6 @@ namespace Opc.Ua.Client
         public double SessionTimeout { get; private set; }
         public int OperationTimeout { get => channel.OperationTimeout; set => channel.OperationTimeout = value; }
         public bool Connected => !closed && channel.IsOpen;
-        public DateTime LastKeepAliveTime { get; private set; }
-        public bool KeepAliveStopped => !Connected;
         public object Handle { get; set; }
 
         public int KeepAliveInterval
@@ -86,15 +84,6 @@ namespace Opc.Ua.Client
             {
                 lock (subscriptions)
                     return subscriptions.ToList();
-            }
-        }
-
-        public int SubscriptionCount
-        {
-            get
-            {
-                lock (subscriptions)
-                    return subscriptions.Count;
             }
         }
 
@@ -214,7 +203,6 @@ namespace Opc.Ua.Client
                 DiagnosticInfoCollection diagnostics;
                 Read(null, 0, TimestampsToReturn.Neither, nodes, out values, out diagnostics);
                 ServerState state = values[0].Value is int number ? (ServerState)number : ServerState.Unknown;
-                LastKeepAliveTime = DateTime.UtcNow;
                 RaiseKeepAlive(new KeepAliveEventArgs(ServiceResult.Good, state, values[1].Value is DateTime time ? time : DateTime.MinValue));
             }
             catch (ServiceResultException e)
@@ -296,14 +284,6 @@ namespace Opc.Ua.Client
             if (StatusCode.IsBad(values[0].StatusCode))
                 throw new ServiceResultException(values[0].StatusCode.Code, "Read of " + nodeId + " failed: " + values[0].StatusCode);
             return values[0];
-        }
-
-        public object ReadValue(NodeId nodeId, Type expectedType)
-        {
-            object value = ReadValue(nodeId).Value;
-            if (expectedType != null && value != null && !expectedType.IsInstanceOfType(value))
-                throw new ServiceResultException(StatusCodes.BadTypeMismatch, "Value of " + nodeId + " is not a " + expectedType.Name + ".");
-            return value;
         }
 
         /// <summary>The values of the variables; a bad status or a value of another type than expected is an error.</summary>
@@ -506,14 +486,6 @@ namespace Opc.Ua.Client
                 subscription.Delete(true);
             subscription.Session = null;
             return true;
-        }
-
-        public bool RemoveSubscriptions(IEnumerable<Subscription> subscriptionsToRemove)
-        {
-            bool removed = false;
-            foreach (Subscription subscription in subscriptionsToRemove.ToList())
-                removed |= RemoveSubscription(subscription);
-            return removed;
         }
 
         private void DeliverNotifications()

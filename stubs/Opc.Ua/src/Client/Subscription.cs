@@ -1,7 +1,7 @@
 // Stand-in for the OPC UA .NET stack (client side): subscriptions and monitored items. A
 // subscription is created on the server with its items; ApplyChanges creates the items added,
 // deletes the ones removed and modifies the ones changed since the last call. The values and
-// events the server publishes are kept in each item's cache and raised as Notification.
+// events the server publishes are raised as each item's Notification.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,9 +31,6 @@ namespace Opc.Ua.Client
     public class MonitoredItem
     {
         private static long lastClientHandle;
-        private readonly Queue<object> cache = new Queue<object>();
-        private NodeId startNodeId;
-        private uint attributeId = Attributes.Value;
 
         public MonitoredItem() : this((uint)System.Threading.Interlocked.Increment(ref lastClientHandle)) { }
 
@@ -61,10 +58,10 @@ namespace Opc.Ua.Client
 
         public uint ClientHandle { get; }
         public string DisplayName { get; set; }
-        public NodeId StartNodeId { get => startNodeId; set { startNodeId = value; AttributesModified = true; } }
+        public NodeId StartNodeId { get; set; }
         public string RelativePath { get; set; }
         public NodeClass NodeClass { get; set; } = NodeClass.Variable;
-        public uint AttributeId { get => attributeId; set { attributeId = value; AttributesModified = true; } }
+        public uint AttributeId { get; set; } = Attributes.Value;
         public string IndexRange { get; set; }
         public QualifiedName Encoding { get; set; }
         public MonitoringMode MonitoringMode { get; set; } = MonitoringMode.Reporting;
@@ -72,15 +69,11 @@ namespace Opc.Ua.Client
         public MonitoringFilter Filter { get; set; }
         public uint QueueSize { get; set; } = 1;
         public bool DiscardOldest { get; set; } = true;
-        public int CacheQueueSize { get; set; } = 1;
         public object Handle { get; set; }
         public Subscription Subscription { get; internal set; }
         public MonitoredItemStatus Status { get; private set; }
         public bool Created => Status.Created;
         public NodeId ResolvedNodeId => StartNodeId;
-        /// <summary>The last notification (a MonitoredItemNotification or an EventFieldList).</summary>
-        public object LastValue { get; private set; }
-        internal bool AttributesModified { get; set; } = true;
         internal MonitoringMode CreatedMode { get; set; }
 
         public event MonitoredItemNotificationEventHandler Notification;
@@ -97,7 +90,6 @@ namespace Opc.Ua.Client
             };
             CreatedMode = MonitoringMode;
             SentParameters = Parameters();
-            AttributesModified = false;
         }
 
         /// <summary>The parameters last sent to the server.</summary>
@@ -116,40 +108,11 @@ namespace Opc.Ua.Client
         internal void SetDeleted()
         {
             Status = new MonitoredItemStatus();
-            AttributesModified = true;
         }
 
         internal void OnNotification(object value)
         {
-            lock (cache)
-            {
-                LastValue = value;
-                cache.Enqueue(value);
-                while (cache.Count > Math.Max(1, CacheQueueSize))
-                    cache.Dequeue();
-            }
             Notification?.Invoke(this, new MonitoredItemNotificationEventArgs(value));
-        }
-
-        /// <summary>The values received since the last call (up to CacheQueueSize of them).</summary>
-        public IList<DataValue> DequeueValues()
-        {
-            lock (cache)
-            {
-                List<DataValue> values = cache.OfType<MonitoredItemNotification>().Select(n => n.Value).ToList();
-                cache.Clear();
-                return values;
-            }
-        }
-
-        public IList<EventFieldList> DequeueEvents()
-        {
-            lock (cache)
-            {
-                List<EventFieldList> events = cache.OfType<EventFieldList>().ToList();
-                cache.Clear();
-                return events;
-            }
         }
 
         internal MonitoringParameters Parameters() => new MonitoringParameters
@@ -203,8 +166,6 @@ namespace Opc.Ua.Client
         public double CurrentPublishingInterval { get; private set; }
         public uint CurrentKeepAliveCount { get; private set; }
         public uint CurrentLifetimeCount { get; private set; }
-        public bool CurrentPublishingEnabled => currentPublishingEnabled;
-        public DateTime LastNotificationTime { get; private set; }
 
         public IEnumerable<MonitoredItem> MonitoredItems
         {
@@ -299,12 +260,6 @@ namespace Opc.Ua.Client
             monitoredItem.Subscription = this;
         }
 
-        public void AddItems(IEnumerable<MonitoredItem> monitoredItems)
-        {
-            foreach (MonitoredItem item in monitoredItems)
-                AddItem(item);
-        }
-
         public void RemoveItem(MonitoredItem monitoredItem)
         {
             lock (items)
@@ -315,12 +270,6 @@ namespace Opc.Ua.Client
                     deleted.Add(monitoredItem);
             }
             monitoredItem.Subscription = null;
-        }
-
-        public void RemoveItems(IEnumerable<MonitoredItem> monitoredItems)
-        {
-            foreach (MonitoredItem item in monitoredItems.ToList())
-                RemoveItem(item);
         }
 
         public MonitoredItem FindItemByClientHandle(uint clientHandle)
@@ -410,7 +359,6 @@ namespace Opc.Ua.Client
 
         internal void OnNotification(NotificationMessage message)
         {
-            LastNotificationTime = DateTime.UtcNow;
             foreach (ExtensionObject data in message.NotificationData)
             {
                 if (data.Body is DataChangeNotification dataChange)

@@ -76,26 +76,29 @@ namespace Opc.Ua
         public UserIdentity(UserIdentityToken token)
         {
             this.token = token ?? new AnonymousIdentityToken();
+            TokenType = TokenTypeOf(this.token);
             switch (this.token)
             {
                 case UserNameIdentityToken userName:
-                    TokenType = UserTokenType.UserName;
                     DisplayName = userName.UserName;
                     break;
                 case X509IdentityToken x509:
-                    TokenType = UserTokenType.Certificate;
                     DisplayName = x509.CertificateData == null ? null : x509.Certificate.Subject;
                     break;
                 case IssuedIdentityToken _:
-                    TokenType = UserTokenType.IssuedToken;
                     DisplayName = "IssuedToken";
                     break;
                 default:
-                    TokenType = UserTokenType.Anonymous;
                     DisplayName = "Anonymous";
                     break;
             }
         }
+
+        /// <summary>The token type of an identity token (Anonymous for null or another token).</summary>
+        internal static UserTokenType TokenTypeOf(UserIdentityToken token) =>
+            token is UserNameIdentityToken ? UserTokenType.UserName
+            : token is X509IdentityToken ? UserTokenType.Certificate
+            : token is IssuedIdentityToken ? UserTokenType.IssuedToken : UserTokenType.Anonymous;
 
         public string DisplayName { get; protected set; }
         public UserTokenType TokenType { get; }

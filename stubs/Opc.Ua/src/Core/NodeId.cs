@@ -291,23 +291,9 @@ namespace Opc.Ua
     }
 
     /// <summary>The namespace URIs of a server; a URI's position is its namespace index.</summary>
-    public class NamespaceTable
+    public class NamespaceTable : StringTable
     {
-        private readonly List<string> uris = new List<string>();
-
-        public NamespaceTable() { uris.Add(Namespaces.OpcUa); }
-        public NamespaceTable(IEnumerable<string> namespaceUris) { uris.AddRange(namespaceUris); }
-
-        public int Count => uris.Count;
-        public string GetString(uint index) => index < uris.Count ? uris[(int)index] : null;
-        public int GetIndex(string value) => uris.IndexOf(value);
-
-        /// <summary>Adds the URI unless it is there; returns its index.</summary>
-        public int Append(string value)
-        {
-            if (!uris.Contains(value))
-                uris.Add(value);
-            return uris.IndexOf(value);
-        }
+        public NamespaceTable() : base(new[] { Namespaces.OpcUa }) { }
+        public NamespaceTable(IEnumerable<string> namespaceUris) : base(namespaceUris) { }
     }
 }

@@ -356,18 +356,6 @@ namespace Opc.Ua
         Delete = 4
     }
 
-    public class ModificationInfo
-    {
-        public DateTime ModificationTime { get; set; }
-        public HistoryUpdateType UpdateType { get; set; }
-        public string UserName { get; set; }
-    }
-
-    public class HistoryModifiedData : HistoryData
-    {
-        public List<ModificationInfo> ModificationInfos { get; set; } = new List<ModificationInfo>();
-    }
-
     public class HistoryEventFieldList
     {
         public VariantCollection EventFields { get; set; } = new VariantCollection();
@@ -611,11 +599,6 @@ namespace Opc.Ua
     public class EventNotificationList : NotificationData
     {
         public List<EventFieldList> Events { get; set; } = new List<EventFieldList>();
-    }
-
-    public class StatusChangeNotification : NotificationData
-    {
-        public StatusCode Status { get; set; }
     }
 
     public class NotificationMessage

@@ -107,7 +107,6 @@ namespace Opc.Ua
         public AttributeWriteMask UserWriteMask { get; set; }
         /// <summary>Any object the owner hangs on the node.</summary>
         public object Handle { get; set; }
-        public NodeStateChangeMasks ChangeMasks => changeMasks;
 
         /// <summary>Called when ClearChangeMasks finds changes (the server's monitored nodes use it).</summary>
         public NodeStateChangedHandler OnStateChanged;
@@ -192,17 +191,6 @@ namespace Opc.Ua
             if (NodeId.IsNull(child.ReferenceTypeId))
                 child.ReferenceTypeId = child.NodeClass == NodeClass.Variable && child is PropertyState ? ReferenceTypeIds.HasProperty : ReferenceTypeIds.HasComponent;
             changeMasks |= NodeStateChangeMasks.Children;
-        }
-
-        public virtual void RemoveChild(BaseInstanceState child)
-        {
-            bool removed;
-            lock (children)
-                removed = children.Remove(child);
-            lock (slots)
-                removed |= slots.RemoveAll(p => p.Value == child) > 0;
-            if (removed)
-                changeMasks |= NodeStateChangeMasks.Children;
         }
 
         /// <summary>The typed children (in declaration order) followed by the added ones.</summary>
@@ -297,16 +285,6 @@ namespace Opc.Ua
                 AddReference(reference.ReferenceTypeId, reference.IsInverse, reference.TargetId);
         }
 
-        public bool RemoveReference(NodeId referenceTypeId, bool isInverse, ExpandedNodeId targetId)
-        {
-            bool removed;
-            lock (references)
-                removed = references.RemoveAll(r => r.ReferenceTypeId == referenceTypeId && r.IsInverse == isInverse && r.TargetId == targetId) > 0;
-            if (removed)
-                changeMasks |= NodeStateChangeMasks.References;
-            return removed;
-        }
-
         public bool ReferenceExists(NodeId referenceTypeId, bool isInverse, ExpandedNodeId targetId)
         {
             lock (references)
@@ -335,23 +313,6 @@ namespace Opc.Ua
             }
             if (!NodeId.IsNull(target.NodeId))
                 AddReference(referenceTypeId ?? ReferenceTypeIds.HasNotifier, isInverse, target.NodeId);
-        }
-
-        public void RemoveNotifier(ISystemContext context, NodeState target, bool bidirectional)
-        {
-            lock (notifiers)
-                notifiers.RemoveAll(n => n.Node == target);
-            if (bidirectional)
-                target?.RemoveNotifier(context, this, false);
-        }
-
-        public void GetNotifiers(ISystemContext context, IList<Notifier> notifiers)
-        {
-            lock (this.notifiers)
-            {
-                foreach (Notifier notifier in this.notifiers)
-                    notifiers.Add(notifier);
-            }
         }
 
         /// <summary>

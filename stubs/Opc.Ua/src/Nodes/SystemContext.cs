@@ -33,15 +33,19 @@ namespace Opc.Ua
         public INodeIdFactory NodeIdFactory { get; set; }
     }
 
-    /// <summary>A list of strings where the position is the index (server URIs).</summary>
+    /// <summary>A list of strings where the position is the index (server URIs; NamespaceTable for namespace URIs).</summary>
     public class StringTable
     {
         private readonly List<string> strings = new List<string>();
+
+        public StringTable() { }
+        public StringTable(IEnumerable<string> strings) { this.strings.AddRange(strings); }
 
         public int Count => strings.Count;
         public string GetString(uint index) => index < strings.Count ? strings[(int)index] : null;
         public int GetIndex(string value) => strings.IndexOf(value);
 
+        /// <summary>Adds the string unless it is there; returns its index.</summary>
         public int Append(string value)
         {
             if (!strings.Contains(value))
@@ -77,12 +81,6 @@ namespace Opc.Ua
                 return;
             lock (lockObject)
                 superTypes[subTypeId] = superTypeId;
-        }
-
-        public bool IsKnown(NodeId typeId)
-        {
-            lock (lockObject)
-                return !NodeId.IsNull(typeId) && superTypes.ContainsKey(typeId);
         }
 
         public NodeId FindSuperType(NodeId typeId)

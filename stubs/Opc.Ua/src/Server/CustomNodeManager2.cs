@@ -156,10 +156,8 @@ namespace Opc.Ua.Server
         public string AliasRoot { get; set; }
         protected Dictionary<NodeId, NodeState> PredefinedNodes { get; }
         protected Dictionary<NodeId, MonitoredNode2> MonitoredNodes { get; }
-        protected IList<NodeState> RootNotifiers => rootNotifiers;
 
         public ushort NamespaceIndex => namespaceIndexes.Length > 0 ? namespaceIndexes[0] : (ushort)0;
-        public IReadOnlyList<ushort> NamespaceIndexes => namespaceIndexes;
 
         public IEnumerable<string> NamespaceUris
         {
@@ -248,20 +246,6 @@ namespace Opc.Ua.Server
             }
         }
 
-        /// <summary>Removes the node and its children; true when it was there.</summary>
-        protected virtual bool DeleteNode(ServerSystemContext context, NodeId nodeId)
-        {
-            NodeState node;
-            lock (Lock)
-            {
-                if (!PredefinedNodes.TryGetValue(nodeId, out node))
-                    return false;
-                RemovePredefinedNode(context, node, new List<LocalReference>());
-            }
-            node.Delete(context);
-            return true;
-        }
-
         public NodeState FindPredefinedNode(NodeId nodeId, Type expectedType)
         {
             if (NodeId.IsNull(nodeId))
@@ -306,8 +290,7 @@ namespace Opc.Ua.Server
                         NodeState target;
                         if (PredefinedNodes.TryGetValue(targetId, out target))
                         {
-                            if (!target.ReferenceExists(reference.ReferenceTypeId, !reference.IsInverse, source.NodeId))
-                                target.AddReference(reference.ReferenceTypeId, !reference.IsInverse, source.NodeId);
+                            target.AddReference(reference.ReferenceTypeId, !reference.IsInverse, source.NodeId);
                             continue;
                         }
                         if (IsNodeIdInNamespace(targetId))
@@ -331,10 +314,7 @@ namespace Opc.Ua.Server
                     if (!PredefinedNodes.TryGetValue(entry.Key, out node))
                         continue;
                     foreach (IReference reference in entry.Value)
-                    {
-                        if (!node.ReferenceExists(reference.ReferenceTypeId, reference.IsInverse, reference.TargetId))
-                            node.AddReference(reference.ReferenceTypeId, reference.IsInverse, reference.TargetId);
-                    }
+                        node.AddReference(reference.ReferenceTypeId, reference.IsInverse, reference.TargetId);
                 }
             }
         }
@@ -367,15 +347,6 @@ namespace Opc.Ua.Server
                 roots = rootNotifiers.ToList();
             foreach (NodeState notifier in roots)
                 notifier.SetAreEventsMonitored(SystemContext, monitored, true);
-        }
-
-        protected virtual void RemoveRootNotifier(NodeState notifier)
-        {
-            lock (Lock)
-            {
-                if (rootNotifiers.Remove(notifier))
-                    notifier.OnReportEvent -= OnReportEventToServer;
-            }
         }
 
         private void OnReportEventToServer(ISystemContext context, NodeState node, IFilterTarget e)
@@ -432,6 +403,27 @@ namespace Opc.Ua.Server
             return node;
         }
 
+        /// <summary>The handles of the items (by index) not yet processed that are this manager's nodes; those get marked processed.</summary>
+        private List<NodeHandle> GetHandles(ServerSystemContext context, int count, IDictionary<NodeId, NodeState> cache, Func<int, NodeId> nodeId, Func<int, bool> processed, Action<int> markProcessed)
+        {
+            var handles = new List<NodeHandle>();
+            lock (Lock)
+            {
+                for (int i = 0; i < count; i++)
+                {
+                    if (processed(i))
+                        continue;
+                    NodeHandle handle = GetManagerHandle(context, nodeId(i), cache);
+                    if (handle == null)
+                        continue;
+                    markProcessed(i);
+                    handle.Index = i;
+                    handles.Add(handle);
+                }
+            }
+            return handles;
+        }
+
         protected ServerSystemContext GetContext(OperationContext context) => SystemContext.Copy(context);
         #endregion
 
@@ -442,16 +434,10 @@ namespace Opc.Ua.Server
             var cache = new Dictionary<NodeId, NodeState>();
             lock (Lock)
             {
-                for (int i = 0; i < nodesToRead.Count; i++)
+                foreach (NodeHandle handle in GetHandles(systemContext, nodesToRead.Count, cache, i => nodesToRead[i].NodeId, i => nodesToRead[i].Processed, i => nodesToRead[i].Processed = true))
                 {
+                    int i = handle.Index;
                     ReadValueId nodeToRead = nodesToRead[i];
-                    if (nodeToRead.Processed)
-                        continue;
-                    NodeHandle handle = GetManagerHandle(systemContext, nodeToRead.NodeId, cache);
-                    if (handle == null)
-                        continue;
-                    nodeToRead.Processed = true;
-                    handle.Index = i;
                     NodeState node = ValidateNode(systemContext, handle, cache);
                     if (node == null)
                     {
@@ -469,16 +455,10 @@ namespace Opc.Ua.Server
             var cache = new Dictionary<NodeId, NodeState>();
             lock (Lock)
             {
-                for (int i = 0; i < nodesToWrite.Count; i++)
+                foreach (NodeHandle handle in GetHandles(systemContext, nodesToWrite.Count, cache, i => nodesToWrite[i].NodeId, i => nodesToWrite[i].Processed, i => nodesToWrite[i].Processed = true))
                 {
+                    int i = handle.Index;
                     WriteValue nodeToWrite = nodesToWrite[i];
-                    if (nodeToWrite.Processed)
-                        continue;
-                    NodeHandle handle = GetManagerHandle(systemContext, nodeToWrite.NodeId, cache);
-                    if (handle == null)
-                        continue;
-                    nodeToWrite.Processed = true;
-                    handle.Index = i;
                     NodeState node = ValidateNode(systemContext, handle, cache);
                     if (node == null)
                     {
@@ -673,34 +653,13 @@ namespace Opc.Ua.Server
         #endregion
 
         #region History
-        private List<NodeHandle> GetHandles<T>(ServerSystemContext context, IList<T> items, Func<T, NodeId> nodeId, Func<T, bool> processed, Action<T> markProcessed)
-        {
-            var handles = new List<NodeHandle>();
-            var cache = new Dictionary<NodeId, NodeState>();
-            lock (Lock)
-            {
-                for (int i = 0; i < items.Count; i++)
-                {
-                    if (processed(items[i]))
-                        continue;
-                    NodeHandle handle = GetManagerHandle(context, nodeId(items[i]), cache);
-                    if (handle == null)
-                        continue;
-                    markProcessed(items[i]);
-                    handle.Index = i;
-                    handles.Add(handle);
-                }
-            }
-            return handles;
-        }
-
         public virtual void HistoryRead(OperationContext context, HistoryReadDetails details, TimestampsToReturn timestampsToReturn, bool releaseContinuationPoints, IList<HistoryReadValueId> nodesToRead, IList<HistoryReadResult> results, IList<ServiceResult> errors)
         {
             ServerSystemContext systemContext = GetContext(context);
-            List<NodeHandle> nodesToProcess = GetHandles(systemContext, nodesToRead, n => n.NodeId, n => n.Processed, n => n.Processed = true);
+            var cache = new Dictionary<NodeId, NodeState>();
+            List<NodeHandle> nodesToProcess = GetHandles(systemContext, nodesToRead.Count, cache, i => nodesToRead[i].NodeId, i => nodesToRead[i].Processed, i => nodesToRead[i].Processed = true);
             if (nodesToProcess.Count == 0)
                 return;
-            var cache = new Dictionary<NodeId, NodeState>();
             if (releaseContinuationPoints)
             {
                 HistoryReleaseContinuationPoints(systemContext, nodesToRead, errors, nodesToProcess, cache);
@@ -754,14 +713,10 @@ namespace Opc.Ua.Server
         public virtual void HistoryUpdate(OperationContext context, Type detailsType, IList<HistoryUpdateDetails> nodesToUpdate, IList<HistoryUpdateResult> results, IList<ServiceResult> errors)
         {
             ServerSystemContext systemContext = GetContext(context);
-            var processed = new bool[nodesToUpdate.Count];
-            for (int i = 0; i < errors.Count; i++)
-                processed[i] = errors[i] != null;
-            int index = 0;
-            List<NodeHandle> nodesToProcess = GetHandles(systemContext, nodesToUpdate, n => n.NodeId, n => processed[nodesToUpdate.IndexOf(n)], n => index++);
+            var cache = new Dictionary<NodeId, NodeState>();
+            List<NodeHandle> nodesToProcess = GetHandles(systemContext, nodesToUpdate.Count, cache, i => nodesToUpdate[i].NodeId, i => errors[i] != null, i => { });
             if (nodesToProcess.Count == 0)
                 return;
-            var cache = new Dictionary<NodeId, NodeState>();
             foreach (NodeHandle handle in nodesToProcess)
                 errors[handle.Index] = StatusCodes.BadHistoryOperationUnsupported;
             if (detailsType == typeof(UpdateDataDetails))

@@ -64,9 +64,9 @@ namespace Opc.Ua.Server
                 objects.AddReference(ReferenceTypeIds.Organizes, false, server.NodeId);
 
                 server.ServerArray = Variable(new PropertyState<string[]>(server), 2254, "ServerArray", DataTypeIds.String, ValueRanks.OneDimension);
-                server.ServerArray.OnSimpleReadValue = ReadServerArray;
+                server.ServerArray.OnSimpleReadValue = (ISystemContext c, NodeState n, ref object v) => { v = ReadTable(Server.ServerUris); return ServiceResult.Good; };
                 server.NamespaceArray = Variable(new PropertyState<string[]>(server), 2255, "NamespaceArray", DataTypeIds.String, ValueRanks.OneDimension);
-                server.NamespaceArray.OnSimpleReadValue = ReadNamespaceArray;
+                server.NamespaceArray.OnSimpleReadValue = (ISystemContext c, NodeState n, ref object v) => { v = ReadTable(Server.NamespaceUris); return ServiceResult.Good; };
 
                 ServerStatusState status = Variable(new ServerStatusState(server), 2256, "ServerStatus", DataTypeIds.ServerStatusDataType);
                 server.ServerStatus = status;
@@ -150,24 +150,13 @@ namespace Opc.Ua.Server
             return limit;
         }
 
-        private ServiceResult ReadNamespaceArray(ISystemContext context, NodeState node, ref object value)
+        /// <summary>The strings of a table (the server or namespace URIs) by index.</summary>
+        private static string[] ReadTable(StringTable table)
         {
-            NamespaceTable table = Server.NamespaceUris;
             var uris = new string[table.Count];
             for (uint i = 0; i < uris.Length; i++)
                 uris[i] = table.GetString(i);
-            value = uris;
-            return ServiceResult.Good;
-        }
-
-        private ServiceResult ReadServerArray(ISystemContext context, NodeState node, ref object value)
-        {
-            StringTable table = Server.ServerUris;
-            var uris = new string[table.Count];
-            for (uint i = 0; i < uris.Length; i++)
-                uris[i] = table.GetString(i);
-            value = uris;
-            return ServiceResult.Good;
+            return uris;
         }
 
         private ServerStatusDataType CurrentStatus()

@@ -98,7 +98,6 @@ namespace Opc.Ua.Server
             foreach (CustomNodeManager2 manager in nodeManagers.OfType<CustomNodeManager2>())
                 manager.OnServerEventsMonitored(monitored);
         }
-        public IList<INodeManager> NodeManagers => nodeManagers.AsReadOnly();
 
         /// <summary>Builds every address space, then joins the references they made to each other's nodes.</summary>
         public virtual void Startup()
@@ -176,12 +175,22 @@ namespace Opc.Ua.Server
                     value = new DataValue(new StatusCode(StatusCodes.BadNodeIdUnknown));
                 else if (ServiceResult.IsBad(errors[i]))
                     value = new DataValue(errors[i].StatusCode) { ServerTimestamp = DateTime.UtcNow };
-                if (timestampsToReturn == TimestampsToReturn.Server || timestampsToReturn == TimestampsToReturn.Neither)
-                    value.SourceTimestamp = DateTime.MinValue;
-                if (timestampsToReturn == TimestampsToReturn.Source || timestampsToReturn == TimestampsToReturn.Neither)
-                    value.ServerTimestamp = DateTime.MinValue;
+                StripTimestamps(value, timestampsToReturn);
                 values.Add(value);
             }
+        }
+
+        /// <summary>Clears the timestamps the client did not ask for; true when the server timestamp is kept.</summary>
+        internal static bool StripTimestamps(DataValue value, TimestampsToReturn timestampsToReturn)
+        {
+            if (timestampsToReturn == TimestampsToReturn.Server || timestampsToReturn == TimestampsToReturn.Neither)
+                value.SourceTimestamp = DateTime.MinValue;
+            if (timestampsToReturn == TimestampsToReturn.Source || timestampsToReturn == TimestampsToReturn.Neither)
+            {
+                value.ServerTimestamp = DateTime.MinValue;
+                return false;
+            }
+            return true;
         }
 
         public virtual void Write(OperationContext context, IList<WriteValue> nodesToWrite, out StatusCodeCollection results)

@@ -224,12 +224,6 @@ namespace Opc.Ua.Server
             }
         }
 
-        public string[] GetAvailableLocales()
-        {
-            lock (texts)
-                return texts.Values.SelectMany(d => d.Keys).Distinct(StringComparer.OrdinalIgnoreCase).ToArray();
-        }
-
         public LocalizedText Translate(IList<string> preferredLocales, LocalizedText text)
         {
             if (text == null || preferredLocales == null || preferredLocales.Count == 0)

@@ -66,7 +66,6 @@ namespace Opc.Ua.Server
         public IUserIdentity Identity { get; internal set; }
         public IUserIdentity EffectiveIdentity { get; internal set; }
         public IList<string> PreferredLocales { get; internal set; } = new List<string>();
-        public string[] PreferredLocaleArray => PreferredLocales.ToArray();
         internal WireChannel Channel { get; set; }
 
         private readonly Dictionary<Guid, object> historyContinuationPoints = new Dictionary<Guid, object>();
@@ -205,9 +204,7 @@ namespace Opc.Ua.Server
 
         private UserTokenPolicy FindPolicy(UserIdentityToken token)
         {
-            UserTokenType type = token is UserNameIdentityToken ? UserTokenType.UserName
-                : token is X509IdentityToken ? UserTokenType.Certificate
-                : token is IssuedIdentityToken ? UserTokenType.IssuedToken : UserTokenType.Anonymous;
+            UserTokenType type = UserIdentity.TokenTypeOf(token);
             UserTokenPolicyCollection policies = server.Configuration.ServerConfiguration?.UserTokenPolicies;
             if (policies == null || policies.Count == 0)
                 return type == UserTokenType.Anonymous || type == UserTokenType.UserName ? new UserTokenPolicy { TokenType = type } : null;

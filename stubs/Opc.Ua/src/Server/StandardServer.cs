@@ -56,14 +56,15 @@ namespace Opc.Ua.Server
             IEnumerable<string> addresses = configuration.ServerConfiguration?.BaseAddresses ?? new StringCollection();
             foreach (string address in addresses.Where(a => a.StartsWith(Utils.UriSchemeOpcTcp + ":", StringComparison.OrdinalIgnoreCase)))
             {
-                string host;
+                string host, path;
                 int port;
-                EndpointAddress.Parse(address, out host, out port);
+                EndpointAddress.Parse(address, out host, out port, out path);
                 IPAddress ip = EndpointAddress.Resolve(host).FirstOrDefault() ?? IPAddress.Loopback;
                 var listener = new TcpListener(ip, port);
                 listener.Start();
                 int bound = ((IPEndPoint)listener.LocalEndpoint).Port;
-                string url = ReplacePort(address, host, bound);
+                // the base address with the port actually bound
+                string url = Utils.UriSchemeOpcTcp + "://" + (host.Contains(":") ? "[" + host + "]" : host) + ":" + bound + path;
                 lock (listeners)
                     listeners.Add(listener);
                 lock (endpoints)
@@ -71,16 +72,6 @@ namespace Opc.Ua.Server
                 var thread = new Thread(() => AcceptLoop(listener)) { IsBackground = true, Name = "Opc.Ua listener " + bound };
                 thread.Start();
             }
-        }
-
-        /// <summary>The base address with the port actually bound.</summary>
-        private static string ReplacePort(string address, string host, int port)
-        {
-            string prefix = Utils.UriSchemeOpcTcp + "://";
-            string rest = address.Substring(prefix.Length);
-            int slash = rest.IndexOf('/');
-            string path = slash < 0 ? string.Empty : rest.Substring(slash);
-            return prefix + (host.Contains(":") ? "[" + host + "]" : host) + ":" + port + path;
         }
 
         protected virtual EndpointDescription CreateEndpoint(string url)
@@ -332,8 +323,6 @@ namespace Opc.Ua.Server
             };
         }
 
-        protected ResponseHeader CreateResponse(RequestHeader requestHeader, StringTable stringTable) => CreateResponse(requestHeader, StatusCodes.Good);
-
         /// <summary>The operation context of a request in an activated session.</summary>
         protected virtual OperationContext ValidateRequest(RequestHeader requestHeader)
         {
@@ -578,13 +567,6 @@ namespace Opc.Ua.Server
             diagnosticInfos = new DiagnosticInfoCollection();
             return CreateResponse(requestHeader, StatusCodes.Good);
         }
-
-        /// <summary>This server itself, for a client that looks servers up on the host.</summary>
-        public virtual ApplicationDescriptionCollection FindServers()
-        {
-            EndpointDescription endpoint = GetEndpoints().FirstOrDefault();
-            return endpoint == null ? new ApplicationDescriptionCollection() : new ApplicationDescriptionCollection { endpoint.Server };
-        }
         #endregion
 
         #region Dispatch
@@ -597,8 +579,6 @@ namespace Opc.Ua.Server
             {
                 case "GetEndpoints":
                     return new object[] { GetEndpoints() };
-                case "FindServers":
-                    return new object[] { FindServers() };
                 case "CreateSession":
                 {
                     NodeId sessionId, token;

@@ -112,11 +112,7 @@ namespace Opc.Ua.Server
 
         private DataValue ApplyTimestamps(DataValue value)
         {
-            if (TimestampsToReturn == TimestampsToReturn.Server || TimestampsToReturn == TimestampsToReturn.Neither)
-                value.SourceTimestamp = DateTime.MinValue;
-            if (TimestampsToReturn == TimestampsToReturn.Source || TimestampsToReturn == TimestampsToReturn.Neither)
-                value.ServerTimestamp = DateTime.MinValue;
-            else if (value.ServerTimestamp == DateTime.MinValue)
+            if (MasterNodeManager.StripTimestamps(value, TimestampsToReturn) && value.ServerTimestamp == DateTime.MinValue)
                 value.ServerTimestamp = DateTime.UtcNow;
             return value;
         }

@@ -14,14 +14,18 @@ namespace Opc.Ua
 {
     internal static class EndpointAddress
     {
-        /// <summary>The host and port of an opc.tcp URL (port 4840 when none is given; 0 asks for a free port).</summary>
-        public static void Parse(string url, out string host, out int port)
+        /// <summary>
+        /// The host, port and path ("/..." or empty) of an opc.tcp URL (port 4840 when none is
+        /// given; 0 asks for a free port).
+        /// </summary>
+        public static void Parse(string url, out string host, out int port, out string path)
         {
             string prefix = Utils.UriSchemeOpcTcp + "://";
             if (string.IsNullOrEmpty(url) || !url.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
                 throw new ServiceResultException(StatusCodes.BadTcpEndpointUrlInvalid, "Not an opc.tcp endpoint URL: " + url);
             string authority = url.Substring(prefix.Length);
             int slash = authority.IndexOf('/');
+            path = slash < 0 ? string.Empty : authority.Substring(slash);
             if (slash >= 0)
                 authority = authority.Substring(0, slash);
             int colon = authority.LastIndexOf(':');
@@ -76,7 +80,7 @@ namespace Opc.Ua
         {
             string host;
             int port;
-            EndpointAddress.Parse(endpointUrl, out host, out port);
+            EndpointAddress.Parse(endpointUrl, out host, out port, out _);
             Exception last = null;
             IPAddress[] addresses;
             try
