@@ -201,7 +201,6 @@ namespace Utilities
             lock (LockObject)
             {
                 UpdateCount++;
-                Updating = true;
             }
         }
 
@@ -216,7 +215,6 @@ namespace Utilities
                     return;
                 if (--UpdateCount > 0)
                     return;
-                Updating = false;
                 if (!ChangedWhileUpdating)
                     return;
                 ChangedWhileUpdating = false;
@@ -234,7 +232,7 @@ namespace Utilities
         {
             lock (LockObject)
             {
-                if (Updating)
+                if (IsUpdating)
                 {
                     ChangedWhileUpdating = true;
                     return;
@@ -248,7 +246,7 @@ namespace Utilities
         /// </summary>
         protected override void OnPropertyChanged(PropertyChangedEventArgs e)
         {
-            if (!Updating)
+            if (!IsUpdating)
                 base.OnPropertyChanged(e);
         }
     }

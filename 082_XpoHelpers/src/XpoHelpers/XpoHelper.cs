@@ -36,14 +36,19 @@ namespace XpoHelpers
         /// <summary>True for the stores kept in one file (in-memory/XML stores).</summary>
         private static bool IsFileDataProvider(string connectionString)
         {
-            string provider = GetProvider(connectionString);
+            return IsFileProvider(GetProvider(connectionString));
+        }
+
+        private static bool IsFileProvider(string provider)
+        {
             return provider == InMemoryDataStore.XpoProviderTypeString || provider == XmlDataStoreProvider;
         }
 
         /// <summary>True when the connection string names a database server rather than a file store.</summary>
         public static bool IsSQlDataProvider(string connectionString)
         {
-            return GetProvider(connectionString) != null && !IsFileDataProvider(connectionString);
+            string provider = GetProvider(connectionString);
+            return provider != null && !IsFileProvider(provider);
         }
 
         public static bool IsMSSQlDataProvider(string connectionString)
@@ -136,13 +141,9 @@ namespace XpoHelpers
         /// </summary>
         public static string GetDataSourceServer(string connectionString, bool throwOnError)
         {
-            string part = ServerPartOf(connectionString);
+            string part = ServerPartOf(connectionString, throwOnError);
             if (part == null)
-            {
-                if (throwOnError)
-                    throw new ArgumentException("The connection string names no database server.", nameof(connectionString));
                 return null;
-            }
             return new ConnectionStringParser(connectionString).GetPartByName(part);
         }
 
@@ -152,24 +153,27 @@ namespace XpoHelpers
         /// </summary>
         public static string SetDataSourceServer(string connectionString, string server, bool throwOnError)
         {
-            string part = ServerPartOf(connectionString);
+            string part = ServerPartOf(connectionString, throwOnError);
             if (part == null)
-            {
-                if (throwOnError)
-                    throw new ArgumentException("The connection string names no database server.", nameof(connectionString));
                 return null;
-            }
             var parser = new ConnectionStringParser(connectionString);
             parser.UpdatePartByName(part, server);
             return parser.GetConnectionString();
         }
 
-        private static string ServerPartOf(string connectionString)
+        /// <summary>The name of the part that holds the server; null when the connection string
+        /// names none (or an exception when <paramref name="throwOnError"/> is set).</summary>
+        private static string ServerPartOf(string connectionString, bool throwOnError)
         {
-            if (!IsSQlDataProvider(connectionString))
-                return null;
-            var parser = new ConnectionStringParser(connectionString);
-            return ServerParts.FirstOrDefault(p => parser.GetPartByName(p).Length > 0);
+            string part = null;
+            if (IsSQlDataProvider(connectionString))
+            {
+                var parser = new ConnectionStringParser(connectionString);
+                part = ServerParts.FirstOrDefault(p => parser.GetPartByName(p).Length > 0);
+            }
+            if (part == null && throwOnError)
+                throw new ArgumentException("The connection string names no database server.", nameof(connectionString));
+            return part;
         }
 
         /// <summary>The protection code stored with the data; Guid.Empty when it has none.</summary>

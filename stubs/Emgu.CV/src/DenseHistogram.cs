@@ -32,7 +32,7 @@ namespace Emgu.CV
                     for (int x = 0; x < img.Width; x++)
                     {
                         if (mask != null && mask.Data[y, x, 0] == 0) continue;
-                        int bin = (int)Math.Floor((Convert.ToDouble(img.Data[y, x, 0]) - range.Min) * bins.Length / (range.Max - range.Min));
+                        int bin = (int)Math.Floor((Depth<TDepth>.ToDouble(img.Data[y, x, 0]) - range.Min) * bins.Length / (range.Max - range.Min));
                         if (bin >= 0 && bin < bins.Length) bins[bin]++;
                     }
         }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
 using log4net;
@@ -14,8 +13,6 @@ namespace Utilities.Logger
     /// </summary>
     public static class Logger
     {
-        private static readonly Dictionary<LoggerDestination, ILog> logs = new Dictionary<LoggerDestination, ILog>();
-
         /// <summary>
         /// The log4net logger of one destination. A combination of flags gives the logger of its
         /// lowest flag.
@@ -23,15 +20,8 @@ namespace Utilities.Logger
         public static ILog GetDestinationLog(LoggerDestination destination)
         {
             LoggerDestination single = Lowest(destination);
-            lock (logs)
-            {
-                if (!logs.TryGetValue(single, out ILog log))
-                {
-                    log = LogManager.GetLogger(typeof(Logger).Assembly, Enum.GetName(typeof(LoggerDestination), single) ?? single.ToString());
-                    logs.Add(single, log);
-                }
-                return log;
-            }
+            // log4net hands back the same logger for the same name, so nothing is kept here.
+            return LogManager.GetLogger(typeof(Logger).Assembly, Enum.GetName(typeof(LoggerDestination), single) ?? single.ToString());
         }
 
         /// <summary>

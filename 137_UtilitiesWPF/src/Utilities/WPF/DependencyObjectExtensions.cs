@@ -37,10 +37,14 @@ namespace Utilities.WPF
                     continue;
                 string name = item.Name;
                 string unique = name;
-                for (int i = 1; nameScope.FindName(unique) != null && nameScope.FindName(unique) != item; i++)
+                object found = nameScope.FindName(unique);
+                for (int i = 1; found != null && found != item; i++)
+                {
                     unique = name + i;
+                    found = nameScope.FindName(unique);
+                }
                 item.Name = unique;
-                if (nameScope.FindName(unique) == null)
+                if (found == null)
                     nameScope.RegisterName(unique, item);
                 names[name] = unique;
             }

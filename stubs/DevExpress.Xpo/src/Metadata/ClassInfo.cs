@@ -85,6 +85,7 @@ namespace DevExpress.Xpo.Metadata
         public const string ObjectTypeColumn = "ObjectType";
 
         private readonly List<XPMemberInfo> members = new List<XPMemberInfo>();
+        private List<XPMemberInfo> persistentProperties;
 
         internal XPClassInfo(XPDictionary dictionary, Type classType)
         {
@@ -104,7 +105,7 @@ namespace DevExpress.Xpo.Metadata
         public XPMemberInfo KeyProperty { get; private set; }
         public DBTable Table { get; private set; }
         /// <summary>Members stored in columns (key, values and references).</summary>
-        public IList<XPMemberInfo> PersistentProperties => members.Where(m => m.IsPersistent).ToList();
+        public IList<XPMemberInfo> PersistentProperties => persistentProperties;
         /// <summary>Every mapped member, association collections included.</summary>
         public IList<XPMemberInfo> Members => members;
 
@@ -179,6 +180,8 @@ namespace DevExpress.Xpo.Metadata
                         members.Add(new XPMemberInfo(this, field, field.FieldType));
                 }
             }
+            // Members are only added above, so the stored ones are picked out once.
+            persistentProperties = members.Where(m => m.IsPersistent).ToList();
             if (!IsPersistent)
                 return;
             KeyProperty = members.Find(m => m.IsKey);
@@ -186,7 +189,7 @@ namespace DevExpress.Xpo.Metadata
                 throw new InvalidOperationException(string.Format("The persistent class {0} has no key member.", FullName));
 
             Table = new DBTable(TableName);
-            foreach (XPMemberInfo member in members.Where(m => m.IsPersistent))
+            foreach (XPMemberInfo member in persistentProperties)
             {
                 DBColumn column = member.CreateColumn();
                 Table.Columns.Add(column);
@@ -201,6 +204,12 @@ namespace DevExpress.Xpo.Metadata
             return Activator.CreateInstance(ClassType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
                 null, new object[] { session }, CultureInfo.InvariantCulture);
         }
+
+        /// <summary>The object's key as its column stores it.</summary>
+        internal object StoredKeyOf(object theObject) => KeyProperty.ToStorage(KeyProperty.GetValue(theObject));
+
+        /// <summary>The object's key as the root class's key type, as a session's object map holds it.</summary>
+        internal object RootKeyOf(object theObject) => XPMemberInfo.ChangeType(KeyProperty.GetValue(theObject), Root.KeyProperty.MemberType);
 
         public override string ToString() => FullName;
     }

@@ -41,8 +41,6 @@ namespace DevExpress.Xpo
 
         public bool IsLoading { get; internal set; }
 
-        public bool IsDeleted { get; internal set; }
-
         /// <summary>Called once for an object made by the caller (not for a loaded one).</summary>
         public virtual void AfterConstruction()
         {

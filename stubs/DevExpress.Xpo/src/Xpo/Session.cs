@@ -131,7 +131,7 @@ namespace DevExpress.Xpo
         }
 
         /// <summary>Opens a store transaction that raw SQL and later commits join until
-        /// ExplicitCommitTransaction or ExplicitRollbackTransaction.</summary>
+        /// ExplicitCommitTransaction.</summary>
         public void ExplicitBeginTransaction()
         {
             ExplicitBeginTransaction(IsolationLevel.Unspecified);
@@ -163,18 +163,6 @@ namespace DevExpress.Xpo
                     explicitTransaction.Dispose();
                     explicitTransaction = null;
                 }
-            }
-        }
-
-        public void ExplicitRollbackTransaction()
-        {
-            lock (sync)
-            {
-                if (explicitTransaction == null)
-                    return;
-                explicitTransaction.Dispose();
-                explicitTransaction = null;
-                DropChanges();
             }
         }
 
@@ -412,21 +400,20 @@ namespace DevExpress.Xpo
                                 inserted.Add(obj);
                             }
                             else
-                                Layer.Store.UpdateRow(tx, classInfo.Root.Table, values, key.ToStorage(key.GetValue(obj)));
+                                Layer.Store.UpdateRow(tx, classInfo.Root.Table, values, classInfo.StoredKeyOf(obj));
                         }
                         foreach (PersistentBase obj in later)
                         {
                             bool pending;
                             XPClassInfo classInfo = obj.ClassInfo;
-                            Layer.Store.UpdateRow(tx, classInfo.Root.Table, RowOf(obj, classInfo, inserted, out pending),
-                                classInfo.KeyProperty.ToStorage(classInfo.KeyProperty.GetValue(obj)));
+                            Layer.Store.UpdateRow(tx, classInfo.Root.Table, RowOf(obj, classInfo, inserted, out pending), classInfo.StoredKeyOf(obj));
                         }
                         foreach (PersistentBase obj in deleting)
                         {
                             if (!newSet.Contains(obj))
                             {
                                 XPClassInfo classInfo = obj.ClassInfo;
-                                Layer.Store.DeleteRow(tx, classInfo.Root.Table, classInfo.KeyProperty.ToStorage(classInfo.KeyProperty.GetValue(obj)));
+                                Layer.Store.DeleteRow(tx, classInfo.Root.Table, classInfo.StoredKeyOf(obj));
                             }
                         }
                         return 0;
@@ -447,16 +434,15 @@ namespace DevExpress.Xpo
                     List<PersistentBase> table;
                     if (inserted.Contains(obj) && loadedTables.TryGetValue(classInfo.Root, out table))
                         table.Add(obj);
-                    MapOf(classInfo.Root)[XPMemberInfo.ChangeType(classInfo.KeyProperty.GetValue(obj), classInfo.Root.KeyProperty.MemberType)] = obj;
+                    MapOf(classInfo.Root)[classInfo.RootKeyOf(obj)] = obj;
                 }
                 foreach (PersistentBase obj in deleting)
                 {
                     newSet.Remove(obj);
                     changed.Remove(obj);
                     deleted.Remove(obj);
-                    obj.IsDeleted = true;
                     XPClassInfo classInfo = obj.ClassInfo;
-                    MapOf(classInfo.Root).Remove(XPMemberInfo.ChangeType(classInfo.KeyProperty.GetValue(obj), classInfo.Root.KeyProperty.MemberType));
+                    MapOf(classInfo.Root).Remove(classInfo.RootKeyOf(obj));
                 }
                 foreach (List<PersistentBase> table in loadedTables.Values)
                     table.RemoveAll(deleting.Contains);

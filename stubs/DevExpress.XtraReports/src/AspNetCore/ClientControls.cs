@@ -77,12 +77,9 @@ namespace DevExpress.XtraReports.Web.Security
 {
     public static class SecuritySettingsManager
     {
-        /// <summary>True once strict security is asked for (the stand-in runs no report scripts).</summary>
-        public static bool IsStrict { get; private set; }
-
+        /// <summary>Asks for strict security (the stand-in runs no report scripts).</summary>
         public static void UseStrict()
         {
-            IsStrict = true;
         }
     }
 }

@@ -1,7 +1,5 @@
 // Stand-in for DevExpress XtraReports' web report storage: the extension a web program
-// registers to say where report layouts are read from and saved to.
-using System.Collections.Generic;
-using DevExpress.XtraReports.UI;
+// registers to say where report layouts are read from.
 
 namespace DevExpress.XtraReports.Web.Extensions
 {
@@ -15,18 +13,8 @@ namespace DevExpress.XtraReports.Web.Extensions
             Instance = extension;
         }
 
-        public virtual bool CanSetData(string url) => false;
-
         public virtual bool IsValidUrl(string url) => false;
 
         public virtual byte[] GetData(string url) => null;
-
-        public virtual Dictionary<string, string> GetUrls() => new Dictionary<string, string>();
-
-        public virtual void SetData(XtraReport report, string url)
-        {
-        }
-
-        public virtual string SetNewData(XtraReport report, string defaultUrl) => defaultUrl;
     }
 }
