@@ -41,12 +41,6 @@ namespace Opc.Ua
         public StringCollection DiscoveryUrls { get; set; }
     }
 
-    public class ApplicationDescriptionCollection : List<ApplicationDescription>
-    {
-        public ApplicationDescriptionCollection() { }
-        public ApplicationDescriptionCollection(IEnumerable<ApplicationDescription> collection) : base(collection) { }
-    }
-
     public enum MessageSecurityMode
     {
         Invalid = 0,
@@ -346,14 +340,6 @@ namespace Opc.Ua
     public class HistoryData
     {
         public DataValueCollection DataValues { get; set; } = new DataValueCollection();
-    }
-
-    public enum HistoryUpdateType
-    {
-        Insert = 1,
-        Replace = 2,
-        Update = 3,
-        Delete = 4
     }
 
     public class HistoryEventFieldList

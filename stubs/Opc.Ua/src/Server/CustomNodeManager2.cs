@@ -233,19 +233,6 @@ namespace Opc.Ua.Server
             }
         }
 
-        protected virtual void RemovePredefinedNode(ISystemContext context, NodeState node, List<LocalReference> referencesToRemove)
-        {
-            lock (Lock)
-            {
-                if (!NodeId.IsNull(node.NodeId))
-                    PredefinedNodes.Remove(node.NodeId);
-                var children = new List<BaseInstanceState>();
-                node.GetChildren(context, children);
-                foreach (BaseInstanceState child in children)
-                    RemovePredefinedNode(context, child, referencesToRemove);
-            }
-        }
-
         public NodeState FindPredefinedNode(NodeId nodeId, Type expectedType)
         {
             if (NodeId.IsNull(nodeId))
@@ -959,22 +946,5 @@ namespace Opc.Ua.Server
                     PredefinedNodes.Clear();
             }
         }
-    }
-
-    /// <summary>A reference held by a node manager, named when nodes are removed.</summary>
-    public class LocalReference
-    {
-        public LocalReference(NodeId sourceId, NodeId referenceTypeId, bool isInverse, NodeId targetId)
-        {
-            SourceId = sourceId;
-            ReferenceTypeId = referenceTypeId;
-            IsInverse = isInverse;
-            TargetId = targetId;
-        }
-
-        public NodeId SourceId { get; }
-        public NodeId ReferenceTypeId { get; }
-        public bool IsInverse { get; }
-        public NodeId TargetId { get; }
     }
 }
