@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Diagnostics;
 using System.Runtime.Serialization;
 using System.Threading;
 
@@ -68,11 +69,21 @@ namespace ViewModelLib
                     return;
                 idleDueAt = DateTime.MaxValue;
             }
-            IdleExecution();
+            try
+            {
+                IdleExecution();
+            }
+            catch (Exception ex)
+            {
+                // A pass that fails, as when another thread tears the object down while it runs,
+                // must not end the process: it is reported, and the next promotion runs again.
+                Trace.TraceError("{0}.IdleExecution: {1}", GetType().Name, ex);
+            }
         }
 
         /// <summary>
-        /// Work done when a PromoteIdleExecution delay has run out, on a pool thread.
+        /// Work done when a PromoteIdleExecution delay has run out, on a pool thread; an exception
+        /// it throws is traced.
         /// </summary>
         protected virtual void IdleExecution()
         {

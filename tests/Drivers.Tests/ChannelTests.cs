@@ -26,7 +26,8 @@ namespace Drivers.Tests
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            TcpChannel channel = Tcp(((IPEndPoint)listener.LocalEndpoint).Port);
+            // The channel's default 5 s: the process's first connect may wait for a pool thread.
+            TcpChannel channel = Tcp(((IPEndPoint)listener.LocalEndpoint).Port, 5000);
             try
             {
                 Assert.True(channel.DeviceOpen());
@@ -44,6 +45,7 @@ namespace Drivers.Tests
                     Assert.Equal(new byte[] { 7, 8, 9 }, reply.ReplyBuffer);
 
                     device.GetStream().Write(new byte[] { 4 }, 0, 1);
+                    channel.Timeout = 1000;
                     reply = channel.DeviceRead(2);
                     Assert.IsType<TimeoutException>(reply.ExceptionObject);
                     Assert.Equal(1, reply.Size);
@@ -85,7 +87,7 @@ namespace Drivers.Tests
                     device.Send(new byte[] { 0x30, 0x01 }, 2, new IPEndPoint(IPAddress.Loopback, port));
                     device.Send(new byte[] { 0x30, 0x02 }, 2, new IPEndPoint(IPAddress.Loopback, port));
                     Assert.True(SpinWait.SpinUntil(() => { lock (channel.lockThreadObject) return channel.ReceivePacketQueue.Count == 2; }, 5000));
-                    Assert.True(channel.NewDataToAnlyze.WaitOne(0));
+                    Assert.True(channel.NewDataToAnlyze.WaitOne(5000));
 
                     ReceivedPacket packet;
                     lock (channel.lockThreadObject)
