@@ -318,7 +318,9 @@ namespace AlriRex
                 deleteToolEntities[procDeleteTool] = log;
                 procDeleteTool.ErrorDataReceived += new DataReceivedEventHandler(ErrorDeleteDataReceived);
                 procDeleteTool.OutputDataReceived += new DataReceivedEventHandler(SuccessDeleteDataRecieved);
-                procDeleteTool.Exited += new EventHandler((o, e) => ReleaseDeleteProcess(procDeleteTool, log.NodeId));
+                // Exited can come before the last output line is handled: WaitForExit lets the
+                // handlers finish before ReleaseDeleteProcess disposes the process.
+                procDeleteTool.Exited += new EventHandler((o, e) => { procDeleteTool.WaitForExit(); ReleaseDeleteProcess(procDeleteTool, log.NodeId); });
                 procDeleteTool.StartInfo.FileName = "dotnet";
                 procDeleteTool.StartInfo.Arguments = string.Format("exec {0} {1}", exeFile, parameters);
                 procDeleteTool.StartInfo.WorkingDirectory = Path.GetDirectoryName(exeFile);

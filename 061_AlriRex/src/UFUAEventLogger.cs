@@ -647,7 +647,9 @@ namespace AlriRex
                 process.OutputDataReceived += (sender, args) => OnDeleteToolOutputData(entity, args.Data);
                 // This handler disposes the process and frees the source node's delete slot, then
                 // starts the next queued delete, so every started tool must reach it exactly once.
-                process.Exited += (sender, args) => ReleaseDeleteProcess(process, entity.SourceNode);
+                // Exited can come before the last output line is handled: WaitForExit lets the
+                // handlers finish before ReleaseDeleteProcess disposes the process.
+                process.Exited += (sender, args) => { process.WaitForExit(); ReleaseDeleteProcess(process, entity.SourceNode); };
 
                 process.StartInfo.FileName = StringTable.RuntimeBootstrap.MEeIWi8MHc(172);
                 process.StartInfo.Arguments = string.Format(StringTable.RuntimeBootstrap.MEeIWi8MHc(188), toolPath, toolArguments);

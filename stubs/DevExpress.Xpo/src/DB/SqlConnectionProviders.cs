@@ -16,6 +16,7 @@ namespace DevExpress.Xpo.DB
     {
         public const string XpoProviderTypeString = "MySql";
         private const int UnknownDatabase = 1049;
+        private const int TableExists = 1050;
 
         private readonly string connectionString;
         private bool databaseChecked;
@@ -62,7 +63,16 @@ namespace DevExpress.Xpo.DB
                         throw SchemaMissing("Table " + table.Name);
                     var definitions = table.Columns.Select(c => Quote(c.Name) + " " + ColumnType(c)).ToList();
                     definitions.Add("PRIMARY KEY (" + Quote(table.PrimaryKey.Name) + ")");
-                    Execute(connection, "CREATE TABLE " + Quote(table.Name) + " (" + string.Join(", ", definitions) + ")");
+                    try
+                    {
+                        Execute(connection, "CREATE TABLE " + Quote(table.Name) + " (" + string.Join(", ", definitions) + ")");
+                    }
+                    catch (MySqlException ex) when (ex.Number == TableExists)
+                    {
+                        // Another store on the database made the table (and its indexes) since
+                        // its columns were read.
+                        return;
+                    }
                 }
                 foreach (DBColumn column in table.Columns.Where(c => existing.Count > 0 && !existing.Contains(c.Name)))
                 {
