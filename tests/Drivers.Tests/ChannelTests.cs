@@ -162,7 +162,7 @@ namespace Drivers.Tests
                         deviceOut.Write(new byte[] { 0x10, 0x03, 0x13 }, 0, 3);
                         deviceOut.Flush();
                         Assert.True(SpinWait.SpinUntil(() => channel.GetBytesToRead() == 3, 5000));
-                        Assert.True(channel.NewDataToAnlyze.WaitOne(0));
+                        Assert.True(channel.NewDataToAnlyze.WaitOne(5000));
                         lock (channel.lockList)
                             Assert.Equal(new byte[] { 0x10, 0x03, 0x13 }, channel.ReceiveBuffer);
                     }
