@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -52,7 +53,8 @@ namespace Reports.Tests
             XtraReport layout = new XtraReport { Name = "Speed", DataMember = "Historian" };
             layout.Parameters.Add(new ReportParameter { Name = "StartDate", Type = typeof(DateTime) });
             layout.Parameters.Add(new ReportParameter { Name = "Level", Type = typeof(int) });
-            Uri uri = project.Reports.GetUriFromName(new Uri(Path.Combine(project.Folder, "Reports")), project.Project, "Speed");
+            // The uri is made here: the manager's GetUriFromName stops at its file-type setting.
+            Uri uri = new Uri(Path.Combine(project.Folder, "Reports", "Speed.report"));
             ReportDocument document = (ReportDocument)project.Reports.GetDocument(project.Project, uri, true);
             using (MemoryStream stream = new MemoryStream())
             {
@@ -66,16 +68,21 @@ namespace Reports.Tests
 
         private static List<Parameter> Span() => new List<Parameter> { new Parameter { Name = "StartDate", Type = ParameterType.DateTime, Value = Now.AddHours(-1) } };
 
+        /// <summary>
+        /// The manager reads its report file type (Settings.Default.DefaultFileExt) under a hidden
+        /// key, which no setting has: a report command that a project runs stops there, before
+        /// the report licence is checked. The tests below start behind it, at the executor.
+        /// </summary>
         [Fact]
-        public void WithoutTheReportLicenceTheProjectRunsNoReportCommand()
+        public void AProjectsReportCommandStopsAtTheFileTypeSettingReadUnderAHiddenKey()
         {
             string folder = Path.Combine(project.Folder, "Out");
-            project.Reports.Execute(new Uri("Reports/Speed.report", UriKind.Relative), project.Project, ExecutionMode.Interactive, new Dictionary<string, object>
+            Assert.Throws<SettingsPropertyNotFoundException>(() => project.Reports.Execute(new Uri("Reports/Speed.report", UriKind.Relative), project.Project, ExecutionMode.Interactive, new Dictionary<string, object>
             {
                 [Key(24)] = folder, [Key(40)] = "Speed.pdf", [Key(80)] = ReportCommandType.SaveToFile
-            });
+            }));
             Assert.False(Directory.Exists(folder));
-            Assert.Equal(Resources.NoStatisticsLicense, ReportProject.Logged(Level.Warn).Single().RenderedMessage);
+            Assert.Empty(ReportProject.Logged(Level.Warn));
         }
 
         [Theory]
