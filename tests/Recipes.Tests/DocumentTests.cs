@@ -25,7 +25,10 @@ namespace Recipes.Tests
                 Assert.Equal(setup.Server.Url, document.RecipeEntity.TagRecipeSave.EndpointUrl);
                 // A protected project's files are all decrypted, a plain one fails; a file that is
                 // not XML is decrypted under any project.
-                Assert.Equal(encrypted, UFRecipeDocument.FromFile(setup.Path, new TestProject(setup.Folder, !encrypted)) != null);
+                string other = Path.Combine(setup.Folder, "Other.UFProject");
+                File.Copy(setup.ProjectPath, other);
+                RecipeSetup.SetProtected(other, !encrypted);
+                Assert.Equal(encrypted, UFRecipeDocument.FromFile(setup.Path, RecipeSetup.Open(other)) != null);
             }
         }
 

@@ -7,7 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.Serialization;
 using System.Threading;
-using DocumentManager.ComponentService;
+using System.Text.RegularExpressions;
 using MySqlConnector;
 using Opc.Ua;
 using Opc.Ua.Server;
@@ -15,7 +15,11 @@ using OPCUAViewModel;
 using UFRecipeExecuter;
 using UFRecipeSettings.Documents;
 using UFRecipeSettings.UFRecipeModel;
+using UFInterfaces.CoreHostComponents;
+using UFProjectManager;
+using UFProjectManager.ComponentService;
 using UFUAModel;
+using UriResolver.ComponentService;
 using AccessLevels = Opc.Ua.AccessLevels;
 using DataType = UFUAModel.DataType;
 using Platform.Tests;
@@ -109,40 +113,11 @@ namespace Recipes.Tests
         }
     }
 
-    /// <summary>The project a recipe belongs to: a folder; it offers no service.</summary>
-    public sealed class TestProject : IDocument
-    {
-        public TestProject(string folder, bool isProtected)
-        {
-            Folder = folder;
-            Protected = isProtected;
-        }
-
-        public string Folder { get; }
-        public event EventHandler Disposing;
-        public void OnDisposing(object sender) => Disposing?.Invoke(sender, EventArgs.Empty);
-        public IDocument Parent { get; set; }
-        public IList<IDocument> Childs => null;
-        public string ProjectType => string.Empty;
-        public string Theme => string.Empty;
-        public Uri GetSpecialFolder(SpecialFolders specialFolder) => null;
-        public Uri MakeAbosoluteUri(Uri relative) => relative.IsAbsoluteUri ? relative : new Uri(new Uri(Folder + Path.DirectorySeparatorChar), relative);
-        public IDocument UpdateParentFromUri(Uri relative) => this;
-        public Uri MakeRelativeUri(Uri absolute) => absolute;
-        public string rootBase => Folder;
-        public string rootBaseDB => Folder;
-        public bool Protected { get; }
-        public Guid Id => Guid.Empty;
-        public string Title => "RecipeProject";
-        public string FilePath => Path.Combine(Folder, "RecipeProject.UFProject");
-        public bool IsEmpty => false;
-        public bool IsRoot => true;
-        public object GetService(Type serviceType) => null;
-    }
-
     /// <summary>
-    /// A recipe file on the tags of its own server, stored in MariaDB (PLATFORM_TEST_MYSQL,
-    /// database recipes_test): the recipe's value Speed and its group G's value Temp.
+    /// A copy of samples/SampleProject, opened as the web HMI opens it, with a recipe file of its
+    /// own (the sample's recipe is empty) on the tags of its own server, stored in MariaDB
+    /// (PLATFORM_TEST_MYSQL, database recipes_test): the recipe's value Speed and its group G's
+    /// value Temp. An encrypted recipe belongs to the project made protected.
     /// </summary>
     public sealed class RecipeSetup : IDisposable
     {
@@ -152,9 +127,11 @@ namespace Recipes.Tests
         {
             string name = "Mix" + Guid.NewGuid().ToString("N").Substring(0, 8);
             Server = new RecipeServer(name);
-            Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "RecipesTests", name);
-            Directory.CreateDirectory(Folder);
-            Project = new TestProject(Folder, encrypted);
+            Folder = TestSupport.CopyOfSampleProject("RecipesTests");
+            ProjectPath = System.IO.Path.Combine(Folder, "SampleProject.UFProject");
+            if (encrypted)
+                SetProtected(ProjectPath, true);
+            Project = Open(ProjectPath);
             Path = System.IO.Path.Combine(Folder, name + ".UFRecipe");
 
             var document = new UFRecipeDocument { PublishingInterval = 100, FastSamplingInterval = 50 };
@@ -199,8 +176,29 @@ namespace Recipes.Tests
 
         public RecipeServer Server { get; }
         public string Folder { get; }
-        public TestProject Project { get; }
+        public string ProjectPath { get; }
+        public UFProjectDocument Project { get; }
         public string Path { get; }
+
+        /// <summary>
+        /// A project file opened as the web HMI opens it: by the project manager, hosted after the
+        /// URI resolver. The server component is not hosted: a recipe without a database of its
+        /// own would take the sample server's historian store, which the recipe reader does not serve.
+        /// </summary>
+        public static UFProjectDocument Open(string file)
+        {
+            var host = new ComponentHost();
+            host.InternalComponents.Add(new UriResolverComponent());
+            var manager = new UFProjectManagerComponent();
+            host.Components.Add(manager);
+            return (UFProjectDocument)manager.GetDocument(new Uri(file));
+        }
+
+        /// <summary>Marks a project file protected or not.</summary>
+        public static void SetProtected(string file, bool isProtected)
+        {
+            File.WriteAllText(file, Regex.Replace(File.ReadAllText(file), "<isProtected>\\w+<", "<isProtected>" + (isProtected ? "true" : "false") + "<"));
+        }
 
         /// <summary>The recipe file under its project, as the recipe manager loads it.</summary>
         public UFRecipeDocument Load()
