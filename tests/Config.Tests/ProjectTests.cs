@@ -3,8 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using DocumentManager.ComponentService;
-using UFInterfaces;
+using log4net;
+using log4net.Appender;
+using log4net.Config;
 using UFProjectManager;
+using UFRecipeEditor.ComponentService;
 using UFUserEditor.ComponentService;
 using Xunit;
 
@@ -13,36 +16,29 @@ namespace Config.Tests
     [Collection("Data sinks")]
     public class ProjectTests : IDisposable
     {
-        /// <summary>
-        /// Stands for the recipe manager (not built here): records what the project asks of it.
-        /// </summary>
-        sealed class RecipeManager : IDocumentManager, IUFInterfaceBase
+        static readonly MemoryAppender log = new MemoryAppender();
+
+        static ProjectTests()
         {
-            public readonly List<string> Calls = new List<string>();
-            public void Initialize() { }
-            public void Execute(Uri uri, IDocument parent, ExecutionMode mode, object Context) => Calls.Add($"Execute {uri.OriginalString} {((IDocument)parent).Title} {mode}");
-            public void PreTerminate(Uri uri, IDocument parent) => Calls.Add($"PreTerminate {parent.Title}");
-            public void Terminate(Uri uri, IDocument parent) => Calls.Add($"Terminate {parent.Title}");
-            public IDocument GetDocument(Uri uri) => null;
-            public IDocument GetChildDocument(Uri uri) => null;
-            public string TypeTitle => "Recipe";
-            public string TypeLabel => "Recipes";
-            public string TypeScheme => "UFRecipeEditor";
-            public string FileType => ".UFRecipe";
-            public string FileName => "Recipe";
-            public string[] SaveAsFileExtensions => null;
-            public bool isMultipleResource => true;
-            public bool IsStartupControllerAware => true;
-            public Type DocumentType => typeof(object);
+            BasicConfigurator.Configure(LogManager.GetRepository(typeof(Utilities.Logger.Logger).Assembly), log);
         }
 
-        readonly RecipeManager recipes = new RecipeManager();
+        /// <summary>What the recipe manager logged since the last call.</summary>
+        static string[] RecipeLog()
+        {
+            string[] entries = log.GetEvents().Where(e => e.LoggerName == "RecipeErrors" || e.LoggerName == "StateChange").Select(e => e.Level + " " + e.RenderedMessage).ToArray();
+            log.Clear();
+            return entries;
+        }
+
+        readonly RecipeEditorManagerComponent recipes = new RecipeEditorManagerComponent();
         readonly UFUserEditorManagerComponent users = new UFUserEditorManagerComponent();
         readonly SampleProject sample;
 
         public ProjectTests()
         {
             sample = new SampleProject(users, recipes);
+            RecipeLog();
         }
 
         public void Dispose()
@@ -61,21 +57,24 @@ namespace Config.Tests
             Assert.False(sample.Project.ProjectStatus.Starting);
             Assert.True(Child.ProjectStatus.Running);
             Assert.NotNull(users.GetDocument(new Uri(sample.Folder)));
+            // The recipe manager is handed the project's folder (no recipe there), the recipe of
+            // the startup logic, whose licence check refuses it (no executer runs it), then the
+            // child's folder.
             Assert.Equal(new[] {
-                $"Execute {sample.Folder} SampleProject iMagPRO1",
-                "Execute Recipes/Recipe1.UFRecipe SampleProject Interactive",
-                $"Execute {Path.Combine(sample.Folder, "Child")} Child iMagPRO1" }, recipes.Calls);
+                $"ERROR The recipe {Path.GetFileName(sample.Folder)} was not found.",
+                "WARN No licence for the recipe editor: recipes are not run.",
+                "ERROR The recipe Child was not found." }, RecipeLog());
             Assert.Equal(2, sample.Manager.GetActiveProjects().Count());
             Assert.Equal(Path.Combine(sample.Folder, "Screens", "Main.xaml"), sample.Manager.GetStartupScreen(sample.ProjectUri.LocalPath).LocalPath);
 
-            recipes.Calls.Clear();
             sample.Manager.Terminate(sample.ProjectUri, null);
 
             Assert.False(sample.Project.ProjectStatus.Running);
             Assert.False(sample.Project.ProjectStatus.Terminating);
             Assert.False(Child.ProjectStatus.Running);
             Assert.Null(users.GetDocument(new Uri(sample.Folder)));
-            Assert.Equal(new[] { "PreTerminate Child", "Terminate Child", "PreTerminate SampleProject", "Terminate SampleProject" }, recipes.Calls);
+            // The recipe manager's Terminate finds no executer to stop.
+            Assert.Empty(RecipeLog());
         }
 
         [Fact]
@@ -85,7 +84,7 @@ namespace Config.Tests
 
             Assert.True(sample.Project.ProjectStatus.Running);
             Assert.Null(users.GetDocument(new Uri(sample.Folder)));
-            Assert.Equal(new[] { $"Execute {Path.Combine(sample.Folder, "Child")} Child iMagPRO1" }, recipes.Calls);
+            Assert.Equal(new[] { "ERROR The recipe Child was not found." }, RecipeLog());
         }
 
         [Fact]
