@@ -65,37 +65,37 @@ namespace RecipeService.Core
         /// </summary>
         public void StartService(string[] args)
         {
-            using (new StopWatcherLogger(Resources.LoggerSource, LoggerDestination.Service, Resources.ServiceStarting, Resources.ServiceStarted))
+            // The start is timed from here; that it started is logged only when it did.
+            StopWatcherLogger starting = new StopWatcherLogger(Resources.LoggerSource, LoggerDestination.Service, Resources.ServiceStarting, Resources.ServiceStarted);
+            if (args == null || args.Length == 0)
             {
-                if (args == null || args.Length == 0)
-                {
-                    log.Error(Resources.MissingCommandLine);
-                    return;
-                }
-                OnStartingService(new EventArgs());
-                try
-                {
-                    log.Info(Resources.InitializingServer);
-                    _componentHost.InternalComponents.Add(uriResolverComponent);
-                    _componentHost.InternalComponents.Add(uaEditorManagerComponent);
-                    _componentHost.Components.Add(projectManagerComponent);
-                    _componentHost.Components.Add(recipeEditorManagerComponent);
-                    log.Info(Resources.InitializedServer);
+                log.Error(Resources.MissingCommandLine);
+                return;
+            }
+            OnStartingService(new EventArgs());
+            try
+            {
+                log.Info(Resources.InitializingServer);
+                _componentHost.InternalComponents.Add(uriResolverComponent);
+                _componentHost.InternalComponents.Add(uaEditorManagerComponent);
+                _componentHost.Components.Add(projectManagerComponent);
+                _componentHost.Components.Add(recipeEditorManagerComponent);
+                log.Info(Resources.InitializedServer);
 
-                    Uri projectPath = new Uri(Path.GetFullPath(args[0]));
-                    projectManagerComponent.Execute(projectPath, null, ExecutionMode.Design, null);
-                    _projectDocument = (UFProjectDocument)projectManagerComponent.GetDocument(projectPath);
+                Uri projectPath = new Uri(Path.GetFullPath(args[0]));
+                projectManagerComponent.Execute(projectPath, null, ExecutionMode.Design, null);
+                _projectDocument = (UFProjectDocument)projectManagerComponent.GetDocument(projectPath);
 
-                    log.Info(Resources.StartingRecipes);
-                    foreach (StartupLogic logic in _projectDocument.ListStartupLogics.Where(l => l.ExecuteAsService && string.Equals(Path.GetExtension(l.Uri.OriginalString), recipeEditorManagerComponent.FileType, StringComparison.OrdinalIgnoreCase)))
-                        OpenRunProject(logic.Uri);
-                    log.Info(Resources.StartedRecipes);
-                    IsStarted = true;
-                }
-                catch (Exception ex)
-                {
-                    log.Error(string.Format(Resources.CommunciationErrorOnStartingService, ex.Message), ex);
-                }
+                log.Info(Resources.StartingRecipes);
+                foreach (StartupLogic logic in _projectDocument.ListStartupLogics.Where(l => l.ExecuteAsService && string.Equals(Path.GetExtension(l.Uri.OriginalString), recipeEditorManagerComponent.FileType, StringComparison.OrdinalIgnoreCase)))
+                    OpenRunProject(logic.Uri);
+                log.Info(Resources.StartedRecipes);
+                IsStarted = true;
+                starting.Dispose();
+            }
+            catch (Exception ex)
+            {
+                log.Error(string.Format(Resources.CommunciationErrorOnStartingService, ex.Message), ex);
             }
         }
 

@@ -6,6 +6,8 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using DocumentManager.ComponentService;
+using log4net.Appender;
+using log4net.Config;
 using UFRecipeEditor.ComponentService;
 using UFRecipeExecuter;
 using UFRecipeExecutionContext;
@@ -17,6 +19,21 @@ namespace Recipes.Tests
     [Collection("Recipes")]
     public class ServiceTests
     {
+        static readonly MemoryAppender log = new MemoryAppender();
+
+        static ServiceTests()
+        {
+            BasicConfigurator.Configure(log4net.LogManager.GetRepository(typeof(Utilities.Logger.Logger).Assembly), log);
+        }
+
+        /// <summary>The recipe service's log since the last call.</summary>
+        static string[] ServiceLog()
+        {
+            string[] messages = log.GetEvents().Where(e => e.LoggerName == "Service").Select(e => e.RenderedMessage).ToArray();
+            log.Clear();
+            return messages;
+        }
+
         [Fact]
         public void TheManagerRunsNoRecipeUnlicensedAndShowsABalloonWhenARecipeEntersOrLeavesAnError()
         {
@@ -59,15 +76,32 @@ namespace Recipes.Tests
 
                 service.StartService(new string[0]);
                 Assert.False(service.IsStarted);
+                Assert.DoesNotContain(ServiceLog(), m => m.StartsWith("Service started"));
 
                 // Its recipe goes to the recipe manager, whose licence check refuses it.
                 service.StartService(new[] { project });
                 Assert.True(service.IsStarted);
+                Assert.Contains(ServiceLog(), m => m.StartsWith("Service started ("));
                 service.StopService();
                 Assert.False(service.IsStarted);
                 Assert.Equal(1, starting);
                 Assert.Equal(1, stopping);
             }
+        }
+
+        /// <summary>A project that does not exist: the start fails, and no start is logged.</summary>
+        [Fact]
+        public void TheServiceLogsNoStartForAProjectThatDoesNotExist()
+        {
+            var service = new RecipeService.Core.RecipeService();
+            ServiceLog();
+
+            service.StartService(new[] { Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "Nowhere.UFProject") });
+
+            string[] messages = ServiceLog();
+            Assert.False(service.IsStarted);
+            Assert.Contains(messages, m => m.Contains("Cannot open"));
+            Assert.DoesNotContain(messages, m => m.StartsWith("Service started"));
         }
     }
 }
