@@ -31,11 +31,12 @@ namespace Web.Tests
             session.Dispose();
         }
 
-        ScreenData Open(string name)
+        /// <summary>A screen opened as CoreHub.LoadScreen opens it, the connection id as its session path.</summary>
+        ScreenData Open(string name, string parameterPath = null, RecordingClient to = null)
         {
             var screen = PlatformComponents.MakeAbsolute(name);
             string path = Path.Combine(screen.Item2.rootBase, screen.Item1.TrimStart('/', '\\'));
-            var data = new ScreenData("screen1", client, path, screen.Item2, session, null);
+            var data = new ScreenData("screen1", to ?? client, path, screen.Item2, session, parameterPath, null, session.ConnectionId);
             session.Screens["screen1"] = data;
             return data;
         }
@@ -81,6 +82,24 @@ namespace Web.Tests
             Assert.Equal("screen1", error.Args[0]);
             Assert.Equal("Temperature (SampleServer)", error.Args[1]);
             Assert.Equal("not a number", error.Args[2]?.ToString());
+        }
+
+        /// <summary>
+        /// A screen opened with the parameter path Session takes the parameter file its session's
+        /// screen was last opened with: here one that binds Pump's binding (2) to Temperature.
+        /// </summary>
+        [Fact]
+        public void ScreenOpenedWithSessionTakesTheSessionsParameterFile()
+        {
+            File.WriteAllText(Path.Combine(hmi.Sample.Folder, "Screens", "PumpIsTemperature.xml"),
+                "<Parameters><Dictionary f0000000-0000-0000-0000-000000000002=\"f0000000-0000-0000-0000-000000000001\" /></Parameters>");
+            Open("Main", "Screens/PumpIsTemperature.xml").Dispose();
+            hmi.Server[SampleServer.Temperature] = 33.5;
+            var second = new RecordingClient();
+
+            Open("Main", "Session", second);
+
+            Assert.True(TestSupport.WaitFor(() => second.Values(2).Any(v => Is(v, 33.5)), 30000), string.Join(", ", second.Messages.Select(m => m.Method)));
         }
 
         [Fact]

@@ -618,8 +618,8 @@ namespace WebNExTHMI.PlatformComponents
 				if (!string.IsNullOrEmpty(parameterPath))
 				{
 					// The value Session takes the parameter file from the session instead of from
-					// a fixed path.
-					string path = parameterPath == SessionParameterPath ? (string)session.GetParameterPath(_fullSessionPath) : parameterPath;
+					// a fixed path; a fixed path is kept as the session's.
+					string path = parameterPath == SessionParameterPath ? (string)session.GetParameterPath(_fullSessionPath) : (session.ParameterPath = parameterPath);
 					Dictionary<string, string> mapCurrentParameteItems = doc.LoadParameterFile(path);
 					lock (_lock)
 					{

@@ -32,8 +32,11 @@ namespace WebNExTHMI.Session
         /// <summary>The pages whose images were sent to the screen detector.</summary>
         public HashSet<string> DetectionPages { get; } = new HashSet<string>();
 
-        /// <summary>The parameter file of the session path: none is kept for a session, so null.</summary>
-        public string GetParameterPath(string fullSessionPath) => null;
+        /// <summary>The parameter file a screen of this session was last opened with.</summary>
+        public string ParameterPath { get; set; }
+
+        /// <summary>The parameter file of the session path: the one the session keeps.</summary>
+        public string GetParameterPath(string fullSessionPath) => ParameterPath;
 
         public void Dispose()
         {
