@@ -34,7 +34,18 @@ namespace Web.Tests
 
             Assert.Equal("SampleProject", configuration.projectTitle);
             Assert.EndsWith("Screens/Main.xaml", configuration.startupScreen.Replace('\\', '/'));
-            Assert.Equal(new[] { "en-US" }, configuration.availableLanguages.ToArray());
+            Assert.Equal(new[] { "en-US", "de-DE" }, configuration.availableLanguages.ToArray());
+        }
+
+        /// <summary>The project's texts, from its server document's database; none in a culture it has no texts in.</summary>
+        [Theory]
+        [InlineData("de-DE", "Pump=Pumpe, Temperature=Temperatur")]
+        [InlineData("fr-FR", "")]
+        public void TextsOfACultureComeFromTheServerDocument(string culture, string texts)
+        {
+            var strings = new CoreHub().GetListStringForCulture(culture);
+
+            Assert.Equal(texts, string.Join(", ", strings.OrderBy(s => s.Key).Select(s => s.Key + "=" + s.Value)));
         }
 
         [Fact]

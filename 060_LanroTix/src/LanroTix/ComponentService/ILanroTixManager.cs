@@ -36,6 +36,8 @@ namespace LanroTix.ComponentService
 
         IDictionary<string, string> GetDataLoggerConnections(IDocument parent, bool usedefault = true);
 
+        IDictionary<string, IDictionary<string, string>> GetStringLocales(IDocument parent);
+
         string GetDataLoggerTableName(IDocument parent, string name);
 
         IEnumerable<string> GetFlatListTags(IDocument parent);

@@ -820,6 +820,14 @@ namespace LanroTix.ComponentService
     }
 
     /// <summary>
+    /// Gets the project's texts: each culture's texts by key (null without a server document).
+    /// </summary>
+    public IDictionary<string, IDictionary<string, string>> GetStringLocales(IDocument parent)
+    {
+      return this.GetServerDocument(parent, false, true)?.GetStringLocales();
+    }
+
+    /// <summary>
     /// Gets the data logger connections.
     /// </summary>
     public IDictionary<string, string> GetDataLoggerConnections(IDocument parent, bool usedefault = true)

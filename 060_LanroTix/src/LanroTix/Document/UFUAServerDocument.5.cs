@@ -159,6 +159,18 @@ namespace LanroTix.Document
             }
             return result;
         }
+        /// <summary>The project's texts (StringModel): each culture's texts by key.</summary>
+        internal IDictionary<string, IDictionary<string, string>> GetStringLocales()
+        {
+            var result = new Dictionary<string, IDictionary<string, string>>();
+            using (var cu = cachedUnitOfWorks.BeginUnitOfWork())
+            {
+                foreach (var locale in new XPQuery<StringModel.UFStringLocale>(cu.UnitOfWork, true).ToList())
+                    result[locale.Locale] = locale.UFStringLocaleTexts.ToDictionary(text => text.Key, text => text.Value);
+            }
+            return result;
+        }
+
         internal string GetHistorianConnection()
         {
             var connectionString = string.Empty;
