@@ -1,7 +1,9 @@
 using System.Collections.Generic;
+using DevExpress.Xpo;
 using DriverBaseInterfaces;
 using DriverCodeBase;
 using DriverCodeBase.Enumerators;
+using MelsecFX;
 using Opc.Ua;
 using Xunit;
 
@@ -9,8 +11,14 @@ namespace Drivers.Tests
 {
     public class CodingTests
     {
-        private static Tag NewTag(uint type, uint dimension = 0, uint byteOffset = 0, uint bitOffset = 0) =>
-            new Tag(new TagDefinition { NodeId = new NodeId("t", 2), DataType = new NodeId(type, 0), ArrayDimension = dimension }, byteOffset, bitOffset);
+        /// <summary>The job a MELSEC FX station makes of a tag of the driver (the base's CommJob).</summary>
+        private static CommJob NewJob(uint type, uint dimension = 0, uint byteOffset = 0, uint bitOffset = 0)
+        {
+            var driver = new MelsecFXDriver();
+            Station station = driver.CreateStation(new MelsecFXStationSettings(new UnitOfWork()) { Name = "PLC1" });
+            var definition = new TagDefinition { NodeId = new NodeId("t", 2), DataType = new NodeId(type, 0), ArrayDimension = dimension };
+            return station.CreateJob(driver.CreateTag(definition, byteOffset, bitOffset));
+        }
 
         public static IEnumerable<object[]> Values => new[]
         {
@@ -26,8 +34,8 @@ namespace Drivers.Tests
         [MemberData(nameof(Values))]
         public void JobDataCarriesTagValuesAtTheirOffsets(uint type, uint dimension, uint byteOffset, uint bitOffset, byte[] data, object value)
         {
-            Tag tag = NewTag(type, dimension, byteOffset, bitOffset);
-            var job = new CommJob(null, tag);
+            CommJob job = NewJob(type, dimension, byteOffset, bitOffset);
+            Tag tag = job.TagsList[0];
             var changed = new List<Tag>();
 
             job.SetJobData(data, ref changed);
@@ -47,12 +55,12 @@ namespace Drivers.Tests
         [Fact]
         public void TagWhoseBytesAreMissingKeepsItsValue()
         {
-            Tag tag = NewTag(DataTypes.Int32, 0, 2);
+            CommJob job = NewJob(DataTypes.Int32, 0, 2);
             var changed = new List<Tag>();
-            new CommJob(null, tag).SetJobData(new byte[4], ref changed);
+            job.SetJobData(new byte[4], ref changed);
 
             Assert.Empty(changed);
-            Assert.Equal(StatusCodes.BadWaitingForInitialData, tag.Value.StatusCode.Code);
+            Assert.Equal(StatusCodes.BadWaitingForInitialData, job.TagsList[0].Value.StatusCode.Code);
         }
 
         [Theory]

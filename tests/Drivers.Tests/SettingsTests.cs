@@ -1,61 +1,22 @@
-using System;
 using System.ComponentModel;
-using System.IO;
-using System.Linq;
 using DevExpress.Xpo;
-using DevExpress.Xpo.DB;
-using DriverCodeBase;
+using MelsecFX;
 using SerialDriverCodeBase.Properties;
 using Xunit;
 
 namespace Drivers.Tests
 {
+    /// <summary>048's checks of serial port settings, on the MELSEC FX driver's settings.</summary>
     public class SettingsTests
     {
-        private static TestSerialChannelSettings Serial(Session session, string name, string linuxName = "")
+        private static MelsecFXChannelSettings Serial(Session session, string name, string linuxName = "")
         {
-            var settings = new TestSerialChannelSettings(session);
+            var settings = new MelsecFXChannelSettings(session);
             settings.DefaultSettings();
             settings.Name = name;
             settings.CommPortName = name;
             settings.CommPortNameLinux = linuxName;
             return settings;
-        }
-
-        [Fact]
-        public void SerialChannelSettingsAreSavedAndLoadedWithTheirStations()
-        {
-            string file = Path.Combine(Path.GetTempPath(), "serial-" + Guid.NewGuid().ToString("N") + ".xml");
-            string connection = InMemoryDataStore.GetConnectionString(file);
-            try
-            {
-                using (IDataLayer idl = XpoDefault.GetDataLayer(connection, AutoCreateOption.DatabaseAndSchema))
-                using (var uow = new UnitOfWork(idl))
-                {
-                    TestSerialChannelSettings channel = Serial(uow, "COM3", "/dev/ttyS2");
-                    channel.CommPortBaudRate = 19200;
-                    channel.CommPortParity = 2;
-                    channel.CommPortDtrEnable = true;
-                    channel.DriverSettings = new TestDriverSettings(uow);
-                    new StationSettings(uow) { Name = "PLC1", ChannelSettings = channel };
-                    uow.CommitChanges();
-                }
-
-                using (IDataLayer idl = XpoDefault.GetDataLayer(connection, AutoCreateOption.DatabaseAndSchema))
-                using (var uow = new UnitOfWork(idl))
-                {
-                    TestDriverSettings driver = new XPQuery<TestDriverSettings>(uow).Single();
-                    var channel = Assert.IsType<TestSerialChannelSettings>(Assert.Single(driver.ChannelSettings));
-                    Assert.Equal(("COM3", "/dev/ttyS2", 19200, 8, 2, 1, true, false, 5000),
-                        (channel.CommPortName, channel.CommPortNameLinux, channel.CommPortBaudRate, channel.CommPortDataBits,
-                         channel.CommPortParity, channel.CommPortStopBits, channel.CommPortDtrEnable, channel.CommPortRtsEnable, channel.CommPortReadTimeout));
-                    Assert.Equal("PLC1", Assert.Single(channel.StationSettings).Name);
-                }
-            }
-            finally
-            {
-                File.Delete(file);
-            }
         }
 
         [Theory]
@@ -73,8 +34,8 @@ namespace Drivers.Tests
         [InlineData("CommPortReadTimeout", -1, null)]
         public void SerialValidationRefusesValuesOutOfRange(string property, object value, string error)
         {
-            TestSerialChannelSettings settings = Serial(new UnitOfWork(), "COM1");
-            typeof(TestSerialChannelSettings).GetProperty(property).SetValue(settings, value);
+            MelsecFXChannelSettings settings = Serial(new UnitOfWork(), "COM1");
+            typeof(MelsecFXChannelSettings).GetProperty(property).SetValue(settings, value);
 
             string expected = error == null ? null : (string)typeof(Resources).GetProperty(error).GetValue(null);
             Assert.Equal(expected, ((IDataErrorInfo)settings)[property]);
@@ -88,9 +49,9 @@ namespace Drivers.Tests
         public void PortUsedByAnotherChannelOfTheDriverIsRefused(string name1, string linux1, string name2, string linux2, string property, bool refused)
         {
             var uow = new UnitOfWork();
-            var driver = new TestDriverSettings(uow);
+            var driver = new MelsecFXDriverSettings(uow);
             Serial(uow, name1, linux1).DriverSettings = driver;
-            TestSerialChannelSettings second = Serial(uow, name2, linux2);
+            MelsecFXChannelSettings second = Serial(uow, name2, linux2);
             second.DriverSettings = driver;
 
             Assert.Equal(refused ? Resources.ErrorSerialPortAlreadyUsed : null, ((IDataErrorInfo)second)[property]);

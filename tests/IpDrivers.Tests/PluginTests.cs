@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using BACnet;
 using DriverBaseInterfaces;
 using DriverCodeBase;
@@ -17,15 +19,19 @@ namespace IpDrivers.Tests
         [InlineData("OmronEthernetIP.dll", typeof(OmronEthernetIPDriver))]
         [InlineData("SNMP.dll", typeof(SNMPDriver))]
         [InlineData("BACnet.dll", typeof(BACnetDriver))]
-        public void TheServerLoadsEachDriverByItsDriverListName(string assemblyName, Type driverType)
+        [InlineData("Missing.Driver.dll", null)]
+        public void TheServerLoadsEachDriverByItsDriverListNameAndNoMissingOne(string assemblyName, Type driverType)
         {
             string folder = Path.GetDirectoryName(typeof(PluginTests).Assembly.Location) + Path.DirectorySeparatorChar;
 
-            ICommunicationDriver driver = Assert.Single(Utilities.FindAndLoadDLL.LoadDLLs<ICommunicationDriver>(folder, assemblyName, true));
+            List<ICommunicationDriver> drivers = Utilities.FindAndLoadDLL.LoadDLLs<ICommunicationDriver>(folder, assemblyName, true);
 
-            Assert.IsType(driverType, driver);
-            driver.SetAssemblyName(folder + assemblyName);
-            Assert.Equal(Path.GetFileNameWithoutExtension(assemblyName), driver.GetDriverName());
+            Assert.Equal(driverType, drivers.SingleOrDefault()?.GetType());
+            foreach (ICommunicationDriver driver in drivers)
+            {
+                driver.SetAssemblyName(folder + assemblyName);
+                Assert.Equal(Path.GetFileNameWithoutExtension(assemblyName), driver.GetDriverName());
+            }
         }
 
         [Theory]
