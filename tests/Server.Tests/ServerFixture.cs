@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using JalvoVo;
+using MySqlConnector;
 using Opc.Ua;
 using Opc.Ua.Client;
 using Xunit;
@@ -12,16 +13,21 @@ namespace Server.Tests
 {
     /// <summary>
     /// Starts the server program as its host does, on copies of the shipped configuration (on a
-    /// free loopback port) and project database, and connects clients to it.
+    /// free loopback port) and project database (with PLATFORM_TEST_MYSQL, its event and history
+    /// database at one of its own there), and connects clients to it.
     /// </summary>
     public sealed class ServerFixture : IDisposable
     {
         public const string ModelNamespace = "http://vendor.example/UFUAServer/Model";
+        public const string SampleDatabase = "Server=localhost;User ID=platform;Password=platform;Database=platformnextio";
 
         public ServerFixture()
         {
             Folder = Path.Combine(Path.GetTempPath(), "ServerTests_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
+            string server = Environment.GetEnvironmentVariable("PLATFORM_TEST_MYSQL");
+            if (!string.IsNullOrEmpty(server))
+                Database = new MySqlConnectionStringBuilder(server) { Database = "platformnextio_" + Guid.NewGuid().ToString("N").Substring(0, 12) }.ConnectionString;
             Server = StartServer(out Url, out Port);
         }
 
@@ -30,13 +36,26 @@ namespace Server.Tests
         public readonly string Url;
         public readonly int Port;
 
+        /// <summary>The copies' event and history database on the test MariaDB; null without PLATFORM_TEST_MYSQL.</summary>
+        public readonly string Database;
+
+        /// <summary>Runs SQL on the server of the test database and gives its first value.</summary>
+        public object Sql(string sql)
+        {
+            using (var connection = new MySqlConnection(new MySqlConnectionStringBuilder(Database) { Database = "" }.ConnectionString))
+            {
+                connection.Open();
+                return new MySqlCommand(sql, connection).ExecuteScalar();
+            }
+        }
+
         /// <summary>Starts one more server program on its own port.</summary>
         public UAServer StartServer(out string url, out int port)
         {
             port = TestSupport.FreePort();
             url = "opc.tcp://127.0.0.1:" + port;
             string database = Path.Combine(Folder, port + ".UFUAServer");
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Server.UFUAServer"), database);
+            File.WriteAllText(database, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Server.UFUAServer")).Replace(SampleDatabase, Database ?? SampleDatabase));
             string config = Path.Combine(Folder, port + ".Config.xml");
             File.WriteAllText(config, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UFUAServer.UAServer.Config.xml"))
                 .Replace("opc.tcp://127.0.0.1:48400", url));
@@ -59,6 +78,8 @@ namespace Server.Tests
         {
             Server.Stop();
             Server.Dispose();
+            if (Database != null)
+                Sql("DROP DATABASE IF EXISTS `" + new MySqlConnectionStringBuilder(Database).Database + "`");
             try { Directory.Delete(Folder, true); } catch (IOException) { }
         }
     }

@@ -1,8 +1,10 @@
 using System;
 using System.Net.Sockets;
 using JalvoVo;
+using MySqlConnector;
 using Opc.Ua;
 using Xunit;
+using Platform.Tests;
 
 namespace Server.Tests
 {
@@ -107,6 +109,22 @@ namespace Server.Tests
         {
             var error = Assert.Throws<ServiceResultException>(() => fixture.Server.AuthenticateUser(" ", "secret"));
             Assert.Equal(StatusCodes.BadIdentityTokenInvalid, error.StatusCode);
+        }
+
+        /// <summary>
+        /// The host's events (the server's state changes as it starts) land in the event database
+        /// its sample names, not in the safe files.
+        /// </summary>
+        [Fact]
+        public void TheHostsEventsLandInItsEventDatabase()
+        {
+            Assert.SkipWhen(fixture.Database == null, "PLATFORM_TEST_MYSQL is not set");
+            string table = "`" + new MySqlConnectionStringBuilder(fixture.Database).Database + "`.`_tblAuditLog`";
+            Assert.True(TestSupport.WaitFor(() =>
+            {
+                try { return Convert.ToInt64(fixture.Sql("SELECT COUNT(*) FROM " + table + " WHERE SourceName = 'PlatformNextIOServer'")) > 0; }
+                catch (MySqlException) { return false; }
+            }, 60000));
         }
 
         [Fact]
