@@ -52,16 +52,18 @@ namespace Config.Tests
             Assert.Equal(ObjectIds.Server, root.NodeId);
         }
 
+        const string Database = "XpoProvider=MySql;Server=localhost;User ID=platform;Password=platform;Database=sampleproject";
+
         [Fact]
         public void ConnectionsOfTheHistorianEventsAuditAndDataLoggers()
         {
-            Assert.Equal("XpoProvider=InMemoryDataStore;Data Source=Historian.xml", server.GetHistorianDefaultConnection(sample.Project));
-            Assert.Equal("XpoProvider=InMemoryDataStore;Data Source=Events.xml", server.GetEventDefaultConnection(sample.Project));
+            Assert.Equal(Database, server.GetHistorianDefaultConnection(sample.Project));
+            Assert.Equal(Database, server.GetEventDefaultConnection(sample.Project));
             Assert.Equal("XpoProvider=InMemoryDataStore;Data Source=AuditTrace.xml", server.GetAuditTraceDefaultConnection(sample.Project));
             Assert.Contains("ArchiveData", server.GetHistorianConnection(sample.Project, "Archive"));
             Assert.Equal(new Dictionary<string, string> {
                 { "Archive", "XpoProvider=InMemoryDataStore;Data Source=Archive.xml" },
-                { "Fast", "XpoProvider=InMemoryDataStore;Data Source=Historian.xml" } }, server.GetHistorianConnections(sample.Project).OrderBy(p => p.Key));
+                { "Fast", Database } }, server.GetHistorianConnections(sample.Project).OrderBy(p => p.Key));
             Assert.Equal("InMemoryDataStore;XpoProvider=InMemoryDataStore;Data Source=Production.xml", server.GetDataLoggerConnection(sample.Project, "Production"));
             Assert.Equal(string.Empty, server.GetDataLoggerConnection(sample.Project, "Missing"));
         }

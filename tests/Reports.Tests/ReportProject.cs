@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using DevExpress.Xpo;
 using DevExpress.Xpo.DB;
 using LanroTix.ComponentService;
@@ -39,9 +40,8 @@ namespace Reports.Tests
         {
             Folder = TestSupport.CopyOfSampleProject("ReportsTests");
             string server = Path.Combine(Folder, "UFUAServer", "Server.UFUAServer");
-            File.WriteAllText(server, File.ReadAllText(server)
-                .Replace("Data Source=Historian.xml", "Data Source=" + Path.Combine(Folder, "Historian.xml"))
-                .Replace("Data Source=Events.xml", "Data Source=" + Path.Combine(Folder, "Events.xml")));
+            File.WriteAllText(server, Regex.Replace(File.ReadAllText(server), "<(Historian|Event)DefaultConnection>[^<]*",
+                m => "<" + m.Groups[1].Value + "DefaultConnection>XpoProvider=InMemoryDataStore;Data Source=" + Path.Combine(Folder, m.Groups[1].Value + ".xml")));
             Host = new ComponentHost();
             Host.InternalComponents.Add(new UriResolverComponent());
             Host.InternalComponents.Add(LanroTix);

@@ -2,86 +2,71 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.Serialization;
 using MySqlConnector;
-using OPCUAViewModel;
 using UFRecipeSettings.Documents;
-using UFRecipeSettings.UFRecipeModel;
-using UFUAModel;
 using WebNExTHMI;
 using WebNExTHMI.PlatformComponents;
 using Xunit;
+using Platform.Tests;
 
 namespace Web.Tests
 {
     /// <summary>
-    /// A recipe file of the project, stored in MariaDB (PLATFORM_TEST_MYSQL, database
-    /// web_recipes_test), as a client edits it: a new recipe saved, then read back by name.
+    /// The sample's recipe (Recipes/Recipe1.UFRecipe: Temperature, on the sample server's tag), its
+    /// values stored in the sample's MariaDB database (the copy's own on PLATFORM_TEST_MYSQL), as a
+    /// client reads and writes it through the hub (CoreHub's RecipeData).
     /// </summary>
     [Collection("Hmi")]
-    public class RecipeTests : IDisposable
+    public class RecipeTests
     {
-        static readonly string Connection = Environment.GetEnvironmentVariable("PLATFORM_TEST_MYSQL");
-        readonly string name = "Web" + Guid.NewGuid().ToString("N").Substring(0, 8);
-        readonly string database;
-        readonly string path;
+        const string Path = "Recipes/Recipe1.UFRecipe";
+        readonly HmiFixture hmi;
 
         public RecipeTests(HmiFixture hmi)
         {
-            Assert.False(string.IsNullOrEmpty(Connection), "PLATFORM_TEST_MYSQL names the test database server");
-            database = new MySqlConnectionStringBuilder(Connection) { Database = "web_recipes_test" }.ConnectionString;
-            path = "Recipes/" + name + ".UFRecipe";
-            OPCUAEntityReference Tag(Guid id) => new OPCUAEntityReference(null, "SampleServer", hmi.Server.Url, null, new Opc.Ua.NodeId(id, hmi.Server.NamespaceIndex), id.ToString(), null, null, true);
-
-            var document = new UFRecipeDocument();
-            UFRecipeEntity recipe = document.RecipeEntity;
-            recipe.DataProvider = "MySql";
-            recipe.ConnectionString = database;
-            recipe.MaxLength = 32;
-            recipe.DataValues.Add(new UFDataValueEntity { NodeId = Guid.NewGuid(), Name = "Speed", DataType = DataType.Double, DefaultValue = "1.5", DecimalDigits = 2, AllowNull = true, TagType = DataValueTypeEnum.Tag, TagDataValue = Tag(SampleServer.Temperature), TagIODataValue = Tag(SampleServer.Temperature) });
-            using (var stream = File.Create(Path.Combine(hmi.Sample.Folder, path)))
-                new DataContractSerializer(typeof(UFRecipeDocument)).WriteObject(stream, document);
-
-            // The recipe's tables are checked once, as the recipe manager does when the project
-            // starts (the executer's own check and RecipeData's would otherwise race to create them).
-            UFRecipeDocument loaded = UFRecipeDocument.FromFile(Path.Combine(hmi.Sample.Folder, path), WebNExTHMI.PlatformComponents.PlatformComponents.GetProjectDocument());
-            loaded.Parent = WebNExTHMI.PlatformComponents.PlatformComponents.GetProjectDocument();
-            using (var executer = new UFRecipeExecuter.UFRecipeExecuter(loaded))
-                executer.CheckAndVerifyDatabase(false);
+            this.hmi = hmi;
         }
 
-        public void Dispose()
+        object Sql(string sql, params (string Name, object Value)[] parameters)
         {
-            using var db = new MySqlConnection(database);
+            using var db = new MySqlConnection(hmi.Sample.Database);
             db.Open();
-            new MySqlCommand(string.Format("DROP TABLE IF EXISTS `{0}`", name), db).ExecuteNonQuery();
+            var command = new MySqlCommand(sql, db);
+            foreach (var parameter in parameters)
+                command.Parameters.AddWithValue(parameter.Name, parameter.Value);
+            return command.ExecuteScalar();
         }
 
         /// <summary>
-        /// A recipe stored in the database is listed by name and its items read, formatted with
-        /// the value's decimal digits. (Saving from the web stops in the executer: its
+        /// A recipe stored in the database is listed by name and its items read, formatted with the
+        /// value's decimal digits; written to the machine, its value reaches the tag and its
+        /// activation time the database. (Saving from the web stops in the executer: its
         /// AcceptUpdateData filters the rows to write with a hidden string, GetResourceString(208).)
         /// </summary>
         [Fact]
-        public void StoredRecipeIsListedAndItsItemsRead()
+        public void SampleRecipeIsReadFromItsDatabaseAndWrittenToTheMachine()
         {
-            using (var db = new MySqlConnection(database))
-            {
-                db.Open();
-                var insert = new MySqlCommand(string.Format("INSERT INTO `{0}` (`{0}_ID`, `{0}`, `Speed`) VALUES (@id, @name, @speed)", name), db);
-                insert.Parameters.AddWithValue("@id", Guid.NewGuid().ToString());
-                insert.Parameters.AddWithValue("@name", "Batch1");
-                insert.Parameters.AddWithValue("@speed", 2.5);
-                insert.ExecuteNonQuery();
-            }
+            Assert.SkipWhen(hmi.Sample.Database == null, "PLATFORM_TEST_MYSQL is not set");
+            // The recipe's tables are checked once, as the recipe manager does when the project
+            // starts (the executer's own check and RecipeData's would otherwise race to create them).
+            UFRecipeDocument loaded = UFRecipeDocument.FromFile(System.IO.Path.Combine(hmi.Sample.Folder, Path), PlatformComponents.GetProjectDocument());
+            loaded.Parent = PlatformComponents.GetProjectDocument();
+            using (var executer = new UFRecipeExecuter.UFRecipeExecuter(loaded))
+                executer.CheckAndVerifyDatabase(false);
+            string id = Guid.NewGuid().ToString();
+            Sql("INSERT INTO `Recipe1` (`Recipe1_ID`, `Recipe1`, `Temperature`) VALUES (@id, @name, @value)", ("@id", id), ("@name", "Batch1"), ("@value", 42.5));
+            hmi.Server[SampleServer.Temperature] = 21.5;
 
-            using var recipe = new RecipeData(path, 1000);
+            using var recipe = new RecipeData(Path, 1000);
 
             Assert.Equal(new[] { "Batch1" }, recipe.GetRecipeNames()[Strings.DescriptionRecipeAttrName].Select(token => token.ToString()));
-            RecipeItem speed = recipe.GetRecipeItems("Batch1").items.Single();
-            Assert.Equal("Speed", speed.Name);
-            Assert.Equal(2.5.ToString("0.00"), speed.Value);
-            Assert.True(speed.IsDecimal);
+            RecipeItem temperature = recipe.GetRecipeItems("Batch1").items.Single();
+            Assert.Equal("Temperature", temperature.Name);
+            Assert.Equal(42.5.ToString("0.0"), temperature.Value);
+
+            recipe.RecipeDeviceSave(new Dictionary<string, object>(), id, "new_");
+            Assert.True(TestSupport.WaitFor(() => Equals(hmi.Server[SampleServer.Temperature], 42.5)));
+            Assert.IsType<DateTime>(Sql("SELECT `ActivationDateTime` FROM `Recipe1` WHERE `Recipe1_ID` = @id", ("@id", id)));
         }
     }
 }
