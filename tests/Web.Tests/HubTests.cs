@@ -37,6 +37,17 @@ namespace Web.Tests
             Assert.Equal(new[] { "en-US" }, configuration.availableLanguages.ToArray());
         }
 
+        /// <summary>
+        /// Opening the project reads its scheduler document: on .NET its type's initializer, which
+        /// reads a hidden log name, waits for a static field that the read does not touch (under
+        /// Mono it runs first and stops there: Config.Tests).
+        /// </summary>
+        [Fact]
+        public void OpeningTheProjectReadsItsSchedulerDocument()
+        {
+            Assert.EndsWith("SchedulerServer/SchedulerServer.MSServer", WebNExTHMI.PlatformComponents.PlatformComponents.schedulersettings["SampleProject"].Replace('\\', '/'));
+        }
+
         [Fact]
         public void LicenceGrantsNoWebSession()
         {
