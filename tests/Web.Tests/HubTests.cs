@@ -48,6 +48,17 @@ namespace Web.Tests
             Assert.Equal(texts, string.Join(", ", strings.OrderBy(s => s.Key).Select(s => s.Key + "=" + s.Value)));
         }
 
+        /// <summary>
+        /// Opening the project reads its scheduler document: on .NET its type's initializer, which
+        /// reads a hidden log name, waits for a static field that the read does not touch (under
+        /// Mono it runs first and stops there: Config.Tests).
+        /// </summary>
+        [Fact]
+        public void OpeningTheProjectReadsItsSchedulerDocument()
+        {
+            Assert.EndsWith("SchedulerServer/SchedulerServer.MSServer", WebNExTHMI.PlatformComponents.PlatformComponents.schedulersettings["SampleProject"].Replace('\\', '/'));
+        }
+
         [Fact]
         public void LicenceGrantsNoWebSession()
         {
