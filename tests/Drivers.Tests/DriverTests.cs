@@ -81,6 +81,7 @@ namespace Drivers.Tests
         [Theory]
         [InlineData("Drivers.Tests.exe", 1)]
         [InlineData("Missing.Driver.dll", 0)]
+        [InlineData(null, 0)] // a driver entry without an assembly name is skipped
         public void DriverListLoadsTheNamedPluginAndNoMissingOne(string assemblyName, int loaded)
         {
             // The server's loading step after its licence check (062 UAServer.2).

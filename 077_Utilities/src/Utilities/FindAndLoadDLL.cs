@@ -21,14 +21,14 @@ namespace Utilities
         public static List<T> LoadDLLs<T>(string path, string assemblyName, bool ignoreErrors)
         {
             List<T> instances = new List<T>();
-            string file = path;
-            string typeName = null;
-            if (Directory.Exists(path))
-                file = Path.Combine(path, assemblyName);
-            else
-                typeName = assemblyName;
             try
             {
+                string file = path;
+                string typeName = null;
+                if (Directory.Exists(path))
+                    file = Path.Combine(path, assemblyName);
+                else
+                    typeName = assemblyName;
                 Assembly assembly = Assembly.LoadFrom(file);
                 Type[] types;
                 try
