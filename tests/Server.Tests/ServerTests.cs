@@ -1,8 +1,16 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Net.Sockets;
+using System.Xml;
+using System.Xml.Linq;
+using DevExpress.Xpo.DB;
 using JalvoVo;
 using Opc.Ua;
+using Opc.Ua.Server;
 using Xunit;
+using Platform.Tests;
 
 namespace Server.Tests
 {
@@ -118,6 +126,99 @@ namespace Server.Tests
             server.Stop();
             server.Dispose();
             Assert.Throws<SocketException>(() => { using (var client = new TcpClient()) client.Connect("127.0.0.1", port); });
+        }
+
+        /// <summary>A request's context as the server makes one for a client's session.</summary>
+        private static ServerSystemContext Operator(UANodeManager manager)
+        {
+            ServerSystemContext context = manager.SystemContext.Copy();
+            context.UserIdentity = new UserIdentity("operator", "secret");
+            return context;
+        }
+
+        /// <summary>
+        /// A tag as the node manager builds one (its writes go to OnWriteTagValue): a client's
+        /// write is applied, and its audit event names the writer and the value written.
+        /// </summary>
+        [Fact]
+        public void ATagWriteIsAppliedAndRaisesItsAuditEvent()
+        {
+            UANodeManager manager = fixture.Server.UANodeManager;
+            var tag = new BaseDataVariableState<double>(null)
+            {
+                NodeId = new NodeId("Line1.Speed", manager.NamespaceIndex),
+                BrowseName = new QualifiedName("Speed", manager.NamespaceIndex),
+                DataType = DataTypeIds.Double,
+                ValueRank = ValueRanks.Scalar,
+                AccessLevel = AccessLevels.CurrentReadOrWrite,
+                UserAccessLevel = AccessLevels.CurrentReadOrWrite,
+            };
+            tag.OnWriteValue = manager.OnWriteTagValue;
+            var events = new List<BaseEventState>();
+            NodeStateReportEventHandler audit = (context, node, e) => { lock (events) events.Add(e as BaseEventState); };
+            ServerObjectState server = ServerNode();
+            server.OnReportEvent += audit;
+            try
+            {
+                ServiceResult result = tag.WriteAttribute(Operator(manager), Attributes.Value, NumericRange.Empty, new DataValue(new Variant(42d)));
+
+                Assert.True(ServiceResult.IsGood(result));
+                Assert.Equal(42d, tag.Value);
+                lock (events)
+                    Assert.Contains("operator", Assert.Single(events, e => e?.Message.Value.Text == "Write tag value 42").SourceName.Value);
+            }
+            finally
+            {
+                server.OnReportEvent -= audit;
+            }
+        }
+
+        /// <summary>
+        /// A driver's diagnostic method as the node manager creates one (OnResetDiagnostic): the
+        /// call is logged to the event database with the caller's name, and refused, since the
+        /// licence starts no driver to run it.
+        /// </summary>
+        [Fact]
+        public void ADriverMethodCallIsLoggedAndRefusedWithoutADriver()
+        {
+            UAServer server = fixture.StartServer(out _, out int port);
+            try
+            {
+                string database = Path.Combine(fixture.Folder, port + ".Events.xml");
+                server.UFUAConfiguration.EventDefaultConnection = InMemoryDataStore.GetConnectionString(database);
+                UANodeManager manager = server.UANodeManager;
+                var method = new MethodState(null)
+                {
+                    NodeId = new NodeId("BACnet.ResetDiagnostic", manager.NamespaceIndex),
+                    BrowseName = new QualifiedName("ResetDiagnostic", manager.NamespaceIndex),
+                    Executable = true,
+                    UserExecutable = true,
+                };
+                method.OnCallMethod = manager.OnResetDiagnostic;
+
+                ServiceResult result = method.Call(Operator(manager), method.NodeId, new List<Variant>(), new List<ServiceResult>(), new List<Variant>());
+
+                Assert.Equal(StatusCodes.BadNodeIdInvalid, result.StatusCode);
+                Assert.True(TestSupport.WaitFor(() => Logged(database).Any(e => (string)e.Element("EventMessage") == "Reset Diagnostic" && ((string)e.Element("SourceName") ?? "").Contains("operator"))));
+            }
+            finally
+            {
+                server.Stop();
+                server.Dispose();
+            }
+        }
+
+        /// <summary>The entries of an event database kept in the XPO XML store (none while it is written).</summary>
+        private static IEnumerable<XElement> Logged(string database)
+        {
+            try
+            {
+                return File.Exists(database) ? XDocument.Load(database).Root.Elements().Where(e => e.Element("EventMessage") != null).ToList() : new List<XElement>();
+            }
+            catch (Exception e) when (e is IOException || e is XmlException)
+            {
+                return new List<XElement>();
+            }
         }
     }
 }
