@@ -272,10 +272,13 @@ namespace AlriRex
             lock (cacheQueueLock)
             {
                 // During shutdown, retries are skipped and the batch goes straight to the flush
-                // path, so it can still reach a local file.
+                // path, so it can still reach a local file. The retry timer's batch (forceSafely)
+                // is not added again: it went to the error list, which the writer's last pass
+                // moves there.
                 if (closeInvoked)
                 {
-                    listOfPendingWriteEntityLogs.AddRange(entityList);
+                    if (!forceSafely)
+                        listOfPendingWriteEntityLogs.AddRange(entityList);
                     flushPending = true;
                 }
                 else

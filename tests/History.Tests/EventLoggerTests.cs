@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Xml.Linq;
 using AlriRex;
 using Opc.Ua;
 using UFUAHistorianModel;
@@ -58,6 +61,35 @@ namespace History.Tests
                     Assert.Equal(new[] { "Pump stopped" }, logger.GetEvents(pump, T0.AddMinutes(1), T0.AddMinutes(5)).Select(e => e.EventMessage));
                     Assert.Equal(new[] { "Pump started" }, logger.GetEvents(pump, DateTime.MinValue, DateTime.MinValue, 1).Select(e => e.EventMessage));
                 }
+            }
+        }
+
+        /// <summary>
+        /// An event whose database write failed waits on the retry list with the retry timer
+        /// armed. Stopping the logger moves the retry list to the safe files and fires the timer:
+        /// the event is written there once, not once for the list and once for the timer.
+        /// </summary>
+        [Fact]
+        public void AFailedEventIsWrittenToTheSafeFilesOnceWhenTheLoggerStops()
+        {
+            using (var stores = new Stores())
+            {
+                // No SQL Server here: every write to this connection fails.
+                const string connection = "XpoProvider=MSSqlServer;Data Source=localhost;Initial Catalog=Events";
+                UFUAHistorianConfiguration configuration = stores.Configuration(connection);
+                configuration.ErrorTimeInterval = TimeSpan.FromHours(1);
+                UFUAEventLogEntity entity = Event(connection, "ns=2;s=Pump1", "Pump started", 0);
+                var failed = new ManualResetEventSlim();
+                using (var logger = new UFUAEventLogger(configuration))
+                {
+                    logger.StatisticDataChanged += (sender, e) => { if (e.newData.FailsEntriesPending > 0) failed.Set(); };
+                    logger.AddLogEntity(entity);
+                    Assert.True(failed.Wait(TimeSpan.FromSeconds(30), TestContext.Current.CancellationToken));
+                }
+
+                IEnumerable<string> ids = Directory.GetFiles(stores.Folder, "*.xml", SearchOption.AllDirectories)
+                    .SelectMany(file => XDocument.Load(file).Descendants("EventId")).Select(id => id.Value);
+                Assert.Equal(new[] { entity.EventId.ToString() }, ids);
             }
         }
     }
