@@ -20,6 +20,7 @@ namespace IpDrivers.Tests
         [InlineData("SNMP.dll", typeof(SNMPDriver))]
         [InlineData("BACnet.dll", typeof(BACnetDriver))]
         [InlineData("Missing.Driver.dll", null)]
+        [InlineData(null, null)] // a driver entry without an assembly name is skipped
         public void TheServerLoadsEachDriverByItsDriverListNameAndNoMissingOne(string assemblyName, Type driverType)
         {
             string folder = Path.GetDirectoryName(typeof(PluginTests).Assembly.Location) + Path.DirectorySeparatorChar;
