@@ -64,6 +64,11 @@ namespace Web.Tests
             Assert.Equal("Temperature", temperature.Name);
             Assert.Equal(42.5.ToString("0.0"), temperature.Value);
 
+            // RecipeData prepares its helpers without waiting: the connection to the server opens
+            // and monitors the tag on 042's idle work, and until the tag's monitored item is on the
+            // recipe value's reference the write helper refuses (as a page opened just before).
+            OPCUAViewModel.OPCUAEntityReference tag = recipe.RecipeDocument.RecipeEntity.GetFlatDataValuesCollection().Single().TagIODataValue;
+            Assert.True(TestSupport.WaitFor(() => tag.MonitoredItemViewModel != null));
             recipe.RecipeDeviceSave(new Dictionary<string, object>(), id, "new_");
             Assert.True(TestSupport.WaitFor(() => Equals(hmi.Server[SampleServer.Temperature], 42.5)));
             Assert.IsType<DateTime>(Sql("SELECT `ActivationDateTime` FROM `Recipe1` WHERE `Recipe1_ID` = @id", ("@id", id)));
