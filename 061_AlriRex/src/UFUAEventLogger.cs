@@ -1195,6 +1195,7 @@ namespace AlriRex
                     if (failed)
                     {
                         errorCount = true;
+                        Interlocked.Increment(ref timesInErrorCounter);
                         AddToMonitoredQueueList(safelyEntityList, false, false);
                         entityList.RemoveAll(entity => entity.EventConnection == connection);
                     }

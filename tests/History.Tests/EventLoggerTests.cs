@@ -78,6 +78,7 @@ namespace History.Tests
                 const string connection = "XpoProvider=MSSqlServer;Data Source=localhost;Initial Catalog=Events";
                 UFUAHistorianConfiguration configuration = stores.Configuration(connection);
                 configuration.ErrorTimeInterval = TimeSpan.FromHours(1);
+                configuration.MaxErrorBeforeFlush = 10;
                 UFUAEventLogEntity entity = Event(connection, "ns=2;s=Pump1", "Pump started", 0);
                 var failed = new ManualResetEventSlim();
                 using (var logger = new UFUAEventLogger(configuration))
@@ -90,6 +91,31 @@ namespace History.Tests
                 IEnumerable<string> ids = Directory.GetFiles(stores.Folder, "*.xml", SearchOption.AllDirectories)
                     .SelectMany(file => XDocument.Load(file).Descendants("EventId")).Select(id => id.Value);
                 Assert.Equal(new[] { entity.EventId.ToString() }, ids);
+            }
+        }
+
+        /// <summary>
+        /// Each failed write of a batch is counted: once the count reaches MaxErrorBeforeFlush,
+        /// the retry writer sends the batch to the safe files while the logger still runs.
+        /// </summary>
+        [Fact]
+        public void AnEventThatKeepsFailingIsWrittenToTheSafeFilesAfterMaxErrorBeforeFlushTries()
+        {
+            using (var stores = new Stores())
+            {
+                const string connection = "XpoProvider=MSSqlServer;Data Source=localhost;Initial Catalog=Events";
+                UFUAHistorianConfiguration configuration = stores.Configuration(connection);
+                configuration.MaxErrorBeforeFlush = 2;
+                UFUAEventLogEntity entity = Event(connection, "ns=2;s=Pump1", "Pump started", 0);
+                using (var logger = new UFUAEventLogger(configuration))
+                {
+                    logger.AddLogEntity(entity);
+                    string[] ids = Stores.WaitFor(
+                        () => Directory.GetFiles(stores.Folder, "*.xml", SearchOption.AllDirectories)
+                            .SelectMany(file => XDocument.Load(file).Descendants("EventId")).Select(id => id.Value).ToArray(),
+                        found => found.Length > 0);
+                    Assert.Equal(new[] { entity.EventId.ToString() }, ids);
+                }
             }
         }
     }
