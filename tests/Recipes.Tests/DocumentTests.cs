@@ -32,18 +32,22 @@ namespace Recipes.Tests
             }
         }
 
+        /// <summary>
+        /// A recipe without a database of its own is kept in the one its project's server document
+        /// names for history (the copy's own on the test MariaDB): the check makes it and its tables.
+        /// </summary>
         [Fact]
         public void TheDatabaseIsCheckedAndItsTablesCreated()
         {
             Assert.SkipWhen(RecipeSetup.Connection == null, "PLATFORM_TEST_MYSQL is not set");
-            using (var setup = new RecipeSetup())
+            using (var setup = new RecipeSetup(connection: ""))
             using (var executer = new UFRecipeExecuter.UFRecipeExecuter(setup.Load()))
             {
                 Assert.Equal(RecipeCheckingStateEnum.NotChecked, executer.CheckState);
                 executer.CheckAndVerifyDatabase();
                 Assert.Equal(RecipeCheckingStateEnum.Checked, executer.CheckState);
                 string recipe = executer.RecipeDocument.RecipeEntity.RecipeName;
-                using (var db = new MySqlConnection(executer.RecipeDocument.RecipeEntity.ConnectionString))
+                using (var db = new MySqlConnection(setup.Sample.Database))
                 {
                     db.Open();
                     var command = new MySqlCommand("SELECT TABLE_NAME, COLUMN_NAME FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME LIKE @p ORDER BY TABLE_NAME, ORDINAL_POSITION", db);

@@ -20,6 +20,9 @@ using UFProjectManager;
 using UFProjectManager.ComponentService;
 using UFUAModel;
 using UriResolver.ComponentService;
+using DocumentManager.ComponentService;
+using LanroTix.ComponentService;
+using UFRecipeEditor.ComponentService;
 using AccessLevels = Opc.Ua.AccessLevels;
 using DataType = UFUAModel.DataType;
 using Platform.Tests;
@@ -114,10 +117,12 @@ namespace Recipes.Tests
     }
 
     /// <summary>
-    /// A copy of samples/SampleProject, opened as the web HMI opens it, with a recipe file of its
-    /// own (the sample's recipe is empty) on the tags of its own server, stored in MariaDB
-    /// (PLATFORM_TEST_MYSQL, database recipes_test): the recipe's value Speed and its group G's
-    /// value Temp. An encrypted recipe belongs to the project made protected.
+    /// A copy of samples/SampleProject, its server at the test's server and its historian database
+    /// the copy's own on PLATFORM_TEST_MYSQL, opened as the recipe service opens it, with a recipe
+    /// file of its own on the tags of its own server, stored in MariaDB (PLATFORM_TEST_MYSQL,
+    /// database recipes_test): the recipe's value Speed and its group G's value Temp. A recipe made
+    /// with the connection "" has none of its own. An encrypted recipe belongs to the project made
+    /// protected.
     /// </summary>
     public sealed class RecipeSetup : IDisposable
     {
@@ -127,8 +132,9 @@ namespace Recipes.Tests
         {
             string name = "Mix" + Guid.NewGuid().ToString("N").Substring(0, 8);
             Server = new RecipeServer(name);
-            Folder = TestSupport.CopyOfSampleProject("RecipesTests");
-            ProjectPath = System.IO.Path.Combine(Folder, "SampleProject.UFProject");
+            Sample = new Samples(Server.Url);
+            Folder = Sample.Folder;
+            ProjectPath = Sample.Project;
             if (encrypted)
                 SetProtected(ProjectPath, true);
             Project = Open(ProjectPath);
@@ -175,23 +181,28 @@ namespace Recipes.Tests
         readonly string connection;
 
         public RecipeServer Server { get; }
+        public Samples Sample { get; }
         public string Folder { get; }
         public string ProjectPath { get; }
         public UFProjectDocument Project { get; }
         public string Path { get; }
 
         /// <summary>
-        /// A project file opened as the web HMI opens it: by the project manager, hosted after the
-        /// URI resolver. The server component is not hosted: a recipe without a database of its
-        /// own would take the sample server's historian store, which the recipe reader does not serve.
+        /// A project file opened as the recipe service (043) opens it, in a host of its components
+        /// in its order: the URI resolver and the server-configuration manager (060), then the
+        /// project manager and the recipe manager (055), which the project serves.
         /// </summary>
         public static UFProjectDocument Open(string file)
         {
             var host = new ComponentHost();
             host.InternalComponents.Add(new UriResolverComponent());
+            host.InternalComponents.Add(new LanroTixManagerComponent());
             var manager = new UFProjectManagerComponent();
             host.Components.Add(manager);
-            return (UFProjectDocument)manager.GetDocument(new Uri(file));
+            host.Components.Add(new RecipeEditorManagerComponent());
+            var uri = new Uri(file);
+            manager.Execute(uri, null, ExecutionMode.Design, null);
+            return (UFProjectDocument)manager.GetDocument(uri);
         }
 
         /// <summary>Marks a project file protected or not.</summary>
@@ -223,7 +234,7 @@ namespace Recipes.Tests
             RealTimeConnectionManagerViewModel.Find(Server.Application, "127.0.0.1", Server.Application, Server.Url)?.Dispose();
             Server.Stop();
             Server.Dispose();
-            Directory.Delete(Folder, true);
+            Sample.Dispose();
             // Its tables in the test database go too.
             if (connection != null || Connection == null)
                 return;

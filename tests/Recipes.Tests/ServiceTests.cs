@@ -37,9 +37,10 @@ namespace Recipes.Tests
         [Fact]
         public void TheManagerRunsNoRecipeUnlicensedAndShowsABalloonWhenARecipeEntersOrLeavesAnError()
         {
+            Assert.SkipWhen(RecipeSetup.Connection == null, "PLATFORM_TEST_MYSQL is not set");
             using (var setup = new RecipeSetup(connection: ""))
             {
-                var manager = new RecipeEditorManagerComponent();
+                var manager = (RecipeEditorManagerComponent)setup.Project.GetService(typeof(RecipeEditorManagerComponent));
                 var balloons = new List<BalloonEventArgs>();
                 manager.BalloonEvent += (sender, e) => balloons.Add(e);
 
@@ -51,12 +52,15 @@ namespace Recipes.Tests
                 using (var executer = new UFRecipeExecuter.UFRecipeExecuter(setup.Load()))
                 {
                     executer.StateChanged += (EventHandler<StateChangedArgs>)Delegate.CreateDelegate(typeof(EventHandler<StateChangedArgs>), manager, "OnExecuterStateChanged");
-                    // An export without a file fails; a delete (of nothing, no database) ends well.
+                    // An export without a file fails. A delete starts, which leaves that error, and,
+                    // the recipe having no database of its own, reads the server document's historian
+                    // database (the copy's), which no check of the recipe has made yet: it fails.
                     executer.Execute(executer.RecipeDocument, ExecutionMode.EquipmentExecute, new RecipeExecutionContext { CommandType = RecipeCommandType.ExportValues, Index = "A" });
                     executer.Execute(executer.RecipeDocument, ExecutionMode.EquipmentExecute, new RecipeExecutionContext { CommandType = RecipeCommandType.DeleteValues, Index = "A", IsSynchro = true, Timeout = 5000 });
                 }
-                Assert.Equal(new[] { ToolTipIcon.Error, ToolTipIcon.Info }, balloons.Select(b => b.Icon).ToArray());
+                Assert.Equal(new[] { ToolTipIcon.Error, ToolTipIcon.Info, ToolTipIcon.Error }, balloons.Select(b => b.Icon).ToArray());
                 Assert.Contains(Path.GetFileNameWithoutExtension(setup.Path), balloons[0].Message);
+                Assert.Contains(RecipeExecutionStateEnum.ErrorOnDeletingValues.ToString(), balloons[2].Message);
             }
         }
 
