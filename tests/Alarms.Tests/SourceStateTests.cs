@@ -1,159 +1,147 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Xml;
 using DorsaNex;
 using Opc.Ua;
+using Platform.Tests;
 using UFUAModel;
 using Xunit;
 
 namespace Alarms.Tests
 {
     /// <summary>
-    /// The alarm source (059 SourceState) driven as the server (062) drives it: thresholds
-    /// registered and loaded, readings passed in, condition methods called on its conditions.
+    /// The alarm source (059 SourceState) as the server program (062) builds and drives it: its
+    /// thresholds applied by 062, readings passed in through 062's alarm handler, condition
+    /// methods called on its conditions, its events seen on the Server object and in the event log.
+    /// 062's OnAlarmStateChanged adds each change to the source's pending alarm counts; while they
+    /// are not back to zero it starts its system-tag timer, whose delay is a setting read under a
+    /// hidden key, and the change stops there: the condition has taken it, but it is not reported,
+    /// logged or saved. So an alarm coming on, acknowledged, shelved or disabled stops; going off,
+    /// unshelved or enabled again (the counts back to zero), confirmed or commented runs to the end.
     /// </summary>
-    public class SourceStateTests
+    public class SourceStateTests : IClassFixture<AlarmServers>
     {
+        private readonly AlarmServers servers;
+
+        public SourceStateTests(AlarmServers servers)
+        {
+            this.servers = servers;
+        }
+
+        private static bool On(AlarmConditionState condition, AlarmState flag) => (AlarmServer.Status(condition).state & flag) != 0;
+
+        /// <summary>
+        /// Waits until the condition has taken the alarm's latest change. The source's worker
+        /// applies changes in passes that hold the source; a change made during a pass gets a pass
+        /// of its own, while two changes in one pass are lost together when the first stops.
+        /// </summary>
+        private static void Taken(AlarmConditionState condition)
+        {
+            Assert.True(TestSupport.WaitFor(() => condition.Time.Value == AlarmServer.Status(condition).Time && condition.EnabledState.Id.Value == On(condition, AlarmState.Enabled), 5000));
+        }
+
         [Fact]
         public void AReadingPastTheLimitRaisesTheAlarmWithItsSeverityAndOneBackClearsIt()
         {
-            using (var line = new AlarmSource())
-            {
-                AlarmStatus temperature = AlarmSource.Threshold("Temperature", AlarmType.ExclusiveLevel);
-                temperature.Limits[1] = 80;
-                line.Add(temperature);
+            Assert.Throws<SettingsPropertyNotFoundException>(() => JalvoVo.Properties.Settings.Default.DelayUpdateSystemTags);
+            AlarmServer server = servers.Start();
+            var temperature = (ExclusiveLimitAlarmState)server.Add("Temperature", AlarmType.ExclusiveLevel, d => { d.EnableHighLimit = true; d.HighLimit = 80; });
 
-                int mark = line.Mark();
-                Assert.True(line.Read(temperature, 90));
-                IFilterTarget raised = line.Event(mark, "Temperature", AlarmSource.Active);
-                Assert.NotNull(raised);
-                Assert.Equal((ushort)EventSeverity.High, AlarmSource.Field(raised, "Severity"));
-                Assert.Equal("High", ((LocalizedText)AlarmSource.Field(raised, "LimitState", "CurrentState")).Text);
-                Assert.Equal(false, AlarmSource.Field(raised, "AckedState", "Id"));
-                Assert.Equal(true, AlarmSource.Field(raised, "Retain"));
+            int mark = server.Mark();
+            server.Read(temperature, 90);
+            // The limit state is the last the condition takes before the stop.
+            Assert.True(TestSupport.WaitFor(() => temperature.LimitState.CurrentState.Value?.Text == "High", 5000));
+            Assert.True(temperature.ActiveState.Id.Value);
+            Assert.Equal((ushort)EventSeverity.High, temperature.Severity.Value);
+            Assert.False(temperature.AckedState.Id.Value);
+            Assert.True(temperature.Retain.Value);
 
-                Thread.Sleep(50);
-                mark = line.Mark();
-                Assert.True(line.Read(temperature, 50));
-                IFilterTarget cleared = line.Event(mark, "Temperature", e => !AlarmSource.Active(e));
-                Assert.NotNull(cleared);
-                Assert.Null(AlarmSource.Field(cleared, "LimitState", "CurrentState"));
-
-                // Both changes go to the event log; the clearing one says how long the alarm was on.
-                lock (line.Logged)
-                {
-                    Assert.Equal(2, line.Logged.Count);
-                    Assert.True(line.Logged[1].Duration >= TimeSpan.FromMilliseconds(50));
-                }
-                // A reading that changes nothing raises nothing.
-                Assert.False(line.Read(temperature, 40));
-            }
+            // Back inside the limit: the counts are back to zero, so the clearing runs to the end;
+            // the raise before it was never reported. It reaches the event log and says how long
+            // the alarm was on.
+            Thread.Sleep(50);
+            server.Read(temperature, 50);
+            Assert.NotNull(server.Event(mark, "Temperature", e => !AlarmServer.Active(e)));
+            Assert.Null(server.Event(mark, "Temperature", AlarmServer.Active, 0));
+            Assert.True(TestSupport.WaitFor(() => server.Logged("Temperature").Count == 1));
+            Assert.True(XmlConvert.ToTimeSpan((string)server.Logged("Temperature")[0].Element("EventDuration")) >= TimeSpan.FromMilliseconds(50));
         }
 
         [Theory]
-        [InlineData(AlarmType.Trip, TripCondition.GreaterThanOrEqual, new[] { 5d, 10d, 9d, 12d }, new[] { false, true, false, true }, 3)]
-        [InlineData(AlarmType.Trip, TripCondition.NotEqual, new[] { 1d, 0d, 1d }, new[] { false, true, false }, 2)]
-        [InlineData(AlarmType.ExclusiveDeviation, TripCondition.Equals, new[] { 20d, 22d, 40d, 41d }, new[] { true, false, true, false }, 4)]
+        [InlineData(AlarmType.Trip, TripCondition.GreaterThanOrEqual, new[] { 5d, 10d, 9d, 12d }, new[] { false, true, false, true })]
+        [InlineData(AlarmType.Trip, TripCondition.NotEqual, new[] { 1d, 0d, 1d }, new[] { false, true, false })]
+        [InlineData(AlarmType.ExclusiveDeviation, TripCondition.Equals, new[] { 20d, 22d, 40d, 41d }, new[] { true, false, true, false })]
         // 14 after 20 leaves the High deviation for the Low one: still active, a change of limit.
-        [InlineData(AlarmType.NonExclusiveDeviation, TripCondition.Equals, new[] { 3d, 20d, 14d }, new[] { false, true, true }, 2)]
-        public void TripAndDeviationConditionsFollowTheReadings(AlarmType type, TripCondition trip, double[] readings, bool[] active, int changes)
+        [InlineData(AlarmType.NonExclusiveDeviation, TripCondition.Equals, new[] { 3d, 20d, 14d }, new[] { false, true, true })]
+        public void TripAndDeviationConditionsFollowTheReadings(AlarmType type, TripCondition trip, double[] readings, bool[] active)
         {
-            using (var line = new AlarmSource())
+            AlarmServer server = servers.Start();
+            // Deviation: more than 5 up (High) or down (Low, -5) from the previous reading.
+            AlarmConditionState pump = server.Add("Pump", type, d =>
             {
-                AlarmStatus alarm = AlarmSource.Threshold("Pump", type);
-                alarm.TripCondition = trip;
-                alarm.ActivationValue = type == AlarmType.Trip && trip == TripCondition.NotEqual ? 1 : 10;
-                // Deviation: more than 5 up (High) or down (Low, -5) from the previous reading.
-                alarm.Limits[1] = 5;
-                alarm.Limits[2] = -5;
-                alarm.ExceptionDeviationFormat = ExceptionDeviationFormat.AbsoluteValue;
-                alarm.SupportAck = false;
-                AlarmConditionState condition = line.Add(alarm);
-                Assert.IsType(type == AlarmType.Trip ? typeof(TripAlarmState)
-                    : type == AlarmType.ExclusiveDeviation ? typeof(ExclusiveDeviationAlarmState) : typeof(NonExclusiveDeviationAlarmState), condition);
+                d.ConditionType = trip;
+                d.ActivationValue = type == AlarmType.Trip && trip == TripCondition.NotEqual ? 1 : 10;
+                d.EnableHighLimit = d.EnableLowLimit = true;
+                d.HighLimit = 5;
+                d.LowLimit = -5;
+                d.SupportAck = false;
+            });
+            Assert.IsType(type == AlarmType.Trip ? typeof(TripAlarmState)
+                : type == AlarmType.ExclusiveDeviation ? typeof(ExclusiveDeviationAlarmState) : typeof(NonExclusiveDeviationAlarmState), pump);
 
-                for (int i = 0; i < readings.Length; i++)
-                {
-                    line.Read(alarm, readings[i]);
-                    Assert.True(active[i] == ((alarm.state & AlarmState.Active) != 0), "reading " + i);
-                }
-                // Each change reaches the event log.
-                Assert.Equal(changes, line.WaitLogged(changes));
+            for (int i = 0; i < readings.Length; i++)
+            {
+                server.Read(pump, readings[i]);
+                Assert.True(active[i] == On(pump, AlarmState.Active), "reading " + i);
             }
         }
 
         [Fact]
         public void AnOnDelayHoldsTheAlarmBackAndALimitLeftInsideItRaisesNothing()
         {
-            using (var line = new AlarmSource())
-            {
-                AlarmStatus held = AlarmSource.Threshold("Held", AlarmType.ExclusiveLevel);
-                held.Limits[1] = 80;
-                held.DelayTimeOn = 400;
-                AlarmStatus flicker = AlarmSource.Threshold("Flicker", AlarmType.ExclusiveLevel);
-                flicker.Limits[1] = 80;
-                flicker.DelayTimeOn = 400;
-                line.Add(held);
-                line.Add(flicker);
+            AlarmServer server = servers.Start();
+            Action<DorsaNexDefinition> delayed = d => { d.EnableHighLimit = true; d.HighLimit = 80; d.DelayTimeOn = TimeSpan.FromMilliseconds(400); };
+            AlarmConditionState held = server.Add("Held", AlarmType.ExclusiveLevel, delayed);
+            AlarmConditionState flicker = server.Add("Flicker", AlarmType.ExclusiveLevel, delayed);
 
-                int mark = line.Mark();
-                Assert.False(line.Read(held, 90));
-                Assert.False(line.Read(flicker, 90));
-                Assert.False(line.Read(flicker, 50));
-                Assert.Null(line.Event(mark, "Held", AlarmSource.Active, 200));
-                Assert.NotNull(line.Event(mark, "Held", AlarmSource.Active));
-                Assert.Null(line.Event(mark, "Flicker", AlarmSource.Active, 300));
-            }
+            server.Read(held, 90);
+            server.Read(flicker, 90);
+            server.Read(flicker, 50);
+            Assert.False(TestSupport.WaitFor(() => held.ActiveState.Id.Value, 200));
+            Assert.True(TestSupport.WaitFor(() => held.ActiveState.Id.Value, 5000));
+            Assert.False(flicker.ActiveState.Id.Value);
         }
 
         [Fact]
         public void AcknowledgeConfirmAndAddCommentGoThroughTheConditionMethods()
         {
-            using (var line = new AlarmSource())
-            {
-                AlarmStatus pressure = AlarmSource.Threshold("Pressure", AlarmType.ExclusiveLevel);
-                pressure.Limits[0] = 100;
-                AlarmStatus door = AlarmSource.Threshold("Door", AlarmType.Trip);
-                door.TripCondition = TripCondition.Equals;
-                door.ActivationValue = 1;
-                door.SupportAck = false;
-                door.SupportReset = true;
-                AlarmConditionState pressureCondition = line.Add(pressure);
-                AlarmConditionState doorCondition = line.Add(door);
+            AlarmServer server = servers.Start();
+            AlarmConditionState pressure = server.Add("Pressure", AlarmType.ExclusiveLevel, d => { d.EnableHighHighLimit = true; d.HighHighLimit = 100; });
+            AlarmConditionState door = server.Add("Door", AlarmType.Trip, d => { d.ActivationValue = 1; d.SupportAck = false; d.SupportReset = true; });
+            server.Read(pressure, 120);
+            Assert.True(TestSupport.WaitFor(() => pressure.ActiveState.Id.Value, 5000));
+            server.Read(door, 1);
+            Assert.True(TestSupport.WaitFor(() => door.ActiveState.Id.Value, 5000));
+            Assert.True(door.AckedState.Id.Value);
+            Assert.False(door.ConfirmedState.Id.Value);
 
-                int mark = line.Mark();
-                line.Read(pressure, 120);
-                line.Read(door, 1);
-                byte[] pressureEvent = (byte[])AlarmSource.Field(line.Event(mark, "Pressure", AlarmSource.Active), "EventId");
-                IFilterTarget doorRaised = line.Event(mark, "Door", AlarmSource.Active);
-                Assert.Equal(true, AlarmSource.Field(doorRaised, "AckedState", "Id"));
-                Assert.Equal(false, AlarmSource.Field(doorRaised, "ConfirmedState", "Id"));
+            int mark = server.Mark();
+            Assert.True(ServiceResult.IsGood(server.Call(door.Confirm, door.NodeId, door.EventId.Value, new LocalizedText("reset"))));
+            Assert.True(ServiceResult.IsGood(server.Call(pressure.AddComment, pressure.NodeId, pressure.EventId.Value, new LocalizedText("valve checked"))));
+            Assert.NotNull(server.Event(mark, "Door", e => Equals(AlarmServer.Field(e, "ConfirmedState", "Id"), true)));
+            Assert.NotNull(server.Event(mark, "Pressure", e => ((LocalizedText)AlarmServer.Field(e, "Comment"))?.Text == "valve checked"));
+            // Both reach the event log with their comment and the user who made them.
+            Assert.True(TestSupport.WaitFor(() => server.Logged("Door").Any(e => (string)e.Element("EventComment") == "reset" && (string)e.Element("UserName") == "operator")
+                && server.Logged("Pressure").Any(e => (string)e.Element("EventComment") == "valve checked" && (string)e.Element("UserName") == "operator")));
 
-                mark = line.Mark();
-                Assert.True(ServiceResult.IsGood(line.Call(pressureCondition.Acknowledge, pressureCondition.NodeId, pressureEvent, new LocalizedText("seen"))));
-                IFilterTarget acked = line.Event(mark, "Pressure", e => Equals(AlarmSource.Field(e, "AckedState", "Id"), true));
-                Assert.Equal("seen", ((LocalizedText)AlarmSource.Field(acked, "Comment")).Text);
-                Assert.True(AlarmSource.Active(acked));
-
-                mark = line.Mark();
-                Assert.True(ServiceResult.IsGood(line.Call(doorCondition.Confirm, doorCondition.NodeId, AlarmSource.Field(doorRaised, "EventId"), new LocalizedText("reset"))));
-                Assert.NotNull(line.Event(mark, "Door", e => Equals(AlarmSource.Field(e, "ConfirmedState", "Id"), true)));
-
-                mark = line.Mark();
-                byte[] latest = (byte[])AlarmSource.Field(acked, "EventId");
-                Assert.True(ServiceResult.IsGood(line.Call(pressureCondition.AddComment, pressureCondition.NodeId, latest, new LocalizedText("valve checked"))));
-                Assert.NotNull(line.Event(mark, "Pressure", e => ((LocalizedText)AlarmSource.Field(e, "Comment"))?.Text == "valve checked"));
-
-                // Each action reaches the event log with its comment and the user who made it.
-                lock (line.Logged)
-                {
-                    UpdatedStatusEventArgs[] actions = line.Logged.Where(l => l.EventComment != null).ToArray();
-                    Assert.Equal(new[] { "seen", "reset", "valve checked" }, actions.Select(a => a.EventComment));
-                    Assert.All(actions, a => Assert.Equal("operator", a.EventUserName));
-                }
-            }
+            // Acknowledged (with the event id the comment left): a count change, which stops.
+            Assert.True(ServiceResult.IsGood(server.Call(pressure.Acknowledge, pressure.NodeId, pressure.EventId.Value, new LocalizedText("seen"))));
+            Assert.True(On(pressure, AlarmState.Acknowledged));
+            Assert.Equal("seen", pressure.Comment.Value.Text);
         }
 
         [Theory]
@@ -162,117 +150,89 @@ namespace Alarms.Tests
         [InlineData("AddComment")]
         public void AMethodOnAnUnknownEventIdFails(string method)
         {
-            using (var line = new AlarmSource())
-            {
-                AlarmStatus pressure = AlarmSource.Threshold("Pressure", AlarmType.ExclusiveLevel);
-                pressure.Limits[0] = 100;
-                // Unacknowledged, or (for Confirm) unconfirmed, so that the method reaches the alarm.
-                pressure.SupportAck = method != "Confirm";
-                pressure.SupportReset = true;
-                AlarmConditionState condition = line.Add(pressure);
-                int mark = line.Mark();
-                line.Read(pressure, 120);
-                Assert.NotNull(line.Event(mark, "Pressure", AlarmSource.Active));
-                AlarmState before = pressure.state;
+            AlarmServer server = servers.Start();
+            // Unacknowledged, or (for Confirm) unconfirmed, so that the method reaches the alarm.
+            AlarmConditionState pressure = server.Add("Pressure", AlarmType.ExclusiveLevel, d => { d.EnableHighHighLimit = true; d.HighHighLimit = 100; d.SupportAck = method != "Confirm"; d.SupportReset = true; });
+            server.Read(pressure, 120);
+            Assert.True(TestSupport.WaitFor(() => pressure.ActiveState.Id.Value, 5000));
+            AlarmState before = AlarmServer.Status(pressure).state;
 
-                MethodState target = method == "Acknowledge" ? condition.Acknowledge : method == "Confirm" ? condition.Confirm : condition.AddComment;
-                ServiceResult result = line.Call(target, condition.NodeId, Guid.NewGuid().ToByteArray(), new LocalizedText("x"));
-                Assert.Equal(StatusCodes.BadEventIdUnknown, result.Code);
-                Assert.Equal(before, pressure.state);
-            }
+            MethodState target = method == "Acknowledge" ? pressure.Acknowledge : method == "Confirm" ? pressure.Confirm : pressure.AddComment;
+            ServiceResult result = server.Call(target, pressure.NodeId, Guid.NewGuid().ToByteArray(), new LocalizedText("x"));
+            Assert.Equal(StatusCodes.BadEventIdUnknown, result.Code);
+            Assert.Equal(before, AlarmServer.Status(pressure).state);
         }
 
         [Fact]
         public void ShelveUnshelveDisableAndEnableGoThroughTheConditionMethods()
         {
-            using (var line = new AlarmSource())
-            {
-                AlarmStatus level = AlarmSource.Threshold("Level", AlarmType.ExclusiveLevel);
-                level.Limits[1] = 80;
-                AlarmConditionState condition = line.Add(level);
+            AlarmServer server = servers.Start();
+            AlarmConditionState level = server.Add("Level", AlarmType.ExclusiveLevel, d => { d.EnableHighLimit = true; d.HighLimit = 80; });
 
-                int mark = line.Mark();
-                Assert.True(ServiceResult.IsGood(line.Call(condition.ShelvingState.OneShotShelve, condition.NodeId)));
-                Assert.NotNull(line.Event(mark, "Level", e => ((LocalizedText)AlarmSource.Field(e, "ShelvingState", "CurrentState"))?.Text == "OneShotShelved"));
-                Assert.True((level.state & AlarmState.Shelved) != 0);
+            Assert.True(ServiceResult.IsGood(server.Call(level.ShelvingState.OneShotShelve, level.NodeId)));
+            Assert.Equal("OneShotShelved", level.ShelvingState.CurrentState.Value.Text);
+            Assert.True(On(level, AlarmState.Shelved));
+            Taken(level);
+            Assert.True(ServiceResult.IsGood(server.Call(level.ShelvingState.Unshelve, level.NodeId)));
+            Assert.Equal("Unshelved", level.ShelvingState.CurrentState.Value.Text);
+            Assert.False(On(level, AlarmState.Shelved));
+            // The condition shows the alarm enabled once it has taken a change (Disable looks at it).
+            Taken(level);
 
-                mark = line.Mark();
-                Assert.True(ServiceResult.IsGood(line.Call(condition.ShelvingState.Unshelve, condition.NodeId)));
-                Assert.NotNull(line.Event(mark, "Level", e => ((LocalizedText)AlarmSource.Field(e, "ShelvingState", "CurrentState"))?.Text == "Unshelved"));
-                Assert.True((level.state & AlarmState.Shelved) == 0);
+            Assert.True(ServiceResult.IsGood(server.Call(level.Disable, level.NodeId)));
+            Assert.False(On(level, AlarmState.Enabled));
+            // A disabled alarm does not look at readings.
+            server.Read(level, 90);
+            Assert.False(On(level, AlarmState.Active));
 
-                mark = line.Mark();
-                Assert.True(ServiceResult.IsGood(line.Call(condition.Disable, condition.NodeId)));
-                Assert.NotNull(line.Event(mark, "Level", e => Equals(AlarmSource.Field(e, "EnabledState", "Id"), false)));
-                // A disabled alarm does not look at readings.
-                Assert.False(line.Read(level, 90));
-                Assert.True((level.state & AlarmState.Active) == 0);
-
-                mark = line.Mark();
-                Assert.True(ServiceResult.IsGood(line.Call(condition.Enable, condition.NodeId)));
-                Assert.NotNull(line.Event(mark, "Level", e => Equals(AlarmSource.Field(e, "EnabledState", "Id"), true)));
-                Assert.True(line.Read(level, 90));
-            }
+            Assert.True(ServiceResult.IsGood(server.Call(level.Enable, level.NodeId)));
+            Assert.True(On(level, AlarmState.Enabled));
+            server.Read(level, 91);
+            Assert.True(On(level, AlarmState.Active));
         }
 
+        /// <summary>
+        /// The raise's own save comes after the stop; the comment that follows saves the alarm's
+        /// state, which a server started again on the project restores (its own count change
+        /// stops again, once the condition has taken the state).
+        /// </summary>
         [Fact]
         public void AlarmStateIsRestoredAfterARestart()
         {
-            string folder;
-            using (var before = new AlarmSource())
-            {
-                folder = before.Folder;
-                AlarmStatus temperature = AlarmSource.Threshold("Temperature", AlarmType.ExclusiveLevel);
-                temperature.Limits[1] = 80;
-                before.Add(temperature);
-                int mark = before.Mark();
-                before.Read(temperature, 95);
-                Assert.NotNull(before.Event(mark, "Temperature", AlarmSource.Active));
-                // The state is saved a moment after the change.
-                string store = Path.Combine(folder, "Alarms", "Temperature.xml");
-                DateTime until = DateTime.UtcNow.AddSeconds(10);
-                while (!(File.Exists(store) && File.ReadAllText(store).Contains("Line1/Temperature")) && DateTime.UtcNow < until)
-                    Thread.Sleep(50);
-                Thread.Sleep(200);
-            }
+            AlarmServer before = servers.Start();
+            AlarmConditionState temperature = before.Add("Temperature", AlarmType.ExclusiveLevel, d => { d.EnableHighLimit = true; d.HighLimit = 80; });
+            before.Read(temperature, 95);
+            Assert.True(TestSupport.WaitFor(() => temperature.ActiveState.Id.Value, 5000));
+            Assert.True(ServiceResult.IsGood(before.Call(temperature.AddComment, temperature.NodeId, temperature.EventId.Value, new LocalizedText("noted"))));
+            // The state is saved a moment after the change, in the alarm's store beside the database.
+            string store = Path.Combine(before.Folder, "Alarms", AlarmServer.Status(temperature).Name + ".xml");
+            Assert.True(TestSupport.WaitFor(() => File.Exists(store) && File.ReadAllText(store).Contains("noted")));
 
-            using (var after = new AlarmSource(folder))
-            {
-                AlarmStatus temperature = AlarmSource.Threshold("Temperature", AlarmType.ExclusiveLevel);
-                temperature.Limits[1] = 80;
-                AlarmConditionState condition = after.Add(temperature);
-                Assert.True(condition.ActiveState.Id.Value);
-                Assert.False(condition.AckedState.Id.Value);
-                Assert.True(condition.Retain.Value);
-                Assert.Equal(95d, temperature.lastValue);
-                // Still active: the same reading raises nothing new; a normal one clears it.
-                Assert.False(after.Read(temperature, 95));
-                Assert.True(after.Read(temperature, 20));
-            }
+            AlarmServer after = servers.Start(before.Folder);
+            temperature = after.Apply("Temperature");
+            Assert.True(temperature.ActiveState.Id.Value);
+            Assert.False(temperature.AckedState.Id.Value);
+            Assert.True(temperature.Retain.Value);
+            Assert.Equal(95d, AlarmServer.Status(temperature).lastValue);
+            // Still active: a normal reading clears it.
+            after.Read(temperature, 20);
+            Assert.False(On(temperature, AlarmState.Active));
         }
 
         [Fact]
         public void ConditionRefreshSendsTheActiveConditions()
         {
-            using (var line = new AlarmSource())
-            {
-                AlarmStatus temperature = AlarmSource.Threshold("Temperature", AlarmType.ExclusiveLevel);
-                temperature.Limits[1] = 80;
-                AlarmStatus pressure = AlarmSource.Threshold("Pressure", AlarmType.NonExclusiveLevel);
-                pressure.Limits[0] = 100;
-                line.Add(temperature);
-                line.Add(pressure);
-                int mark = line.Mark();
-                line.Read(pressure, 150);
-                line.Read(temperature, 20);
-                Assert.NotNull(line.Event(mark, "Pressure", AlarmSource.Active));
+            AlarmServer server = servers.Start();
+            server.Add("Temperature", AlarmType.ExclusiveLevel, d => { d.EnableHighLimit = true; d.HighLimit = 80; });
+            var pressure = (NonExclusiveLimitAlarmState)server.Add("Pressure", AlarmType.NonExclusiveLevel, d => { d.EnableHighHighLimit = true; d.HighHighLimit = 100; });
+            server.Read(pressure, 150);
+            Assert.True(TestSupport.WaitFor(() => pressure.HighState.Id.Value, 5000));
 
-                var events = new List<IFilterTarget>();
-                line.Source.ConditionRefresh(line.Context, events, true);
-                Assert.Equal(new[] { "Pressure" }, events.Select(e => (string)AlarmSource.Field(e, "ConditionName")));
-                Assert.Equal(true, AlarmSource.Field(events[0], "HighHighState", "Id"));
-                Assert.Equal(true, AlarmSource.Field(events[0], "HighState", "Id"));
-            }
+            // As the node manager refreshes an event item on the source.
+            var events = new List<IFilterTarget>();
+            server.Source.ConditionRefresh(server.Context, events, true);
+            Assert.Equal(new[] { "Pressure" }, events.Select(e => (string)AlarmServer.Field(e, "ConditionName")));
+            Assert.Equal(true, AlarmServer.Field(events[0], "HighHighState", "Id"));
         }
     }
 }

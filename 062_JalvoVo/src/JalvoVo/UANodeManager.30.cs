@@ -128,7 +128,7 @@ namespace JalvoVo
             }
         }
 
-        private sealed class TagVariableScope
+        internal sealed class TagVariableScope
         {
             public UFUATag tag;
             public UANodeManager manager;

@@ -66,13 +66,13 @@ namespace JalvoVo
             }
         }
 
-        private sealed class AnalogItemContext
+        internal sealed class AnalogItemContext
         {
             public AnalogItemState Item;
             public TagVariableScope Binding;
         }
 
-        private sealed partial class AlarmContext
+        internal sealed partial class AlarmContext
         {
             public UFUAModel.DorsaNexThreshold Threshold;
             public UFUAModel.DorsaNexDefinition AlarmDefinition;

@@ -18,7 +18,7 @@ namespace JalvoVo
 {
     public partial class UANodeManager : Opc.Ua.Server.CustomNodeManager2
     {
-        private sealed partial class AlarmContext
+        internal sealed partial class AlarmContext
         {
             /// <summary>
             /// Validates one threshold and registers its AlarmStatus with the node manager. Any

@@ -13,7 +13,7 @@ namespace JalvoVo
 
     public partial class UANodeManager : CustomNodeManager2
     {
-        private sealed partial class AlarmContext
+        internal sealed partial class AlarmContext
         {
             internal bool MatchesNodeId(AlarmStatus c) { return c.nodeId == ConditionId; }
         }
