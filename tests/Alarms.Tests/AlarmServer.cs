@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Xml;
 using System.Xml.Linq;
 using DevExpress.Xpo;
 using DevExpress.Xpo.DB;
@@ -169,15 +168,7 @@ namespace Alarms.Tests
         /// </summary>
         public List<XElement> Logged(string condition)
         {
-            try
-            {
-                using (var store = new FileStream(Path.Combine(Folder, "Events.xml"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
-                    return XDocument.Load(store).Root.Elements().Where(e => (string)e.Element("EventDetails") == condition).ToList();
-            }
-            catch (Exception e) when (e is IOException || e is XmlException)
-            {
-                return new List<XElement>();
-            }
+            return TestSupport.XmlStoreRows(Path.Combine(Folder, "Events.xml")).Where(e => (string)e.Element("EventDetails") == condition).ToList();
         }
 
         public static bool Active(IFilterTarget e) => Equals(Field(e, "ActiveState", "Id"), true);

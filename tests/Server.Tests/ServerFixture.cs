@@ -25,9 +25,7 @@ namespace Server.Tests
         {
             Folder = Path.Combine(Path.GetTempPath(), "ServerTests_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
-            string server = Environment.GetEnvironmentVariable("PLATFORM_TEST_MYSQL");
-            if (!string.IsNullOrEmpty(server))
-                Database = new MySqlConnectionStringBuilder(server) { Database = "platformnextio_" + Guid.NewGuid().ToString("N").Substring(0, 12) }.ConnectionString;
+            Database = Samples.OwnDatabase("platformnextio");
             Server = StartServer(out Url, out Port);
         }
 
@@ -78,8 +76,7 @@ namespace Server.Tests
         {
             Server.Stop();
             Server.Dispose();
-            if (Database != null)
-                Sql("DROP DATABASE IF EXISTS `" + new MySqlConnectionStringBuilder(Database).Database + "`");
+            Samples.DropDatabase(Database);
             try { Directory.Delete(Folder, true); } catch (IOException) { }
         }
     }

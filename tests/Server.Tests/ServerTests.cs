@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
-using System.Xml;
 using System.Xml.Linq;
 using DevExpress.Xpo.DB;
 using JalvoVo;
@@ -225,17 +224,10 @@ namespace Server.Tests
             }
         }
 
-        /// <summary>The entries of an event database kept in the XPO XML store (none while it is written).</summary>
+        /// <summary>The entries of an event database kept in the XPO XML store.</summary>
         private static IEnumerable<XElement> Logged(string database)
         {
-            try
-            {
-                return File.Exists(database) ? XDocument.Load(database).Root.Elements().Where(e => e.Element("EventMessage") != null).ToList() : new List<XElement>();
-            }
-            catch (Exception e) when (e is IOException || e is XmlException)
-            {
-                return new List<XElement>();
-            }
+            return TestSupport.XmlStoreRows(database).Where(e => e.Element("EventMessage") != null);
         }
     }
 }

@@ -1,9 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Xml;
+using System.Xml.Linq;
 
 namespace Platform.Tests
 {
@@ -31,6 +35,23 @@ namespace Platform.Tests
                 Thread.Sleep(50);
             }
             return true;
+        }
+
+        /// <summary>
+        /// The rows of an XPO XML store file (none while it is missing or being written), read
+        /// without keeping its writer from writing it.
+        /// </summary>
+        public static List<XElement> XmlStoreRows(string file)
+        {
+            try
+            {
+                using (var store = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+                    return XDocument.Load(store).Root.Elements().ToList();
+            }
+            catch (Exception e) when (e is IOException || e is XmlException)
+            {
+                return new List<XElement>();
+            }
         }
 
         /// <summary>The checkout's root: the first folder above the test's build folder that holds samples/SampleProject.</summary>

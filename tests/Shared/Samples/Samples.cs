@@ -7,7 +7,8 @@ namespace Platform.Tests
     /// <summary>
     /// A copy of samples/SampleProject in a temp folder, its server endpoint pointed at a given url
     /// and, with PLATFORM_TEST_MYSQL, its database (history, events, recipe) at one of its own there.
-    /// Compiled by the test projects that reference MySqlConnector (Web.Tests, Recipes.Tests).
+    /// Compiled by the test projects that reference MySqlConnector (Web.Tests, Recipes.Tests,
+    /// Server.Tests).
     /// </summary>
     public sealed class Samples : IDisposable
     {
@@ -19,9 +20,7 @@ namespace Platform.Tests
             Folder = TestSupport.CopyOfSampleProject(typeof(Samples).Assembly.GetName().Name);
             if (endpoint == null)
                 return;
-            string server = Environment.GetEnvironmentVariable("PLATFORM_TEST_MYSQL");
-            if (!string.IsNullOrEmpty(server))
-                Database = new MySqlConnectionStringBuilder(server) { Database = "sampleproject_" + Guid.NewGuid().ToString("N").Substring(0, 12) }.ConnectionString;
+            Database = OwnDatabase("sampleproject");
             foreach (string file in Directory.GetFiles(Folder, "*", SearchOption.AllDirectories))
             {
                 string text = File.ReadAllText(file);
@@ -38,14 +37,28 @@ namespace Platform.Tests
         /// <summary>The copy's database on the test MariaDB; null without PLATFORM_TEST_MYSQL.</summary>
         public string Database { get; }
 
+        /// <summary>A database of its own, named from <paramref name="name"/>, on the server PLATFORM_TEST_MYSQL names; null without it.</summary>
+        public static string OwnDatabase(string name)
+        {
+            string server = Environment.GetEnvironmentVariable("PLATFORM_TEST_MYSQL");
+            return string.IsNullOrEmpty(server) ? null : new MySqlConnectionStringBuilder(server) { Database = name + "_" + Guid.NewGuid().ToString("N").Substring(0, 12) }.ConnectionString;
+        }
+
+        /// <summary>Drops the database of an <see cref="OwnDatabase"/> connection string (none for null).</summary>
+        public static void DropDatabase(string database)
+        {
+            if (database == null)
+                return;
+            using (var db = new MySqlConnection(new MySqlConnectionStringBuilder(database) { Database = "" }.ConnectionString))
+            {
+                db.Open();
+                new MySqlCommand("DROP DATABASE IF EXISTS `" + new MySqlConnectionStringBuilder(database).Database + "`", db).ExecuteNonQuery();
+            }
+        }
+
         public void Dispose()
         {
-            if (Database != null)
-            {
-                using var db = new MySqlConnection(new MySqlConnectionStringBuilder(Database) { Database = "" }.ConnectionString);
-                db.Open();
-                new MySqlCommand("DROP DATABASE IF EXISTS `" + new MySqlConnectionStringBuilder(Database).Database + "`", db).ExecuteNonQuery();
-            }
+            DropDatabase(Database);
             try { Directory.Delete(Folder, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
         }
     }
