@@ -144,7 +144,7 @@ namespace Recipes.Tests
             UFRecipeEntity recipe = document.RecipeEntity;
             recipe.DataProvider = "MySql";
             this.connection = connection;
-            recipe.ConnectionString = database = connection ?? (Connection == null ? null : new MySqlConnectionStringBuilder(Connection) { Database = "recipes_test" }.ConnectionString);
+            recipe.ConnectionString = connection ?? (Connection == null ? null : new MySqlConnectionStringBuilder(Connection) { Database = "recipes_test" }.ConnectionString);
             recipe.MaxLength = 32;
             recipe.TagRecipeIndex = Server.Reference("Index");
             recipe.TagRecipeList = Server.Reference("List");
@@ -177,7 +177,6 @@ namespace Recipes.Tests
             };
         }
 
-        readonly string database;
         readonly string connection;
 
         public RecipeServer Server { get; }
@@ -235,13 +234,14 @@ namespace Recipes.Tests
             Server.Stop();
             Server.Dispose();
             Sample.Dispose();
-            // Its tables in the test database go too.
+            // Its tables in the recipe database go too, from the test database, as the recipe's
+            // database is there only once an executer made it.
             if (connection != null || Connection == null)
                 return;
-            using (var db = new MySqlConnection(database))
+            using (var db = new MySqlConnection(Connection))
             {
                 db.Open();
-                new MySqlCommand(string.Format("DROP TABLE IF EXISTS `{0}`, `{0}_G`", Server.Application), db).ExecuteNonQuery();
+                new MySqlCommand(string.Format("DROP TABLE IF EXISTS `recipes_test`.`{0}`, `recipes_test`.`{0}_G`", Server.Application), db).ExecuteNonQuery();
             }
         }
     }
