@@ -64,6 +64,16 @@ namespace History.Tests
             }
         }
 
+        /// <summary>No SQL Server here: every write to this connection fails.</summary>
+        private const string Failing = "XpoProvider=MSSqlServer;Data Source=localhost;Initial Catalog=Events";
+
+        /// <summary>The ids of the events in the safe files.</summary>
+        private static string[] SafeEventIds(Stores stores)
+        {
+            return Directory.GetFiles(stores.Folder, "*.xml", SearchOption.AllDirectories)
+                .SelectMany(file => XDocument.Load(file).Descendants("EventId")).Select(id => id.Value).ToArray();
+        }
+
         /// <summary>
         /// An event whose database write failed waits on the retry list with the retry timer
         /// armed. Stopping the logger moves the retry list to the safe files and fires the timer:
@@ -74,12 +84,10 @@ namespace History.Tests
         {
             using (var stores = new Stores())
             {
-                // No SQL Server here: every write to this connection fails.
-                const string connection = "XpoProvider=MSSqlServer;Data Source=localhost;Initial Catalog=Events";
-                UFUAHistorianConfiguration configuration = stores.Configuration(connection);
+                UFUAHistorianConfiguration configuration = stores.Configuration(Failing);
                 configuration.ErrorTimeInterval = TimeSpan.FromHours(1);
                 configuration.MaxErrorBeforeFlush = 10;
-                UFUAEventLogEntity entity = Event(connection, "ns=2;s=Pump1", "Pump started", 0);
+                UFUAEventLogEntity entity = Event(Failing, "ns=2;s=Pump1", "Pump started", 0);
                 var failed = new ManualResetEventSlim();
                 using (var logger = new UFUAEventLogger(configuration))
                 {
@@ -88,9 +96,7 @@ namespace History.Tests
                     Assert.True(failed.Wait(TimeSpan.FromSeconds(30), TestContext.Current.CancellationToken));
                 }
 
-                IEnumerable<string> ids = Directory.GetFiles(stores.Folder, "*.xml", SearchOption.AllDirectories)
-                    .SelectMany(file => XDocument.Load(file).Descendants("EventId")).Select(id => id.Value);
-                Assert.Equal(new[] { entity.EventId.ToString() }, ids);
+                Assert.Equal(new[] { entity.EventId.ToString() }, SafeEventIds(stores));
             }
         }
 
@@ -103,17 +109,13 @@ namespace History.Tests
         {
             using (var stores = new Stores())
             {
-                const string connection = "XpoProvider=MSSqlServer;Data Source=localhost;Initial Catalog=Events";
-                UFUAHistorianConfiguration configuration = stores.Configuration(connection);
+                UFUAHistorianConfiguration configuration = stores.Configuration(Failing);
                 configuration.MaxErrorBeforeFlush = 2;
-                UFUAEventLogEntity entity = Event(connection, "ns=2;s=Pump1", "Pump started", 0);
+                UFUAEventLogEntity entity = Event(Failing, "ns=2;s=Pump1", "Pump started", 0);
                 using (var logger = new UFUAEventLogger(configuration))
                 {
                     logger.AddLogEntity(entity);
-                    string[] ids = Stores.WaitFor(
-                        () => Directory.GetFiles(stores.Folder, "*.xml", SearchOption.AllDirectories)
-                            .SelectMany(file => XDocument.Load(file).Descendants("EventId")).Select(id => id.Value).ToArray(),
-                        found => found.Length > 0);
+                    string[] ids = Stores.WaitFor(() => SafeEventIds(stores), found => found.Length > 0);
                     Assert.Equal(new[] { entity.EventId.ToString() }, ids);
                 }
             }

@@ -128,6 +128,8 @@ namespace Recipes.Tests
     {
         public static readonly string Connection = Environment.GetEnvironmentVariable("PLATFORM_TEST_MYSQL");
 
+        const string RecipeDatabase = "recipes_test";
+
         public RecipeSetup(bool encrypted = false, string connection = null)
         {
             string name = "Mix" + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -144,7 +146,7 @@ namespace Recipes.Tests
             UFRecipeEntity recipe = document.RecipeEntity;
             recipe.DataProvider = "MySql";
             this.connection = connection;
-            recipe.ConnectionString = connection ?? (Connection == null ? null : new MySqlConnectionStringBuilder(Connection) { Database = "recipes_test" }.ConnectionString);
+            recipe.ConnectionString = connection ?? (Connection == null ? null : new MySqlConnectionStringBuilder(Connection) { Database = RecipeDatabase }.ConnectionString);
             recipe.MaxLength = 32;
             recipe.TagRecipeIndex = Server.Reference("Index");
             recipe.TagRecipeList = Server.Reference("List");
@@ -241,7 +243,7 @@ namespace Recipes.Tests
             using (var db = new MySqlConnection(Connection))
             {
                 db.Open();
-                new MySqlCommand(string.Format("DROP TABLE IF EXISTS `recipes_test`.`{0}`, `recipes_test`.`{0}_G`", Server.Application), db).ExecuteNonQuery();
+                new MySqlCommand(string.Format("DROP TABLE IF EXISTS `{0}`.`{1}`, `{0}`.`{1}_G`", RecipeDatabase, Server.Application), db).ExecuteNonQuery();
             }
         }
     }

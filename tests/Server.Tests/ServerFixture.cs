@@ -37,10 +37,10 @@ namespace Server.Tests
         /// <summary>The copies' event and history database on the test MariaDB; null without PLATFORM_TEST_MYSQL.</summary>
         public readonly string Database;
 
-        /// <summary>Runs SQL on the server of the test database and gives its first value.</summary>
+        /// <summary>Runs SQL on the copies' database and gives its first value.</summary>
         public object Sql(string sql)
         {
-            using (var connection = new MySqlConnection(new MySqlConnectionStringBuilder(Database) { Database = "" }.ConnectionString))
+            using (var connection = new MySqlConnection(Database))
             {
                 connection.Open();
                 return new MySqlCommand(sql, connection).ExecuteScalar();

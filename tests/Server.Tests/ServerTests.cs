@@ -125,10 +125,10 @@ namespace Server.Tests
         public void TheHostsEventsLandInItsEventDatabase()
         {
             Assert.SkipWhen(fixture.Database == null, "PLATFORM_TEST_MYSQL is not set");
-            string table = "`" + new MySqlConnectionStringBuilder(fixture.Database).Database + "`.`_tblAuditLog`";
+            // Until the logger has made the database and its table, the query fails.
             Assert.True(TestSupport.WaitFor(() =>
             {
-                try { return Convert.ToInt64(fixture.Sql("SELECT COUNT(*) FROM " + table + " WHERE SourceName = 'PlatformNextIOServer'")) > 0; }
+                try { return Convert.ToInt64(fixture.Sql("SELECT COUNT(*) FROM `_tblAuditLog` WHERE SourceName = 'PlatformNextIOServer'")) > 0; }
                 catch (MySqlException) { return false; }
             }, 60000));
         }
