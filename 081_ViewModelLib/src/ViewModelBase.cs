@@ -22,6 +22,8 @@ namespace ViewModelLib
         Timer idleTimer;
         DateTime idleDueAt = DateTime.MaxValue;
         bool disposed;
+        bool idleRunning;
+        bool idleMissed;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -67,6 +69,13 @@ namespace ViewModelLib
             {
                 if (disposed)
                     return;
+                // One pass at a time: a call that falls due while a pass runs is run after it.
+                if (idleRunning)
+                {
+                    idleMissed = true;
+                    return;
+                }
+                idleRunning = true;
                 idleDueAt = DateTime.MaxValue;
             }
             try
@@ -79,11 +88,21 @@ namespace ViewModelLib
                 // must not end the process: it is reported, and the next promotion runs again.
                 Trace.TraceError("{0}.IdleExecution: {1}", GetType().Name, ex);
             }
+            finally
+            {
+                lock (idleLock)
+                {
+                    idleRunning = false;
+                    if (idleMissed && idleTimer != null)
+                        idleTimer.Change(0, Timeout.Infinite);
+                    idleMissed = false;
+                }
+            }
         }
 
         /// <summary>
-        /// Work done when a PromoteIdleExecution delay has run out, on a pool thread; an exception
-        /// it throws is traced.
+        /// Work done when a PromoteIdleExecution delay has run out, on a pool thread, one pass at
+        /// a time; an exception it throws is traced.
         /// </summary>
         protected virtual void IdleExecution()
         {
