@@ -340,6 +340,7 @@ namespace BACnet
                     {
                         tmpBuffer.Add(_InvokeID);
                         tmpBuffer.Add(_ServiceChoice);
+                        tmpBuffer.AddRange(_serviceRequest.Pack());
                         break;
                     }
                 }
