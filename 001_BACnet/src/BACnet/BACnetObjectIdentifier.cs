@@ -224,8 +224,8 @@ namespace BACnet
             m_data[0] = (byte)(date.Year - 1900);
             m_data[1] = (byte)date.Month;
             m_data[2] = (byte)date.Day;
-            // This uses the .NET DayOfWeek numbering, where Sunday is 0 and Saturday is 6.
-            m_data[3] = (byte)date.DayOfWeek;
+            // This uses the Monday-based numbering, where Monday is 1 and Sunday is 7.
+            m_data[3] = (byte)(date.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)date.DayOfWeek);
         }
         /// <summary>
         /// Constructor that takes a byte array containing the date a parameter
