@@ -30,7 +30,7 @@ namespace BACnet
 
 		public NPDU(BACnetEnums.ConfirmedService ConfirmedServiceChoice, bool DestinationSpecifierPresent = false)
 		{
-			Init(false);
+			Init(DestinationSpecifierPresent);
 
 			this.DataExpectingReply = true;
 
@@ -40,7 +40,7 @@ namespace BACnet
 
 		public NPDU(BACnetEnums.UnconfirmedService UnconfirmedServiceChoice, bool DestinationSpecifierPresent = false)
 		{
-			Init(false);
+			Init(DestinationSpecifierPresent);
 
 			this.DataExpectingReply = false;
 
@@ -50,7 +50,7 @@ namespace BACnet
 
 		public NPDU(BACnetEnums.BACnet_BVLC_FUNCTION BvlcFunctionChoice, bool DestinationSpecifierPresent = false)
 		{
-			Init(false);
+			Init(DestinationSpecifierPresent);
 
 			this.DataExpectingReply = false;
 		}
@@ -58,7 +58,7 @@ namespace BACnet
 
 		public NPDU(bool DestinationSpecifierPresent = false)
 		{
-			Init(false);
+			Init(DestinationSpecifierPresent);
 
 			this.DataExpectingReply = false;
 
