@@ -54,9 +54,9 @@ namespace DevExpress.AspNetCore.Reporting.Native {
             using(var ms = new MemoryStream(bytes))
                 ms.WriteTo(response.Body);
         }
-        public async void Write(string content)
+        public void Write(string content)
         {
-            await response.WriteAsync(content);
+            response.WriteAsync(content).GetAwaiter().GetResult();
         }
     }
  }
