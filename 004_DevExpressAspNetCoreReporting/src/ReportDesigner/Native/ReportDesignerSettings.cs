@@ -28,6 +28,7 @@ namespace DevExpress.AspNetCore.Reporting.ReportDesigner.Native {
             AllowMDI = true;
             DataSources = new Dictionary<string, object>();
             Subreports = new Dictionary<string, string>();
+            MenuItems = new List<ClientControlsMenuItemModel>();
             ClientSideEvents = new ReportDesignerClientSideEvents();
             WizardSettings = new WizardSettings();
             // The handler URIs can only be changed inside this assembly. These defaults are the
