@@ -272,11 +272,11 @@ namespace DevExpress.ExpressApp.DataService{
 		public override bool UseValueConverter(XPMemberInfo memberInfo) {
 			ValueConverterAttribute valueConverterAttribute = (ValueConverterAttribute)(((XPTypeInfo)memberInfo).FindAttributeInfo(typeof(ValueConverterAttribute)));
 			if (valueConverterAttribute != null) {
-				// A converter marked DisableInDataService makes this return true, so the value is
-				// sent in its converted form and not as the raw property value.
+				// A converter marked DisableInDataService makes this return false, so the value is
+				// sent as the raw property value and not in its converted form.
 				object disableAttribute = Attribute.GetCustomAttribute(valueConverterAttribute.ConverterType, typeof(DisableInDataServiceAttribute));
 				if (disableAttribute != null)
-					return true;
+					return false;
 			}
 			return base.UseValueConverter(memberInfo);
 		}
