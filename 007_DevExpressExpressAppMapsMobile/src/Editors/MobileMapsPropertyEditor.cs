@@ -54,6 +54,13 @@ namespace DevExpress.ExpressApp.Maps.Mobile.Editors {
                                         } 
 
                                         $model.updateMapMarker = function(mapInstance, originalMarker) { 
+                                            if(originalMarker == undefined) { 
+                                                mapInstance.option(""markers"", []); 
+                                                if(mapInstance.customInitializeFunction != undefined) { 
+                                                    mapInstance.customInitializeFunction(mapInstance); 
+                                                } 
+                                                return; 
+                                            } 
                                             var latlng = [originalMarker.Latitude, originalMarker.Longitude]; 
 
                                             var marker = { 
