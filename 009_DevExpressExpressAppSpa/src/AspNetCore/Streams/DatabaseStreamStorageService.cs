@@ -63,7 +63,11 @@ namespace DevExpress.ExpressApp.Spa.AspNetCore.Streams {
 					throw new InvalidOperationException($"The object with '{key}' key is not found");
 				}
 				Byte[] data = new Byte[stream.Length];
-				stream.Read(data, 0, (int)stream.Length);
+				int offset = 0;
+				int bytesRead;
+				while(offset < data.Length && (bytesRead = stream.Read(data, offset, data.Length - offset)) > 0) {
+					offset += bytesRead;
+				}
 				object value = data;
 				if(memberInfo.MemberType != typeof(Byte[])) {
 					var converterAttribute = memberInfo.FindAttribute<ValueConverterAttribute>();
