@@ -127,7 +127,9 @@ namespace DevExpress.ExpressApp.Spa.AspNetCore {
                 Object value = default(ValueType);
                 var storage = GetStorage();
                 if(storage != null) {
-                    storage.TryGetValue(key, out value);
+                    if(!storage.TryGetValue(key, out value)) {
+                        value = default(ValueType);
+                    }
                 }
                 // A missing key gives default(ValueType). A stored value of another type throws
                 // InvalidCastException.
