@@ -105,7 +105,7 @@ namespace DevExpress.ExpressApp.Spa.Model.Utils {
             // when the client has none is the default consulted.
             object defaultValue = FindValueByName(propertyName, clientStateInfo);
             if (defaultValue != null) {
-                if (defaultValue is IDictionary) {
+                if (defaultValue is IDictionary && propertyValue != null) {
                     // Dictionary-valued client state forces a nested comparison, so the server
                     // value is first turned into a dictionary through a JSON round trip.
                     IDictionary<string, object> serverValue = (IDictionary<string, object>)new JsonSerializationHelper().JTokenToObject(JObject.FromObject(propertyValue));
