@@ -27,7 +27,7 @@ namespace DevExpress.ExpressApp.Spa {
                 DialogController dialogController = Application.CreateController<DialogController>();
                 // The dialog saves on accept only when its view does not share the caller's object
                 // space.
-                dialogController.SaveOnAccept = !IsSameObjectSpace(parameters, new ShowViewSource(null, null));
+                dialogController.SaveOnAccept = !IsSameObjectSpace(parameters, showViewSource ?? new ShowViewSource(null, null));
                 parameters.Controllers.Add(dialogController);
             }
 
