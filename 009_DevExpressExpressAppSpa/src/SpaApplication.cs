@@ -537,12 +537,17 @@ namespace DevExpress.ExpressApp.Spa
             // Runs before any window is built, so an unauthenticated caller can only reach the
             // logon view and gets UnauthorizedAccessException for anything else.
             CheckIfAccessAllowed(viewId);
+            if (requestModel?.ViewState?.ViewSources != null && requestModel.ViewState.ViewSources.Length > 0) {
+                CheckIfAccessAllowed(requestModel.ViewState.ViewSources[0].ViewState.ViewId);
+            }
 
             if (requestModel?.ViewState != null) {
                 // Stored before any controller is created, because CreateControllers and
                 // CreateWindowCore read clientConfigDiffs to restore action state. If ConfigDiffs
                 // is not a JObject this becomes null and nothing is restored.
                 clientConfigDiffs = requestModel.ViewState.ConfigDiffs as JObject;
+            } else {
+                clientConfigDiffs = null;
             }
             // Must be set before any detail view is created, since CreateDetailView calls
             // RestoreObjectsStateForView, which reads this dictionary.
