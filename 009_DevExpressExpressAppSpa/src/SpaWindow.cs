@@ -135,7 +135,11 @@ namespace DevExpress.ExpressApp.Spa {
                                                     // its length, so the stream must support Length and
                                                     // fit in an int-sized buffer.
                                                     byte[] value = new byte[stream.Length];
-                                                    stream.Read(value, 0, (int)stream.Length);
+                                                    int offset = 0;
+                                                    int read;
+                                                    while (offset < value.Length && (read = stream.Read(value, offset, value.Length - offset)) > 0) {
+                                                        offset += read;
+                                                    }
                                                     editor.ClientPropertyValue = value;
                                                     stream.Close();
                                                 }
