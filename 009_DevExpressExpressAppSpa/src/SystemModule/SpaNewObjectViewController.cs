@@ -11,6 +11,10 @@ namespace DevExpress.ExpressApp.Spa.SystemModule {
             base.OnActivated();
             NewObjectAction.GetClientScriptsManager().CustomizeOnExecuteClientScript += NewObjectAction_CustomizeOnExecuteClientScript;
         }
+        protected override void OnDeactivated() {
+            NewObjectAction.GetClientScriptsManager().CustomizeOnExecuteClientScript -= NewObjectAction_CustomizeOnExecuteClientScript;
+            base.OnDeactivated();
+        }
         private void NewObjectAction_CustomizeOnExecuteClientScript(object sender, CustomClientScriptEventArgs e) {
             // The cast assumes the action sends SingleChoiceCustomClientScriptEventArgs; when no
             // item is chosen, nothing happens.
