@@ -125,7 +125,7 @@ namespace DevExpress.ExpressApp.Spa.Utils {
         
         /// <summary>
         /// Returns null when the object or property value is missing. Byte arrays are wrapped
-        /// directly; IFileData is copied and supplies the file name. Any other value type leaves
+        /// directly and images converted; IFileData is copied and supplies the file name. Any other value type leaves
         /// result null, and the rewind below then throws.
         /// </summary>
         public static Stream ReadStreamFromDatabase(XafApplication application, string objectType, string id, string property, out StreamMetadata metadata) {
@@ -137,6 +137,9 @@ namespace DevExpress.ExpressApp.Spa.Utils {
                 if(fileData != null) {
                     if(fileData is byte[]) {
                         result = new MemoryStream((byte[])fileData);
+                    }
+                    else if(fileData is Image) {
+                        result = new MemoryStream(ImageHelper.ConvertImageToByteArray((Image)fileData));
                     }
                     else if(fileData is IFileData) {
                         var fileDataObject = ((IFileData)fileData);
