@@ -50,9 +50,9 @@ namespace DevExpress.Web.ASPxGantt.Internal {
 			ID = DataItem.GetTaskDependencyPropertyValue(GanttTaskDependencyProperty.ID);
 			PredecessorID = DataItem.GetTaskDependencyPropertyValue(GanttTaskDependencyProperty.PredecessorID);
 			SuccessorID = DataItem.GetTaskDependencyPropertyValue(GanttTaskDependencyProperty.SuccessorID);
-			// Unlike the other fields, this is an unboxing cast rather than "as": a null value or
-			// a boxed type other than int throws instead of leaving a default.
-			DependencyType = (int)DataItem.GetTaskDependencyPropertyValue(GanttTaskDependencyProperty.DependencyType);
+			// Unlike the other fields, the value is converted to int; a missing value leaves the default.
+			object dependencyType = DataItem.GetTaskDependencyPropertyValue(GanttTaskDependencyProperty.DependencyType);
+			DependencyType = dependencyType == null || dependencyType is DBNull ? 0 : Convert.ToInt32(dependencyType);
 		}
 	}
 	public class GanttResource : GanttDataObject {
