@@ -82,7 +82,7 @@ namespace Privero.Components.Services.UserPosition
 
                 // This is performed in order to reloaded the maps with
                 // the new value of Tolerance
-                GenerateMaps();
+                lock (this) GenerateMaps();
 		    }
 	    }
 
@@ -224,6 +224,10 @@ namespace Privero.Components.Services.UserPosition
                     mapStatus0.FillConvexPoly(list.ToArray(), new Gray(item.Key));
                 }
             }
+
+            // Rebuild the presentation bitmap and the per-zone maps from the new base map
+            GenerateZoneBitmap();
+            lock (this) GenerateMaps();
         }
         #endregion
 		#region "Get user position handling"
