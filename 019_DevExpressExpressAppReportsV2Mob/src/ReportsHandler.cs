@@ -82,7 +82,7 @@ namespace DevExpress.ExpressApp.ReportsV2.Mobile {
                 if (resourceName.Contains("dx-analytics-core.js")) {
                     assemblies.Clear();
                     assemblies.Add(typeof(ReportsResourcesReader).Assembly);
-                    prefixInReports = "DevExpress.ExpressApp.ReportsV2.Mobile.MobileResources.modules.ReportViewer.webresources";
+                    prefixInReports = "DevExpress.ExpressApp.ReportsV2.Mobile.MobileResources.modules.ReportViewer.webresources.";
                 }
             }
             if (assemblies.Count > 0) {
