@@ -33,9 +33,8 @@ namespace DevExpress.ExpressApp.ReportsV2.Mobile {
         }
         protected virtual XafApplication CreateApplication() {
             var application = (XafApplication)XafDataService<T>.CreateApplication();
-            // This reads Security without a null check, so an application without security fails
-            // here, unlike the download service.
-            if(!application.Security.IsAuthenticated) {
+            // An application without security skips authentication here, like the download service.
+            if(application.Security != null && !application.Security.IsAuthenticated) {
                 // Mobile applications use the mobile data service for authentication, and all
                 // others use the generic data service.
                 if(application is MobileApplication) {
