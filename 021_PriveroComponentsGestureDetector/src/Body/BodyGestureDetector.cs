@@ -57,6 +57,7 @@ namespace Privero.Components.GestureDetectors.Body
                 foreach (KeyValuePair<long, object[]> result in resultPool)
                 {
                     KeyValuePair<long, object[]> result0 = result;
+                    bodyGestures.Clear();
                     List<object> outputs = result.Value.ToList<object>();
                     // Picks the skeleton array out of the pooled outputs by exact type; other
                     // result types in the pool are ignored.
