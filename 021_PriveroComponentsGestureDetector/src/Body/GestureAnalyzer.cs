@@ -168,6 +168,8 @@ namespace Privero.Components.GestureDetectors.Body
             else
                 embraceStatus = lastEmbraceStatus;
 
+            lastEmbraceStatus = embraceStatus;
+
             if (embraceStatus == GestureStatus.Trigged)
             {
                 embraceStatusCountDown = EmbraceStatusCountDownMax;
@@ -178,8 +180,6 @@ namespace Privero.Components.GestureDetectors.Body
                 embraceStatus = GestureStatus.Trigged;
                 processEmbrace();
             }
-
-            lastEmbraceStatus = embraceStatus;
         }
 
         /// <summary>
@@ -269,12 +269,11 @@ namespace Privero.Components.GestureDetectors.Body
                 if (InflectionPoints.Count > 4 && InflectionPoints[0].IsValueable && InflectionPoints[1].IsValueable && InflectionPoints[2].IsValueable)
                 {
                     long lastSpan = timeStamp - this.InflectionPoints[0].TimeStamp;
-                    // lastDist is signed, so only its magnitude is compared. Its sign still enters
-                    // the mean, which can shrink the allowed range.
+                    // lastDist is signed, so only its magnitude is compared and enters the mean.
                     double lastDist = pointf - this.InflectionPoints[0].Point;
 
                     double meanSpan = (lastSpan + this.InflectionPoints[0].Span + this.InflectionPoints[1].Span + this.InflectionPoints[2].Span) / 4.0;
-                    double meanDist = (lastDist + this.InflectionPoints[0].Dist + this.InflectionPoints[1].Dist + this.InflectionPoints[2].Dist) / 4.0;
+                    double meanDist = (Math.Abs(lastDist) + this.InflectionPoints[0].Dist + this.InflectionPoints[1].Dist + this.InflectionPoints[2].Dist) / 4.0;
 
                     // Spans must fall within about ±10% of the mean and distances within 0.8 to
                     // 1.25 of it. For example, a mean span of 10 gives 9..11, and a mean distance
