@@ -128,7 +128,8 @@ namespace Privero.Components.GestureDetectors.Finger {
 
         protected override void ProcessAndUpdate() {
             // With no subscriber nothing is processed, so tracker history does not advance.
-            if (FingerGestureUpdated == null) return;
+            EventHandler<FingerGestureDataFlowEventArg> handler = FingerGestureUpdated;
+            if (handler == null) return;
 
             lock (this) {
                 foreach (KeyValuePair<long, object[]> data in resultPool) {
@@ -138,11 +139,11 @@ namespace Privero.Components.GestureDetectors.Finger {
                     // A frame missing skeletons or depth still yields an event, with an empty
                     // array, so listeners see every timestamp.
                     if (skeletons == null || depths == null) {
-                        FingerGestureUpdated(this, new FingerGestureDataFlowEventArg(new FingerGesture[0], data.Key));
+                        handler(this, new FingerGestureDataFlowEventArg(new FingerGesture[0], data.Key));
                     }
                     else {
                         FingerGesture[] fingerGestures = fingerGestureTracker.ProcessGestures(skeletons as Skeleton[], depths as Image<Gray, UInt16>, rawHandGestures);
-                        FingerGestureUpdated(this, new FingerGestureDataFlowEventArg(fingerGestures, data.Key));
+                        handler(this, new FingerGestureDataFlowEventArg(fingerGestures, data.Key));
                     }
                 }
                 // Raw gestures are used once: one received update applies to every frame in this
