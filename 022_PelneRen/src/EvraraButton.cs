@@ -31,6 +31,11 @@ namespace PelneRen
         private Arc arcRing;
 
         /// <summary>
+        /// True once the cursor has been snapped to the centre during the current hover
+        /// </summary>
+        private bool snapped;
+
+        /// <summary>
         /// This dependency property will ensure whether the mouse follows the user iteration to the center of this element
         /// with the snapping effect
         /// </summary>
@@ -112,6 +117,7 @@ namespace PelneRen
         protected override void OnMouseLeave(MouseEventArgs e)
         {
             base.OnMouseLeave(e);
+            snapped = false;
         }
 
         protected override void OnMouseEnter(MouseEventArgs e)
@@ -159,9 +165,10 @@ namespace PelneRen
                      * Snapping area is defined as half of the physical dimension of the custom button
                      * IMPORTANT:: Changing the the calculation and dimensions of the snapping area. Change it here
                      */
-                    if (mousePos.X > 0 && mousePos.X < ActualWidth &&
+                    if (!snapped && mousePos.X > 0 && mousePos.X < ActualWidth &&
                         mousePos.Y > 0 && mousePos.Y < ActualHeight)
                     {
+                        snapped = true;
                         /*
                          * Set new cursor position (params integers)
                          */
