@@ -67,7 +67,10 @@ namespace PelneRen
         {
             // Show comes before Host and PerformSizeChange; the window exists on screen before it
             // is sized to its host.
-            OverlayWindow = new KappOverlayWindow();
+            if (OverlayWindow == null)
+            {
+                OverlayWindow = new KappOverlayWindow();
+            }
             OverlayWindow.Show();
             OverlayWindow.Host = this;
             OverlayWindow.PerformSizeChange();
