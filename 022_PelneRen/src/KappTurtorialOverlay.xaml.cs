@@ -71,15 +71,16 @@ namespace PelneRen
         {
             // Counts 0, 1, 2 showing frames 1 to 3, then shows frame 2 and resets, so one cycle
             // takes four ticks, 800 ms.
-            if (this.animationCount < 3)
+            int frameIndex = this.animationCount;
+            if (frameIndex < 3)
             {
                 this.Dispatcher.Invoke(DispatcherPriority.Render, (Action)(() => 
                 {
-                     OverlayWindow.frame.Source = this.animationImages[this.animationCount]; 
+                     OverlayWindow.frame.Source = this.animationImages[frameIndex]; 
                 }));
                 // The counter changes on the timer thread after the UI update was queued; Invoke
                 // blocks until that update has run.
-                this.animationCount++;
+                this.animationCount = frameIndex + 1;
             }
             else
             {
@@ -108,6 +109,7 @@ namespace PelneRen
                     if (value && this.isTurtorialOn)
                     {
                         OverlayWindow.Visibility = System.Windows.Visibility.Visible;
+                        this.animationTimer.Start();
                     }
                     else if (value && !this.isTurtorialOn)
                     {
@@ -171,8 +173,11 @@ namespace PelneRen
             {
                 Dispatcher.Invoke(DispatcherPriority.Render, (Action)(() => 
                 {
-                    OverlayWindow.Show();
-                    this.animationTimer.Start(); 
+                    if (this._isTurtorialEnabled)
+                    {
+                        OverlayWindow.Show();
+                        this.animationTimer.Start(); 
+                    }
                 }));
                 
             }
