@@ -185,9 +185,6 @@ namespace PelneRen.OverlayWindow
                     Point mainWindowPos = new Point(Application.Current.MainWindow.Left, Application.Current.MainWindow.Top);
                     Vector mainWindowSize = new Vector(Application.Current.MainWindow.ActualWidth, Application.Current.MainWindow.ActualHeight);
 
-                    mainWindowPos.X = mainWindowPos.X / windowCoordinateScaling.M11;
-                    mainWindowPos.Y = mainWindowPos.Y / windowCoordinateScaling.M22;
-
                     mainWindowSize.X = mainWindowSize.X / windowCoordinateScaling.M11;
                     mainWindowSize.Y = mainWindowSize.Y / windowCoordinateScaling.M22;
 
