@@ -85,7 +85,7 @@ namespace CertificateCrypto
             // The padding flag must match the one EncryptData uses (false). Otherwise decryption
             // throws CryptographicException.
             decrypted = provider.Decrypt(encrypted, false);
-            return new ASCIIEncoding().GetString(decrypted);
+            return Encoding.Default.GetString(decrypted);
         }
         public static X509Certificate2 FindCertificate(StoreLocation location, object subject)
         {
