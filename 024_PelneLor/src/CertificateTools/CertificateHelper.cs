@@ -103,9 +103,8 @@ namespace CertificateTools
 
                 byte[] cipher = Base64.base64Decode((string)o);
                 byte[] result = rsa.Decrypt(cipher, false);
-                // Bytes are read back as ASCII while encryption wrote UTF-8, so non-ASCII
-                // characters will not round-trip.
-                return UTF8Encoding.ASCII.GetString(result);
+                // Bytes are read back as UTF-8, the same encoding used for encryption.
+                return UTF8Encoding.UTF8.GetString(result);
             }
             throw new Exception("Invalid object passed as text");
         }
