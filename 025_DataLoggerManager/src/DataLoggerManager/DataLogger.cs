@@ -354,15 +354,16 @@ namespace DataLoggerManager
 
             lock (_lockerObj)
             {
+                // When disabling, the pending data change is recorded now.
+                if (!enable && _timersToRecordOnDataChange.ContainsKey(dataLoggerName) &&
+                    _dicActionsToPerform.ContainsKey(dataLoggerName))
+                {
+                    // The pending hysteresis action runs at once, while recording is still
+                    // enabled, so the pending change is recorded before recording stops.
+                    _dicActionsToPerform[dataLoggerName]();
+                }
                 // Throws KeyNotFoundException for a name that was never passed to Init.
                 _dataLoggersInfo[dataLoggerName].EnableFlag = enable;
-                // When disabling, the pending data change is recorded now.
-                if (!enable && _timersToRecordOnDataChange.ContainsKey(dataLoggerName))
-                {
-                    // A due time of zero makes the hysteresis timer fire at once, so the pending
-                    // change is recorded before recording stops.
-                    _timersToRecordOnDataChange[dataLoggerName].Change(0, Timeout.Infinite);
-                }
             }
         }
 
