@@ -124,8 +124,7 @@ namespace Gesrtp2Driver
 		public override bool ParseReceivedToArguments(byte[] data, CommJob job, ref List<object> arguments)
 		{
 			GESRTP2CommJob commJob = job as GESRTP2CommJob;
-			GESRTP2Protocol.ParseData(data, ref commJob, ref arguments);
-			return true;
+			return GESRTP2Protocol.ParseData(data, ref commJob, ref arguments);
 		}
 	}
 }
