@@ -257,9 +257,9 @@ namespace IEC60870_5_104
 			byte[] realdata = new byte[datalength];
 			if(job.isProtocolBool() && (job.TagsList[0].TagNode.DataType == (uint)1 || job.ElementNumber > 0))
 			{
-				System.Array.Copy(receivedbuffer, realdata, datalength);
+				System.Array.Copy(receivedbuffer, realdata, Math.Min(datalength, (uint)receivedbuffer.Length));
 			}
-			else
+			else if(!job.isProtocolBool())
 			{
 				ushort numbits = 0;
 				// Each received byte is shifted left by its index modulo 8 and added into realdata
@@ -284,7 +284,7 @@ namespace IEC60870_5_104
 			}
 			else
 			{
-				System.Array.Copy(receivedbuffer, realdata, datalength);
+				System.Array.Copy(receivedbuffer, realdata, Math.Min(datalength, (uint)receivedbuffer.Length));
 			}
 			// SetJobData fills the tags list from realdata, and those tags are then appended to
 			// the caller's items. The method always returns true.
