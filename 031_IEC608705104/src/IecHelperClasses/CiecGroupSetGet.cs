@@ -50,15 +50,20 @@ namespace IecHelperClasses
         private void AddCommJob(IEC60870_5_104CommJob commJob)
         {
             UInt64 groupKey;
+            UInt32 monitorKey = BuildAddressKey(commJob.StartAddMon, (IEC60870_5_104.ASDUTypes)commJob.ASDUType);
 
-            groupKey = BuildGroupKey(commJob.StartAddMon, commJob.StartAddCtrl, (IEC60870_5_104.ASDUTypes)commJob.ASDUType);
+            // Jobs sharing a monitor key join the group already mapped to that key.
+            if (!monitorKeyToGroup.TryGetValue(monitorKey, out groupKey))
+            {
+                groupKey = ((UInt64)monitorKey << 24) | (UInt64)((UInt32)commJob.StartAddCtrl & 0xFFFFFF);
+            }
 
             if (!groupIndex.ContainsKey(groupKey))
             {
                 groupIndex[groupKey] = groups.Count();
                 // Address keys are mapped only when a group is first created; a later group with
-                // the same monitor or control key replaces the earlier mapping.
-                monitorKeyToGroup[BuildAddressKey(commJob.StartAddMon, (IEC60870_5_104.ASDUTypes)commJob.ASDUType)] = groupKey;
+                // the same control key replaces the earlier control mapping.
+                monitorKeyToGroup[monitorKey] = groupKey;
                 controlKeyToGroup[BuildAddressKey(commJob.StartAddCtrl, (IEC60870_5_104.ASDUTypes)commJob.ASDUType)] = groupKey;
                 groups.Add(new List<IEC60870_5_104CommJob>());
                 groupTimestamps.Add(default(DateTime));
