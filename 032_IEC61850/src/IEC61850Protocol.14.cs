@@ -347,12 +347,12 @@ namespace IEC61850
 
 				case MMSDataTypes.Integer32Bits:
 				{
-					if (value.Length == 4)
+					if (dataLength == 4)
 					{
 						retInt = BitConverter.ToInt32 (ReverseBytes (rawData), 0);
 						retValue = EncodeIntegerForTag (retInt, ref job, (int)countInItem);
 					}
-					else if (value.Length == 3)
+					else if (dataLength == 3)
 					{
 						// Seeding with -1 when the top bit is set sign-extends a 3-byte value:
 						// 0xFF 0xFF 0xFE gives -2.
@@ -368,11 +368,6 @@ namespace IEC61850
 						for (uint i = 0; i < dataLength; i++)
 						{
 							retInt = (retInt << 8) | rawData [i];
-						}
-
-						for (uint i = 0; i < value.Length; i++)
-						{
-							retInt = (retInt << 8) | value [i];
 						}
 
 						retValue = EncodeIntegerForTag (retInt, ref job, (int)countInItem);
@@ -473,25 +468,25 @@ namespace IEC61850
 
 				case MMSDataTypes.UnsignedInteger32Bits:
 				{
-					if (value.Length > 4)
+					if (dataLength > 4)
 					{
 						byte[] lastBytes = new byte[4];
 						Array.Copy (value, value.Length - 4, lastBytes, 0, 4);
 						retInt = BitConverter.ToUInt32 (ReverseBytes (lastBytes), 0);
 						retValue = EncodeValueForTag (retInt, ref job, (int)countInItem);
 					}
-					else if (value.Length == 4)
+					else if (dataLength == 4)
 					{
 						retInt = BitConverter.ToUInt32 (ReverseBytes (rawData), 0);
 						retValue = EncodeValueForTag (retInt, ref job, (int)countInItem);
 					}
-					else if (value.Length == 3)
+					else if (dataLength == 3)
 					{
 						retInt = 0;
 
-						for (uint i = 0; i < value.Length; i++)
+						for (uint i = 0; i < dataLength; i++)
 						{
-							retInt = (retInt << 8) | value [i];
+							retInt = (retInt << 8) | rawData [i];
 						}
 
 						retValue = EncodeValueForTag (retInt, ref job, (int)countInItem);
