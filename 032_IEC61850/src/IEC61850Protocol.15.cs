@@ -472,13 +472,12 @@ namespace IEC61850
                 charValue = bufferValue[bufferIndex];
                 if (bufferIndex != 0)
                 {
-                    // Each byte is written with a leading '0' in front of its uppercase hex
-                    // digits.
-                    octetString = octetString + string.Format("0{0:X}", charValue);
+                    // Each byte is written as two uppercase hex digits.
+                    octetString = octetString + string.Format("{0:X2}", charValue);
                 }
                 else
                 {
-                    octetString = octetString + string.Format("0{0:X}", charValue);
+                    octetString = octetString + string.Format("{0:X2}", charValue);
                 }
             }
             return (System.Text.Encoding.ASCII.GetBytes(octetString));
