@@ -90,7 +90,7 @@ namespace IEC61850
             bool success = true;
             uint valueLength;
             uint lengthLength;
-            uint checkedLength = totalCheckedBytes;
+            uint checkedLength = bytesToBeChecked;
             errorCode = 0u;
             byte type = replyMessage[(int)totalCheckedBytes];
             if (type == 128)
@@ -98,10 +98,10 @@ namespace IEC61850
                 if (checkedLength > 2u)
                 {
                     lengthLength = 0u;
-                    valueLength = BerDecodeLength(replyMessage, totalCheckedBytes, bytesToBeChecked, out lengthLength);
+                    valueLength = BerDecodeLength(replyMessage, totalCheckedBytes + 1u, bytesToBeChecked - 1u, out lengthLength);
                     if (valueLength > 0u && checkedLength > lengthLength + valueLength)
                     {
-                        errorCode = SumBytes(replyMessage, totalCheckedBytes + bytesToBeChecked, valueLength);
+                        errorCode = SumBytes(replyMessage, totalCheckedBytes + 1u + lengthLength, valueLength);
                     }
                 }
                 success = false;
