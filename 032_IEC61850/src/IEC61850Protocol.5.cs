@@ -251,10 +251,10 @@ namespace IEC61850
                             n++;
                         }
 
-                        // Bytes beyond 50 are stepped over without being compared.
-                        if (seqLength > 50)
+                        // Bytes not compared are stepped over.
+                        if (seqLength > n)
                         {
-                            ix += seqLength - 50;
+                            ix += seqLength - n;
                         }
                         break;
 
