@@ -416,7 +416,7 @@ namespace IEC61850
             presMessageBuffer = new byte[20 + calledSelectorLen + callingSelectorLen + userDataLen];
 
             // SPDU Type CN
-            presMessageBuffer[indexInMessage++] = INT_AnswerLen;
+            presMessageBuffer[indexInMessage++] = 13;
 
             // SPDU Length
             presMessageBuffer[indexInMessage++] = 0;
