@@ -127,9 +127,8 @@ namespace IEC61850
             // encoded data.
             userDataFieldLength = fullyEncodedDataLength + 1;
             userDataFieldLength += GetBerLengthOctetCount(fullyEncodedDataLength);
-            // The extra 2 has no matching write below, so the buffer comes out two bytes longer
-            // than what is filled and the trailing bytes stay zero.
-            normalModeParameterLength += userDataFieldLength + 2;
+            // The user-data field is added in full, so the buffer matches what is written below.
+            normalModeParameterLength += userDataFieldLength;
 
             // The outer length covers the mode selector plus the A2 tag, the length octets of the
             // normal-mode parameters and their contents.
