@@ -69,6 +69,11 @@ namespace IEC61850
 					// its length octets and the password.
 					MMSPDULengthSize	+= GetBerLengthOctetCount (passwordLength + exlgAuthentication + 1);
 				}
+				else
+				{
+					// Without a password only 8A 02 04 00 is written.
+					MMSPDULengthSize	-= 7;
+				}
 			}
 
 			// User information : BE len 28 len 06 02 51 01 02 01 03 A0 len data
@@ -79,7 +84,8 @@ namespace IEC61850
 			userDataSize		+= GetBerLengthOctetCount (externalSize) + 1;
 			uint userInfoSize	= userDataSize;
 			userDataSize		+= GetBerLengthOctetCount (userInfoSize) + 1;
-			MMSPDULengthSize	+= userDataSize;
+			if (requestDataPart.Length > 0)
+				MMSPDULengthSize	+= userDataSize;
 
 			// The total is the 0x60 tag, the outer length octets and the content, so every size
 			// step above must match the bytes written below.
