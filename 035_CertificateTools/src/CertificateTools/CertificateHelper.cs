@@ -69,7 +69,7 @@ namespace CertificateTools
             }
 
             RSACryptoServiceProvider rSACryptoService = (RSACryptoServiceProvider)certificate.PublicKey.Key;
-            byte[] bytesToEncrypt = System.Text.Encoding.ASCII.GetBytes(text);
+            byte[] bytesToEncrypt = System.Text.Encoding.UTF8.GetBytes(text);
             return Convert.ToBase64String(rSACryptoService.Encrypt(bytesToEncrypt, false));
         }
 
@@ -93,7 +93,7 @@ namespace CertificateTools
             RSACryptoServiceProvider rSACryptoServiceProvider = (RSACryptoServiceProvider)certificate.PrivateKey;
             byte[] bytesToDecrypt = System.Convert.FromBase64String(encryptedText);
             byte[] decrypted = rSACryptoServiceProvider.Decrypt(bytesToDecrypt, false);
-            return new System.Text.ASCIIEncoding().GetString(decrypted);
+            return System.Text.Encoding.UTF8.GetString(decrypted);
         }
     }
 }
