@@ -59,9 +59,9 @@ namespace CertificateUtilities
             // RSACryptoServiceProvider, so a certificate with another key type throws here instead
             // of encrypting.
             RSACryptoServiceProvider rsa = (RSACryptoServiceProvider)((X509Certificate2)certificate).PublicKey.Key;
-            // ASCII turns every non-ASCII character into '?', so such text does not survive the
+            // UTF-8 keeps every character, so non-ASCII text also survives the
             // round trip.
-            byte[] data = System.Text.Encoding.ASCII.GetBytes((string)plainText);
+            byte[] data = System.Text.Encoding.UTF8.GetBytes((string)plainText);
             // The false argument selects PKCS#1 v1.5 padding, so decryption must also pass false.
             // The input must fit in one RSA block: a 2048-bit key takes at most 245 bytes.
             return Convert.ToBase64String(rsa.Encrypt(data, false));
@@ -81,7 +81,7 @@ namespace CertificateUtilities
                 // FromBase64String throws a FormatException.
                 byte[] encrypted = Convert.FromBase64String((string)cipherText);
                 byte[] decrypted = rsa.Decrypt(encrypted, false);
-                return new System.Text.ASCIIEncoding().GetString(decrypted);
+                return System.Text.Encoding.UTF8.GetString(decrypted);
             }
             else
             {
