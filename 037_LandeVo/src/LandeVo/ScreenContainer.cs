@@ -500,6 +500,7 @@ namespace LandeVo
                         element.Entity.OnDropReference(tag);
                 }
 
+                document.NeedsSave = true;
                 return element;
             }
             else
@@ -641,7 +642,7 @@ namespace LandeVo
                         element.Entity.OnDropReference(tag);
                 }
 
-                // Only this branch marks the document for saving. Save skips documents whose
+                // This branch also marks the document for saving. Save skips documents whose
                 // NeedsSave is false.
                 document.NeedsSave = true;
                 return element;
@@ -762,6 +763,7 @@ namespace LandeVo
                         element.Entity.OnDropReference(tag);
                 }
 
+                document.NeedsSave = true;
                 return element;
             }
 
@@ -818,6 +820,7 @@ namespace LandeVo
                     element.Entity.OnDropReference(tag);
             }
 
+            document.NeedsSave = true;
             return element;
         }
 
@@ -1068,9 +1071,20 @@ namespace LandeVo
             ScreenDocument document = GetScreen(screen, subfolder);
             if (document == null)
                 return null;
-            // This reads GetCurrentXamlDocument directly and not the cached canvas, so names added
-            // since the last Save may be missing.
-            var items = document.GetCurrentXamlDocument().Children.Cast<FrameworkElement>().Select(e => e.Name);
+            // The cached canvas is read when present, so names added since the last Save are
+            // included.
+            Canvas content = null;
+            Uri folderUri = (Uri)this.parentProject.GetResourcePath(ResidentDefinitions.Local, subfolder);
+            Uri screenUri = screensManagerComponent.GetUriFromName(folderUri, this.parentProject, screen);
+            if (screenUri != null)
+            {
+                Uri key = new Uri(screenUri.GetPathString(), UriKind.RelativeOrAbsolute);
+                if (this.mapCanvas.ContainsKey(key))
+                    content = this.mapCanvas[key];
+            }
+            if (content == null)
+                content = document.GetCurrentXamlDocument();
+            var items = content.Children.Cast<FrameworkElement>().Select(e => e.Name);
             return items.ToList();
         }
 
