@@ -434,7 +434,7 @@ namespace MpiPc.Driver
                         // The two fields are read at index + 1 and index + 4, two characters each,
                         // so at least index + 6 bytes are required. For example, index 10 needs 16
                         // bytes.
-                        if (PacketLength < index + 6)
+                        if (strParam.Length < index + 6)
                         {
                             lastError = DriverErrorCodes.TelegramTooShort;
                             return true;
@@ -677,7 +677,7 @@ namespace MpiPc.Driver
 
                             for (byte itemIndex = 0; itemIndex < itemCount; itemIndex++)
                             {
-                                if (receiveBytes[20 + usOffset] != 0xff)
+                                if (receiveBytes[20 + usOffset + itemIndex] != 0xff)
                                 {
                                     lastError = DriverErrorCodes.WriteFailed;
                                     return true;
