@@ -238,15 +238,22 @@ namespace MpiPc.Driver
                                 j.ConnEstablished = true;
                             }
                         }
+                        else
+                        {
+                            TryReleaseConnection(j);
+                        }
+                    }
+                    else
+                    {
+                        TryReleaseConnection(j);
                     }
                 }
             }
-            // Both handles are freed again on any failure. Freeing a handle that is already free
+            // The local handle is freed again on any failure. Freeing a handle that is already free
             // has no effect.
             if (!j.ConnEstablished)
             {
                 ReserveHandle(j.LocalHandle);
-                ReserveHandle(j.RemoteHandle);
             }
             return j.ConnEstablished;
         }
@@ -277,7 +284,7 @@ namespace MpiPc.Driver
             {
                 return true;
             }
-            // Local state is cleared and both handles are freed before anything is sent.
+            // Local state is cleared and the local handle is freed before anything is sent.
             // Bookkeeping is therefore released even if the close exchange with the adapter fails.
             j.ConnEstablished = false;
             // The guard keeps the unsigned counter from wrapping below zero on an unmatched close.
@@ -286,7 +293,6 @@ namespace MpiPc.Driver
                 activeConnections--;
             }
             j.SeqNumber = 0;
-            ReserveHandle(j.RemoteHandle);
             ReserveHandle(j.LocalHandle);
             if (!WaitForResponse())
             {
