@@ -63,7 +63,7 @@ namespace App.Certificates
 
             RSACryptoServiceProvider pubRSA = (RSACryptoServiceProvider)pk.PublicKey.Key;
             // get normal byte array of the string
-            byte[] data = System.Text.Encoding.ASCII.GetBytes(unsignedWord);
+            byte[] data = System.Text.Encoding.UTF8.GetBytes(unsignedWord);
 
             // encrypt
             byte[] enc = pubRSA.Encrypt(data, false);
@@ -92,7 +92,7 @@ namespace App.Certificates
             // decrypt
             byte[] dec = privRSA.Decrypt(data, false);
 
-            return new System.Text.ASCIIEncoding().GetString(dec);
+            return System.Text.Encoding.UTF8.GetString(dec);
         }
 
     }
