@@ -15,8 +15,8 @@ namespace App.Cryptography
         //Salt Key
         static StringCipher()
         {
-            initVectorBytes = Encoding.ASCII.GetBytes("ASDF@4#1122%@#^");
-            saltValueBytes = Encoding.ASCII.GetBytes("ASDF@4#1122%@#^");
+            initVectorBytes = Encoding.ASCII.GetBytes("IV_PLACEHOLDER16");
+            saltValueBytes = Encoding.ASCII.GetBytes("KEY_PLACEHOLDER_0123456789ABCDEF");
         }
 
 
