@@ -107,6 +107,10 @@ namespace MSSchedulerSettings.Document
                     // document, and null is returned. Any failure while connecting also returns
                     // null.
                     document = !document2.IsEmpty ? document2 : null;
+                    if (document == null)
+                    {
+                        document2.Dispose();
+                    }
                 }
             }
             catch
@@ -223,6 +227,7 @@ namespace MSSchedulerSettings.Document
                                 }
                                 catch (Exception)
                                 {
+                                    throw;
                                 }
                             }
                             finally
@@ -241,6 +246,7 @@ namespace MSSchedulerSettings.Document
                             }
                             catch (Exception)
                             {
+                                throw;
                             }
                         }
                     }
@@ -944,7 +950,8 @@ namespace MSSchedulerSettings.Document
                 // on every call.
                 if (this.configurationId == Guid.Empty)
                 {
-                    using (UnitOfWork work = new UnitOfWork(this.GetDataLayer()))
+                    using (IDataLayer layer = this.GetDataLayer())
+                    using (UnitOfWork work = new UnitOfWork(layer))
                     {
                         ParallelQuery<MSGeneralSettings> query = new XPQuery<MSGeneralSettings>(work, true).AsParallel<MSGeneralSettings>();
                         List<MSGeneralSettings> list = (from tag in query select tag).ToList<MSGeneralSettings>();
