@@ -90,13 +90,16 @@ namespace OPCUAViewModel
         }
         /// <summary>
         /// Matches any registry key that contains the given text, so one name can remove several
-        /// connections. Unlike the other registry methods, this one does not take the registry
+        /// connections. Like the other registry methods, this one takes the registry
         /// lock.
         /// </summary>
         public static void CleanSpecificDeadConnection(string name)
         {
             var localname = name;
-            ActiveConnectionsByName.Keys.Where(k => k.IndexOf(localname) >= 0).ToList().ForEach(k => ActiveConnectionsByName.Remove(k));
+            lock (ActiveConnectionsByName)
+            {
+                ActiveConnectionsByName.Keys.Where(k => k.IndexOf(localname) >= 0).ToList().ForEach(k => ActiveConnectionsByName.Remove(k));
+            }
         }
 
         public bool IsEmpty()
