@@ -125,6 +125,7 @@ namespace OPCUAViewModel
             {
                 // A null subscription is not treated as an error. The whole setup is retried after
                 // 2000 ms.
+                IsReconnecting = false;
                 this.PromoteIdleExecution(2000, false);
                 return;
             }
