@@ -377,8 +377,8 @@ namespace OPCUAViewModel
 
         private void AddDiscoveredNodeIds(Dictionary<string, Opc.Ua.NodeId> itemsDict)
         {
-            // Returns early while connected as well as after disposal.
-            if (IsConnected || isDisposed)
+            // Returns early while disconnected as well as after disposal.
+            if (session == null || !session.Connected || isDisposed)
                 return;
 
             var nodeIdDictionary = new Dictionary<string, NodeIdViewModel>();
