@@ -60,15 +60,15 @@ namespace OPCUAViewModel
             {
                 return;
             }
-            // Only a switch from off to on is sent to the server; passing false, or true when
-            // publishing is already on, changes nothing here.
-            if (bSet && subscription.PublishingEnabled != bSet)
+            // Only a change of state is sent to the server; passing the value publishing already
+            // has changes nothing here.
+            if (subscription.PublishingEnabled != bSet)
             {
                 subscription.PublishingEnabled = bSet;
                 try
                 {
                     // Modify sends the new publishing state to the server; a failure is kept in
-                    // LastMessage and the local flag stays set to true.
+                    // LastMessage and the local flag keeps the requested value.
                     subscription.subscription.Modify();
                 }
                 catch (Exception ex)
