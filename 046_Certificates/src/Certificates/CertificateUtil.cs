@@ -74,7 +74,7 @@ namespace Certificates
 				throw new Exception("Error:The data to encrypt was null or empty.");
 			}
 			RSACryptoServiceProvider rsacryptoServiceProvider = (RSACryptoServiceProvider)certificate.PublicKey.Key;
-			byte[] bytes = Encoding.ASCII.GetBytes(dataToEncrypt);
+			byte[] bytes = Encoding.UTF8.GetBytes(dataToEncrypt);
 			return Convert.ToBase64String(rsacryptoServiceProvider.Encrypt(bytes, fOAEP: false));
 		}
 
@@ -100,7 +100,7 @@ namespace Certificates
 			RSACryptoServiceProvider rsacryptoServiceProvider = (RSACryptoServiceProvider)certificate.PrivateKey;
 			byte[] bytes = Convert.FromBase64String(dataToDecrypt);
 			byte[] array = rsacryptoServiceProvider.Decrypt(bytes, fOAEP: false);
-			return new ASCIIEncoding().GetString(array);
+			return Encoding.UTF8.GetString(array);
 		}
 	}
 }
