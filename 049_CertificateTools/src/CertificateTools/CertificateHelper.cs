@@ -77,7 +77,7 @@ namespace CertificateTools
 
             System.Security.Cryptography.RSACryptoServiceProvider rsa
                 = (System.Security.Cryptography.RSACryptoServiceProvider)cert.PublicKey.Key;
-            byte[] bytesToEncrypt = System.Text.Encoding.ASCII.GetBytes(data);
+            byte[] bytesToEncrypt = System.Text.Encoding.UTF8.GetBytes(data);
             return Convert.ToBase64String(rsa.Encrypt(bytesToEncrypt, false));
         }
 
@@ -97,7 +97,7 @@ namespace CertificateTools
             System.Security.Cryptography.RSACryptoServiceProvider rsa = (System.Security.Cryptography.RSACryptoServiceProvider)cert.PrivateKey;
             byte[] s = Convert.FromBase64String(data);
             byte[] decryptedBytes = rsa.Decrypt(s, false);
-            return new System.Text.ASCIIEncoding().GetString(decryptedBytes);
+            return new System.Text.UTF8Encoding().GetString(decryptedBytes);
 
         }
 
