@@ -95,7 +95,7 @@ namespace CertificateTools
             RSACryptoServiceProvider csp = (RSACryptoServiceProvider)certificate.PublicKey.Key;
 
             // Convert the text to bytes.
-            byte[] bytes = Encoding.ASCII.GetBytes(text);
+            byte[] bytes = Encoding.UTF8.GetBytes(text);
 
             // Perform the encryption.
             byte[] newtext = csp.Encrypt(bytes, false);
@@ -128,8 +128,8 @@ namespace CertificateTools
                 // Perform the decryption.
                 result = csp.Decrypt(newt, false);
 
-                // Decoding must match the ASCII used when encrypting.
-                return new ASCIIEncoding().GetString(result);
+                // Decoding must match the UTF-8 used when encrypting.
+                return Encoding.UTF8.GetString(result);
             }
 
             throw new Exception();
