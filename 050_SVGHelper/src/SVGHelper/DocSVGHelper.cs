@@ -61,6 +61,11 @@ namespace SVGHelper
             _symbolTag = Settings.Default.SymbolTag;
             _symbolStyleTag = Settings.Default.SymbolStyleTag;
             _baseStyleTag = Settings.Default.BaseStyleTag;
+            _document = screenDocument;
+            if (visibleHMIScreenControls != null)
+            {
+                _visibleHMIScreenControls.AddRange(visibleHMIScreenControls);
+            }
         }
         #endregion
         #region Public methods
