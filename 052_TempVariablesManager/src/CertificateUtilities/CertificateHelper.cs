@@ -64,7 +64,7 @@ namespace CertificateUtilities
                 throw new Exception("A x509 certificate and a text value for encrypting are required");
 
             RSACryptoServiceProvider rsa = (RSACryptoServiceProvider)cert.PublicKey.Key;
-            byte[] encryptedData = rsa.Encrypt(Encoding.ASCII.GetBytes(input), false);
+            byte[] encryptedData = rsa.Encrypt(Encoding.UTF8.GetBytes(input), false);
 
             return Convert.ToBase64String(encryptedData);
 
@@ -86,7 +86,7 @@ namespace CertificateUtilities
             byte[] encryptedData = Convert.FromBase64String(inputencryptedtext);
             byte[] data = rsa.Decrypt(encryptedData, false);
 
-            return new ASCIIEncoding().GetString(data);
+            return Encoding.UTF8.GetString(data);
         }
     }
 }
