@@ -64,8 +64,8 @@ namespace TempVariablesManager.Document
                 lock (lockObject)
                 {
                     // The in-memory store is built and loaded only once per instance; later reads
-                    // of dataLayer wrap the same store in a new ThreadSafeDataLayer, so a failed
-                    // or partial load is never retried.
+                    // of dataLayer wrap the same store in a new ThreadSafeDataLayer. A failed load
+                    // discards the store so the next read tries again.
                     if (_memoryDataStore == null)
                     {
                         _memoryDataStore = new InMemoryDataStore(DevExpress.Xpo.DB.AutoCreateOption.DatabaseAndSchema, true);
@@ -77,12 +77,14 @@ namespace TempVariablesManager.Document
                             {
                                 try
                                 {
-                                    // A malformed XML file is swallowed and leaves the store
-                                    // empty, so loading reports success with no variables.
+                                    // A malformed XML file discards the store and the error
+                                    // reaches the caller of dataLayer.
                                     _memoryDataStore.ReadXml(sDataStoreFile);
                                 }
                                 catch (Exception)
                                 {
+                                    _memoryDataStore = null;
+                                    throw;
                                 }
                             }
                             // Load Old Style Encrypted File
@@ -99,11 +101,13 @@ namespace TempVariablesManager.Document
                                     try
                                     {
                                         // As with the plain file, a read error after decryption
-                                        // leaves an empty store rather than failing the load.
+                                        // discards the store and fails the load.
                                         _memoryDataStore.ReadXml(reader);
                                     }
                                     catch (Exception)
                                     {
+                                        _memoryDataStore = null;
+                                        throw;
                                     }
                                 }
                                 finally
