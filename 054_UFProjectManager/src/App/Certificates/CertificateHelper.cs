@@ -126,7 +126,7 @@ namespace App.Certificates
                 throw new Exception("emsdk.uhoKQr68h.cert.invalid");
 
 
-            Byte[] arrayBytes = Encoding.ASCII.GetBytes(plaintext);
+            Byte[] arrayBytes = Encoding.UTF8.GetBytes(plaintext);
             RSACryptoServiceProvider rsaCsp = (RSACryptoServiceProvider)ResultCertificate.PublicKey.Key;
 
                 return Convert.ToBase64String(rsaCsp.Encrypt(arrayBytes, false));
@@ -153,7 +153,7 @@ namespace App.Certificates
             Byte[] plainTextBytes = rsaCsp.Decrypt(arrayBytes, false);
 
             // Convert the decrypted data to a string.
-            return new ASCIIEncoding().GetString(plainTextBytes);
+            return Encoding.UTF8.GetString(plainTextBytes);
 
         }
     }
