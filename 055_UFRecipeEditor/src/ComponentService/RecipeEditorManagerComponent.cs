@@ -248,13 +248,14 @@ namespace UFRecipeEditor.ComponentService
             string pathString = uri.GetPathString();
             if (executionCounts.ContainsKey(pathString))
             {
-                // Only an existing count that is still at least 1 is decremented and stored. If no
-                // count was ever recorded, num stays 0 and the executer is torn down on the first
-                // call. A count already at 0 gives -1, which is not stored and does not reach
-                // zero, so that call returns without tearing anything down.
+                // An existing count is decremented and stored while it stays above 0, and removed
+                // once it reaches 0. If no count was ever recorded, num stays 0 and the executer is
+                // torn down on the first call.
                 num = executionCounts[pathString] - 1;
-                if (num >= 0)
+                if (num > 0)
                     executionCounts[pathString] = num;
+                else
+                    executionCounts.Remove(pathString);
             }
             // Each ReplaceExecution run of a path adds one to its count. The executer is disposed
             // only when the count drops to exactly zero, so two replace runs need two Terminate
