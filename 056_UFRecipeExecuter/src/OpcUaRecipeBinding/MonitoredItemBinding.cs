@@ -251,7 +251,7 @@ namespace OpcUaRecipeBinding
             {
                 // A null field here means ReleaseObservers has already run, so no new watchers are
                 // attached.
-                if (this.opcUAEntityReferenceObserver != null)
+                if (this.opcUAEntityReferenceObserver != null && opcUAEntityReference.MonitoredItemViewModel != null)
                 {
                     opcUAEntityReferenceObserver.UnregisterHandler(entityReference => entityReference.MonitoredItemViewModel);
                     opcUAEntityReferenceObserver.Dispose();
