@@ -187,7 +187,7 @@ namespace UFRecipeExecuter
 
                     // A missing recipe row sets ValueNotFound, and the value's default is written
                     // in its place.
-                    DataView recipeView = new DataView(dataSet.Tables[DataSetHelper.TableName(Executer.RecipeDocument.RecipeEntity)], string.Format("{0}='{1}'", DataSetHelper.ColumnName(Executer.RecipeDocument.RecipeEntity), FilterValue), string.Empty, DataViewRowState.CurrentRows);
+                    DataView recipeView = new DataView(dataSet.Tables[DataSetHelper.TableName(Executer.RecipeDocument.RecipeEntity)], string.Format("{0}='{1}'", DataSetHelper.ColumnName(Executer.RecipeDocument.RecipeEntity), (FilterValue ?? string.Empty).Replace("'", "''")), string.Empty, DataViewRowState.CurrentRows);
 
                     if (recipeView.Count == 0)
                         ValueNotFound = true;
