@@ -179,7 +179,7 @@ namespace UFRecipeSettings.Helpers
                     // This covers items whose view model exists before the observer sees a change.
                     if (MonitoredItemEntityReferencesDictionary[id].MonitoredItemViewModel != null)
                     {
-                        MonitoredItemsDictionary.Add(id, MonitoredItemEntityReferencesDictionary[id].MonitoredItemViewModel);
+                        MonitoredItemsDictionary[id] = MonitoredItemEntityReferencesDictionary[id].MonitoredItemViewModel;
                         if (ExecutionOPCUAEntityStateAvailableAutoReset != null &&
                             EntityReferencesDictionary.Count == 0 &&
                             MonitoredItemsDictionary.Count == MonitoredItemEntityReferencesDictionary.Count)
@@ -310,9 +310,9 @@ namespace UFRecipeSettings.Helpers
                 // threads are reused by other work.
                 Thread.CurrentThread.Priority = ThreadPriority.Lowest;
 
-                // Availability needs the group's method to be executable and, when monitored
+                // Availability needs every group's method to be executable and, when monitored
                 // values exist, every one of them to have its MonitoredItemViewModel.
-                bool tempStateAvailable = EntityReferencesDictionary[tempGroupID].NodeIdViewModel.IsMethodExecutable &&
+                bool tempStateAvailable = EntityReferencesDictionary.Values.All(r => r.NodeIdViewModel.IsMethodExecutable) &&
                     (MonitoredItemEntityReferencesDictionary.Count == 0 ||
                      MonitoredItemsDictionary == null ||
                      MonitoredItemEntityReferencesDictionary.Count == MonitoredItemsDictionary.Count);
@@ -409,7 +409,14 @@ namespace UFRecipeSettings.Helpers
             List<MonitoredItemViewModel> temMonitoredItemViewModels = new List<MonitoredItemViewModel>();
             lock (ExecutionSessionLocker)
             {
-                temMonitoredItemViewModels.AddRange(MonitoredItemsDictionary.Values);
+                foreach (var recipeValue in RecipeEntity.GetFlatDataValuesCollection().Where(c => c.IsTagIOReferenceValid()))
+                {
+                    MonitoredItemViewModel tempItem;
+                    if (MonitoredItemsDictionary.TryGetValue(recipeValue.NodeId, out tempItem))
+                    {
+                        temMonitoredItemViewModels.Add(tempItem);
+                    }
+                }
             }
 
             if (temMonitoredItemViewModels.Count != values.Length)
@@ -606,6 +613,7 @@ namespace UFRecipeSettings.Helpers
                 if (MonitoredItemEntityReferencesDictionary != null)
                 {
                     MonitoredItemEntityReferencesDictionary.Keys.ToList().ForEach(key => MonitoredItemEntityReferencesDictionary[key]?.SetInUse(RecipeEntity, false));
+                    MonitoredItemsDictionary?.Clear();
                     MonitoredItemEntityReferencesDictionary.Clear();
                     MonitoredItemEntityReferencesDictionary = null;
                 }
