@@ -150,15 +150,20 @@ namespace DorsaNex
                     );
                     // Updates accumulate in pendingAlarms across calls until a queued work item
                     // delivers them, so several calls between runs reach subscribers as one batch.
-                    // The queued item reads and clears the list outside syncLock.
+                    // The queued item copies and clears the list under syncLock, then delivers the copy.
                     pendingAlarms.AddRange(updatedAlarms); //Store
                     // Each call that adds items queues its own work item. An earlier item may
                     // already have delivered and cleared this batch, in which case the later item
                     // is called with an empty list.
                     workerPool.QueueWorkItem(() =>
                     {
-                        OnAlarmsStatusChanged(pendingAlarms);
-                        pendingAlarms.Clear();
+                        List<AlarmStatus> batch;
+                        lock (syncLock)
+                        {
+                            batch = new List<AlarmStatus>(pendingAlarms);
+                            pendingAlarms.Clear();
+                        }
+                        OnAlarmsStatusChanged(batch);
                     });
                 }
             }
