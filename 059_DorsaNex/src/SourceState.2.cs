@@ -92,7 +92,7 @@ namespace DorsaNex
                         {
                             File.SetAttributes(dataSourcePath, FileAttributes.Normal);
                             if (CheckLock)
-                                return CreateLogDataLayer(m_state, out connectionDisposable, false);
+                                return CreateLogDataLayer(m_state, out connectionDisposable, false, TableName);
                         }
                         // Any other failure, or a failed retry, moves the file aside so the next
                         // open starts with an empty database.
