@@ -81,6 +81,10 @@ namespace DorsaNex
                 }
                 foreach (AlarmConditionState alarmConditionState2 in AllConditions.Values)
                 {
+                    if (!alarmConditionState2.Retain.Value || RetainedConditions.Values.Contains(alarmConditionState2))
+                    {
+                        continue;
+                    }
                     InstanceStateSnapshot instanceStateSnapshot4 = new InstanceStateSnapshot();
                     instanceStateSnapshot4.Initialize(context, alarmConditionState2);
                     instanceStateSnapshot4.Handle = this;
