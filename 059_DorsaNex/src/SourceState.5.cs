@@ -220,23 +220,20 @@ namespace DorsaNex
                 // 高高限
                 if ((state.state & AlarmState.HighHigh) != 0)
                 {
-                    valueStates |= LimitAlarmStates.HighHigh;
+                    valueStates = LimitAlarmStates.HighHigh;
                 }
-
-                if ((state.state & AlarmState.High) != 0)
+                else if ((state.state & AlarmState.High) != 0)
                 {
-                    valueStates |= LimitAlarmStates.High;
+                    valueStates = LimitAlarmStates.High;
                 }
-
-                if ((state.state & AlarmState.Low) != 0)
-                {
-                    valueStates |= LimitAlarmStates.Low;
-                }
-
                 // 低低限
-                if ((state.state & AlarmState.LowLow) != 0)
+                else if ((state.state & AlarmState.LowLow) != 0)
                 {
-                    valueStates |= LimitAlarmStates.LowLow;
+                    valueStates = LimitAlarmStates.LowLow;
+                }
+                else if ((state.state & AlarmState.Low) != 0)
+                {
+                    valueStates = LimitAlarmStates.Low;
                 }
 
                 limitAlaram.SetLimitState(systemContext, valueStates);
