@@ -78,7 +78,7 @@ namespace Certificates
 
             RSACryptoServiceProvider csp = (RSACryptoServiceProvider)cert.PublicKey.Key;
 
-            byte[] encryptedMessage = System.Text.Encoding.ASCII.GetBytes(text);
+            byte[] encryptedMessage = System.Text.Encoding.UTF8.GetBytes(text);
 
             return Convert.ToBase64String(csp.Encrypt(encryptedMessage, false));
         }
@@ -110,7 +110,7 @@ namespace Certificates
 
             var originalMessage = csp.Decrypt(decryptedMessage, false);
 
-            return new System.Text.ASCIIEncoding().GetString(originalMessage);
+            return System.Text.Encoding.UTF8.GetString(originalMessage);
         }
         #endregion Public Methods
     }
