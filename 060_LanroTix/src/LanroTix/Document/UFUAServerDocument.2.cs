@@ -256,9 +256,9 @@ namespace LanroTix.Document
                 {
 
                 };
-                // Tags are processed in parallel, so every write to result goes through the lock
-                // below.
-                System.Threading.Tasks.Parallel.ForEach( tags, tag =>
+                // Tags are processed one at a time on this thread; writes to result still go
+                // through the lock below.
+                tags.ForEach( tag =>
                   {
                       var (DeviceName, Value) = this.GetDeviceName_Address( tag );
                       // Tags whose device name equals Guid.Empty are left out of the map.
@@ -271,12 +271,13 @@ namespace LanroTix.Document
 
                       // The tag's own name is removed from its full path and the trailing '/'
                       // trimmed, leaving the area path. For "Area1/Pump" this gives "Area1".
-                      var areaPath = dialog.Value.FullTagPath.ToString( ).Replace( dialog.Value.DisplayName, string.Empty ).TrimEnd( '/' ); ;
+                      var fullTagPath = dialog.Value.FullTagPath.ToString( );
+                      var areaPath = ( fullTagPath.EndsWith( dialog.Value.DisplayName, System.StringComparison.Ordinal ) ? fullTagPath.Substring( 0, fullTagPath.Length - dialog.Value.DisplayName.Length ) : fullTagPath ).TrimEnd( '/' ); ;
 
                       lock ( result )
                       {
-                          // When two tags share an HMI name, whichever thread writes last keeps
-                          // the entry, so the surviving value is not fixed.
+                          // When two tags share an HMI name, the later tag in list order keeps
+                          // the entry.
                           if ( result.ContainsKey( hmiName ) )
                           {
                               result[ hmiName ] = $"{areaPath}/{DeviceName}";
