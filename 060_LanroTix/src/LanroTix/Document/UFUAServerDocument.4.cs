@@ -78,13 +78,19 @@ namespace LanroTix.Document
                     if (state==null)
                     {
                         // The index is built outside the lock, so two threads can build one for
-                        // the same unit of work; the second Add would then throw on the duplicate
-                        // key.
+                        // the same unit of work; the second then uses the index already added.
                         state=BuildTagIndex (currentUnitOfWork.UnitOfWork);
                         lock (lockObject)
                         {
-                            currentUnitOfWork.KeepUnitOfWork=true;
-                            pendingUnitOfWorks.Add (currentUnitOfWork, state);
+                            if (pendingUnitOfWorks.ContainsKey (currentUnitOfWork))
+                            {
+                                state=pendingUnitOfWorks [currentUnitOfWork];
+                            }
+                            else
+                            {
+                                currentUnitOfWork.KeepUnitOfWork=true;
+                                pendingUnitOfWorks.Add (currentUnitOfWork, state);
+                            }
                         }
                     }
                     // An exact path match on the backslash index wins first. Otherwise the longest
@@ -117,9 +123,8 @@ namespace LanroTix.Document
                             {
                                 tag=state.BxTgGdFL6 [prefix];
                                 instance=prefix;
-                                // Replace removes every occurrence of "prefix\", not only the
-                                // leading one.
-                                relativePath=lookupPath.Replace (string.Format ("{0}\\", prefix), "");
+                                // Only the leading "prefix\" is removed.
+                                relativePath=lookupPath.Substring (prefix.Length + 1);
                                 break;
                             }
                         }
@@ -391,19 +396,22 @@ namespace LanroTix.Document
                         where x.OriginalName==segment
                         select x).ToList ();
                         // Clearing folder here means a segment found in neither folder tags nor
-                        // subfolders stops the walk; the remaining segments leave tag unchanged,
-                        // or null when the walk was inside a folder.
+                        // subfolders ends the walk with no tag.
                         folder=null;
                         if (folderTags.Count > 0)
                         {
                             tag=folderTags [0];
                             path.Insert (0, tag);
+                            continue;
                         }
                         else if (subFolders.Count > 0)
                         {
                             folder=subFolders [0];
+                            continue;
                         }
                     }
+                    tag=null;
+                    break;
                 }
                 if (tag != null)
                 {
