@@ -53,13 +53,16 @@ namespace LanroTix.Document
             if (tagName.Contains('/'))
             {
                 var builder = new StringBuilder();
-                // For "Area/Pump", each token gets the index appended with no separator, giving
-                // "Area:2Pump:2", and line 54 then appends ":2" once more.
+                // For "Area/Pump", each token gets the index appended and tokens are joined with
+                // '/', giving "Area:2/Pump:2".
                 foreach (var currentToken in tagName.Split(new[] {'/'}).ToList())
                 {
+                    if (builder.Length > 0)
+                        builder.Append('/');
                     builder.AppendFormat("{0}:{1}", currentToken, namespaceIndex);
                 }
-                tagQualifiedName = string.Format("{0}:{1}", builder.ToString(), namespaceIndex);
+                tagUrlEncoding = tagName;
+                tagQualifiedName = builder.ToString();
             }
             else
             {
@@ -69,8 +72,7 @@ namespace LanroTix.Document
             // This reads the per-thread cached name, so a change to the stored application name is
             // not seen here until some call passes resetCache as true on this thread.
             var applicationName = GetApplicationName(false);
-            // tagUrlEncoding is set only for names without '/', so nested names produce "nsu=/"
-            // followed by the application name.
+            // The namespace URI is the tag name followed by "/" and the application name.
             return new OPCUAEntityReference(null, applicationName, ResolveDefaultPath(false), tagQualifiedName, nodeId,
                 string.Format("nsu={0}/{1}", tagUrlEncoding, applicationName), null, tagQualifiedName, true);
         }
