@@ -247,6 +247,7 @@ namespace LanroTix.Document
                     var historianSettings = new XPQuery<UFUAHistorianSettings>(cachedUnitOfWork.UnitOfWork, true).AsParallel().Where(o => o.Name == name).ToList();
                     if (historianSettings.Count > 0)
                     {
+                        cachedUnitOfWork.KeepUnitOfWork = true;
                         return historianSettings[0];
                     }
                     return null;
