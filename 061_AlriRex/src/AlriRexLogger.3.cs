@@ -322,7 +322,7 @@ namespace AlriRex
                 // handlers finish before ReleaseDeleteProcess disposes the process.
                 procDeleteTool.Exited += new EventHandler((o, e) => { procDeleteTool.WaitForExit(); ReleaseDeleteProcess(procDeleteTool, log.NodeId); });
                 procDeleteTool.StartInfo.FileName = "dotnet";
-                procDeleteTool.StartInfo.Arguments = string.Format("exec {0} {1}", exeFile, parameters);
+                procDeleteTool.StartInfo.Arguments = string.Format("exec \"{0}\" {1}", exeFile, parameters);
                 procDeleteTool.StartInfo.WorkingDirectory = Path.GetDirectoryName(exeFile);
                 // Both output streams are redirected, which requires UseShellExecute to be false.
                 // They are read asynchronously through the handlers above.
