@@ -86,7 +86,7 @@ namespace AlriRex
             // Blocks until every timer callback has finished, so no retry can run after the timers
             // are cleared. The lock is released first so callbacks that take lockObject cannot
             // deadlock against this wait.
-            WaitHandle.WaitAll(waitHandles.ToArray());
+            waitHandles.ForEach(handle => handle.WaitOne());
          }
       }
 
