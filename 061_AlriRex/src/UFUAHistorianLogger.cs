@@ -258,7 +258,10 @@ namespace AlriRex
 
             // The dictionary holds a copy, so later changes to Enabled through Suspend or Resume
             // do not touch the entity the persister works on.
-            entitiesByNodeId[persister.entry.NodeId] = new UFUAHistorianLogEntity(persister.entry);
+            lock (lockObject)
+            {
+                entitiesByNodeId[persister.entry.NodeId] = new UFUAHistorianLogEntity(persister.entry);
+            }
 
             MarkNodeRecorded(persister.entry.NodeId);
 
