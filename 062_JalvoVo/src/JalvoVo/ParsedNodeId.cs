@@ -95,7 +95,7 @@ namespace JalvoVo
 
                 // '&' escapes the next character, so "&?" puts a literal '?' in the root and "&&"
                 // a single '&'. A trailing '&' is dropped.
-                if (ch == '&')
+                if (ch == '&' && !escaped)
                 {
                     escaped = true;
                     continue;
