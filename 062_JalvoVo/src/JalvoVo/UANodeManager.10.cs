@@ -30,7 +30,7 @@ namespace JalvoVo
     {
         public void OnAlarmsSoundStateChanged(ISystemContext context, NodeState node, NodeStateChangeMasks changes)
         {
-            if ((changes & NodeStateChangeMasks.NonValue) == 0)
+            if ((changes & NodeStateChangeMasks.Value) == 0)
                 return;
             DataValue dataValue = new DataValue
             {
@@ -240,8 +240,11 @@ namespace JalvoVo
                 if (string.IsNullOrEmpty(strUserName) && objEvent.StateId == 0)
                     objEvent.StateId = TokenState.InitialState;
                 server.AuthenticateUser(strUserName, strPassword);
-                objEvent.UserName = strUserName;
-                objEvent.Password = strPassword;
+                if (objEvent.StateId != TokenState.PasswordState)
+                {
+                    objEvent.UserName = strUserName;
+                    objEvent.Password = strPassword;
+                }
                 int iLoginLevel = 0;
                 int iRequiredLevel = 0;
 
