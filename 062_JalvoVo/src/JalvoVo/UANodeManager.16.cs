@@ -363,7 +363,7 @@ namespace JalvoVo
                                                     if (existingColumnName.Contains(dataLoggerColumn.Name))
                                                     {
                                                         string columnName = dataLoggerColumn.Name;
-                                                        // The prefix stacks until no column Name matches.
+                                                        // The prefix stacks until no column Name or name already used matches.
                                                         // Example: a second "Temp" becomes "COPY_OF_Temp",
                                                         // or "COPY_OF_COPY_OF_Temp" if that is already
                                                         // taken. Only ColumnName changes; Name keeps its
@@ -371,8 +371,9 @@ namespace JalvoVo
                                                         while (true)
                                                         {
                                                             columnName = string.Format("COPY_OF_{0}", columnName);
-                                                            if (dataLoggerColumnList.AsParallel().Where(d => d.Name == columnName).SingleOrDefault() == null)
+                                                            if (dataLoggerColumnList.AsParallel().Where(d => d.Name == columnName).SingleOrDefault() == null && !existingColumnName.Contains(columnName))
                                                             {
+                                                                existingColumnName.Add(columnName);
                                                                 dataLoggerColumn.ColumnName = columnName;
                                                                 break;
                                                             }
@@ -1024,7 +1025,10 @@ namespace JalvoVo
                                 {
                                     // The browse path elements are joined with "/" to form the tag
                                     // name given to the driver.
-                                    dynamicsDefinition.Add(tag, String.Join("/", driverAndElementBrowsePath[tag]));
+                                    lock (dynamicsDefinition)
+                                    {
+                                        dynamicsDefinition.Add(tag, String.Join("/", driverAndElementBrowsePath[tag]));
+                                    }
                                 }
                             });
                             List<TagDefinition> tags = new List<TagDefinition>();
@@ -1046,7 +1050,7 @@ namespace JalvoVo
                                         EventLogEntryType.Warning);
                                             break;
                                         }
-                                        tags.Add(new TagDefinition()
+                                        lock (tags) tags.Add(new TagDefinition()
                                         {
                                             NodeId = tag.InputTagDynamicNodeId,
                                             GenericAddressing = tag.InputTagBrowsePathGenericAddressing,
@@ -1077,7 +1081,7 @@ namespace JalvoVo
                                         EventLogEntryType.Warning);
                                             break;
                                         }
-                                        tags.Add(new TagDefinition()
+                                        lock (tags) tags.Add(new TagDefinition()
                                         {
                                             NodeId = tag.OutputTagDynamicNodeId,
                                             GenericAddressing = tag.OutputTagBrowsePathGenericAddressing,
@@ -1195,12 +1199,16 @@ namespace JalvoVo
                    true);
                         }
 
-                        // Every exposed tag, whatever its driver, has its input or output address
-                        // status set to Bad | SourceNotSupported here.
+                        // Every exposed tag not served by an enabled driver has its input or output
+                        // address status set to Bad | SourceNotSupported here.
                         if (driverAndElementBrowsePath.Keys.Count > 0)
                         {
                             driverAndElementBrowsePath.Keys.ToList().ForEach(tag =>
                             {
+                                if (server.CommDrivers.Keys.Any(d => string.Format("[{0}]", d.ToLower()) == driverAndElementBrowsePath[tag][0].ToLower()))
+                                {
+                                    return;
+                                }
                                 switch (tag.TagDataArea)
                                 {
                                     case TagDataArea.Input:
