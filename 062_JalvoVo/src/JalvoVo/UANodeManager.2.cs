@@ -209,13 +209,13 @@ namespace JalvoVo
             {
                 if (string.IsNullOrEmpty(tag.FolderPath))
                 {
-                    return new NodeId(string.Format(@"{0}/{1}.{2}", parentId.Identifier, tag.Name), this.NamespaceIndex);
+                    return new NodeId(string.Format(@"{0}/{1}", parentId.Identifier, tag.Name), this.NamespaceIndex);
                 }
                 return new NodeId(string.Format(@"{0}/{1}/{2}", parentId.Identifier, tag.FolderPath, tag.Name), this.NamespaceIndex);
             }
             if (string.IsNullOrEmpty(tag.FolderPath))
             {
-                return new NodeId(string.Format(@"{0}/{1}.{2}", parentId.Identifier, tag.NodeId), this.NamespaceIndex);
+                return new NodeId(string.Format(@"{0}/{1}", parentId.Identifier, tag.NodeId), this.NamespaceIndex);
             }
             // Backslashes in the folder path become '/', so a parent "Tags", folder "A\B" and
             // NodeId X give the string id "Tags/A/B/X".
