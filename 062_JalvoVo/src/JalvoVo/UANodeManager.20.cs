@@ -147,6 +147,7 @@ namespace JalvoVo
                         List<BaseInstanceState> gChildren = new List<BaseInstanceState>();
                         child.GetChildren(SystemContext, gChildren);
                         List<TagDefinition> vars = FlattenTagDefinitions(prefix, gChildren, child.TypeDefinitionId, child.BrowseName.Name);
+                        int lastNestedOrder = vars.Count > 0 ? vars[vars.Count - 1].MemberOrder : 0;
 
                         for (int y = 0; y < vars.Count; y++)
                         {
@@ -168,7 +169,7 @@ namespace JalvoVo
                         }
                         if (vars.Count > 0)
                         {
-                            nextIndex += vars[vars.Count - 1].MemberOrder;
+                            nextIndex += lastNestedOrder;
                         }
                     }
                 }
