@@ -89,19 +89,19 @@ namespace JalvoVo
         }
         protected void UANodeManager_StateChanged(object sender, ComunicationStateArgs e)
         {
-            // A driver entering Running sets CommunicationFault. Any other transition sets
-            // CommunicationFault if some driver still reports Running, and Running if none does.
+            // A driver entering Running sets Running. Any other transition sets Running if
+            // some driver still reports Running, and CommunicationFault if none does.
             if (e.NewState == ComunicationState.Running)
-                server.UpdateServerState(ServerState.CommunicationFault);
+                server.UpdateServerState(ServerState.Running);
             else
             {
                // Only whether a matching driver exists is used; the cast driver itself is never
                // read.
                ICommunicationDriver2 drv=server.CommDrivers.Values.AsParallel().Where(m => m.State == ComunicationState.Running).Select(n=>(ICommunicationDriver2)n).FirstOrDefault();
                 if (drv == null)
-                    server.UpdateServerState(ServerState.Running);
-                else
                     server.UpdateServerState(ServerState.CommunicationFault);
+                else
+                    server.UpdateServerState(ServerState.Running);
             }
         }
         private void OnServerStateChanged(object sender, ServerStateChangedEventArgs e)
