@@ -449,7 +449,7 @@ namespace JalvoVo
                                     {
                                         values = nodesToWrite[i].Value.Value as Array;
 
-                                        for (int j = 0; j < values.Length; j++)
+                                        for (int j = 0; values != null && j < values.Length; j++)
                                         {
                                             value = ConvertToDouble(values.GetValue(j), dataType);
 
