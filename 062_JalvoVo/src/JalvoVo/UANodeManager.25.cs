@@ -102,7 +102,7 @@ namespace JalvoVo
                         break;
                     }
 
-                    if (details.EndTime != DateTime.MinValue && time >= details.EndTime && (!isReverse || time <= details.EndTime))
+                    if (details.EndTime != DateTime.MinValue && (isReverse ? (details.StartTime != DateTime.MinValue && time <= details.EndTime) : time >= details.EndTime))
                     {
                         break;
                     }
