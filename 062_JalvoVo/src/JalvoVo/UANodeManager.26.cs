@@ -50,6 +50,8 @@ namespace JalvoVo
             , UFUAHistorianModel.UFUAAuditLogItem row)
         {
             BaseEventState status = new BaseEventState(null);
+            //依赖于BaseEventState.Initialize的EventType
+            status.Initialize(SystemContext, null, (EventSeverity)row.Severity, row.EventMessage);
             //AuditLogType+Event.EventId
             status.EventId.Value = row.EventId.ToByteArray();
             //AuditLogType.Time
@@ -66,8 +68,6 @@ namespace JalvoVo
             status.SetChildValue(SystemContext, Opc.Ua.BrowseNames.SourceNode, new NodeId(row.SourceNode, namespaceIndex), false);
             //AuditLogType+Event.SourceName
             status.SetChildValue(SystemContext, Opc.Ua.BrowseNames.SourceName, row.SourceName, false);
-            //依赖于BaseEventState.Initialize的EventType
-            status.Initialize(SystemContext, null, (EventSeverity)row.Severity, row.EventMessage);
             return status;
         }
 
@@ -180,8 +180,10 @@ namespace JalvoVo
                     }
 
                     //到达结束时间
-                    if (details.EndTime != DateTime.MinValue && valueTimestamp >= details.EndTime
-                        && (!ReverseTime || valueTimestamp <= details.EndTime))
+                    if (details.EndTime != DateTime.MinValue
+                        && (ReverseTime
+                            ? details.StartTime != DateTime.MinValue && valueTimestamp <= details.EndTime
+                            : valueTimestamp >= details.EndTime))
                     {
                         EndBoundIndex = index;
                         break;
