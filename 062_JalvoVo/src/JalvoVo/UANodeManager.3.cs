@@ -369,7 +369,7 @@ namespace JalvoVo
                     multiState.EnumStrings.WriteMask = AttributeWriteMask.None;
                     multiState.EnumStrings.UserWriteMask = AttributeWriteMask.None;
                     multiState.EnumStrings.DataType = DataTypeIds.LocalizedText;
-                    multiState.EnumStrings.ValueRank = -1;
+                    multiState.EnumStrings.ValueRank = 1;
                     multiState.EnumStrings.ArrayDimensions = null;
                     multiState.EnumStrings.AccessLevel = 1;
                     multiState.EnumStrings.UserAccessLevel = 1;
