@@ -98,11 +98,11 @@ namespace JalvoVo
                             // The written value is taken as a single on/off flag applied to every
                             // selected bit, whatever the client sent.
                             bool bit0 = Convert.ToBoolean(value);
-                            byte original = Convert.ToByte(oldValue);
+                            byte original = typeInfo.BuiltInType == BuiltInType.SByte ? unchecked((byte)Convert.ToSByte(oldValue)) : Convert.ToByte(oldValue);
 
                             // Sets or clears every bit from Begin through End to one value, e.g.
                             // Begin 2, End 4 with true on 0x01 gives 0x1D.
-                            for (short ii = (short)indexRange.Begin; ii <= indexRange.End; ii++)
+                            for (short ii = (short)indexRange.Begin; ii <= Math.Max(indexRange.Begin, indexRange.End); ii++)
                             {
                                 if (bit0)
                                 {
@@ -115,7 +115,7 @@ namespace JalvoVo
 
                             // The result replaces the client value, so the type check and driver
                             // write below see the whole updated integer.
-                            value = original;
+                            value = typeInfo.BuiltInType == BuiltInType.SByte ? (object)unchecked((sbyte)original) : original;
                         }
                         else if (typeInfo.BuiltInType == BuiltInType.Int16 || typeInfo.BuiltInType == BuiltInType.UInt16)
                         {
@@ -130,12 +130,11 @@ namespace JalvoVo
                             }
 
                             bool bit0 = Convert.ToBoolean(value);
-                            // Convert.ToInt16 throws OverflowException for a UInt16 value above
-                            // 32767, so the high bit of an unsigned tag can only be read back when
-                            // it was clear.
-                            short original = Convert.ToInt16(oldValue);
+                            // A UInt16 value is reinterpreted bit for bit as short, so its high
+                            // bit is kept.
+                            short original = typeInfo.BuiltInType == BuiltInType.UInt16 ? unchecked((short)Convert.ToUInt16(oldValue)) : Convert.ToInt16(oldValue);
 
-                            for (short ii = (short)indexRange.Begin; ii <= indexRange.End; ii++)
+                            for (short ii = (short)indexRange.Begin; ii <= Math.Max(indexRange.Begin, indexRange.End); ii++)
                             {
                                 if (bit0)
                                 {
@@ -146,9 +145,9 @@ namespace JalvoVo
                                 original &= (short)~(1 << ii);
                             }
 
-                            // The result is boxed as short even for a UInt16 tag, which the type
-                            // check below has to accept.
-                            value = original;
+                            // The result is boxed with the tag's own type so the type check below
+                            // accepts it.
+                            value = typeInfo.BuiltInType == BuiltInType.UInt16 ? (object)unchecked((ushort)original) : original;
                         }
                         else if (typeInfo.BuiltInType == BuiltInType.Int32 || typeInfo.BuiltInType == BuiltInType.UInt32)
                         {
@@ -163,9 +162,9 @@ namespace JalvoVo
                             }
 
                             bool bit0 = Convert.ToBoolean(value);
-                            int original = Convert.ToInt32(oldValue);
+                            int original = typeInfo.BuiltInType == BuiltInType.UInt32 ? unchecked((int)Convert.ToUInt32(oldValue)) : Convert.ToInt32(oldValue);
 
-                            for (int ii = indexRange.Begin; ii <= indexRange.End; ii++)
+                            for (int ii = indexRange.Begin; ii <= Math.Max(indexRange.Begin, indexRange.End); ii++)
                             {
                                 if (bit0)
                                 {
@@ -176,7 +175,7 @@ namespace JalvoVo
                                 original &= ~(1 << ii);
                             }
 
-                            value = original;
+                            value = typeInfo.BuiltInType == BuiltInType.UInt32 ? (object)unchecked((uint)original) : original;
                         }
                         else if (typeInfo.BuiltInType == BuiltInType.Int64 || typeInfo.BuiltInType == BuiltInType.UInt64)
                         {
@@ -191,9 +190,9 @@ namespace JalvoVo
                             }
 
                             bool bit0 = Convert.ToBoolean(value);
-                            long original = Convert.ToInt64(oldValue);
+                            long original = typeInfo.BuiltInType == BuiltInType.UInt64 ? unchecked((long)Convert.ToUInt64(oldValue)) : Convert.ToInt64(oldValue);
 
-                            for (int ii = indexRange.Begin; ii <= indexRange.End; ii++)
+                            for (int ii = indexRange.Begin; ii <= Math.Max(indexRange.Begin, indexRange.End); ii++)
                             {
                                 if (bit0)
                                 {
@@ -204,7 +203,7 @@ namespace JalvoVo
                                 original &= ~(1L << ii);
                             }
 
-                            value = original;
+                            value = typeInfo.BuiltInType == BuiltInType.UInt64 ? (object)unchecked((ulong)original) : original;
                         }
                         else
                         {
