@@ -40,6 +40,7 @@ namespace JalvoVo
                     string tempFilePath = null;
                     string customStringsPath = null;
                     bool customStringsImported = false;
+                    bool tempFileCopied = false;
 
                     if (args.ArgPairs.ContainsKey(Constants.ARG_CSV))
                     {
@@ -96,6 +97,7 @@ namespace JalvoVo
                             helper.UpdatePartByName(ConnectionStringPartName, copyFilePath);
                             connectionString = helper.GetConnectionString();
                             tempFilePath = copyFilePath;
+                            tempFileCopied = true;
                         }
                     }
                     catch (Exception) { }
@@ -280,12 +282,11 @@ namespace JalvoVo
                                     }
 
                                     // The texts of one locale are added concurrently, so
-                                    // resourceManager.Add must tolerate parallel calls. The locale
-                                    // is passed first here, while the spreadsheet path passes the
-                                    // key first.
+                                    // resourceManager.Add must tolerate parallel calls. The key
+                                    // is passed first here, as in the spreadsheet path.
                                     Parallel.ForEach(cs.UFStringLocaleTexts, cslt =>
                                     {
-                                        resourceManager.Add(cs.Locale, cslt.Key, cslt.Value);
+                                        resourceManager.Add(cslt.Key, cs.Locale, cslt.Value);
                                     });
                                 }
                             }
@@ -301,7 +302,7 @@ namespace JalvoVo
 
                         // Only the temporary copy is deleted, never the original database. A
                         // failed delete is ignored and leaves the file in the temp folder.
-                        if (!string.IsNullOrEmpty(tempFilePath))
+                        if (tempFileCopied && !string.IsNullOrEmpty(tempFilePath))
                         {
                             try
                             {
