@@ -133,7 +133,7 @@ namespace JalvoVo
 				// Only file-backed stores take this branch: the file is copied to a temporary path
 				// and the connection string is rewritten to point at the copy, so the source file
 				// is never opened directly.
-				if(helper.GetPartByName(ResourceDecryptor.GetResourceString(3866))=="XPObjectType")
+				if(helper.GetPartByName(ResourceDecryptor.GetResourceString(3866))==InMemoryDataStore.XpoProviderTypeString)
 				{
 					originalName = fileName = helper.GetPartByName(ConnectionStringPartName);
 					var tempFilePath=Path.GetTempFileName();
