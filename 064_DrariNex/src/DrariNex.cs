@@ -117,7 +117,7 @@ namespace DrariNex
 
                             if (hardFail)
                             {
-                                return GetDataLayer(tagLogEntity, out disposablesDataLayer, false);
+                                return GetDataLayer(tagLogEntity, out disposablesDataLayer, false, tagName);
                             }
                         }
 
@@ -416,8 +416,8 @@ namespace DrariNex
                                     saveTagsTimer = null;
                                 }
                                 iSCRunning = true;
-                                // The queue is taken as a snapshot and the write happens outside
-                                // the lock, so AddLogEntity does not block during file I/O.
+                                // The queue is taken as a snapshot and the lock is released here.
+                                // Try holds it only while writing each single node.
                                 listTags.AddRange(savePersistences.Values);
                                 savePersistences.Clear();
                             }
@@ -434,7 +434,8 @@ namespace DrariNex
                             lock (shareObject)
                             {
                                 iSCRunning = false;
-                                if (savePersistences.Values.Count > 0)
+                                Monitor.PulseAll(shareObject);
+                                if (!stop && savePersistences.Values.Count > 0)
                                 {
                                     DelayTries(delay);
                                 }
@@ -464,36 +465,39 @@ namespace DrariNex
 
                 if (delay == TimeSpan.Zero || !lastSave.ContainsKey(entity.NodeId) || DateTime.UtcNow - lastSave[entity.NodeId] > delay)
                 {
-                    IDisposable[] disposablesDataLayer;
-                    IDataLayer dataLayer = GetDataLayer(entity, out disposablesDataLayer);
-                    if (dataLayer != null)
+                    lock (shareObject)
                     {
-                        try
+                        IDisposable[] disposablesDataLayer;
+                        IDataLayer dataLayer = GetDataLayer(entity, out disposablesDataLayer);
+                        if (dataLayer != null)
                         {
-                            using (UnitOfWork uow = new UnitOfWork(dataLayer))
+                            try
                             {
-                                String NodeId = entity.NodeId;
-                                // Deleting existing rows before adding keeps one row per NodeId,
-                                // which the Single in GetDataValue requires.
-                                List<TagPersistence> listPers = new XPQuery<TagPersistence>(uow).Where(x => x.NodeId == NodeId).ToList();
-                                uow.Delete(listPers);
+                                using (UnitOfWork uow = new UnitOfWork(dataLayer))
+                                {
+                                    String NodeId = entity.NodeId;
+                                    // Deleting existing rows before adding keeps one row per NodeId,
+                                    // which the Single in GetDataValue requires.
+                                    List<TagPersistence> listPers = new XPQuery<TagPersistence>(uow).Where(x => x.NodeId == NodeId).ToList();
+                                    uow.Delete(listPers);
 
-                                TagPersistence persistence = new TagPersistence(uow);
-                                CopyEntityToPersistence(persistence, entity);
-                                uow.CommitChanges();
+                                    TagPersistence persistence = new TagPersistence(uow);
+                                    CopyEntityToPersistence(persistence, entity);
+                                    uow.CommitChanges();
+                                }
                             }
-                        }
-                        catch (Exception ex)
-                        {
-                            string message = string.Format(Properties.Resources.ErrorOnSaving, entity.TagName, ex.Message);
-                            Console.WriteLine(string.Format(Properties.Resources.TimeStampOnMessage, DateTime.Now, message));
-                            _log.Error(message);
-                        }
-                        finally
-                        {
-                            dataLayer.Dispose();
-                            foreach (IDisposable disposable in disposablesDataLayer)
-                                disposable.Dispose();
+                            catch (Exception ex)
+                            {
+                                string message = string.Format(Properties.Resources.ErrorOnSaving, entity.TagName, ex.Message);
+                                Console.WriteLine(string.Format(Properties.Resources.TimeStampOnMessage, DateTime.Now, message));
+                                _log.Error(message);
+                            }
+                            finally
+                            {
+                                dataLayer.Dispose();
+                                foreach (IDisposable disposable in disposablesDataLayer)
+                                    disposable.Dispose();
+                            }
                         }
                     }
 
@@ -560,6 +564,8 @@ namespace DrariNex
             try
             {
                 Monitor.Enter(shareObject, ref lockTaken2);
+                while (iSCRunning)
+                    Monitor.Wait(shareObject);
                 Try(savePersistences.Values.ToList(), TimeSpan.Zero);
                 savePersistences.Clear();
             }
