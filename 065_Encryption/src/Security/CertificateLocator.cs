@@ -67,7 +67,7 @@ namespace Security
             }
 
             RSACryptoServiceProvider rsacryptoServiceProvider = (RSACryptoServiceProvider)cert.PublicKey.Key;
-            byte[] bytes = Encoding.ASCII.GetBytes(plainString);
+            byte[] bytes = Encoding.UTF8.GetBytes(plainString);
             return Convert.ToBase64String(rsacryptoServiceProvider.Encrypt(bytes, false));
         }
 
@@ -86,7 +86,7 @@ namespace Security
             RSACryptoServiceProvider rsacryptoServiceProvider = (RSACryptoServiceProvider)cert.PrivateKey;
             byte[] inArray = Convert.FromBase64String(encryptedString);
             byte[] array = rsacryptoServiceProvider.Decrypt(inArray, false);
-            return new ASCIIEncoding().GetString(array);
+            return Encoding.UTF8.GetString(array);
         }
     }
 }
