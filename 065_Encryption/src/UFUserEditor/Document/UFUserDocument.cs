@@ -84,6 +84,7 @@ namespace UFUserEditor.Document
                         }
                         catch (Exception)
                         {
+                            throw;
                         }
                     }
                     else
@@ -99,6 +100,7 @@ namespace UFUserEditor.Document
                             }
                             catch (Exception)
                             {
+                                throw;
                             }
                         }
                     }
@@ -394,7 +396,7 @@ namespace UFUserEditor.Document
                             TimeSpan t = DateTime.UtcNow - pars[0].LastDateTimeChanged;
                             expired = t.TotalDays >= pars[0].PasswordExpiresInDays;
                         }
-                        return !expired;
+                        return expired;
                     }
                 }
             }
