@@ -283,9 +283,17 @@ namespace WebNExTHMI.ImageDetection
                         _requester.SendFrame(im.pageId(), false);
 
                         // A request socket must receive a reply before it can send again. The
-                        // reply content is not used, and this loop waits here until the service
-                        // answers.
-                        _requester.ReceiveFrameString();
+                        // reply content is not used. Without a reply within the timeout the
+                        // socket is replaced, so the next image can still be sent.
+                        string reply;
+                        if (!_requester.TryReceiveFrameString(MaxTimeSpanImageSend, out reply))
+                        {
+                            _requester.Dispose();
+                            _requester = new RequestSocket();
+                            _requester.Connect(PlatformComponents.PlatformComponents.TensorFlowConnectTo);
+
+                            throw new TimeoutException("No reply from the detection service.");
+                        }
                     }
                     catch (Exception ex)
                     {
