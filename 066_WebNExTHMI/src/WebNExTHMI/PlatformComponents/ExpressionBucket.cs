@@ -149,12 +149,15 @@ namespace WebNExTHMI.PlatformComponents {
                     if (clone2 != null) {
                         foreach (var item in clone2) {
                             // A release also drops any evaluation still queued for that reference,
-                            // but only one queued after the snapshot; one already in clone1 still
-                            // runs after Dispose.
+                            // whether queued after the snapshot or already taken into clone1.
                             lock (threadLockTimers) {
                                 if (this.calculateExpressions.ContainsKey(item.Key)) {
                                     this.calculateExpressions.Remove(item.Key);
                                 }
+                            }
+
+                            if (clone1 != null) {
+                                clone1.Remove(item.Key);
                             }
 
                             item.Value.Dispose();
