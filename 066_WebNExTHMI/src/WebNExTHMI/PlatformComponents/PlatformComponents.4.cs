@@ -441,6 +441,20 @@ namespace WebNExTHMI.PlatformComponents
                         {
                             // Both neighbour queries run inside one retry, so a failure in the
                             // second repeats the first as well.
+                            if (!usesourcetimestamp)
+                            {
+                                previousData = new DevExpress.Xpo.XPQuery<UFUAHistorianModel.UFUAAuditDataItem>(uow)
+                                    .Where(M => M.Name == query.tag.realTagname && M.RecordDateTimeUtc != null && M.RecordDateTimeUtc < query.utcStart)
+                                    .OrderByDescending(M => M.RecordDateTimeUtc)
+                                    .Select(M => new WPFPenHelpers.MyDataValue(M.RecordDateTimeUtc.ToLocalTime(), M.dValue))
+                                    .Take(passjump).ToList();
+                                nextData = new DevExpress.Xpo.XPQuery<UFUAHistorianModel.UFUAAuditDataItem>(uow)
+                                    .Where(M => M.Name == query.tag.realTagname && M.RecordDateTimeUtc != null && M.RecordDateTimeUtc > query.utcEnd)
+                                    .OrderBy(M => M.RecordDateTimeUtc)
+                                    .Select(M => new WPFPenHelpers.MyDataValue(M.RecordDateTimeUtc.ToLocalTime(), M.dValue))
+                                    .Take(passjump).ToList();
+                                break;
+                            }
                             previousData = new DevExpress.Xpo.XPQuery<UFUAHistorianModel.UFUAAuditDataItem>(uow)
                                 .Where(M => M.Name == query.tag.realTagname && M.SourceTimeStamp != null && M.SourceTimeStamp < query.utcStart)
                                 .OrderByDescending(M => M.SourceTimeStamp)
@@ -461,10 +475,10 @@ namespace WebNExTHMI.PlatformComponents
                     }
                     // Both lists are assigned before the loop exits, since the break follows both
                     // queries.
-                    if (previousData.Count > 0)
-                        rawData.Values.InsertRange(0, previousData);
                     if (nextData.Count > 0)
-                        rawData.Values.AddRange(nextData);
+                        rawData.Values.InsertRange(0, nextData.AsEnumerable().Reverse());
+                    if (previousData.Count > 0)
+                        rawData.Values.AddRange(previousData);
                 }
 
                 WPFPenHelpers.AggregatedValues totalAggregatedData = new WPFPenHelpers.AggregatedValues();
