@@ -90,7 +90,7 @@ namespace WebNExTHMI.PlatformComponents
                         chFromAlias = (string)jobj[Tags_XtraReport.FromAlias];
                         chSubject = (string)jobj[Tags_XtraReport.Subject];
                         chBody = (string)jobj[Tags_XtraReport.AddlContent];
-                        if (!IsValidEmailAddress(chFrom))
+                        if (String.IsNullOrEmpty(chFrom) || !IsValidEmailAddress(chFrom))
                         {
                             chFrom = component[0];
                         }
@@ -143,7 +143,7 @@ namespace WebNExTHMI.PlatformComponents
 
                         using (SmtpClient smtpClient = new SmtpClient(component[1]))
                         {
-                            if (!Convert.ToBoolean(component[3]))
+                            if (!Convert.ToBoolean(component[3]) || Convert.ToUInt16(component[2]) > 0)
                                 smtpClient.Port = Convert.ToUInt16(component[2]);
                             smtpClient.EnableSsl = Convert.ToBoolean(component[3]);
                             if (Convert.ToBoolean(component[4]) && component[5].Length > 0 && component[6].Length > 0)
