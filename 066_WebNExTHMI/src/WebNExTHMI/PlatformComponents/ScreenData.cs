@@ -135,10 +135,10 @@ namespace WebNExTHMI.PlatformComponents
 							{
 								if (n.MonitoredItemViewModel.NodeIdModel != null && !n.MonitoredItemViewModel.NodeIdModel.IsEventNotifier && n.MonitoredItemViewModel.DataValue?.Value != null)
 								{
-									// The owning expression reference is updated and recomputed,
-									// not the variable itself, since only the expression's result
+									// The variable's value is stored and the owning expression
+									// reference is recomputed, since only the expression's result
 									// is shown to the client.
-									UpdateCurrentValue(e.reference);
+									UpdateCurrentValue(reference);
 									UpdatePushedData(e.reference, n.MonitoredItemViewModel.DataValue);
 								}
 							}
@@ -161,7 +161,7 @@ namespace WebNExTHMI.PlatformComponents
 							{
 								if (m.DataValue == null)
 									return;
-								UpdateCurrentValue(e.reference);
+								UpdateCurrentValue(reference);
 								UpdatePushedData(e.reference, m.DataValue);
 							});
 						});
@@ -497,7 +497,7 @@ namespace WebNExTHMI.PlatformComponents
 			{
 				return;
 			}
-			scheduler = XmlHelper.FromXml<SimpleScheduledEvent>(outputArguments.ToString());
+			scheduler = XmlHelper.FromXml<SimpleScheduledEvent>(outputArguments[0].ToString());
 			var referencedItemsList = new XPQuery<MSScheduledAction>(UnitOfWork, true);
 			List<MSScheduledAction> results = referencedItemsList.Where(a => a.MSFolderAss == null && a.Name == scheduler.FullName).ToList();
 			MSScheduledAction action;
