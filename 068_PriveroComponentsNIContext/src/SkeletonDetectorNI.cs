@@ -185,7 +185,7 @@ namespace Privero.Components.NIContext
 
                 // Poses are emptied after one pass, so a pose is reported with the frames
                 // processed just after it arrived.
-                poses.Clear();
+                if (poses != null) poses.Clear();
             }
         }
     }
