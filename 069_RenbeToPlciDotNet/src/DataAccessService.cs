@@ -56,6 +56,7 @@ namespace RenbeTo.PlciDotNet
                 // value from this call.
                 PlciException.ThrowSpecializedError(plcConnection.GetLastError());
             }
+            ServicePossible = true;
             return true;
         }
 
@@ -88,7 +89,7 @@ namespace RenbeTo.PlciDotNet
                 {
                     // Each name is added as given, as UTF-8 bytes. An empty name list still makes
                     // the native call.
-                    DataAccessServiceAddItemToVarList(Encoding.UTF8.GetBytes(name), variableList);
+                    DataAccessServiceAddItemToVarList(Encoding.UTF8.GetBytes(name + "\0"), variableList);
                 }
 
                 DataAccessServiceReadVariables(plcConnection.PlcIntPtr, dataAccessServicePtr, variableList, ref valueIntPtr);
@@ -119,7 +120,7 @@ namespace RenbeTo.PlciDotNet
                 var variableList = DataAccessServiceCreateVarList(plcConnection.PlcIntPtr, dataAccessServicePtr);
                 foreach (var name in variableNames)
                 {
-                    DataAccessServiceAddItemToVarList(Encoding.UTF8.GetBytes(name), variableList);
+                    DataAccessServiceAddItemToVarList(Encoding.UTF8.GetBytes(name + "\0"), variableList);
                 }
                 var valuesToWrite = Common.ObjectListToCArrayOfCObject(values);
                 var valueIntPtr = valuesToWrite.ObjectIntPtr;
@@ -149,7 +150,7 @@ namespace RenbeTo.PlciDotNet
                 var variableList = DataAccessServiceCreateVarList(plcConnection.PlcIntPtr, dataAccessServicePtr);
                 foreach (var name in variableNames)
                 {
-                    DataAccessServiceAddItemToVarList(Encoding.UTF8.GetBytes(name), variableList);
+                    DataAccessServiceAddItemToVarList(Encoding.UTF8.GetBytes(name + "\0"), variableList);
                 }
                 // Unlike the other calls, no error is raised here. A zero handle simply returns
                 // null, and the last error is left for the caller to read.
