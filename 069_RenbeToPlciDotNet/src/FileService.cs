@@ -94,7 +94,7 @@ namespace RenbeTo.PlciDotNet
 
 				// File names cross to the native side as UTF-8 bytes, so non-ASCII names take more
 				// bytes than characters.
-				ret = FileServiceOpenRead(this.plcConnection.PlcIntPtr, this.plcFileServicePtr, System.Text.Encoding.UTF8.GetBytes(fileName));
+				ret = FileServiceOpenRead(this.plcConnection.PlcIntPtr, this.plcFileServicePtr, System.Text.Encoding.UTF8.GetBytes(fileName + "\0"));
 				this.plcConnection.CheckAndThrowError();
 				return ret;
 			}
@@ -107,7 +107,7 @@ namespace RenbeTo.PlciDotNet
 				Common.ThrowExceptionIfPointerZero(this.plcFileServicePtr, "PlcFileService");
 				int ret = 0;
 				this.plcConnection.ResetLastError();
-				ret = FileServiceOpenWrite(this.plcConnection.PlcIntPtr, this.plcFileServicePtr, System.Text.Encoding.UTF8.GetBytes(fileName));
+				ret = FileServiceOpenWrite(this.plcConnection.PlcIntPtr, this.plcFileServicePtr, System.Text.Encoding.UTF8.GetBytes(fileName + "\0"));
 				this.plcConnection.CheckAndThrowError();
 				return ret;
 			}
@@ -171,7 +171,7 @@ namespace RenbeTo.PlciDotNet
 			{
 				Common.ThrowExceptionIfPointerZero(this.plcFileServicePtr, "PlcFileService");
 				this.plcConnection.ResetLastError();
-				FileServiceRemoveFile(this.plcConnection.PlcIntPtr, this.plcFileServicePtr, System.Text.Encoding.UTF8.GetBytes(fileName));
+				FileServiceRemoveFile(this.plcConnection.PlcIntPtr, this.plcFileServicePtr, System.Text.Encoding.UTF8.GetBytes(fileName + "\0"));
 				this.plcConnection.CheckAndThrowError();
 			}
 		}
