@@ -50,7 +50,9 @@ namespace RenbeTo.PlciDotNet
 		{
 			CArray<byte> metaDataArray = new CArray<byte>(metaData);
 			IntPtr metaDataArrayPtr = metaDataArray.ObjectIntPtr;
+			this.ResetLastError();
 			MetaDataParserInit(this.metaDataParserPtr, ref metaDataArrayPtr);
+			this.CheckAndThrowError();
 		}
 
 		public MetaElement GetMetaRoot()
