@@ -79,6 +79,7 @@ namespace RenbeTo.PlciDotNet
 			lock (this.plcConnection.LockObject)
 			{
 				Common.ThrowExceptionIfPointerZero(this.plcControlServicePtr, "PlcControlService");
+				Common.ThrowExceptionIfPointerZero(this.plcConnection.PlcIntPtr, "Plci");
 				this.plcConnection.ResetLastError();
 				// The native bool result is not read. A failure reaches the caller only through
 				// the connection's last error, which is reset just before the call.
@@ -92,6 +93,7 @@ namespace RenbeTo.PlciDotNet
 			lock (this.plcConnection.LockObject)
 			{
 				Common.ThrowExceptionIfPointerZero(this.plcControlServicePtr, "PlcControlService");
+				Common.ThrowExceptionIfPointerZero(this.plcConnection.PlcIntPtr, "Plci");
 				this.plcConnection.ResetLastError();
 				// The enum value is passed to the native side as its integer, so StartMode values
 				// must match the codes the bridge expects.
@@ -105,6 +107,7 @@ namespace RenbeTo.PlciDotNet
 			lock (this.plcConnection.LockObject)
 			{
 				Common.ThrowExceptionIfPointerZero(this.plcControlServicePtr, "PlcControlService");
+				Common.ThrowExceptionIfPointerZero(this.plcConnection.PlcIntPtr, "Plci");
 				this.plcConnection.ResetLastError();
 				PlcControlServiceReset(this.plcConnection.PlcIntPtr, this.plcControlServicePtr);
 				this.plcConnection.CheckAndThrowError();
@@ -116,6 +119,7 @@ namespace RenbeTo.PlciDotNet
 			lock (this.plcConnection.LockObject)
 			{
 				Common.ThrowExceptionIfPointerZero(this.plcControlServicePtr, "PlcControlService");
+				Common.ThrowExceptionIfPointerZero(this.plcConnection.PlcIntPtr, "Plci");
 				this.plcConnection.ResetLastError();
 				PlcControlServiceActivateBootProject(this.plcConnection.PlcIntPtr, this.plcControlServicePtr);
 				this.plcConnection.CheckAndThrowError();
@@ -127,6 +131,7 @@ namespace RenbeTo.PlciDotNet
 			lock (this.plcConnection.LockObject)
 			{
 				Common.ThrowExceptionIfPointerZero(this.plcControlServicePtr, "PlcControlService");
+				Common.ThrowExceptionIfPointerZero(this.plcConnection.PlcIntPtr, "Plci");
 				this.plcConnection.ResetLastError();
 				PlcControlServiceDeleteBootProject(this.plcConnection.PlcIntPtr, this.plcControlServicePtr);
 				this.plcConnection.CheckAndThrowError();
