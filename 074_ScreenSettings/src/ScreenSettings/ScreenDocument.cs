@@ -189,6 +189,8 @@ namespace ScreenSettings
             showTabStrip = true;
             zoomLevelCacheModeX = 2;
             zoomLevelCacheModeY = 2;
+            xamlDocument = new XamlDocument("");
+            xamlDocument.InitializeSourceText(ScreenSettings.Properties.Settings.Default.WPFDefaultXAML);
         }
 
         #endregion Serialized members
