@@ -93,7 +93,7 @@ namespace Certificates
             RSACryptoServiceProvider publicRSA = (RSACryptoServiceProvider)cert.PublicKey.Key;
 
             //Use Encoding class to transform the textToEncrypt string into a byte[].
-            var byteText = System.Text.Encoding.ASCII.GetBytes(textToEncrypt);
+            var byteText = System.Text.Encoding.UTF8.GetBytes(textToEncrypt);
 
             //Call the 'Encrypt' method, passing in the ecryption data which will return a byte[].
             var encryptedData = publicRSA.Encrypt(byteText, false);
@@ -115,7 +115,7 @@ namespace Certificates
             byte[] byteDataToDecrypt = privateRSA.Decrypt((byteEncryptedData), false);
 
 
-            return new ASCIIEncoding().GetString(byteDataToDecrypt);
+            return new UTF8Encoding().GetString(byteDataToDecrypt);
         }
     }
 }
