@@ -74,6 +74,7 @@ namespace RenbeTo.PlciDotNet
             {
                 Common.ThrowExceptionIfPointerZero(dataAccessServicePtr, "PlcFileService");
                 Common.CheckPlciNotNull(plcConnection);
+                Common.ThrowExceptionIfPointerZero(plcConnection.PlcIntPtr, "Plci");
 
                 // Clearing the last error first means CheckAndThrowError reports only failures
                 // from this call.
@@ -114,6 +115,7 @@ namespace RenbeTo.PlciDotNet
             {
                 Common.ThrowExceptionIfPointerZero(dataAccessServicePtr, "PlcFileService");
                 Common.CheckPlciNotNull(plcConnection);
+                Common.ThrowExceptionIfPointerZero(plcConnection.PlcIntPtr, "Plci");
 
                 plcConnection.ResetLastError();
 
@@ -144,6 +146,7 @@ namespace RenbeTo.PlciDotNet
             {
                 Common.ThrowExceptionIfPointerZero(dataAccessServicePtr, "PlcFileService");
                 Common.CheckPlciNotNull(plcConnection);
+                Common.ThrowExceptionIfPointerZero(plcConnection.PlcIntPtr, "Plci");
 
                 plcConnection.ResetLastError();
             
@@ -180,6 +183,7 @@ namespace RenbeTo.PlciDotNet
             {
                 Common.ThrowExceptionIfPointerZero(dataAccessServicePtr, "PlcFileService");
                 Common.CheckPlciNotNull(plcConnection);
+                Common.ThrowExceptionIfPointerZero(plcConnection.PlcIntPtr, "Plci");
 
                 plcConnection.ResetLastError();
 
@@ -206,6 +210,7 @@ namespace RenbeTo.PlciDotNet
             {
                 Common.ThrowExceptionIfPointerZero(dataAccessServicePtr, "PlcFileService");
                 Common.CheckPlciNotNull(plcConnection);
+                Common.ThrowExceptionIfPointerZero(plcConnection.PlcIntPtr, "Plci");
 
                 plcConnection.ResetLastError();
 
