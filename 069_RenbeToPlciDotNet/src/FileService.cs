@@ -87,6 +87,7 @@ namespace RenbeTo.PlciDotNet
 			lock (this.plcConnection.LockObject)
 			{
 				Common.ThrowExceptionIfPointerZero(this.plcFileServicePtr, "PlcFileService");
+				Common.ThrowExceptionIfPointerZero(this.plcConnection.PlcIntPtr, "Plci");
 				int ret;
 				// Clearing the connection's last error first means CheckAndThrowError reports only
 				// a failure from this call, not one left over from an earlier call.
@@ -105,6 +106,7 @@ namespace RenbeTo.PlciDotNet
 			lock (this.plcConnection.LockObject)
 			{
 				Common.ThrowExceptionIfPointerZero(this.plcFileServicePtr, "PlcFileService");
+				Common.ThrowExceptionIfPointerZero(this.plcConnection.PlcIntPtr, "Plci");
 				int ret = 0;
 				this.plcConnection.ResetLastError();
 				ret = FileServiceOpenWrite(this.plcConnection.PlcIntPtr, this.plcFileServicePtr, System.Text.Encoding.UTF8.GetBytes(fileName + "\0"));
@@ -124,6 +126,7 @@ namespace RenbeTo.PlciDotNet
 				CArray<byte> extDataArray = new CArray<byte>();
 				IntPtr extDataArrayPtr = extDataArray.ObjectIntPtr;
 				Common.ThrowExceptionIfPointerZero(this.plcFileServicePtr, "PlcFileService");
+				Common.ThrowExceptionIfPointerZero(this.plcConnection.PlcIntPtr, "Plci");
 				bool ret = false;
 
 				this.plcConnection.ResetLastError();
@@ -146,6 +149,7 @@ namespace RenbeTo.PlciDotNet
 			lock (this.plcConnection.LockObject)
 			{
 				Common.ThrowExceptionIfPointerZero(this.plcFileServicePtr, "PlcFileService");
+				Common.ThrowExceptionIfPointerZero(this.plcConnection.PlcIntPtr, "Plci");
 				this.plcConnection.ResetLastError();
 				// The length sent is always the whole array. A null array fails here, after the
 				// last error was already reset.
@@ -159,6 +163,7 @@ namespace RenbeTo.PlciDotNet
 			lock (this.plcConnection.LockObject)
 			{
 				Common.ThrowExceptionIfPointerZero(this.plcFileServicePtr, "PlcFileService");
+				Common.ThrowExceptionIfPointerZero(this.plcConnection.PlcIntPtr, "Plci");
 				this.plcConnection.ResetLastError();
 				FileServiceClose(this.plcConnection.PlcIntPtr, this.plcFileServicePtr, fileHandle);
 				this.plcConnection.CheckAndThrowError();
@@ -170,6 +175,7 @@ namespace RenbeTo.PlciDotNet
 			lock (this.plcConnection.LockObject)
 			{
 				Common.ThrowExceptionIfPointerZero(this.plcFileServicePtr, "PlcFileService");
+				Common.ThrowExceptionIfPointerZero(this.plcConnection.PlcIntPtr, "Plci");
 				this.plcConnection.ResetLastError();
 				FileServiceRemoveFile(this.plcConnection.PlcIntPtr, this.plcFileServicePtr, System.Text.Encoding.UTF8.GetBytes(fileName + "\0"));
 				this.plcConnection.CheckAndThrowError();
@@ -184,6 +190,7 @@ namespace RenbeTo.PlciDotNet
 			lock (this.plcConnection.LockObject)
 			{
 				Common.ThrowExceptionIfPointerZero(this.plcFileServicePtr, "PlcFileService");
+				Common.ThrowExceptionIfPointerZero(this.plcConnection.PlcIntPtr, "Plci");
 				uint ret;
 				this.plcConnection.ResetLastError();
 				ret = FileServiceGetTransferPaketSize(this.plcConnection.PlcIntPtr, this.plcFileServicePtr);
