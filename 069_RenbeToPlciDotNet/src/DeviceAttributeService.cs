@@ -259,6 +259,7 @@ namespace RenbeTo.PlciDotNet
                 // The pointer stays zero until InitService succeeds, and it is zero again after
                 // Dispose.
                 Common.ThrowExceptionIfPointerZero(deviceAttributeServicePtr, "DeviceAttributeService");
+                Common.ThrowExceptionIfPointerZero(plcConnection.PlcIntPtr, "Plci");
                 if (!AttributeServiceGetAttribute(plcConnection.PlcIntPtr, deviceAttributeServicePtr, (int)attributeId, ref resultAttributePtr))
                 {
                     // ThrowSpecializedError returns normally for error class NoException. In that
@@ -296,6 +297,7 @@ namespace RenbeTo.PlciDotNet
                 IntPtr resultAttributesPtr = resultAttributes.ObjectIntPtr;
 
                 Common.ThrowExceptionIfPointerZero(deviceAttributeServicePtr, "DeviceAttributeService");
+                Common.ThrowExceptionIfPointerZero(plcConnection.PlcIntPtr, "Plci");
                 if (!AttributeServiceGetAttributes(plcConnection.PlcIntPtr, deviceAttributeServicePtr, ref attributeIdArrayPtr, ref resultAttributesPtr))
                 {
                     PlciException.ThrowSpecializedError(plcConnection.GetLastError());
@@ -394,6 +396,7 @@ namespace RenbeTo.PlciDotNet
                 CObject attribute = Common.ObjectToCObject(valueCopy, encoding);
 
                 Common.ThrowExceptionIfPointerZero(deviceAttributeServicePtr, "DeviceAttributeService");
+                Common.ThrowExceptionIfPointerZero(plcConnection.PlcIntPtr, "Plci");
                 if (!AttributeServiceSetAttribute(plcConnection.PlcIntPtr, deviceAttributeServicePtr, (int)attributeId, attribute.ObjectIntPtr))
                 {
                     PlciException.ThrowSpecializedError(plcConnection.GetLastError());
@@ -443,6 +446,7 @@ namespace RenbeTo.PlciDotNet
                 IntPtr valueArrayPtr = valueArray.ObjectIntPtr;
 
                 Common.ThrowExceptionIfPointerZero(deviceAttributeServicePtr, "DeviceAttributeService");
+                Common.ThrowExceptionIfPointerZero(plcConnection.PlcIntPtr, "Plci");
                 if (!AttributeServiceSetAttributes(plcConnection.PlcIntPtr, deviceAttributeServicePtr, ref attributeIdArrayPtr, ref valueArrayPtr))
                 {
                     PlciException.ThrowSpecializedError(plcConnection.GetLastError());
