@@ -76,7 +76,7 @@ namespace RenbeTo.PlciDotNet
 						this.Address = IPAddress.Parse(address);
 						this.Port = port;
 						this.Timeout = timeout;
-						if (!CPlciConnect(this.PlcIntPtr, System.Text.Encoding.UTF8.GetBytes(address), this.Port, this.Timeout))
+						if (!CPlciConnect(this.PlcIntPtr, System.Text.Encoding.UTF8.GetBytes(address + "\0"), this.Port, this.Timeout))
 						{
 							PlciException.ThrowSpecializedError(this.GetLastError());
 						}
@@ -98,7 +98,7 @@ namespace RenbeTo.PlciDotNet
 						this.Port = 41100;
 						this.Timeout = 2000;
 
-						if (!CPlciConnect(this.PlcIntPtr, System.Text.Encoding.UTF8.GetBytes(address), this.Port, this.Timeout))
+						if (!CPlciConnect(this.PlcIntPtr, System.Text.Encoding.UTF8.GetBytes(address + "\0"), this.Port, this.Timeout))
 						{
 							PlciException.ThrowSpecializedError(this.GetLastError());
 						}
