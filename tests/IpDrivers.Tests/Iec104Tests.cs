@@ -128,6 +128,25 @@ namespace IpDrivers.Tests
         }
 
         [Fact]
+        public void TagsOfOnePointWithOtherCommandAddressesBothGetItsState()
+        {
+            using (var device = new Outstation())
+            using (DriverRun run = Run(device))
+            {
+                device.Points[2001] = (1, Bytes("01"));
+                run.Start();
+                run.Driver.AddDynamics(new List<TagDefinition>
+                {
+                    DriverRun.Tag("Feeder.Breaker", DataTypes.Boolean, "iec104:Station=RTU1;LinkType=Input;Type=SinglePoint;Address=2001"),
+                    DriverRun.Tag("Feeder.BreakerCode", DataTypes.Byte, "iec104:Station=RTU1;LinkType=ReadWrite;Type=SinglePoint;Address=2001;CtrlAddress=2002"),
+                });
+
+                Assert.Equal(true, run.Next("Feeder.Breaker", v => StatusCode.IsGood(v.StatusCode)).Value);
+                Assert.Equal((byte)1, run.Next("Feeder.BreakerCode", v => StatusCode.IsGood(v.StatusCode)).Value);
+            }
+        }
+
+        [Fact]
         public void CommandToAnUnknownAddressIsRefusedByTheOutstation()
         {
             using (var device = new Outstation())
