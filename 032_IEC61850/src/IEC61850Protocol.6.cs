@@ -90,8 +90,7 @@ namespace IEC61850
                         indexInSelectorArray = 0;
 
                         // At most 50 selector bytes are compared, and never more than the stored
-                        // selector holds; a shorter stored selector leaves the rest of the reply's
-                        // selector unchecked and unskipped.
+                        // selector holds; the rest of the reply's selector is skipped unchecked.
                         while ((indexInSelectorArray < parameterLen) && (indexInSelectorArray < 50) && (indexInSelectorArray < station.SessionSelectorArray.Length))
                         {
                             if (station.SessionSelectorArray[indexInSelectorArray] != replyMessage[totalCheckedBytes + indexInMessage++])
@@ -100,11 +99,10 @@ namespace IEC61850
                             indexInSelectorArray++;
                         }
 
-                        // Skips selector bytes past the first 50 so parsing resumes at the next
-                        // parameter; a stored selector shorter than the length is not skipped this
-                        // way.
-                        if (parameterLen > 50)
-                            indexInMessage += parameterLen - 50u;
+                        // Skips the selector bytes not compared so parsing resumes at the next
+                        // parameter.
+                        if (parameterLen > indexInSelectorArray)
+                            indexInMessage += parameterLen - indexInSelectorArray;
 
                         break;
 
@@ -224,8 +222,8 @@ namespace IEC61850
                             indexInSelectorArray++;
                         }
 
-                        if (parameterLen > 50)
-                            indexInMessage += parameterLen - 50u;
+                        if (parameterLen > indexInSelectorArray)
+                            indexInMessage += parameterLen - indexInSelectorArray;
 
                         break;
 
