@@ -62,14 +62,27 @@ namespace IpDrivers.Tests
         [InlineData("85 01 FE", DataTypes.Int32, "Integer32Bits", -2)]
         [InlineData("83 01 FF", DataTypes.Boolean, "Boolean", true)]
         [InlineData("8A 03 41 42 43", DataTypes.String, "VisibleString", "ABC")]
-        public void CodecDecodesMmsDataIntoTheTag(string data, uint dataType, string mmsType, object value)
+        [InlineData("A2 06 85 04 00 01 00 00", DataTypes.Int32, "Structure", 65536)]
+        [InlineData("A2 04 89 02 0A BC", DataTypes.String, "Structure", "0ABC", 4u)]
+        public void CodecDecodesMmsDataIntoTheTag(string data, uint dataType, string mmsType, object value, uint size = 3u)
         {
             var station = new IEC61850Station(new IEC61850Driver(), new IEC61850StationSettings(new UnitOfWork()) { Name = "IED1" });
-            var job = (IEC61850CommJob)station.CreateJob(new IEC61850Tag(DriverRun.Tag("T", dataType, Setpoint.Replace("FloatingPoint32Bits", mmsType), dataType == DataTypes.String ? 3u : 0u)));
+            var job = (IEC61850CommJob)station.CreateJob(new IEC61850Tag(DriverRun.Tag("T", dataType, Setpoint.Replace("FloatingPoint32Bits", mmsType), dataType == DataTypes.String ? size : 0u)));
             var items = new List<object>();
 
             Assert.True(new IEC61850Protocol().ParseData(data.Split(' ').Select(h => Convert.ToByte(h, 16)).ToArray(), ref job, ref items));
             Assert.Equal(value, Assert.Single(items.OfType<DriverCodeBase.Tag>()).Value.Value);
+        }
+
+        [Fact]
+        public void CodecEndsTheAssociateRequestWithTheMmsInitiate()
+        {
+            var uow = new UnitOfWork();
+            var station = new IEC61850Station(new IEC61850Driver(), new IEC61850StationSettings(uow) { Name = "IED1" });
+            var channel = new IEC61850Channel(new IEC61850Driver(), new IEC61850ChannelSettings(uow) { Name = "Bay", DriverSettings = new IEC61850DriverSettings(uow) });
+            var protocol = new IEC61850Protocol();
+
+            Assert.EndsWith(Hex(protocol.BuildMMSInitiateRequest()), Hex(protocol.BuildAssociateRequest(station, channel)));
         }
 
         private static DriverRun Run(Ied ied) => new DriverRun(new IEC61850Driver(), uow =>
