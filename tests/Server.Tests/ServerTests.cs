@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Xml.Linq;
 using DevExpress.Xpo.DB;
+using DriverBaseInterfaces;
 using JalvoVo;
 using MySqlConnector;
 using Opc.Ua;
@@ -186,6 +188,54 @@ namespace Server.Tests
             finally
             {
                 server.OnReportEvent -= audit;
+            }
+        }
+
+        /// <summary>
+        /// A write with an index range on an unsigned integer tag sets that bit: a UInt16 value
+        /// with its high bit set gets bit 3 and stays a UInt16.
+        /// </summary>
+        [Fact]
+        public void ABitWriteOnAnUnsignedTagSetsThatBit()
+        {
+            UANodeManager manager = fixture.Server.UANodeManager;
+            var tag = new BaseDataVariableState<ushort>(null)
+            {
+                NodeId = new NodeId("Line1.Flags", manager.NamespaceIndex),
+                ValueRank = ValueRanks.Scalar,
+                AccessLevel = AccessLevels.CurrentReadOrWrite,
+                UserAccessLevel = AccessLevels.CurrentReadOrWrite,
+                Value = 0x8001,
+            };
+            object value = true;
+            StatusCode status = StatusCodes.Good;
+            DateTime timestamp = DateTime.UtcNow;
+
+            ServiceResult result = manager.OnWriteTagValue(Operator(manager), tag, NumericRange.Parse("3"), null, ref value, ref status, ref timestamp);
+
+            Assert.True(ServiceResult.IsGood(result));
+            Assert.Equal((ushort)0x8009, value);
+        }
+
+        /// <summary>
+        /// A driver that stops while no other driver runs puts the server in CommunicationFault;
+        /// a driver that starts running puts it back to Running.
+        /// </summary>
+        [Fact]
+        public void TheServerStateFollowsTheDriversCommunication()
+        {
+            MethodInfo stateChanged = typeof(UANodeManager).GetMethod("UANodeManager_StateChanged", BindingFlags.Instance | BindingFlags.NonPublic);
+            try
+            {
+                stateChanged.Invoke(fixture.Server.UANodeManager, new object[] { null, new ComunicationStateArgs { OldState = ComunicationState.Running, NewState = ComunicationState.Stopped } });
+                Assert.Equal(ServerState.CommunicationFault, fixture.Server.GetServerState());
+
+                stateChanged.Invoke(fixture.Server.UANodeManager, new object[] { null, new ComunicationStateArgs { OldState = ComunicationState.Stopped, NewState = ComunicationState.Running } });
+                Assert.Equal(ServerState.Running, fixture.Server.GetServerState());
+            }
+            finally
+            {
+                fixture.Server.UpdateServerState(ServerState.Running);
             }
         }
 
