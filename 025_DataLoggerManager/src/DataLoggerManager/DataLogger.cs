@@ -1494,7 +1494,7 @@ namespace DataLoggerManager
             {
                 // Waited outside the lock: a running callback needs _lockerObj, so waiting under
                 // it would deadlock.
-                WaitHandle.WaitAll(oTimerTriggeredHandles.ToArray());
+                oTimerTriggeredHandles.ForEach(handle => handle.WaitOne());
                 oTimerTriggeredHandles.ForEach(notify =>
                 {
                     notify.Dispose();
