@@ -674,7 +674,7 @@ namespace UFRecipeSettings.Helpers
                 // ResettingCallback ends in RestartResettingTimer, which takes the lock; waiting
                 // inside it could deadlock. TerminateExecution runs only after the wait, so no
                 // callback reads the dictionaries it nulls.
-                WaitHandle.WaitAll(waitHandles.ToArray());
+                waitHandles.ForEach(handle => handle.WaitOne());
             }
 
             TerminateExecution();
