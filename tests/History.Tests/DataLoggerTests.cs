@@ -66,6 +66,50 @@ namespace History.Tests
         }
 
         [Fact]
+        public void DisablingRecordingRecordsTheChangeWaitingForItsHysteresis()
+        {
+            using (var stores = new Stores())
+            using (var project = new UnitOfWork(new SimpleDataLayer(new InMemoryDataStore(AutoCreateOption.DatabaseAndSchema, false))))
+            {
+                string database = stores.MySql();
+                var settings = new DataLoggerSettings(project) { Name = "Line1Log", RecordOnDataChange = true, HysteresisTimeInterval = TimeSpan.FromMinutes(10) };
+                new DataLoggerColumn(project) { DataLoggerReference = settings, Name = "Speed", DataType = BuiltInType.Double };
+                var logger = new DataLogger(new DataLoggerConfiguration { xpoDataConnectionString = database, xpoSafeDataConnectionString = stores.File("Safe.xml"), redundancyServerId = -1, MaxRestoreProcess = 1, MaxTotalSafelyFilesSize = 1 << 20 });
+                Assert.True(logger.Init(settings));
+                logger.Start();
+                Change(logger, Entity(), 2.5);
+
+                // As 062 does when the logger's enable tag goes to 0.
+                logger.EnableDataLoggerRecording("Line1Log", false);
+                Assert.Equal(2.5, Stores.WaitFor(() => (double)stores.Sql("SELECT Speed FROM Line1Log"), v => true, 10));
+                logger.Dispose();
+            }
+        }
+
+        [Fact]
+        public void DataLoggerStopsWithMoreThan64ChangesWaitingForTheirHysteresis()
+        {
+            using (var stores = new Stores())
+            using (var project = new UnitOfWork(new SimpleDataLayer(new InMemoryDataStore(AutoCreateOption.DatabaseAndSchema, false))))
+            {
+                var logger = new DataLogger(new DataLoggerConfiguration { xpoDataConnectionString = stores.MySql(), xpoSafeDataConnectionString = stores.File("Safe.xml"), redundancyServerId = -1, MaxRestoreProcess = 1, MaxTotalSafelyFilesSize = 1 << 20 });
+                var entities = new List<DataLoggerEntity>();
+                for (int i = 0; i < 65; i++)
+                {
+                    var settings = new DataLoggerSettings(project) { Name = "Log" + i, RecordOnDataChange = true, HysteresisTimeInterval = TimeSpan.FromMinutes(10) };
+                    new DataLoggerColumn(project) { DataLoggerReference = settings, Name = "Speed", DataType = BuiltInType.Double };
+                    Assert.True(logger.Init(settings));
+                    var entity = Entity();
+                    entity.dataLoggerName = settings.Name;
+                    entities.Add(entity);
+                }
+                logger.Start();
+                entities.ForEach(e => Change(logger, e, 2.5));
+                logger.Dispose();
+            }
+        }
+
+        [Fact]
         public void DataLoggerWritesItsTableOnChangeAndOnPeriod()
         {
             using (var stores = new Stores())

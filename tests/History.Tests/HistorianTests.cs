@@ -56,6 +56,32 @@ namespace History.Tests
         }
 
         [Fact]
+        public void LoggerStopsWithMoreThan64ConnectionsWaitingToRetry()
+        {
+            using (var stores = new Stores())
+            {
+                // Stores that cannot be written: their folder is a file.
+                string blocker = System.IO.Path.Combine(stores.Folder, "Blocker");
+                System.IO.File.WriteAllText(blocker, "");
+                var logger = new UFUAHistorianLogger(stores.Configuration(stores.File("History.xml")));
+                int spilled = 0;
+                logger.FlushedDataSafely += (s, e) => { if (e.Result) System.Threading.Interlocked.Add(ref spilled, e.Count); };
+                logger.Enabled = true;
+                for (int i = 0; i < 65; i++)
+                {
+                    var entity = Stores.Entity("XpoProvider=InMemoryDataStore;Data Source=" + System.IO.Path.Combine(blocker, i + ".xml"), "ns=2;s=Line1.Speed" + i);
+                    entity.ErrorTimeInterval = TimeSpan.FromHours(1);
+                    logger.Init(entity);
+                    Stores.Change(entity, i, T0);
+                    logger.AddLogEntity(entity);
+                }
+                // Each connection's failed write is spilled and waits for its retry.
+                Assert.Equal(65, Stores.WaitFor(() => spilled, n => n >= 65));
+                logger.Dispose();
+            }
+        }
+
+        [Fact]
         public void HistoryUpdateAndDeleteChangeTheRecordedValues()
         {
             using (var stores = new Stores())
