@@ -204,7 +204,7 @@ namespace ReportCommandExecution
                 // rejects the command.
                 if (mailParameters.ContainsKey(StringLookup.GetString(230)))
                 {
-                    fromAddress = IsValidEmail((string)mailParameters[StringLookup.GetString(230)])
+                    fromAddress = !string.IsNullOrEmpty((string)mailParameters[StringLookup.GetString(230)]) && IsValidEmail((string)mailParameters[StringLookup.GetString(230)])
                         ? (string)mailParameters[StringLookup.GetString(230)]
                         : smtpSettings[0];
                 }
@@ -302,11 +302,11 @@ namespace ReportCommandExecution
                     // 3 the SSL flag, 4 the credentials flag, 5 the user name and 6 the password.
                     using (SmtpClient client = new SmtpClient(smtpSettings[1]))
                     {
-                        // The port from index 2 is applied only when SSL is off. With SSL on, the
-                        // client keeps its default port. bool.Parse and int.Parse throw on text
-                        // such as "yes" or "", and the catch below reports that as a sending
-                        // error.
-                        if (!bool.Parse(smtpSettings[3]))
+                        // The port from index 2 is applied when SSL is off or a port is given. With
+                        // SSL on and no port, the client keeps its default port. bool.Parse and
+                        // int.Parse throw on text such as "yes" or "", and the catch below reports
+                        // that as a sending error.
+                        if (!bool.Parse(smtpSettings[3]) || int.Parse(smtpSettings[2]) > 0)
                         {
                             client.Port = int.Parse(smtpSettings[2]);
                         }
