@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Opc.Ua;
+using Opc.Ua.Server;
 using Platform.Tests;
 using Platform.Tests.OpcUa;
 using OPCUAUtilities;
@@ -123,6 +124,45 @@ namespace OpcUaClient.Tests
                 {
                     observer?.Dispose();
                     RealTimeConnectionManagerViewModel.Find(session, "127.0.0.1", "UseApp", server.Url)?.Dispose();
+                }
+            }
+        }
+
+        /// <summary>A server that refuses the first subscription asked of it, as a busy server does.</summary>
+        private sealed class BusyServer : StandardServer
+        {
+            private int refused;
+
+            public override ResponseHeader CreateSubscription(RequestHeader requestHeader, double requestedPublishingInterval, uint requestedLifetimeCount, uint requestedMaxKeepAliveCount, uint maxNotificationsPerPublish, bool publishingEnabled, byte priority, out uint subscriptionId, out double revisedPublishingInterval, out uint revisedLifetimeCount, out uint revisedMaxKeepAliveCount)
+            {
+                if (Interlocked.Exchange(ref refused, 1) == 0)
+                    throw new ServiceResultException(StatusCodes.BadResourceUnavailable);
+                return base.CreateSubscription(requestHeader, requestedPublishingInterval, requestedLifetimeCount, requestedMaxKeepAliveCount, maxNotificationsPerPublish, publishingEnabled, priority, out subscriptionId, out revisedPublishingInterval, out revisedLifetimeCount, out revisedMaxKeepAliveCount);
+            }
+        }
+
+        [Fact]
+        public void ASubscriptionTheServerRefusedIsAskedForAgainAndMonitoringStarts()
+        {
+            using (BusyServer server = new BusyServer())
+            {
+                server.Start(new ApplicationConfiguration
+                {
+                    ApplicationName = "BusyApp",
+                    ServerConfiguration = new ServerConfiguration { BaseAddresses = { "opc.tcp://127.0.0.1:" + TestSupport.FreePort() } }
+                });
+                ((ServerObjectState)server.CurrentInstance.DiagnosticsNodeManager.FindPredefinedNode(ObjectIds.Server, typeof(ServerObjectState))).ServiceLevel.Value = 200;
+                string url = server.GetEndpoints()[0].EndpointUrl;
+                RealTimeConnectionManagerViewModel connection = RealTimeConnectionManagerViewModel.FindOrCreate("busySession", "127.0.0.1", "BusyApp", url, false);
+                try
+                {
+                    // Monitoring reads the redundancy values, the server's ServiceLevel among them.
+                    Assert.True(TestSupport.WaitFor(() => connection.ServiceLevel == 200));
+                }
+                finally
+                {
+                    connection.Dispose();
+                    server.Stop();
                 }
             }
         }

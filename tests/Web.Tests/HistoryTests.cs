@@ -33,6 +33,11 @@ namespace Web.Tests
         /// <summary>Logs values as the server's historian does, in the store its server document names.</summary>
         void Log(string name, params double[] values)
         {
+            Log(name, values.Select((v, i) => DateTime.UtcNow.AddMinutes(i - values.Length)).ToArray(), values);
+        }
+
+        void Log(string name, DateTime[] times, double[] values)
+        {
             string document = InMemoryDataStore.GetConnectionString(Path.Combine(hmi.Sample.Folder, "UFUAServer", "Server.UFUAServer"));
             string connection;
             using (var server = new UnitOfWork(XpoDefault.GetDataLayer(document, AutoCreateOption.DatabaseAndSchema)))
@@ -44,7 +49,7 @@ namespace Web.Tests
                 var log = new UFUAAuditDataLog(uow) { Name = name, HistoricalName = "Fast", NodeId = NodeId };
                 uow.CommitChanges();
                 for (int i = 0; i < values.Length; i++)
-                    new UFUAAuditDataItem(uow) { Name = name, DataLogRef = log.Oid, RecordDateTimeUtc = DateTime.UtcNow.AddMinutes(i - values.Length), dValue = values[i] };
+                    new UFUAAuditDataItem(uow) { Name = name, DataLogRef = log.Oid, RecordDateTimeUtc = times[i], dValue = values[i] };
                 uow.CommitChanges();
             }
         }
@@ -62,6 +67,24 @@ namespace Web.Tests
 
             Assert.Equal(expected, values.Values.Count);
             Assert.Equal(new double?[] { 3.5, 2.5, 1.5 }.Take(expected), values.Values.Select(v => v.dValue));
+        }
+
+        /// <summary>
+        /// More values than asked for are averaged in pairs, newest first as read, with the nearest
+        /// value (by record time) after the window (from 2018 to now) first and the one before it last.
+        /// </summary>
+        [Fact]
+        public void ThinnedTrendTakesTheNeighboursOfItsWindowAtTheirEnds()
+        {
+            Assert.SkipWhen(hmi.Sample.Database == null, "PLATFORM_TEST_MYSQL is not set");
+            string tag = "Level" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            DateTime now = DateTime.UtcNow;
+            Log("3276" + tag, new[] { new DateTime(2017, 6, 1, 0, 0, 0, DateTimeKind.Utc), now.AddMinutes(-4), now.AddMinutes(-3), now.AddMinutes(-2), now.AddMinutes(-1), now.AddDays(1) },
+                new[] { 100, 1, 2, 3, 4, 200.0 });
+
+            var values = PC.LoadHistoricalData(null, 10, false, 2, true, 2, 1, true, TimeSpan.FromHours(1), false, false, false, tag, null, NodeId, "Fast", false, PC.GetSessionString());
+
+            Assert.Equal(new double?[] { 102, 2.5, 50.5 }, values.Values.Select(v => v.dValue));
         }
     }
 }

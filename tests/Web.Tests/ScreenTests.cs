@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using OPCUAViewModel;
 using Utilities;
 using WebNExTHMI.PlatformComponents;
@@ -100,6 +101,28 @@ namespace Web.Tests
             Open("Main", "Session", second);
 
             Assert.True(TestSupport.WaitFor(() => second.Values(2).Any(v => Is(v, 33.5)), 30000), string.Join(", ", second.Messages.Select(m => m.Method)));
+        }
+
+        /// <summary>
+        /// A screen binding only Pump (2), its formula the tag Temperature, which the screen does
+        /// not bind: the formula takes Temperature's value.
+        /// </summary>
+        [Fact]
+        public void FormulaTakesTheValueOfTheTagItNames()
+        {
+            string screens = Path.Combine(hmi.Sample.Folder, "Screens");
+            File.Copy(Path.Combine(screens, "Main.xaml"), Path.Combine(screens, "Formula.xaml"), true);
+            File.Copy(Path.Combine(screens, "Main.xaml.set"), Path.Combine(screens, "Formula.xaml.set"), true);
+            XDocument bindings = XDocument.Load(Path.Combine(screens, "Main.xml"));
+            XNamespace ns = "http://zalsabex.com";
+            bindings.Root.Elements(ns + "SVGHelper").First(h => (string)h.Element(ns + "SVGReferenceId") == "1").Remove();
+            bindings.Root.Element(ns + "SVGHelper").Element(ns + "Expression").Value = "Temperature";
+            bindings.Save(Path.Combine(screens, "Formula.xml"));
+            hmi.Server[SampleServer.Temperature] = 55.0;
+
+            Open("Formula");
+
+            Assert.True(TestSupport.WaitFor(() => client.Values(2).Any(v => Is(v, 55)), 30000), string.Join(", ", client.Messages.Select(m => m.Method)));
         }
 
         [Fact]
