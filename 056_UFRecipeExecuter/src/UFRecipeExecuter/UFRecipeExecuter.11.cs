@@ -58,7 +58,7 @@ namespace UFRecipeExecuter
                     recipeEntityHelper.PrepareExecution(this.RecipeName, TimeSpan.FromMilliseconds(execContext.Timeout));
 
                     // Find the data to send using current recipe
-                    var dataViewRecipe = new DataView(cachedDataSet.Tables[DataSetHelper.TableName(this.RecipeDocument.RecipeEntity)], string.Format(Constracts.FilterByGuidTemplate, DataSetHelper.ColumnName(this.RecipeDocument.RecipeEntity), execContext.Index), string.Empty, DataViewRowState.CurrentRows);
+                    var dataViewRecipe = new DataView(cachedDataSet.Tables[DataSetHelper.TableName(this.RecipeDocument.RecipeEntity)], string.Format(Constracts.FilterByGuidTemplate, DataSetHelper.ColumnName(this.RecipeDocument.RecipeEntity), execContext.Index?.Replace("'", "''")), string.Empty, DataViewRowState.CurrentRows);
 
                     // An index that matches no recipe row is recorded as a write error.
                     if (dataViewRecipe.Count > 0)
