@@ -25,7 +25,7 @@ namespace UFRecipeExecuter
                 using (var data = CreateDataSet(true))
                 {
                     var tableView = new DataView(data.Tables[DataSetHelper.TableName(this.RecipeDocument.RecipeEntity)], string.Format(Constracts.FilterByGuidTemplate,
-                            DataSetHelper.ColumnName(this.RecipeDocument.RecipeEntity), recipeExecutionContext.Index),
+                            DataSetHelper.ColumnName(this.RecipeDocument.RecipeEntity), recipeExecutionContext.Index?.Replace("'", "''")),
                         string.Empty, DataViewRowState.CurrentRows);
 
                     // A missing row is added first. If adding fails, the error flag is set and the
@@ -104,7 +104,7 @@ namespace UFRecipeExecuter
                 using (var data = CreateDataSet(true))
                 {
                     var tableView = new DataView(data.Tables[DataSetHelper.TableName(this.RecipeDocument.RecipeEntity)], string.Format(Constracts.FilterByGuidTemplate,
-                                DataSetHelper.ColumnName(this.RecipeDocument.RecipeEntity), recipeExecutionContext.Index),
+                                DataSetHelper.ColumnName(this.RecipeDocument.RecipeEntity), recipeExecutionContext.Index?.Replace("'", "''")),
                             string.Empty, DataViewRowState.CurrentRows);
 
                     var indexKey = Guid.Empty;
