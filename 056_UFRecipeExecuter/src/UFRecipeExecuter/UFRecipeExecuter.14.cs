@@ -22,7 +22,7 @@ namespace UFRecipeExecuter
                 {
                     DataView View = new DataView(
                         Values.Tables[DataSetHelper.TableName(RecipeDocument.RecipeEntity)],
-                        string.Format(Constracts.FilterByGuidTemplate, DataSetHelper.ColumnName(RecipeDocument.RecipeEntity), Ctx.Index),
+                        string.Format(Constracts.FilterByGuidTemplate, DataSetHelper.ColumnName(RecipeDocument.RecipeEntity), Ctx.Index?.Replace("'", "''")),
                         string.Empty, DataViewRowState.CurrentRows);
 
                     // If no row matches the index, the throw lands in the catch below and marks
