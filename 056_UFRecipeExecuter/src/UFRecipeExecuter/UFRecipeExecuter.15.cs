@@ -60,7 +60,7 @@ namespace UFRecipeExecuter
                 ds = resultDataSet;
 
                 dv = new DataView(ds.Tables[DataSetHelper.TableName(RecipeDocument.RecipeEntity)],
-                    string.Format(Constracts.FilterByGuidTemplate, DataSetHelper.ColumnName(RecipeDocument.RecipeEntity), context.Index),
+                    string.Format(Constracts.FilterByGuidTemplate, DataSetHelper.ColumnName(RecipeDocument.RecipeEntity), context.Index?.Replace("'", "''")),
                     string.Empty, DataViewRowState.CurrentRows);
 
                 if (dv.Count == 0)
