@@ -121,6 +121,8 @@ namespace LanroTix.Document
 						select r).ToList();
 					// When the project has no configuration, a new one is created in this unit of
 					// work rather than null being returned.
+					if (list.Count != 0)
+						cachedUnitOfWork.KeepUnitOfWork = true;
 					return (list.Count != 0) ? list[0] : new UFUAConfiguration(cachedUnitOfWork.UnitOfWork);
 				}
 			}
