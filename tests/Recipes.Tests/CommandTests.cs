@@ -121,6 +121,28 @@ namespace Recipes.Tests
             }
         }
 
+        [Fact]
+        public void ARecipeNamedWithAQuoteIsSavedAndShown()
+        {
+            Assert.SkipWhen(RecipeSetup.Connection == null, "PLATFORM_TEST_MYSQL is not set");
+            var states = new ConcurrentQueue<StateChangedArgs>();
+            using (var setup = new RecipeSetup())
+            using (var executer = setup.Start(states))
+            {
+                RecipeServer server = setup.Server;
+                Assert.True(WaitFor(() => executer.CheckState == RecipeCheckingStateEnum.Checked));
+                server["Speed"] = 4.5;
+                server["Temp"] = 6;
+                Run(executer, RecipeCommandType.SaveValues, "Mix'A", true);
+                Assert.True(WaitFor(() => states.Any(s => (s.newState & RecipeExecutionStateEnum.SuccessfullSaveValues) != 0)));
+
+                server["Speed"] = 0d;
+                server["Temp"] = 0;
+                Run(executer, RecipeCommandType.ShowValues, "Mix'A", true);
+                Assert.True(WaitFor(() => Equals(server["Speed"], 4.5) && Equals(server["Temp"], 6)));
+            }
+        }
+
         static RecipeExecutionStateEnum State(RecipeServer server) => (RecipeExecutionStateEnum)(int)server["State"];
 
         [Fact]
