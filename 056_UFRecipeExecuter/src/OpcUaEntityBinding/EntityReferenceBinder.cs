@@ -234,7 +234,7 @@ namespace OpcUaEntityBinding
             lock (mutex)
             {
                 // A null observer means Detach has already run, so nothing is rebound.
-                if (_opcUAEntityReferencePropObserver != null)
+                if (_opcUAEntityReferencePropObserver != null && entityReference.MonitoredItemViewModel != null)
                 {
                     _opcUAEntityReferencePropObserver.UnregisterHandler((OPCUAEntityReference r) => r.MonitoredItemViewModel);
                     _opcUAEntityReferencePropObserver.Dispose();
