@@ -61,7 +61,7 @@ namespace Certificates
             if (cert != null && !string.IsNullOrEmpty(stringToEncrypt))
             {
                 RSACryptoServiceProvider rSACryptoServiceProvider = (RSACryptoServiceProvider)cert.PublicKey.Key;
-                byte[] bytes = Encoding.ASCII.GetBytes(stringToEncrypt);
+                byte[] bytes = Encoding.UTF8.GetBytes(stringToEncrypt);
                 string base64String = Convert.ToBase64String(rSACryptoServiceProvider.Encrypt(bytes, false));
                 return base64String;
             }
@@ -84,7 +84,7 @@ namespace Certificates
             byte[] bytes = Convert.FromBase64String(stringToDecrypt);
             RSACryptoServiceProvider rSACryptoServiceProvider = (RSACryptoServiceProvider)cert.PrivateKey;
             byte[] bytes2 = rSACryptoServiceProvider.Decrypt(bytes, false);
-            return new ASCIIEncoding().GetString(bytes2);
+            return Encoding.UTF8.GetString(bytes2);
         }
     }
 }
