@@ -62,9 +62,7 @@ namespace CertificateUtilities
             // The cast throws InvalidCastException for a non-RSA key or an RSA key of another
             // type.
             System.Security.Cryptography.RSACryptoServiceProvider rsa = (System.Security.Cryptography.RSACryptoServiceProvider)certificate.PublicKey.Key;
-            // ASCII turns every non-ASCII character into '?', so such text does not come back
-            // unchanged after decryption.
-            byte[] bytes = System.Text.Encoding.ASCII.GetBytes(plainText);
+            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(plainText);
             // false selects PKCS#1 v1.5 padding, so the plain text may be at most the key size in
             // bytes minus 11; with a 2048-bit key that is 256 - 11 = 245 bytes.
             return Convert.ToBase64String(rsa.Encrypt(bytes, false));
@@ -86,7 +84,7 @@ namespace CertificateUtilities
             // The padding flag must equal the one used in EncryptWithPublicKey, or decryption
             // fails.
             byte[] bytes2 = rsa.Decrypt(bytes, false);
-            return new System.Text.ASCIIEncoding().GetString(bytes2);
+            return System.Text.Encoding.UTF8.GetString(bytes2);
         }
     }
 }
