@@ -58,7 +58,7 @@ namespace CertificateTools
 				throw new Exception(StringTable.Initializer.y3clw3LGu(6460));
 			}
 			RSACryptoServiceProvider rSACryptoServiceProvider = (RSACryptoServiceProvider)certificate.PublicKey.Key;
-			byte[] inArray = Encoding.ASCII.GetBytes(plainText);
+			byte[] inArray = Encoding.UTF8.GetBytes(plainText);
 			return Convert.ToBase64String(rSACryptoServiceProvider.Encrypt(inArray, false));
 		}
 
@@ -75,7 +75,7 @@ namespace CertificateTools
 			RSACryptoServiceProvider rSACryptoServiceProvider = (RSACryptoServiceProvider)certificate.PrivateKey;
 			byte[] inArray = Convert.FromBase64String(cipherText);
 			byte[] bytes = rSACryptoServiceProvider.Decrypt(inArray, false);
-			return new ASCIIEncoding().GetString(bytes);
+			return Encoding.UTF8.GetString(bytes);
 		}
 	}
 }
