@@ -99,6 +99,7 @@ namespace Build.Tests
             {
                 string secret = CertificateUtil.EncryptWithPublicKey(certificate, "plain text");
                 Assert.Equal("plain text", CertificateUtil.DecryptWithPrivateKey(certificate, secret));
+                Assert.Equal("Grüße", CertificateUtil.DecryptWithPrivateKey(certificate, CertificateUtil.EncryptWithPublicKey(certificate, "Grüße")));
                 Assert.Throws<Exception>(() => CertificateUtil.EncryptWithPublicKey(certificate, ""));
             }
         }
