@@ -149,7 +149,8 @@ namespace Privero.Components.GestureDetectors.Finger
         /// </summary>
         protected override void ProcessAndUpdate()
         {
-            if (FingerGestureUpdated == null)
+            EventHandler<FingerGestureDataFlowEventArg> handler = FingerGestureUpdated;
+            if (handler == null)
                 return;
             lock (this)
             {
@@ -160,7 +161,7 @@ namespace Privero.Components.GestureDetectors.Finger
                     if (kv.Value == null)
                     {
                         //timeStamp에 꼬박꼬박 값을 돌려줘야 하기 때문
-                        FingerGestureUpdated(this, new FingerGestureDataFlowEventArg(new FingerGesture[] { }, kv.Key));
+                        handler(this, new FingerGestureDataFlowEventArg(new FingerGesture[] { }, kv.Key));
                         continue;
                     }
                     var results = kv.Value.ToList();
@@ -187,7 +188,7 @@ namespace Privero.Components.GestureDetectors.Finger
 
                     if (objHands == null || objDepth == null)
                     {
-                        FingerGestureUpdated(this, new FingerGestureDataFlowEventArg(new FingerGesture[] { }, kv.Key));
+                        handler(this, new FingerGestureDataFlowEventArg(new FingerGesture[] { }, kv.Key));
                         continue;
                     }
 
@@ -196,7 +197,7 @@ namespace Privero.Components.GestureDetectors.Finger
 
                     FingerGesture[] gestures = fingerGestureOnHandTracker.ProcessGestures(hand, depth, rawHandGestures);
 
-                    FingerGestureUpdated(this, new FingerGestureDataFlowEventArg(gestures, kv.Key));
+                    handler(this, new FingerGestureDataFlowEventArg(gestures, kv.Key));
                 }
                 // Raw gestures are used for one processing pass and then cleared, so a stale
                 // gesture is not attached to later frames.
