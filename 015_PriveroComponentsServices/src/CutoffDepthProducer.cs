@@ -132,7 +132,8 @@ namespace Privero.Components.Services
         /// frame missing either input is published as a null bitmap.
         /// </summary>
         protected override void ProcessAndUpdate(){
-            if (this.CutoffDepthUpdated == null){ return; }
+            EventHandler<BitmapDataFlowEventArg> handler = CutoffDepthUpdated;
+            if (handler == null){ return; }
 
             lock (this)
             {
@@ -142,7 +143,7 @@ namespace Privero.Components.Services
                     var usersMap = result.Value.FirstOrDefault(CompareUsersMap) as Image<Gray, byte>;
                     if (depth == null || usersMap == null)
                     {
-                        this.CutoffDepthUpdated(this, new BitmapDataFlowEventArg(null, result.Key));
+                        handler(this, new BitmapDataFlowEventArg(null, result.Key));
                         continue;
                     }
 
@@ -169,7 +170,7 @@ namespace Privero.Components.Services
                     }
 
                     var output = new Image<Rgb, byte>(channels).Resize(this.OutputImageWidth, this.OutputImageHeight, INTER.CV_INTER_NN);
-                    this.CutoffDepthUpdated(this, new BitmapDataFlowEventArg(output.ToBitmap(), result.Key));
+                    handler(this, new BitmapDataFlowEventArg(output.ToBitmap(), result.Key));
                 }
             }
         }
