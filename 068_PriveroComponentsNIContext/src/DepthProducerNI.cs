@@ -106,7 +106,8 @@ namespace Privero.Components.NIContext
         protected override void ProcessAndUpdate()
         {
            // With no subscribers or no pooled frames nothing is published.
-           if (DepthUpdated == null || resultPool.Count == 0)
+           EventHandler<DepthDataFlowEventArg> handler = DepthUpdated;
+           if (handler == null || resultPool.Count == 0)
             {
                 return;
             }
@@ -121,7 +122,7 @@ namespace Privero.Components.NIContext
                     {
                         if (result != null && result.GetType().Equals(typeof(Image<Gray, ushort>)))
                         {
-                            DepthUpdated(this, new DepthDataFlowEventArg(result as Image<Gray, ushort>, results.Key));
+                            handler(this, new DepthDataFlowEventArg(result as Image<Gray, ushort>, results.Key));
                             break;
                         }
                     }
