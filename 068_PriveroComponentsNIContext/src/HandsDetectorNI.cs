@@ -118,7 +118,8 @@ namespace Privero.Components.NIContext
         protected override void ProcessAndUpdate()
         {
 
-            if (HandsUpdated == null)
+            EventHandler<HandsDataFlowEventArg> handler = HandsUpdated;
+            if (handler == null)
             {
                 return;
             }
@@ -136,7 +137,7 @@ namespace Privero.Components.NIContext
                     // subscribers get one update per pooled timestamp.
                     if (hs == null || us == null)
                     {
-                        HandsUpdated(this, new HandsDataFlowEventArg(new HandJoint[] { }, entry.Key));
+                        handler(this, new HandsDataFlowEventArg(new HandJoint[] { }, entry.Key));
                         continue;
                     }
 
@@ -168,7 +169,7 @@ namespace Privero.Components.NIContext
                     }
 
 
-                    HandsUpdated(this, new HandsDataFlowEventArg(hjs.ToArray(), entry.Key));
+                    handler(this, new HandsDataFlowEventArg(hjs.ToArray(), entry.Key));
                 }
             }
         }
