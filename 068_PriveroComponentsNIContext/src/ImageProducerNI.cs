@@ -68,7 +68,8 @@ namespace Privero.Components.NIContext
         protected override void ProcessAndUpdate()
         {
             // With no subscriber, nothing is built or raised.
-            if (ImageUpdated == null)
+            EventHandler<ImageDataFlowEventArg> handler = ImageUpdated;
+            if (handler == null)
             {
                 return;
             }
@@ -83,7 +84,7 @@ namespace Privero.Components.NIContext
                         // timestamp.
                         if (o != null && o.GetType().Equals(typeof(Image<Rgb, Byte>)))
                         {
-                            ImageUpdated.Invoke(this, new ImageDataFlowEventArg(o as Image<Rgb, Byte>, entry.Key));
+                            handler.Invoke(this, new ImageDataFlowEventArg(o as Image<Rgb, Byte>, entry.Key));
                             break;
                         }
                     }
