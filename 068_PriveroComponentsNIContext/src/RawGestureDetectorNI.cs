@@ -88,7 +88,8 @@ namespace Privero.Components.NIContext
         {
 
             // With no subscribers the pool is left untouched and nothing is converted.
-            if (RawGestureUpdated == null)
+            EventHandler<RawGestureDataFlowEventArg> handler = RawGestureUpdated;
+            if (handler == null)
             {
                 return;
             }
@@ -101,7 +102,7 @@ namespace Privero.Components.NIContext
                     // consumers still see its timestamp.
                     if (results.Value == null || results.Value[0] == null)
                     {
-                        RawGestureUpdated(this, new RawGestureDataFlowEventArg(new RawHandGesture[0], results.Key));
+                        handler(this, new RawGestureDataFlowEventArg(new RawHandGesture[0], results.Key));
                         continue;
                     }
 
@@ -143,11 +144,11 @@ namespace Privero.Components.NIContext
 
                             if (rawGestures.Count > 0)
                             {
-                                RawGestureUpdated(this, new RawGestureDataFlowEventArg(rawGestures.ToArray(), results.Key));
+                                handler(this, new RawGestureDataFlowEventArg(rawGestures.ToArray(), results.Key));
                             }
                             else
                             {
-                                RawGestureUpdated(this, new RawGestureDataFlowEventArg(new RawHandGesture[0], results.Key));
+                                handler(this, new RawGestureDataFlowEventArg(new RawHandGesture[0], results.Key));
                             }
 
                             // Only the first matching result per timestamp is published.
