@@ -94,7 +94,8 @@ namespace Privero.Components.NIContext
         /// </summary>
         protected override void ProcessAndUpdate()
         {
-            if (SkeletonUpdated == null || resultPool.Count == 0)
+            EventHandler<SkeletonDataFlowEventArg> handler = SkeletonUpdated;
+            if (handler == null || resultPool.Count == 0)
             {
                 return;
             }
@@ -107,7 +108,7 @@ namespace Privero.Components.NIContext
                     {
                         if (result == null)
                         {
-                            SkeletonUpdated(this, new SkeletonDataFlowEventArg(new Skeleton[0], results.Key));
+                            handler(this, new SkeletonDataFlowEventArg(new Skeleton[0], results.Key));
                             continue;
                         }
 
@@ -170,11 +171,11 @@ namespace Privero.Components.NIContext
                             // processed frame produces an event.
                             if (skeletons.Count > 0)
                             {
-                                SkeletonUpdated(this, new SkeletonDataFlowEventArg(skeletons.ToArray(), results.Key));
+                                handler(this, new SkeletonDataFlowEventArg(skeletons.ToArray(), results.Key));
                             }
                             else
                             {
-                                SkeletonUpdated(this, new SkeletonDataFlowEventArg(new Skeleton[0], results.Key));
+                                handler(this, new SkeletonDataFlowEventArg(new Skeleton[0], results.Key));
                             }
 
 
