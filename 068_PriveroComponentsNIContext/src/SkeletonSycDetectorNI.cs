@@ -110,7 +110,8 @@ namespace Privero.Components.NIContext
         /// </summary>
         protected override void ProcessAndUpdate()
         {
-            if (SkeletonUpdated == null)
+            EventHandler<SkeletonDataFlowEventArg> handler = SkeletonUpdated;
+            if (handler == null)
                 return;
             lock (this)
             {
@@ -123,7 +124,7 @@ namespace Privero.Components.NIContext
 					var skeletons = results.Find(s => s != null && s.GetType().Equals(typeof(Common.Skeleton[]))) as Common.Skeleton[];
 					var hands = results.Find(d => d != null && d.GetType().Equals(typeof(HandJoint[]))) as HandJoint[];
                     var remainingHands = Sync(ref skeletons, hands, kvp.Key, requestedToTrackHands);
-                    SkeletonUpdated(this, new SkeletonDataFlowEventArg(skeletons, kvp.Key));
+                    handler(this, new SkeletonDataFlowEventArg(skeletons, kvp.Key));
                     handsDetectorNI.RequestToTrackAndStop(requestedToTrackHands.ToArray(), remainingHands, kvp.Key);
                 }
             }
