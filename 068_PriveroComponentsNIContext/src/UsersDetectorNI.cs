@@ -66,7 +66,8 @@ namespace Privero.Components.NIContext
         protected override void ProcessAndUpdate()
         {
             // Returns when nobody listens or nothing is pooled.
-            if (UsersUpdated == null || resultPool.Count == 0)
+            EventHandler<UsersDataFlowEventArg> handler = UsersUpdated;
+            if (handler == null || resultPool.Count == 0)
             {
                 return;
             }
@@ -80,7 +81,7 @@ namespace Privero.Components.NIContext
                         // Only the first Image<Gray, Byte> per timestamp is raised.
                         if (o != null && o.GetType().Equals(typeof(Image<Gray, Byte>)))
                         {
-                            UsersUpdated.Invoke(this, new UsersDataFlowEventArg(o as Image<Gray, Byte>, entry.Key));
+                            handler.Invoke(this, new UsersDataFlowEventArg(o as Image<Gray, Byte>, entry.Key));
                             break;
                         }
                     }
