@@ -45,6 +45,32 @@ namespace Gesture.Tests
             Assert.Equal(embracing, g.IsEmbracing);
         }
 
+        [Fact]
+        public void AnEmbraceEndsWithinItsHoldWhenTheArmsOpenAndTheHandsAreThenLost()
+        {
+            var handsLost = Rig.Body();
+            handsLost[SkeletonJoint.LeftHand] = handsLost[SkeletonJoint.RightHand] = new SkeletonJointPosition(new Point3D(), 0);
+            var frames = new[] { Rig.Body(left: new Point3D(100, 200, 1800), right: new Point3D(-100, 200, 1800)), Rig.Body() };
+            Assert.False(LastBodyGestures(frames.Concat(Enumerable.Repeat(handsLost, 10)).ToArray()).Single().IsEmbracing);
+        }
+
+        [Fact]
+        public void HandSwungSideToSideGreetsByTheEndOfTheThirdFullSwing()
+        {
+            using (Rig rig = new Rig())
+            {
+                var waves = new Probe<HelloWaveDataFlowEventArg>();
+                var body = new Probe<BodyGestureDataFlowEventArg>();
+                BodyGestureDetector bd = rig.Add(new BodyGestureDetector(rig.Add(new SkeletonDetectorNI(rig.Ctx))));
+                bd.HelloWaveUpdated += waves.On;
+                bd.BodyGestureUpdated += body.On;
+                // The right hand swings 200 mm out and back, four frames each way.
+                int[] x = { 0, 50, 100, 150, 200, 150, 100, 50 };
+                for (int i = 0; i < 24; i++) body.At(rig.Play(Rig.Of(Rig.Body(right: new Point3D(x[i % 8], 500, 2000)))));
+                Assert.Equal(HandEnum.Right, waves.All.Single().Hand);
+            }
+        }
+
         /// <summary>Depth frame with a hand at the given point: palm and four spread fingers, or a fist.</summary>
         private static short[] HandDepth(Context camera, Point3D hand, bool open)
         {

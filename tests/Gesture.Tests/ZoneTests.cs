@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using Privero.Components.Common.Dataflow;
 using Privero.Components.NIContext;
 using Privero.Components.Services.UserPosition;
@@ -55,6 +57,31 @@ namespace Gesture.Tests
                 probe.At(rig.Play(Rig.Of(Rig.Body(1000))));
                 Assert.Equal(2, reg.GetZone(1));
                 Assert.Equal(zone1Color, reg.GetColor(1));
+            }
+        }
+
+        [Fact]
+        public void NewZoneMapsPlaceUsersInANewZoneAndRedrawTheZoneBitmap()
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            File.WriteAllText(Path.Combine(dir, "Zones.xml"), Polygons);
+            string cwd = Directory.GetCurrentDirectory();
+            using (Rig rig = new Rig())
+            {
+                SkeletonDetectorNI sd = rig.Add(new SkeletonDetectorNI(rig.Ctx));
+                UserPositionReg reg;
+                Directory.SetCurrentDirectory(dir);
+                try { reg = new UserPositionReg(sd); }
+                finally { Directory.SetCurrentDirectory(cwd); }
+                var probe = new Probe<SkeletonDataFlowEventArg>();
+                sd.SkeletonUpdated += probe.On;
+
+                // The right half becomes zone 3, drawn yellow.
+                reg.SetZoneMaps(new Dictionary<int, Point[]> { { 3, new[] { new Point(0, 0), new Point(224, 0), new Point(224, 399), new Point(0, 399) } } });
+                Assert.Equal(new byte[] { 255, 255, 0 }, new[] { 0, 1, 2 }.Select(c => reg.GetZoneBitmap().Data[200, 400, c]).ToArray());
+                probe.At(rig.Play(Rig.Of(Rig.Body(1000))));
+                probe.At(rig.Play(Rig.Of(Rig.Body(1000))));
+                Assert.Equal(3, reg.GetZone(1));
             }
         }
     }
