@@ -728,7 +728,7 @@ namespace WebNExTHMI.PlatformComponents
 		}
 		/// <summary>
 		/// Each reference is bound to its formula only once, and the bucket events are attached
-		/// once per bucket.
+		/// once per bucket, before its first formula is handed in, so that formula's parse is seen.
 		/// </summary>
 		void AddExpression(OPCUAEntityReference c)
 		{
@@ -744,23 +744,23 @@ namespace WebNExTHMI.PlatformComponents
 			converter.ReverseFormula = mapDescrBindings[c].Item2;
 			if (c.IsLocalVariable)
 			{
-				session.LocalExpressionBucket.AddExpression(c, converter);
 				if (!bLocalBucketSubscribed)
 				{
 					bLocalBucketSubscribed = true;
 					session.LocalExpressionBucket.ExpressionEvaluated += OnExpressionEvaluated;
 					session.LocalExpressionBucket.ParsedFormula += Item_modifiedExpression;
 				}
+				session.LocalExpressionBucket.AddExpression(c, converter);
 			}
 			else
 			{
-				WebNExTHMI.Session.Session.GlobalExpressionBucket.AddExpression(c, converter);
 				if (!bGlobalBucketSubscribed)
 				{
 					bGlobalBucketSubscribed = true;
 					WebNExTHMI.Session.Session.GlobalExpressionBucket.ExpressionEvaluated += OnExpressionEvaluated;
 					WebNExTHMI.Session.Session.GlobalExpressionBucket.ParsedFormula += Item_modifiedExpression;
 				}
+				WebNExTHMI.Session.Session.GlobalExpressionBucket.AddExpression(c, converter);
 			}
 			lock (_lock)
 			{
