@@ -272,7 +272,7 @@ namespace DorsaNex
         }
 
         /// <summary>Enables or disables the alarm (Enable/Disable method); empty when it already is.</summary>
-        public IList<AlarmStatus> oki52v3JR(bool enable)
+        public IList<AlarmStatus> EnableDisable(bool enable)
         {
             return ChangeOwnState(AlarmState.Enabled, enable, ref EnableTime);
         }
@@ -290,11 +290,11 @@ namespace DorsaNex
         /// <summary>The enable tag's value.</summary>
         public IList<AlarmStatus> SetValue(bool enable)
         {
-            return oki52v3JR(enable);
+            return EnableDisable(enable);
         }
 
         /// <summary>Adds a comment (AddComment method); empty for an unknown branch.</summary>
-        public IList<AlarmStatus> FoqRI3IqN(NodeId branchId, LocalizedText comment, string user)
+        public IList<AlarmStatus> AddComment(NodeId branchId, LocalizedText comment, string user)
         {
             AlarmStatus target = FindTarget(branchId);
             if (target == null)
@@ -304,13 +304,13 @@ namespace DorsaNex
         }
 
         /// <summary>Acknowledges (Acknowledge method); empty when already acknowledged.</summary>
-        public IList<AlarmStatus> pp1nsqYBq(NodeId branchId, LocalizedText comment, string user)
+        public IList<AlarmStatus> Acknowledge(NodeId branchId, LocalizedText comment, string user)
         {
             return SetTargetState(branchId, AlarmState.Acknowledged, comment, user, target => target.AcknowledgeTime = target.Time);
         }
 
         /// <summary>Confirms, that is resets (Confirm method); empty when already confirmed.</summary>
-        public IList<AlarmStatus> mFFOWc5xH(NodeId branchId, LocalizedText comment, string user)
+        public IList<AlarmStatus> Confirm(NodeId branchId, LocalizedText comment, string user)
         {
             return SetTargetState(branchId, AlarmState.Confirmed, comment, user, target => target.ConfirmTime = target.Time);
         }
@@ -334,19 +334,19 @@ namespace DorsaNex
         }
 
         /// <summary>Shelves or unshelves (Shelve methods); empty when it already is.</summary>
-        public IList<AlarmStatus> zhLCEIBZt(bool shelve)
+        public IList<AlarmStatus> Shelve(bool shelve)
         {
             return ChangeOwnState(AlarmState.Shelved, shelve, ref ShelvingTime);
         }
 
         /// <summary>Ends a timed shelving; empty when not shelved.</summary>
-        public IList<AlarmStatus> gw13Ehsb8()
+        public IList<AlarmStatus> TimedUnshelve()
         {
-            return zhLCEIBZt(false);
+            return Shelve(false);
         }
 
         /// <summary>The dialog's answer for a retained alarm: a channel fault (offline) or a real alarm.</summary>
-        public void JC2AqgASY(bool offline)
+        public void SetOffline(bool offline)
         {
             isOffline = offline;
         }

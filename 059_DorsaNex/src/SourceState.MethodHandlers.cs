@@ -30,7 +30,7 @@ namespace DorsaNex
 
             // An empty result means no alarm changed state, which is reported as already enabled
             // or already disabled according to the requested value.
-            IList<AlarmStatus> array = status.oki52v3JR(param1);
+            IList<AlarmStatus> array = status.EnableDisable(param1);
             if (array.Count > 0)
             {
                 // Adding to pendingAlarms and queuing the work item happen under the same lock, so
@@ -89,7 +89,7 @@ namespace DorsaNex
             }
             // The alarm state changes on the AlarmStatus before the lock is taken. Only the
             // queuing of the resulting changes is serialized.
-            IList<AlarmStatus> array = status.FoqRI3IqN(GetBranchId(target), param2, GetUserName(c));
+            IList<AlarmStatus> array = status.AddComment(GetBranchId(target), param2, GetUserName(c));
             lock (syncLock)
             {
                 if (array.Count > 0)
@@ -136,7 +136,7 @@ namespace DorsaNex
                 }
             }
 
-            IList<AlarmStatus> array = status.pp1nsqYBq(GetBranchId(target), param2, GetUserName(c));
+            IList<AlarmStatus> array = status.Acknowledge(GetBranchId(target), param2, GetUserName(c));
             lock (syncLock)
             {
                 if (array.Count > 0)
@@ -180,7 +180,7 @@ namespace DorsaNex
                 }
             }
 
-            var array = status.mFFOWc5xH(GetBranchId(target), param2, GetUserName(c));
+            var array = status.Confirm(GetBranchId(target), param2, GetUserName(c));
             lock (syncLock)
             {
                 if (array.Count > 0)
@@ -207,7 +207,7 @@ namespace DorsaNex
             // The OPC UA shelving state is set before the alarm status is asked for changes, so it
             // stays updated even when the call returns BadConditionAlreadyShelved.
             alarmConditionState.SetShelvingState(context, param1, param2, param3);
-            IList<AlarmStatus> array = status.zhLCEIBZt(param1);
+            IList<AlarmStatus> array = status.Shelve(param1);
             lock (syncLock)
             {
                 if (array.Count > 0)
@@ -234,7 +234,7 @@ namespace DorsaNex
             // Unshelving clears the shelving state even if the alarm was not shelved. In that case
             // the call returns BadConditionNotShelved after the state has already been written.
             alarmConditionState.SetShelvingState(context, false, false, 0);
-            IList<AlarmStatus> array = status.gw13Ehsb8();
+            IList<AlarmStatus> array = status.TimedUnshelve();
             if (array.Count <= 0)
             {
                 return StatusCodes.BadConditionNotShelved;
@@ -279,11 +279,11 @@ namespace DorsaNex
                             // value still sets the dialog response and deactivates the dialog.
                             if (param1 == 0)
                             {
-                                status.JC2AqgASY(false);
+                                status.SetOffline(false);
                             }
                             else if (param1 == 1)
                             {
-                                status.JC2AqgASY(true);
+                                status.SetOffline(true);
                             }
 
                         }
