@@ -315,7 +315,7 @@ namespace DorsaNex
 
             // The handlers for enable/disable, acknowledge, add-comment, confirm, shelve and timed
             // unshelve all route to this source's methods.
-            alarmConditionState.OnEnableDisable = ApplyAlarmStatus;
+            alarmConditionState.OnEnableDisable = EnableDisableAlarm;
             alarmConditionState.OnAcknowledge = AcknowledgeAlarm;
             alarmConditionState.OnAddComment = AddCommentAlarm;
             alarmConditionState.OnConfirm = ConfirmAlarm;

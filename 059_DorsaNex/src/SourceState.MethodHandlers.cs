@@ -17,12 +17,12 @@ namespace DorsaNex
         /// <summary>
         /// Enables or disables the alarm of the condition.
         /// </summary>
-        private ServiceResult ApplyAlarmStatus(ISystemContext c, ConditionState so, bool param1)
+        private ServiceResult EnableDisableAlarm(ISystemContext context, ConditionState condition, bool enabling)
         {
             // Every handler rejects a condition whose Handle is not an AlarmStatus with
             // BadEventIdUnknown, so a condition node without its runtime status is reported to the
             // client as an unknown event.
-            AlarmStatus status = so.Handle as AlarmStatus;
+            AlarmStatus status = condition.Handle as AlarmStatus;
             if (status == null)
             {
                 return StatusCodes.BadEventIdUnknown;
@@ -30,7 +30,7 @@ namespace DorsaNex
 
             // An empty result means no alarm changed state, which is reported as already enabled
             // or already disabled according to the requested value.
-            IList<AlarmStatus> array = status.EnableDisable(param1);
+            IList<AlarmStatus> array = status.EnableDisable(enabling);
             if (array.Count > 0)
             {
                 // Adding to pendingAlarms and queuing the work item happen under the same lock, so
@@ -43,16 +43,16 @@ namespace DorsaNex
                 return ServiceResult.Good;
             }
 
-            return param1 ? StatusCodes.BadConditionAlreadyEnabled : StatusCodes.BadConditionAlreadyDisabled;
+            return enabling ? StatusCodes.BadConditionAlreadyEnabled : StatusCodes.BadConditionAlreadyDisabled;
         }
 
         /// <summary>
         /// Conditions are keyed by the hex string of the event id, so the byte array must match the
         /// stored id exactly. A null id returns null, which callers report as BadEventIdUnknown.
         /// </summary>
-        private AlarmConditionState FindConditionByEventId(byte[] param1)
+        private AlarmConditionState FindConditionByEventId(byte[] eventId)
         {
-            if (param1 == null)
+            if (eventId == null)
             {
                 return null;
             }
@@ -60,7 +60,7 @@ namespace DorsaNex
             AlarmConditionState target = null;
             lock (syncLock)
             {
-                if (activeConditions.TryGetValue(Utils.ToHexString(param1), out target))
+                if (activeConditions.TryGetValue(Utils.ToHexString(eventId), out target))
                 {
                     return target;
                 }
@@ -74,9 +74,9 @@ namespace DorsaNex
         /// <summary>
         /// Handles the AddComment Method Call
         /// </summary>
-        private ServiceResult AddCommentAlarm(ISystemContext c, ConditionState so, byte[] param1, LocalizedText param2)
+        private ServiceResult AddCommentAlarm(ISystemContext context, ConditionState condition, byte[] eventId, LocalizedText comment)
         {
-            AlarmConditionState target = FindConditionByEventId(param1);
+            AlarmConditionState target = FindConditionByEventId(eventId);
             if (target == null)
             {
                 return StatusCodes.BadEventIdUnknown;
@@ -89,7 +89,7 @@ namespace DorsaNex
             }
             // The alarm state changes on the AlarmStatus before the lock is taken. Only the
             // queuing of the resulting changes is serialized.
-            IList<AlarmStatus> array = status.AddComment(GetBranchId(target), param2, GetUserName(c));
+            IList<AlarmStatus> array = status.AddComment(GetBranchId(target), comment, GetUserName(context));
             lock (syncLock)
             {
                 if (array.Count > 0)
@@ -105,9 +105,9 @@ namespace DorsaNex
         /// <summary>
         /// Handles the Acknowledge Method Call
         /// </summary>
-        private ServiceResult AcknowledgeAlarm(ISystemContext c, ConditionState so, byte[] param1, LocalizedText param2)
+        private ServiceResult AcknowledgeAlarm(ISystemContext context, ConditionState condition, byte[] eventId, LocalizedText comment)
         {
-            AlarmConditionState target = FindConditionByEventId(param1);
+            AlarmConditionState target = FindConditionByEventId(eventId);
             if (target == null)
             {
                 return StatusCodes.BadEventIdUnknown;
@@ -136,7 +136,7 @@ namespace DorsaNex
                 }
             }
 
-            IList<AlarmStatus> array = status.Acknowledge(GetBranchId(target), param2, GetUserName(c));
+            IList<AlarmStatus> array = status.Acknowledge(GetBranchId(target), comment, GetUserName(context));
             lock (syncLock)
             {
                 if (array.Count > 0)
@@ -151,9 +151,9 @@ namespace DorsaNex
         /// <summary>
         /// Handles the Confirm (reset) Method Call
         /// </summary>
-        private ServiceResult ConfirmAlarm(ISystemContext c, ConditionState so, byte[] param1, LocalizedText param2)
+        private ServiceResult ConfirmAlarm(ISystemContext context, ConditionState condition, byte[] eventId, LocalizedText comment)
         {
-            AlarmConditionState target = FindConditionByEventId(param1);
+            AlarmConditionState target = FindConditionByEventId(eventId);
             if (target == null)
             {
                 return StatusCodes.BadEventIdUnknown;
@@ -180,7 +180,7 @@ namespace DorsaNex
                 }
             }
 
-            var array = status.Confirm(GetBranchId(target), param2, GetUserName(c));
+            var array = status.Confirm(GetBranchId(target), comment, GetUserName(context));
             lock (syncLock)
             {
                 if (array.Count > 0)
@@ -196,7 +196,7 @@ namespace DorsaNex
         /// <summary>
         /// Handles the Shelve Method Call
         /// </summary>
-        private ServiceResult ShelveAlarm(ISystemContext context, AlarmConditionState alarmConditionState, bool param1, bool param2, double param3)
+        private ServiceResult ShelveAlarm(ISystemContext context, AlarmConditionState alarmConditionState, bool shelving, bool oneShot, double shelvingTime)
         {
             AlarmStatus status = alarmConditionState.Handle as AlarmStatus;
             if (status == null)
@@ -206,8 +206,8 @@ namespace DorsaNex
 
             // The OPC UA shelving state is set before the alarm status is asked for changes, so it
             // stays updated even when the call returns BadConditionAlreadyShelved.
-            alarmConditionState.SetShelvingState(context, param1, param2, param3);
-            IList<AlarmStatus> array = status.Shelve(param1);
+            alarmConditionState.SetShelvingState(context, shelving, oneShot, shelvingTime);
+            IList<AlarmStatus> array = status.Shelve(shelving);
             lock (syncLock)
             {
                 if (array.Count > 0)
@@ -251,7 +251,7 @@ namespace DorsaNex
         /// <summary>
         /// 处理Dialog Respond
         /// </summary>
-        private ServiceResult RespondToDialog(ISystemContext context, DialogConditionState dialogState, int param1)
+        private ServiceResult RespondToDialog(ISystemContext context, DialogConditionState dialogState, int selectedResponse)
         {
             ServiceResult output = null;
 
@@ -277,11 +277,11 @@ namespace DorsaNex
                         {
                             // Only responses 0 and 1 are passed to the alarm status. Any other
                             // value still sets the dialog response and deactivates the dialog.
-                            if (param1 == 0)
+                            if (selectedResponse == 0)
                             {
                                 status.SetOffline(false);
                             }
-                            else if (param1 == 1)
+                            else if (selectedResponse == 1)
                             {
                                 status.SetOffline(true);
                             }
@@ -291,7 +291,7 @@ namespace DorsaNex
                         // The response, message and Retain are written once for every retained
                         // condition, so with no retained conditions the dialog is left unchanged
                         // but Good is still returned.
-                        dialogState.SetResponse(context, param1);
+                        dialogState.SetResponse(context, selectedResponse);
                         dialogState.Message.Value = new LocalizedText(DorsaNex.Properties.Resources.DialogMessageDeactivated, string.Empty, DorsaNex.Properties.Resources.DialogMessageDeactivated);
                         dialogState.Retain.Value = false;
                     }
