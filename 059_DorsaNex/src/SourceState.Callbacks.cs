@@ -169,37 +169,37 @@ namespace DorsaNex
             }
         }
 
-        private void OnRefreshRequested()
+        private void ProcessEnableDisable()
         {
             ProcessAlarmUpdates();
         }
 
-        private void OnReleaseRequested()
+        private void ProcessAddComment()
         {
             ProcessAlarmUpdates();
         }
 
-        private void OnStateChanged()
+        private void ProcessAcknowledge()
         {
             ProcessAlarmUpdates();
         }
 
-        private void OnTimerElapsed()
+        private void ProcessConfirm()
         {
             ProcessAlarmUpdates();
         }
 
-        private void OnShutdownRequested()
+        private void ProcessShelve()
         {
             ProcessAlarmUpdates();
         }
 
-        private void OnAlarmTick()
+        private void ProcessUnshelve()
         {
             ProcessAlarmUpdates();
         }
 
-        private void OnResetRequested()
+        private void ProcessEnableValue()
         {
             ProcessAlarmUpdates();
         }

@@ -36,7 +36,7 @@ namespace DorsaNex
                 lock (syncLock)
                 {
                     pendingAlarms.AddRange(states);
-                    workerPool.QueueWorkItem(OnResetRequested);
+                    workerPool.QueueWorkItem(ProcessEnableValue);
                 }
             }
             return states.Count > 0;

@@ -38,7 +38,7 @@ namespace DorsaNex
                 lock (syncLock)
                 {
                     pendingAlarms.AddRange(array);
-                    workerPool.QueueWorkItem(new Amib.Threading.Action(OnRefreshRequested));
+                    workerPool.QueueWorkItem(new Amib.Threading.Action(ProcessEnableDisable));
                 }
                 return ServiceResult.Good;
             }
@@ -95,7 +95,7 @@ namespace DorsaNex
                 if (array.Count > 0)
                 {
                     pendingAlarms.AddRange(array);
-                    workerPool.QueueWorkItem(new Amib.Threading.Action(OnReleaseRequested));
+                    workerPool.QueueWorkItem(new Amib.Threading.Action(ProcessAddComment));
                 }
             }
             // A comment that changes nothing (its branch is gone) is reported as BadNotSupported.
@@ -142,7 +142,7 @@ namespace DorsaNex
                 if (array.Count > 0)
                 {
                     pendingAlarms.AddRange(array);
-                    workerPool.QueueWorkItem(new Amib.Threading.Action(OnStateChanged));
+                    workerPool.QueueWorkItem(new Amib.Threading.Action(ProcessAcknowledge));
                 }
             }
             return array.Count > 0 ? ServiceResult.Good : StatusCodes.BadConditionBranchAlreadyAcked;
@@ -186,7 +186,7 @@ namespace DorsaNex
                 if (array.Count > 0)
                 {
                     pendingAlarms.AddRange(array);
-                    workerPool.QueueWorkItem(new Amib.Threading.Action(OnTimerElapsed));
+                    workerPool.QueueWorkItem(new Amib.Threading.Action(ProcessConfirm));
                 }
             }
             // A reset with no resulting changes is reported as BadConditionBranchAlreadyConfirmed.
@@ -213,7 +213,7 @@ namespace DorsaNex
                 if (array.Count > 0)
                 {
                     pendingAlarms.AddRange(array);
-                    workerPool.QueueWorkItem(new Amib.Threading.Action(OnShutdownRequested));
+                    workerPool.QueueWorkItem(new Amib.Threading.Action(ProcessShelve));
                 }
             }
 
@@ -243,7 +243,7 @@ namespace DorsaNex
             lock (syncLock)
             {
                 pendingAlarms.AddRange(array);
-                workerPool.QueueWorkItem(new Amib.Threading.Action(OnAlarmTick));
+                workerPool.QueueWorkItem(new Amib.Threading.Action(ProcessUnshelve));
             }
             return ServiceResult.Good;
         }
