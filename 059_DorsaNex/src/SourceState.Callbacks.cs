@@ -76,11 +76,11 @@ namespace DorsaNex
             lock (syncLock)
             {
                 AlarmConditionState conditionState;
-                // A retained condition takes priority. The full condition set is only consulted
-                // when the node is not retained. If neither holds the node, serverEventId is left
+                // A main condition takes priority. The branch conditions are only consulted when
+                // the node has no main condition. If neither holds the node, serverEventId is left
                 // unchanged.
-                if (!RetainedConditions.TryGetValue(alarmStatus.nodeId, out conditionState))
-                    AllConditions.TryGetValue(alarmStatus.nodeId, out conditionState);
+                if (!mainConditions.TryGetValue(alarmStatus.nodeId, out conditionState))
+                    branchConditions.TryGetValue(alarmStatus.nodeId, out conditionState);
 
                 if (conditionState != null)
                     alarmStatus.serverEventId = conditionState.EventId.Value;
@@ -103,14 +103,14 @@ namespace DorsaNex
                     AlarmStatus alarm = null;
                     AlarmStatus parentAlarm = null;
 
-                    if (RetainedConditions.ContainsKey(item.nodeId))
-                        alarm = RetainedConditions[item.nodeId].Handle as AlarmStatus;
+                    if (mainConditions.ContainsKey(item.nodeId))
+                        alarm = mainConditions[item.nodeId].Handle as AlarmStatus;
                     else if (!NodeId.IsNull(item.parentId))
                     {
-                        // A non-retained condition is only looked up for items that have a parent,
+                        // A branch condition is only looked up for items that have a parent,
                         // meaning child alarms.
-                        if (AllConditions.ContainsKey(item.nodeId)) //Only check inactive
-                            alarm = AllConditions[item.nodeId].Handle as AlarmStatus;
+                        if (branchConditions.ContainsKey(item.nodeId)) //Only check inactive
+                            alarm = branchConditions[item.nodeId].Handle as AlarmStatus;
                     }
 
                     if (alarm != null)
@@ -118,11 +118,11 @@ namespace DorsaNex
 
                     if (!NodeId.IsNull(item.parentId))
                     {
-                        // Child status is merged into the parent only while the parent is
-                        // retained. The child item then takes over the parent's Name and Message
-                        // so subscribers see the parent's text.
-                        if (!NodeId.IsNull(item.parentId) && RetainedConditions.ContainsKey(item.parentId))
-                            parentAlarm = RetainedConditions[item.parentId].Handle as AlarmStatus;
+                        // Child status is merged into the parent only while the parent has a
+                        // main condition. The child item then takes over the parent's Name and
+                        // Message so subscribers see the parent's text.
+                        if (!NodeId.IsNull(item.parentId) && mainConditions.ContainsKey(item.parentId))
+                            parentAlarm = mainConditions[item.parentId].Handle as AlarmStatus;
 
                         if (parentAlarm != null)
                         {
@@ -357,19 +357,19 @@ namespace DorsaNex
 
             internal bool IsNotTracked(AlarmStatus alarm)
             {
-                if (owner.RetainedConditions.ContainsKey(alarm.nodeId))
+                if (owner.mainConditions.ContainsKey(alarm.nodeId))
                     return false;
 
-                return !owner.AllConditions.ContainsKey(alarm.nodeId);
+                return !owner.branchConditions.ContainsKey(alarm.nodeId);
             }
 
             internal void RemoveCondition(NodeId item)
             {
                 AlarmConditionState condition;
-                if (owner.AllConditions.TryGetValue(item, out condition))
+                if (owner.branchConditions.TryGetValue(item, out condition))
                     owner.activeConditions.Remove(Utils.ToHexString(condition.EventId.Value));
 
-                owner.AllConditions.Remove(item);
+                owner.branchConditions.Remove(item);
             }
 
             internal void NotifyConditions()

@@ -24,17 +24,17 @@ namespace DorsaNex
             AlarmConditionState alarmConditionState = null;
             lock (syncLock)
             {
-                // With no branch the condition is looked up in RetainedConditions, and with a
-                // branch in AllConditions, both keyed by AlarmStatus.nodeId. A cache hit returns
+                // With no branch the condition is looked up in mainConditions, and with a
+                // branch in branchConditions, both keyed by AlarmStatus.nodeId. A cache hit returns
                 // the existing node and ignores conditionaName.
                 if (branchId is null)
                 {
-                    if (RetainedConditions.TryGetValue(AlarmStatus.nodeId, out alarmConditionState))
+                    if (mainConditions.TryGetValue(AlarmStatus.nodeId, out alarmConditionState))
                         return alarmConditionState;
                 }
                 else
                 {
-                    if (AllConditions.TryGetValue(AlarmStatus.nodeId, out alarmConditionState))
+                    if (branchConditions.TryGetValue(AlarmStatus.nodeId, out alarmConditionState))
                         return alarmConditionState;
                 }
             }
@@ -331,9 +331,9 @@ namespace DorsaNex
                 // Two calls with the same nodeId, one with a branch and one without, fill separate
                 // caches, and the later store overwrites any entry already there.
                 if (branchId is null)
-                    RetainedConditions[AlarmStatus.nodeId] = alarmConditionState;
+                    mainConditions[AlarmStatus.nodeId] = alarmConditionState;
                 else
-                    AllConditions[AlarmStatus.nodeId] = alarmConditionState;
+                    branchConditions[AlarmStatus.nodeId] = alarmConditionState;
             }
 
             return alarmConditionState;

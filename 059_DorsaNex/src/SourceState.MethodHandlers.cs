@@ -260,7 +260,7 @@ namespace DorsaNex
             {
                 // The enumerator is used explicitly and disposed in finally, because the loop can
                 // return early from inside the lock.
-                Dictionary<NodeId, AlarmConditionState>.ValueCollection.Enumerator valueCollection = RetainedConditions.Values.GetEnumerator();
+                Dictionary<NodeId, AlarmConditionState>.ValueCollection.Enumerator valueCollection = mainConditions.Values.GetEnumerator();
                 try
                 {
                     while (valueCollection.MoveNext())
@@ -288,8 +288,8 @@ namespace DorsaNex
 
                         }
 
-                        // The response, message and Retain are written once for every retained
-                        // condition, so with no retained conditions the dialog is left unchanged
+                        // The response, message and Retain are written once for every main
+                        // condition, so with no main conditions the dialog is left unchanged
                         // but Good is still returned.
                         dialogState.SetResponse(context, selectedResponse);
                         dialogState.Message.Value = new LocalizedText(DorsaNex.Properties.Resources.DialogMessageDeactivated, string.Empty, DorsaNex.Properties.Resources.DialogMessageDeactivated);

@@ -69,7 +69,7 @@ namespace DorsaNex
                 {
                     return;
                 }
-                foreach (AlarmConditionState alarmConditionState in RetainedConditions.Values)
+                foreach (AlarmConditionState alarmConditionState in mainConditions.Values)
                 {
                     if (alarmConditionState.Retain.Value)
                     {
@@ -79,9 +79,9 @@ namespace DorsaNex
                         events.Add(instanceStateSnapshot3);
                     }
                 }
-                foreach (AlarmConditionState alarmConditionState2 in AllConditions.Values)
+                foreach (AlarmConditionState alarmConditionState2 in branchConditions.Values)
                 {
-                    if (!alarmConditionState2.Retain.Value || RetainedConditions.Values.Contains(alarmConditionState2))
+                    if (!alarmConditionState2.Retain.Value || mainConditions.Values.Contains(alarmConditionState2))
                     {
                         continue;
                     }

@@ -12,9 +12,9 @@ namespace DorsaNex
     public partial class SourceState : BaseObjectState
     {
         private readonly ISystemContext             systemContext;                // the system context.
-        private readonly Dictionary<NodeId, AlarmConditionState> RetainedConditions;
+        private readonly Dictionary<NodeId, AlarmConditionState> mainConditions;
         private readonly Dictionary<string, AlarmConditionState> activeConditions;
-        private readonly Dictionary<NodeId, AlarmConditionState> AllConditions;
+        private readonly Dictionary<NodeId, AlarmConditionState> branchConditions;
         private readonly Dictionary<NodeId, Timer> pendingTimers;                 // the update timer for pending alarm.
         private readonly Dictionary<NodeId, Timer> m_awaitTimers;                   // the update timer for await alarm.
         private readonly List<AlarmStatus> pendingAlarms;
@@ -148,9 +148,9 @@ namespace DorsaNex
             // keeps.
             Initialize(context);
             systemContext = context;
-            RetainedConditions = new Dictionary<NodeId, AlarmConditionState>();
+            mainConditions = new Dictionary<NodeId, AlarmConditionState>();
             activeConditions = new Dictionary<string, AlarmConditionState>();
-            AllConditions = new Dictionary<NodeId, AlarmConditionState>();
+            branchConditions = new Dictionary<NodeId, AlarmConditionState>();
             sourceName = path;
 
             SymbolicName = name;
