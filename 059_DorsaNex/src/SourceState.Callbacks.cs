@@ -222,22 +222,22 @@ namespace DorsaNex
         {
             public TimeSpan timeout;
 
-            internal void RunSourceCleanup(object state)
+            internal void RunSavePass(object state)
             {
                 var sources = new List<SourceState>();
                 try
                 {
                     lock (pendingSources)
                     {
-                        // The cleanup timer fires once. It is disposed and cleared here so that
+                        // The save timer fires once. It is disposed and cleared here so that
                         // only the finally block can schedule the next run.
-                        if (cleanupTimer != null)
+                        if (saveTimer != null)
                         {
-                            cleanupTimer.Dispose();
-                            cleanupTimer = null;
+                            saveTimer.Dispose();
+                            saveTimer = null;
                         }
 
-                        exitRequested = true;
+                        savePassRunning = true;
                         // The pending list is copied and cleared under the lock, then processed
                         // without it. Sources queued during processing wait for the next timer.
                         sources.AddRange(pendingSources);
@@ -257,7 +257,7 @@ namespace DorsaNex
                     {
                         // If more sources arrived while this run was working, the save timer is
                         // restarted with the same timeout.
-                        exitRequested = false;
+                        savePassRunning = false;
                         if (pendingSources.Count > 0)
                             StartSaveTimer(timeout);
                     }
@@ -275,13 +275,13 @@ namespace DorsaNex
         private sealed class CallbackHolder
         {
             public static readonly CallbackHolder Instance = new CallbackHolder();
-            public static Action<SourceState> disposeSource;
+            public static Action<SourceState> snapshotSource;
             public static TimerCallback flushCallback;
             public static Func<NodeId, bool> hasNodeKey;
             public static Func<AlarmStatus, DateTime> lastUpdateTime;
             public static Func<AlarmStatus, bool> isActive;
 
-            internal void DisposeSources(object state)
+            internal void SnapshotTrackedSources(object state)
             {
                 var sources = new List<SourceState>();
 
@@ -295,28 +295,28 @@ namespace DorsaNex
                         activationTimer = null;
                     }
 
-                    if (instances != null)
-                        sources.AddRange(instances);
+                    if (trackedSources != null)
+                        sources.AddRange(trackedSources);
                 }
 
                 try
                 {
                     // The delegate is cached in a static field the first time it is used.
-                    sources.ForEach(disposeSource ?? (disposeSource = Instance.DisposeSource));
+                    sources.ForEach(snapshotSource ?? (snapshotSource = Instance.SnapshotSource));
                 }
                 finally
                 {
                     lock (StaticLock)
                     {
-                        // instances must not be null here, even though the earlier check allowed
-                        // null. If instances remain, the activation timer is rescheduled.
-                        if (instances.Count > 0)
+                        // trackedSources must not be null here, even though the earlier check
+                        // allowed null. If sources remain, the activation timer is rescheduled.
+                        if (trackedSources.Count > 0)
                             RescheduleActivationTimer();
                     }
                 }
             }
 
-            internal void DisposeSource(SourceState source)
+            internal void SnapshotSource(SourceState source)
             {
                 source.SnapshotAlarmStatuses();
             }
@@ -324,8 +324,8 @@ namespace DorsaNex
             internal bool IsExpired(NodeId key)
             {
                 // A key counts as expired once its stored time is not later than the current UTC
-                // time. The indexer throws if the key is missing from LastUpdateTimes.
-                return LastUpdateTimes[key] <= DateTime.UtcNow;
+                // time. The indexer throws if the key is missing from activationDueTimes.
+                return activationDueTimes[key] <= DateTime.UtcNow;
             }
 
             internal DateTime GetLastUpdateTime(AlarmStatus alarm)

@@ -11,7 +11,7 @@ namespace DorsaNex
     {
         /// <summary>
         /// Pushes accumulated on-time totals for pending alarms whose node ids have expired in
-        /// LastUpdateTimes.
+        /// activationDueTimes.
         /// </summary>
         private void SnapshotAlarmStatuses()
         {
@@ -21,12 +21,12 @@ namespace DorsaNex
             // locks are never held together.
             lock (StaticLock)
             {
-                filter.nodeIds.AddRange(LastUpdateTimes.Keys.Where(CallbackHolder.Instance.IsExpired));
+                filter.nodeIds.AddRange(activationDueTimes.Keys.Where(CallbackHolder.Instance.IsExpired));
             }
             List<AlarmStatus> list = new List<AlarmStatus>();
             lock (syncLock)
             {
-                list.AddRange(PendingAlarms.Where(filter.IsNodeListed));
+                list.AddRange(timeOnPendingAlarms.Where(filter.IsNodeListed));
             }
             foreach (AlarmStatus updateItem in list)
             {

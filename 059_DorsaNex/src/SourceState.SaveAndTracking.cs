@@ -43,12 +43,12 @@ namespace DorsaNex
             try
             {
                 Monitor.Enter(tmp);
-                if (!exitRequested && cleanupTimer == null)
+                if (!savePassRunning && saveTimer == null)
                 {
                     // This is a one-shot timer because a period of -1 ms turns off repeats. It is
-                    // created only when none exists and no exit was requested, so at most one save
+                    // created only when none exists and no save pass is running, so at most one save
                     // pass is scheduled at a time.
-                    cleanupTimer = new Timer(timerState.RunSourceCleanup, null, timerState.timeout, TimeSpan.FromMilliseconds(-1));
+                    saveTimer = new Timer(timerState.RunSavePass, null, timerState.timeout, TimeSpan.FromMilliseconds(-1));
                 }
             }
             finally
@@ -192,16 +192,16 @@ namespace DorsaNex
         {
             lock (StaticLock)
             {
-                if (instances == null)
-                    instances = new List<SourceState>();
-                if (!instances.Contains(source))
-                    instances.Add(source);
-                if (LastUpdateTimes == null)
-                    LastUpdateTimes = new Dictionary<NodeId, DateTime>();
+                if (trackedSources == null)
+                    trackedSources = new List<SourceState>();
+                if (!trackedSources.Contains(source))
+                    trackedSources.Add(source);
+                if (activationDueTimes == null)
+                    activationDueTimes = new Dictionary<NodeId, DateTime>();
                 // The due time is now plus the seconds still missing to reach ActivationValue. For
                 // example, an ActivationValue of 30 and a lastValue of 12 give 18 s from now. A
                 // negative difference is clamped to 0, which means due now.
-                LastUpdateTimes[alarm.nodeId] = DateTime.UtcNow.AddSeconds(Math.Max(alarm.ActivationValue - alarm.lastValue, 0d));
+                activationDueTimes[alarm.nodeId] = DateTime.UtcNow.AddSeconds(Math.Max(alarm.ActivationValue - alarm.lastValue, 0d));
                 RescheduleActivationTimer();
             }
         }
@@ -212,7 +212,7 @@ namespace DorsaNex
             {
                 if (activationTimer != null)
                 {
-                    TimeSpan tsLoc = LastUpdateTimes.Values.Min() - DateTime.UtcNow;
+                    TimeSpan tsLoc = activationDueTimes.Values.Min() - DateTime.UtcNow;
                     double nextTimeLoc = Math.Max(tsLoc.TotalSeconds, 0d);
                     // An existing timer is only moved earlier, never later, so the earliest
                     // pending deadline is kept.
@@ -224,10 +224,10 @@ namespace DorsaNex
                 }
                 else
                 {
-                    TimeSpan tsLoc = LastUpdateTimes.Values.Min() - DateTime.UtcNow;
+                    TimeSpan tsLoc = activationDueTimes.Values.Min() - DateTime.UtcNow;
                     // The first timer waits for the earliest due time across all tracked alarms.
                     nextDueSeconds = Math.Max(tsLoc.TotalSeconds, 0d);
-                    activationTimer = new Timer(CallbackHolder.Instance.DisposeSources, null, TimeSpan.FromSeconds(nextDueSeconds), TimeSpan.FromMilliseconds(-1));
+                    activationTimer = new Timer(CallbackHolder.Instance.SnapshotTrackedSources, null, TimeSpan.FromSeconds(nextDueSeconds), TimeSpan.FromMilliseconds(-1));
                 }
             }
         }
@@ -246,20 +246,20 @@ namespace DorsaNex
             {
                 // This records whether the set was empty beforehand, so that becameEmpty is true
                 // only on the change from non-empty to empty.
-                bool wasEmpty = PendingAlarms.Count == 0;
+                bool wasEmpty = timeOnPendingAlarms.Count == 0;
                 // An alarm is pending while its on-time counting is active but the alarm itself is
                 // not active. Every other state removes it.
                 if (alarm.StatisticsData.IsTotalTimeOnActive && (alarm.state & AlarmState.Active) == 0)
                 {
-                    if (!PendingAlarms.Contains(alarm))
+                    if (!timeOnPendingAlarms.Contains(alarm))
                     {
                         added = true;
-                        PendingAlarms.Add(alarm);
+                        timeOnPendingAlarms.Add(alarm);
                     }
                 }
                 else
-                    removed = PendingAlarms.Remove(alarm);
-                becameEmpty = !wasEmpty && PendingAlarms.Count == 0;
+                    removed = timeOnPendingAlarms.Remove(alarm);
+                becameEmpty = !wasEmpty && timeOnPendingAlarms.Count == 0;
             }
 
             if (added)
@@ -274,12 +274,12 @@ namespace DorsaNex
             {
                 lock (StaticLock)
                 {
-                    if (LastUpdateTimes != null)
-                        LastUpdateTimes.Remove(alarm.nodeId);
-                    if (instances != null)
-                        instances.Remove(this);
+                    if (activationDueTimes != null)
+                        activationDueTimes.Remove(alarm.nodeId);
+                    if (trackedSources != null)
+                        trackedSources.Remove(this);
                     // The shared timer is disposed only once no source is being tracked any more.
-                    if (instances.Count == 0 && activationTimer != null)
+                    if (trackedSources.Count == 0 && activationTimer != null)
                     {
                         activationTimer.Dispose();
                         activationTimer = null;
@@ -290,8 +290,8 @@ namespace DorsaNex
             {
                 lock (StaticLock)
                 {
-                    if (LastUpdateTimes != null)
-                        LastUpdateTimes.Remove(alarm.nodeId);
+                    if (activationDueTimes != null)
+                        activationDueTimes.Remove(alarm.nodeId);
                 }
             }
         }

@@ -22,17 +22,17 @@ namespace DorsaNex
         private Dictionary<NodeId, AlarmState> alarmStates;
         private readonly Dictionary<NodeId, DateTime> lastSaveTimes;
         private readonly List<string> pendingDeletePaths;
-        private readonly List<AlarmStatus> PendingAlarms;
+        private readonly List<AlarmStatus> timeOnPendingAlarms;
         private readonly Dictionary<NodeId, AlarmStatus> lastChangesToPersist;   // the statuses waiting to be saved.
         private readonly Dictionary<NodeId, Timer> rateOfChangeTimers;            // the end of the rate-of-change window.
         private DialogConditionState ActiveDialog;
         private readonly object syncLock;
         private static List<SourceState> pendingSources;
-        private static Timer cleanupTimer;
-        private static bool exitRequested = false;
+        private static Timer saveTimer;
+        private static bool savePassRunning = false;
         private static object StaticLock = new object();
-        private static List<SourceState> instances;
-        private static Dictionary<NodeId, DateTime> LastUpdateTimes;
+        private static List<SourceState> trackedSources;
+        private static Dictionary<NodeId, DateTime> activationDueTimes;
         private static double nextDueSeconds = 0.0;
         private static Timer activationTimer;
         private static readonly log4net.ILog logger = log4net.LogManager.GetLogger(Assembly.GetEntryAssembly(), Resources.Server);
@@ -56,7 +56,7 @@ namespace DorsaNex
 
         /// <summary>
         /// Call once at server exit. Order matters: pool first, then the activation timer, then the
-        /// cleanup timer, then the pending sources.
+        /// save timer, then the pending sources.
         /// </summary>
         public static void ExitPendingThreads()
         {
@@ -91,15 +91,15 @@ namespace DorsaNex
                 autoEvent = null;
             }
 
-            // The cleanup timer is guarded by pendingSources, not StaticLock, so its callback and
+            // The save timer is guarded by pendingSources, not StaticLock, so its callback and
             // this shutdown path agree on one lock.
             lock (pendingSources)
             {
-                if (cleanupTimer != null)
+                if (saveTimer != null)
                 {
                     autoEvent = new AutoResetEvent(false);
-                    cleanupTimer.Change(0, Timeout.Infinite);        // cancel all timers.
-                    cleanupTimer.Dispose(autoEvent);
+                    saveTimer.Change(0, Timeout.Infinite);        // cancel all timers.
+                    saveTimer.Dispose(autoEvent);
                 }
             }
 
@@ -135,7 +135,7 @@ namespace DorsaNex
             m_dictAwaitAlarms = new Dictionary<NodeId, AlarmStatus>();
             lastSaveTimes = new Dictionary<NodeId, DateTime>();
             pendingDeletePaths = new List<string>();
-            PendingAlarms = new List<AlarmStatus>();
+            timeOnPendingAlarms = new List<AlarmStatus>();
             lastChangesToPersist = new Dictionary<NodeId, AlarmStatus>();
             rateOfChangeTimers = new Dictionary<NodeId, Timer>();
             syncLock = new object();
