@@ -36,39 +36,39 @@ namespace DorsaNex
         /// Returns false whenever RequiresDeadband does, so an alarm without a usable deadband
         /// never reports a value change. Formats not handled by the switch also give false.
         /// </summary>
-        private bool IsDeviationExceeded(AlarmStatus AS, double dataValue, double deadbandValue, double lastDataValue)
+        private bool IsDeviationExceeded(AlarmStatus alarm, double dataValue, double lastDataValue, double deadbandValue)
         {
             bool isExceeded = false;
             Deadband _deadband;
-            if (RequiresDeadband(AS))
+            if (RequiresDeadband(alarm))
             {
-                switch (AS.ExceptionDeviationFormat)
+                switch (alarm.ExceptionDeviationFormat)
                 {
                     case ExceptionDeviationFormat.AbsoluteValue:
-                        _deadband = new Deadband(deadbandValue, dataValue, lastDataValue);
+                        _deadband = new Deadband(lastDataValue, dataValue, deadbandValue);
                         _deadband.TreatEqualLikeFalse = true;
                         isExceeded = _deadband.IsExceeded();
                         break;
                     case ExceptionDeviationFormat.PercentOfRange:
-                        _deadband = new Deadband(deadbandValue, dataValue, lastDataValue);
+                        _deadband = new Deadband(lastDataValue, dataValue, deadbandValue);
                         _deadband.TreatEqualLikeFalse = true;
                         // The span is High minus Low; for example, Low 0 and High 200 give 200 as
                         // the base of the percentage. RequiresDeadband has already made sure
                         // instrumentRange is not null.
-                        isExceeded = _deadband.IsExceeded(AS.instrumentRange.High - AS.instrumentRange.Low);
+                        isExceeded = _deadband.IsExceeded(alarm.instrumentRange.High - alarm.instrumentRange.Low);
                         break;
 
                     case ExceptionDeviationFormat.PercentOfValue:
-                        _deadband = new Deadband(deadbandValue, dataValue, lastDataValue);
+                        _deadband = new Deadband(lastDataValue, dataValue, deadbandValue);
                         _deadband.TreatEqualLikeFalse = true;
-                        isExceeded = _deadband.IsExceeded(deadbandValue);
+                        isExceeded = _deadband.IsExceeded(lastDataValue);
                         break;
                     case ExceptionDeviationFormat.PercentOfEURange:
-                        _deadband = new Deadband(deadbandValue, dataValue, lastDataValue);
+                        _deadband = new Deadband(lastDataValue, dataValue, deadbandValue);
                         _deadband.TreatEqualLikeFalse = true;
-                        // AS.range is not null here because RequiresDeadband checked it for this
+                        // alarm.range is not null here because RequiresDeadband checked it for this
                         // format.
-                        isExceeded = _deadband.IsExceeded(AS.range.High - AS.range.Low);
+                        isExceeded = _deadband.IsExceeded(alarm.range.High - alarm.range.Low);
                         break;
                 }
             }
@@ -78,17 +78,17 @@ namespace DorsaNex
         /// Only these five flags are compared, so a change in any other bit of state or oldState
         /// alone returns false.
         /// </summary>
-        private bool HasStateChanged(AlarmStatus AS)
+        private bool HasStateChanged(AlarmStatus alarm)
         {
-            if ((AS.state & AlarmState.Active) != (AS.previousState & AlarmState.Active))
+            if ((alarm.state & AlarmState.Active) != (alarm.previousState & AlarmState.Active))
                 return true;
-            if ((AS.state & AlarmState.Acknowledged) != (AS.previousState & AlarmState.Acknowledged))
+            if ((alarm.state & AlarmState.Acknowledged) != (alarm.previousState & AlarmState.Acknowledged))
                 return true;
-            if ((AS.state & AlarmState.Confirmed) != (AS.previousState & AlarmState.Confirmed))
+            if ((alarm.state & AlarmState.Confirmed) != (alarm.previousState & AlarmState.Confirmed))
                 return true;
-            if ((AS.state & AlarmState.Suppressed) != (AS.previousState & AlarmState.Suppressed))
+            if ((alarm.state & AlarmState.Suppressed) != (alarm.previousState & AlarmState.Suppressed))
                 return true;
-            if ((AS.state & AlarmState.Shelved) != (AS.previousState & AlarmState.Shelved))
+            if ((alarm.state & AlarmState.Shelved) != (alarm.previousState & AlarmState.Shelved))
                 return true;
             return false;
         }
