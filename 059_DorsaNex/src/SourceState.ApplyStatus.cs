@@ -19,7 +19,7 @@ namespace DorsaNex
             // Guards both locked sections below; Monitor.Exit runs only when Enter actually took
             // the lock, so an exception before acquisition never releases a lock this thread does
             // not hold.
-            bool eexLockFlag = false;
+            bool lockTaken = false;
 
             // 移除旧的活动条件
             if (condition.EventId.Value != null)
@@ -28,13 +28,13 @@ namespace DorsaNex
                 // before EventId is replaced, or it stays behind under the stale key.
                 try
                 {
-                    Monitor.Enter(syncLock, ref eexLockFlag);
+                    Monitor.Enter(syncLock, ref lockTaken);
                     // 删除
                     activeConditions.Remove(Utils.ToHexString(condition.EventId.Value));
                 }
                 finally
                 {
-                    if (eexLockFlag)
+                    if (lockTaken)
                     {
                         Monitor.Exit(syncLock);
                     }
@@ -59,19 +59,19 @@ namespace DorsaNex
             // overwritten with the alarm's own timestamp a few lines below.
             condition.ReceiveTime.Value = condition.Time.Value;
 
-            eexLockFlag = false;
+            lockTaken = false;
             try
             {
                 // The condition is re-registered under its current EventId; indexer assignment
                 // replaces any entry already stored under that key rather than throwing on a
                 // duplicate.
-                Monitor.Enter(syncLock, ref eexLockFlag);
+                Monitor.Enter(syncLock, ref lockTaken);
                 // 增加
                 activeConditions[Utils.ToHexString(condition.EventId.Value)] = condition;
             }
             finally
             {
-                if (eexLockFlag)
+                if (lockTaken)
                 {
                     Monitor.Exit(syncLock);
                 }

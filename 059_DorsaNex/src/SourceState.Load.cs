@@ -19,9 +19,9 @@ namespace DorsaNex
         /// <summary>
         /// Creates the data layer for the data stored in the log file.
         /// </summary>
-        /// <param name="m_state"></param>
+        /// <param name="alarm"></param>
         /// <returns></returns>
-        private IDataLayer CreateLogDataLayer(AlarmStatus m_state, out IDisposable[] connectionDisposable, bool CheckLock = true, string TableName = null)
+        private IDataLayer CreateLogDataLayer(AlarmStatus alarm, out IDisposable[] connectionDisposable, bool CheckLock = true, string TableName = null)
         {
             IDataLayer dataLayer = null;
             int nDot;
@@ -33,7 +33,7 @@ namespace DorsaNex
             {
                 // The file is keyed by TableName when given, otherwise by the full alarm name; the
                 // retry below passes only the segment after the last dot to shorten the path.
-                connectionString = XpoHelper.GetConnectionString(connectionKey, Properties.Settings.Default.TypeLabel, TableName ?? m_state.Name, Properties.Settings.Default.DefaultFileExt);
+                connectionString = XpoHelper.GetConnectionString(connectionKey, Properties.Settings.Default.TypeLabel, TableName ?? alarm.Name, Properties.Settings.Default.DefaultFileExt);
 
                 dataSourcePath = XpoHelper.GetDataSourceFilePath(connectionString);
                 // A file that could not be moved aside on an earlier failure is retried here,
@@ -66,15 +66,15 @@ namespace DorsaNex
             {
                 // Only the first attempt, with no TableName, retries with a shortened name. A name
                 // without a dot, or a retry that fails again, falls through and returns null.
-                if (TableName == null && m_state.Name != null)
+                if (TableName == null && alarm.Name != null)
                 {
-                    nDot = m_state.Name.LastIndexOf('.');
+                    nDot = alarm.Name.LastIndexOf('.');
                     if (nDot != -1)
-                        return CreateLogDataLayer(m_state, out connectionDisposable, true, m_state.Name.Substring(nDot + 1));
+                        return CreateLogDataLayer(alarm, out connectionDisposable, true, alarm.Name.Substring(nDot + 1));
                 }
                 else
                 {
-                    sMessages = string.Format(Properties.Resources.ErrorCreatingDataLayer, m_state.Name, e.Message);
+                    sMessages = string.Format(Properties.Resources.ErrorCreatingDataLayer, alarm.Name, e.Message);
                     Console.WriteLine(string.Format("[{0:dd/MM/yyyy HH:mm:ss}] {1}", DateTime.Now, sMessages));
                     logger.Error(sMessages);
                 }
@@ -92,7 +92,7 @@ namespace DorsaNex
                         {
                             File.SetAttributes(dataSourcePath, FileAttributes.Normal);
                             if (CheckLock)
-                                return CreateLogDataLayer(m_state, out connectionDisposable, false, TableName);
+                                return CreateLogDataLayer(alarm, out connectionDisposable, false, TableName);
                         }
                         // Any other failure, or a failed retry, moves the file aside so the next
                         // open starts with an empty database.
@@ -107,7 +107,7 @@ namespace DorsaNex
                     }
                 }
 
-                sMessages = string.Format(Properties.Resources.ErrorCreatingDataLayer, m_state.Name, e.InnerException == null ? e.Message : e.InnerException.Message);
+                sMessages = string.Format(Properties.Resources.ErrorCreatingDataLayer, alarm.Name, e.InnerException == null ? e.Message : e.InnerException.Message);
                 Console.WriteLine(string.Format("[{0:dd/MM/yyyy HH:mm:ss}] {1}", DateTime.Now, sMessages));
                 logger.Error(sMessages);
             }
@@ -242,12 +242,12 @@ namespace DorsaNex
                                     child.nodeId = new NodeId(Guid.NewGuid(), this.BrowseName.NamespaceIndex);
                                 }
 
-                                AlarmConditionState c =
+                                AlarmConditionState childCondition =
                                     GetOrCreateAlarmConditionState(child, child.nodeId, null);
 
-                                ApplyAlarmStatus(c, child);
+                                ApplyAlarmStatus(childCondition, child);
 
-                                batch.conditions.Add(c);
+                                batch.conditions.Add(childCondition);
                             }
                         }
                     }

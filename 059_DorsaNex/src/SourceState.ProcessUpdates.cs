@@ -58,10 +58,10 @@ namespace DorsaNex
             // during shutdown.
             if (ActiveDialog != null && ActiveDialog.Retain.Value)
             {
-                InstanceStateSnapshot instanceStateSnapshot2 = new InstanceStateSnapshot();
-                instanceStateSnapshot2.Initialize(context, ActiveDialog);
-                instanceStateSnapshot2.Handle = this;
-                events.Add(instanceStateSnapshot2);
+                InstanceStateSnapshot dialogSnapshot = new InstanceStateSnapshot();
+                dialogSnapshot.Initialize(context, ActiveDialog);
+                dialogSnapshot.Handle = this;
+                events.Add(dialogSnapshot);
             }
             lock (syncLock)
             {
@@ -73,22 +73,22 @@ namespace DorsaNex
                 {
                     if (alarmConditionState.Retain.Value)
                     {
-                        InstanceStateSnapshot instanceStateSnapshot3 = new InstanceStateSnapshot();
-                        instanceStateSnapshot3.Initialize(context, alarmConditionState);
-                        instanceStateSnapshot3.Handle = this;
-                        events.Add(instanceStateSnapshot3);
+                        InstanceStateSnapshot snapshot = new InstanceStateSnapshot();
+                        snapshot.Initialize(context, alarmConditionState);
+                        snapshot.Handle = this;
+                        events.Add(snapshot);
                     }
                 }
-                foreach (AlarmConditionState alarmConditionState2 in branchConditions.Values)
+                foreach (AlarmConditionState branchCondition in branchConditions.Values)
                 {
-                    if (!alarmConditionState2.Retain.Value || mainConditions.Values.Contains(alarmConditionState2))
+                    if (!branchCondition.Retain.Value || mainConditions.Values.Contains(branchCondition))
                     {
                         continue;
                     }
-                    InstanceStateSnapshot instanceStateSnapshot4 = new InstanceStateSnapshot();
-                    instanceStateSnapshot4.Initialize(context, alarmConditionState2);
-                    instanceStateSnapshot4.Handle = this;
-                    events.Add(instanceStateSnapshot4);
+                    InstanceStateSnapshot snapshot = new InstanceStateSnapshot();
+                    snapshot.Initialize(context, branchCondition);
+                    snapshot.Handle = this;
+                    events.Add(snapshot);
                 }
             }
         }
@@ -123,60 +123,60 @@ namespace DorsaNex
             {
                 // Statuses are applied in last-update-time order so the events raised follow the
                 // order of the changes.
-                foreach (AlarmStatus item2 in list.OrderBy(CallbackHolder.Instance.GetLastUpdateTime).ToList())
+                foreach (AlarmStatus status in list.OrderBy(CallbackHolder.Instance.GetLastUpdateTime).ToList())
                 {
-                    if (NodeId.IsNull(item2.parentId))
+                    if (NodeId.IsNull(status.parentId))
                     {
-                        AlarmConditionState orCreateAlarmConditionState = GetOrCreateAlarmConditionState(item2, null, null);
-                        batch.conditions.Add(orCreateAlarmConditionState);
+                        AlarmConditionState condition = GetOrCreateAlarmConditionState(status, null, null);
+                        batch.conditions.Add(condition);
                         // Active state before the update; UseTimeStamp is set only when applying
                         // the status flips it.
-                        bool value = orCreateAlarmConditionState.ActiveState.Id.Value;
-                        ApplyAlarmStatus(orCreateAlarmConditionState, item2);
-                        CacheAlarmStatus(item2);
-                        if (item2.StatusChanged && item2.SaveEventsLog && item2.NotifyEvent)
+                        bool wasActive = condition.ActiveState.Id.Value;
+                        ApplyAlarmStatus(condition, status);
+                        CacheAlarmStatus(status);
+                        if (status.StatusChanged && status.SaveEventsLog && status.NotifyEvent)
                         {
                             OnUpdatedStatusEvent(new UpdatedStatusEventArgs
                             {
-                                NodeId = item2.nodeId,
-                                Condition = orCreateAlarmConditionState,
-                                EventComment = item2.EventComment,
-                                EventUserName = item2.EventUserName,
-                                Occurence = item2.Occurence,
-                                Sequence = item2.Sequence,
-                                Duration = item2.Duration,
-                                UseTimeStamp = (item2.UseTimeStamp && value != orCreateAlarmConditionState.ActiveState.Id.Value)
+                                NodeId = status.nodeId,
+                                Condition = condition,
+                                EventComment = status.EventComment,
+                                EventUserName = status.EventUserName,
+                                Occurence = status.Occurence,
+                                Sequence = status.Sequence,
+                                Duration = status.Duration,
+                                UseTimeStamp = (status.UseTimeStamp && wasActive != condition.ActiveState.Id.Value)
                             });
                         }
                         continue;
                     }
                     // Covers child statuses that were not new in this pass but still have no id.
-                    if (NodeId.IsNull(item2.nodeId))
+                    if (NodeId.IsNull(status.nodeId))
                     {
-                        item2.nodeId = new NodeId(Guid.NewGuid(), BrowseName.NamespaceIndex);
+                        status.nodeId = new NodeId(Guid.NewGuid(), BrowseName.NamespaceIndex);
                     }
-                    AlarmConditionState alarmConditionState2 = GetOrCreateAlarmConditionState(item2, item2.nodeId, null);
-                    batch.conditions.Add(alarmConditionState2);
-                    ApplyAlarmStatus(alarmConditionState2, item2);
-                    CacheAlarmStatus(item2);
-                    if (item2.StatusChanged && item2.SaveEventsLog && item2.NotifyEvent)
+                    AlarmConditionState branchCondition = GetOrCreateAlarmConditionState(status, status.nodeId, null);
+                    batch.conditions.Add(branchCondition);
+                    ApplyAlarmStatus(branchCondition, status);
+                    CacheAlarmStatus(status);
+                    if (status.StatusChanged && status.SaveEventsLog && status.NotifyEvent)
                     {
                         OnUpdatedStatusEvent(new UpdatedStatusEventArgs
                         {
-                            NodeId = item2.nodeId,
-                            Condition = alarmConditionState2,
-                            EventComment = item2.EventComment,
-                            EventUserName = item2.EventUserName,
-                            Occurence = item2.Occurence,
-                            Sequence = item2.Sequence,
-                            Duration = item2.Duration
+                            NodeId = status.nodeId,
+                            Condition = branchCondition,
+                            EventComment = status.EventComment,
+                            EventUserName = status.EventUserName,
+                            Occurence = status.Occurence,
+                            Sequence = status.Sequence,
+                            Duration = status.Duration
                         });
                     }
                     // Deleted conditions are only collected here and removed after the loop, once
                     // their final status events have been raised.
-                    if ((item2.state & AlarmState.Deleted) != 0)
+                    if ((status.state & AlarmState.Deleted) != 0)
                     {
-                        deletedNodes.Add(item2.nodeId);
+                        deletedNodes.Add(status.nodeId);
                     }
                 }
             }

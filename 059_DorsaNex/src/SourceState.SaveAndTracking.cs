@@ -174,9 +174,9 @@ namespace DorsaNex
             }
             catch (Exception e)
             {
-                string sqlServerErrorLoc = string.Format(Resources.ErrorOnSaving, alarmstatus.Name, e.Message);
-                Console.WriteLine(string.Format(CryptoHelper.GetResourceString(628), DateTime.Now, sqlServerErrorLoc));
-                logger.Error(sqlServerErrorLoc);
+                string message = string.Format(Resources.ErrorOnSaving, alarmstatus.Name, e.Message);
+                Console.WriteLine(string.Format(CryptoHelper.GetResourceString(628), DateTime.Now, message));
+                logger.Error(message);
             }
             finally
             {
@@ -212,21 +212,21 @@ namespace DorsaNex
             {
                 if (activationTimer != null)
                 {
-                    TimeSpan tsLoc = activationDueTimes.Values.Min() - DateTime.UtcNow;
-                    double nextTimeLoc = Math.Max(tsLoc.TotalSeconds, 0d);
+                    TimeSpan untilDue = activationDueTimes.Values.Min() - DateTime.UtcNow;
+                    double nextDue = Math.Max(untilDue.TotalSeconds, 0d);
                     // An existing timer is only moved earlier, never later, so the earliest
                     // pending deadline is kept.
-                    if (nextTimeLoc < nextDueSeconds)
+                    if (nextDue < nextDueSeconds)
                     {
-                        nextDueSeconds = nextTimeLoc;
+                        nextDueSeconds = nextDue;
                         activationTimer.Change(TimeSpan.FromSeconds(nextDueSeconds), TimeSpan.FromMilliseconds(-1));
                     }
                 }
                 else
                 {
-                    TimeSpan tsLoc = activationDueTimes.Values.Min() - DateTime.UtcNow;
+                    TimeSpan untilDue = activationDueTimes.Values.Min() - DateTime.UtcNow;
                     // The first timer waits for the earliest due time across all tracked alarms.
-                    nextDueSeconds = Math.Max(tsLoc.TotalSeconds, 0d);
+                    nextDueSeconds = Math.Max(untilDue.TotalSeconds, 0d);
                     activationTimer = new Timer(CallbackHolder.Instance.SnapshotTrackedSources, null, TimeSpan.FromSeconds(nextDueSeconds), TimeSpan.FromMilliseconds(-1));
                 }
             }
