@@ -145,7 +145,7 @@ namespace DorsaNex
             if ((state.state & AlarmState.Deleted) != 0)
             {
                 // 删除
-                ((ConditionState)condition).Retain.Value = false;
+                condition.Retain.Value = false;
             }
 
             // Non-exclusive limit alarms can hold several limit states at once, so every matching

@@ -59,34 +59,34 @@ namespace DorsaNex
                         // so clients can neither read nor write it. For example, Limits = {100,
                         // null, null, 5} leaves only HighHigh and LowLow accessible.
                         var alarm = new ExclusiveLevelAlarmState(this);
-                        (alarm as LimitAlarmState).HighHighLimit = new PropertyState<double>(alarm);
-                        (alarm as LimitAlarmState).HighLimit = new PropertyState<double>(alarm);
-                        (alarm as LimitAlarmState).LowLimit = new PropertyState<double>(alarm);
-                        (alarm as LimitAlarmState).LowLowLimit = new PropertyState<double>(alarm);
-                        (alarm as LimitAlarmState).HighHighLimit.AccessLevel = AlarmStatus.Limits[0].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.None;
-                        (alarm as LimitAlarmState).HighLimit.AccessLevel = AlarmStatus.Limits[1].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.None;
-                        (alarm as LimitAlarmState).LowLimit.AccessLevel = AlarmStatus.Limits[2].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.None;
-                        (alarm as LimitAlarmState).LowLowLimit.AccessLevel = AlarmStatus.Limits[3].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.None;
+                        alarm.HighHighLimit = new PropertyState<double>(alarm);
+                        alarm.HighLimit = new PropertyState<double>(alarm);
+                        alarm.LowLimit = new PropertyState<double>(alarm);
+                        alarm.LowLowLimit = new PropertyState<double>(alarm);
+                        alarm.HighHighLimit.AccessLevel = AlarmStatus.Limits[0].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.None;
+                        alarm.HighLimit.AccessLevel = AlarmStatus.Limits[1].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.None;
+                        alarm.LowLimit.AccessLevel = AlarmStatus.Limits[2].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.None;
+                        alarm.LowLowLimit.AccessLevel = AlarmStatus.Limits[3].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.None;
                         alarmConditionState = alarm;
                         break;
                     }
                 case AlarmType.NonExclusiveLevel:
                     {
                         var alarm = new NonExclusiveLevelAlarmState(this);
-                        (alarm as LimitAlarmState).HighHighLimit = new PropertyState<double>(alarm);
-                        (alarm as LimitAlarmState).HighLimit = new PropertyState<double>(alarm);
-                        (alarm as LimitAlarmState).LowLimit = new PropertyState<double>(alarm);
-                        (alarm as LimitAlarmState).LowLowLimit = new PropertyState<double>(alarm);
+                        alarm.HighHighLimit = new PropertyState<double>(alarm);
+                        alarm.HighLimit = new PropertyState<double>(alarm);
+                        alarm.LowLimit = new PropertyState<double>(alarm);
+                        alarm.LowLowLimit = new PropertyState<double>(alarm);
                         // Non-exclusive alarms report each limit with its own two-state variable,
                         // so all four sub-states are always created, whichever limits are set.
                         alarm.HighHighState = new TwoStateVariableState(alarm);
                         alarm.HighState = new TwoStateVariableState(alarm);
                         alarm.LowState = new TwoStateVariableState(alarm);
                         alarm.LowLowState = new TwoStateVariableState(alarm);
-                        (alarm as LimitAlarmState).HighHighLimit.AccessLevel = AlarmStatus.Limits[0].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.None;
-                        (alarm as LimitAlarmState).HighLimit.AccessLevel = AlarmStatus.Limits[1].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.None;
-                        (alarm as LimitAlarmState).LowLimit.AccessLevel = AlarmStatus.Limits[2].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.None;
-                        (alarm as LimitAlarmState).LowLowLimit.AccessLevel = AlarmStatus.Limits[3].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.None;
+                        alarm.HighHighLimit.AccessLevel = AlarmStatus.Limits[0].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.None;
+                        alarm.HighLimit.AccessLevel = AlarmStatus.Limits[1].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.None;
+                        alarm.LowLimit.AccessLevel = AlarmStatus.Limits[2].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.None;
+                        alarm.LowLowLimit.AccessLevel = AlarmStatus.Limits[3].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.None;
                         alarmConditionState = alarm;
                         break;
                     }
@@ -95,64 +95,64 @@ namespace DorsaNex
                         // Exclusive deviation alarms follow the same rule as level alarms: an
                         // unset limit gets AccessLevels.None.
                         var alarm = new ExclusiveDeviationAlarmState(this);
-                        (alarm as LimitAlarmState).HighHighLimit = new PropertyState<double>(alarm);
-                        (alarm as LimitAlarmState).HighLimit = new PropertyState<double>(alarm);
-                        (alarm as LimitAlarmState).LowLimit = new PropertyState<double>(alarm);
-                        (alarm as LimitAlarmState).LowLowLimit = new PropertyState<double>(alarm);
-                        (alarm as LimitAlarmState).HighHighLimit.AccessLevel = AlarmStatus.Limits[0].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.None;
-                        (alarm as LimitAlarmState).HighLimit.AccessLevel = AlarmStatus.Limits[1].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.None;
-                        (alarm as LimitAlarmState).LowLimit.AccessLevel = AlarmStatus.Limits[2].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.None;
-                        (alarm as LimitAlarmState).LowLowLimit.AccessLevel = AlarmStatus.Limits[3].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.None;
+                        alarm.HighHighLimit = new PropertyState<double>(alarm);
+                        alarm.HighLimit = new PropertyState<double>(alarm);
+                        alarm.LowLimit = new PropertyState<double>(alarm);
+                        alarm.LowLowLimit = new PropertyState<double>(alarm);
+                        alarm.HighHighLimit.AccessLevel = AlarmStatus.Limits[0].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.None;
+                        alarm.HighLimit.AccessLevel = AlarmStatus.Limits[1].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.None;
+                        alarm.LowLimit.AccessLevel = AlarmStatus.Limits[2].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.None;
+                        alarm.LowLowLimit.AccessLevel = AlarmStatus.Limits[3].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.None;
                         alarmConditionState = alarm;
                         break;
                     }
                 case AlarmType.NonExclusiveDeviation:
                     {
                         var alarm = new NonExclusiveDeviationAlarmState(this);
-                        (alarm as LimitAlarmState).HighHighLimit = new PropertyState<double>(alarm);
-                        (alarm as LimitAlarmState).HighLimit = new PropertyState<double>(alarm);
-                        (alarm as LimitAlarmState).LowLimit = new PropertyState<double>(alarm);
-                        (alarm as LimitAlarmState).LowLowLimit = new PropertyState<double>(alarm);
+                        alarm.HighHighLimit = new PropertyState<double>(alarm);
+                        alarm.HighLimit = new PropertyState<double>(alarm);
+                        alarm.LowLimit = new PropertyState<double>(alarm);
+                        alarm.LowLowLimit = new PropertyState<double>(alarm);
                         alarm.HighHighState = new TwoStateVariableState(alarm);
                         alarm.HighState = new TwoStateVariableState(alarm);
                         alarm.LowState = new TwoStateVariableState(alarm);
                         alarm.LowLowState = new TwoStateVariableState(alarm);
-                        (alarm as LimitAlarmState).HighHighLimit.AccessLevel = AlarmStatus.Limits[0].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.CurrentWrite;
-                        (alarm as LimitAlarmState).HighLimit.AccessLevel = AlarmStatus.Limits[1].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.CurrentWrite;
-                        (alarm as LimitAlarmState).LowLimit.AccessLevel = AlarmStatus.Limits[2].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.CurrentWrite;
-                        (alarm as LimitAlarmState).LowLowLimit.AccessLevel = AlarmStatus.Limits[3].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.CurrentWrite;
+                        alarm.HighHighLimit.AccessLevel = AlarmStatus.Limits[0].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.CurrentWrite;
+                        alarm.HighLimit.AccessLevel = AlarmStatus.Limits[1].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.CurrentWrite;
+                        alarm.LowLimit.AccessLevel = AlarmStatus.Limits[2].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.CurrentWrite;
+                        alarm.LowLowLimit.AccessLevel = AlarmStatus.Limits[3].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.CurrentWrite;
                         alarmConditionState = alarm;
                         break;
                     }
                 case AlarmType.ExclusiveRateOfChange:
                     {
                         var alarm = new ExclusiveRateOfChangeAlarmState(this);
-                        (alarm as LimitAlarmState).HighHighLimit = new PropertyState<double>(alarm);
-                        (alarm as LimitAlarmState).HighLimit = new PropertyState<double>(alarm);
-                        (alarm as LimitAlarmState).LowLimit = new PropertyState<double>(alarm);
-                        (alarm as LimitAlarmState).LowLowLimit = new PropertyState<double>(alarm);
-                        (alarm as LimitAlarmState).HighHighLimit.AccessLevel = AlarmStatus.Limits[0].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.CurrentWrite;
-                        (alarm as LimitAlarmState).HighLimit.AccessLevel = AlarmStatus.Limits[1].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.CurrentWrite;
-                        (alarm as LimitAlarmState).LowLimit.AccessLevel = AlarmStatus.Limits[2].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.CurrentWrite;
-                        (alarm as LimitAlarmState).LowLowLimit.AccessLevel = AlarmStatus.Limits[3].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.CurrentWrite;
+                        alarm.HighHighLimit = new PropertyState<double>(alarm);
+                        alarm.HighLimit = new PropertyState<double>(alarm);
+                        alarm.LowLimit = new PropertyState<double>(alarm);
+                        alarm.LowLowLimit = new PropertyState<double>(alarm);
+                        alarm.HighHighLimit.AccessLevel = AlarmStatus.Limits[0].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.CurrentWrite;
+                        alarm.HighLimit.AccessLevel = AlarmStatus.Limits[1].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.CurrentWrite;
+                        alarm.LowLimit.AccessLevel = AlarmStatus.Limits[2].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.CurrentWrite;
+                        alarm.LowLowLimit.AccessLevel = AlarmStatus.Limits[3].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.CurrentWrite;
                         alarmConditionState = alarm;
                         break;
                     }
                 case AlarmType.NonExclusiveRateOfChange:
                     {
                         var alarm = new NonExclusiveRateOfChangeAlarmState(this);
-                        (alarm as LimitAlarmState).HighHighLimit = new PropertyState<double>(alarm);
-                        (alarm as LimitAlarmState).HighLimit = new PropertyState<double>(alarm);
-                        (alarm as LimitAlarmState).LowLimit = new PropertyState<double>(alarm);
-                        (alarm as LimitAlarmState).LowLowLimit = new PropertyState<double>(alarm);
+                        alarm.HighHighLimit = new PropertyState<double>(alarm);
+                        alarm.HighLimit = new PropertyState<double>(alarm);
+                        alarm.LowLimit = new PropertyState<double>(alarm);
+                        alarm.LowLowLimit = new PropertyState<double>(alarm);
                         alarm.HighHighState = new TwoStateVariableState(alarm);
                         alarm.HighState = new TwoStateVariableState(alarm);
                         alarm.LowState = new TwoStateVariableState(alarm);
                         alarm.LowLowState = new TwoStateVariableState(alarm);
-                        (alarm as LimitAlarmState).HighHighLimit.AccessLevel = AlarmStatus.Limits[0].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.CurrentWrite;
-                        (alarm as LimitAlarmState).HighLimit.AccessLevel = AlarmStatus.Limits[1].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.CurrentWrite;
-                        (alarm as LimitAlarmState).LowLimit.AccessLevel = AlarmStatus.Limits[2].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.CurrentWrite;
-                        (alarm as LimitAlarmState).LowLowLimit.AccessLevel = AlarmStatus.Limits[3].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.CurrentWrite;
+                        alarm.HighHighLimit.AccessLevel = AlarmStatus.Limits[0].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.CurrentWrite;
+                        alarm.HighLimit.AccessLevel = AlarmStatus.Limits[1].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.CurrentWrite;
+                        alarm.LowLimit.AccessLevel = AlarmStatus.Limits[2].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.CurrentWrite;
+                        alarm.LowLowLimit.AccessLevel = AlarmStatus.Limits[3].HasValue ? AccessLevels.CurrentReadOrWrite : AccessLevels.CurrentWrite;
                         alarmConditionState = alarm;
                         break;
                     }

@@ -51,23 +51,23 @@ namespace DorsaNex
                 {
                     quality = value.StatusCode.Code;
                 }
-                else if (settings.ActivationValueQuality.HasValue && StatusCode.IsNotGood((StatusCode)settings.ActivationValueQuality.Value))
+                else if (settings.ActivationValueQuality.HasValue && StatusCode.IsNotGood(settings.ActivationValueQuality.Value))
                 {
                     quality = settings.ActivationValueQuality.Value;
                 }
-                else if (settings.LimitsQuality[0].HasValue && StatusCode.IsNotGood((StatusCode)settings.LimitsQuality[0].Value))
+                else if (settings.LimitsQuality[0].HasValue && StatusCode.IsNotGood(settings.LimitsQuality[0].Value))
                 {
                     quality = settings.LimitsQuality[0].Value;
                 }
-                else if (settings.LimitsQuality[1].HasValue && StatusCode.IsNotGood((StatusCode)settings.LimitsQuality[1].Value))
+                else if (settings.LimitsQuality[1].HasValue && StatusCode.IsNotGood(settings.LimitsQuality[1].Value))
                 {
                     quality = settings.LimitsQuality[1].Value;
                 }
-                else if (settings.LimitsQuality[2].HasValue && StatusCode.IsNotGood((StatusCode)settings.LimitsQuality[2].Value))
+                else if (settings.LimitsQuality[2].HasValue && StatusCode.IsNotGood(settings.LimitsQuality[2].Value))
                 {
                     quality = settings.LimitsQuality[2].Value;
                 }
-                else if (settings.LimitsQuality[3].HasValue && StatusCode.IsNotGood((StatusCode)settings.LimitsQuality[3].Value))
+                else if (settings.LimitsQuality[3].HasValue && StatusCode.IsNotGood(settings.LimitsQuality[3].Value))
                 {
                     quality = settings.LimitsQuality[3].Value;
                 }
@@ -131,7 +131,7 @@ namespace DorsaNex
 
                     // When QualityGoodOnly is set, a bad-quality reading updates quality but never
                     // changes the active or limit states.
-                    if (!settings.QualityGoodOnly || StatusCode.IsGood((StatusCode)quality))
+                    if (!settings.QualityGoodOnly || StatusCode.IsGood(quality))
                     {
                         bool limitChanged = false;
                         bool active = (settings.state & AlarmState.Active) != 0;

@@ -34,7 +34,7 @@ namespace DorsaNex
                 // depend on the server locale.
                 UpdateAlarmStatus(updateItem, new DataValue(
                     new Variant(updateItem.StatisticsData.TotalTimeOn.ToString(null,
-                            CultureInfo.InvariantCulture)), (StatusCode)updateItem.lastQuality));
+                            CultureInfo.InvariantCulture)), updateItem.lastQuality));
             }
         }
 

@@ -163,7 +163,7 @@ namespace DorsaNex
             TypeDefinitionId = ObjectTypeIds.BaseObjectType;
             ReferenceTypeId = null;
             // Starts with no event notifier bits set.
-            EventNotifier = (byte)0;
+            EventNotifier = 0;
         }
 
         /// <summary>
