@@ -281,10 +281,7 @@ namespace DorsaNex
         private void CacheAlarmStatus(AlarmStatus status)
         {
 
-            // The dictionary reference is read once so that the same object is locked and written.
-            Dictionary<NodeId, AlarmStatus> pStatuses = lastChangesToPersist;
-
-            lock (pStatuses)
+            lock (lastChangesToPersist)
             {
                 lastChangesToPersist[status.nodeId] = status;
 

@@ -253,9 +253,6 @@ namespace DorsaNex
         /// </summary>
         private ServiceResult RespondToDialog(ISystemContext context, DialogConditionState dialogState, int selectedResponse)
         {
-            ServiceResult output = null;
-
-
             lock (syncLock)
             {
                 // The enumerator is used explicitly and disposed in finally, because the loop can
@@ -270,8 +267,7 @@ namespace DorsaNex
                         AlarmStatus status = valueCollection.Current.Handle as AlarmStatus;
                         if (status == null)
                         {
-                            output = StatusCodes.BadEventIdUnknown;
-                            return output;
+                            return StatusCodes.BadEventIdUnknown;
                         }
                         else
                         {

@@ -39,10 +39,9 @@ namespace DorsaNex
         {
             SaveTimerState timerState = new SaveTimerState();
             timerState.timeout = howLong;
-            List<SourceState> tmp = pendingSources;
             try
             {
-                Monitor.Enter(tmp);
+                Monitor.Enter(pendingSources);
                 if (!savePassRunning && saveTimer == null)
                 {
                     // This is a one-shot timer because a period of -1 ms turns off repeats. It is
@@ -53,8 +52,8 @@ namespace DorsaNex
             }
             finally
             {
-                if (Monitor.IsEntered(tmp))
-                    Monitor.Exit(tmp);
+                if (Monitor.IsEntered(pendingSources))
+                    Monitor.Exit(pendingSources);
             }
         }
 
@@ -62,12 +61,9 @@ namespace DorsaNex
         {
             List<AlarmStatus> armsPersist = new List<AlarmStatus>();
             List<AlarmStatus> armsRemove = new List<AlarmStatus>();
-            // The dictionary is captured once so that Enter and Exit always act on the same
-            // object.
-            Dictionary<NodeId, AlarmStatus> dict = lastChangesToPersist;
             try
             {
-                Monitor.Enter(dict);
+                Monitor.Enter(lastChangesToPersist);
                 // The queue is copied and cleared under the lock, so database writes run without
                 // holding it.
                 armsPersist.AddRange(lastChangesToPersist.Values);
@@ -75,8 +71,8 @@ namespace DorsaNex
             }
             finally
             {
-                if (Monitor.IsEntered(dict))
-                    Monitor.Exit(dict);
+                if (Monitor.IsEntered(lastChangesToPersist))
+                    Monitor.Exit(lastChangesToPersist);
             }
 
             while (armsPersist.Count > 0)
@@ -102,7 +98,7 @@ namespace DorsaNex
 
             try
             {
-                Monitor.Enter(dict);
+                Monitor.Enter(lastChangesToPersist);
                 while (armsRemove.Count > 0)
                 {
                     AlarmStatus item = armsRemove[0];
@@ -116,8 +112,8 @@ namespace DorsaNex
             }
             finally
             {
-                if (Monitor.IsEntered(dict))
-                    Monitor.Exit(dict);
+                if (Monitor.IsEntered(lastChangesToPersist))
+                    Monitor.Exit(lastChangesToPersist);
             }
             // This schedules another pass so deferred statuses are written once their interval has
             // elapsed.
