@@ -432,7 +432,7 @@ namespace DorsaNex
                         // A second limit change while an on/off delay is pending cancels that
                         // delay and suppresses this update. A quick flip back and forth inside the
                         // delay therefore produces no events.
-                        if (!IsSecondaryAlarmType(settings) && limitChanged)
+                        if (!HasNoAlarmType(settings) && limitChanged)
                         {
                             settings.lastTimeStateChanged = DateTime.UtcNow;
                             if (pendingTimers.ContainsKey(settings.nodeId))

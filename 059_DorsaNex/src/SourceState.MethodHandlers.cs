@@ -350,7 +350,7 @@ namespace DorsaNex
             }
         }
 
-        private bool IsPrimaryAlarmType(AlarmStatus c)
+        private bool HasAlarmType(AlarmStatus c)
         {
             if (c.type == AlarmType.NoType)
             {
@@ -361,7 +361,7 @@ namespace DorsaNex
                 return true;
             }
         }
-        private bool IsSecondaryAlarmType(AlarmStatus c)
+        private bool HasNoAlarmType(AlarmStatus c)
         {
             if (c.type != AlarmType.NoType)
             {
