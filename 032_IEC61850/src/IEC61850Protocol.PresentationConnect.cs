@@ -8,7 +8,7 @@ namespace IEC61850
         /// Prefixes the data with four fixed bytes and copies it in unchanged; the result is always
         /// exactly 4 bytes longer than the input, so 10 bytes of data give 14.
         /// </summary>
-        private byte[] EncodeBerBytes(byte[] b)
+        private byte[] AddSessionDataHeader(byte[] b)
         {
             uint length, index;
             byte[] r;
@@ -27,7 +27,7 @@ namespace IEC61850
             return r;
         }
 
-        private byte[] EncodeBerStructure(byte[] b)
+        private byte[] AddPresentationUserData(byte[] b)
         {
             byte[] returnArray;
             uint dataLength, pdvListLength, encodedDataLength, index;
@@ -182,7 +182,7 @@ namespace IEC61850
             index1 += (uint)lenRow4.Length;
 
             // Here the context identifier is 1 (the ACSE context in the table), while
-            // EncodeBerStructure uses 3 (the MMS context).
+            // AddPresentationUserData uses 3 (the MMS context).
             returnArray[index1++] = 0x02;
             returnArray[index1++] = 0x01;
             returnArray[index1++] = 0x01;

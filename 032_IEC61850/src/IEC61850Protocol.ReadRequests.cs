@@ -8,7 +8,7 @@ namespace IEC61850
 		/// Writes a 6-byte timestamp into serData[0..5]. It does nothing unless utcTimeOffset is 6,
 		/// the string is non-blank and the date part parses. serData must hold at least 6 bytes.
 		/// </summary>
-		private void SetUTCTime(string dateTimeStr, ref byte[] serData, UInt32 utcTimeOffset)
+		private void EncodeBinaryTime(string dateTimeStr, ref byte[] serData, UInt32 utcTimeOffset)
 		{
 			DateTime startDateTime = DateTime.MinValue;
 			DateTime dateTime;
@@ -198,22 +198,22 @@ namespace IEC61850
 					}
 				case RequestTypes.ReadDataSetDirectory   :
 					{
-						pdu = BuildReadNamedVariableList(mmsDataItemId, LogicalDeviceName, invokeID);
+						pdu = BuildNamedVariableListAttributesRequest(mmsDataItemId, LogicalDeviceName, invokeID);
 						break;
 					}
 				case RequestTypes.ReadVariableAccessAttributes :
 					{
-						pdu = EncodeVariableAccessSpec(mmsDataItemId, LogicalDeviceName, invokeID);
+						pdu = BuildVariableAccessAttributesRequest(mmsDataItemId, LogicalDeviceName, invokeID);
 						break;
 					}
 				case RequestTypes.ReadIdentify           :
 					{
-						pdu = BuildInvokeIdPdu( invokeID);
+						pdu = BuildIdentifyRequest( invokeID);
 						break;
 					}
 				default:
 					{
-						pdu = BuildAccessAttributesRequest(mmsDataItemId, LogicalDeviceName, invokeID);
+						pdu = BuildReadValueRequest(mmsDataItemId, LogicalDeviceName, invokeID);
 						break;
 					}
 			}
@@ -223,10 +223,10 @@ namespace IEC61850
 				return null;
 			}
 
-			// The wrapping order is fixed: the two Ber encoders, then the COTP header, then the
-			// ISO header outermost.
-			pdu1 = EncodeBerStructure(pdu);
-			final = EncodeBerBytes(pdu1);
+			// The wrapping order is fixed: the presentation user data, the session header, then
+			// the COTP header, then the ISO header outermost.
+			pdu1 = AddPresentationUserData(pdu);
+			final = AddSessionDataHeader(pdu1);
 
 			tpkt = AddCOTPHeader(final);
 			return AddISOHeader(tpkt);
@@ -238,7 +238,7 @@ namespace IEC61850
 		/// depend on everything inside. Adding a layer means adding it both here and in the write
 		/// sequence, or the buffer size and the written lengths will not match.
 		/// </summary>
-		private Byte[] BuildAccessAttributesRequest(String mmsDataItemId, String LogicalDeviceName, UInt32 invokeID)
+		private Byte[] BuildReadValueRequest(String mmsDataItemId, String LogicalDeviceName, UInt32 invokeID)
 		{
 			UInt32 mmsDataItemIdLen         = (UInt32)mmsDataItemId.Length;
 			UInt32 domainIdLen              = (UInt32)LogicalDeviceName.Length;
@@ -316,10 +316,10 @@ namespace IEC61850
 		}
 
 		/// <summary>
-		/// Same layout as BuildAccessAttributesRequest but with fewer layers: tag 166, then the
+		/// Same layout as BuildReadValueRequest but with fewer layers: tag 166, then the
 		/// object name, then the domain-specific pair.
 		/// </summary>
-		private Byte[] EncodeVariableAccessSpec(String mmsDataItemId, String LogicalDeviceName, UInt32 invokeID)
+		private Byte[] BuildVariableAccessAttributesRequest(String mmsDataItemId, String LogicalDeviceName, UInt32 invokeID)
 		{
 			UInt32 mmsDataItemIdLen  = (UInt32)mmsDataItemId.Length;
 			UInt32 domainIdLen       = (UInt32)LogicalDeviceName.Length;
@@ -380,7 +380,7 @@ namespace IEC61850
 		/// <summary>
 		/// Shortest of the three name requests: tag 172 directly wraps the domain-specific pair.
 		/// </summary>
-		private Byte[] BuildReadNamedVariableList(String mmsDataItemId, String LogicalDeviceName, UInt32 invokeID)
+		private Byte[] BuildNamedVariableListAttributesRequest(String mmsDataItemId, String LogicalDeviceName, UInt32 invokeID)
 		{
 			UInt32 mmsDataItemIdLen  = (UInt32)mmsDataItemId.Length;
 			UInt32 domainIdLen       = (UInt32)LogicalDeviceName.Length;
@@ -438,7 +438,7 @@ namespace IEC61850
 		/// Builds only the invoke ID and a tag-130 element. Because identifyLen is always 0, that
 		/// element has a zero-length body and takes up just its tag and length byte.
 		/// </summary>
-		private Byte[] BuildInvokeIdPdu(  UInt32 invokeID)
+		private Byte[] BuildIdentifyRequest(  UInt32 invokeID)
 		{
 			UInt32 identifyLen = 0;
 			UInt32 temp = 0;

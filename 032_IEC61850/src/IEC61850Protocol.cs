@@ -38,7 +38,7 @@ namespace IEC61850 {
             if (res == null) return null;
             // RequestType is set only once a request has actually been built.
             job.RequestType = RequestTypes.WriteValue;
-            byte[] mmsData = EncodeBerBytes(EncodeBerStructure(res));
+            byte[] mmsData = AddSessionDataHeader(AddPresentationUserData(res));
             // The COTP header wraps the MMS data first, and the ISO header goes outermost.
             byte[] mmsCPDU = AddISOHeader(AddCOTPHeader(mmsData));
             return mmsCPDU;
