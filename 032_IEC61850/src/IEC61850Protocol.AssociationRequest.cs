@@ -15,64 +15,64 @@ namespace IEC61850
 			if (requestDataPart == null)
 				return null;
 
-			byte [] exApID		= EncodeObjectIdentifier (station.ApplicationID);
-			uint exApIDLength	= (exApID != null) ? (uint)exApID.Length : 0u;
+			byte [] calledApTitle		= EncodeObjectIdentifier (station.ApplicationID);
+			uint calledApTitleLength	= (calledApTitle != null) ? (uint)calledApTitle.Length : 0u;
 
 			byte [] clientIDBytes	= EncodeObjectIdentifier (channel.ClientApplicationID);
 			uint clientIDLength	= (clientIDBytes != null) ? (uint)clientIDBytes.Length : 0u;
 
 			// The encoded identifiers are stored on the station and channel even when they are
 			// null.
-			station.SetApplicationIDArray (exApID);
+			station.SetApplicationIDArray (calledApTitle);
 			channel.SetApplicationIDArray (clientIDBytes);
 
 			// Application context name : A1 07 06 05 28 CA 22 02 03
-			uint MMSPDULengthSize	= 9;
-			uint exAEQLongSize	= 0;
+			uint aarqLength	= 9;
+			uint calledAEQualifierSize	= 0;
 
-			if (exApIDLength > 0)
+			if (calledApTitleLength > 0)
 			{
 				// The 4 covers the outer tag and length and the inner 06 tag and length, assuming
 				// each length fits in one octet.
-				MMSPDULengthSize	+= 4 + exApIDLength;
-				exAEQLongSize		= CountUnsignedSignificantBytes (station.AEQualifier);
-				MMSPDULengthSize	+= 4 + exAEQLongSize;
+				aarqLength	+= 4 + calledApTitleLength;
+				calledAEQualifierSize		= CountUnsignedSignificantBytes (station.AEQualifier);
+				aarqLength	+= 4 + calledAEQualifierSize;
 			}
 
-			uint exCharStringClientIDBytesLongSize = 0;
+			uint callingAEQualifierSize = 0;
 
 			if (clientIDLength > 0)
 			{
-				MMSPDULengthSize	+= 4 + clientIDLength;
-				exCharStringClientIDBytesLongSize = CountUnsignedSignificantBytes (channel.ClientAEQualifier);
-				MMSPDULengthSize	+= 4 + exCharStringClientIDBytesLongSize;
+				aarqLength	+= 4 + clientIDLength;
+				callingAEQualifierSize = CountUnsignedSignificantBytes (channel.ClientAEQualifier);
+				aarqLength	+= 4 + callingAEQualifierSize;
 			}
 
 			string password		= null;
 			uint passwordLength	= 0;
-			uint exlgAuthentication	= 0;
+			uint passwordLengthOctets	= 0;
 
 			if (station.AuthenticationEnabled)
 			{
 				// The 11 bytes are 8A 02 04 80, the five mechanism-name bytes, and the AC and 80
 				// tags.
-				MMSPDULengthSize	+= 11;
+				aarqLength	+= 11;
 				password		= station.AuthenticationPassword;
 				password		= password.Trim ();
 				passwordLength		= (uint)password.Length;
 
 				if (passwordLength > 0)
 				{
-					exlgAuthentication	= GetBerLengthOctetCount (passwordLength);
-					MMSPDULengthSize	+= passwordLength + exlgAuthentication;
+					passwordLengthOctets	= GetBerLengthOctetCount (passwordLength);
+					aarqLength	+= passwordLength + passwordLengthOctets;
 					// This is the length octet of the AC wrapper, whose content is the 0x80 tag,
 					// its length octets and the password.
-					MMSPDULengthSize	+= GetBerLengthOctetCount (passwordLength + exlgAuthentication + 1);
+					aarqLength	+= GetBerLengthOctetCount (passwordLength + passwordLengthOctets + 1);
 				}
 				else
 				{
 					// Without a password only 8A 02 04 00 is written.
-					MMSPDULengthSize	-= 7;
+					aarqLength	-= 7;
 				}
 			}
 
@@ -85,11 +85,11 @@ namespace IEC61850
 			uint userInfoSize	= userDataSize;
 			userDataSize		+= GetBerLengthOctetCount (userInfoSize) + 1;
 			if (requestDataPart.Length > 0)
-				MMSPDULengthSize	+= userDataSize;
+				aarqLength	+= userDataSize;
 
 			// The total is the 0x60 tag, the outer length octets and the content, so every size
 			// step above must match the bytes written below.
-			byte [] apc = new byte [1 + (int)MMSPDULengthSize + (int)GetBerLengthOctetCount (MMSPDULengthSize)];
+			byte [] apc = new byte [1 + (int)aarqLength + (int)GetBerLengthOctetCount (aarqLength)];
 			uint n = 0;
 
 			void Append (byte [] data)
@@ -99,7 +99,7 @@ namespace IEC61850
 			}
 
 			apc [n++] = 0x60;
-			Append (BerEncoderLength ((int)MMSPDULengthSize));
+			Append (BerEncoderLength ((int)aarqLength));
 
 			// Application context name
 			apc [n++] = 0xA1;
@@ -112,20 +112,20 @@ namespace IEC61850
 			apc [n++] = 0x02;
 			apc [n++] = 0x03;
 
-			if (exApIDLength > 0)
+			if (calledApTitleLength > 0)
 			{
 				// Called AP title
 				apc [n++] = 0xA2;
-				Append (BerEncoderLength ((int)exApIDLength + 2));
+				Append (BerEncoderLength ((int)calledApTitleLength + 2));
 				apc [n++] = 0x06;
-				Append (BerEncoderLength ((int)exApIDLength));
-				Append (exApID);
+				Append (BerEncoderLength ((int)calledApTitleLength));
+				Append (calledApTitle);
 
 				// Called AE qualifier
 				apc [n++] = 0xA3;
-				Append (BerEncoderLength ((int)exAEQLongSize + 2));
+				Append (BerEncoderLength ((int)calledAEQualifierSize + 2));
 				apc [n++] = 0x02;
-				Append (BerEncoderLength ((int)exAEQLongSize));
+				Append (BerEncoderLength ((int)calledAEQualifierSize));
 				Append (UnsignedToMinimalBytes (station.AEQualifier));
 			}
 
@@ -140,9 +140,9 @@ namespace IEC61850
 
 				// Calling AE qualifier
 				apc [n++] = 0xA7;
-				Append (BerEncoderLength ((int)exCharStringClientIDBytesLongSize + 2));
+				Append (BerEncoderLength ((int)callingAEQualifierSize + 2));
 				apc [n++] = 0x02;
-				Append (BerEncoderLength ((int)exCharStringClientIDBytesLongSize));
+				Append (BerEncoderLength ((int)callingAEQualifierSize));
 				Append (UnsignedToMinimalBytes (channel.ClientAEQualifier));
 			}
 
@@ -166,7 +166,7 @@ namespace IEC61850
 
 					// Calling authentication value
 					apc [n++] = 0xAC;
-					Append (BerEncoderLength ((int)(exlgAuthentication + passwordLength) + 1));
+					Append (BerEncoderLength ((int)(passwordLengthOctets + passwordLength) + 1));
 					apc [n++] = 0x80;
 					Append (BerEncoderLength ((int)passwordLength));
 

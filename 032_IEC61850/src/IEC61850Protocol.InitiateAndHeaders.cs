@@ -150,12 +150,12 @@ namespace IEC61850
             // The inner parts are built first because each enclosing length depends on the
             // finished size of what it wraps.
             var initiateRequest = BuildMMSInitiatePDU();
-            var tempStoreLen = BerEncoderLength(initiateRequest.Count());
-            var requestBuffer = new byte[1 + initiateRequest.Count() + tempStoreLen.Count()];
+            var lengthOctets = BerEncoderLength(initiateRequest.Count());
+            var requestBuffer = new byte[1 + initiateRequest.Count() + lengthOctets.Count()];
             // 0xA8 is the tag of the initiate request; the length of the PDU follows it directly.
             requestBuffer[0] = 0xA8;
-            Array.Copy(tempStoreLen, 0, requestBuffer, 1, tempStoreLen.Count());
-            Array.Copy(initiateRequest, 0, requestBuffer, 1 + tempStoreLen.Count(), initiateRequest.Count());
+            Array.Copy(lengthOctets, 0, requestBuffer, 1, lengthOctets.Count());
+            Array.Copy(initiateRequest, 0, requestBuffer, 1 + lengthOctets.Count(), initiateRequest.Count());
             return requestBuffer;
         }
 

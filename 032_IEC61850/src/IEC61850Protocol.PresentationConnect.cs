@@ -73,10 +73,10 @@ namespace IEC61850
         public byte[] AddPresentationConnectionRequest(IEC61850Station station, IEC61850Channel channel,
              byte[] requestDataPart)
         {
-            byte[] calledPsel = null, callingPsel = null, lenRow1 = null, lenRow2 = null, lenRow3 = null, lenRow4 = null, lenRow5 = null;
+            byte[] calledPsel = null, callingPsel = null, totalLengthOctets = null, normalModeLengthOctets = null, fullyEncodedLengthOctets = null, pdvListLengthOctets = null, userDataLengthOctets = null;
             byte[] modeSelector, presentationContext, returnArray;
             uint calledPselLength, callingPselLength, totalLength, normalModeParameterLength;
-            uint userDataLength, pdvListLength, fullyEncodedDataLength, userDataFieldLength, index1;
+            uint userDataLength, pdvListLength, fullyEncodedDataLength, userDataFieldLength, index;
 
             calledPsel = ParseHexBytes(station.PresentationSelector);
 
@@ -137,64 +137,64 @@ namespace IEC61850
 
             /* CONSTRUCTION OF THE RESULT */
             returnArray = new byte[1 + totalLength + GetBerLengthOctetCount(totalLength)];
-            index1 = 0;
+            index = 0;
 
-            returnArray[index1++] = 0x31;
+            returnArray[index++] = 0x31;
             // The lengths are cast to int for BerEncoderLength, so they must stay below
             // int.MaxValue.
-            lenRow1 = BerEncoderLength((int)totalLength);
-            System.Array.Copy(lenRow1, 0, returnArray, index1, lenRow1.Length);
-            index1 += (uint)lenRow1.Length;
+            totalLengthOctets = BerEncoderLength((int)totalLength);
+            System.Array.Copy(totalLengthOctets, 0, returnArray, index, totalLengthOctets.Length);
+            index += (uint)totalLengthOctets.Length;
 
-            System.Array.Copy(modeSelector, 0, returnArray, index1, modeSelector.Length);
-            index1 += (uint)modeSelector.Length;
+            System.Array.Copy(modeSelector, 0, returnArray, index, modeSelector.Length);
+            index += (uint)modeSelector.Length;
 
             // Normal mode parameter
-            returnArray[index1++] = 0xa2;
-            lenRow2 = BerEncoderLength((int)normalModeParameterLength);
-            System.Array.Copy(lenRow2, 0, returnArray, index1, lenRow2.Length);
-            index1 += (uint)lenRow2.Length;
+            returnArray[index++] = 0xa2;
+            normalModeLengthOctets = BerEncoderLength((int)normalModeParameterLength);
+            System.Array.Copy(normalModeLengthOctets, 0, returnArray, index, normalModeLengthOctets.Length);
+            index += (uint)normalModeLengthOctets.Length;
 
             // The calling selector is written before the called one, and the order of the 0x81 and
             // 0x82 tags must be kept.
-            returnArray[index1++] = 0x81;
-            returnArray[index1++] = (byte)callingPselLength;
-            System.Array.Copy(callingPsel, 0, returnArray, index1, callingPselLength);
-            index1 += callingPselLength;
+            returnArray[index++] = 0x81;
+            returnArray[index++] = (byte)callingPselLength;
+            System.Array.Copy(callingPsel, 0, returnArray, index, callingPselLength);
+            index += callingPselLength;
 
-            returnArray[index1++] = 0x82;
-            returnArray[index1++] = (byte)calledPselLength;
-            System.Array.Copy(calledPsel, 0, returnArray, index1, calledPselLength);
-            index1 += calledPselLength;
+            returnArray[index++] = 0x82;
+            returnArray[index++] = (byte)calledPselLength;
+            System.Array.Copy(calledPsel, 0, returnArray, index, calledPselLength);
+            index += calledPselLength;
 
-            System.Array.Copy(presentationContext, 0, returnArray, index1, presentationContext.Length);
-            index1 += (uint)presentationContext.Length;
+            System.Array.Copy(presentationContext, 0, returnArray, index, presentationContext.Length);
+            index += (uint)presentationContext.Length;
 
             // User data
-            returnArray[index1++] = 0x61;
-            lenRow3 = BerEncoderLength((int)fullyEncodedDataLength);
-            System.Array.Copy(lenRow3, 0, returnArray, index1, lenRow3.Length);
-            index1 += (uint)lenRow3.Length;
+            returnArray[index++] = 0x61;
+            fullyEncodedLengthOctets = BerEncoderLength((int)fullyEncodedDataLength);
+            System.Array.Copy(fullyEncodedLengthOctets, 0, returnArray, index, fullyEncodedLengthOctets.Length);
+            index += (uint)fullyEncodedLengthOctets.Length;
 
-            returnArray[index1++] = 0x30;
-            lenRow4 = BerEncoderLength((int)pdvListLength);
-            System.Array.Copy(lenRow4, 0, returnArray, index1, lenRow4.Length);
-            index1 += (uint)lenRow4.Length;
+            returnArray[index++] = 0x30;
+            pdvListLengthOctets = BerEncoderLength((int)pdvListLength);
+            System.Array.Copy(pdvListLengthOctets, 0, returnArray, index, pdvListLengthOctets.Length);
+            index += (uint)pdvListLengthOctets.Length;
 
             // Here the context identifier is 1 (the ACSE context in the table), while
             // AddPresentationUserData uses 3 (the MMS context).
-            returnArray[index1++] = 0x02;
-            returnArray[index1++] = 0x01;
-            returnArray[index1++] = 0x01;
-            returnArray[index1++] = 0xa0;
-            lenRow5 = BerEncoderLength((int)userDataLength);
-            System.Array.Copy(lenRow5, 0, returnArray, index1, lenRow5.Length);
-            index1 += (uint)lenRow5.Length;
+            returnArray[index++] = 0x02;
+            returnArray[index++] = 0x01;
+            returnArray[index++] = 0x01;
+            returnArray[index++] = 0xa0;
+            userDataLengthOctets = BerEncoderLength((int)userDataLength);
+            System.Array.Copy(userDataLengthOctets, 0, returnArray, index, userDataLengthOctets.Length);
+            index += (uint)userDataLengthOctets.Length;
 
             if (userDataLength > 0)
             {
-                System.Array.Copy(requestDataPart, 0, returnArray, index1, userDataLength);
-                index1 += userDataLength;
+                System.Array.Copy(requestDataPart, 0, returnArray, index, userDataLength);
+                index += userDataLength;
             }
 
             return returnArray;

@@ -66,19 +66,19 @@ namespace IEC61850
 			TimeSpan millisecondsTimeSpan = temporaryTimeSpan - daysTimeSpan;
 			UInt32 miliseconds = (UInt32)millisecondsTimeSpan.TotalMilliseconds;
 			Byte temp = 0;
-			UInt16 temp1 = 0;
+			UInt16 halfWord = 0;
 			// The layout is big-endian: 4 bytes of milliseconds, then 2 bytes of the day count.
 			// The example above gives 00 00 04 E2 00 02. Day counts above 65535 keep only their
 			// low 16 bits.
-			temp1 = (UInt16)(miliseconds >> 16);
-			temp = (byte)(temp1 >> 8);
+			halfWord = (UInt16)(miliseconds >> 16);
+			temp = (byte)(halfWord >> 8);
 			serData[0] = temp;
-			temp = (byte)temp1;
+			temp = (byte)halfWord;
 			serData[1] = temp;
-			temp1 = (UInt16)(miliseconds);
-			temp = (byte)(temp1 >> 8);
+			halfWord = (UInt16)(miliseconds);
+			temp = (byte)(halfWord >> 8);
 			serData[2] = temp;
-			temp = (byte)temp1;
+			temp = (byte)halfWord;
 			serData[3] = temp;
 			UInt16 t = (UInt16)day;
 			temp = (byte)(t >> 8);
@@ -146,18 +146,18 @@ namespace IEC61850
 			TimeSpan temporaryTimeSpan = dateTime - startDateTime;
 			UInt32 Seconds = (UInt32)temporaryTimeSpan.TotalSeconds;
 			Byte temp = 0;
-			UInt16 temp1 = 0;
+			UInt16 halfWord = 0;
 			// Big-endian seconds in bytes 0..3, the low 24 bits of the fraction in bytes 4..6, and
 			// the constant 10 in byte 7. "1970-01-01 00:01:00.5" gives 00 00 00 3C 00 00 05 0A.
-			temp1 = (UInt16)(Seconds >> 16);
-			temp = (byte)(temp1 >> 8);
+			halfWord = (UInt16)(Seconds >> 16);
+			temp = (byte)(halfWord >> 8);
 			serData[0] = temp;
-			temp = (byte)(temp1);
+			temp = (byte)(halfWord);
 			serData[1] = temp;
-			temp1 = (UInt16)Seconds;
-			temp = (byte)(temp1 >> 8);
+			halfWord = (UInt16)Seconds;
+			temp = (byte)(halfWord >> 8);
 			serData[2] = temp;
-			temp = (byte)(temp1);
+			temp = (byte)(halfWord);
 			serData[3] = temp;
 			temp = (byte)(milisec >> 16);
 			serData[4] = temp;
@@ -184,9 +184,9 @@ namespace IEC61850
 		public Byte[] BuildReadRequest(String mmsDataItemId, String LogicalDeviceName, RequestTypes requestType, UInt32 invokeID)
 		{
 			byte[] pdu   = null;
-			byte[] pdu1  = null;
-			byte[] final = null;
-			byte[] tpkt  = null;
+			byte[] userData = null;
+			byte[] sessionData = null;
+			byte[] cotpData = null;
 
 			// ReadDataSet builds no PDU, so the method returns null for it. Any type not listed
 			// falls to the default builder.
@@ -225,11 +225,11 @@ namespace IEC61850
 
 			// The wrapping order is fixed: the presentation user data, the session header, then
 			// the COTP header, then the ISO header outermost.
-			pdu1 = AddPresentationUserData(pdu);
-			final = AddSessionDataHeader(pdu1);
+			userData = AddPresentationUserData(pdu);
+			sessionData = AddSessionDataHeader(userData);
 
-			tpkt = AddCOTPHeader(final);
-			return AddISOHeader(tpkt);
+			cotpData = AddCOTPHeader(sessionData);
+			return AddISOHeader(cotpData);
 		}
 
 		/// <summary>
@@ -265,8 +265,8 @@ namespace IEC61850
 			accessSpecLen      = listOfVariableLen + GetBerLengthOctetCount(listOfVariableLen) + 1;
 			readLen            = accessSpecLen + GetBerLengthOctetCount(accessSpecLen) + 1;
 
-			byte[] invokeidlen = AsnEncoderLong((Int32)invokeID);
-			invokeIdLen = (UInt32)invokeidlen.Length;
+			byte[] invokeIdBytes = AsnEncoderLong((Int32)invokeID);
+			invokeIdLen = (UInt32)invokeIdBytes.Length;
 			requestLen  = readLen + GetBerLengthOctetCount(readLen) + 1;
 			requestLen += invokeIdLen + GetBerLengthOctetCount(invokeIdLen) + 1;
 
@@ -278,7 +278,7 @@ namespace IEC61850
 			WriteBerLength(ref pdu, ref total, requestLen);
 			pdu[total++] = 2;
 			WriteBerLength(ref pdu, ref total, invokeIdLen);
-			Array.Copy(invokeidlen, 0, pdu, total, invokeIdLen);
+			Array.Copy(invokeIdBytes, 0, pdu, total, invokeIdLen);
 			total = total + invokeIdLen;
 
 			pdu[total++] = 164;
@@ -340,8 +340,8 @@ namespace IEC61850
 			objectNameLen      = domainSpecificLen + GetBerLengthOctetCount(domainSpecificLen) + 1;
 			attributesLen      = objectNameLen + GetBerLengthOctetCount(objectNameLen) + 1;
 
-			byte[] invokeidlen = AsnEncoderLong((Int32)invokeID);
-			invokeIdLen = (UInt32)invokeidlen.Length;
+			byte[] invokeIdBytes = AsnEncoderLong((Int32)invokeID);
+			invokeIdLen = (UInt32)invokeIdBytes.Length;
 			requestLen  = attributesLen + GetBerLengthOctetCount(attributesLen) + 1;
 			requestLen += invokeIdLen + GetBerLengthOctetCount(invokeIdLen) + 1;
 
@@ -351,7 +351,7 @@ namespace IEC61850
 			WriteBerLength(ref pdu, ref total, requestLen);
 			pdu[total++] = 2;
 			WriteBerLength(ref pdu, ref total, invokeIdLen);
-			Array.Copy(invokeidlen, 0, pdu, total, invokeIdLen);
+			Array.Copy(invokeIdBytes, 0, pdu, total, invokeIdLen);
 			total = total + invokeIdLen;
 
 			pdu[total++] = 166;
@@ -399,8 +399,8 @@ namespace IEC61850
 			domainSpecificLen += domainIdLen + GetBerLengthOctetCount(domainIdLen) + 1;
 			attributesLen      = domainSpecificLen + GetBerLengthOctetCount(domainSpecificLen) + 1;
 
-			byte[] invokeidlen = AsnEncoderLong((Int32)invokeID);
-			invokeIdLen = (UInt32)invokeidlen.Length;
+			byte[] invokeIdBytes = AsnEncoderLong((Int32)invokeID);
+			invokeIdLen = (UInt32)invokeIdBytes.Length;
 			requestLen  = attributesLen + GetBerLengthOctetCount(attributesLen) + 1;
 			requestLen += invokeIdLen + GetBerLengthOctetCount(invokeIdLen) + 1;
 
@@ -410,7 +410,7 @@ namespace IEC61850
 			WriteBerLength(ref pdu, ref total, requestLen);
 			pdu[total++] = 2;
 			WriteBerLength(ref pdu, ref total, invokeIdLen);
-			Array.Copy(invokeidlen, 0, pdu, total, invokeIdLen);
+			Array.Copy(invokeIdBytes, 0, pdu, total, invokeIdLen);
 			total = total + invokeIdLen;
 
 			pdu[total++] = 172;
@@ -441,29 +441,29 @@ namespace IEC61850
 		private Byte[] BuildIdentifyRequest(  UInt32 invokeID)
 		{
 			UInt32 identifyLen = 0;
-			UInt32 temp = 0;
-			UInt32 length = 0;
+			UInt32 requestLen = 0;
+			UInt32 invokeIdLen = 0;
 			byte[] pdu = null;
-			UInt32 i_temp = 0;
+			UInt32 index = 0;
 
-			byte[] invokeidlen = AsnEncoderLong((Int32)invokeID);
+			byte[] invokeIdBytes = AsnEncoderLong((Int32)invokeID);
 
-			length = (UInt32)(invokeidlen.Length);
+			invokeIdLen = (UInt32)(invokeIdBytes.Length);
 
-			temp  = identifyLen + GetBerLengthOctetCount(identifyLen) + 1;
-			temp += length + GetBerLengthOctetCount(length) + 1;
-			pdu = new byte[1 + temp + GetBerLengthOctetCount(temp)];
+			requestLen  = identifyLen + GetBerLengthOctetCount(identifyLen) + 1;
+			requestLen += invokeIdLen + GetBerLengthOctetCount(invokeIdLen) + 1;
+			pdu = new byte[1 + requestLen + GetBerLengthOctetCount(requestLen)];
 
 
-			pdu[i_temp++] = 160;
-			WriteBerLength(ref pdu, ref i_temp, temp);
-			pdu[i_temp++] = 2;
-			WriteBerLength(ref pdu, ref i_temp, length);
-			Array.Copy(invokeidlen, 0, pdu, i_temp, length);
-			i_temp = i_temp + length;
+			pdu[index++] = 160;
+			WriteBerLength(ref pdu, ref index, requestLen);
+			pdu[index++] = 2;
+			WriteBerLength(ref pdu, ref index, invokeIdLen);
+			Array.Copy(invokeIdBytes, 0, pdu, index, invokeIdLen);
+			index = index + invokeIdLen;
 
-			pdu[i_temp++] = 130;
-			WriteBerLength(ref pdu, ref i_temp, identifyLen);
+			pdu[index++] = 130;
+			WriteBerLength(ref pdu, ref index, identifyLen);
 
 			return pdu;
 		}

@@ -353,16 +353,16 @@ namespace IEC61850
         public byte[] BuildAssociateRequest(IEC61850Station station, IEC61850Channel channel)
         {
             byte[] mmsInitiateRequestBuffer;
-            byte[] mmsInitiateRequestBuffer2;
+            byte[] associationRequestBuffer;
             byte[] presConnectMessageBuffer;
             byte[] sessionConnectMessageBuffer;
             byte[] cpReqConnectMessageBuffer;
 
             mmsInitiateRequestBuffer = BuildMMSInitiateRequest();
 
-            mmsInitiateRequestBuffer2 = AddAssociationControlRequest(station, channel, mmsInitiateRequestBuffer);
+            associationRequestBuffer = AddAssociationControlRequest(station, channel, mmsInitiateRequestBuffer);
 
-            presConnectMessageBuffer = AddPresentationConnectionRequest(station, channel, mmsInitiateRequestBuffer2);
+            presConnectMessageBuffer = AddPresentationConnectionRequest(station, channel, associationRequestBuffer);
 
             sessionConnectMessageBuffer = BuildSessionConnectRequest(station, channel, presConnectMessageBuffer);
 
@@ -375,7 +375,7 @@ namespace IEC61850
         /// Builds the session connect SPDU around the presentation payload; returns null when
         /// either selector is missing or empty. Both selectors are stored for checking replies.
         /// </summary>
-        private byte[] BuildSessionConnectRequest(IEC61850Station destIEC618501Station, IEC61850Channel channel, byte[] presConnectMessageParam)
+        private byte[] BuildSessionConnectRequest(IEC61850Station station, IEC61850Channel channel, byte[] presConnectMessageParam)
         {
             byte[] calledSelector = null;
             byte[] callingSelector = null;
@@ -383,10 +383,10 @@ namespace IEC61850
             uint calledSelectorLen = 0;
             uint userDataLen = 0;
 
-            byte[] presMessageBuffer;
+            byte[] sessionMessageBuffer;
             uint indexInMessage = 0;
 
-            calledSelector = ParseHexBytes(destIEC618501Station.SessionSelector);
+            calledSelector = ParseHexBytes(station.SessionSelector);
 
             if (calledSelector is null)
                 return null;
@@ -404,70 +404,70 @@ namespace IEC61850
 
             callingSelectorLen = (uint)callingSelector.Length;
 
-            destIEC618501Station.SetSessionSelectorArray(calledSelector);
+            station.SetSessionSelectorArray(calledSelector);
             channel.SetSessionSelectorArray(callingSelector);
 
             userDataLen = (uint)presConnectMessageParam.Length;
 
             // The 20 bytes are the fixed items: type and length, connect item, options, version,
             // requirements, and tag plus length for both selectors and the user data.
-            presMessageBuffer = new byte[20 + calledSelectorLen + callingSelectorLen + userDataLen];
+            sessionMessageBuffer = new byte[20 + calledSelectorLen + callingSelectorLen + userDataLen];
 
             // SPDU Type CN
-            presMessageBuffer[indexInMessage++] = 13;
+            sessionMessageBuffer[indexInMessage++] = 13;
 
             // SPDU Length
-            presMessageBuffer[indexInMessage++] = 0;
+            sessionMessageBuffer[indexInMessage++] = 0;
 
             // Connect/Accept Item
-            presMessageBuffer[indexInMessage++] = 5;
-            presMessageBuffer[indexInMessage++] = 6;
+            sessionMessageBuffer[indexInMessage++] = 5;
+            sessionMessageBuffer[indexInMessage++] = 6;
 
             // Protocol Options
-            presMessageBuffer[indexInMessage++] = 19;
-            presMessageBuffer[indexInMessage++] = 1;
-            presMessageBuffer[indexInMessage++] = 0;
+            sessionMessageBuffer[indexInMessage++] = 19;
+            sessionMessageBuffer[indexInMessage++] = 1;
+            sessionMessageBuffer[indexInMessage++] = 0;
 
             // Version Number
-            presMessageBuffer[indexInMessage++] = 22;
-            presMessageBuffer[indexInMessage++] = 1;
-            presMessageBuffer[indexInMessage++] = 2;
+            sessionMessageBuffer[indexInMessage++] = 22;
+            sessionMessageBuffer[indexInMessage++] = 1;
+            sessionMessageBuffer[indexInMessage++] = 2;
 
             // Session User Requirements
-            presMessageBuffer[indexInMessage++] = 20;
-            presMessageBuffer[indexInMessage++] = 2;
-            presMessageBuffer[indexInMessage++] = 0;
-            presMessageBuffer[indexInMessage++] = 2;
+            sessionMessageBuffer[indexInMessage++] = 20;
+            sessionMessageBuffer[indexInMessage++] = 2;
+            sessionMessageBuffer[indexInMessage++] = 0;
+            sessionMessageBuffer[indexInMessage++] = 2;
 
             // Calling Session Selector
-            presMessageBuffer[indexInMessage++] = 51;
-            presMessageBuffer[indexInMessage++] = (byte)callingSelectorLen;
-            Array.Copy(callingSelector, 0, presMessageBuffer, indexInMessage, callingSelectorLen);
+            sessionMessageBuffer[indexInMessage++] = 51;
+            sessionMessageBuffer[indexInMessage++] = (byte)callingSelectorLen;
+            Array.Copy(callingSelector, 0, sessionMessageBuffer, indexInMessage, callingSelectorLen);
             indexInMessage += callingSelectorLen;
 
             // Called Session Selector
-            presMessageBuffer[indexInMessage++] = 52;
-            presMessageBuffer[indexInMessage++] = (byte)calledSelectorLen;
-            Array.Copy(calledSelector, 0, presMessageBuffer, indexInMessage, calledSelectorLen);
+            sessionMessageBuffer[indexInMessage++] = 52;
+            sessionMessageBuffer[indexInMessage++] = (byte)calledSelectorLen;
+            Array.Copy(calledSelector, 0, sessionMessageBuffer, indexInMessage, calledSelectorLen);
             indexInMessage += calledSelectorLen;
 
             // Session User Data
-            presMessageBuffer[indexInMessage++] = 193;
-            presMessageBuffer[indexInMessage++] = (byte)userDataLen;
+            sessionMessageBuffer[indexInMessage++] = 193;
+            sessionMessageBuffer[indexInMessage++] = (byte)userDataLen;
 
             // The SPDU length counts everything after the type and length bytes, user data
             // included; with 1-byte selectors and 10 bytes of user data it is 30. Stored in one
             // byte, so longer content wraps.
-            presMessageBuffer[1] = (byte)(userDataLen + indexInMessage - 2);
+            sessionMessageBuffer[1] = (byte)(userDataLen + indexInMessage - 2);
 
             // With no user data, the SPDU ends at the zero user data length byte.
             if (userDataLen <= 0)
-                return presMessageBuffer;
+                return sessionMessageBuffer;
 
-            Array.Copy(presConnectMessageParam, 0, presMessageBuffer, indexInMessage, userDataLen);
+            Array.Copy(presConnectMessageParam, 0, sessionMessageBuffer, indexInMessage, userDataLen);
             indexInMessage += userDataLen;
 
-            return presMessageBuffer;
+            return sessionMessageBuffer;
         }
     }
 }
