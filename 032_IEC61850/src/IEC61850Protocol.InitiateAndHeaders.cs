@@ -336,7 +336,6 @@ namespace IEC61850
             byte counter;
             string hexString;
             List<byte> outByte;
-            string[] strArray;
             int strArrayIndex;
             // Input that fails the check with limit 100 returns null without parsing.
             if (CheckSelectorString(inputString, ref selectorString, 100))
@@ -346,11 +345,10 @@ namespace IEC61850
                 {
                     counter = 0;
                     outByte = new List<byte>();
-                    strArray = hexStringArray;
                     strArrayIndex = 0;
-                    while (strArrayIndex < strArray.Count())
+                    while (strArrayIndex < hexStringArray.Count())
                     {
-                        hexString = strArray[strArrayIndex];
+                        hexString = hexStringArray[strArrayIndex];
                         // Tokens that are not exactly two hex digits are skipped silently rather
                         // than failing the whole parse.
                         if (!string.IsNullOrWhiteSpace(hexString) && hexString.Length == 2)

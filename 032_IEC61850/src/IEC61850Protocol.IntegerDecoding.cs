@@ -133,9 +133,7 @@ namespace IEC61850
 				{
 					retData = new byte[1];
 
-					sbyte temp = (sbyte)value;
-
-					retData [0] = (byte)temp;
+					retData [0] = (byte)(sbyte)value;
 					break;
 				}
 
@@ -143,8 +141,7 @@ namespace IEC61850
 				{
 					retData = new byte[1];
 
-					byte temp = (byte)value;
-					retData [0] = temp;
+					retData [0] = (byte)value;
 					break;
 				}
 
@@ -215,9 +212,7 @@ namespace IEC61850
 				{
 					retData = new byte[1];
 
-					sbyte temp = (sbyte)value;
-
-					retData [0] = (byte)temp;
+					retData [0] = (byte)(sbyte)value;
 					break;
 				}
 
@@ -225,8 +220,7 @@ namespace IEC61850
 				{
 					retData = new byte[1];
 
-					byte temp = (byte)value;
-					retData [0] = temp;
+					retData [0] = (byte)value;
 					break;
 				}
 

@@ -124,12 +124,11 @@ namespace IEC61850
                 return 0;
             }
 
-            string parseOid = oid;
 			// A string without a comma counts as 0 arcs, so a single arc is rejected by the
 			// caller.
-			if (parseOid.IndexOf(',') > 0)
+			if (oid.IndexOf(',') > 0)
 			{
-                string[] arrayOids = parseOid.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] arrayOids = oid.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 if (arrayOids != null)
                 {
 					return (uint)arrayOids.Count();
@@ -141,8 +140,7 @@ namespace IEC61850
 
 		public UInt32 GetFrameLength(IEC61850CommJob job)
         {
-			UInt32 length = 0;
-            return length;
+            return 0;
         }
 
 		/// <summary>

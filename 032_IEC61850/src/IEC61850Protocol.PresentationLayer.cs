@@ -13,7 +13,6 @@ namespace IEC61850
             uint bytesRead = 0;
             uint headerBytes = 0;
             uint lengthOfMessageAndRest, lengthProgrss;
-            byte firstLayer;
 
             ppduType = replyMessage[totalCheckedBytes + bytesRead++];
 
@@ -43,12 +42,10 @@ namespace IEC61850
             }
 
             // Any other unit type passes with only the outer tag and length counted.
-            firstLayer = ppduType;
-
             // For 0x31, one byte is skipped, then a field whose first byte gives its own length.
             // That field is skipped as the length plus one, and the presentation selector follows
             // it.
-            if (firstLayer == 0x31)
+            if (ppduType == 0x31)
             {
                 if (bytesToBeChecked < bytesRead + 2)
                 {
@@ -80,7 +77,7 @@ namespace IEC61850
 
                 bytesRead += lengthProgrss;
             }
-            else if (firstLayer == 0x61)
+            else if (ppduType == 0x61)
             {
                 if (bytesToBeChecked < bytesRead + 2)
                 {

@@ -65,26 +65,19 @@ namespace IEC61850
 			TimeSpan daysTimeSpan = new TimeSpan(temporaryTimeSpan.Days, 0, 0, 0);
 			TimeSpan millisecondsTimeSpan = temporaryTimeSpan - daysTimeSpan;
 			UInt32 miliseconds = (UInt32)millisecondsTimeSpan.TotalMilliseconds;
-			Byte temp = 0;
 			UInt16 halfWord = 0;
 			// The layout is big-endian: 4 bytes of milliseconds, then 2 bytes of the day count.
 			// The example above gives 00 00 04 E2 00 02. Day counts above 65535 keep only their
 			// low 16 bits.
 			halfWord = (UInt16)(miliseconds >> 16);
-			temp = (byte)(halfWord >> 8);
-			serData[0] = temp;
-			temp = (byte)halfWord;
-			serData[1] = temp;
+			serData[0] = (byte)(halfWord >> 8);
+			serData[1] = (byte)halfWord;
 			halfWord = (UInt16)(miliseconds);
-			temp = (byte)(halfWord >> 8);
-			serData[2] = temp;
-			temp = (byte)halfWord;
-			serData[3] = temp;
+			serData[2] = (byte)(halfWord >> 8);
+			serData[3] = (byte)halfWord;
 			UInt16 t = (UInt16)day;
-			temp = (byte)(t >> 8);
-			serData[4] = temp;
-			temp = (byte)(t);
-			serData[5] = temp;
+			serData[4] = (byte)(t >> 8);
+			serData[5] = (byte)(t);
 		}
 
 
@@ -145,28 +138,19 @@ namespace IEC61850
 
 			TimeSpan temporaryTimeSpan = dateTime - startDateTime;
 			UInt32 Seconds = (UInt32)temporaryTimeSpan.TotalSeconds;
-			Byte temp = 0;
 			UInt16 halfWord = 0;
 			// Big-endian seconds in bytes 0..3, the low 24 bits of the fraction in bytes 4..6, and
 			// the constant 10 in byte 7. "1970-01-01 00:01:00.5" gives 00 00 00 3C 00 00 05 0A.
 			halfWord = (UInt16)(Seconds >> 16);
-			temp = (byte)(halfWord >> 8);
-			serData[0] = temp;
-			temp = (byte)(halfWord);
-			serData[1] = temp;
+			serData[0] = (byte)(halfWord >> 8);
+			serData[1] = (byte)(halfWord);
 			halfWord = (UInt16)Seconds;
-			temp = (byte)(halfWord >> 8);
-			serData[2] = temp;
-			temp = (byte)(halfWord);
-			serData[3] = temp;
-			temp = (byte)(milisec >> 16);
-			serData[4] = temp;
-			temp = (byte)(milisec >> 8);
-			serData[5] = temp;
-			temp = (byte)milisec;
-			serData[6] = temp;
-			temp = 10;
-			serData[7] = temp;
+			serData[2] = (byte)(halfWord >> 8);
+			serData[3] = (byte)(halfWord);
+			serData[4] = (byte)(milisec >> 16);
+			serData[5] = (byte)(milisec >> 8);
+			serData[6] = (byte)milisec;
+			serData[7] = 10;
 		}
 
 		/// <summary>

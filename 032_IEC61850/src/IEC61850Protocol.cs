@@ -40,8 +40,7 @@ namespace IEC61850 {
             job.RequestType = RequestTypes.WriteValue;
             byte[] mmsData = AddSessionDataHeader(AddPresentationUserData(res));
             // The COTP header wraps the MMS data first, and the ISO header goes outermost.
-            byte[] mmsCPDU = AddISOHeader(AddCOTPHeader(mmsData));
-            return mmsCPDU;
+            return AddISOHeader(AddCOTPHeader(mmsData));
         }
 
         public byte[] BuildMMSWriteRequest(IEC61850CommJob job, uint invokeID) {
