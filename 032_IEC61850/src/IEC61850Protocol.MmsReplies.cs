@@ -130,7 +130,7 @@ namespace IEC61850
                 return (0);
             }
             uint add = 0;
-            uint nReportLen = BerDecodeLength(replyBuffer, bytesToBeParsed, (uint)(nReplyLength - bytesToBeParsed), out add);
+            uint nReportLen = BerDecodeLength(replyBuffer, bytesToBeParsed, nReplyLength - bytesToBeParsed, out add);
             if (nReportLen == 0)
             {
                 return (0);
@@ -145,7 +145,7 @@ namespace IEC61850
                 return (0);
             }
             add = 0;
-            nReportLen = BerDecodeLength(replyBuffer, bytesToBeParsed, (uint)(nReplyLength - bytesToBeParsed), out add);
+            nReportLen = BerDecodeLength(replyBuffer, bytesToBeParsed, nReplyLength - bytesToBeParsed, out add);
             if (nReportLen == 0)
             {
                 return (0);
@@ -177,7 +177,7 @@ namespace IEC61850
                 return (0);
             }
             lengthLen = 0;
-            length = BerDecodeLength(replyMessage, totalCheckedBytes, (uint)(bytesToBeChecked), out lengthLen);
+            length = BerDecodeLength(replyMessage, totalCheckedBytes, bytesToBeChecked, out lengthLen);
             if (length == 0)
             {
                 return (0);
@@ -200,7 +200,7 @@ namespace IEC61850
                 return (0);
             }
             lengthLen = 0;
-            length = BerDecodeLength(replyMessage, totalCheckedBytes + includedBytes, (uint)(bytesToBeChecked - includedBytes), out lengthLen);
+            length = BerDecodeLength(replyMessage, totalCheckedBytes + includedBytes, bytesToBeChecked - includedBytes, out lengthLen);
             if (length == 0)
             {
                 return (0);
@@ -219,7 +219,7 @@ namespace IEC61850
             {
                 return (0);
             }
-            length = BerDecodeLength(replyMessage, totalCheckedBytes, (uint)(bytesToBeChecked), out lengthLen);
+            length = BerDecodeLength(replyMessage, totalCheckedBytes, bytesToBeChecked, out lengthLen);
             if (length == 0)
             {
                 return (0);
@@ -260,7 +260,7 @@ namespace IEC61850
             }
 
             lengthLength = 0u;
-            valueLength = BerDecodeLength(replyMessage, totalCheckedBytes + lenOffset, (uint)(bytesToBeChecked - lenOffset), out lengthLength);
+            valueLength = BerDecodeLength(replyMessage, totalCheckedBytes + lenOffset, bytesToBeChecked - lenOffset, out lengthLength);
 
             if (valueLength == 0)
             {
@@ -291,7 +291,7 @@ namespace IEC61850
                 return 0;
 
             nParsedBytes = 0;
-            nLength = BerDecodeLength(replyBuffer, nBytesToBeParsed, (uint)(nReplyLength - nBytesToBeParsed), out nParsedBytes);
+            nLength = BerDecodeLength(replyBuffer, nBytesToBeParsed, nReplyLength - nBytesToBeParsed, out nParsedBytes);
 
             if (nLength == 0)
                 return 0;
@@ -310,7 +310,7 @@ namespace IEC61850
             }
 
             nParsedBytes = 0;
-            nLength = BerDecodeLength(replyBuffer, nBytesToBeParsed, (uint)(nReplyLength - nBytesToBeParsed), out nParsedBytes);
+            nLength = BerDecodeLength(replyBuffer, nBytesToBeParsed, nReplyLength - nBytesToBeParsed, out nParsedBytes);
 
             if (nLength == 0)
                 return 0;
@@ -324,7 +324,7 @@ namespace IEC61850
                 return 0;
 
             nParsedBytes = 0;
-            nLength = BerDecodeLength(replyBuffer, nBytesToBeParsed, (uint)(nReplyLength - nBytesToBeParsed), out nParsedBytes);
+            nLength = BerDecodeLength(replyBuffer, nBytesToBeParsed, nReplyLength - nBytesToBeParsed, out nParsedBytes);
 
             if (nLength != 3)
                 return 0;
@@ -361,7 +361,7 @@ namespace IEC61850
             }
 
             lenOffset = 0;
-            valueLength = BerDecodeLength(replyMessage, (uint)(totalCheckedBytes + includedBytes), (uint)(bytesToBeChecked - includedBytes), out lenOffset);
+            valueLength = BerDecodeLength(replyMessage, totalCheckedBytes + includedBytes, bytesToBeChecked - includedBytes, out lenOffset);
 
             if (valueLength == 0)
             {
@@ -382,7 +382,7 @@ namespace IEC61850
 
             if (mpduType == 0xa1)
             {
-                lenOffset = CheckMMSInvokeId(replyMessage, (uint)(totalCheckedBytes + includedBytes), (uint)(bytesToBeChecked - includedBytes), channel);
+                lenOffset = CheckMMSInvokeId(replyMessage, totalCheckedBytes + includedBytes, bytesToBeChecked - includedBytes, channel);
 
                 if (lenOffset == 0)
                 {
@@ -412,7 +412,7 @@ namespace IEC61850
             }
 
             lenOffset = 0;
-            valueLength = BerDecodeLength(replyMessage, (uint)(totalCheckedBytes + includedBytes), (uint)(bytesToBeChecked - includedBytes), out lenOffset);
+            valueLength = BerDecodeLength(replyMessage, totalCheckedBytes + includedBytes, bytesToBeChecked - includedBytes, out lenOffset);
 
             if (valueLength == 0)
             {

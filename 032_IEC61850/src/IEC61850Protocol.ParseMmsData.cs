@@ -58,9 +58,9 @@ namespace IEC61850
             // The offset starts at 1 to step over the tag byte. Each case then adds the width of
             // the length field. For example, 85 02 xx xx gives offset 1 + 1 = 2 and a length of 2.
             dataOffset          = 1;
-            dataBufferLength    = (uint)0;
+            dataBufferLength    = 0;
             dataType            = MMSDataTypes.Boolean;
-            padding             = (uint)0;
+            padding             = 0;
 
             MMSDataType         = receivebuffer[0];
 
@@ -155,11 +155,11 @@ namespace IEC61850
 
                     dataBufferLength    = IntegerLength;
 
-                    if (IntegerLength == (uint)1)
+                    if (IntegerLength == 1)
                     {
                         dataType            = MMSDataTypes.Integer8Bits;
                     }
-                    else if (IntegerLength == (uint)2)
+                    else if (IntegerLength == 2)
                     {
                         dataType            = MMSDataTypes.Integer16Bits;
                     }
@@ -197,11 +197,11 @@ namespace IEC61850
 
                     dataBufferLength    = UintLength;
 
-                    if (UintLength == (uint) 1)
+                    if (UintLength == 1)
                     {
                         dataType            = MMSDataTypes.UnsignedInteger8Bits;
                     }
-                    else if (UintLength == (uint) 2)
+                    else if (UintLength == 2)
                     {
                         dataType            = MMSDataTypes.UnsignedInteger16Bits;
                     }

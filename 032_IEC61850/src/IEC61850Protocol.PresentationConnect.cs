@@ -15,10 +15,10 @@ namespace IEC61850
             length = (uint)b.Length;
             r = new byte[4 + length];
             index = 0;
-            r[index++] = (byte)0x01;
-            r[index++] = (byte)0x00;
-            r[index++] = (byte)0x01;
-            r[index++] = (byte)0x00;
+            r[index++] = 0x01;
+            r[index++] = 0x00;
+            r[index++] = 0x01;
+            r[index++] = 0x00;
             if (length > 0)
             {
                 System.Array.Copy(b, 0, r, index, length);

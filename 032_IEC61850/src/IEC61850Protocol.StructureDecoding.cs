@@ -327,7 +327,7 @@ namespace IEC61850
 					// are skipped but still counted when index advances.
 					for (uint i = 0; i < realLength && i < 4; i++)
 					{
-						shiftedValue = ((shiftedValue << 8) | (uint)rawBits[i]);
+						shiftedValue = ((shiftedValue << 8) | rawBits[i]);
 					}
 
 					shiftedValue >>= (int)unusedBits;

@@ -84,31 +84,31 @@ namespace IEC61850 {
             // written below must match those sums or the index will run past the end.
             request = new byte[1 + length + GetBerLengthOctetCount(length)];
             index = 0;
-            request[index++] = (byte)0xa0; // Confirmed request
+            request[index++] = 0xa0; // Confirmed request
             WriteBerLength(ref request, ref index, length);
-            request[index++] = (byte)0x02; // Type (INTEGER)
+            request[index++] = 0x02; // Type (INTEGER)
             WriteBerLength(ref request, ref index, invIdLen);
             Array.Copy(invIdBytes, 0, request, index, invIdLen);
             index += invIdLen;
-            request[index++] = (byte)0xa5; // Write request
+            request[index++] = 0xa5; // Write request
             WriteBerLength(ref request, ref index, writeReqLen);
-            request[index++] = (byte)0xa0; // List of variables
+            request[index++] = 0xa0; // List of variables
             WriteBerLength(ref request, ref index, varListLen);
-            request[index++] = (byte)0x30; // Type
+            request[index++] = 0x30; // Type
             WriteBerLength(ref request, ref index, varSpecLen);
-            request[index++] = (byte)0xa0; // Variable name
+            request[index++] = 0xa0; // Variable name
             WriteBerLength(ref request, ref index, nameLen);
-            request[index++] = (byte)0xa1; // Domain specific
+            request[index++] = 0xa1; // Domain specific
             WriteBerLength(ref request, ref index, objNameLen);
-            request[index++] = (byte)0x1a; // VisibleString
+            request[index++] = 0x1a; // VisibleString
             WriteBerLength(ref request, ref index, domLen); // Length
             for (i = 0; i < (int)domLen; i++)
                 request[index++] = (byte)job.LogicalDeviceName[i];
-            request[index++] = (byte)0x1a; // VisibleString
+            request[index++] = 0x1a; // VisibleString
             WriteBerLength(ref request, ref index, datItmIdLen); // Length
             for (i = 0; i < (int)datItmIdLen; i++)
                 request[index++] = (byte)job.MMSDataItemId[i];
-            request[index++] = (byte)0xa0; // List of data
+            request[index++] = 0xa0; // List of data
             WriteBerLength(ref request, ref index, tmpDatLen);
             // If the value cannot be written, the partially filled buffer is discarded.
             if (AddWriteData(ref request, ref index, job, (uint)dataLen) == false) {
