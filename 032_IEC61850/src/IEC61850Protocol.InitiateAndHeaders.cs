@@ -365,7 +365,7 @@ namespace IEC61850
                                     return null;
                                 }
                                 // Output is capped at 50 bytes; later tokens are ignored.
-                                if (counter >= 50)
+                                if (counter >= MAX_SELECTOR_BYTE_SIZE)
                                 {
                                     break;
                                 }

@@ -102,7 +102,7 @@ namespace IEC61850
 					}
 
 					// Output is capped at 10 bytes in total, counting the first packed byte.
-					if (dataBuf.Count() == 10)
+					if (dataBuf.Count() == MAX_OID_BYTE_SIZE)
 					{
 						return null;
 					}

@@ -238,7 +238,7 @@ namespace IEC61850
 
                         uint n = 0;
 
-                        while (n < seqLength && n < 50 && n < station.PresentationSelectorArray.Length)
+                        while (n < seqLength && n < MAX_SELECTOR_BYTE_SIZE && n < station.PresentationSelectorArray.Length)
                         {
                             if (station.PresentationSelectorArray[n] != b[init + ix++])
                             {

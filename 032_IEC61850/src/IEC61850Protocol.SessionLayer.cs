@@ -91,7 +91,7 @@ namespace IEC61850
 
                         // At most 50 selector bytes are compared, and never more than the stored
                         // selector holds; the rest of the reply's selector is skipped unchecked.
-                        while ((indexInSelectorArray < parameterLen) && (indexInSelectorArray < 50) && (indexInSelectorArray < station.SessionSelectorArray.Length))
+                        while ((indexInSelectorArray < parameterLen) && (indexInSelectorArray < MAX_SELECTOR_BYTE_SIZE) && (indexInSelectorArray < station.SessionSelectorArray.Length))
                         {
                             if (station.SessionSelectorArray[indexInSelectorArray] != replyMessage[totalCheckedBytes + indexInMessage++])
                                 return 0;
@@ -214,7 +214,7 @@ namespace IEC61850
 
                         indexInSelectorArray = 0;
 
-                        while ((indexInSelectorArray < parameterLen) && (indexInSelectorArray < 50) && (indexInSelectorArray < station.SessionSelectorArray.Length))
+                        while ((indexInSelectorArray < parameterLen) && (indexInSelectorArray < MAX_SELECTOR_BYTE_SIZE) && (indexInSelectorArray < station.SessionSelectorArray.Length))
                         {
                             if (station.SessionSelectorArray[indexInSelectorArray] != replyMessage[totalCheckedBytes + indexInMessage++])
                                 return 0;
