@@ -29,12 +29,12 @@ namespace MpiPc.Driver
             ushort PacketLength = 0;
             byte checksum = 0;
 
-            string strParam = "";
+            string replyText = "";
 
             int index = 0;
             bool lengthInBytes = false;
 
-            ushort usOffset = 0;
+            ushort tokenOffset = 0;
             MpiPcAdapter.Step7Format eOriginalStepFormat;
             char[] convertedChars = null;
 
@@ -194,11 +194,11 @@ namespace MpiPc.Driver
                 return false;
             }
 
-            strParam = "";
+            replyText = "";
             lengthInBytes = false;
             // When the token is held, replies carry two extra leading bytes, so every later field
             // index shifts by two. For example, the read data starts at 26 instead of 24.
-            usOffset = (ushort)(isTokenHeld ? 2 : 0);
+            tokenOffset = (ushort)(isTokenHeld ? 2 : 0);
 
         #region TelegramAnalyzation
 
@@ -387,13 +387,13 @@ namespace MpiPc.Driver
                         // text can be searched as a string.
                         convertedChars = new char[frameLength];
                         ascii.GetChars(receiveBytes, 0, frameLength, convertedChars, 0);
-                        strParam = new string(convertedChars);
+                        replyText = new string(convertedChars);
 
                         // Two alternative markers are searched. Finding either one identifies the
                         // adapter type that reports a hexadecimal sequence value.
-                        index = strParam.IndexOf(SecureHashing.HashUtilities.LoadStringResource(0));
+                        index = replyText.IndexOf(SecureHashing.HashUtilities.LoadStringResource(0));
                         if (index < 0)
-                            index = strParam.IndexOf(SecureHashing.HashUtilities.LoadStringResource(8));
+                            index = replyText.IndexOf(SecureHashing.HashUtilities.LoadStringResource(8));
 
                         if (index >= 0)
                         {
@@ -410,7 +410,7 @@ namespace MpiPc.Driver
                                 // The four characters are parsed as hexadecimal; for example,
                                 // "00FF" gives 255. Non-hex text throws and is reported as an
                                 // invalid telegram.
-                                sequenceNumber = Convert.ToInt32(strParam.Substring(index + 2, 4), 16);
+                                sequenceNumber = Convert.ToInt32(replyText.Substring(index + 2, 4), 16);
                             }
                             catch (Exception)
                             {
@@ -423,9 +423,9 @@ namespace MpiPc.Driver
 
                         // If neither of the first markers is present, either of the next two
                         // markers must be found. Otherwise the identification text is rejected.
-                        index = strParam.IndexOf(SecureHashing.HashUtilities.LoadStringResource(16));
+                        index = replyText.IndexOf(SecureHashing.HashUtilities.LoadStringResource(16));
                         if (index < 0)
-                            index = strParam.IndexOf(SecureHashing.HashUtilities.LoadStringResource(22));
+                            index = replyText.IndexOf(SecureHashing.HashUtilities.LoadStringResource(22));
                         if (index < 0)
                         {
                             lastError = DriverErrorCodes.InvalidTelegram;
@@ -434,15 +434,15 @@ namespace MpiPc.Driver
                         // The two fields are read at index + 1 and index + 4, two characters each,
                         // so at least index + 6 bytes are required. For example, index 10 needs 16
                         // bytes.
-                        if (strParam.Length < index + 6)
+                        if (replyText.Length < index + 6)
                         {
                             lastError = DriverErrorCodes.TelegramTooShort;
                             return true;
                         }
                         // Both fields must be decimal, and the parsed values are stored in
                         // openAttempts and pollIndex.
-                        if (!int.TryParse(strParam.Substring(index + 1, 2), out openAttempts) ||
-                            !int.TryParse(strParam.Substring(index + 4, 2), out pollIndex))
+                        if (!int.TryParse(replyText.Substring(index + 1, 2), out openAttempts) ||
+                            !int.TryParse(replyText.Substring(index + 4, 2), out pollIndex))
                         {
                             lastError = DriverErrorCodes.InvalidTelegram;
                             return true;
@@ -653,14 +653,14 @@ namespace MpiPc.Driver
 
                         // The reply must echo the counter of the request it answers. With the
                         // token held, this counter is found at byte 7 instead of byte 5.
-                        if (receiveBytes[5 + usOffset] != messageCounter)
+                        if (receiveBytes[5 + tokenOffset] != messageCounter)
                         {
                             lastError = DriverErrorCodes.SequenceMismatch;
                             return true;
                         }
                         // Every read or write reply must reach at least byte 21 of its header
                         // before the result byte and the length fields are inspected.
-                        if (PacketLength < 21 + usOffset)
+                        if (PacketLength < 21 + tokenOffset)
                         {
                             lastError = DriverErrorCodes.TelegramTooShort;
                             return true;
@@ -677,7 +677,7 @@ namespace MpiPc.Driver
 
                             for (byte itemIndex = 0; itemIndex < itemCount; itemIndex++)
                             {
-                                if (receiveBytes[20 + usOffset + itemIndex] != 0xff)
+                                if (receiveBytes[20 + tokenOffset + itemIndex] != 0xff)
                                 {
                                     lastError = DriverErrorCodes.WriteFailed;
                                     return true;
@@ -690,7 +690,7 @@ namespace MpiPc.Driver
                         // The data field length is read from two bytes at offset 14 using the
                         // adapter's byte order. It includes 4 bytes of item header, so it must be
                         // larger than 4 to hold any data.
-                        dataFieldLength = new MpiPcAdapter.ushortUnionSiemens(receiveBytes, (ushort)(14 + usOffset));
+                        dataFieldLength = new MpiPcAdapter.ushortUnionSiemens(receiveBytes, (ushort)(14 + tokenOffset));
                         if (dataFieldLength.USHORT <= 4)
                         {
                             lastError = DriverErrorCodes.InvalidDataLength;
@@ -698,14 +698,14 @@ namespace MpiPc.Driver
                         }
                         // The packet must actually contain the announced data field, which ends at
                         // dataFieldLength + 20 (+ offset).
-                        if (PacketLength < dataFieldLength.USHORT + 20 + usOffset)
+                        if (PacketLength < dataFieldLength.USHORT + 20 + tokenOffset)
                         {
                             lastError = DriverErrorCodes.TelegramTooShort;
                             return true;
                         }
                         // A result byte of 0xff followed by 9 means the item length is given in
                         // bytes. Otherwise it is given in bits.
-                        if (receiveBytes[20 + usOffset] == 0xff && receiveBytes[21 + usOffset] == 9)
+                        if (receiveBytes[20 + tokenOffset] == 0xff && receiveBytes[21 + tokenOffset] == 9)
                             lengthInBytes = true;
                         // The announced field minus its 4-byte item header must hold at least the
                         // bytes the job asked for.
@@ -715,7 +715,7 @@ namespace MpiPc.Driver
                             return true;
                         }
 
-                        itemLength = new MpiPcAdapter.ushortUnionSiemens(receiveBytes, (ushort)(22 + usOffset));
+                        itemLength = new MpiPcAdapter.ushortUnionSiemens(receiveBytes, (ushort)(22 + tokenOffset));
                         if (!lengthInBytes)
                             itemLength.USHORT = (ushort)((itemLength.USHORT + 7) / 8);
                         // The item must be non-empty and exactly as long as the job's request in
@@ -732,7 +732,7 @@ namespace MpiPc.Driver
 
                         // The item data starts right after the 4-byte item header, at 24 (+
                         // offset).
-                        Array.Copy(receiveBytes, 24 + usOffset, frameBuffer, (int)job.PartialElementStart, (int)itemLength.USHORT);
+                        Array.Copy(receiveBytes, 24 + tokenOffset, frameBuffer, (int)job.PartialElementStart, (int)itemLength.USHORT);
                         lastError = DriverErrorCodes.NoError;
                     }
                     return true;
