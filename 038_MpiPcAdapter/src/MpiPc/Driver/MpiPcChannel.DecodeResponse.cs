@@ -35,7 +35,6 @@ namespace MpiPc.Driver
             bool lengthInBytes = false;
 
             ushort tokenOffset = 0;
-            MpiPcAdapter.Step7Format eOriginalStepFormat;
             char[] convertedChars = null;
 
             MpiPcAdapter.ushortUnionSiemens dataFieldLength;
@@ -56,8 +55,7 @@ namespace MpiPc.Driver
             if (job != null)
             {
                 isBitAccess = job.Format == MpiPcAdapter.Step7Format.frmBit;
-                eOriginalStepFormat = job.Format;
-                switch (eOriginalStepFormat)
+                switch (job.Format)
                 {
                     case MpiPcAdapter.Step7Format.frmBit:
                     case MpiPcAdapter.Step7Format.frmByte:
@@ -382,11 +380,10 @@ namespace MpiPc.Driver
                             return true;
                         }
 
-                        Encoding ascii = Encoding.ASCII;
                         // The whole payload is decoded as ASCII so the adapter's identification
                         // text can be searched as a string.
                         convertedChars = new char[frameLength];
-                        ascii.GetChars(receiveBytes, 0, frameLength, convertedChars, 0);
+                        Encoding.ASCII.GetChars(receiveBytes, 0, frameLength, convertedChars, 0);
                         replyText = new string(convertedChars);
 
                         // Two alternative markers are searched. Finding either one identifies the
