@@ -729,7 +729,7 @@ namespace MpiPc.Driver
 
                         // The item data starts right after the 4-byte item header, at 24 (+
                         // offset).
-                        Array.Copy(receiveBytes, 24 + tokenOffset, frameBuffer, (int)job.PartialElementStart, (int)itemLength.USHORT);
+                        Array.Copy(receiveBytes, 24 + tokenOffset, frameBuffer, (int)job.PartialElementStart, itemLength.USHORT);
                         lastError = DriverErrorCodes.NoError;
                     }
                     return true;
