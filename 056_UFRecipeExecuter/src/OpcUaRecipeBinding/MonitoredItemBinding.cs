@@ -23,26 +23,26 @@ namespace OpcUaRecipeBinding
         private readonly RecipeExecutionContext executionContext;
         private readonly bool subscriptionModeMonitored;
         private readonly bool subscriptionModePolled;
-        private long deactivate = 0;
+        private long useCount = 0;
 
         /// <summary>
         /// Guards the three observer fields, because property-change callbacks can create or
         /// dispose them while ReleaseObservers runs.
         /// </summary>
-        private object isDeactivate = new object();
+        private object observerLock = new object();
         private bool disposed = false;
 
         /// <summary>
-        /// backGroundTask true selects monitored mode; false selects polled mode, which also
+        /// monitored true selects monitored mode; false selects polled mode, which also
         /// re-reports on session reconnect.
         /// </summary>
-        public MonitoredItemBinding(UFRecipeExecuter.UFRecipeExecuter ufRecipeExecuter, OPCUAEntityReference opcUAEntityReference, Action<MonitoredItemViewModel> functionForOPCReadValueCompletion, bool backGroundTask)
+        public MonitoredItemBinding(UFRecipeExecuter.UFRecipeExecuter ufRecipeExecuter, OPCUAEntityReference opcUAEntityReference, Action<MonitoredItemViewModel> functionForOPCReadValueCompletion, bool monitored)
         {
             this.ufRecipeExecuter = ufRecipeExecuter;
             this.opcUAEntityReference = opcUAEntityReference;
             this.functionForOPCReadValueCompletion = functionForOPCReadValueCompletion;
-            this.subscriptionModeMonitored = backGroundTask;
-            this.subscriptionModePolled = !backGroundTask;
+            this.subscriptionModeMonitored = monitored;
+            this.subscriptionModePolled = !monitored;
         }
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace OpcUaRecipeBinding
         {
             // Reference count shared with ReleaseObservers. Only the first of several nested calls
             // resolves the point and attaches watchers; later calls only raise the count.
-            if (System.Threading.Interlocked.Increment(ref deactivate) == 1)
+            if (System.Threading.Interlocked.Increment(ref useCount) == 1)
             {
                 opcUAEntityReference.Resolve(ufRecipeExecuter.RecipeName, ufRecipeExecuter.RecipeDocument);
 
@@ -88,7 +88,7 @@ namespace OpcUaRecipeBinding
                 // appear instead of watching a value.
                 if (opcUAEntityReference.MonitoredItemViewModel == null)
                 {
-                    lock (isDeactivate)
+                    lock (observerLock)
                     {
                         opcUAEntityReferenceObserver = new PropertyObserver<OPCUAViewModel.OPCUAEntityReference>(opcUAEntityReference);
                         opcUAEntityReferenceObserver.RegisterHandler(entityReference => entityReference.MonitoredItemViewModel, OpcUAEntityReferenceObserver_OnchangedMonitoredItemViewModel);
@@ -114,11 +114,11 @@ namespace OpcUaRecipeBinding
                     }
                 }
 
-                lock (isDeactivate)
+                lock (observerLock)
                 {
                     // The value just reported may have completed the binding's use, which released
                     // it: no watcher is left behind then.
-                    if (System.Threading.Interlocked.Read(ref deactivate) == 0)
+                    if (System.Threading.Interlocked.Read(ref useCount) == 0)
                         return;
                     monitoredItemViewModelObserver = new PropertyObserver<OPCUAViewModel.MonitoredItemViewModel>(opcUAEntityReference.MonitoredItemViewModel);
 
@@ -159,11 +159,11 @@ namespace OpcUaRecipeBinding
         {
             // Only the call that brings the count back to zero unmarks the point and detaches
             // watchers, so each RegisterObservers call needs exactly one matching release.
-            if (System.Threading.Interlocked.Decrement(ref deactivate) == 0)
+            if (System.Threading.Interlocked.Decrement(ref useCount) == 0)
             {
                 opcUAEntityReference.SetInUse((UFInterfaces.IEntityReference)ufRecipeExecuter.RecipeDocument.RecipeEntity, false);
 
-                lock (isDeactivate)
+                lock (observerLock)
                 {
                     if (sessionViewModelObserver != null)
                     {
@@ -222,7 +222,7 @@ namespace OpcUaRecipeBinding
             if (!Opc.Ua.StatusCode.IsNotUncertain(monitoredItemViewModel.DataValue.StatusCode))
                 return;
 
-            lock (isDeactivate)
+            lock (observerLock)
             {
                 if (monitoredItemViewModelObserver != null)
                 {
@@ -247,7 +247,7 @@ namespace OpcUaRecipeBinding
         /// </summary>
         private void OpcUAEntityReferenceObserver_OnchangedMonitoredItemViewModel(OPCUAEntityReference opcUAEntityReference)
         {
-            lock (isDeactivate)
+            lock (observerLock)
             {
                 // A null field here means ReleaseObservers has already run, so no new watchers are
                 // attached.

@@ -21,27 +21,27 @@ namespace UFRecipeExecuter
         #region Methods
         #region Setup
         #region Timers
-        private void StopCommandMonitoring(object state)
+        private void CheckCommandTagQuality(object state)
         {
             // Timer callback: frees the timer once no command tags are monitored, and otherwise
             // sets or clears the command-tag timeout flag from the current item qualities.
-            List<MonitoredItemBinding> temp = null;
+            List<MonitoredItemBinding> bindings = null;
 
             lock (monitoredItems)
             {
                 // Copy the items under the lock so the quality check below can run without holding
                 // it.
-                temp = monitoredItems.ToList();
-                if (temp != null && temp.Count == 0 && statusTimer != null)
+                bindings = monitoredItems.ToList();
+                if (bindings != null && bindings.Count == 0 && statusTimer != null)
                 {
                     statusTimer.Dispose();
                     statusTimer = null;
                 }
             }
 
-            if (temp != null && temp.Count > 0)
+            if (bindings != null && bindings.Count > 0)
             {
-                foreach (var item in temp)
+                foreach (var item in bindings)
                 {
                     // One bad-quality item is enough to raise the flag; returning early skips the
                     // clear below.
@@ -60,23 +60,23 @@ namespace UFRecipeExecuter
         /// <summary>
         /// Same pattern as the command check, over the value contexts and their own timeout flag.
         /// </summary>
-        private void StopValueMonitoring(object state)
+        private void CheckValueTagQuality(object state)
         {
-            List<MonitoredItemBinding> temp = null;
+            List<MonitoredItemBinding> bindings = null;
 
             lock (contextsById)
             {
-                temp = contextsById.Values.ToList();
-                if (temp != null && temp.Count == 0 && pollTimer != null)
+                bindings = contextsById.Values.ToList();
+                if (bindings != null && bindings.Count == 0 && pollTimer != null)
                 {
                     pollTimer.Dispose();
                     pollTimer = null;
                 }
             }
 
-            if (temp != null && temp.Count > 0)
+            if (bindings != null && bindings.Count > 0)
             {
-                foreach (var item in temp)
+                foreach (var item in bindings)
                 {
                     if (StatusCode.IsBad(item.Quality))
                     {

@@ -95,7 +95,7 @@ namespace UFRecipeExecuter
             var nodeId = recipeIndexTag.monitoredItem.ResolvedNodeId;
 
             // The step reads the index tag's value when it runs, not when it is built.
-            RecipeCommandStep ps = new RecipeCommandStep(nodeId, () =>
+            RecipeCommandStep step = new RecipeCommandStep(nodeId, () =>
             {
                 if (recipeIndexTag != null)
                 {
@@ -120,7 +120,7 @@ namespace UFRecipeExecuter
 
             try
             {
-                EnqueueCommand(ps);
+                EnqueueCommand(step);
             }
             catch (Exception ex)
             {

@@ -27,7 +27,7 @@ namespace UFRecipeExecuter
         /// <param name="guid">if not empty, will only update the specified row</param>
         public void RejectUpdateData(DataSet dataSet, Guid guid)
         {
-            using (DataSetWriter writter = new DataSetWriter(this.connectionString2, this.connectionString))
+            using (DataSetWriter writter = new DataSetWriter(this.dataProvider, this.connectionString))
             {
                 // Tables are walked from last to first, the reverse of their order in the set.
                 for (int index = dataSet.Tables.Count - 1; index >= 0; index--)
@@ -94,7 +94,7 @@ namespace UFRecipeExecuter
         /// <param name="guid">if not empty, will only update the specified row</param>
         public void UpdateActivationTime(DataSet dataSet, Guid guid)
         {
-            using (DataSetWriter writter = new DataSetWriter(this.connectionString2, this.connectionString))
+            using (DataSetWriter writter = new DataSetWriter(this.dataProvider, this.connectionString))
             {
                 // Only the recipe entity's own table is stamped; other tables in the set are left
                 // as they are.
@@ -149,7 +149,7 @@ namespace UFRecipeExecuter
         /// </summary>
         public void CheckAndVerifyDatabase(CancellationToken token, bool clear = false)
         {
-            if (string.IsNullOrEmpty(this.connectionString2) || string.IsNullOrEmpty(this.connectionString))
+            if (string.IsNullOrEmpty(this.dataProvider) || string.IsNullOrEmpty(this.connectionString))
             {
                 throw new InvalidOperationException(string.Format(Properties.Resources.InvalidConnectionString, this.RecipeDocument.RecipeEntity.Name));
             }
@@ -177,7 +177,7 @@ namespace UFRecipeExecuter
                 // finally block whatever the outcome.
                 ds = this.CreateDataSet(token, false);
 
-                using (DataSetWriter writter = new DataSetWriter(this.connectionString2, this.connectionString))
+                using (DataSetWriter writter = new DataSetWriter(this.dataProvider, this.connectionString))
                 {
                     // If the connection cannot be opened, the database is taken to be missing, so
                     // it is created and then opened.
@@ -324,13 +324,13 @@ namespace UFRecipeExecuter
         {
             get
             {
-                if (this.editorManager == null)
+                if (this.lanroTixManager == null)
                 {
-                    // The editor manager is looked up on first use and cached, but a null result
+                    // The LanroTix manager is looked up on first use and cached, but a null result
                     // is not cached, so the lookup repeats on the next call.
-                    this.editorManager = this.RecipeDocument.GetService(typeof(ILanroTixManager)) as ILanroTixManager;
+                    this.lanroTixManager = this.RecipeDocument.GetService(typeof(ILanroTixManager)) as ILanroTixManager;
                 }
-                return this.editorManager;
+                return this.lanroTixManager;
             }
         }
 

@@ -50,14 +50,14 @@ namespace UFRecipeExecuter
             try
             {
                 // The previous result set is disposed before being replaced.
-                if (resultDataSet != null)
+                if (importDataSet != null)
                 {
-                    resultDataSet.Dispose();
+                    importDataSet.Dispose();
                 }
 
-                resultDataSet = CreateDataSet(true);
+                importDataSet = CreateDataSet(true);
 
-                ds = resultDataSet;
+                ds = importDataSet;
 
                 dv = new DataView(ds.Tables[DataSetHelper.TableName(RecipeDocument.RecipeEntity)],
                     string.Format(Constracts.FilterByGuidTemplate, DataSetHelper.ColumnName(RecipeDocument.RecipeEntity), context.Index?.Replace("'", "''")),

@@ -21,7 +21,7 @@ namespace UFRecipeExecuter
 
     public partial class UFRecipeExecuter : IDisposable
     {
-        private sealed partial class ExecutionClosure2
+        private sealed partial class ValueImporter
         {
             internal void ImportRecipeValues()
             {
@@ -33,7 +33,7 @@ namespace UFRecipeExecuter
 
                 try
                 {
-                    var dataSet = this.Executer.resultDataSet;
+                    var dataSet = this.Executer.importDataSet;
                     if (dataSet == null)
                         throw new InvalidOperationException(String.Format(global::UFRecipeExecuter.Properties.Resources.RecipeNotInizializedError, this.Executer.RecipeDocument.RecipeEntity.Name));
 
@@ -129,7 +129,7 @@ namespace UFRecipeExecuter
                 {
                     // Cleared in finally so a failed or cancelled check still allows a new one to
                     // be started.
-                    this.Owner.loadTask = null;
+                    this.Owner.verificationTask = null;
                 }
             }
         }

@@ -26,11 +26,11 @@ namespace UFRecipeExecuter
         {
             // The flag is set by Start and cleared by Stop, so a second Start without a Stop does
             // nothing.
-            if (isDisposed)
+            if (isStarted)
             {
                 return;
             }
-            isDisposed = true;
+            isStarted = true;
             // Session settings are refreshed before any binding is created, so the new bindings
             // see the current settings.
             RecipeDocument.UpdateSessionSettings();
@@ -93,9 +93,9 @@ namespace UFRecipeExecuter
         /// </summary>
         private void Stop()
         {
-            if (isDisposed)
+            if (isStarted)
             {
-                isDisposed = false;
+                isStarted = false;
                 // The state is assigned, not OR-ed, so every other flag is dropped for the
                 // duration of shutdown.
                 ExecutionState = RecipeExecutionStateEnum.Finalization;
@@ -187,7 +187,7 @@ namespace UFRecipeExecuter
                     }
                     // Both the due time and the period are defaultSyncTimeout. For example, 500 ms
                     // gives a first tick at 500 ms and then one every 500 ms.
-                    statusTimer = new Timer(StopCommandMonitoring, this, TimeSpan.FromMilliseconds(Properties.Settings.Default.defaultSyncTimeout), TimeSpan.FromMilliseconds(Properties.Settings.Default.defaultSyncTimeout));
+                    statusTimer = new Timer(CheckCommandTagQuality, this, TimeSpan.FromMilliseconds(Properties.Settings.Default.defaultSyncTimeout), TimeSpan.FromMilliseconds(Properties.Settings.Default.defaultSyncTimeout));
                 }
             }
             if (list != null && list.Count > 0)
@@ -232,7 +232,7 @@ namespace UFRecipeExecuter
                     }
                     // Shares defaultSyncTimeout with the sync timer; no separate poll interval is
                     // read.
-                    pollTimer = new Timer(StopValueMonitoring, this, TimeSpan.FromMilliseconds(Properties.Settings.Default.defaultSyncTimeout), TimeSpan.FromMilliseconds(Properties.Settings.Default.defaultSyncTimeout));
+                    pollTimer = new Timer(CheckValueTagQuality, this, TimeSpan.FromMilliseconds(Properties.Settings.Default.defaultSyncTimeout), TimeSpan.FromMilliseconds(Properties.Settings.Default.defaultSyncTimeout));
                 }
             }
             if (list != null && list.Count > 0)

@@ -16,19 +16,19 @@ namespace UFRecipeExecuter
         public void CheckConnectionSource()
         {
             string connection;
-            connectionString2 = RecipeDocument.RecipeEntity.DataProvider;
+            dataProvider = RecipeDocument.RecipeEntity.DataProvider;
             connectionString = RecipeDocument.RecipeEntity.ConnectionString;
 
             // The historian default is used only when an editor service exists and the recipe is
             // missing either the provider or the connection string. If the service is null, the
             // recipe's own values stay even when they are empty.
-            if (LanroTixService != null && (string.IsNullOrEmpty(connectionString2) || string.IsNullOrEmpty(connectionString)))
+            if (LanroTixService != null && (string.IsNullOrEmpty(dataProvider) || string.IsNullOrEmpty(connectionString)))
             {
                 connection = LanroTixService.GetHistorianDefaultConnection(RecipeDocument, false);
                 // The server-rename substitution must run before the provider and connection
                 // string are split out, so both parts reflect the renamed server.
                 connection = RealTimeConnectionManagerViewModel.ReplaceServerRenamedOnDataSource(connection, RecipeName);
-                connectionString2 = XpoConversionHelper.GetDataProviderFromXpoConnection(connection);
+                dataProvider = XpoConversionHelper.GetDataProviderFromXpoConnection(connection);
                 connectionString = XpoConversionHelper.GetConnectionStringFromXpoConnection(connection);
             }
 
@@ -47,10 +47,10 @@ namespace UFRecipeExecuter
             state.Owner = this;
             state.ForceVerify = forceVerify;
 
-            // Only one verification task is ever started. While loadTask is not null, later calls
-            // do nothing, even when forceVerify is true.
-            if (loadTask == null)
-                loadTask = Task.Factory.StartNew(new Action(state.VerifyDatabase), cancellationSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Current);
+            // Only one verification task is ever started. While verificationTask is not null, later
+            // calls do nothing, even when forceVerify is true.
+            if (verificationTask == null)
+                verificationTask = Task.Factory.StartNew(new Action(state.VerifyDatabase), cancellationSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Current);
         }
 
         private void UpdateRecipe()
@@ -115,7 +115,7 @@ namespace UFRecipeExecuter
         /// </summary>
         private void ImportValues(MonitoredItemViewModel monitoredItem, UFRecipeExecutionContext.RecipeExecutionContext context)
         {
-            var closure = new ExecutionClosure2();
+            var closure = new ValueImporter();
             closure.Executer = this;
             closure.MonitoredItem = monitoredItem;
             closure.Context = context;
@@ -159,7 +159,7 @@ namespace UFRecipeExecuter
                 return;
             }
 
-            var step = new RecipeCommandStep(closure.Context, new Action(closure.Execute2));
+            var step = new RecipeCommandStep(closure.Context, new Action(closure.ReadValues));
             try
             {
                 EnqueueCommand(step);
@@ -207,9 +207,9 @@ namespace UFRecipeExecuter
             }
         }
 
-        private void WriteValues(MonitoredItemViewModel rwI)
+        private void WriteValues(MonitoredItemViewModel stateTag)
         {
-            if (disposed || rwI is null || !rwI.IsValid)
+            if (disposed || stateTag is null || !stateTag.IsValid)
                 return;
 
             try
@@ -217,7 +217,7 @@ namespace UFRecipeExecuter
                 // The state tag receives the field value directly. A successful write clears
                 // ErrorOnUpdatingState, and a failed write sets it, so the flag tracks the outcome
                 // of the most recent write.
-                rwI.WriteValue(executionState);
+                stateTag.WriteValue(executionState);
                 executionState &= ~RecipeExecutionStateEnum.ErrorOnUpdatingState;
             }
             catch (Exception ex)
@@ -258,11 +258,11 @@ namespace UFRecipeExecuter
             }
         }
 
-        private void UpdateList(MonitoredItemViewModel rwI)
+        private void UpdateList(MonitoredItemViewModel listTag)
         {
             var binding = new ItemBinding();
             binding.Executer = this;
-            binding.MonitoredItem = rwI;
+            binding.MonitoredItem = listTag;
 
             if (disposed || binding.MonitoredItem is null || !binding.MonitoredItem.IsValid)
                 return;

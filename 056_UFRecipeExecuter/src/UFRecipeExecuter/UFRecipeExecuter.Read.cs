@@ -21,11 +21,11 @@ namespace UFRecipeExecuter
             /// succeeded. Every exit path except the early return on a failed row insert ends by
             /// resetting the command flag.
             /// </summary>
-            internal void Execute2()
+            internal void ReadValues()
             {
                 this.Executer.ExecutionState = RecipeExecutionStateEnum.ReadingValues;
                 this.Executer.ApplyDataValues(this.Executer.RecipeDocument.RecipeEntity);
-                List<UFDataValueEntity> list = (from nd in this.Executer.RecipeDocument.RecipeEntity.GetFlatDataValuesCollection()
+                List<UFDataValueEntity> taggedValues = (from nd in this.Executer.RecipeDocument.RecipeEntity.GetFlatDataValuesCollection()
                                                 where DataValueFilters.Instance.HasValidTagReference(nd)
                                                 select nd).ToList<UFDataValueEntity>();
                 ExecutionResult executionResult = new ExecutionResult
@@ -34,18 +34,18 @@ namespace UFRecipeExecuter
                 };
                 // With no value holding a valid tag reference there is nothing to monitor or read.
                 // Only the ReadingValues flag is cleared then, and no error flag is set.
-                if (list.Count > 0)
+                if (taggedValues.Count > 0)
                 {
                     try
                     {
                         // The data set is rebuilt on every run, so the earlier instance is
                         // disposed before the field is replaced.
-                        if (this.Executer.groupDataSet != null)
+                        if (this.Executer.readDataSet != null)
                         {
-                            this.Executer.groupDataSet.Dispose();
+                            this.Executer.readDataSet.Dispose();
                         }
-                        this.Executer.groupDataSet = this.Executer.CreateDataSet(true);
-                        DataSet dataSet = this.Executer.groupDataSet;
+                        this.Executer.readDataSet = this.Executer.CreateDataSet(true);
+                        DataSet dataSet = this.Executer.readDataSet;
                         using (RecipeEntityHelper recipeEntityHelper = new RecipeEntityHelper(this.Document, this.Executer.LanroTixService, this.Executer.RecipeDocument.RecipeEntity, false))
                         {
                             recipeEntityHelper.PrepareExecution(this.Executer.RecipeName, TimeSpan.FromMilliseconds((double)this.Context.Timeout));
@@ -88,16 +88,16 @@ namespace UFRecipeExecuter
                                 // the later stages still run.
                                 if (this.Executer.RecipeDocument.RecipeEntity.IsReadable())
                                 {
-                                    List<UFDataValueEntity> list2 = (from v in this.Executer.RecipeDocument.RecipeEntity.GetFlatDataValuesCollection()
+                                    List<UFDataValueEntity> recipeValues = (from v in this.Executer.RecipeDocument.RecipeEntity.GetFlatDataValuesCollection()
                                                                      where DataValueFilters.Instance.IsReadableAddressed(v)
                                                                      select v).ToList<UFDataValueEntity>();
-                                    if (list2.Count > 0)
+                                    if (recipeValues.Count > 0)
                                     {
-                                        variantCollection = DataSetHelper.GetDBValues(list2, dataSet, guid, true);
+                                        variantCollection = DataSetHelper.GetDBValues(recipeValues, dataSet, guid, true);
                                         executionResult = recipeEntityHelper.Execute(this.Executer.RecipeDocument.RecipeEntity.StartingAddress, variantCollection.ToArray<Variant>(), this.Context.Timeout);
                                         if (executionResult.ResultState)
                                         {
-                                            DataSetHelper.SetDBValues(list2, dataSet, executionResult.OutputValues, true);
+                                            DataSetHelper.SetDBValues(recipeValues, dataSet, executionResult.OutputValues, true);
                                         }
                                     }
                                 }
@@ -111,13 +111,13 @@ namespace UFRecipeExecuter
                                     // line up with the list order when written back.
                                     foreach (UFGroupEntity group in groups)
                                     {
-                                        List<UFDataValueEntity> list3 = (from v in @group.DataValues
+                                        List<UFDataValueEntity> groupValues = (from v in @group.DataValues
                                                                          where DataValueFilters.Instance.HasCommunicationAddress(v)
                                                                          orderby DataValueFilters.Instance.GetOid(v)
                                                                          select v).ToList<UFDataValueEntity>();
-                                        if (list3.Count > 0)
+                                        if (groupValues.Count > 0)
                                         {
-                                            variantCollection = DataSetHelper.GetDBValues(list3, dataSet, guid, true);
+                                            variantCollection = DataSetHelper.GetDBValues(groupValues, dataSet, guid, true);
                                             executionResult = recipeEntityHelper.Execute(group.StartingAddress, variantCollection.ToArray<Variant>(), this.Context.Timeout);
                                         }
                                         // If a group has no addressed values, the result of the
@@ -127,7 +127,7 @@ namespace UFRecipeExecuter
                                         {
                                             break;
                                         }
-                                        DataSetHelper.SetDBValues(list3, dataSet, executionResult.OutputValues, true);
+                                        DataSetHelper.SetDBValues(groupValues, dataSet, executionResult.OutputValues, true);
                                     }
                                 }
                                 if (executionResult.ResultState)
@@ -157,19 +157,19 @@ namespace UFRecipeExecuter
                                 }
                                 if (executionResult.ResultState)
                                 {
-                                    List<UFDataValueEntity> list4 = (from v in this.Executer.RecipeDocument.RecipeEntity.GetFlatDataValuesCollection()
+                                    List<UFDataValueEntity> tagIOValues = (from v in this.Executer.RecipeDocument.RecipeEntity.GetFlatDataValuesCollection()
                                                                      where DataValueFilters.Instance.HasValidTagIOReference(v)
                                                                      select v).ToList<UFDataValueEntity>();
-                                    if (list4.Count > 0)
+                                    if (tagIOValues.Count > 0)
                                     {
                                         // These values carry their own references, so the read is
                                         // issued without a starting address and with the final
                                         // flag set to false.
-                                        variantCollection = DataSetHelper.GetDBValues(list4, dataSet, guid, false);
+                                        variantCollection = DataSetHelper.GetDBValues(tagIOValues, dataSet, guid, false);
                                         executionResult = recipeEntityHelper.Execute(variantCollection.ToArray<Variant>());
                                         if (executionResult.ResultState)
                                         {
-                                            DataSetHelper.SetDBValues(list4, dataSet, executionResult.OutputValues, false);
+                                            DataSetHelper.SetDBValues(tagIOValues, dataSet, executionResult.OutputValues, false);
                                         }
                                     }
                                 }
@@ -183,7 +183,7 @@ namespace UFRecipeExecuter
                                     {
                                         // All values with a valid tag reference are registered,
                                         // not only the ones read in the stages above.
-                                        list.ForEach(this.RegisterMonitor);
+                                        taggedValues.ForEach(this.RegisterMonitor);
                                     }
                                     this.Executer.StartPollTimer();
                                 }

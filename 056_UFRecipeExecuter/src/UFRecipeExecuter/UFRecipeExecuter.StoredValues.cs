@@ -19,13 +19,13 @@ namespace UFRecipeExecuter
     /// </summary>
     public partial class UFRecipeExecuter : IDisposable
     {
-        private DataSet pendingDataSet;
+        private DataSet loadDataSet;
 
-        private DataSet loadedDataSet;
+        private DataSet writeDataSet;
 
-        private DataSet groupDataSet;
+        private DataSet readDataSet;
 
-        private DataSet resultDataSet;
+        private DataSet importDataSet;
 
         /// <summary>
         /// manual resetevent
@@ -371,28 +371,28 @@ namespace UFRecipeExecuter
             Stop();
             StopExecutionTask();
             resumeSignal.Dispose();
-            if (loadedDataSet != null)
+            if (writeDataSet != null)
             {
-                loadedDataSet.Dispose();
+                writeDataSet.Dispose();
             }
             // The fields are set to null after disposal so a later check for null does not find a
             // disposed data set.
-            loadedDataSet = null;
-            if (groupDataSet != null)
+            writeDataSet = null;
+            if (readDataSet != null)
             {
-                groupDataSet.Dispose();
+                readDataSet.Dispose();
             }
-            groupDataSet = null;
-            if (resultDataSet != null)
+            readDataSet = null;
+            if (importDataSet != null)
             {
-                resultDataSet.Dispose();
+                importDataSet.Dispose();
             }
-            resultDataSet = null;
-            if (pendingDataSet != null)
+            importDataSet = null;
+            if (loadDataSet != null)
             {
-                pendingDataSet.Dispose();
+                loadDataSet.Dispose();
             }
-            pendingDataSet = null;
+            loadDataSet = null;
         }
     }
 }

@@ -180,7 +180,7 @@ namespace UFRecipeExecuter
 
                 {
 
-                    dataSet = this.Executer.loadedDataSet;
+                    dataSet = this.Executer.writeDataSet;
 
                     if (dataSet == null)
 
@@ -209,17 +209,17 @@ namespace UFRecipeExecuter
 
                     {
 
-                        var dataView2 = new DataView(dataSet.Tables[dataValue.TableName()]);
+                        var valuesView = new DataView(dataSet.Tables[dataValue.TableName()]);
 
                         // The child table's first primary key column is matched against the parent
                         // row's Guid, so the child row shares its key with the recipe row.
-                        dataView2.RowFilter = dataView2.Table.PrimaryKey[0].ColumnName + " = '" + chkRowKey + "'";
+                        valuesView.RowFilter = valuesView.Table.PrimaryKey[0].ColumnName + " = '" + chkRowKey + "'";
 
 
 
                         // A missing child row or a DBNull cell both fall back to the converted
                         // default value.
-                        var value = dataView2.Count > 0 ? dataView2[0].Row[dataValue.ColumnName()] : defValue;
+                        var value = valuesView.Count > 0 ? valuesView[0].Row[dataValue.ColumnName()] : defValue;
 
                         this.MonitoredItem.WriteValue(value != DBNull.Value ? value : defValue);
 
@@ -382,7 +382,7 @@ namespace UFRecipeExecuter
 
                 {
 
-                    var dataSet = this.Executer.groupDataSet;
+                    var dataSet = this.Executer.readDataSet;
 
                     if (dataSet == null)
 
@@ -410,13 +410,13 @@ namespace UFRecipeExecuter
 
                     {
 
-                        var dataView2 = new DataView(dataSet.Tables[dataValue.TableName()]);
+                        var valuesView = new DataView(dataSet.Tables[dataValue.TableName()]);
 
-                        dataView2.RowFilter = dataView2.Table.PrimaryKey[0].ColumnName + " = '" + parentDataRowKey + "'";
+                        valuesView.RowFilter = valuesView.Table.PrimaryKey[0].ColumnName + " = '" + parentDataRowKey + "'";
 
 
 
-                        var value = dataView2.Count > 0 ? dataView2[0].Row[dataValue.ColumnName()] : defValue;
+                        var value = valuesView.Count > 0 ? valuesView[0].Row[dataValue.ColumnName()] : defValue;
 
                         this.MonitoredItem.WriteValue(value != DBNull.Value ? value : defValue);
 
@@ -528,7 +528,7 @@ namespace UFRecipeExecuter
 
 
 
-        private sealed partial class ExecutionClosure2
+        private sealed partial class ValueImporter
 
         {
 

@@ -120,10 +120,10 @@ namespace UFRecipeExecuter
 
                 try
                 {
-                    if (Executer.pendingDataSet != null)
-                        Executer.pendingDataSet.Dispose();
+                    if (Executer.loadDataSet != null)
+                        Executer.loadDataSet.Dispose();
 
-                    Executer.pendingDataSet = Executer.CreateDataSet(true);
+                    Executer.loadDataSet = Executer.CreateDataSet(true);
 
                     // The poll timer stays stopped while bindings are added, and it restarts only
                     // after every binding is registered.
@@ -180,7 +180,7 @@ namespace UFRecipeExecuter
 
                 try
                 {
-                    DataSet dataSet = Executer.pendingDataSet;
+                    DataSet dataSet = Executer.loadDataSet;
 
                     if (dataSet == null)
                         throw new InvalidOperationException(string.Format(Properties.Resources.RecipeNotInizializedError, Executer.RecipeDocument.RecipeEntity.Name));

@@ -40,14 +40,14 @@ namespace UFRecipeExecuter
             {
                 // The previous data set is disposed before a fresh one is created, so each
                 // execution writes freshly reloaded data.
-                if (this.loadedDataSet != null)
+                if (this.writeDataSet != null)
                 {
-                    this.loadedDataSet.Dispose();
+                    this.writeDataSet.Dispose();
                 }
 
-                this.loadedDataSet = this.CreateDataSet(true);
+                this.writeDataSet = this.CreateDataSet(true);
 
-                var cachedDataSet = this.loadedDataSet;
+                var cachedDataSet = this.writeDataSet;
 
                 // Starts as success so that an entity or group with nothing to write does not
                 // block the later phases.
@@ -157,9 +157,9 @@ namespace UFRecipeExecuter
                             {
                                 this.ApplyDataValues(this.RecipeDocument.RecipeEntity);
 
-                                var secondRank = this.RecipeDocument.RecipeEntity.GetFlatDataValuesCollection().Where(DataValueFilters.Instance.HasValidTagIOReference).ToList();
+                                var tagIOValues = this.RecipeDocument.RecipeEntity.GetFlatDataValuesCollection().Where(DataValueFilters.Instance.HasValidTagIOReference).ToList();
 
-                                if (secondRank.Count > 0)
+                                if (tagIOValues.Count > 0)
                                 {
                                     // The poll timer is stopped while bindings are added, so
                                     // polling never runs against a half-filled contexts table; it
@@ -168,7 +168,7 @@ namespace UFRecipeExecuter
 
                                     lock (this.contextsById)
                                     {
-                                        secondRank.ForEach(datavalue =>
+                                        tagIOValues.ForEach(datavalue =>
                                         {
                                             // A node already bound from an earlier run keeps its
                                             // existing binding and execution context; it is not

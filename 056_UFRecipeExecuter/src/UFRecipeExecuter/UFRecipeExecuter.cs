@@ -18,23 +18,23 @@ namespace UFRecipeExecuter
 	public partial class UFRecipeExecuter : IDisposable
 	{
 		#region Fields
-		string connectionString2;
+		string dataProvider;
 		string connectionString;
 		internal string RecipeName;
 		readonly List<MonitoredItemBinding> monitoredItems;
 		readonly Dictionary<Guid, MonitoredItemBinding> contextsById;
-		private bool isDisposed;
+		private bool isStarted;
 		Timer statusTimer;
 		Timer pollTimer;
 		Task executionTask;
 		readonly OrderedDictionary commandQueue;
 		readonly CancellationTokenSource cancellationSource;
 		int activeCommandCount;
-		Task loadTask;
+		Task verificationTask;
 		List<Guid> pendingIds;
 		EventHandler<StateChangedArgs> stateChangedHandler;
 		UFRecipeSettings.Documents.UFRecipeDocument recipeDocument;
-		ILanroTixManager editorManager;
+		ILanroTixManager lanroTixManager;
 		RecipeExecutionStateEnum executionState;
 		internal static UFRecipeExecuter Instance;
 		#endregion
@@ -65,31 +65,31 @@ namespace UFRecipeExecuter
 		{
 			add
 			{
-				EventHandler<StateChangedArgs> data = stateChangedHandler;
+				EventHandler<StateChangedArgs> current = stateChangedHandler;
 				EventHandler<StateChangedArgs> previous;
 				// Lock-free subscribe: the delegate is rebuilt from the value just read, and the
 				// loop retries if another thread changed the handler in between, so no concurrent
 				// subscription is lost.
 				do
 				{
-					previous = data;
-					var data2 = (EventHandler<StateChangedArgs>)Delegate.Combine(previous, value);
-					data = Interlocked.CompareExchange(ref stateChangedHandler, data2, previous);
-				} while (data != previous);
+					previous = current;
+					var updated = (EventHandler<StateChangedArgs>)Delegate.Combine(previous, value);
+					current = Interlocked.CompareExchange(ref stateChangedHandler, updated, previous);
+				} while (current != previous);
 			}
 
 			remove
 			{
-				EventHandler<StateChangedArgs> data = stateChangedHandler;
+				EventHandler<StateChangedArgs> current = stateChangedHandler;
 				EventHandler<StateChangedArgs> previous;
 				// Same compare-and-swap retry as in add, so a concurrent add or remove is not
 				// overwritten.
 				do
 				{
-					previous = data;
-					var data2 = (EventHandler<StateChangedArgs>)Delegate.Remove(previous, value);
-					data = Interlocked.CompareExchange(ref stateChangedHandler, data2, previous);
-				} while (data != previous);
+					previous = current;
+					var updated = (EventHandler<StateChangedArgs>)Delegate.Remove(previous, value);
+					current = Interlocked.CompareExchange(ref stateChangedHandler, updated, previous);
+				} while (current != previous);
 			}
 		}
 
@@ -97,10 +97,10 @@ namespace UFRecipeExecuter
 		{
 			// The handler is copied to a local first, so an unsubscribe between the null check and
 			// the call cannot cause a null invocation.
-			EventHandler<StateChangedArgs> data = stateChangedHandler;
-			if (data != null)
+			EventHandler<StateChangedArgs> handler = stateChangedHandler;
+			if (handler != null)
 			{
-				data(this, new StateChangedArgs() { recipeName = RecipeDocument.Title, oldState = oldState, newState = newState });
+				handler(this, new StateChangedArgs() { recipeName = RecipeDocument.Title, oldState = oldState, newState = newState });
 			}
 		}
 
@@ -133,8 +133,8 @@ namespace UFRecipeExecuter
 
 		public void Execute(DocumentManager.ComponentService.IDocument parent, DocumentManager.ComponentService.ExecutionMode mode, object context)
 		{
-			RecipeExecutionContext data = context as RecipeExecutionContext;
-			if (data == null)
+			RecipeExecutionContext executionContext = context as RecipeExecutionContext;
+			if (executionContext == null)
 			{
 				return;
 			}
@@ -142,68 +142,68 @@ namespace UFRecipeExecuter
 			// A SaveValues that carries no values first collects them from the value tags:
 			// ProcessRecipeContext runs the command again with them, and a synchronous caller
 			// waits, with no timeout, for that run to signal.
-			if (data.CommandType == RecipeCommandType.SaveValues && data.Values == null)
+			if (executionContext.CommandType == RecipeCommandType.SaveValues && executionContext.Values == null)
 			{
-				if (data.IsSynchro)
+				if (executionContext.IsSynchro)
 				{
 					resumeSignal.Reset();
 				}
-				ProcessRecipeContext(data);
-				if (data.IsSynchro)
+				ProcessRecipeContext(executionContext);
+				if (executionContext.IsSynchro)
 				{
 					resumeSignal.WaitOne();
 				}
 				return;
 			}
 
-			if (data.IsSynchro)
+			if (executionContext.IsSynchro)
 			{
 				resumeSignal.Reset();
 			}
 
-			switch (data.CommandType)
+			switch (executionContext.CommandType)
 			{
 				case RecipeCommandType.ReadValues:
-					ReadValues(data, parent);
+					ReadValues(executionContext, parent);
 					break;
 				case RecipeCommandType.Write:
-					ExecuteCommand(data, parent);
+					ExecuteCommand(executionContext, parent);
 					break;
 				case RecipeCommandType.SaveValues:
-					SaveValues(data);
+					SaveValues(executionContext);
 					break;
 				case RecipeCommandType.DeleteValues:
-					DeleteValues(data);
+					DeleteValues(executionContext);
 					break;
 				case RecipeCommandType.Load:
 				case RecipeCommandType.ReadAndLoad:
 				case RecipeCommandType.ShowValues:
-					ShowValues(data, parent);
+					ShowValues(executionContext, parent);
 					break;
 				case RecipeCommandType.EditValues:
-					EditValues(data, parent);
+					EditValues(executionContext, parent);
 					break;
 				case RecipeCommandType.ExportValues:
-					ExportValues(data);
+					ExportValues(executionContext);
 					break;
 				case RecipeCommandType.ImportValues:
-					ImportValues(data);
+					ImportValues(executionContext);
 					break;
 				// Unknown commands set the signal, so a synchronous caller's wait below returns at
 				// once.
 				default:
-					if (data.IsSynchro)
+					if (executionContext.IsSynchro)
 					{
 						resumeSignal.Set();
 					}
 					break;
 			}
 
-			if (data.IsSynchro)
+			if (executionContext.IsSynchro)
 			{
 				// The result is ignored: once the timeout elapses, Execute returns even if the
 				// command never signalled.
-				resumeSignal.WaitOne(data.Timeout);
+				resumeSignal.WaitOne(executionContext.Timeout);
 			}
 		}
 
@@ -216,53 +216,53 @@ namespace UFRecipeExecuter
 		{
 			// Table 0 is always the recipe table. Each group table follows in Groups order.
 			// FillDataSet and AcceptUpdateData walk tables in that same order.
-			DataSet data = new DataSet(RecipeDocument.RecipeEntity.RecipeName);
-			DataTable data2 = BuildDataTable(RecipeDocument.RecipeEntity);
-			data.Tables.Add(data2);
+			DataSet dataSet = new DataSet(RecipeDocument.RecipeEntity.RecipeName);
+			DataTable recipeTable = BuildDataTable(RecipeDocument.RecipeEntity);
+			dataSet.Tables.Add(recipeTable);
 
-			foreach (var data4 in RecipeDocument.RecipeEntity.Groups)
+			foreach (var group in RecipeDocument.RecipeEntity.Groups)
 			{
 				token.ThrowIfCancellationRequested();
-				DataTable data5 = BuildDataTable(data4);
-				data.Tables.Add(data5);
+				DataTable groupTable = BuildDataTable(group);
+				dataSet.Tables.Add(groupTable);
 				// This links each group table to the recipe by the first primary-key column on
 				// both sides. Both tables must therefore define a primary key. The relation takes
 				// the group table's name.
-				data5.ParentRelations.Add(new DataRelation(data5.TableName, data2.PrimaryKey[0], data5.PrimaryKey[0]));
+				groupTable.ParentRelations.Add(new DataRelation(groupTable.TableName, recipeTable.PrimaryKey[0], groupTable.PrimaryKey[0]));
 			}
 
 			if (fill)
 			{
-				FillDataSet(data, token);
+				FillDataSet(dataSet, token);
 			}
-			return data;
+			return dataSet;
 		}
 
 		public void FillDataSet(DataSet ds, CancellationToken token)
 		{
 			// With either connection string empty, the data set is returned with its schema but no
 			// rows, and no error is raised.
-			if (string.IsNullOrEmpty(connectionString2)) return;
+			if (string.IsNullOrEmpty(dataProvider)) return;
 			if (string.IsNullOrEmpty(connectionString)) return;
 
 			try
 			{
-				using (DbConnection data = DataReader.DataReader.CreateDbConnection(connectionString2, connectionString))
+				using (DbConnection connection = DataReader.DataReader.CreateDbConnection(dataProvider, connectionString))
 				{
-					data.Open();
-					using (DbDataAdapter data3 = DataReader.DataReader.CreateDbDataAdapter(connectionString2))
+					connection.Open();
+					using (DbDataAdapter adapter = DataReader.DataReader.CreateDbDataAdapter(dataProvider))
 					{
-						using (DbCommandBuilder data4 = DataReader.DataReader.CreateDbCommandBuilder(connectionString2))
+						using (DbCommandBuilder commandBuilder = DataReader.DataReader.CreateDbCommandBuilder(dataProvider))
 						{
-							data3.SelectCommand = DataReader.DataReader.CreateDbCommand(connectionString2);
-							data3.SelectCommand.Connection = data;
-							for (int data2 = 0; data2 < ds.Tables.Count; data2++)
+							adapter.SelectCommand = DataReader.DataReader.CreateDbCommand(dataProvider);
+							adapter.SelectCommand.Connection = connection;
+							for (int tableIndex = 0; tableIndex < ds.Tables.Count; tableIndex++)
 							{
 								token.ThrowIfCancellationRequested();
 								// The SELECT targets each table by its TableName, so table names
 								// must match the database tables.
-								data3.SelectCommand.CommandText = string.Format("SELECT * FROM {0}", ds.Tables[data2].TableName);
-								data3.Fill(ds.Tables[data2]);
+								adapter.SelectCommand.CommandText = string.Format("SELECT * FROM {0}", ds.Tables[tableIndex].TableName);
+								adapter.Fill(ds.Tables[tableIndex]);
 							}
 						}
 					}
@@ -287,45 +287,45 @@ namespace UFRecipeExecuter
 
 		public void AcceptUpdateData(DataSet dataSet, Guid guid)
 		{
-			using (DataSetWriter data = new DataSetWriter(connectionString2, connectionString))
+			using (DataSetWriter writer = new DataSetWriter(dataProvider, connectionString))
 			{
-				for (int data2 = 0; data2 < dataSet.Tables.Count; data2++)
+				for (int tableIndex = 0; tableIndex < dataSet.Tables.Count; tableIndex++)
 				{
-					DataView data3 = new DataView(dataSet.Tables[data2]);
+					DataView view = new DataView(dataSet.Tables[tableIndex]);
 					string filter = null;
 					// Guid.Empty means no row filter, so every pending change in every table is
 					// written.
 					if (guid != Guid.Empty)
 					{
-						filter = string.Format(CryptoHelper.GetResourceString(208), data3.Table.PrimaryKey[0].ColumnName, guid);
+						filter = string.Format(CryptoHelper.GetResourceString(208), view.Table.PrimaryKey[0].ColumnName, guid);
 					}
 
-					data3.RowFilter = filter ?? string.Empty;
+					view.RowFilter = filter ?? string.Empty;
 					// Deletes are written first, then inserts, then updates. AcceptChanges after
 					// each pass removes deleted rows from the table and turns added or modified
 					// rows into Unchanged rows. Each row is therefore written once, and a later
 					// pass does not pick it up again.
-					data3.RowStateFilter = DataViewRowState.Deleted;
-					data.DeleteRows(data3, true);
-					foreach (DataRowView data5 in data3)
+					view.RowStateFilter = DataViewRowState.Deleted;
+					writer.DeleteRows(view, true);
+					foreach (DataRowView rowView in view)
 					{
-						data5.Row.AcceptChanges();
+						rowView.Row.AcceptChanges();
 					}
 
-					data3.RowFilter = filter ?? string.Empty;
-					data3.RowStateFilter = DataViewRowState.Added;
-					data.InsertRows(data3);
-					foreach (DataRowView data5 in data3)
+					view.RowFilter = filter ?? string.Empty;
+					view.RowStateFilter = DataViewRowState.Added;
+					writer.InsertRows(view);
+					foreach (DataRowView rowView in view)
 					{
-						data5.Row.AcceptChanges();
+						rowView.Row.AcceptChanges();
 					}
 
-					data3.RowFilter = filter ?? string.Empty;
-					data3.RowStateFilter = DataViewRowState.ModifiedCurrent;
-					data.UpdateRows(data3);
-					foreach (DataRowView data5 in data3)
+					view.RowFilter = filter ?? string.Empty;
+					view.RowStateFilter = DataViewRowState.ModifiedCurrent;
+					writer.UpdateRows(view);
+					foreach (DataRowView rowView in view)
 					{
-						data5.Row.AcceptChanges();
+						rowView.Row.AcceptChanges();
 					}
 				}
 			}
