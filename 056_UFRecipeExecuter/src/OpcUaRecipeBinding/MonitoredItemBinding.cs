@@ -96,11 +96,11 @@ namespace OpcUaRecipeBinding
 
                     // Marked in use even while unresolved, so that the release at count zero has a
                     // matching mark to clear.
-                    opcUAEntityReference.SetInUse((UFInterfaces.IEntityReference)ufRecipeExecuter.RecipeDocument.RecipeEntity, true);
+                    opcUAEntityReference.SetInUse(ufRecipeExecuter.RecipeDocument.RecipeEntity, true);
                     return;
                 }
 
-                opcUAEntityReference.SetInUse((UFInterfaces.IEntityReference)ufRecipeExecuter.RecipeDocument.RecipeEntity, true);
+                opcUAEntityReference.SetInUse(ufRecipeExecuter.RecipeDocument.RecipeEntity, true);
 
                 // Reports a value that is already present straight away, because a watcher only
                 // fires on later changes. A value with an Uncertain status is not reported.
@@ -161,7 +161,7 @@ namespace OpcUaRecipeBinding
             // watchers, so each RegisterObservers call needs exactly one matching release.
             if (System.Threading.Interlocked.Decrement(ref useCount) == 0)
             {
-                opcUAEntityReference.SetInUse((UFInterfaces.IEntityReference)ufRecipeExecuter.RecipeDocument.RecipeEntity, false);
+                opcUAEntityReference.SetInUse(ufRecipeExecuter.RecipeDocument.RecipeEntity, false);
 
                 lock (observerLock)
                 {

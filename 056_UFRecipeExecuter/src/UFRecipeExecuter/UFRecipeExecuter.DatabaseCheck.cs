@@ -155,21 +155,20 @@ namespace UFRecipeExecuter
             }
             // The states are shared, keyed by the document's full path, so every access takes the
             // dictionary lock. The path should stay the same while a check runs.
-            var dic = checkingStates;
             bool _lockTaken = false;
             DataSet ds = null;
             try
             {
                 try
                 {
-                    Monitor.Enter(dic, ref _lockTaken);
-                    dic[this.RecipeDocument.FullPath] = RecipeCheckingStateEnum.Checking;
+                    Monitor.Enter(checkingStates, ref _lockTaken);
+                    checkingStates[this.RecipeDocument.FullPath] = RecipeCheckingStateEnum.Checking;
                 }
                 finally
                 {
                     if (_lockTaken)
                     {
-                        Monitor.Exit(dic);
+                        Monitor.Exit(checkingStates);
                     }
                 }
 
@@ -219,18 +218,17 @@ namespace UFRecipeExecuter
             }
             catch (Exception ex)
             {
-                dic = checkingStates;
                 _lockTaken = false;
                 try
                 {
-                    Monitor.Enter(dic, ref _lockTaken);
-                    dic[this.RecipeDocument.FullPath] = RecipeCheckingStateEnum.Error;
+                    Monitor.Enter(checkingStates, ref _lockTaken);
+                    checkingStates[this.RecipeDocument.FullPath] = RecipeCheckingStateEnum.Error;
                 }
                 finally
                 {
                     if (_lockTaken)
                     {
-                        Monitor.Exit(dic);
+                        Monitor.Exit(checkingStates);
                     }
                 }
                 // Rethrowing with "throw ex" resets the stack trace to this line.
@@ -242,40 +240,38 @@ namespace UFRecipeExecuter
                 {
                     ds.Dispose();
                 }
-                dic = checkingStates;
                 _lockTaken = false;
                 try
                 {
-                    Monitor.Enter(dic, ref _lockTaken);
+                    Monitor.Enter(checkingStates, ref _lockTaken);
                     // A check still marked Checking ends as None; an Error set just above stays
                     // for the caller to see.
-                    if (!dic.TryGetValue(this.RecipeDocument.FullPath, out RecipeCheckingStateEnum state) || state == RecipeCheckingStateEnum.Checking)
-                        dic[this.RecipeDocument.FullPath] = RecipeCheckingStateEnum.None;
+                    if (!checkingStates.TryGetValue(this.RecipeDocument.FullPath, out RecipeCheckingStateEnum state) || state == RecipeCheckingStateEnum.Checking)
+                        checkingStates[this.RecipeDocument.FullPath] = RecipeCheckingStateEnum.None;
                 }
                 finally
                 {
                     if (_lockTaken)
                     {
-                        Monitor.Exit(dic);
+                        Monitor.Exit(checkingStates);
                     }
                 }
             }
 
             //Checked
-            dic = checkingStates;
             _lockTaken = false;
             try
             {
-                Monitor.Enter(dic, ref _lockTaken);
+                Monitor.Enter(checkingStates, ref _lockTaken);
                 // Checked is set only on success, after the finally block has already set None, so
                 // for a moment other readers can see None.
-                dic[this.RecipeDocument.FullPath] = RecipeCheckingStateEnum.Checked;
+                checkingStates[this.RecipeDocument.FullPath] = RecipeCheckingStateEnum.Checked;
             }
             finally
             {
                 if (_lockTaken)
                 {
-                    Monitor.Exit(dic);
+                    Monitor.Exit(checkingStates);
                 }
             }
         }
@@ -294,11 +290,10 @@ namespace UFRecipeExecuter
             get
             {
                 RecipeCheckingStateEnum retVal = RecipeCheckingStateEnum.None;
-                var dic = checkingStates;
                 bool _lockTaken = false;
                 try
                 {
-                    Monitor.Enter(dic, ref _lockTaken);
+                    Monitor.Enter(checkingStates, ref _lockTaken);
                     // A recipe that was never checked has no entry and reads as None.
                     if (checkingStates.ContainsKey(this.RecipeDocument.FullPath))
                     {
@@ -313,7 +308,7 @@ namespace UFRecipeExecuter
                 {
                     if (_lockTaken)
                     {
-                        Monitor.Exit(dic);
+                        Monitor.Exit(checkingStates);
                     }
                 }
                 return retVal;
