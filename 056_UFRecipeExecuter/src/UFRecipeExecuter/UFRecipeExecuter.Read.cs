@@ -49,7 +49,7 @@ namespace UFRecipeExecuter
                         using (RecipeEntityHelper recipeEntityHelper = new RecipeEntityHelper(this.Document, this.Executer.LanroTixService, this.Executer.RecipeDocument.RecipeEntity, false))
                         {
                             recipeEntityHelper.PrepareExecution(this.Executer.RecipeName, TimeSpan.FromMilliseconds((double)this.Context.Timeout));
-                            DataView dataView = new DataView(dataSet.Tables[DataSetHelper.TableName(this.Executer.RecipeDocument.RecipeEntity)], string.Format("{0} = '{1}'", DataSetHelper.ColumnName(this.Executer.RecipeDocument.RecipeEntity), this.Context.Index?.Replace("'", "''")), string.Empty, DataViewRowState.CurrentRows);
+                            DataView dataView = new DataView(dataSet.Tables[DataSetHelper.TableName(this.Executer.RecipeDocument.RecipeEntity)], string.Format(Constracts.FilterByGuidTemplate, DataSetHelper.ColumnName(this.Executer.RecipeDocument.RecipeEntity), this.Context.Index?.Replace("'", "''")), string.Empty, DataViewRowState.CurrentRows);
                             // If no row exists for this context's index, one is added. If that add
                             // fails, the method returns at once and skips ResetCommandTag at the
                             // end, so the command flag stays set.
@@ -79,7 +79,7 @@ namespace UFRecipeExecuter
                                     // This assumes every table has at least one primary key
                                     // column. A table without one would throw and end up in the
                                     // catch block.
-                                    dataSet.Tables[i].DefaultView.RowFilter = string.Format("{0} = '{1}'", dataSet.Tables[i].PrimaryKey[0].ColumnName, guid);
+                                    dataSet.Tables[i].DefaultView.RowFilter = string.Format(Constracts.FilterByGuidTemplate, dataSet.Tables[i].PrimaryKey[0].ColumnName, guid);
                                     i++;
                                 }
                                 VariantCollection variantCollection = new VariantCollection();
