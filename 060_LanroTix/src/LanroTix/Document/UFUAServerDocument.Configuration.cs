@@ -27,7 +27,7 @@ namespace LanroTix.Document
 				List<DataLoggerModel.DataLoggerSettings> list = new XPQuery<DataLoggerModel.DataLoggerSettings>(cachedUnitOfWork.UnitOfWork, true).AsParallel().Select((DataLoggerModel.DataLoggerSettings r) => r).ToList();
 				if (list.Count > 0)
 				{
-					string str = addDefault ? GetHistorianConnection() : string.Empty;
+					string defaultConnection = addDefault ? GetHistorianConnection() : string.Empty;
 					// Dictionary.Add throws on a repeated logger name.
 					foreach (DataLoggerModel.DataLoggerSettings dataLoggerSettings in list)
 					{
@@ -35,7 +35,7 @@ namespace LanroTix.Document
 						{
 							// Loggers without a readable connection string get the historian
 							// connection, or an empty string when addDefault is false.
-							dictionary.Add(dataLoggerSettings.Name, str);
+							dictionary.Add(dataLoggerSettings.Name, defaultConnection);
 						}
 						else
 						{
@@ -81,17 +81,17 @@ namespace LanroTix.Document
 		{
 			// The namespace index is derived from a freshly built NamespaceTable, not the server's
 			// table: with its default count of 1, 1 + 2 - 1 gives index 2.
-			ushort arg = (ushort)(new NamespaceTable().Count + 2 - 1);
+			ushort namespaceIndex = (ushort)(new NamespaceTable().Count + 2 - 1);
 			string aNamespaceUri = GetApplicationName(false);
-			NodeId nodeId = new NodeId($"{nodeIdStr}", arg);
+			NodeId nodeId = new NodeId($"{nodeIdStr}", namespaceIndex);
 			return new OPCUAEntityReference(null, aNamespaceUri, ResolveDefaultPath(false), null, nodeId, $"Datasource {nodeIdStr} : {aNamespaceUri}", null, null, true);
 		}
 
 		internal OPCUAEntityReference CreateNamedEntityReference(string datasourceName)
 		{
-			ushort arg = (ushort)(new NamespaceTable().Count + 2 - 1);
+			ushort namespaceIndex = (ushort)(new NamespaceTable().Count + 2 - 1);
 			string aNamespaceUri = GetApplicationName(false);
-			return new OPCUAEntityReference(null, aNamespaceUri, ResolveDefaultPath(false), null, new NodeId($"Datasource/{datasourceName}", arg), $"Datasource {datasourceName}", null, null, true);
+			return new OPCUAEntityReference(null, aNamespaceUri, ResolveDefaultPath(false), null, new NodeId($"Datasource/{datasourceName}", namespaceIndex), $"Datasource {datasourceName}", null, null, true);
 		}
 
 		public OPCUAEntityReference GetServerOPCUAEntityReference()
@@ -126,9 +126,9 @@ namespace LanroTix.Document
 					return (list.Count != 0) ? list[0] : new UFUAConfiguration(cachedUnitOfWork.UnitOfWork);
 				}
 			}
-			List<UFUAConfiguration> list2 = (from r in new XPQuery<UFUAConfiguration>(unitOfWork, true).AsParallel()
+			List<UFUAConfiguration> configurations = (from r in new XPQuery<UFUAConfiguration>(unitOfWork, true).AsParallel()
 				select r).ToList();
-			return (list2.Count != 0) ? list2[0] : new UFUAConfiguration(unitOfWork);
+			return (configurations.Count != 0) ? configurations[0] : new UFUAConfiguration(unitOfWork);
 		}
 
 		internal string GetServerDisplayName()
@@ -156,7 +156,7 @@ namespace LanroTix.Document
 			return string.Format("{0}/{1}/{2}{3}", filePath, Settings.Default.TypeLabel, Settings.Default.DefaultProjectName, Settings.Default.DefaultFileExt);
 		}
 
-		public static UFUAServerDocument FromFile(string path, IDocumentManager c, IDocument parent, bool bCreateNew = true, bool bCheckEmpty = true, bool bUseCacheUow = false)
+		public static UFUAServerDocument FromFile(string path, IDocumentManager manager, IDocument parent, bool bCreateNew = true, bool bCheckEmpty = true, bool bUseCacheUow = false)
 		{
 			try
 			{
@@ -164,18 +164,18 @@ namespace LanroTix.Document
 				{
 					return null;
 				}
-				string text = BuildInMemoryConnectionString(path);
-				string text2 = BuildDocumentFilePath(path);
+				string inMemoryConnectionString = BuildInMemoryConnectionString(path);
+				string documentPath = BuildDocumentFilePath(path);
 				// When opening an existing project, a missing file means no document instead of a
 				// new empty one.
-				if (!bCreateNew && !string.IsNullOrEmpty(text2) && !File.Exists(text2))
+				if (!bCreateNew && !string.IsNullOrEmpty(documentPath) && !File.Exists(documentPath))
 				{
 					return null;
 				}
 				UFUAServerDocument uFUAServerDocument = new UFUAServerDocument
 				{
-					connectionString = text,
-					documentFilePath = text2,
+					connectionString = inMemoryConnectionString,
+					documentFilePath = documentPath,
 					Parent = parent
 				};
 				uFUAServerDocument.OpenSession(bUseCacheUow);

@@ -137,7 +137,7 @@ namespace LanroTix.Document
         /// Keys are setting names, and Add throws if two settings share a name. With no settings at
         /// all the result is empty and the default connection is never read.
         /// </summary>
-        internal IDictionary<string, string> GetHistorianConnections(bool setDefault10rempty = true)
+        internal IDictionary<string, string> GetHistorianConnections(bool setDefaultIfEmpty = true)
         {
             var result = new Dictionary<string, string>();
             using (var cu = cachedUnitOfWorks.BeginUnitOfWork())
@@ -149,7 +149,7 @@ namespace LanroTix.Document
                 {
                     // Read once, before the loop, and only when at least one setting exists, so
                     // empty entries all get the same fallback.
-                    var defaultValue = setDefault10rempty? GetHistorianConnection():string.Empty;
+                    var defaultValue = setDefaultIfEmpty? GetHistorianConnection():string.Empty;
                     foreach (var item in storesObjects)
                     {
                         if (string.IsNullOrEmpty(item.ConnectionSettings))

@@ -29,14 +29,14 @@ namespace LanroTix.Document
 
 		#region Tasks Handler
 
-        private void OnCleaningUnitOfWork(object a, CleaningUnitOfWorkArgs c)
+        private void OnCleaningUnitOfWork(object sender, CleaningUnitOfWorkArgs e)
         {
             lock (lockObject)
             {
                 // A task that is already gone is ignored, so a repeated or late cleanup for the
                 // same task does nothing.
-                if (pendingUnitOfWorks.ContainsKey(c.Task))
-                    pendingUnitOfWorks.Remove(c.Task);
+                if (pendingUnitOfWorks.ContainsKey(e.Task))
+                    pendingUnitOfWorks.Remove(e.Task);
             }
         }
 

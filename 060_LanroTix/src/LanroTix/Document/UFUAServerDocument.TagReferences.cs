@@ -186,7 +186,7 @@ namespace LanroTix.Document
         public OPCUAEntityReference GetTagOPCUAEntityReference(UFUATag tagFound, UFUATag member = null)
         {
             string tagName = null;
-            ushort num = (ushort)(new NamespaceTable().Count + 1);
+            ushort namespaceIndex = (ushort)(new NamespaceTable().Count + 1);
             string humanReadable = tagFound.GetRelativeName(false).Replace('/', '\\');
             NodeId parentNode = null;
             
@@ -194,23 +194,23 @@ namespace LanroTix.Document
             {
                 if (string.IsNullOrEmpty(member.FolderPath))
                 {
-                    parentNode = parentNode = new NodeId(string.Format("ns={0}; i={1}", tagFound.NodeId, member.NodeId), num);
+                    parentNode = parentNode = new NodeId(string.Format("ns={0}; i={1}", tagFound.NodeId, member.NodeId), namespaceIndex);
                 }
                 else
                 {
-                    parentNode = parentNode = new NodeId(string.Format("ns={0}; i={1}\\{2}", tagFound.NodeId, member.FolderPath, member.NodeId), num);
+                    parentNode = parentNode = new NodeId(string.Format("ns={0}; i={1}\\{2}", tagFound.NodeId, member.FolderPath, member.NodeId), namespaceIndex);
                 }
                 // The Substring assumes the member's relative path starts with the namespace and
                 // tag-root prefix; a shorter path throws ArgumentOutOfRangeException.
                 tagName = string.Format(@"{0}\{1}",
-                    member.GetRelativePath(num, false).Substring(string.Format("ns={0};s={1}/", num, UFUAServerInfo.UFUAServerInfo.GetTagRootName()).Length),
-                    tagFound.GetRelativePath(num, false));
+                    member.GetRelativePath(namespaceIndex, false).Substring(string.Format("ns={0};s={1}/", namespaceIndex, UFUAServerInfo.UFUAServerInfo.GetTagRootName()).Length),
+                    tagFound.GetRelativePath(namespaceIndex, false));
                 humanReadable = string.Format(@"{0}\{1}", humanReadable, member.GetRelativeName(false).Replace('/', '\\'));
             }
             else
             {
-                parentNode = new NodeId(tagFound.NodeId, num);
-                tagName = tagFound.GetRelativePath(num, false);
+                parentNode = new NodeId(tagFound.NodeId, namespaceIndex);
+                tagName = tagFound.GetRelativePath(namespaceIndex, false);
             }
             string applicationName = GetApplicationName(false);
 
@@ -228,9 +228,9 @@ namespace LanroTix.Document
                                  select item).ToList();
                     if (nodes.Count > 0)
                     {
-                        reference.ParentNodeId = new NodeId(nodes[0].NodeId, num);
+                        reference.ParentNodeId = new NodeId(nodes[0].NodeId, namespaceIndex);
                         reference.ParentTypeDefinitionNameList = new List<string> { prototypeName };
-                        reference.TypeDefinitionNodeId = new NodeId(nodes[0].NodeId, num);
+                        reference.TypeDefinitionNodeId = new NodeId(nodes[0].NodeId, namespaceIndex);
                         reference.TypeDefinitionName = prototypeName;
                     }
 
@@ -242,14 +242,14 @@ namespace LanroTix.Document
         /// <summary>
         /// Builds the entity reference of a tag, including the type definition of its prototype
         /// </summary>
-        internal OPCUAEntityReference BuildEntityReference(UFUATag a, IList<UFUATag> c = null, bool m = false)
+        internal OPCUAEntityReference BuildEntityReference(UFUATag tag, IList<UFUATag> path = null, bool inExecution = false)
         {
             string applicationName = GetApplicationName(false);
-            TagComponentsHelper.UFUATagComponents uFUATagComponents = TagComponentsHelper.GetUFUATagComponents(applicationName, a, c);
-            ushort num = TagPathHelper.GetNS();
+            TagComponentsHelper.UFUATagComponents uFUATagComponents = TagComponentsHelper.GetUFUATagComponents(applicationName, tag, path);
+            ushort namespaceIndex = TagPathHelper.GetNS();
 
             OPCUAEntityReference reference = null;
-            reference = new OPCUAEntityReference(null, applicationName, ResolveDefaultPath(false), uFUATagComponents.RelativePath, uFUATagComponents.NodeId, uFUATagComponents.HumanReadable, null, uFUATagComponents.RelativePath, m ? a.IsRedundancyEnabled.Value : true);
+            reference = new OPCUAEntityReference(null, applicationName, ResolveDefaultPath(false), uFUATagComponents.RelativePath, uFUATagComponents.NodeId, uFUATagComponents.HumanReadable, null, uFUATagComponents.RelativePath, inExecution ? tag.IsRedundancyEnabled.Value : true);
             // A parent tag with a prototype model takes priority over the tag's own prototype;
             // only in the parent case are the parent node id and parent type name list replaced.
             if (((uFUATagComponents.TagParent != null) && !string.IsNullOrEmpty(uFUATagComponents.TagParent.PrototypeModel)))
@@ -258,10 +258,10 @@ namespace LanroTix.Document
                 {
                     name = uFUATagComponents.TagParent.PrototypeName
                 };
-                // A private unit of work is opened only when m is set; otherwise the active one is
-                // used, or the document's unitOfWork when no active one exists.
+                // A private unit of work is opened only when inExecution is set; otherwise the active
+                // one is used, or the document's unitOfWork when no active one exists.
                 CachedUnitOfWork work = activeUnitOfWork;
-                if (m)
+                if (inExecution)
                 {
                     work = cachedUnitOfWorks.BeginUnitOfWork();
                 }
@@ -272,9 +272,9 @@ namespace LanroTix.Document
                                  select item).ToList();
                     if (nodes.Count > 0)
                     {
-                        reference.ParentNodeId = new NodeId(nodes[0].NodeId, num);
+                        reference.ParentNodeId = new NodeId(nodes[0].NodeId, namespaceIndex);
                         reference.ParentTypeDefinitionNameList = new List<string> { w.name };
-                        reference.TypeDefinitionNodeId = new NodeId(nodes[0].NodeId, num);
+                        reference.TypeDefinitionNodeId = new NodeId(nodes[0].NodeId, namespaceIndex);
                         reference.TypeDefinitionName = w.name;
                         reference.ParentTypeDefinitionName = uFUATagComponents.TagParent.PrototypeModel;
                     }
@@ -289,14 +289,14 @@ namespace LanroTix.Document
                     }
                 }
             }
-            else if ((a != null) && !string.IsNullOrEmpty(a.PrototypeModel))
+            else if ((tag != null) && !string.IsNullOrEmpty(tag.PrototypeModel))
             {
                 var w = new
                 {
-                    name = a.PrototypeName
+                    name = tag.PrototypeName
                 };
                 CachedUnitOfWork work = activeUnitOfWork;
-                if (m)
+                if (inExecution)
                 {
                     work = cachedUnitOfWorks.BeginUnitOfWork();
                 }
@@ -307,9 +307,9 @@ namespace LanroTix.Document
                                  select item).ToList();
                     if (nodes.Count > 0)
                     {
-                        reference.TypeDefinitionNodeId = new NodeId(nodes[0].NodeId, num);
+                        reference.TypeDefinitionNodeId = new NodeId(nodes[0].NodeId, namespaceIndex);
                         reference.TypeDefinitionName = w.name;
-                        reference.ParentTypeDefinitionName = a.PrototypeModel;
+                        reference.ParentTypeDefinitionName = tag.PrototypeModel;
                     }
                 }
                 finally

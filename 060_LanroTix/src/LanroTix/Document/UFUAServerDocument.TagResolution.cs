@@ -96,9 +96,9 @@ namespace LanroTix.Document
                     // An exact path match on the backslash index wins first. Otherwise the longest
                     // leading prefix that is an indexed tag becomes the instance. For "A\B\C",
                     // "A\B" is tried before "A", and a hit on "A\B" leaves relativePath "C".
-                    if (state.BxTgGdFL6.ContainsKey (lookupPath))
+                    if (state.TagsByPath.ContainsKey (lookupPath))
                     {
-                        tag=state.BxTgGdFL6 [lookupPath];
+                        tag=state.TagsByPath [lookupPath];
                     }
                     else if (lookupPath.Contains ('\\'))
                     {
@@ -119,9 +119,9 @@ namespace LanroTix.Document
                                     prefix=string.Format ("{0}\\{1}", prefix, segments [index]);
                                 }
                             }
-                            if (state.BxTgGdFL6.ContainsKey (prefix))
+                            if (state.TagsByPath.ContainsKey (prefix))
                             {
-                                tag=state.BxTgGdFL6 [prefix];
+                                tag=state.TagsByPath [prefix];
                                 instance=prefix;
                                 // Only the leading "prefix\" is removed.
                                 relativePath=lookupPath.Substring (prefix.Length + 1);
@@ -129,9 +129,9 @@ namespace LanroTix.Document
                             }
                         }
                     }
-                    else if (lookupPath.Contains ('_') && state.xeZaRMYws.ContainsKey (lookupPath))
+                    else if (lookupPath.Contains ('_') && state.TagsByUnderscorePath.ContainsKey (lookupPath))
                     {
-                        tag=state.xeZaRMYws [lookupPath];
+                        tag=state.TagsByUnderscorePath [lookupPath];
                     }
                 }
                 session=((currentUnitOfWork!=null) ? currentUnitOfWork.UnitOfWork : unitOfWork);
@@ -270,45 +270,45 @@ namespace LanroTix.Document
                 if (!string.IsNullOrEmpty (tag.FolderPath))
                 {
                     key=string.Format ("{0}\\{1}", tag.FolderPath, tag.Name);
-                    if (!state.BxTgGdFL6.ContainsKey (key))
+                    if (!state.TagsByPath.ContainsKey (key))
                     {
-                        state.BxTgGdFL6.Add (key, tag);
+                        state.TagsByPath.Add (key, tag);
                     }
                     key=key.Replace ('\\', '_');
-                    if (!state.xeZaRMYws.ContainsKey (key))
+                    if (!state.TagsByUnderscorePath.ContainsKey (key))
                     {
-                        state.xeZaRMYws.Add (key, tag);
+                        state.TagsByUnderscorePath.Add (key, tag);
                     }
                 }
-                else if (!state.BxTgGdFL6.ContainsKey (tag.Name))
+                else if (!state.TagsByPath.ContainsKey (tag.Name))
                 {
-                    state.BxTgGdFL6.Add (tag.Name, tag);
+                    state.TagsByPath.Add (tag.Name, tag);
                 }
                 if (string.IsNullOrEmpty (tag.OriginalFolderPath))
                 {
                     continue;
                 }
                 string originalKey=string.Format ("{0}\\{1}", tag.OriginalFolderPath, tag.Name);
-                if (!state.BxTgGdFL6.ContainsKey (originalKey))
+                if (!state.TagsByPath.ContainsKey (originalKey))
                 {
-                    state.BxTgGdFL6.Add (originalKey, tag);
+                    state.TagsByPath.Add (originalKey, tag);
                 }
                 originalKey=originalKey.Replace ('\\', '_');
-                if (!state.xeZaRMYws.ContainsKey (originalKey))
+                if (!state.TagsByUnderscorePath.ContainsKey (originalKey))
                 {
-                    state.xeZaRMYws.Add (originalKey, tag);
+                    state.TagsByUnderscorePath.Add (originalKey, tag);
                 }
                 if (!string.IsNullOrEmpty (tag.OriginalName))
                 {
                     originalKey=string.Format ("{0}\\{1}", tag.OriginalFolderPath, tag.OriginalName);
-                    if (!state.BxTgGdFL6.ContainsKey (originalKey))
+                    if (!state.TagsByPath.ContainsKey (originalKey))
                     {
-                        state.BxTgGdFL6.Add (originalKey, tag);
+                        state.TagsByPath.Add (originalKey, tag);
                     }
                     originalKey=originalKey.Replace ('\\', '_');
-                    if (!state.xeZaRMYws.ContainsKey (originalKey))
+                    if (!state.TagsByUnderscorePath.ContainsKey (originalKey))
                     {
-                        state.xeZaRMYws.Add (originalKey, tag);
+                        state.TagsByUnderscorePath.Add (originalKey, tag);
                     }
                 }
             }

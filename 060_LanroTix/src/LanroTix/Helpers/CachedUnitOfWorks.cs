@@ -113,14 +113,14 @@ namespace LanroTix.Helpers
     public static class UnitOfWorkStore
     {
         /// <summary>
-        /// The tag index built on one unit of work: tags by "folder\name" path (BxTgGdFL6) and by
-        /// the same path with '\' written '_' (xeZaRMYws).
+        /// The tag index built on one unit of work: tags by "folder\name" path (TagsByPath) and by
+        /// the same path with '\' written '_' (TagsByUnderscorePath).
         /// </summary>
         public class UnitOfWorkState
         {
-            public readonly Dictionary<string, UFUAModel.UFUATag> BxTgGdFL6 = new Dictionary<string, UFUAModel.UFUATag>();
+            public readonly Dictionary<string, UFUAModel.UFUATag> TagsByPath = new Dictionary<string, UFUAModel.UFUATag>();
 
-            public readonly Dictionary<string, UFUAModel.UFUATag> xeZaRMYws = new Dictionary<string, UFUAModel.UFUATag>();
+            public readonly Dictionary<string, UFUAModel.UFUATag> TagsByUnderscorePath = new Dictionary<string, UFUAModel.UFUATag>();
         }
     }
 }
