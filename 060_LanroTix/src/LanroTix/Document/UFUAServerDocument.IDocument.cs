@@ -251,7 +251,7 @@ namespace LanroTix.Document
             }
             if (dataLayer != null)
             {
-                ((IDisposable)dataLayer).Dispose();
+                dataLayer.Dispose();
                 dataLayer = null;
             }
             if (cachedUnitOfWorks != null)

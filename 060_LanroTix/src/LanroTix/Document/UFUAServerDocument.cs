@@ -183,9 +183,7 @@ namespace LanroTix.Document
 
         private void CheckRegisterDefaultUAVariable()
         {
-            // The cast assumes GetConfiguration returns a ConfigurationBase; any other type throws
-            // InvalidCastException.
-            ConfigurationBase defaultVariable = (ConfigurationBase)this.GetConfiguration(false);
+            ConfigurationBase defaultVariable = this.GetConfiguration(false);
             defaultVariable.EnsureDefaultSettings(defaultAppName);
         }
 
