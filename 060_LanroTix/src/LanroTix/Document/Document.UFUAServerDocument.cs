@@ -164,9 +164,7 @@ namespace LanroTix.Document
             }
             catch
             {
-                var result = new Dictionary<string, string>();
-
-                return result;
+                return new Dictionary<string, string>();
             }
         }
 
@@ -184,11 +182,8 @@ namespace LanroTix.Document
             {
                 using (var cuow = cachedUnitOfWorks.BeginUnitOfWork())
                 {
-                    var euName = euname;
-
-                    // The query is built with the local copy euName rather than the parameter.
                     eu = (from e in new XPQuery<UFUAModel.UFUAEngineeringUnit>(cuow.UnitOfWork)
-                          where e.Name == euName
+                          where e.Name == euname
                           select e).FirstOrDefault();
                 }
 

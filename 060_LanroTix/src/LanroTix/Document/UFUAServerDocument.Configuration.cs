@@ -106,8 +106,7 @@ namespace LanroTix.Document
 			{
 				// A folder matches when "parentId.identifier" from its user data equals an entry
 				// of nodeIdList; a missing user-data value yields an empty part around the dot.
-				int num = nodeIdList.FindIndex((string u) => u == $"{f.UserData.Get(UFUATag.USERDATA_PARENT_ID)}.{f.UserData.Get(UFUATag.USERDATA_IDENTIFIER)}");
-				return num >= 0;
+				return nodeIdList.FindIndex((string u) => u == $"{f.UserData.Get(UFUATag.USERDATA_PARENT_ID)}.{f.UserData.Get(UFUATag.USERDATA_IDENTIFIER)}") >= 0;
 			}).ToList();
 		}
 

@@ -215,8 +215,7 @@ namespace LanroTix.Document
             {
                 // True as soon as one tag with an active AuxVars is found; a tag whose AuxVars is
                 // null would throw here.
-                var result = new XPQuery<UFUATag>(cu.UnitOfWork, true).AsParallel().Where(item => item.AuxVars.IsActive).FirstOrDefault() != null;
-                return result;
+                return new XPQuery<UFUATag>(cu.UnitOfWork, true).AsParallel().Where(item => item.AuxVars.IsActive).FirstOrDefault() != null;
             }
         }
         internal string GetAuditTraceConnection()
@@ -231,8 +230,7 @@ namespace LanroTix.Document
                     config = new UFUAConfiguration(cu.UnitOfWork);
                 }
                 config.EnsureDefaultSettings(defaultAppName);
-                var connectionString = config.AuditTraceDefaultConnection;
-                return connectionString;
+                return config.AuditTraceDefaultConnection;
             }
         }
 

@@ -25,10 +25,9 @@ namespace LanroTix.Document
                         ? string.Format("{0}", ptag.Name)
                         : string.Format("{0}\\{1}", ptag.FolderPath, ptag.Name);
 
-                    string separator = documentContext.isPrototypeTag ? "" : "";
                     // The expected name is prefixed directly onto the tag path, so any delimiter
                     // it needs must already be part of the expected name.
-                    string fullName = string.Concat(documentContext.expectedName, separator, tagPath);
+                    string fullName = string.Concat(documentContext.expectedName, tagPath);
 
                     // Inside a sub-prototype, a tag's own name is recorded only when it carries
                     // historian settings; outside one, every tag is recorded.

@@ -88,14 +88,10 @@ namespace LanroTix.Document
                     // wins even when a later one also matches; the first matching address in
                     // stored order is taken.
                     int j = 0;
-                    var programs = defaultPathNames;
-                    for (; j < programs.Length; j++)
+                    for (; j < defaultPathNames.Length; j++)
                     {
-                        var configPath = new
-                        {
-                            ProgramUri = programs[j]
-                        };
-                        var addresses = baseAddresses.Where(address => address.Path.EndsWith(configPath.ProgramUri));
+                        var programUri = defaultPathNames[j];
+                        var addresses = baseAddresses.Where(address => address.Path.EndsWith(programUri));
                         var filtered = addresses.ToList<AddressBase>();
                         if (filtered.Count > 0)
                         {
@@ -194,11 +190,11 @@ namespace LanroTix.Document
             {
                 if (string.IsNullOrEmpty(member.FolderPath))
                 {
-                    parentNode = parentNode = new NodeId(string.Format("ns={0}; i={1}", tagFound.NodeId, member.NodeId), namespaceIndex);
+                    parentNode = new NodeId(string.Format("ns={0}; i={1}", tagFound.NodeId, member.NodeId), namespaceIndex);
                 }
                 else
                 {
-                    parentNode = parentNode = new NodeId(string.Format("ns={0}; i={1}\\{2}", tagFound.NodeId, member.FolderPath, member.NodeId), namespaceIndex);
+                    parentNode = new NodeId(string.Format("ns={0}; i={1}\\{2}", tagFound.NodeId, member.FolderPath, member.NodeId), namespaceIndex);
                 }
                 // The Substring assumes the member's relative path starts with the namespace and
                 // tag-root prefix; a shorter path throws ArgumentOutOfRangeException.
@@ -254,10 +250,7 @@ namespace LanroTix.Document
             // only in the parent case are the parent node id and parent type name list replaced.
             if (((uFUATagComponents.TagParent != null) && !string.IsNullOrEmpty(uFUATagComponents.TagParent.PrototypeModel)))
             {
-                var w = new
-                {
-                    name = uFUATagComponents.TagParent.PrototypeName
-                };
+                var prototypeName = uFUATagComponents.TagParent.PrototypeName;
                 // A private unit of work is opened only when inExecution is set; otherwise the active
                 // one is used, or the document's unitOfWork when no active one exists.
                 CachedUnitOfWork work = activeUnitOfWork;
@@ -268,14 +261,14 @@ namespace LanroTix.Document
                 try
                 {
                     var nodes = (from item in new XPQuery<UFUATagPrototype>((work == null) ? unitOfWork : work.UnitOfWork, true).AsParallel()
-                                 where item.Name == w.name
+                                 where item.Name == prototypeName
                                  select item).ToList();
                     if (nodes.Count > 0)
                     {
                         reference.ParentNodeId = new NodeId(nodes[0].NodeId, namespaceIndex);
-                        reference.ParentTypeDefinitionNameList = new List<string> { w.name };
+                        reference.ParentTypeDefinitionNameList = new List<string> { prototypeName };
                         reference.TypeDefinitionNodeId = new NodeId(nodes[0].NodeId, namespaceIndex);
-                        reference.TypeDefinitionName = w.name;
+                        reference.TypeDefinitionName = prototypeName;
                         reference.ParentTypeDefinitionName = uFUATagComponents.TagParent.PrototypeModel;
                     }
                 }
@@ -291,10 +284,7 @@ namespace LanroTix.Document
             }
             else if ((tag != null) && !string.IsNullOrEmpty(tag.PrototypeModel))
             {
-                var w = new
-                {
-                    name = tag.PrototypeName
-                };
+                var prototypeName = tag.PrototypeName;
                 CachedUnitOfWork work = activeUnitOfWork;
                 if (inExecution)
                 {
@@ -303,12 +293,12 @@ namespace LanroTix.Document
                 try
                 {
                     var nodes = (from item in new XPQuery<UFUATagPrototype>((work == null) ? unitOfWork : work.UnitOfWork, true).AsParallel()
-                                 where item.Name == w.name
+                                 where item.Name == prototypeName
                                  select item).ToList();
                     if (nodes.Count > 0)
                     {
                         reference.TypeDefinitionNodeId = new NodeId(nodes[0].NodeId, namespaceIndex);
-                        reference.TypeDefinitionName = w.name;
+                        reference.TypeDefinitionName = prototypeName;
                         reference.ParentTypeDefinitionName = tag.PrototypeModel;
                     }
                 }
