@@ -73,7 +73,7 @@ namespace OPCUAViewModel
                 lost = subscription;
                 subscription = null;
                 IsMonitoring = IsBusy = false;
-                IsOnline = IsInitialized = false;
+                AreOperationLimitsRead = IsRedundancyStateRead = false;
             }
             lostItems.ForEach(item => item.Dispose());
             if (lost != null)

@@ -116,9 +116,9 @@ namespace OPCUAViewModel
                     return false;
                 }
 
-                List<string> mapfields = CountsByName.Keys.Where(HasNameUsage).ToList();
-                List<NodeId> mapfieldscount = CountsByNodeId.Keys.Where(HasNodeUsage).ToList();
-                if (mapfields.Count != 0 || mapfieldscount.Count != 0)
+                List<string> namesInUse = CountsByName.Keys.Where(HasNameUsage).ToList();
+                List<NodeId> nodeIdsInUse = CountsByNodeId.Keys.Where(HasNodeUsage).ToList();
+                if (namesInUse.Count != 0 || nodeIdsInUse.Count != 0)
                     return false;
 
                 return NodeIdsByName.Count == 0;

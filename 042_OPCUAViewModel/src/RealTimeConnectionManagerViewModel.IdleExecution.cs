@@ -15,18 +15,18 @@ namespace OPCUAViewModel
         {
             // The lookup key combines the full name and the browse name. An unknown key returns
             // null.
-            string tmp = GetItemInstanceString(fullName, browseName);
+            string key = GetItemInstanceString(fullName, browseName);
             NodeIdViewModel ret;
 
             lock (lockObject)
             {
-                if (!NodeIdsByText.ContainsKey(tmp))
+                if (!NodeIdsByText.ContainsKey(key))
                 {
                     ret = null;
                 }
                 else
                 {
-                    ret = NodeIdsByText[tmp];
+                    ret = NodeIdsByText[key];
                 }
             }
             return ret;
@@ -48,17 +48,17 @@ namespace OPCUAViewModel
         }
         internal MonitoredItemViewModel GetMonitoredItemViewModel(string browseName, string fullName)
         {
-            string tmp = GetItemInstanceString(fullName, browseName);
+            string key = GetItemInstanceString(fullName, browseName);
             // An empty key returns null without taking the lock.
-            if (!string.IsNullOrEmpty(tmp))
+            if (!string.IsNullOrEmpty(key))
             {
                 lock (lockObject)
                 {
                     // A monitored model is returned only when the text resolves to a node id and
                     // that id has an entry.
-                    if (NodeIdsByText.ContainsKey(tmp) && _monitoredNodeIdViewModels.ContainsKey((NodeId)NodeIdsByText[tmp].nodeId))
+                    if (NodeIdsByText.ContainsKey(key) && _monitoredNodeIdViewModels.ContainsKey((NodeId)NodeIdsByText[key].nodeId))
                     {
-                        return _monitoredNodeIdViewModels[(NodeId)NodeIdsByText[tmp].nodeId];
+                        return _monitoredNodeIdViewModels[(NodeId)NodeIdsByText[key].nodeId];
                     }
                 }
             }
@@ -151,8 +151,8 @@ namespace OPCUAViewModel
             {
                 LastMessage = ex.Message;
             }
-            ReadRedundancyValues();
-            RefreshConnectionState();
+            ReadOperationLimits();
+            ReadRedundancyState();
             // Monitoring is switched on and the reconnect flag cleared only while IsBusy holds.
             if (IsBusy)
             {
@@ -164,10 +164,10 @@ namespace OPCUAViewModel
 
         protected override void IdleExecution()
         {
-            if (IsSaving)
+            if (IsDisposeRequested)
             {
-                // A save request from RequestSave disposes the base object on the next idle tick,
-                // ahead of the disposed check.
+                // A request from RequestDispose disposes the base object on the next idle tick, ahead
+                // of the disposed check.
                 base.Dispose();
             }
             if (isDisposed)
@@ -219,10 +219,10 @@ namespace OPCUAViewModel
             this.PromoteIdleExecution(1000, false);
         }
 
-        private void RequestSave()
+        private void RequestDispose()
         {
-            IsSaving = true;
-            // A 1 ms delay makes the save happen on the very next idle pass.
+            IsDisposeRequested = true;
+            // A 1 ms delay makes the dispose happen on the very next idle pass.
             this.PromoteIdleExecution(1, false);
         }
     }

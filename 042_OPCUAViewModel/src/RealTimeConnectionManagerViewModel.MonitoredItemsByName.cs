@@ -49,8 +49,9 @@ namespace OPCUAViewModel
         public void SetInUse(string item, string instance, bool bInUse, IEntityReference subscriber = null)
         {
             // Adding a use records the subscriber under ReferencesByName, and releasing one
-            // records it under ReferencesByAlias. The shared count goes up or down to match.
-            Dictionary<string, List<IEntityReference>> map = bInUse ? ReferencesByName : ReferencesByAlias;
+            // records it under ReleasedReferencesByName. The shared count goes up or down to
+            // match.
+            Dictionary<string, List<IEntityReference>> map = bInUse ? ReferencesByName : ReleasedReferencesByName;
             string instanceKey;
             List<IEntityReference> itemUse;
             Dictionary<string, Int32> dictionary;
@@ -363,13 +364,13 @@ namespace OPCUAViewModel
                             // added once.
                             _monitoredNodeIdViewModels.Add(nodeObj, newMonItems[nodeObj]);
 
-                            Int32 iSampl = GetUseCount(nodeObj);
+                            Int32 useCount = GetUseCount(nodeObj);
 
                             addedMonItems.Add(_monitoredNodeIdViewModels[nodeObj].monitoredItem);
                             // Nodes in use sample at the fast interval and unused ones at the slow
                             // interval; the interval is set after AddMonitoredItem has created the
                             // item.
-                            _monitoredNodeIdViewModels[nodeObj].SamplingInterval = iSampl > 0 ? iFastSamplingInterval : iSlowSamplingInterval;
+                            _monitoredNodeIdViewModels[nodeObj].SamplingInterval = useCount > 0 ? iFastSamplingInterval : iSlowSamplingInterval;
                         }
                     }
                 }

@@ -16,8 +16,8 @@ namespace OPCUAViewModel
         {
             SessionSettings sessionSettings = GetSession(sessionName);
 
-            int previousSamplingType = sessionSettings.FastSamplingInterval;
-            int samplingAdjust = sessionSettings.SlowSamplingInterval;
+            int fastSamplingInterval = sessionSettings.FastSamplingInterval;
+            int slowSamplingInterval = sessionSettings.SlowSamplingInterval;
             int removeDisabledItemAfterSecs = sessionSettings.RemoveDisabledItemAfterSecs;
             int maxCleanCount = sessionSettings.MaxCleanCount;
 
@@ -40,8 +40,8 @@ namespace OPCUAViewModel
             // ignored.
             if (appNameSettings.Count>0)
             {
-                previousSamplingType = appNameSettings[0].FastSamplingInterval;
-                samplingAdjust = appNameSettings[0].SlowSamplingInterval;
+                fastSamplingInterval = appNameSettings[0].FastSamplingInterval;
+                slowSamplingInterval = appNameSettings[0].SlowSamplingInterval;
                 removeDisabledItemAfterSecs = appNameSettings[0].RemoveDisabledItemAfterSecs;
                 maxCleanCount = appNameSettings[0].MaxCleanCount;
             }
@@ -54,9 +54,9 @@ namespace OPCUAViewModel
             // Equal fast and slow rates are pulled apart so the slow rate marks slow items alone;
             // for example 1000 and 1000 become 1000 and 1001. The purge below selects by this
             // exact slow value.
-            if (previousSamplingType == samplingAdjust)
+            if (fastSamplingInterval == slowSamplingInterval)
             {
-                samplingAdjust += 1;
+                slowSamplingInterval += 1;
             }
 
             DateTime now = DateTime.UtcNow;
@@ -91,7 +91,7 @@ namespace OPCUAViewModel
             {
                 // Only slow-rate items with no entity references are purged; fast items stay even
                 // when unreferenced.
-                List<MonitoredItemViewModel> lstMonItem = _monitoredNodeIdViewModels.Values.Where(p => p.SamplingInterval == samplingAdjust && p.EntityReferences.Count == 0).ToList();
+                List<MonitoredItemViewModel> lstMonItem = _monitoredNodeIdViewModels.Values.Where(p => p.SamplingInterval == slowSamplingInterval && p.EntityReferences.Count == 0).ToList();
                 foreach (var monItem in lstMonItem)
                 {
                     NodeId removedNodeId = _monitoredNodeIdViewModels.SingleOrDefault(p => p.Value == monItem).Key;
@@ -109,28 +109,28 @@ namespace OPCUAViewModel
             }
         }
 
-        private void AddNodeIdsIntoMonitoredItems(Dictionary<NodeId, List<IEntityReference>> dictNodeId_EntityReferences, bool endToAddnodes)
+        private void AddNodeIdsIntoMonitoredItems(Dictionary<NodeId, List<IEntityReference>> dictNodeId_EntityReferences, bool isAdding)
         {
             if (isDisposed||dictNodeId_EntityReferences.Count == 0) return;
-            SessionSettings parentSessionSettings = GetSession(sessionName);
-            int fastSampleInterval = parentSessionSettings.FastSamplingInterval;
-            int slowSampleInterval = parentSessionSettings.SlowSamplingInterval;
+            SessionSettings sessionSettings = GetSession(sessionName);
+            int fastSampleInterval = sessionSettings.FastSamplingInterval;
+            int slowSampleInterval = sessionSettings.SlowSamplingInterval;
 
-            Dictionary<string, AppNameSettings> mapAppNameSettings = parentSessionSettings.MapAppNameSettings;
+            Dictionary<string, AppNameSettings> mapAppNameSettings = sessionSettings.MapAppNameSettings;
             if (mapAppNameSettings.Count == 0)
             {
-                if (!string.IsNullOrEmpty(parentSessionSettings.ParentTitle))
+                if (!string.IsNullOrEmpty(sessionSettings.ParentTitle))
                 {
-                    SessionSettings oriSesionSettings = GetSession(parentSessionSettings.ParentTitle);
-                    if (oriSesionSettings != null)
+                    SessionSettings parentSessionSettings = GetSession(sessionSettings.ParentTitle);
+                    if (parentSessionSettings != null)
                     {
-                        mapAppNameSettings = oriSesionSettings.MapAppNameSettings;
+                        mapAppNameSettings = parentSessionSettings.MapAppNameSettings;
                     }
                 }
             }
 
             List<AppNameSettings> appNameSettings = mapAppNameSettings
-                .Where(p => p.Value.AppName == parentSessionSettings.AppName && p.Value.AddressSpaceName == parentSessionSettings.AddressSpaceName)
+                .Where(p => p.Value.AppName == sessionSettings.AppName && p.Value.AddressSpaceName == sessionSettings.AddressSpaceName)
                 .Select(p => p.Value).ToList();
 
             if (appNameSettings.Count > 0)
@@ -175,7 +175,7 @@ namespace OPCUAViewModel
                             // removing and its count is zero; only these nodes go into lstNodeIds
                             // as candidates for a new monitored item, while the rest only have
                             // their entity references collected.
-                            if (!(endToAddnodes^(CountsByNodeId[key]>0)))
+                            if (!(isAdding^(CountsByNodeId[key]>0)))
                             {
                                 if (dictNodeId_EntityReferences_Part.ContainsKey((NodeId)NodeIdViewModelsByNodeId[key].nodeId))
                                 {
@@ -232,9 +232,9 @@ namespace OPCUAViewModel
                             _monitoredNodeIdViewModels.Add(key, dictNewMonItemsVM[key]);
                             // Nodes already in use sample at the fast rate, the rest at the slow
                             // rate.
-                            bool endToAddthisNode = GetUseCount(key) > 0;
+                            bool inUse = GetUseCount(key) > 0;
                             monitoredItems.Add(_monitoredNodeIdViewModels[key].monitoredItem);
-                            _monitoredNodeIdViewModels[key].SamplingInterval = endToAddthisNode ? fastSampleInterval : slowSampleInterval;
+                            _monitoredNodeIdViewModels[key].SamplingInterval = inUse ? fastSampleInterval : slowSampleInterval;
                         }
                     }
                 }
@@ -256,7 +256,7 @@ namespace OPCUAViewModel
             {
                 if (dictAll.ContainsKey(key))
                 {
-                    if (endToAddnodes)
+                    if (isAdding)
                     {
                         dictAll[key].AddEntityReferences(dictNodeId_EntityReferences_Part[key]);
                     }

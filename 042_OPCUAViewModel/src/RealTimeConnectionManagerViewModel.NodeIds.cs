@@ -133,27 +133,27 @@ namespace OPCUAViewModel
         /// <param name="subscriber">The subscriber.</param>
         public void SetInUse(Opc.Ua.NodeId nodeId, bool bInUse, UFInterfaces.IEntityReference subscriber = null)
         {
-            Dictionary<Opc.Ua.NodeId, List<UFInterfaces.IEntityReference>> idsThatAreNotIUse = null ;
+            Dictionary<Opc.Ua.NodeId, List<UFInterfaces.IEntityReference>> referencesByNodeId = null ;
 
             // When adding, ReferencesByNodeId gets a list for the node if it has none. When
-            // removing, SubscriberReferencesByNodeId does. The subscriber is recorded in it.
-            idsThatAreNotIUse = bInUse ? ReferencesByNodeId : SubscriberReferencesByNodeId;
+            // removing, ReleasedReferencesByNodeId does. The subscriber is recorded in it.
+            referencesByNodeId = bInUse ? ReferencesByNodeId : ReleasedReferencesByNodeId;
 
             LastRegisteredTime = DateTime.Now;
 
             lock (this.lockObject)
             {
-                List<UFInterfaces.IEntityReference> itemsNotInUse;
+                List<UFInterfaces.IEntityReference> references;
 
-                if (!idsThatAreNotIUse.TryGetValue(nodeId, out itemsNotInUse))
+                if (!referencesByNodeId.TryGetValue(nodeId, out references))
                 {
-                    itemsNotInUse = new List<UFInterfaces.IEntityReference>();
-                    idsThatAreNotIUse.Add(nodeId, itemsNotInUse);
+                    references = new List<UFInterfaces.IEntityReference>();
+                    referencesByNodeId.Add(nodeId, references);
                 }
 
                 if (subscriber != null)
                 {
-                    itemsNotInUse.Add(subscriber);
+                    references.Add(subscriber);
                 }
 
                 // The count starts at 0 the first time a node is seen. A remove with no matching
@@ -202,8 +202,8 @@ namespace OPCUAViewModel
                 return;
             LastRegisteredTime = DateTime.Now;
 
-            // Adds are tracked in ReferencesByName and removals in ReferencesByAlias.
-            tracker.ReferencesByItem = tracker.IsAddOperation ? ReferencesByName : ReferencesByAlias;
+            // Adds are tracked in ReferencesByName and removals in ReleasedReferencesByName.
+            tracker.ReferencesByItem = tracker.IsAddOperation ? ReferencesByName : ReleasedReferencesByName;
 
             lock (lockObject)
             {

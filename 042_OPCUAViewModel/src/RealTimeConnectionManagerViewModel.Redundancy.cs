@@ -23,33 +23,33 @@ namespace OPCUAViewModel
 
             lock (lockObject)
             {
-                if (MonitoredItemObserver != null)
+                if (ShutdownObserver != null)
                 {
-                    MonitoredItemObserver.Dispose();
-                    MonitoredItemObserver = null;
+                    ShutdownObserver.Dispose();
+                    ShutdownObserver = null;
                 }
                 if (session != null)
                 {
-                    if (ActiveSubscription != null)
+                    if (ShutdownSubscription != null)
                     {
-                        session.RemoveSubscription(ActiveSubscription);
-                        ActiveSubscription.Dispose();
-                        ActiveSubscription = null;
+                        session.RemoveSubscription(ShutdownSubscription);
+                        ShutdownSubscription.Dispose();
+                        ShutdownSubscription = null;
                     }
                 }
             }
             // Runs outside the lock and even when nothing was held, so a call with no active
             // subscription still clears the modified flag.
-            IsModified = false;
+            IsShutdownSubscribed = false;
         }
 
         public RedundancySupport RedundancySupported { get { return ServerRedundancy; } }
 
 
-        public string[] ServerUriArray { get { return PreferredLocales; } }
+        public string[] ServerUriArray { get { return serverUris; } }
 
 
-        public byte ServiceLevel { get { return ServiceLevel2; } }
+        public byte ServiceLevel { get { return serviceLevel; } }
         /// <summary>
         /// 设置是否发布
         /// </summary>
@@ -87,11 +87,11 @@ namespace OPCUAViewModel
             return false;
         }
 
-        private void ReadRedundancyValues()
+        private void ReadOperationLimits()
         {
-            // IsOnline is set before the read, so the limits are read at most once even if the
-            // read fails.
-            if (IsOnline)
+            // AreOperationLimitsRead is set before the read, so the limits are read at most once even
+            // if the read fails.
+            if (AreOperationLimitsRead)
             {
                 return;
             }
@@ -99,7 +99,7 @@ namespace OPCUAViewModel
             {
                 return;
             }
-            IsOnline = true;
+            AreOperationLimitsRead = true;
 
             NodeIdCollection nodeids = new NodeIdCollection();
             nodeids.Add(VariableIds.Server_ServerCapabilities_OperationLimits_MaxNodesPerBrowse);
@@ -148,11 +148,11 @@ namespace OPCUAViewModel
         /// <summary>
         /// 读取冗余OPCUA服务器的配置数据
         /// </summary>
-        private void RefreshConnectionState()
+        private void ReadRedundancyState()
         {
-            // IsInitialized is set before the read, so a failed read is not retried on a later
-            // call.
-            if (IsInitialized)
+            // IsRedundancyStateRead is set before the read, so a failed read is not retried on a
+            // later call.
+            if (IsRedundancyStateRead)
             {
                 return;
             }
@@ -160,7 +160,7 @@ namespace OPCUAViewModel
             {
                 return;
             }
-            IsInitialized = true;
+            IsRedundancyStateRead = true;
 
             NodeIdCollection nodeids = new NodeIdCollection();
             nodeids.Add(VariableIds.Server_ServerRedundancy_RedundancySupport);
@@ -190,9 +190,9 @@ namespace OPCUAViewModel
                 // RedundancySupport enum.
                 ServerRedundancy = (RedundancySupport)results[0];
                 OnPropertyChanged(nameof(RedundancySupported));
-                PreferredLocales = (string[])results[1];
+                serverUris = (string[])results[1];
                 OnPropertyChanged(nameof(ServerUriArray));
-                ServiceLevel2 = (byte)results[2];
+                serviceLevel = (byte)results[2];
                 OnPropertyChanged(nameof(ServiceLevel));
 
                 // These flags are set here and again in the non-redundant branch below, so a
@@ -222,8 +222,8 @@ namespace OPCUAViewModel
             nodeids.Clear();
             nodeids.Add(VariableIds.Server_ServiceLevel);
 
-            PendingSubscription = session.CreateSubscription(string.Format(Resource.RedundancySubscriptionName, HostName, AppName), false);
-            if (PendingSubscription == null)
+            ServiceLevelSubscription = session.CreateSubscription(string.Format(Resource.RedundancySubscriptionName, HostName, AppName), false);
+            if (ServiceLevelSubscription == null)
             {
                 return;
             }
@@ -246,66 +246,66 @@ namespace OPCUAViewModel
             var appkey = appNameSettings.Where(IsAppNameMatch).Select(v => v.Value).ToList();
             if (appkey.Count > 0)
             {
-                PendingSubscription.PublishingInterval = appkey[0].PublishingInterval;
+                ServiceLevelSubscription.PublishingInterval = appkey[0].PublishingInterval;
             }
             else
             {
-                PendingSubscription.PublishingInterval = sessionSettings.PublishingInterval;
+                ServiceLevelSubscription.PublishingInterval = sessionSettings.PublishingInterval;
             }
-            PendingSubscription.PublishingEnabled = true;
+            ServiceLevelSubscription.PublishingEnabled = true;
             try
             {
                 // A failure here is recorded but does not stop the monitored item from being
                 // added.
-                PendingSubscription.subscription.Modify();
+                ServiceLevelSubscription.subscription.Modify();
             }
             catch (Exception ex)
             {
                 LastMessage = ex.Message;
             }
 
-            Dictionary<NodeId, MonitoredItemViewModel> monitoredItems = PendingSubscription.AddMonitoredItem(nodeids);
-            PendingSubscription.ApplyChanges();
+            Dictionary<NodeId, MonitoredItemViewModel> monitoredItems = ServiceLevelSubscription.AddMonitoredItem(nodeids);
+            ServiceLevelSubscription.ApplyChanges();
             // If the server refused the item, no observer is registered and service-level changes
             // are not tracked.
             if (!monitoredItems.ContainsKey(VariableIds.Server_ServiceLevel))
             {
                 return;
             }
-            MonitoredItemSelectionObserver = new PropertyObserver<MonitoredItemViewModel>(monitoredItems[VariableIds.Server_ServiceLevel])
+            ServiceLevelObserver = new PropertyObserver<MonitoredItemViewModel>(monitoredItems[VariableIds.Server_ServiceLevel])
                                     .RegisterHandler(p => p.Value, OnServiceLevelChanged);
         }
 
         private void ReleaseSubscriptions()
         {
-            SubscriptionViewModel pendingSubscription = null;
+            SubscriptionViewModel serviceLevelSubscription = null;
             SessionViewModel ownerSession = null;
             // Only the field is detached under the lock; the remove and dispose run outside it, so
             // other threads do not wait on server calls.
             lock (lockObject)
             {
-                if (MonitoredItemSelectionObserver != null)
+                if (ServiceLevelObserver != null)
                 {
-                    MonitoredItemSelectionObserver.Dispose();
-                    MonitoredItemSelectionObserver = null;
+                    ServiceLevelObserver.Dispose();
+                    ServiceLevelObserver = null;
                 }
-                // Without a session the pending subscription is left in its field and is not
+                // Without a session the service-level subscription is left in its field and is not
                 // released.
-                if (session != null && PendingSubscription != null)
+                if (session != null && ServiceLevelSubscription != null)
                 {
                     ownerSession = session;
-                    pendingSubscription = PendingSubscription;
-                    PendingSubscription = null;
+                    serviceLevelSubscription = ServiceLevelSubscription;
+                    ServiceLevelSubscription = null;
                 }
             }
             if (ownerSession == null)
             {
                 return;
             }
-            if (pendingSubscription != null)
+            if (serviceLevelSubscription != null)
             {
-                ownerSession.RemoveSubscription(pendingSubscription);
-                pendingSubscription.Dispose();
+                ownerSession.RemoveSubscription(serviceLevelSubscription);
+                serviceLevelSubscription.Dispose();
             }
         }
 
@@ -318,7 +318,7 @@ namespace OPCUAViewModel
             {
                 // Values that are not a byte, or a null item value, are ignored and the last known
                 // service level is kept.
-                ServiceLevel2 = (byte)item.DataValue.Value;
+                serviceLevel = (byte)item.DataValue.Value;
                 OnPropertyChanged(nameof(ServiceLevel));
             }
             catch (Exception)
@@ -328,30 +328,30 @@ namespace OPCUAViewModel
 
 
 
-        private bool HasNameUsage(string b)
+        private bool HasNameUsage(string name)
         {
             // The indexer throws KeyNotFoundException for a name that is not in the dictionary.
-            return CountsByName[b] > 0;
+            return CountsByName[name] > 0;
         }
 
-        private bool HasNodeUsage(NodeId b)
+        private bool HasNodeUsage(NodeId node)
         {
             // The indexer throws KeyNotFoundException for a node id that is not in the dictionary.
-            return CountsByNodeId[b] > 0;
+            return CountsByNodeId[node] > 0;
         }
 
-        private bool HasAppNameKey(KeyValuePair<string, AppNameSettings> a)
+        private bool HasAppNameKey(KeyValuePair<string, AppNameSettings> entry)
         {
-            return a.Key == this.AppName;
+            return entry.Key == this.AppName;
         }
 
         /// <summary>
         /// Matches the app settings entry whose key is exactly this AppName, compared
         /// case-sensitively.
         /// </summary>
-        private bool IsAppNameMatch(KeyValuePair<string, AppNameSettings> a)
+        private bool IsAppNameMatch(KeyValuePair<string, AppNameSettings> entry)
         {
-            return a.Key == this.AppName;
+            return entry.Key == this.AppName;
         }
         #endregion
     }

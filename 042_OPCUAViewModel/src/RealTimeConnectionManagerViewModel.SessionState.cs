@@ -68,9 +68,9 @@ namespace OPCUAViewModel
         public string TypeDefinitionString => null;
         #endregion
         /// <summary>
-        /// Rebuilds the monitored state from the pending maps. With initAll false, only alias and
-        /// subscriber entries are consumed; ReferencesByName and ReferencesByNodeId are read but
-        /// left in place.
+        /// Rebuilds the monitored state from the pending maps. With initAll false, only the released
+        /// entries are consumed; ReferencesByName and ReferencesByNodeId are read but left in
+        /// place.
         /// </summary>
         void ResetSessionState(bool initAll = true)
         {
@@ -116,40 +116,40 @@ namespace OPCUAViewModel
                 catch (Exception)
                 {
                 }
-                var localeNodeIdsByName = new Dictionary<string, NodeId>();
+                var localNodeIdsByName = new Dictionary<string, NodeId>();
                 // Entries are copied out and cleared under the lock so discovery runs outside it;
                 // names added meanwhile wait for the next reset.
                 lock (lockObject)
                 {
                     foreach (var item in NodeIdsByName.Keys)
-                        localeNodeIdsByName.Add(item, NodeIdsByName[item]);
+                        localNodeIdsByName.Add(item, NodeIdsByName[item]);
                     NodeIdsByName.Clear();
                 }
-                if (localeNodeIdsByName.Count > 0)
+                if (localNodeIdsByName.Count > 0)
                 {
-                    AddDiscoveredNodeIds(localeNodeIdsByName);
+                    AddDiscoveredNodeIds(localNodeIdsByName);
                 }
             }
 
-            Dictionary<string, List<IEntityReference>> localeReferencesByName = null;
-            Dictionary<string, List<IEntityReference>> localeReferencesByAlias = null;
+            Dictionary<string, List<IEntityReference>> localReferencesByName = null;
+            Dictionary<string, List<IEntityReference>> localReleasedReferencesByName = null;
             lock (lockObject)
             {
-                localeReferencesByName = new Dictionary<string, List<IEntityReference>>(ReferencesByName);
+                localReferencesByName = new Dictionary<string, List<IEntityReference>>(ReferencesByName);
                 if (initAll)
                 {
                     ReferencesByName.Clear();
                 }
-                localeReferencesByAlias = new Dictionary<string, List<IEntityReference>>(ReferencesByAlias);
-                ReferencesByAlias.Clear();
+                localReleasedReferencesByName = new Dictionary<string, List<IEntityReference>>(ReleasedReferencesByName);
+                ReleasedReferencesByName.Clear();
             }
-            // An alias whose name also exists among the name references has those name entities
+            // A released name that also exists among the added references has those entities
             // removed through the context before the monitored items are rebuilt.
-            foreach (var name in localeReferencesByAlias.Keys)
+            foreach (var name in localReleasedReferencesByName.Keys)
             {
-                if (localeReferencesByName.TryGetValue(name, out context.Entities))
+                if (localReferencesByName.TryGetValue(name, out context.Entities))
                 {
-                    localeReferencesByAlias[name].ForEach(context.RemoveEntity);
+                    localReleasedReferencesByName[name].ForEach(context.RemoveEntity);
                 }
             }
 
@@ -170,46 +170,46 @@ namespace OPCUAViewModel
                 DiscoverNodeIds(blackList);
                 // Name references are rebuilt after discovery, so the node ids just rediscovered
                 // are available to them.
-                UpdateMonitoredItems(localeReferencesByName, true);
+                UpdateMonitoredItems(localReferencesByName, true);
             }
-            UpdateMonitoredItems(localeReferencesByAlias, false);
+            UpdateMonitoredItems(localReleasedReferencesByName, false);
 
-            Dictionary<NodeId, List<IEntityReference>> localeReferencesByNodeId = null;
-            Dictionary<NodeId, List<IEntityReference>> localeSubscriberReferencesByNodeId = null;
+            Dictionary<NodeId, List<IEntityReference>> localReferencesByNodeId = null;
+            Dictionary<NodeId, List<IEntityReference>> localReleasedReferencesByNodeId = null;
             lock (lockObject)
             {
-                localeReferencesByNodeId = new Dictionary<NodeId, List<IEntityReference>>(ReferencesByNodeId);
+                localReferencesByNodeId = new Dictionary<NodeId, List<IEntityReference>>(ReferencesByNodeId);
                 if (initAll)
                 {
                     ReferencesByNodeId.Clear();
                 }
-                localeSubscriberReferencesByNodeId = new Dictionary<NodeId, List<IEntityReference>>(SubscriberReferencesByNodeId);
-                SubscriberReferencesByNodeId.Clear();
+                localReleasedReferencesByNodeId = new Dictionary<NodeId, List<IEntityReference>>(ReleasedReferencesByNodeId);
+                ReleasedReferencesByNodeId.Clear();
             }
             if (initAll)
             {
-                AddNodeIdsIntoMonitoredItems(localeReferencesByNodeId, true);
+                AddNodeIdsIntoMonitoredItems(localReferencesByNodeId, true);
             }
             // Subscriber node references are only processed when some exist, unlike the owned node
             // references, which are processed whenever initAll is set.
-            if (localeSubscriberReferencesByNodeId.Count > 0)
+            if (localReleasedReferencesByNodeId.Count > 0)
             {
-                AddNodeIdsIntoMonitoredItems(localeSubscriberReferencesByNodeId, false);
+                AddNodeIdsIntoMonitoredItems(localReleasedReferencesByNodeId, false);
             }
         }
         void ConfigureShutdownSubscription()
         {
             var context = new ServerStateContext();
             context.Owner = this;
-            // IsModified guards against creating the shutdown subscription twice. It is set before
-            // creation, so a null result is not retried on later calls.
-            if (IsModified)
+            // IsShutdownSubscribed guards against creating the shutdown subscription twice. It is set
+            // before creation, so a null result is not retried on later calls.
+            if (IsShutdownSubscribed)
                 return;
             if (session == null)
                 return;
-            IsModified = true;
-            ActiveSubscription = session.CreateSubscription(string.Format(Resource.ShutdownSubscriptionName, HostName, AppName), createdFromServer: false);
-            if (ActiveSubscription == null)
+            IsShutdownSubscribed = true;
+            ShutdownSubscription = session.CreateSubscription(string.Format(Resource.ShutdownSubscriptionName, HostName, AppName), createdFromServer: false);
+            if (ShutdownSubscription == null)
                 return;
             var sess = GetSession(sessionName);
             var mapAppNameSettings = sess.MapAppNameSettings;
@@ -225,15 +225,15 @@ namespace OPCUAViewModel
             // The interval follows the same order as the reset: first an app-name match, which may
             // come from the parent's settings, then the session's own interval.
             if (appNameSettings.Count > 0)
-                ActiveSubscription.PublishingInterval = appNameSettings[0].PublishingInterval;
+                ShutdownSubscription.PublishingInterval = appNameSettings[0].PublishingInterval;
             else
-                ActiveSubscription.PublishingInterval = sess.PublishingInterval;
-            ActiveSubscription.PublishingEnabled = true;
+                ShutdownSubscription.PublishingInterval = sess.PublishingInterval;
+            ShutdownSubscription.PublishingEnabled = true;
             // A failed Modify is only recorded in LastMessage; the monitored items are still added
             // and applied.
             try
             {
-                ActiveSubscription.subscription.Modify();
+                ShutdownSubscription.subscription.Modify();
             }
             catch (Exception ex)
             {
@@ -243,15 +243,15 @@ namespace OPCUAViewModel
             // Both the shutdown countdown and the server state are watched in a single request.
             nodeCollection.Add(Opc.Ua.VariableIds.Server_ServerStatus_SecondsTillShutdown);
             nodeCollection.Add(Opc.Ua.VariableIds.Server_ServerStatus_State);
-            context.ItemsByNodeId = ActiveSubscription.AddMonitoredItem(nodeCollection);
-            ActiveSubscription.ApplyChanges();
+            context.ItemsByNodeId = ShutdownSubscription.AddMonitoredItem(nodeCollection);
+            ShutdownSubscription.ApplyChanges();
             // Without a monitored item for the countdown, no observer is attached and state
             // changes go unreported.
             if (!context.ItemsByNodeId.ContainsKey(Opc.Ua.VariableIds.Server_ServerStatus_SecondsTillShutdown))
                 return;
             // The observer is held in a property so the handler stays registered for as long as
             // this view model keeps it.
-            MonitoredItemObserver = new PropertyObserver<MonitoredItemViewModel>(context.ItemsByNodeId[Opc.Ua.VariableIds.Server_ServerStatus_SecondsTillShutdown])
+            ShutdownObserver = new PropertyObserver<MonitoredItemViewModel>(context.ItemsByNodeId[Opc.Ua.VariableIds.Server_ServerStatus_SecondsTillShutdown])
                 .RegisterHandler(item => item.Value, context.UpdateServerState);
         }
     }

@@ -26,15 +26,15 @@ namespace OPCUAViewModel
         public static string GetSessionServerRenamed(string sessionName, string server)
         {
             string sRedirectedHostName = server;
-            SessionSettings sessionSettings1 = GetSession(sessionName);
-            Dictionary<string, AppNameSettings> mapAppNameSetting = sessionSettings1.MapAppNameSettings;
+            SessionSettings sessionSettings = GetSession(sessionName);
+            Dictionary<string, AppNameSettings> mapAppNameSetting = sessionSettings.MapAppNameSettings;
             // A session with no redirections of its own falls back to its parent's map, one level
             // up only.
-            if (mapAppNameSetting.Count == 0 && !string.IsNullOrEmpty(sessionSettings1.ParentTitle))
+            if (mapAppNameSetting.Count == 0 && !string.IsNullOrEmpty(sessionSettings.ParentTitle))
             {
-                SessionSettings sessionSettings2 = GetSession(sessionSettings1.ParentTitle);
-                if (sessionSettings2 != null)
-                    mapAppNameSetting = sessionSettings2.MapAppNameSettings;
+                SessionSettings parentSettings = GetSession(sessionSettings.ParentTitle);
+                if (parentSettings != null)
+                    mapAppNameSetting = parentSettings.MapAppNameSettings;
             }
             // Prefix match: a key for "srv" also matches "srv2". Only the first match is used, in
             // dictionary order. With no match, a default built from the session settings stands
@@ -42,7 +42,7 @@ namespace OPCUAViewModel
             List<AppNameSettings> source;
             source = mapAppNameSetting
                 .Where(kp => kp.Key == server || kp.Key.StartsWith(server)).Select(kp => kp.Value)
-                .DefaultIfEmpty(new AppNameSettings(sessionSettings1)).ToList();
+                .DefaultIfEmpty(new AppNameSettings(sessionSettings)).ToList();
             if (!string.IsNullOrEmpty(source[0].HostNameRenamed))
             {
                 sRedirectedHostName = source[0].HostNameRenamed;
@@ -95,10 +95,10 @@ namespace OPCUAViewModel
             {
                 if (string.IsNullOrEmpty(sessionSettings.ParentTitle))
                     return false;
-                SessionSettings sessionSettings1 = GetSession(sessionSettings.ParentTitle);
-                if (sessionSettings1 == null)
+                SessionSettings parentSettings = GetSession(sessionSettings.ParentTitle);
+                if (parentSettings == null)
                     return false;
-                mapAppNameSetting = sessionSettings1.MapAppNameSettings;
+                mapAppNameSetting = parentSettings.MapAppNameSettings;
             }
             AppNameSettings redirectedAppNameSettings = mapAppNameSetting.Where(kp => kp.Key == appname).Select(kp => kp.Value).FirstOrDefault();
             if (redirectedAppNameSettings != null && !string.IsNullOrWhiteSpace(redirectedAppNameSettings.HostNameRenamed) &&
@@ -125,14 +125,14 @@ namespace OPCUAViewModel
             dataSynkInterface.UpdateVariable(SysVariables.SysNames.LastHostNameUsed, new DataValue(new Variant(hostName)));
         }
         /// <summary>
-        /// IsRegistering holds the last error state sent. Only changes are published. The state is
-        /// recorded even when no sink exists, so it is not sent again later.
+        /// HasServerConnectionError holds the last error state sent. Only changes are published. The
+        /// state is recorded even when no sink exists, so it is not sent again later.
         /// </summary>
         private static void SetServerConnectionError(bool bNoConnection)
         {
-            if (IsRegistering == bNoConnection)
+            if (HasServerConnectionError == bNoConnection)
                 return;
-            IsRegistering = bNoConnection;
+            HasServerConnectionError = bNoConnection;
             DataSinkInterface dataSynkInterface = OPCUAEntityReference.GetDataSinkInterface(SysVariables.SysNames.dataSynkName);
             if (dataSynkInterface == null)
                 return;
@@ -237,41 +237,41 @@ namespace OPCUAViewModel
                 // Here the match is by substring rather than prefix, so any key containing the
                 // session name is updated. With bIgnoreConnection set, disconnected managers are
                 // updated too.
-                List<string> lstAppnames = ActiveConnectionsByName.Where(kp => kp.Key.Contains(sessionname) &&
+                List<string> connectionKeys = ActiveConnectionsByName.Where(kp => kp.Key.Contains(sessionname) &&
                                                 (bIgnoreConnection || (kp.Value.SessionViewModel != null &&
                                                 kp.Value.SessionViewModel.Connected))).Select(kp => kp.Key).ToList();
 
                 // now check the identity of the active sessions
                 List<Exception> listExceptions = new List<Exception>();
-                lstAppnames.ForEach(sAppname =>
+                connectionKeys.ForEach(connectionKey =>
                 {
                     try
                     {
-                        if (userIdentities.ContainsKey(sAppname))
+                        if (userIdentities.ContainsKey(connectionKey))
                         {
                             // This compares references, not contents. Each entry found also has
                             // its locales replaced below.
-                            if (userIdentities[sAppname] != identity)//If connected with different identity
+                            if (userIdentities[connectionKey] != identity)//If connected with different identity
                             {
                                 // remove old data from prev creation
-                                userIdentities.Remove(sAppname);
-                                PreferredLocalesByName.Remove(sAppname);
+                                userIdentities.Remove(connectionKey);
+                                PreferredLocalesByName.Remove(connectionKey);
 
-                                userIdentities.Add(sAppname, identity);
+                                userIdentities.Add(connectionKey, identity);
 
                             }
                         }
                         else
                         {
-                            userIdentities.Add(sAppname, identity);
+                            userIdentities.Add(connectionKey, identity);
                         }
 
-                        if (PreferredLocalesByName.ContainsKey(sAppname))
+                        if (PreferredLocalesByName.ContainsKey(connectionKey))
                         {
-                            PreferredLocalesByName.Remove(sAppname);
+                            PreferredLocalesByName.Remove(connectionKey);
                         }
 
-                        PreferredLocalesByName.Add(sAppname, localeIds);
+                        PreferredLocalesByName.Add(connectionKey, localeIds);
 
                     }
                     catch (Exception ex)

@@ -66,13 +66,13 @@ namespace OPCUAViewModel
 
         private readonly Dictionary<string, List<IEntityReference>> ReferencesByName = new Dictionary<string, List<IEntityReference>>();
 
-        private readonly Dictionary<string, List<IEntityReference>> ReferencesByAlias = new Dictionary<string, List<IEntityReference>>();
+        private readonly Dictionary<string, List<IEntityReference>> ReleasedReferencesByName = new Dictionary<string, List<IEntityReference>>();
 
         private readonly Dictionary<string, int> CountsByName = new Dictionary<string, int>();
 
         private readonly Dictionary<NodeId, List<IEntityReference>> ReferencesByNodeId = new Dictionary<NodeId, List<IEntityReference>>();
 
-        private readonly Dictionary<NodeId, List<IEntityReference>> SubscriberReferencesByNodeId = new Dictionary<NodeId, List<IEntityReference>>();
+        private readonly Dictionary<NodeId, List<IEntityReference>> ReleasedReferencesByNodeId = new Dictionary<NodeId, List<IEntityReference>>();
 
         private readonly Dictionary<NodeId, int> CountsByNodeId = new Dictionary<NodeId, int>();
 
@@ -129,11 +129,11 @@ namespace OPCUAViewModel
         /// This single static timer runs RunCleanupLoop every 30 seconds, starting 30 seconds after
         /// the type is first used, no matter how many managers exist.
         /// </summary>
-        private static readonly Timer KeepAliveTimer = new Timer(RunCleanupLoop, null, 30000, 30000);
+        private static readonly Timer CleanupTimer = new Timer(RunCleanupLoop, null, 30000, 30000);
 
         private static string LastHostName = null;
 
-        private static bool IsRegistering = false;
+        private static bool HasServerConnectionError = false;
 
         private static Dictionary<string, IUserIdentity> userIdentities = new Dictionary<string, IUserIdentity>();
 
@@ -147,7 +147,7 @@ namespace OPCUAViewModel
 
         private bool IsSessionLoaded;
 
-        private bool IsSaving;
+        private bool IsDisposeRequested;
 
         private bool isDisposed;
 
@@ -170,19 +170,19 @@ namespace OPCUAViewModel
         [DataMember(Name = "NamespacesUris")]
         private NamespaceTable _namespacesUris;
 
-        private bool IsModified;
-        private SubscriptionViewModel ActiveSubscription;
-        private PropertyObserver<MonitoredItemViewModel> MonitoredItemObserver;
-        private PropertyObserver<MonitoredItemViewModel> MonitoredItemSelectionObserver;
+        private bool IsShutdownSubscribed;
+        private SubscriptionViewModel ShutdownSubscription;
+        private PropertyObserver<MonitoredItemViewModel> ShutdownObserver;
+        private PropertyObserver<MonitoredItemViewModel> ServiceLevelObserver;
         private RedundancySupport ServerRedundancy;
-        private string[] PreferredLocales;
+        private string[] serverUris;
         /// <summary>
         /// This starts at the byte maximum of 255.
         /// </summary>
-        private byte ServiceLevel2 = 255;
-        private bool IsOnline;
-        private bool IsInitialized;
-        private SubscriptionViewModel PendingSubscription;
+        private byte serviceLevel = 255;
+        private bool AreOperationLimitsRead;
+        private bool IsRedundancyStateRead;
+        private SubscriptionViewModel ServiceLevelSubscription;
         #endregion
 
         #region Constructors
@@ -207,7 +207,7 @@ namespace OPCUAViewModel
                 sessionName = sessionname;
             // Registration happens before Title is set. The registry key here uses HostName and
             // AppName, which this constructor never assigns.
-            addfullyConnectedSessionToGlobalSessions();
+            AddToActiveConnections();
             // If Parent is not an ApplicationDescriptionViewModel, the title is taken from the
             // grandparent. That parent chain must exist, or this line throws.
             if (Parent is ApplicationDescriptionViewModel)
@@ -243,11 +243,11 @@ namespace OPCUAViewModel
             // matches its key in ActiveConnectionsByName.
             this.Title = FormatSessionName(sessionName, HostName, AppName); 
             
-            addfullyConnectedSessionToGlobalSessions();
+            AddToActiveConnections();
 
         }
 
-        private void addfullyConnectedSessionToGlobalSessions()
+        private void AddToActiveConnections()
         {
             LastRegisteredTime = DateTime.Now;
             lock (ActiveConnectionsByName)
@@ -257,7 +257,7 @@ namespace OPCUAViewModel
                 if (listActiveRealTimeConnectionManagers.Count == 0)
                 {
                     LastHostName = null;
-                    IsRegistering = false;
+                    HasServerConnectionError = false;
                 }
 
                 // The list is checked before adding, but the name map is not, so a repeated call
