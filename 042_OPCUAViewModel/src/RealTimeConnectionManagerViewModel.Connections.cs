@@ -239,7 +239,7 @@ namespace OPCUAViewModel
             // subscription on the reused session.
             if (session.Connected)
             {
-                ((ViewModelBase)session).PromoteIdleExecution(500, false);
+                session.PromoteIdleExecution(500, false);
                 PromoteIdleExecution(1000, false);
                 RenewIdentity();
                 ConfigureShutdownSubscription();
@@ -252,7 +252,7 @@ namespace OPCUAViewModel
                 SessionObserver.Dispose();
             SessionObserver = new PropertyObserver<SessionViewModel>(session).RegisterHandler(m => m.Connected, OnSessionConnectionChanged);
             session.AutoConnect = true;
-            ((ViewModelBase)session).PromoteIdleExecution(500, false);
+            session.PromoteIdleExecution(500, false);
             PromoteIdleExecution(1000, false);
             return true;
         }

@@ -117,7 +117,7 @@ namespace OPCUAViewModel
                 }
                 // Only the first entry matching the app name is used. With no match, app stays
                 // null and the session-wide publishing interval and non-polling mode apply.
-                app = map.Where<KeyValuePair<string, AppNameSettings>>(HasAppNameKey).Select<KeyValuePair<string, AppNameSettings>, AppNameSettings>(x => (AppNameSettings)x.Value).FirstOrDefault<AppNameSettings>();
+                app = map.Where<KeyValuePair<string, AppNameSettings>>(HasAppNameKey).Select<KeyValuePair<string, AppNameSettings>, AppNameSettings>(x => x.Value).FirstOrDefault<AppNameSettings>();
             }
 
             subscription = session.CreateSubscription(string.Format(Resource.NormalSubscriptionName, HostName, AppName), app != null ? app.UsePollingRead : false);

@@ -151,7 +151,7 @@ namespace OPCUAViewModel
                 string[] names = mapNodesInstances[nodeId].ToArray();
                 // The server call runs outside the lock, so a slow browse does not block readers;
                 // shared maps are only touched once the lock is taken again.
-                Dictionary<string, ExpandedNodeId> nodes = session.GetNodeIds((ExpandedNodeId)nodeId, NamespacesUris, names);
+                Dictionary<string, ExpandedNodeId> nodes = session.GetNodeIds(nodeId, NamespacesUris, names);
                 lock (lockObject)
                 {
                     foreach (string name in names)

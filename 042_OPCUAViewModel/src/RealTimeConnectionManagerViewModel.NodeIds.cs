@@ -389,7 +389,7 @@ namespace OPCUAViewModel
                 {
                     if (!NodeIdsByText.ContainsKey(itemStr))
                     {
-                        NodeIdViewModel found = new NodeIdViewModel((Opc.Ua.ExpandedNodeId)itemsDict[itemStr], session);
+                        NodeIdViewModel found = new NodeIdViewModel(itemsDict[itemStr], session);
 
                         // Ids that do not exist on the server are not cached. They go to the block
                         // list through DiscoverNodeId instead.
