@@ -95,10 +95,9 @@ namespace OPCUAViewModel
         /// </summary>
         public static void CleanSpecificDeadConnection(string name)
         {
-            var localname = name;
             lock (ActiveConnectionsByName)
             {
-                ActiveConnectionsByName.Keys.Where(k => k.IndexOf(localname) >= 0).ToList().ForEach(k => ActiveConnectionsByName.Remove(k));
+                ActiveConnectionsByName.Keys.Where(k => k.IndexOf(name) >= 0).ToList().ForEach(k => ActiveConnectionsByName.Remove(k));
             }
         }
 

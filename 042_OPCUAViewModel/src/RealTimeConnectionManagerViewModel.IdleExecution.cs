@@ -35,8 +35,7 @@ namespace OPCUAViewModel
         internal NodeIdViewModel GetNodeIdModel(Opc.Ua.NodeId nodeId)
         {
             NodeIdViewModel ret;
-            object tmp = lockObject;
-            lock (tmp)
+            lock (lockObject)
             {
                 if (NodeIdViewModelsByNodeId.ContainsKey(nodeId))
                 {
@@ -68,8 +67,7 @@ namespace OPCUAViewModel
         {
             if (!Opc.Ua.NodeId.IsNull(nodeId))
             {
-                object tmp = lockObject;
-                lock (tmp)
+                lock (lockObject)
                 {
                     if (_monitoredNodeIdViewModels.ContainsKey(nodeId))
                     {

@@ -54,7 +54,6 @@ namespace OPCUAViewModel
             Dictionary<string, List<IEntityReference>> map = bInUse ? ReferencesByName : ReleasedReferencesByName;
             string instanceKey;
             List<IEntityReference> itemUse;
-            Dictionary<string, Int32> dictionary;
 
             LastRegisteredTime = DateTime.Now;
 
@@ -78,17 +77,15 @@ namespace OPCUAViewModel
                     CountsByName.Add(instanceKey, 0);
                 }
 
-                dictionary = CountsByName;
-
                 if (bInUse)
                 {
                     // Counts are not clamped, so an unmatched release can drive a count below
                     // zero. UpdateMonitoredItems treats zero or below as unused.
-                    dictionary[instanceKey] = dictionary[instanceKey] + 1;
+                    CountsByName[instanceKey] = CountsByName[instanceKey] + 1;
                 }
                 else
                 {
-                    dictionary[instanceKey] = dictionary[instanceKey] - 1;
+                    CountsByName[instanceKey] = CountsByName[instanceKey] - 1;
                 }
             }
 
@@ -205,7 +202,6 @@ namespace OPCUAViewModel
 
         private Int32 GetUseCount(NodeId node)
         {
-            object lockObject = this.lockObject;
             lock (lockObject)
             {
                 if (CountsByNodeId.ContainsKey(node))

@@ -165,13 +165,11 @@ namespace OPCUAViewModel
 
                 if (bInUse)
                 {
-                    Opc.Ua.NodeId found = nodeId;
-                    CountsByNodeId[found] = CountsByNodeId[found] + 1;
+                    CountsByNodeId[nodeId] = CountsByNodeId[nodeId] + 1;
                 }
                 else
                 {
-                    Opc.Ua.NodeId found = nodeId;
-                    CountsByNodeId[found] = CountsByNodeId[found] - 1; 
+                    CountsByNodeId[nodeId] = CountsByNodeId[nodeId] - 1; 
                 }
             }
 

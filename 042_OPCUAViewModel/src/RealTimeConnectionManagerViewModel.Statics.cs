@@ -145,17 +145,16 @@ namespace OPCUAViewModel
         static bool HasActiveConnections()
         {
             List<RealTimeConnectionManagerViewModel> lstValid = new List<RealTimeConnectionManagerViewModel>();
-            Dictionary<string, RealTimeConnectionManagerViewModel> dctp = ActiveConnectionsByName;
             bool gotLock = false;
             try
             {
-                Monitor.Enter(dctp, ref gotLock);
+                Monitor.Enter(ActiveConnectionsByName, ref gotLock);
                 lstValid.AddRange(listActiveRealTimeConnectionManagers);
 
             }
             finally
             {
-                if (gotLock) Monitor.Exit(dctp);
+                if (gotLock) Monitor.Exit(ActiveConnectionsByName);
 
             }
             return lstValid.Where(ctx => ctx.SessionViewModel != null &&
@@ -191,13 +190,11 @@ namespace OPCUAViewModel
                 sessionname = OPCUAViewModel.Properties.Resource.DefaultSessionName;
             }
 
-            Dictionary<string, RealTimeConnectionManagerViewModel> dctp = ActiveConnectionsByName;
-
             bool gotLock = false;
             string suserName;
             try
             {
-                Monitor.Enter(dctp, ref gotLock);
+                Monitor.Enter(ActiveConnectionsByName, ref gotLock);
 
                 if (identity != null)
                 {
@@ -286,7 +283,7 @@ namespace OPCUAViewModel
             }
             finally
             {
-                if (gotLock) Monitor.Exit(dctp);
+                if (gotLock) Monitor.Exit(ActiveConnectionsByName);
 
             }
 
