@@ -7,7 +7,7 @@ namespace DriverCodeBase
 {
     /// <summary>
     /// The part of a tag's dynamic settings that every driver shares. The server hands a driver
-    /// the settings that start with "driver:" (062 UANodeManager.20); after that prefix they are
+    /// the settings that start with "driver:" (062 UANodeManager.TagDefinitions); after that prefix they are
     /// "Key=Value" pairs separated by ';', e.g. "gesrtp2:Station=PLC1;LinkType=Input;Area=%R".
     /// The base reads Station (the station the tag belongs to) and LinkType; a driver's own
     /// settings class derives from this one and reads its keys from Values. A dynamic address
