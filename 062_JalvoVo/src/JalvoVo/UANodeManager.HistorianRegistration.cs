@@ -26,16 +26,16 @@ namespace JalvoVo
     {
         #region Historian Registration Methods
 
-        private void RegisterHistorianNode(string displayName, NodeId node, NodeState component, UFUAHistorianSettings settings, bool forceInitialization = false)
+        private void RegisterHistorianNode(string displayName, NodeId node, NodeState component, UFUAHistorianSettings settings, bool settingsOnly = false)
         {
             //Define if this is an analog type
             BaseVariableState variable = component as BaseVariableState;
 
             ConfigureHistorian(settings, component as BaseDataVariableState);
 
-            // With forceInitialization only the historian settings are applied; no log entity,
+            // With settingsOnly set, only the historian settings are applied; no log entity,
             // registration or enable-tag link is created.
-            if (forceInitialization)
+            if (settingsOnly)
                 return;
 
             uint variableArrayDimension;

@@ -57,7 +57,7 @@ namespace JalvoVo
                 // only once shutdown is requested.
                 if (!Binding.manager.isShutdownRequested)
                 {
-                    Binding.manager.RegisterHistorianNode(ModelUtils.ConstructNameForComponent(Binding.variable), Binding.variable.NodeId.ToString(), Binding.variable, Settings[0], Binding.auditEnabled);
+                    Binding.manager.RegisterHistorianNode(ModelUtils.ConstructNameForComponent(Binding.variable), Binding.variable.NodeId.ToString(), Binding.variable, Settings[0], Binding.creatingType);
                     return;
                 }
 

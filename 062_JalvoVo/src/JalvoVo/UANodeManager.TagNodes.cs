@@ -25,10 +25,10 @@ namespace JalvoVo
         /// Builds one OPC UA node for a configured tag and wires its maps, handlers, properties,
         /// logging and alarms. Returns null when the tag's NodeId is already registered, when an
         /// Object tag's prototype is already being built higher up the call chain, or when
-        /// CreateObject yields nothing. When shareVariables is true the node is built but kept out
+        /// CreateObject yields nothing. When creatingType is true the node is built but kept out
         /// of the shared maps, the retained-value logger, statistics, audit, historian and alarms.
         /// </summary>
-        private BaseInstanceState BuildTagNode(UFUATag tag, NodeId reference, NodeState parent = null, bool alwaysInUse = false, bool shareVariables = false, bool isInPrototypeDefinition = false, bool shareStaticVariables = false, bool shareDynamicVariables = false)
+        private BaseInstanceState BuildTagNode(UFUATag tag, NodeId reference, NodeState parent = null, bool assignNodeIds = false, bool creatingType = false, bool forceRetentive = false, bool insideObject = false, bool ownerAlwaysInUse = false)
         {
             // Per-call state that the filter predicates and read handlers below close over. Each
             // call needs its own instance, because the handlers keep reading it after this method
@@ -36,13 +36,13 @@ namespace JalvoVo
             TagVariableScope scope = new TagVariableScope();
             scope.tag = tag;
             scope.manager = this;
-            scope.auditEnabled = shareVariables;
+            scope.creatingType = creatingType;
             scope.variable = null;
 
             // The duplicate check only runs for nodes that will be added to mapNodeIdToNodeState.
             // Without it, the Add calls further down would throw on a second tag with the same
             // NodeId.
-            if (!scope.auditEnabled)
+            if (!scope.creatingType)
             {
                 NodeId nodeId = FromGuidToNodeId(tag.NodeId);
                 if (mapNodeIdToNodeState.ContainsKey(nodeId))
@@ -84,11 +84,11 @@ namespace JalvoVo
                         methodState.ReferenceTypeId = ReferenceTypeIds.HasComponent;
                         methodState.UserExecutable = true;
                         methodState.Executable = true;
-                        // With alwaysInUse set, the NodeId is left unassigned here, so Create
+                        // With assignNodeIds set, the NodeId is left unassigned here, so Create
                         // receives whatever NodeId the method state already carries.
-                        if (!alwaysInUse)
+                        if (!assignNodeIds)
                             methodState.NodeId = FromGuidToNodeId(tag.NodeId);
-                        methodState.Create(SystemContext, methodState.NodeId, new QualifiedName(tag.Name, NamespaceIndex), null, alwaysInUse);
+                        methodState.Create(SystemContext, methodState.NodeId, new QualifiedName(tag.Name, NamespaceIndex), null, assignNodeIds);
 
                         using (UnitOfWork uow = new UnitOfWork(UFUAServer.DefaultDataLayer))
                         {
@@ -230,7 +230,7 @@ namespace JalvoVo
                         }
                         methodState.OnCallMethod = new GenericMethodCalledEventHandler(this.OnMethodCall);
 
-                        if (!scope.auditEnabled)
+                        if (!scope.creatingType)
                             mapNodeIdToNodeState.Add(methodState.NodeId, methodState);
 
                         // A null NodeId is skipped so that no entry is keyed on an unset id.
@@ -243,9 +243,9 @@ namespace JalvoVo
                     case ModelType.Object:
                         NodeId objectNodeId = null;
                         // When objectNodeId stays null, CreateObject receives no explicit id. This
-                        // happens only for a child of a non-reserved parent while static variables
-                        // are shared.
-                        if (parent == null || IsReservedFolder(parent) || !shareStaticVariables)
+                        // happens only for a child of a non-reserved parent while the tag is built
+                        // inside an object.
+                        if (parent == null || IsReservedFolder(parent) || !insideObject)
                             objectNodeId = FromGuidToNodeId(tag.NodeId);
 
                         // pendingNodeIds holds the prototype names currently being built. If the
@@ -264,7 +264,7 @@ namespace JalvoVo
                             // The finally block removes the name even if CreateObject throws, so a
                             // failed build does not block later instances of the same prototype.
                             pendingNodeIds.Add(tag.PrototypeName);
-                            baseObject = CreateObject(tag, parent, objectNodeId, scope.auditEnabled, isInPrototypeDefinition);
+                            baseObject = CreateObject(tag, parent, objectNodeId, scope.creatingType, forceRetentive);
                         }
                         finally
                         {
@@ -285,7 +285,7 @@ namespace JalvoVo
                             parent.AddChild(baseObject);
                         }
 
-                        if (!scope.auditEnabled)
+                        if (!scope.creatingType)
                         {
                             AddPredefinedNode(SystemContext, baseObject);
                             mapNodeIdToNodeState.Add(baseObject.NodeId, baseObject);
@@ -315,10 +315,10 @@ namespace JalvoVo
                                 }
                             }
 
-                            // A non-retentive object driven by dynamic settings, outside a
-                            // prototype definition, starts with every node flagged
+                            // A non-retentive object driven by dynamic settings, not forced
+                            // retentive, starts with every node flagged
                             // UncertainInitialValue until real data arrives.
-                            if (!isInPrototypeDefinition && !tag.IsRetentive && !string.IsNullOrEmpty(tag.DynamicSettings))
+                            if (!forceRetentive && !tag.IsRetentive && !string.IsNullOrEmpty(tag.DynamicSettings))
                                 SetNodeStatusRecursive(baseObject.NodeId, StatusCodes.UncertainInitialValue, false);
                         }
 
@@ -337,11 +337,11 @@ namespace JalvoVo
             nVariable.NodeId = FromGuidToNodeId(tag.NodeId);
             nVariable.SymbolicName = tag.Name;
             nVariable.ReferenceTypeId = ReferenceTypeIds.HasComponent;
-            nVariable.Create(SystemContext, nVariable.NodeId, new QualifiedName(tag.Name, NamespaceIndex), null, alwaysInUse);
+            nVariable.Create(SystemContext, nVariable.NodeId, new QualifiedName(tag.Name, NamespaceIndex), null, assignNodeIds);
 
-            // For shared static variables, the name built from the tag and reference is mapped to
+            // For nodes inside an object, the name built from the tag and reference is mapped to
             // the variable's NodeId. Both maps keep their first entry and are never overwritten.
-            if (!scope.auditEnabled && shareStaticVariables && !NodeId.IsNull(reference))
+            if (!scope.creatingType && insideObject && !NodeId.IsNull(reference))
             {
                 NodeId tagNodeId = BuildTagNodeId(tag, reference, true);
                 if (!nameByNode.ContainsKey(tagNodeId))
@@ -803,12 +803,12 @@ namespace JalvoVo
                 nVariable.ArrayDimensions = new ReadOnlyList<uint>(dimensions);
             }
 
-            // A value is persisted for nodes inside a prototype definition and for standalone
-            // retentive tags. Prototype members that are not inside a definition are not
-            // persisted.
-            if (isInPrototypeDefinition || (!tag.IsPrototypeMember && tag.IsRetentive))
+            // A value is persisted for nodes forced retentive (members of a retentive object) and
+            // for standalone retentive tags. Prototype members that are not forced retentive are
+            // not persisted.
+            if (forceRetentive || (!tag.IsPrototypeMember && tag.IsRetentive))
             {
-                if (!scope.auditEnabled)
+                if (!scope.creatingType)
                 {
                     InitTagLogger();
                     UFUATagLogEntity tagLog = new UFUATagLogEntity
@@ -842,7 +842,7 @@ namespace JalvoVo
                 nVariable.StatusCode = StatusCodes.UncertainInitialValue;
             }
 
-            if (tag.EnableStatistics && !tag.IsPrototypeMember && !scope.auditEnabled)
+            if (tag.EnableStatistics && !tag.IsPrototypeMember && !scope.creatingType)
             {
                 TagLoggerStatisticsNodes statistics = new TagLoggerStatisticsNodes();
                 statistics.Binding = scope;
@@ -917,7 +917,7 @@ namespace JalvoVo
             // Add throws if the same node state is registered twice.
             mapNodeStateToAccessSettings.Add(nVariable, scope.accessSettings);
 
-            if (tag.AuditTraceEnabled && !scope.auditEnabled)
+            if (tag.AuditTraceEnabled && !scope.creatingType)
             {
                 CommentRequiredContext commentContext = new CommentRequiredContext();
                 commentContext.Binding = scope;
@@ -967,7 +967,7 @@ namespace JalvoVo
             nVariable.OnReadValue = new NodeValueEventHandler(this.OnReadTagValue);
             nVariable.OnWriteValue = new NodeValueEventHandler(this.OnWriteTagValue);
 
-            if (!scope.auditEnabled)
+            if (!scope.creatingType)
             {
                 mapNodeIdToNodeState.Add(nVariable.NodeId, nVariable);
                 RegisterNodeName(nVariable);
@@ -978,15 +978,15 @@ namespace JalvoVo
 
             AddTagToViews(tag, nVariable);
 
-            // Nodes built with shareVariables stop here, without in-use registration, historian or
+            // Nodes built with creatingType stop here, without in-use registration, historian or
             // alarms.
-            if (scope.auditEnabled)
+            if (scope.creatingType)
                 return nVariable;
 
             // The node and its ancestors are kept in use when the tag asks for it, when the global
-            // setting applies to every variable, or when the tag is shared while dynamic variables
-            // are shared.
-            if (tag.AlwaysInUse == true || Properties.Settings.Default.AlwaysInUseAllVariables || (tag.UseShared == true && shareDynamicVariables))
+            // setting applies to every variable, or when the tag is shared and its owning object is
+            // always in use.
+            if (tag.AlwaysInUse == true || Properties.Settings.Default.AlwaysInUseAllVariables || (tag.UseShared == true && ownerAlwaysInUse))
                 RegisterNodeWithAncestors(nVariable);
 
             if (!string.IsNullOrEmpty(tag.HistorianSettings) && isLoggingEnabled)
@@ -1045,9 +1045,9 @@ namespace JalvoVo
             AnalogItemContext analogContext = new AnalogItemContext();
             analogContext.Binding = scope;
             analogContext.Item = analogContext.Binding.variable as AnalogItemState;
-            // auditEnabled is always false at this point, because audit-shared nodes returned
+            // creatingType is always false at this point, because type nodes returned
             // earlier. The alarm handler is therefore always attached.
-            if (!analogContext.Binding.auditEnabled)
+            if (!analogContext.Binding.creatingType)
                 analogContext.Binding.variable.StateChanged += new NodeStateChangedHandler(this.OnNodeStateChangedAlarm);
 
             foreach (DorsaNexThreshold aThr in atList)
@@ -1088,7 +1088,7 @@ namespace JalvoVo
                     if (statisticNode != null)
                     {
                         alarm.AlarmState = statisticNode;
-                        if (!scope.auditEnabled)
+                        if (!scope.creatingType)
                         {
                             // The statistic node may already be mapped because another threshold
                             // on the same tag added it, so the map is only added to when the node

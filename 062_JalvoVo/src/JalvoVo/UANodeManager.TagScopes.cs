@@ -134,7 +134,7 @@ namespace JalvoVo
             public UANodeManager manager;
             public BaseDataVariableState variable;
             public AccessSettings accessSettings;
-            public bool auditEnabled;
+            public bool creatingType;
 
             internal bool MatchesTagPrototypeByName(UFUATagPrototype types)
             {
@@ -174,8 +174,7 @@ namespace JalvoVo
                 {
                     return StatusCodes.BadUserAccessDenied;
                 }
-                // Once access is granted, the reported value is always false, whatever
-                // auditEnabled holds.
+                // Once access is granted, the reported value is always false.
                 value = false;
                 return ServiceResult.Good;
             }
