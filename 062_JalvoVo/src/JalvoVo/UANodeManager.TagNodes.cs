@@ -870,23 +870,21 @@ namespace JalvoVo
                 statistics.LogEntry = tagLogEntities[statistics.Binding.variable.NodeId];
                 statistics.LogEntry.enableStatistics = true;
 
-                // The field names, the statParams keys and the read handlers are crossed in pairs:
-                // maxState holds Min and reads through ReadMinValue. Each property is bound to the
-                // handler matching its own key, so all three must be changed together.
-                statistics.maxState = CreateProperty(statistics.Binding.variable, StatisticsDefinitions.statParams[StatProps.Min], statistics.LogEntry.Min);
-                statistics.minState = CreateProperty(statistics.Binding.variable, StatisticsDefinitions.statParams[StatProps.Max], statistics.LogEntry.Max);
-                statistics.countUpdatesState = CreateProperty(statistics.Binding.variable, StatisticsDefinitions.statParams[StatProps.Average], statistics.LogEntry.Average);
-                statistics.averageState = CreateProperty(statistics.Binding.variable, StatisticsDefinitions.statParams[StatProps.CountUpdates], statistics.LogEntry.CountUpdates);
+                // Each property is bound to the read handler matching its own statParams key.
+                statistics.minState = CreateProperty(statistics.Binding.variable, StatisticsDefinitions.statParams[StatProps.Min], statistics.LogEntry.Min);
+                statistics.maxState = CreateProperty(statistics.Binding.variable, StatisticsDefinitions.statParams[StatProps.Max], statistics.LogEntry.Max);
+                statistics.averageState = CreateProperty(statistics.Binding.variable, StatisticsDefinitions.statParams[StatProps.Average], statistics.LogEntry.Average);
+                statistics.countUpdatesState = CreateProperty(statistics.Binding.variable, StatisticsDefinitions.statParams[StatProps.CountUpdates], statistics.LogEntry.CountUpdates);
                 TimeSpan totalTimeOn = statistics.LogEntry.TotalTimeOn;
-                statistics.resetState = CreateProperty(statistics.Binding.variable, StatisticsDefinitions.statParams[StatProps.TotalTimeOn], totalTimeOn.ToString());
-                statistics.resetState.DataType = DataTypeIds.String;
+                statistics.totalTimeOnState = CreateProperty(statistics.Binding.variable, StatisticsDefinitions.statParams[StatProps.TotalTimeOn], totalTimeOn.ToString());
+                statistics.totalTimeOnState.DataType = DataTypeIds.String;
 
                 statistics.LogEntry.StatisticUpdated += new EventHandler(statistics.OnLogEntityChanged);
-                statistics.maxState.OnReadValue = new NodeValueEventHandler(statistics.ReadMinValue);
-                statistics.minState.OnReadValue = new NodeValueEventHandler(statistics.ReadMaxValue);
-                statistics.averageState.OnReadValue = new NodeValueEventHandler(statistics.ReadCountUpdates);
-                statistics.countUpdatesState.OnReadValue = new NodeValueEventHandler(statistics.ReadAverageValue);
-                statistics.resetState.OnReadValue = new NodeValueEventHandler(statistics.ReadTotalTimeOn);
+                statistics.minState.OnReadValue = new NodeValueEventHandler(statistics.ReadMinValue);
+                statistics.maxState.OnReadValue = new NodeValueEventHandler(statistics.ReadMaxValue);
+                statistics.countUpdatesState.OnReadValue = new NodeValueEventHandler(statistics.ReadCountUpdates);
+                statistics.averageState.OnReadValue = new NodeValueEventHandler(statistics.ReadAverageValue);
+                statistics.totalTimeOnState.OnReadValue = new NodeValueEventHandler(statistics.ReadTotalTimeOn);
             }
 
             UFUAModel.AccessLevels? accessLevel = tag.AccessLevel;

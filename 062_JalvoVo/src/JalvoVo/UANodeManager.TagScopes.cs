@@ -246,11 +246,11 @@ namespace JalvoVo
 
         private sealed partial class TagLoggerStatisticsNodes
         {
-            public PropertyState maxState;
             public PropertyState minState;
-            public PropertyState averageState;
+            public PropertyState maxState;
             public PropertyState countUpdatesState;
-            public PropertyState resetState;
+            public PropertyState averageState;
+            public PropertyState totalTimeOnState;
             public UFUATagLogEntity LogEntry;
             public TagVariableScope Binding;
 
@@ -261,19 +261,19 @@ namespace JalvoVo
             /// </summary>
             internal void OnLogEntityChanged(object o, EventArgs e)
             {
-                maxState.UpdateChangeMasks(NodeStateChangeMasks.NonValue);
                 minState.UpdateChangeMasks(NodeStateChangeMasks.NonValue);
-                averageState.UpdateChangeMasks(NodeStateChangeMasks.NonValue);
+                maxState.UpdateChangeMasks(NodeStateChangeMasks.NonValue);
                 countUpdatesState.UpdateChangeMasks(NodeStateChangeMasks.NonValue);
-                resetState.UpdateChangeMasks(NodeStateChangeMasks.NonValue);
+                averageState.UpdateChangeMasks(NodeStateChangeMasks.NonValue);
+                totalTimeOnState.UpdateChangeMasks(NodeStateChangeMasks.NonValue);
 
                 // ClearChangeMasks must come after UpdateChangeMasks. Clearing first would send
                 // nothing, because no change would yet be recorded.
-                maxState.ClearChangeMasks(Binding.manager.SystemContext, true);
                 minState.ClearChangeMasks(Binding.manager.SystemContext, true);
-                averageState.ClearChangeMasks(Binding.manager.SystemContext, true);
+                maxState.ClearChangeMasks(Binding.manager.SystemContext, true);
                 countUpdatesState.ClearChangeMasks(Binding.manager.SystemContext, true);
-                resetState.ClearChangeMasks(Binding.manager.SystemContext, true);
+                averageState.ClearChangeMasks(Binding.manager.SystemContext, true);
+                totalTimeOnState.ClearChangeMasks(Binding.manager.SystemContext, true);
             }
 
             internal ServiceResult ReadMinValue(ISystemContext context, NodeState node, NumericRange indexRange, QualifiedName dataEncoding, ref object value, ref StatusCode statusCode, ref DateTime timestamp)
