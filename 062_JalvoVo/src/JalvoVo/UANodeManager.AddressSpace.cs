@@ -880,7 +880,7 @@ namespace JalvoVo
                         // Nodes that enable alarms, activation values and the four limit kinds
                         // each get their own StateChanged handler, so a write re-evaluates the
                         // matching alarm setting.
-                        foreach (NodeId nodeId in alarmsByConditionNode.Keys)
+                        foreach (NodeId nodeId in alarmsByEnableTag.Keys)
                         {
                             if (mapNodeIdToNodeState.ContainsKey(nodeId))
                             {
@@ -891,7 +891,7 @@ namespace JalvoVo
                             }
                         }
 
-                        foreach (NodeId nodeId in alarmsByGroupNode.Keys)
+                        foreach (NodeId nodeId in alarmsByActivationTag.Keys)
                         {
                             if (mapNodeIdToNodeState.ContainsKey(nodeId))
                             {
@@ -902,7 +902,7 @@ namespace JalvoVo
                             }
                         }
 
-                        foreach (NodeId nodeId in alarmsByTargetNode.Keys)
+                        foreach (NodeId nodeId in alarmsByHighHighLimitTag.Keys)
                         {
                             if (mapNodeIdToNodeState.ContainsKey(nodeId))
                             {
@@ -913,7 +913,7 @@ namespace JalvoVo
                             }
                         }
 
-                        foreach (NodeId nodeId in alarmsByEventNode.Keys)
+                        foreach (NodeId nodeId in alarmsByHighLimitTag.Keys)
                         {
                             if (mapNodeIdToNodeState.ContainsKey(nodeId))
                             {
@@ -924,7 +924,7 @@ namespace JalvoVo
                             }
                         }
 
-                        foreach (NodeId nodeId in alarmsBySourceNode.Keys)
+                        foreach (NodeId nodeId in alarmsByLowLimitTag.Keys)
                         {
                             if (mapNodeIdToNodeState.ContainsKey(nodeId))
                             {
@@ -935,7 +935,7 @@ namespace JalvoVo
                             }
                         }
 
-                        foreach (NodeId nodeId in alarmsByParentNode.Keys)
+                        foreach (NodeId nodeId in alarmsByLowLowLimitTag.Keys)
                         {
                             if (mapNodeIdToNodeState.ContainsKey(nodeId))
                             {

@@ -32,7 +32,7 @@ namespace JalvoVo
             // The converted value is the same for every alarm. Alarms are updated in parallel, so
             // SetEnabled must tolerate concurrent calls on different alarms. The indexer throws if
             // the node has no entry in the map.
-            Parallel.ForEach(alarmsByConditionNode[node.NodeId], (enablePoint) => { enablePoint.SetEnabled(ConvertHelper.ToEnableBoolean(currentValue.Value)); });
+            Parallel.ForEach(alarmsByEnableTag[node.NodeId], (enablePoint) => { enablePoint.SetEnabled(ConvertHelper.ToEnableBoolean(currentValue.Value)); });
 
         }
         public void OnNodeStateChangedActivationValue(ISystemContext context,
@@ -48,7 +48,7 @@ namespace JalvoVo
             node.ReadAttribute(context, Attributes.Value, NumericRange.Empty, null, currentValue);
             // The value is converted to a double inside the loop once per alarm. The map is keyed
             // by the node that raised the change.
-            Parallel.ForEach(alarmsByGroupNode[node.NodeId], (activatationValue) => { activatationValue.SetActivationValue(ConvertHelper.ToDouble(currentValue.Value)); });
+            Parallel.ForEach(alarmsByActivationTag[node.NodeId], (activatationValue) => { activatationValue.SetActivationValue(ConvertHelper.ToDouble(currentValue.Value)); });
         }
         public void OnNodeStateChangedHighHighLimit(ISystemContext context,
           NodeState node,
@@ -64,7 +64,7 @@ namespace JalvoVo
 
             // Each limit handler uses its own map keyed by NodeId. A node that is not registered
             // in that map throws on lookup.
-            Parallel.ForEach(alarmsByTargetNode[node.NodeId], (highHighValue) => { highHighValue.HighHigh(ConvertHelper.ToDouble(currentValue.Value)); });
+            Parallel.ForEach(alarmsByHighHighLimitTag[node.NodeId], (highHighValue) => { highHighValue.HighHigh(ConvertHelper.ToDouble(currentValue.Value)); });
         }
         public void OnNodeStateChangedHighLimit(ISystemContext context,
            NodeState node,
@@ -78,7 +78,7 @@ namespace JalvoVo
             DataValue currentValue = new DataValue() { Value = null, ServerTimestamp = DateTime.UtcNow, SourceTimestamp = DateTime.MinValue, StatusCode = StatusCodes.Good };
             node.ReadAttribute(context, Attributes.Value, NumericRange.Empty, null, currentValue);
 
-            Parallel.ForEach(alarmsByEventNode[node.NodeId], (highValue) => { highValue.High(ConvertHelper.ToDouble(currentValue.Value)); });
+            Parallel.ForEach(alarmsByHighLimitTag[node.NodeId], (highValue) => { highValue.High(ConvertHelper.ToDouble(currentValue.Value)); });
         }
         public void OnNodeStateChangedLowLimit(ISystemContext context,
          NodeState node,
@@ -92,7 +92,7 @@ namespace JalvoVo
             DataValue currentValue = new DataValue() { Value = null, ServerTimestamp = DateTime.UtcNow, SourceTimestamp = DateTime.MinValue, StatusCode = StatusCodes.Good };
             node.ReadAttribute(context, Attributes.Value, NumericRange.Empty, null, currentValue);
 
-            Parallel.ForEach(alarmsBySourceNode[node.NodeId], (lowValue) => { lowValue.Low(ConvertHelper.ToDouble(currentValue.Value)); });
+            Parallel.ForEach(alarmsByLowLimitTag[node.NodeId], (lowValue) => { lowValue.Low(ConvertHelper.ToDouble(currentValue.Value)); });
         }
         public void OnNodeStateChangedLowLowLimit(ISystemContext context,
          NodeState node,
@@ -106,7 +106,7 @@ namespace JalvoVo
             DataValue currentValue = new DataValue() { Value = null, ServerTimestamp = DateTime.UtcNow, SourceTimestamp = DateTime.MinValue, StatusCode = StatusCodes.Good };
             node.ReadAttribute(context, Attributes.Value, NumericRange.Empty, null, currentValue);
 
-            Parallel.ForEach(alarmsByParentNode[node.NodeId], (lowLowValue) => { lowLowValue.LowLow(ConvertHelper.ToDouble(currentValue.Value)); });
+            Parallel.ForEach(alarmsByLowLowLimitTag[node.NodeId], (lowLowValue) => { lowLowValue.LowLow(ConvertHelper.ToDouble(currentValue.Value)); });
         }
         /// <summary>
         /// Writes one history entry per alarm state change. Nothing is written while events are

@@ -183,13 +183,13 @@ namespace JalvoVo
                         {
                             // The list is created and the node registered once per enable tag.
                             // Later alarms that use the same tag are added to that list.
-                            if (nodeManager.alarmsByConditionNode.ContainsKey(tagEnableResolvedNodeId) == false)
+                            if (nodeManager.alarmsByEnableTag.ContainsKey(tagEnableResolvedNodeId) == false)
                             {
-                                nodeManager.alarmsByConditionNode[tagEnableResolvedNodeId] = new List<AlarmStatus>();
+                                nodeManager.alarmsByEnableTag[tagEnableResolvedNodeId] = new List<AlarmStatus>();
                                 nodeManager.RegisterNodeById(tagEnableResolvedNodeId);
                             }
 
-                            nodeManager.alarmsByConditionNode[tagEnableResolvedNodeId].Add(alarmStatus);
+                            nodeManager.alarmsByEnableTag[tagEnableResolvedNodeId].Add(alarmStatus);
                         }
                     }
 
@@ -210,13 +210,13 @@ namespace JalvoVo
                         {
                             // The list is created and the node registered once per activation tag,
                             // so several alarms can share one activation tag.
-                            if (nodeManager.alarmsByGroupNode.ContainsKey(tagActivationValueResolvedNodeId) == false)
+                            if (nodeManager.alarmsByActivationTag.ContainsKey(tagActivationValueResolvedNodeId) == false)
                             {
-                                nodeManager.alarmsByGroupNode[tagActivationValueResolvedNodeId] = new List<AlarmStatus>();
+                                nodeManager.alarmsByActivationTag[tagActivationValueResolvedNodeId] = new List<AlarmStatus>();
                                 nodeManager.RegisterNodeById(tagActivationValueResolvedNodeId);
                             }
 
-                            nodeManager.alarmsByGroupNode[tagActivationValueResolvedNodeId].Add(alarmStatus);
+                            nodeManager.alarmsByActivationTag[tagActivationValueResolvedNodeId].Add(alarmStatus);
                         }
                     }
 
@@ -236,13 +236,13 @@ namespace JalvoVo
                         {
                             // Each limit tag is recorded in its own map, keyed by the resolved
                             // node. The node is registered only when that key is first created.
-                            if (nodeManager.alarmsByTargetNode.ContainsKey(tagHighHighLimitResolvedNodeId) == false)
+                            if (nodeManager.alarmsByHighHighLimitTag.ContainsKey(tagHighHighLimitResolvedNodeId) == false)
                             {
-                                nodeManager.alarmsByTargetNode[tagHighHighLimitResolvedNodeId] = new List<AlarmStatus>();
+                                nodeManager.alarmsByHighHighLimitTag[tagHighHighLimitResolvedNodeId] = new List<AlarmStatus>();
                                 nodeManager.RegisterNodeById(tagHighHighLimitResolvedNodeId);
                             }
 
-                            nodeManager.alarmsByTargetNode[tagHighHighLimitResolvedNodeId].Add(alarmStatus);
+                            nodeManager.alarmsByHighHighLimitTag[tagHighHighLimitResolvedNodeId].Add(alarmStatus);
                         }
                     }
 
@@ -262,13 +262,13 @@ namespace JalvoVo
                         {
                             // The High limit tag has its own map, separate from the other limit
                             // tags.
-                            if (nodeManager.alarmsByEventNode.ContainsKey(tagHighLimitResolvedNodeId) == false)
+                            if (nodeManager.alarmsByHighLimitTag.ContainsKey(tagHighLimitResolvedNodeId) == false)
                             {
-                                nodeManager.alarmsByEventNode[tagHighLimitResolvedNodeId] = new List<AlarmStatus>();
+                                nodeManager.alarmsByHighLimitTag[tagHighLimitResolvedNodeId] = new List<AlarmStatus>();
                                 nodeManager.RegisterNodeById(tagHighLimitResolvedNodeId);
                             }
 
-                            nodeManager.alarmsByEventNode[tagHighLimitResolvedNodeId].Add(alarmStatus);
+                            nodeManager.alarmsByHighLimitTag[tagHighLimitResolvedNodeId].Add(alarmStatus);
                         }
                     }
 
@@ -288,13 +288,13 @@ namespace JalvoVo
                         {
                             // The Low limit tag has its own map, separate from the other limit
                             // tags.
-                            if (nodeManager.alarmsBySourceNode.ContainsKey(tagLowLimitResolvedNodeId) == false)
+                            if (nodeManager.alarmsByLowLimitTag.ContainsKey(tagLowLimitResolvedNodeId) == false)
                             {
-                                nodeManager.alarmsBySourceNode[tagLowLimitResolvedNodeId] = new List<AlarmStatus>();
+                                nodeManager.alarmsByLowLimitTag[tagLowLimitResolvedNodeId] = new List<AlarmStatus>();
                                 nodeManager.RegisterNodeById(tagLowLimitResolvedNodeId);
                             }
 
-                            nodeManager.alarmsBySourceNode[tagLowLimitResolvedNodeId].Add(alarmStatus);
+                            nodeManager.alarmsByLowLimitTag[tagLowLimitResolvedNodeId].Add(alarmStatus);
                         }
                     }
 
@@ -314,13 +314,13 @@ namespace JalvoVo
                         {
                             // The LowLow limit tag has its own map, separate from the other limit
                             // tags.
-                            if (nodeManager.alarmsByParentNode.ContainsKey(tagLowLowLimitResolvedNodeId) == false)
+                            if (nodeManager.alarmsByLowLowLimitTag.ContainsKey(tagLowLowLimitResolvedNodeId) == false)
                             {
-                                nodeManager.alarmsByParentNode[tagLowLowLimitResolvedNodeId] = new List<AlarmStatus>();
+                                nodeManager.alarmsByLowLowLimitTag[tagLowLowLimitResolvedNodeId] = new List<AlarmStatus>();
                                 nodeManager.RegisterNodeById(tagLowLowLimitResolvedNodeId);
                             }
 
-                            nodeManager.alarmsByParentNode[tagLowLowLimitResolvedNodeId].Add(alarmStatus);
+                            nodeManager.alarmsByLowLowLimitTag[tagLowLowLimitResolvedNodeId].Add(alarmStatus);
                         }
                     }
 

@@ -118,12 +118,12 @@ namespace JalvoVo
                     expressionConverterByAlarm.Clear();
                     alarmStatuses.Clear();
                     sourceNodeByNode.Clear();
-                    alarmsByConditionNode.Clear();
-                    alarmsByGroupNode.Clear();
-                    alarmsByTargetNode.Clear();
-                    alarmsByEventNode.Clear();
-                    alarmsBySourceNode.Clear();
-                    alarmsByParentNode.Clear();
+                    alarmsByEnableTag.Clear();
+                    alarmsByActivationTag.Clear();
+                    alarmsByHighHighLimitTag.Clear();
+                    alarmsByHighLimitTag.Clear();
+                    alarmsByLowLimitTag.Clear();
+                    alarmsByLowLowLimitTag.Clear();
                     nodeCountsByAlarm.Clear();
                     mapNodeStateToAccessSettings.Clear();
                     mapNodeIdToNodeState.Clear();

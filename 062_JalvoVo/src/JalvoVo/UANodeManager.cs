@@ -67,12 +67,12 @@ namespace JalvoVo
         private readonly Dictionary<NodeId, NodeId> sourceNodeByNode;
         private readonly Dictionary<AlarmStatus, SourceState> sourceStateByAlarm;
         private readonly Dictionary<AlarmStatus, ExpressionValueConverter> expressionConverterByAlarm;
-        private readonly Dictionary<NodeId, List<AlarmStatus>> alarmsByConditionNode;
-        private readonly Dictionary<NodeId, List<AlarmStatus>> alarmsByGroupNode;
-        private readonly Dictionary<NodeId, List<AlarmStatus>> alarmsByTargetNode;
-        private readonly Dictionary<NodeId, List<AlarmStatus>> alarmsByEventNode;
-        private readonly Dictionary<NodeId, List<AlarmStatus>> alarmsBySourceNode;
-        private readonly Dictionary<NodeId, List<AlarmStatus>> alarmsByParentNode;
+        private readonly Dictionary<NodeId, List<AlarmStatus>> alarmsByEnableTag;
+        private readonly Dictionary<NodeId, List<AlarmStatus>> alarmsByActivationTag;
+        private readonly Dictionary<NodeId, List<AlarmStatus>> alarmsByHighHighLimitTag;
+        private readonly Dictionary<NodeId, List<AlarmStatus>> alarmsByHighLimitTag;
+        private readonly Dictionary<NodeId, List<AlarmStatus>> alarmsByLowLimitTag;
+        private readonly Dictionary<NodeId, List<AlarmStatus>> alarmsByLowLowLimitTag;
         private readonly Dictionary<AlarmStatus, Dictionary<NodeId, int>> nodeCountsByAlarm;
         protected readonly Dictionary<NodeId, Argument[]> mapNodeIdToInputArgs;
         protected readonly Dictionary<NodeId, Argument[]> mapNodeIdToOutputArgs;
