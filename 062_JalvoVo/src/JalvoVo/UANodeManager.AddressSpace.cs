@@ -65,7 +65,7 @@ namespace JalvoVo
                             if (listRootAlarmFolders.Count > 0)
                             {
                                 string rootAlarmName = UFUAServerInfo.UFUAServerInfo.GetAlarmRootName();
-                                configFolderState = CreateRootFolder(rootAlarmName, Guids.RootAlarmsGuid);
+                                alarmsRootFolder = CreateRootFolder(rootAlarmName, Guids.RootAlarmsGuid);
 
                                 int count = 0;
                                 int totalCount = listRootAlarmFolders.Count;
@@ -90,7 +90,7 @@ namespace JalvoVo
                                     }
                                     // A null result means the area produced no node; it gets no
                                     // notifier or Objects folder reference.
-                                    BaseObjectState rootAlarmNode = AddAreaNode(rootFolder, configFolderState.NodeId, configFolderState);
+                                    BaseObjectState rootAlarmNode = AddAreaNode(rootFolder, alarmsRootFolder.NodeId, alarmsRootFolder);
                                     if (rootAlarmNode != null)
                                     {
                                         // Each alarm root is a root notifier, and the HasNotifier
@@ -104,11 +104,11 @@ namespace JalvoVo
                                     }
                                 }
                                 // Add root to the Server's dictionary of nodes - This is required for the CreateAddressSpace to succeed.
-                                AddPredefinedNode(SystemContext, configFolderState);
+                                AddPredefinedNode(SystemContext, alarmsRootFolder);
                                 // Dictionary.Add throws on a duplicate key, so each root folder
                                 // NodeId may enter the map only once. A repeated start-up on the
                                 // same manager would fail here.
-                                mapNodeIdToNodeState.Add(configFolderState.NodeId, configFolderState);
+                                mapNodeIdToNodeState.Add(alarmsRootFolder.NodeId, alarmsRootFolder);
                             }
                         }
 
@@ -119,7 +119,7 @@ namespace JalvoVo
                             if (server.CommDrivers.Keys.Count > 0)
                             {
                                 string rootDriverName = UFUAServerInfo.UFUAServerInfo.GetDriverRootName();
-                                alarmsFolder = CreateRootFolder(rootDriverName, Guids.RootDriversGuid);
+                                driversRootFolder = CreateRootFolder(rootDriverName, Guids.RootDriversGuid);
 
                                 int count = 0;
                                 int totalCount = server.CommDrivers.Count;
@@ -141,12 +141,12 @@ namespace JalvoVo
 
                                     // Every driver gets both a write and a read method under the
                                     // driver root.
-                                    CreateWriteValuesMethod(driver, alarmsFolder.NodeId, alarmsFolder);
-                                    CreateReadValuesMethod(driver, alarmsFolder.NodeId, alarmsFolder);
+                                    CreateWriteValuesMethod(driver, driversRootFolder.NodeId, driversRootFolder);
+                                    CreateReadValuesMethod(driver, driversRootFolder.NodeId, driversRootFolder);
                                 }
                                 // Add root to the Server's dictionary of nodes - This is required for the CreateAddressSpace to succeed.
-                                AddPredefinedNode(SystemContext, alarmsFolder);
-                                mapNodeIdToNodeState.Add(alarmsFolder.NodeId, alarmsFolder);
+                                AddPredefinedNode(SystemContext, driversRootFolder);
+                                mapNodeIdToNodeState.Add(driversRootFolder.NodeId, driversRootFolder);
                             }
                         }
 
@@ -159,7 +159,7 @@ namespace JalvoVo
                             {
                                 // The diagnostics root always uses the fixed name "Diagnostics",
                                 // unlike the configurable alarm, driver and tag roots.
-                                rootFolderState = CreateDiagnosticsFolder("Diagnostics", Guids.RootDiagnosticGuid);
+                                diagnosticsRootFolder = CreateDiagnosticsFolder("Diagnostics", Guids.RootDiagnosticGuid);
 
                                 int count = 0;
                                 int totalCount = server.CommDrivers.Count;
@@ -179,11 +179,11 @@ namespace JalvoVo
                                             Properties.Resources.CreatingDiagnostic,
                                             (int)((count * 100) / totalCount)));
                                     }
-                                    BuildDiagnosticsNodes(driver, rootFolderState.NodeId, rootFolderState);
+                                    BuildDiagnosticsNodes(driver, diagnosticsRootFolder.NodeId, diagnosticsRootFolder);
                                 }
                                 // Add root to the Server's dictionary of nodes - This is required for the CreateAddressSpace to succeed.
-                                AddPredefinedNode(SystemContext, rootFolderState);
-                                mapNodeIdToNodeState.Add(rootFolderState.NodeId, rootFolderState);
+                                AddPredefinedNode(SystemContext, diagnosticsRootFolder);
+                                mapNodeIdToNodeState.Add(diagnosticsRootFolder.NodeId, diagnosticsRootFolder);
                             }
                         }
 

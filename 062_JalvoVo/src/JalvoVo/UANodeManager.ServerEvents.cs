@@ -218,7 +218,7 @@ namespace JalvoVo
                 }
 
                 // the root folder is in view if referenced directly.
-                if (node == configFolderState)
+                if (node == alarmsRootFolder)
                 {
                     return true;
                 }
@@ -226,12 +226,12 @@ namespace JalvoVo
                 {
                     return true;
                 }
-                if (node == alarmsFolder)
+                if (node == driversRootFolder)
                 {
                     return true;
                 }
 
-                if (node == rootFolderState)
+                if (node == diagnosticsRootFolder)
                 {
                     return true;
                 }

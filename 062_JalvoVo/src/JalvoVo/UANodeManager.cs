@@ -47,9 +47,9 @@ namespace JalvoVo
         private ManualResetEvent eventStopEvent;
         private readonly object syncLock2;
         protected BaseObjectState baseFolderTags;
-        private BaseObjectState configFolderState;
-        private BaseObjectState alarmsFolder;
-        private BaseObjectState rootFolderState;
+        private BaseObjectState alarmsRootFolder;
+        private BaseObjectState driversRootFolder;
+        private BaseObjectState diagnosticsRootFolder;
         private AlarmModel.AlarmConditionRoot alarmPanel;
         private List<UFUAEnumString> enumStrings;
         private List<DorsaNexThreshold> alarmThresholds;
@@ -378,9 +378,9 @@ namespace JalvoVo
         private bool IsReservedFolder(NodeState node)
         {
             return node == baseFolderTags
-                || node == configFolderState
-                || node == alarmsFolder
-                || node == rootFolderState;
+                || node == alarmsRootFolder
+                || node == driversRootFolder
+                || node == diagnosticsRootFolder;
         }
     }
 }
