@@ -111,35 +111,35 @@ namespace JalvoVo
 			{
 				return;
 			}
-			long num = 0L;
-			long num2 = 0L;
-			long num3 = 0L;
-			long num4 = 0L;
-			long num5 = 0L;
-			long num6 = 0L;
+			long numShelved = 0L;
+			long numEnabled = 0L;
+			long numActiveOn = 0L;
+			long numActiveOff = 0L;
+			long numActiveOnOff = 0L;
+			long numNotAck = 0L;
 			if ((e.oldState & AlarmState.Shelved) != 0)
 			{
 				if ((e.newState & AlarmState.Shelved) == 0)
 				{
-					num = -1L;
+					numShelved = -1L;
 				}
 			}
 			else if ((e.newState & AlarmState.Shelved) != 0)
 			{
-				num = 1L;
+				numShelved = 1L;
 			}
 			if ((e.oldState & AlarmState.Active) != 0)
 			{
 				if ((e.newState & AlarmState.Active) == 0)
 				{
-					num2 = -1L;
+					numEnabled = -1L;
 				}
 			}
 			else if ((e.newState & AlarmState.Active) != 0)
 			{
-				num2 = 1L;
+				numEnabled = 1L;
 			}
-			if (num2 != 0L)
+			if (numEnabled != 0L)
 			{
 				if ((e.newState & AlarmState.Enabled) != 0)
 				{
@@ -147,18 +147,18 @@ namespace JalvoVo
 					{
 						// Activation or clearing of an enabled alarm moves its audible or silent
 						// count together with the resettable count, e.g. becoming active while
-						// audible gives num3 = num5 = 1.
-						num3 = (num5 = num2);
+						// audible gives numActiveOn = numActiveOnOff = 1.
+						numActiveOn = (numActiveOnOff = numEnabled);
 					}
 					else
 					{
-						num4 = (num5 = num2);
+						numActiveOff = (numActiveOnOff = numEnabled);
 					}
 					// An unacknowledged alarm also moves the unacknowledged count by the same
 					// step.
 					if ((e.newState & AlarmState.Acknowledged) == 0)
 					{
-						num6 = num2;
+						numNotAck = numEnabled;
 					}
 				}
 			}
@@ -172,15 +172,15 @@ namespace JalvoVo
 					{
 						if ((e.oldState & AlarmState.Shelved) == 0)
 						{
-							num3 = (num5 = -1L);
+							numActiveOn = (numActiveOnOff = -1L);
 						}
 						else
 						{
-							num4 = (num5 = -1L);
+							numActiveOff = (numActiveOnOff = -1L);
 						}
 						if ((e.oldState & AlarmState.Acknowledged) == 0)
 						{
-							num6 = -1L;
+							numNotAck = -1L;
 						}
 					}
 				}
@@ -190,29 +190,29 @@ namespace JalvoVo
 					{
 						if ((e.newState & AlarmState.Shelved) == 0)
 						{
-							num3 = 1L;
+							numActiveOn = 1L;
 							// Coming back from disabled adds to the resettable count; otherwise
 							// the alarm moves from the silent count to the audible one.
 							if ((e.oldState & AlarmState.Enabled) == 0)
 							{
-								num5 = 1L;
+								numActiveOnOff = 1L;
 							}
 							else
 							{
-								num4 = -1L;
+								numActiveOff = -1L;
 							}
 						}
 					}
 					else if ((e.newState & AlarmState.Shelved) != 0)
 					{
-						num4 = 1L;
+						numActiveOff = 1L;
 						if ((e.oldState & AlarmState.Enabled) == 0)
 						{
-							num5 = 1L;
+							numActiveOnOff = 1L;
 						}
 						else
 						{
-							num3 = -1L;
+							numActiveOn = -1L;
 						}
 					}
 					// Losing acknowledgement adds to the unacknowledged count and gaining it
@@ -221,12 +221,12 @@ namespace JalvoVo
 					{
 						if ((e.newState & AlarmState.Acknowledged) == 0)
 						{
-							num6 = 1L;
+							numNotAck = 1L;
 						}
 					}
 					else if ((e.newState & AlarmState.Acknowledged) != 0)
 					{
-						num6 = -1L;
+						numNotAck = -1L;
 					}
 				}
 			}
@@ -234,32 +234,32 @@ namespace JalvoVo
 			// acknowledgeable, resettable, otherwise audible.
 			if (e.canPlay)
 			{
-				long num7 = this.activeAlarmCount;
+				long previousCount = this.activeAlarmCount;
 				if (e.isMessage)
 				{
-					this.activeAlarmCount += num3;
+					this.activeAlarmCount += numActiveOn;
 				}
 				else if (e.canAck)
 				{
-					this.activeAlarmCount += num6;
+					this.activeAlarmCount += numNotAck;
 				}
 				else if (e.canReset)
 				{
-					this.activeAlarmCount += num5;
+					this.activeAlarmCount += numActiveOnOff;
 				}
 				else
 				{
-					this.activeAlarmCount += num3;
+					this.activeAlarmCount += numActiveOn;
 				}
 				// The buzzer is told to change only when the count actually moved, and plays while
 				// it is above zero.
-				if (num7 != this.activeAlarmCount)
+				if (previousCount != this.activeAlarmCount)
 				{
 					Beeper.BeepState.ChangePlayState(this.activeAlarmCount > 0L);
 				}
 			}
 			// A change that alters no counter leaves the pending maps and the timer untouched.
-			if (num == 0L && num2 == 0L && num3 == 0L && num4 == 0L && num5 == 0L && num6 == 0L)
+			if (numShelved == 0L && numEnabled == 0L && numActiveOn == 0L && numActiveOff == 0L && numActiveOnOff == 0L && numNotAck == 0L)
 			{
 				return;
 			}
@@ -279,7 +279,7 @@ namespace JalvoVo
 					{
 						// Deltas for the same node are summed until the refresh runs; if they
 						// cancel to empty the entry is dropped and no refresh is scheduled for it.
-						this.alarmVariables[nodeId].Add(num, num2, num3, num4, num5, num6);
+						this.alarmVariables[nodeId].Add(numShelved, numEnabled, numActiveOn, numActiveOff, numActiveOnOff, numNotAck);
 						if (this.alarmVariables[nodeId].IsEmpty)
 						{
 							startTimer = false;
@@ -288,7 +288,7 @@ namespace JalvoVo
 					}
 					else
 					{
-						this.alarmVariables.Add(nodeId, new ReadWriteTasks.AlarmCounts(source, num, num2, num3, num4, num5, num6));
+						this.alarmVariables.Add(nodeId, new ReadWriteTasks.AlarmCounts(source, numShelved, numEnabled, numActiveOn, numActiveOff, numActiveOnOff, numNotAck));
 					}
 				}
 				else
@@ -299,7 +299,7 @@ namespace JalvoVo
 					}
 					if (this.activeAlarmStates.ContainsKey(nodeId))
 					{
-						this.activeAlarmStates[nodeId].Add(num, num2, num3, num4, num5, num6);
+						this.activeAlarmStates[nodeId].Add(numShelved, numEnabled, numActiveOn, numActiveOff, numActiveOnOff, numNotAck);
 						if (this.activeAlarmStates[nodeId].IsEmpty)
 						{
 							startTimer = false;
@@ -308,7 +308,7 @@ namespace JalvoVo
 					}
 					else
 					{
-						this.activeAlarmStates.Add(nodeId, new ReadWriteTasks.AlarmCounts(source, num, num2, num3, num4, num5, num6));
+						this.activeAlarmStates.Add(nodeId, new ReadWriteTasks.AlarmCounts(source, numShelved, numEnabled, numActiveOn, numActiveOff, numActiveOnOff, numNotAck));
 					}
 				}
 			}
