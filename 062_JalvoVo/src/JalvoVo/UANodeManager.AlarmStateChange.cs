@@ -32,7 +32,7 @@ namespace JalvoVo
 			// entry in enabledTagNodes or the indexer throws.
 			Parallel.ForEach<string>(this.enabledTagNodes[node.NodeId], tag =>
 			{
-				new NodeChangeNotifier { NodeManager = this, suspended = state }.ToggleNodeMonitoring(tag);
+				new NodeChangeNotifier { NodeManager = this, enabled = state }.ApplyLoggingState(tag);
 			});
 		}
 

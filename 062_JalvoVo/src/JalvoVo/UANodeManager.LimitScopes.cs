@@ -103,15 +103,15 @@ namespace JalvoVo
         private sealed class NodeChangeNotifier
         {
             public UANodeManager NodeManager;
-            public bool suspended;
+            public bool enabled;
 
             /// <summary>
-            /// Each call flips the logging state for nodeId. It suspends history logging when
-            /// suspended is false and resumes it otherwise. The flag itself is not changed here.
+            /// Suspends history logging for nodeId when enabled is false and resumes it
+            /// otherwise. The flag itself is not changed here.
             /// </summary>
-            internal void ToggleNodeMonitoring(string nodeId)
+            internal void ApplyLoggingState(string nodeId)
             {
-                if (!suspended)
+                if (!enabled)
                     NodeManager.historianLogger.Suspend(nodeId);
                 else
                     NodeManager.historianLogger.Resume(nodeId);
