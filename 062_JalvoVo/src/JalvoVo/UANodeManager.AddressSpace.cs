@@ -248,7 +248,7 @@ namespace JalvoVo
                                 DateTime logWatch = DateTime.UtcNow;
                                 DateTime nextWatchLog = logWatch.AddMilliseconds(2000);
 
-                                foreach (UFUATag folder in rootListTags)
+                                foreach (UFUATag rootTag in rootListTags)
                                 {
                                     count++;
                                     if (count < totalCount && nextWatchLog <= DateTime.UtcNow)
@@ -260,7 +260,7 @@ namespace JalvoVo
                                             Properties.Resources.CreatingAddressSpace,
                                             (int)((count * 100) / totalCount)));
                                     }
-                                    BuildTagNode(folder, baseFolderTags.NodeId, baseFolderTags);
+                                    BuildTagNode(rootTag, baseFolderTags.NodeId, baseFolderTags);
                                 }
 
                                 foreach (UFUAFolder folder in tagRootFolder)

@@ -53,13 +53,13 @@ namespace JalvoVo
 		/// holding resume, suspend and reset. Returns null if a folder could not be created,
 		/// leaving any nodes added so far in place.
 		/// </summary>
-		private BaseInstanceState BuildDiagnosticsNodes(String name, NodeId parent, NodeState context_ = null)
+		private BaseInstanceState BuildDiagnosticsNodes(String name, NodeId parent, NodeState parentNode = null)
 		{
 			// The folder id is handed to the driver before any node exists, so the driver knows
 			// where its diagnostics live.
 			server.CommDrivers[name].SetDiagnosticFolder(parent.Identifier.ToString(), NamespaceIndex);
 
-			BaseObjectState CommDriver = New_UAObject(String.Format(ResourceDecryptor.GetResourceString(672), server.CommDrivers[name].GetDriverName()), parent, context_);
+			BaseObjectState CommDriver = New_UAObject(String.Format(ResourceDecryptor.GetResourceString(672), server.CommDrivers[name].GetDriverName()), parent, parentNode);
 			if (CommDriver == null) return null;
 
 			//Driver
@@ -110,13 +110,13 @@ namespace JalvoVo
 		}
 
 		/// <summary>
-		/// Creates a FolderState under context_ when one is given (HasComponent child); otherwise
+		/// Creates a FolderState under parentNode when one is given (HasComponent child); otherwise
 		/// the folder is linked to parent by an inverse Organizes reference. Every folder is
 		/// registered both as a predefined node and in mapNodeIdToNodeState.
 		/// </summary>
-		private BaseObjectState New_UAObject(String name, NodeId parent, NodeState context_ = null)
+		private BaseObjectState New_UAObject(String name, NodeId parent, NodeState parentNode = null)
 		{
-			FolderState Node = new FolderState(context_) { BrowseName = new QualifiedName(name, NamespaceIndex) };
+			FolderState Node = new FolderState(parentNode) { BrowseName = new QualifiedName(name, NamespaceIndex) };
 			if (Node == null) return null;
 
 			Node.DisplayName = Node.BrowseName.Name;
@@ -125,11 +125,11 @@ namespace JalvoVo
 			Node.TypeDefinitionId = ObjectTypeIds.FolderType;
 			Node.NodeId = New(SystemContext, Node);
 
-			if (context_ != null)
+			if (parentNode != null)
 			{
-				if (context_ is BaseObjectState)
-					(context_ as BaseObjectState).ReferenceTypeId = ReferenceTypeIds.HasComponent;
-				context_.AddChild(Node);
+				if (parentNode is BaseObjectState)
+					(parentNode as BaseObjectState).ReferenceTypeId = ReferenceTypeIds.HasComponent;
+				parentNode.AddChild(Node);
 			}
 			else
 			{
@@ -144,13 +144,13 @@ namespace JalvoVo
 
 		/// <summary>
 		/// Creates a method node whose browse, symbolic and display names come from the formatted
-		/// name; calls are routed to Event2Call. Linking to context_ or parent follows the same
+		/// name; calls are routed to Event2Call. Linking to parentNode or parent follows the same
 		/// rule as New_UAObject.
 		/// </summary>
-		private BaseInstanceState CreateMethod(String name, GenericMethodCalledEventHandler Event2Call, String instance, NodeId parent, NodeState context_ = null)
+		private BaseInstanceState CreateMethod(String name, GenericMethodCalledEventHandler Event2Call, String instance, NodeId parent, NodeState parentNode = null)
 		{
 			String methodID = String.Format(ResourceDecryptor.GetResourceString(868), name);
-			MethodState method = new MethodState(context_);
+			MethodState method = new MethodState(parentNode);
 			method.BrowseName = new QualifiedName(methodID, NamespaceIndex);
 			method.SymbolicName = method.BrowseName.Name;
 
@@ -164,11 +164,11 @@ namespace JalvoVo
 			// Create runs after the NodeId is assigned so the method initialises with that id.
 			method.Create(SystemContext, method.NodeId, new QualifiedName(methodID, NamespaceIndex), null, false);
 
-			if (context_ != null)
+			if (parentNode != null)
 			{
-				if (context_ is BaseObjectState)
-					(context_ as BaseObjectState).ReferenceTypeId = ReferenceTypeIds.HasComponent;
-				context_.AddChild(method);
+				if (parentNode is BaseObjectState)
+					(parentNode as BaseObjectState).ReferenceTypeId = ReferenceTypeIds.HasComponent;
+				parentNode.AddChild(method);
 			}
 			else
 			{

@@ -240,7 +240,7 @@ namespace JalvoVo
 		private sealed class ChildStateForwarder
 		{
 			public UANodeManager Manager;
-			public uint ChangeMask;
+			public uint Status;
 			public bool IsRecursive;
 
 			/// <summary>
@@ -249,7 +249,7 @@ namespace JalvoVo
 			/// <param name="child">Child.</param>
 			internal void ForwardChildChange(BaseInstanceState child)
 			{
-				Manager.SetNodeStatusRecursive(child.NodeId, ChangeMask, IsRecursive);
+				Manager.SetNodeStatusRecursive(child.NodeId, Status, IsRecursive);
 			}
 		}
 

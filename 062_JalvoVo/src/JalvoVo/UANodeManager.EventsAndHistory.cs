@@ -22,14 +22,14 @@ namespace JalvoVo
          /// Fills in the caller's configuration object in place, so the caller reads the effective
          /// settings from the same object afterwards.
          /// </summary>
-         private void ApplyAggregateConfiguration(ServerSystemContext context, UFUAHistorianLogEntity id, AggregateConfiguration configuration)
+         private void ApplyAggregateConfiguration(ServerSystemContext context, UFUAHistorianLogEntity logEntity, AggregateConfiguration configuration)
          {
              AggregateConfiguration defaultConfiguration = default(AggregateConfiguration);
 
              // Server-wide defaults are used when the client asks for them or when this item has
              // no stored aggregate settings. Either way, the four values below always end up
              // filled from one source or the other.
-             if (configuration.UseServerCapabilitiesDefaults || !aggregateConfigStates.ContainsKey(id.NodeId))
+             if (configuration.UseServerCapabilitiesDefaults || !aggregateConfigStates.ContainsKey(logEntity.NodeId))
              {
                  // The argument is null, so the server's general default configuration is fetched
                  // rather than one tied to a node.
@@ -44,10 +44,10 @@ namespace JalvoVo
              {
                  // Per-item settings are read from the stored configuration state for this item's
                  // NodeId. Their variable values must already be set, or reading Value here fails.
-                 configuration.PercentDataBad = aggregateConfigStates[id.NodeId].PercentDataBad.Value;
-                 configuration.PercentDataGood = aggregateConfigStates[id.NodeId].PercentDataGood.Value;
-                 configuration.TreatUncertainAsBad = aggregateConfigStates[id.NodeId].TreatUncertainAsBad.Value;
-                 configuration.UseSlopedExtrapolation = aggregateConfigStates[id.NodeId].UseSlopedExtrapolation.Value;
+                 configuration.PercentDataBad = aggregateConfigStates[logEntity.NodeId].PercentDataBad.Value;
+                 configuration.PercentDataGood = aggregateConfigStates[logEntity.NodeId].PercentDataGood.Value;
+                 configuration.TreatUncertainAsBad = aggregateConfigStates[logEntity.NodeId].TreatUncertainAsBad.Value;
+                 configuration.UseSlopedExtrapolation = aggregateConfigStates[logEntity.NodeId].UseSlopedExtrapolation.Value;
              }
 
              // Cleared because the values are now explicit. A later consumer must use them as
@@ -55,7 +55,7 @@ namespace JalvoVo
              configuration.UseServerCapabilitiesDefaults = false;
              // This runs after both branches, so a stepped item never uses sloped extrapolation,
              // even when its stored settings or the server defaults enable it.
-             if (id.Stepped)
+             if (logEntity.Stepped)
              {
                  configuration.UseSlopedExtrapolation = false;
              }
@@ -92,40 +92,40 @@ namespace JalvoVo
 
                      if (this.eventLogger != null)
                      {
-                         UFUAEventLogEntity a = new UFUAEventLogEntity
+                         UFUAEventLogEntity entry = new UFUAEventLogEntity
                          {
                              MaxAge = this.server.UFUAConfiguration.EventMaxAge,
                              EventConnection = this.server.UFUAConfiguration.EventDefaultConnection,
                              EventId = Guid.NewGuid()
                          };
 
-                         a.EventDateTime = time;
+                         entry.EventDateTime = time;
 
                          // New entries always start with occurrence and sequence 0.
-                         a.EventOccurence = 0;
+                         entry.EventOccurence = 0;
 
-                         a.EventSequence = 0;
+                         entry.EventSequence = 0;
 
-                         a.SourceNode = sourceNode.ToString();
+                         entry.SourceNode = sourceNode.ToString();
 
-                         a.SourceName = sourceName;
+                         entry.SourceName = sourceName;
 
-                         a.Severity = (ushort)severity;
-                         a.EventMessage = EventName;
+                         entry.Severity = (ushort)severity;
+                         entry.EventMessage = EventName;
 
                          // Without extra system info, the entry is typed as a plain
                          // SystemEventType and its text fields are stored as empty strings rather
                          // than null.
-                         a.EventType = systeminfo == null ? Opc.Ua.ObjectTypeIds.SystemEventType : systeminfo.evtype;
+                         entry.EventType = systeminfo == null ? Opc.Ua.ObjectTypeIds.SystemEventType : systeminfo.evtype;
 
-                         a.EventDetails = systeminfo == null ? string.Empty : systeminfo.details;
+                         entry.EventDetails = systeminfo == null ? string.Empty : systeminfo.details;
 
-                         a.EventComment = systeminfo == null ? string.Empty : systeminfo.comment;
+                         entry.EventComment = systeminfo == null ? string.Empty : systeminfo.comment;
 
-                         a.EventState = systeminfo == null ? string.Empty : systeminfo.state;
+                         entry.EventState = systeminfo == null ? string.Empty : systeminfo.state;
 
-                         a.UserName = systeminfo == null ? string.Empty : systeminfo.username;
-                         this.eventLogger.AddLogEntity(a);
+                         entry.UserName = systeminfo == null ? string.Empty : systeminfo.username;
+                         this.eventLogger.AddLogEntity(entry);
                      }
                  }
 
@@ -185,26 +185,26 @@ namespace JalvoVo
                      {
                          // Audit entries are always typed as AuditEventType, with empty details,
                          // comment, state and user name.
-                         UFUAEventLogEntity a = new UFUAEventLogEntity
+                         UFUAEventLogEntity entry = new UFUAEventLogEntity
                          {
                              MaxAge = server.UFUAConfiguration.EventMaxAge,
                              EventConnection = server.UFUAConfiguration.EventDefaultConnection,
                              EventId = Guid.NewGuid()
                          };
 
-                         a.EventOccurence = 0;
-                         a.EventSequence = 0;
-                         a.EventDateTime = time;
-                         a.EventType = Opc.Ua.ObjectTypeIds.AuditEventType;
-                         a.EventDetails = string.Empty;
-                         a.EventComment = string.Empty;
-                         a.SourceNode = sourceNode.ToString();
-                         a.SourceName = sourceName;
-                         a.EventState = string.Empty;
-                         a.UserName = string.Empty;
-                         a.Severity = (ushort)severity;
-                         a.EventMessage = EventName;
-                         eventLogger.AddLogEntity(a);
+                         entry.EventOccurence = 0;
+                         entry.EventSequence = 0;
+                         entry.EventDateTime = time;
+                         entry.EventType = Opc.Ua.ObjectTypeIds.AuditEventType;
+                         entry.EventDetails = string.Empty;
+                         entry.EventComment = string.Empty;
+                         entry.SourceNode = sourceNode.ToString();
+                         entry.SourceName = sourceName;
+                         entry.EventState = string.Empty;
+                         entry.UserName = string.Empty;
+                         entry.Severity = (ushort)severity;
+                         entry.EventMessage = EventName;
+                         eventLogger.AddLogEntity(entry);
                      }
                  }
                  // The entry is stored before this check, so it is kept even when the server is
@@ -250,7 +250,7 @@ namespace JalvoVo
                  HistoryReadValueId nodeToRead = nodesToRead[nodeToProcess.Index];
                  HistoryReadResult result = results[nodeToProcess.Index];
 
-                 HistoryEventReadState lpPPcontinuationpoints = null;
+                 HistoryEventReadState readState = null;
 
                  // A null node is skipped without writing an error here, which leaves whatever
                  // status is already in that slot.
@@ -272,9 +272,9 @@ namespace JalvoVo
                  {
                      // A continuation point that cannot be restored fails only this item. The
                      // other nodes in the request are still read.
-                     lpPPcontinuationpoints = RestoreHistoryContinuationPoint(context, nodeToRead.ContinuationPoint);
+                     readState = RestoreHistoryContinuationPoint(context, nodeToRead.ContinuationPoint);
 
-                     if (lpPPcontinuationpoints == null)
+                     if (readState == null)
                      {
                          errors[nodeToProcess.Index] = StatusCodes.BadContinuationPointInvalid;
                          continue;
@@ -282,16 +282,16 @@ namespace JalvoVo
                  }
                  else
                  {
-                     lpPPcontinuationpoints = BuildEventReadContext(context, details, nodeToProcess, nodeToRead);
+                     readState = BuildEventReadContext(context, details, nodeToProcess, nodeToRead);
                  }
 
                  HistoryEvent values = new HistoryEvent();
 
                  // A maxEventCount of 0 means no limit, so every pending event is returned in one
                  // response.
-                 while (lpPPcontinuationpoints.maxEventCount == 0 || values.Events.Count < lpPPcontinuationpoints.maxEventCount)
+                 while (readState.maxEventCount == 0 || values.Events.Count < readState.maxEventCount)
                  {
-                     if (lpPPcontinuationpoints.pendingEvents.Count == 0)
+                     if (readState.pendingEvents.Count == 0)
                      {
                          break;
                      }
@@ -300,28 +300,28 @@ namespace JalvoVo
 
                      // After an overflow, events are taken from the end of the pending list
                      // instead of the start, which reverses the order in which they are returned.
-                     if (lpPPcontinuationpoints.hasOverflowed)
+                     if (readState.hasOverflowed)
                      {
-                         newvalue = (BaseEventState)lpPPcontinuationpoints.pendingEvents.Last.Value;
-                         lpPPcontinuationpoints.pendingEvents.RemoveLast();
+                         newvalue = (BaseEventState)readState.pendingEvents.Last.Value;
+                         readState.pendingEvents.RemoveLast();
                      }
                      else
                      {
-                         newvalue = (BaseEventState)lpPPcontinuationpoints.pendingEvents.First.Value;
-                         lpPPcontinuationpoints.pendingEvents.RemoveFirst();
+                         newvalue = (BaseEventState)readState.pendingEvents.First.Value;
+                         readState.pendingEvents.RemoveFirst();
                      }
-                     values.Events.Add(BuildEventFields(lpPPcontinuationpoints, newvalue));
+                     values.Events.Add(BuildEventFields(readState, newvalue));
                  }
 
                  errors[nodeToProcess.Index] = ServiceResult.Good;
 
-                 if (lpPPcontinuationpoints.pendingEvents.Count > 0)
+                 if (readState.pendingEvents.Count > 0)
                  {
                      // A continuation point is saved only when both start and end times are set.
                      // Otherwise, events beyond the limit are not offered for a later call.
                      if ((details.StartTime != DateTime.MinValue) && (details.EndTime != DateTime.MinValue))
                      {
-                         result.ContinuationPoint = SaveHistoryContinuationPoint(context, lpPPcontinuationpoints);
+                         result.ContinuationPoint = SaveHistoryContinuationPoint(context, readState);
                      }
                  }
                  else
@@ -358,7 +358,7 @@ namespace JalvoVo
                  HistoryReadResult result = results[nodeToProcess.Index];
               
 
-                 AggregateMonitorState lpSpContinuationPoint = null;
+                 AggregateMonitorState readState = null;
 
                  NodeState node = ValidateNode(context, nodeToProcess, cache);
                  if (node == null)
@@ -376,9 +376,9 @@ namespace JalvoVo
 
                  if (nodeToRead.ContinuationPoint != null)
                  {
-                      lpSpContinuationPoint = RestoreContinuationPoint(context, nodeToRead.ContinuationPoint);
+                      readState = RestoreContinuationPoint(context, nodeToRead.ContinuationPoint);
 
-                     if (lpSpContinuationPoint == null)
+                     if (readState == null)
                      {
                          errors[nodeToProcess.Index] = StatusCodes.BadContinuationPointInvalid;
                          continue;
@@ -387,7 +387,7 @@ namespace JalvoVo
                  }
                  else
                  {
-                     lpSpContinuationPoint = ReadRawModified(context, details, nodeToProcess, nodeToRead);
+                     readState = ReadRawModified(context, details, nodeToProcess, nodeToRead);
 
                  }
 
@@ -395,22 +395,22 @@ namespace JalvoVo
 
                  // A maxValueCount of 0 means no limit. Otherwise, at most that many values are
                  // taken from the front of the queue, in queue order.
-                 while (lpSpContinuationPoint.maxValueCount == 0 || values.DataValues.Count < lpSpContinuationPoint.maxValueCount)
+                 while (readState.maxValueCount == 0 || values.DataValues.Count < readState.maxValueCount)
                  {
-                     if (lpSpContinuationPoint.values.Count == 0)
+                     if (readState.values.Count == 0)
                      {
                          break;
                      }
                     
-                     DataValue value = lpSpContinuationPoint.values.First.Value;
-                     lpSpContinuationPoint.values.RemoveFirst();
+                     DataValue value = readState.values.First.Value;
+                     readState.values.RemoveFirst();
                      values.DataValues.Add(value);
                  }
 
 
                  errors[nodeToProcess.Index] = ServiceResult.Good;
 
-                 if (lpSpContinuationPoint.values.Count > 0)
+                 if (readState.values.Count > 0)
                  {
                      // Values left over are resumable only when both start and end times are set.
                      // Otherwise they are not offered for a later call.
@@ -418,7 +418,7 @@ namespace JalvoVo
                      {
                          result.ContinuationPoint = CreateContinuationPoint(
                              context,
-                             lpSpContinuationPoint);
+                             readState);
                      }
                  }
                  else
@@ -451,7 +451,7 @@ namespace JalvoVo
                  HistoryReadResult result = results[nodeToProcess.Index];
             
 
-                 AggregateMonitorState lpSpContinuationPoint = null;
+                 AggregateMonitorState readState = null;
 
                  NodeState node = ValidateNode(context, nodeToProcess, cache);
                  if (node == null)
@@ -471,9 +471,9 @@ namespace JalvoVo
                  {
                      // When resuming, the aggregate is not checked again. The restored state
                      // already holds the aggregate chosen on the first call.
-                     lpSpContinuationPoint = RestoreContinuationPoint(context, nodeToRead.ContinuationPoint);
+                     readState = RestoreContinuationPoint(context, nodeToRead.ContinuationPoint);
 
-                     if (lpSpContinuationPoint == null)
+                     if (readState == null)
                      {
                          errors[nodeToProcess.Index] = StatusCodes.BadContinuationPointInvalid;
                          continue;
@@ -490,20 +490,20 @@ namespace JalvoVo
                          errors[nodeToProcess.Index] = StatusCodes.BadAggregateNotSupported;
                          continue;
                      }
-                     lpSpContinuationPoint = ReadProcessed(context, details, nodeToProcess, nodeToRead, details.AggregateType[nodeToProcess.Index]);
+                     readState = ReadProcessed(context, details, nodeToProcess, nodeToRead, details.AggregateType[nodeToProcess.Index]);
                  }
 
                  HistoryData values = new HistoryData();
 
-                 while (lpSpContinuationPoint.maxValueCount == 0 || values.DataValues.Count < lpSpContinuationPoint.maxValueCount)
+                 while (readState.maxValueCount == 0 || values.DataValues.Count < readState.maxValueCount)
                  {
-                     if (lpSpContinuationPoint.values.Count == 0)
+                     if (readState.values.Count == 0)
                      {
                          break;
                      }
 
-                     DataValue value = lpSpContinuationPoint.values.First.Value;
-                     lpSpContinuationPoint.values.RemoveFirst();
+                     DataValue value = readState.values.First.Value;
+                     readState.values.RemoveFirst();
                      values.DataValues.Add(value);
                  }
 
@@ -511,11 +511,11 @@ namespace JalvoVo
 
                  // Unlike the raw read, a continuation point is created here whenever values
                  // remain, whatever the start and end times are.
-                 if (lpSpContinuationPoint.values.Count > 0)
+                 if (readState.values.Count > 0)
                  {
                      result.ContinuationPoint = CreateContinuationPoint(
                          context,
-                         lpSpContinuationPoint);
+                         readState);
                  }
                  else
                  {
@@ -564,18 +564,18 @@ namespace JalvoVo
 
                      // One entity is reused for every value, so only the value and the user change
                      // between writes.
-                     var nodredentity = historianEntities[node.NodeId];
+                     var logEntity = historianEntities[node.NodeId];
 
                      for (int jj = 0; jj < nodeToUpdate.UpdateValues.Count; jj++)
                      {
 
-                         nodredentity.value = nodeToUpdate.UpdateValues[jj];
+                         logEntity.value = nodeToUpdate.UpdateValues[jj];
 
-                         nodredentity.User = GetUserName(context);
+                         logEntity.User = GetUserName(context);
 
                          // Results are added one per update value, in request order, so result
                          // index jj matches value index jj.
-                         var updateinfo = historianLogger.UpdateHistory(nodredentity, nodeToUpdate.PerformInsertReplace);
+                         var updateinfo = historianLogger.UpdateHistory(logEntity, nodeToUpdate.PerformInsertReplace);
                          result.OperationResults.Add(updateinfo);
 
                      }
@@ -622,15 +622,15 @@ namespace JalvoVo
                  if (this.historianEntities.ContainsKey(node.NodeId))
                  {
 
-                     var nodredentity = historianEntities[node.NodeId];
+                     var logEntity = historianEntities[node.NodeId];
 
                      // Each requested time is deleted separately and gives one operation result,
                      // in request order. An empty ReqTimes list gives no results but still reports
                      // Good.
                      for (int jj = 0; jj < nodeToUpdate.ReqTimes.Count; jj++)
                      {
-                         nodredentity.User = GetUserName(context);
-                         var updateinfo = historianLogger.DeleteHistory(nodredentity, nodeToUpdate.ReqTimes[jj]);
+                         logEntity.User = GetUserName(context);
+                         var updateinfo = historianLogger.DeleteHistory(logEntity, nodeToUpdate.ReqTimes[jj]);
                          result.OperationResults.Add(updateinfo);
                      }
 

@@ -352,7 +352,7 @@ namespace JalvoVo
         private void OnErrorFlushingData(object sender, ErrorFlushingDataArgs e)
         {
             bool localError = false;
-            bool cacheOnly = false;
+            bool alert = false;
 
             List<string> connList = activeErrors;
             lock (connList)
@@ -362,9 +362,9 @@ namespace JalvoVo
                 // repeats while the entry is still present only raise the system event.
                 if (!activeErrors.Contains(connString))
                 {
-                    // Here cacheOnly marks a newly seen failing connection, and that same flag is
-                    // passed to RaiseSystemEvents below.
-                    cacheOnly = true;
+                    // alert marks a newly seen failing connection, and that same flag is passed to
+                    // RaiseSystemEvents below.
+                    alert = true;
                     activeErrors.Add(connString);
                 }
                 localError = activeErrors.Count > 0;
@@ -375,7 +375,7 @@ namespace JalvoVo
             var eventMessage = string.Format(Resources.ErrorFlushingData, XpoHelper.GetConnectionStringWithoutPassword(e.connection), e.exception);
             var evMessage = Resources.RecordingDataInError;
 
-            RaiseSystemEvents(null, Resources.FlushedDataEventLogSource, eventMessage, EventSeverity.High, DateTime.UtcNow, null, cacheOnly);
+            RaiseSystemEvents(null, Resources.FlushedDataEventLogSource, eventMessage, EventSeverity.High, DateTime.UtcNow, null, alert);
 
             // Same transition check as in OnDataFlushed: alert only when recording goes from no
             // error to in error.
@@ -390,7 +390,7 @@ namespace JalvoVo
                 }
             }
 
-            if (cacheOnly)
+            if (alert)
             {
                 Utilities.Logger.Logger.WriteToEventLog(Resources.LoggerSource, eventMessage, EventLogEntryType.Error, Utilities.Logger.LoggerDestination.File);
                 server.OnBalloonEvent(Resources.HistorianDataErrorOccured, ToolTipIcon.Error);

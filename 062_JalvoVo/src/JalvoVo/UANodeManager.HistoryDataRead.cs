@@ -129,7 +129,7 @@ namespace JalvoVo
             bool LimitByCount = details.StartTime == DateTime.MinValue || details.EndTime == DateTime.MinValue;
             // An index range or data encoding in the request means each value must be reshaped
             // before it is returned.
-            bool bWantsOldValues = !QualifiedName.IsNull(nodeToRead.DataEncoding) || nodeToRead.ParsedIndexRange != NumericRange.Empty;
+            bool applyIndexRange = !QualifiedName.IsNull(nodeToRead.DataEncoding) || nodeToRead.ParsedIndexRange != NumericRange.Empty;
             // Bounds are returned only for raw reads, never for modified reads.
             bool UseBounds = !details.IsReadModified && details.ReturnBounds;
             // An unspecified StartTime also counts as reverse, so the walk begins at the last
@@ -194,7 +194,7 @@ namespace JalvoVo
                     {
                         if (StartBoundIndex != -1)
                         {
-                            valuesToReturn.AddLast(CreateHistoryDataValue(context, nodeToRead, Variable.DataType, Variable.ArrayDimension, HistoryReadValues[StartBoundIndex], bWantsOldValues));
+                            valuesToReturn.AddLast(CreateHistoryDataValue(context, nodeToRead, Variable.DataType, Variable.ArrayDimension, HistoryReadValues[StartBoundIndex], applyIndexRange));
                         }
                         else
                         {
@@ -210,7 +210,7 @@ namespace JalvoVo
                     }
 
                     //添加数据.
-                    valuesToReturn.AddLast(CreateHistoryDataValue(context, nodeToRead, Variable.DataType, Variable.ArrayDimension, HistoryReadValues[index], bWantsOldValues));
+                    valuesToReturn.AddLast(CreateHistoryDataValue(context, nodeToRead, Variable.DataType, Variable.ArrayDimension, HistoryReadValues[index], applyIndexRange));
                 }
                 finally
                 {
@@ -231,7 +231,7 @@ namespace JalvoVo
                 {
                     if (StartBoundIndex != -1)
                     {
-                        valuesToReturn.AddLast(CreateHistoryDataValue(context, nodeToRead, Variable.DataType, Variable.ArrayDimension, HistoryReadValues[StartBoundIndex], bWantsOldValues));
+                        valuesToReturn.AddLast(CreateHistoryDataValue(context, nodeToRead, Variable.DataType, Variable.ArrayDimension, HistoryReadValues[StartBoundIndex], applyIndexRange));
                     }
                     else
                     {
@@ -244,7 +244,7 @@ namespace JalvoVo
                 {
                     if (EndBoundIndex != -1)
                     {
-                        valuesToReturn.AddLast(CreateHistoryDataValue(context, nodeToRead, Variable.DataType, Variable.ArrayDimension, HistoryReadValues[EndBoundIndex], bWantsOldValues));
+                        valuesToReturn.AddLast(CreateHistoryDataValue(context, nodeToRead, Variable.DataType, Variable.ArrayDimension, HistoryReadValues[EndBoundIndex], applyIndexRange));
                     }
                     else
                     {
@@ -278,7 +278,7 @@ namespace JalvoVo
             NodeId nodeId)
         {
             //MonitoredItem definitions
-            bool bWantsOldValues = !QualifiedName.IsNull(nodeToRead.DataEncoding) || nodeToRead.ParsedIndexRange != NumericRange.Empty;
+            bool applyIndexRange = !QualifiedName.IsNull(nodeToRead.DataEncoding) || nodeToRead.ParsedIndexRange != NumericRange.Empty;
             bool reverseTime = details.EndTime < details.StartTime;
 
             UFUAHistorianLogEntity Variable = historianEntities[handle.NodeId];
@@ -310,14 +310,14 @@ namespace JalvoVo
             //向前或向后读取
             for (int ii = reverseTime ? SourceedValues.Count - 1 : 0; ii >= 0 && ii < SourceedValues.Count; ii = reverseTime ? ii - 1 : ii + 1)
             {
-                DataValue value = CreateHistoryDataValue(context, nodeToRead, Variable.DataType, Variable.ArrayDimension, SourceedValues[ii], bWantsOldValues);
+                DataValue value = CreateHistoryDataValue(context, nodeToRead, Variable.DataType, Variable.ArrayDimension, SourceedValues[ii], applyIndexRange);
                 calculator.QueueRawValue(value);
-                ApplyAggregateValues(context, calculator, nodeToRead.ParsedIndexRange, nodeToRead.DataEncoding, bWantsOldValues, false, valuesToReturn);
+                ApplyAggregateValues(context, calculator, nodeToRead.ParsedIndexRange, nodeToRead.DataEncoding, applyIndexRange, false, valuesToReturn);
             }
 
             // Passing tail as true flushes the intervals that are still open once all raw values
             // are queued. The earlier calls drain only the intervals completed so far.
-            ApplyAggregateValues(context, calculator, nodeToRead.ParsedIndexRange, nodeToRead.DataEncoding, bWantsOldValues, true, valuesToReturn);
+            ApplyAggregateValues(context, calculator, nodeToRead.ParsedIndexRange, nodeToRead.DataEncoding, applyIndexRange, true, valuesToReturn);
 
             return new AggregateMonitorState
             {
@@ -327,13 +327,13 @@ namespace JalvoVo
             };
         }
 
-        private static void ApplyAggregateValues(ServerSystemContext context, IAggregateCalculator calculator, NumericRange indexRange, QualifiedName dataEncoding, bool bWantsOldValues, bool tail, LinkedList<DataValue> valuesToReturn)
+        private static void ApplyAggregateValues(ServerSystemContext context, IAggregateCalculator calculator, NumericRange indexRange, QualifiedName dataEncoding, bool applyIndexRange, bool tail, LinkedList<DataValue> valuesToReturn)
         {
             // GetProcessedValue returns null when no further interval is ready, which ends the
             // loop.
             for (DataValue processedValue = calculator.GetProcessedValue(tail); processedValue != null; processedValue = calculator.GetProcessedValue(tail))
             {
-                if (bWantsOldValues)
+                if (applyIndexRange)
                 {
                     var oldValue = processedValue.Value;
                     ServiceResult error = Opc.Ua.BaseVariableState.ApplyIndexRangeAndDataEncoding(context, indexRange, dataEncoding, ref oldValue);

@@ -198,8 +198,8 @@ namespace JalvoVo
 
                             for (int ii = 0; ii < values.Length; ii++)
                             {
-                                var index = Convert.ToBoolean(values.GetValue(ii));
-                                results.SetValue(index ? twoStateDiscreteState.TrueState.Value.Key : twoStateDiscreteState.FalseState.Value.Key, ii);
+                                var isTrue = Convert.ToBoolean(values.GetValue(ii));
+                                results.SetValue(isTrue ? twoStateDiscreteState.TrueState.Value.Key : twoStateDiscreteState.FalseState.Value.Key, ii);
                             }
                             return new Variant(results).ToString(null, CultureInfo.InvariantCulture);
                         }
@@ -207,8 +207,8 @@ namespace JalvoVo
                         {
                             // Convert.ToBoolean turns null into false, and any non-zero number
                             // into true.
-                            var index = Convert.ToBoolean(value.Value);
-                            return index ? twoStateDiscreteState.TrueState.Value.Key : twoStateDiscreteState.FalseState.Value.Key;
+                            var isTrue = Convert.ToBoolean(value.Value);
+                            return isTrue ? twoStateDiscreteState.TrueState.Value.Key : twoStateDiscreteState.FalseState.Value.Key;
                         }
                     }
                 }
@@ -301,7 +301,7 @@ namespace JalvoVo
             writer.nodeManager = this;
             writer.systemContext = context;
 
-            DataValue defValue;
+            DataValue counterValue;
             if ((changes & NodeStateChangeMasks.NonValue) == 0)
             {
                 return;
@@ -310,18 +310,18 @@ namespace JalvoVo
             {
                 return;
             }
-            defValue = new DataValue()
+            counterValue = new DataValue()
             {
                 Value = null,
                 ServerTimestamp = DateTime.UtcNow,
                 SourceTimestamp = DateTime.MinValue,
                 StatusCode = StatusCodes.Good
             };
-            node.ReadAttribute(writer.systemContext, (uint)Attributes.Value, NumericRange.Empty, null, defValue);
+            node.ReadAttribute(writer.systemContext, (uint)Attributes.Value, NumericRange.Empty, null, counterValue);
 
             // A zero counter means nothing to record. This check also ends the callback that fires
             // again after the counter is written back to zero below.
-            if (Convert.ToDouble(defValue.Value) == 0)
+            if (Convert.ToDouble(counterValue.Value) == 0)
             {
                 return;
             }

@@ -32,11 +32,11 @@ namespace JalvoVo
       ///     Sets the status code of a node and forwards it to the node's children.
       /// </summary>
       /// <param name="nodeId">Id node is changed.</param>
-      /// <param name="noError">Status code to set.</param>
+      /// <param name="statusCode">Status code to set.</param>
       /// <param name="recursive">Flag that also clears the change masks of the node and its children.</param>
-      private void SetNodeStatusRecursive(NodeId nodeId, uint noError, bool recursive = true)
+      private void SetNodeStatusRecursive(NodeId nodeId, uint statusCode, bool recursive = true)
       {
-         var forwarder = new ChildStateForwarder { Manager = this, ChangeMask = noError, IsRecursive = recursive };
+         var forwarder = new ChildStateForwarder { Manager = this, Status = statusCode, IsRecursive = recursive };
          NodeState node = null;
          // lockTaken lets the finally block release the monitor only if Monitor.Enter actually
          // acquired it.
@@ -64,8 +64,8 @@ namespace JalvoVo
          // children.
          if (node is BaseVariableState)
          {
-            var b = (BaseVariableState)node;
-            b.StatusCode = noError;
+            var variable = (BaseVariableState)node;
+            variable.StatusCode = statusCode;
          }
 
          // When recursive is false the status is stored without clearing change masks, so no

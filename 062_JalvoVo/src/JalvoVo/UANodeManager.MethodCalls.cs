@@ -51,9 +51,9 @@ namespace JalvoVo
 
         public virtual ServiceResult OnResumeDiagnostic(ISystemContext context, MethodState method, IList<object> inputArguments, IList<object> outputArguments)
         {
-            string strLog = string.Format(Resources.SourceNodeLogWithUserName, method, GetUserName(context));
-            string strLog1 = string.Format(Resources.ResumeDiagnosticEventLog);
-            RaiseSystemEvents(null, strLog, strLog1, EventSeverity.Low, DateTime.UtcNow, null, true);
+            string sourceNodeLog = string.Format(Resources.SourceNodeLogWithUserName, method, GetUserName(context));
+            string eventLog = string.Format(Resources.ResumeDiagnosticEventLog);
+            RaiseSystemEvents(null, sourceNodeLog, eventLog, EventSeverity.Low, DateTime.UtcNow, null, true);
             IList<ICommunicationDriver> objDrivers = GetDrivers(method);
             if (objDrivers == null || objDrivers.Count == 0)
                 return StatusCodes.BadNodeIdInvalid;
@@ -62,9 +62,9 @@ namespace JalvoVo
 
         public virtual ServiceResult OnSuspendDiagnostic(ISystemContext context, MethodState method, IList<object> inputArguments, IList<object> outputArguments)
         {
-            string strLog = string.Format(Resources.SourceNodeLogWithUserName, method, GetUserName(context));
-            string strLog1 = string.Format(Resources.SuspendDiagnosticEventLog);
-            RaiseSystemEvents(null, strLog, strLog1, EventSeverity.Low, DateTime.UtcNow, null, true);
+            string sourceNodeLog = string.Format(Resources.SourceNodeLogWithUserName, method, GetUserName(context));
+            string eventLog = string.Format(Resources.SuspendDiagnosticEventLog);
+            RaiseSystemEvents(null, sourceNodeLog, eventLog, EventSeverity.Low, DateTime.UtcNow, null, true);
             IList<ICommunicationDriver> objDrivers = GetDrivers(method);
             if (objDrivers == null || objDrivers.Count == 0)
                 return StatusCodes.BadNodeIdInvalid;
@@ -74,9 +74,9 @@ namespace JalvoVo
         public virtual ServiceResult OnResetDiagnostic(ISystemContext context, MethodState method,
             IList<object> inputArguments, IList<object> outputArguments)
         {
-            string strLog = string.Format(Resources.SourceNodeLogWithUserName, method, GetUserName(context));
-            string strLog1 = string.Format(Resources.ResetDiagnosticEventLog);
-            RaiseSystemEvents(null, strLog, strLog1, EventSeverity.Low, DateTime.UtcNow, null, true);
+            string sourceNodeLog = string.Format(Resources.SourceNodeLogWithUserName, method, GetUserName(context));
+            string eventLog = string.Format(Resources.ResetDiagnosticEventLog);
+            RaiseSystemEvents(null, sourceNodeLog, eventLog, EventSeverity.Low, DateTime.UtcNow, null, true);
             IList<ICommunicationDriver> objDrivers = GetDrivers(method);
             if (objDrivers == null || objDrivers.Count == 0)
                 return StatusCodes.BadNodeIdInvalid;
@@ -86,9 +86,9 @@ namespace JalvoVo
         public virtual ServiceResult OnMethodCall(ISystemContext context, MethodState method,
             IList<object> inputArguments, IList<object> outputArguments)
         {
-            string strLog = string.Format(Resources.SourceNodeLogWithUserName, method, GetUserName(context));
-            string strLog1 = string.Format(Resources.MethodCallEventLog, inputArguments);
-            RaiseSystemEvents(null, strLog, strLog1, EventSeverity.Low, DateTime.UtcNow, null, false);
+            string sourceNodeLog = string.Format(Resources.SourceNodeLogWithUserName, method, GetUserName(context));
+            string eventLog = string.Format(Resources.MethodCallEventLog, inputArguments);
+            RaiseSystemEvents(null, sourceNodeLog, eventLog, EventSeverity.Low, DateTime.UtcNow, null, false);
             if ((method.InputArguments != null && !mapNodeIdToInputArgs.ContainsKey(method.NodeId))
                 || (method.OutputArguments != null && !mapNodeIdToOutputArgs.ContainsKey(method.NodeId)))
                 return StatusCodes.BadNodeIdInvalid;
@@ -122,9 +122,9 @@ namespace JalvoVo
         public virtual ServiceResult OnReadValues(ISystemContext context, MethodState method,
             IList<object> inputArguments, IList<object> outputArguments)
         {
-            string strLog = string.Format(Resources.SourceNodeLogWithUserName, method, GetUserName(context));
-            string strLog1 = string.Format(Resources.ReadValuesEventLog, inputArguments);
-            RaiseSystemEvents(null, strLog, strLog1, EventSeverity.Low, DateTime.UtcNow, null, false);
+            string sourceNodeLog = string.Format(Resources.SourceNodeLogWithUserName, method, GetUserName(context));
+            string eventLog = string.Format(Resources.ReadValuesEventLog, inputArguments);
+            RaiseSystemEvents(null, sourceNodeLog, eventLog, EventSeverity.Low, DateTime.UtcNow, null, false);
             if ((method.InputArguments != null && !mapNodeIdToInputArgs.ContainsKey(method.NodeId))
                 || (method.OutputArguments != null && !mapNodeIdToOutputArgs.ContainsKey(method.NodeId)))
                 return StatusCodes.BadNodeIdInvalid;
@@ -154,9 +154,9 @@ namespace JalvoVo
         public virtual ServiceResult OnWriteValues(ISystemContext context, MethodState method,
             IList<object> inputArguments, IList<object> outputArguments)
         {
-            string strLog = string.Format(Resources.SourceNodeLogWithUserName, method, GetUserName(context));
-            string strLog1 = string.Format(Resources.WriteValuesEventLog, inputArguments);
-            RaiseSystemEvents(null, strLog, strLog1, EventSeverity.Low, DateTime.UtcNow, null, false);
+            string sourceNodeLog = string.Format(Resources.SourceNodeLogWithUserName, method, GetUserName(context));
+            string eventLog = string.Format(Resources.WriteValuesEventLog, inputArguments);
+            RaiseSystemEvents(null, sourceNodeLog, eventLog, EventSeverity.Low, DateTime.UtcNow, null, false);
             if ((method.InputArguments != null && !mapNodeIdToInputArgs.ContainsKey(method.NodeId))
                 || (method.OutputArguments != null && !mapNodeIdToOutputArgs.ContainsKey(method.NodeId)))
                 return StatusCodes.BadNodeIdInvalid;
@@ -179,9 +179,9 @@ namespace JalvoVo
         public virtual ServiceResult OnRuntimeAlarmSettingsUpdate(ISystemContext context, MethodState method,
             IList<object> inputArguments, IList<object> outputArguments)
         {
-            string strLog = string.Format(Resources.SourceNodeLogWithUserName, method, GetUserName(context));
-            string strLog1 = Resources.RedundancyCallSwitchOfActiveServer;
-            RaiseSystemEvents(null, strLog, strLog1, EventSeverity.Low, DateTime.UtcNow, null, false);
+            string sourceNodeLog = string.Format(Resources.SourceNodeLogWithUserName, method, GetUserName(context));
+            string eventLog = Resources.RedundancyCallSwitchOfActiveServer;
+            RaiseSystemEvents(null, sourceNodeLog, eventLog, EventSeverity.Low, DateTime.UtcNow, null, false);
             if (alarmPanel == null || alarmPanel.RuntimeAlarmSettingsUpdateMethod != method)
                 return StatusCodes.BadMethodInvalid;
             return RefreshAlarmStates();
@@ -190,9 +190,9 @@ namespace JalvoVo
         public virtual ServiceResult OnWriteAuditValue(ISystemContext context, MethodState method,
             IList<object> inputArguments, IList<object> outputArguments)
         {
-            string strLog = string.Format(Resources.SourceNodeLogWithUserName, method, GetUserName(context));
-            string strLog1 = string.Format(Resources.MethodCallEventLog, inputArguments);
-            RaiseSystemEvents(null, strLog, strLog1, EventSeverity.Low, DateTime.UtcNow, null, false);
+            string sourceNodeLog = string.Format(Resources.SourceNodeLogWithUserName, method, GetUserName(context));
+            string eventLog = string.Format(Resources.MethodCallEventLog, inputArguments);
+            RaiseSystemEvents(null, sourceNodeLog, eventLog, EventSeverity.Low, DateTime.UtcNow, null, false);
             if ((method.InputArguments != null && !mapNodeIdToInputArgs.ContainsKey(method.NodeId))
                 || (method.OutputArguments != null && !mapNodeIdToOutputArgs.ContainsKey(method.NodeId)))
                 return StatusCodes.BadNodeIdInvalid;
@@ -234,61 +234,61 @@ namespace JalvoVo
             if (server.IsUserManagerEnabled())
             {
                 string strReactivationToken = inputs[5].ToString();
-                UserToken objEvent = UserToken.FromString(strReactivationToken);
-                if (objEvent == null)
+                UserToken userToken = UserToken.FromString(strReactivationToken);
+                if (userToken == null)
                     return StatusCodes.BadInvalidArgument;
-                if (string.IsNullOrEmpty(strUserName) && objEvent.StateId == 0)
-                    objEvent.StateId = TokenState.InitialState;
+                if (string.IsNullOrEmpty(strUserName) && userToken.StateId == 0)
+                    userToken.StateId = TokenState.InitialState;
                 server.AuthenticateUser(strUserName, strPassword);
-                if (objEvent.StateId != TokenState.PasswordState)
+                if (userToken.StateId != TokenState.PasswordState)
                 {
-                    objEvent.UserName = strUserName;
-                    objEvent.Password = strPassword;
+                    userToken.UserName = strUserName;
+                    userToken.Password = strPassword;
                 }
-                int iLoginLevel = 0;
-                int iRequiredLevel = 0;
+                int userAccessMask = 0;
+                int userAccessLevel = 0;
 
                 if (accessSet.MinAccessLevelRequiredOnAudit > 0)
-                    if (!server.TryLoadUserAccess(strUserName, ref iLoginLevel, ref iRequiredLevel))
+                    if (!server.TryLoadUserAccess(strUserName, ref userAccessMask, ref userAccessLevel))
                         return StatusCodes.BadIdentityTokenRejected;
 
-                if (objEvent.StateId == 0)
+                if (userToken.StateId == 0)
                 {
                     if (accessSet.IsPasswordRequiredOnAudit)
-                        objEvent.StateId = TokenState.PasswordState;
-                    else if (accessSet.MinAccessLevelRequiredOnAudit > 0 && accessSet.MinAccessLevelRequiredOnAudit > iRequiredLevel)
-                        objEvent.StateId = TokenState.RequiredState;
+                        userToken.StateId = TokenState.PasswordState;
+                    else if (accessSet.MinAccessLevelRequiredOnAudit > 0 && accessSet.MinAccessLevelRequiredOnAudit > userAccessLevel)
+                        userToken.StateId = TokenState.RequiredState;
                 }
-                else if (objEvent.StateId == TokenState.InitialState)
+                else if (userToken.StateId == TokenState.InitialState)
                 {
-                    if (accessSet.MinAccessLevelRequiredOnAudit > 0 && accessSet.MinAccessLevelRequiredOnAudit > iRequiredLevel)
-                        objEvent.StateId = TokenState.RequiredState;
+                    if (accessSet.MinAccessLevelRequiredOnAudit > 0 && accessSet.MinAccessLevelRequiredOnAudit > userAccessLevel)
+                        userToken.StateId = TokenState.RequiredState;
                     else
-                        objEvent.StateId = TokenState.AcknowledgedState;
+                        userToken.StateId = TokenState.AcknowledgedState;
                 }
-                else if (objEvent.StateId == TokenState.PasswordState)
+                else if (userToken.StateId == TokenState.PasswordState)
                 {
-                    if (objEvent.UserName != strUserName || objEvent.Password != strPassword)
+                    if (userToken.UserName != strUserName || userToken.Password != strPassword)
                         return StatusCodes.BadIdentityTokenRejected;
-                    if (accessSet.MinAccessLevelRequiredOnAudit > 0 && accessSet.MinAccessLevelRequiredOnAudit > iRequiredLevel)
-                        objEvent.StateId = TokenState.RequiredState;
+                    if (accessSet.MinAccessLevelRequiredOnAudit > 0 && accessSet.MinAccessLevelRequiredOnAudit > userAccessLevel)
+                        userToken.StateId = TokenState.RequiredState;
                     else
-                        objEvent.StateId = TokenState.AcknowledgedState;
+                        userToken.StateId = TokenState.AcknowledgedState;
                 }
-                else if (objEvent.StateId == TokenState.RequiredState)
+                else if (userToken.StateId == TokenState.RequiredState)
                 {
-                    if (accessSet.MinAccessLevelRequiredOnAudit > iRequiredLevel)
+                    if (accessSet.MinAccessLevelRequiredOnAudit > userAccessLevel)
                         return StatusCodes.BadIdentityTokenRejected;
-                    objEvent.StateId = TokenState.AcknowledgedState;
+                    userToken.StateId = TokenState.AcknowledgedState;
                 }
 
-                if (objEvent.StateId == TokenState.PasswordState)
+                if (userToken.StateId == TokenState.PasswordState)
                 {
-                    outputArguments.Add(objEvent.UserName);
+                    outputArguments.Add(userToken.UserName);
                     outputArguments.Add(0);
                     return StatusCodes.GoodCallAgain;
                 }
-                if (objEvent.StateId == TokenState.RequiredState)
+                if (userToken.StateId == TokenState.RequiredState)
                 {
                     outputArguments.Add(string.Empty);
                     outputArguments.Add(accessSet.MinAccessLevelRequiredOnAudit);
@@ -353,9 +353,9 @@ namespace JalvoVo
         public virtual ServiceResult OnResetStatistics(ISystemContext context, MethodState method,
             IList<object> inputArguments, IList<object> outputArguments)
         {
-            string strLog = string.Format(Resources.SourceNodeLogWithUserName, method, GetUserName(context));
-            string strLog1 = string.Format(Resources.MethodCallEventLog, inputArguments);
-            RaiseSystemEvents(null, strLog, strLog1, EventSeverity.Low, DateTime.UtcNow, null, false);
+            string sourceNodeLog = string.Format(Resources.SourceNodeLogWithUserName, method, GetUserName(context));
+            string eventLog = string.Format(Resources.MethodCallEventLog, inputArguments);
+            RaiseSystemEvents(null, sourceNodeLog, eventLog, EventSeverity.Low, DateTime.UtcNow, null, false);
             if ((method.InputArguments != null && !mapNodeIdToInputArgs.ContainsKey(method.NodeId))
                 || (method.OutputArguments != null && !mapNodeIdToOutputArgs.ContainsKey(method.NodeId)))
                 return StatusCodes.BadNodeIdInvalid;

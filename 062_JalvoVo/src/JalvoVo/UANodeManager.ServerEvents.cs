@@ -140,10 +140,10 @@ namespace JalvoVo
             {
                 return;
             }
-            UFUAEventLogEntity ennt = new UFUAEventLogEntity();
-            ennt.EventId = Guid.NewGuid();
-            ennt.EventConnection = server.UFUAConfiguration.EventDefaultConnection;
-            ennt.MaxAge = server.UFUAConfiguration.EventMaxAge;
+            UFUAEventLogEntity entry = new UFUAEventLogEntity();
+            entry.EventId = Guid.NewGuid();
+            entry.EventConnection = server.UFUAConfiguration.EventDefaultConnection;
+            entry.MaxAge = server.UFUAConfiguration.EventMaxAge;
 
             // On impersonation, the entry says changed, closed or activated depending on which
             // side is anonymous. A null old identity counts as a named user here, because it is
@@ -152,48 +152,48 @@ namespace JalvoVo
             {
                 if ((e.OldUserNameIndentity != anonymousUser) && (e.NewUserNameIndentity != anonymousUser))
                 {
-                    ennt.EventMessage = string.Format(Properties.Resources.EventLogSessionChangedMessage, e.OldUserNameIndentity, e.NewUserNameIndentity);
-                    ennt.EventState = Properties.Resources.EventLogSessionActivatedState;
-                    ennt.UserName = e.NewUserNameIndentity;
+                    entry.EventMessage = string.Format(Properties.Resources.EventLogSessionChangedMessage, e.OldUserNameIndentity, e.NewUserNameIndentity);
+                    entry.EventState = Properties.Resources.EventLogSessionActivatedState;
+                    entry.UserName = e.NewUserNameIndentity;
                 }
                 else if (e.OldUserNameIndentity != anonymousUser)
                 {
-                    ennt.EventMessage = string.Format(Properties.Resources.EventLogSessionClosedMessage, e.OldUserNameIndentity);
-                    ennt.EventState = Properties.Resources.EventLogSessionClosedState;
-                    ennt.UserName = e.OldUserNameIndentity;
+                    entry.EventMessage = string.Format(Properties.Resources.EventLogSessionClosedMessage, e.OldUserNameIndentity);
+                    entry.EventState = Properties.Resources.EventLogSessionClosedState;
+                    entry.UserName = e.OldUserNameIndentity;
                 }
                 else
                 {
-                    ennt.EventMessage = string.Format(Properties.Resources.EventLogSessionActivatedMessage, e.NewUserNameIndentity);
-                    ennt.EventState = Properties.Resources.EventLogSessionActivatedState;
-                    ennt.UserName = e.NewUserNameIndentity;
+                    entry.EventMessage = string.Format(Properties.Resources.EventLogSessionActivatedMessage, e.NewUserNameIndentity);
+                    entry.EventState = Properties.Resources.EventLogSessionActivatedState;
+                    entry.UserName = e.NewUserNameIndentity;
                 }
             }
             else if (e.SessionState == SessionEventReason.Closing)
             {
-                ennt.EventMessage = string.Format(Properties.Resources.EventLogSessionClosedMessage, e.OldUserNameIndentity);
-                ennt.EventState = Properties.Resources.EventLogSessionClosedState;
-                ennt.UserName = e.OldUserNameIndentity;
+                entry.EventMessage = string.Format(Properties.Resources.EventLogSessionClosedMessage, e.OldUserNameIndentity);
+                entry.EventState = Properties.Resources.EventLogSessionClosedState;
+                entry.UserName = e.OldUserNameIndentity;
             }
             else
             {
-                ennt.EventMessage = string.Format(Properties.Resources.EventLogSessionChangedMessage, e.OldUserNameIndentity, e.NewUserNameIndentity);
-                ennt.EventState = Properties.Resources.EventLogSessionActivatedState;
-                ennt.UserName = e.NewUserNameIndentity;
+                entry.EventMessage = string.Format(Properties.Resources.EventLogSessionChangedMessage, e.OldUserNameIndentity, e.NewUserNameIndentity);
+                entry.EventState = Properties.Resources.EventLogSessionActivatedState;
+                entry.UserName = e.NewUserNameIndentity;
             }
 
-            ennt.EventType = ObjectTypeIds.AuditSessionEventType;
-            ennt.SourceNode = e.ClientIdentity;
-            ennt.SourceName = e.ClientName;
-            ennt.EventDateTime = DateTime.UtcNow;
-            ennt.EventDetails = string.Format(Properties.Resources.EventLogSessionIdentity, e.SessionIdentity, e.SessionName);
+            entry.EventType = ObjectTypeIds.AuditSessionEventType;
+            entry.SourceNode = e.ClientIdentity;
+            entry.SourceName = e.ClientName;
+            entry.EventDateTime = DateTime.UtcNow;
+            entry.EventDetails = string.Format(Properties.Resources.EventLogSessionIdentity, e.SessionIdentity, e.SessionName);
             // Session entries carry no comment and always use zero occurrence, sequence and
             // severity.
-            ennt.EventComment = null;
-            ennt.EventOccurence = 0;
-            ennt.EventSequence = 0;
-            ennt.Severity = 0;
-            eventLogger.AddLogEntity(ennt);
+            entry.EventComment = null;
+            entry.EventOccurence = 0;
+            entry.EventSequence = 0;
+            entry.Severity = 0;
+            eventLogger.AddLogEntity(entry);
         }
 
         protected override bool IsNodeInView(ServerSystemContext context, ContinuationPoint continuationPoint, NodeState node)

@@ -52,12 +52,12 @@ namespace JalvoVo
             }
 
             // update alarm on message tags
-            string sAMGProjectName = string.Format(Properties.Resources.SourceNameLog, e.DataLoggerName);
+            string sSourceName = string.Format(Properties.Resources.SourceNameLog, e.DataLoggerName);
 
             // send alarms
             RaiseSystemEvents(
                 null,
-                sAMGProjectName,
+                sSourceName,
                 e.ErrorMessage,
                 e.bErrorState ? EventSeverity.High : EventSeverity.Low,
                 DateTime.UtcNow,
@@ -355,12 +355,12 @@ namespace JalvoVo
                 }
                 else if (child is MethodState)
                 {
-                    MethodState child1 = child as MethodState;
+                    MethodState method = child as MethodState;
                     TagDefinition variable = new TagDefinition
                     {
                         NodeId = child.NodeId,
                         DynamicSettings = dynamicSettings,
-                        DataType = child1.ReferenceTypeId,
+                        DataType = method.ReferenceTypeId,
                         MemberOrder = tags.Count + startIndex,
                         Name = $"{child.BrowseName.NamespaceIndex}_{child.BrowseName.Name}"
                     };

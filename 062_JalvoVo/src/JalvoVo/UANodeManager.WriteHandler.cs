@@ -97,14 +97,14 @@ namespace JalvoVo
 
                             // The written value is taken as a single on/off flag applied to every
                             // selected bit, whatever the client sent.
-                            bool bit0 = Convert.ToBoolean(value);
+                            bool bitValue = Convert.ToBoolean(value);
                             byte original = typeInfo.BuiltInType == BuiltInType.SByte ? unchecked((byte)Convert.ToSByte(oldValue)) : Convert.ToByte(oldValue);
 
                             // Sets or clears every bit from Begin through End to one value, e.g.
                             // Begin 2, End 4 with true on 0x01 gives 0x1D.
                             for (short ii = (short)indexRange.Begin; ii <= Math.Max(indexRange.Begin, indexRange.End); ii++)
                             {
-                                if (bit0)
+                                if (bitValue)
                                 {
                                     original |= (byte)(1 << ii);
                                     continue;
@@ -129,14 +129,14 @@ namespace JalvoVo
                                 return StatusCodes.BadIndexRangeInvalid;
                             }
 
-                            bool bit0 = Convert.ToBoolean(value);
+                            bool bitValue = Convert.ToBoolean(value);
                             // A UInt16 value is reinterpreted bit for bit as short, so its high
                             // bit is kept.
                             short original = typeInfo.BuiltInType == BuiltInType.UInt16 ? unchecked((short)Convert.ToUInt16(oldValue)) : Convert.ToInt16(oldValue);
 
                             for (short ii = (short)indexRange.Begin; ii <= Math.Max(indexRange.Begin, indexRange.End); ii++)
                             {
-                                if (bit0)
+                                if (bitValue)
                                 {
                                     original |= (short)(1 << ii);
                                     continue;
@@ -161,12 +161,12 @@ namespace JalvoVo
                                 return StatusCodes.BadIndexRangeInvalid;
                             }
 
-                            bool bit0 = Convert.ToBoolean(value);
+                            bool bitValue = Convert.ToBoolean(value);
                             int original = typeInfo.BuiltInType == BuiltInType.UInt32 ? unchecked((int)Convert.ToUInt32(oldValue)) : Convert.ToInt32(oldValue);
 
                             for (int ii = indexRange.Begin; ii <= Math.Max(indexRange.Begin, indexRange.End); ii++)
                             {
-                                if (bit0)
+                                if (bitValue)
                                 {
                                     original |= 1 << ii;
                                     continue;
@@ -189,12 +189,12 @@ namespace JalvoVo
                                 return StatusCodes.BadIndexRangeInvalid;
                             }
 
-                            bool bit0 = Convert.ToBoolean(value);
+                            bool bitValue = Convert.ToBoolean(value);
                             long original = typeInfo.BuiltInType == BuiltInType.UInt64 ? unchecked((long)Convert.ToUInt64(oldValue)) : Convert.ToInt64(oldValue);
 
                             for (int ii = indexRange.Begin; ii <= Math.Max(indexRange.Begin, indexRange.End); ii++)
                             {
-                                if (bit0)
+                                if (bitValue)
                                 {
                                     original |= 1L << ii;
                                     continue;
