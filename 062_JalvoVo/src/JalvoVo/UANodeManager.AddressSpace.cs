@@ -282,9 +282,9 @@ namespace JalvoVo
                                 {
                                     CreateWriteAuditMethod();
                                 }
-                                // The reset statistics method is added only when translation is
-                                // enabled.
-                                if (IsTranslationEnabled())
+                                // The reset statistics method is added only when some tag has
+                                // statistics enabled.
+                                if (HasStatisticsTags())
                                 {
                                     AddResetStatisticsMethod();
                                 }
@@ -847,14 +847,14 @@ namespace JalvoVo
 
                 // The timer is armed and the flag set under the pendingNodeStates lock, so code
                 // taking that lock sees both together. A due time of 0 with an infinite period
-                // fires the alarm timer once, immediately.
+                // fires the node change timer once, immediately.
                 lock (pendingNodeStates)
                 {
-                    if (alarmTimer != null)
+                    if (nodeChangeTimer != null)
                     {
-                        alarmTimer.Change(0, Timeout.Infinite);
+                        nodeChangeTimer.Change(0, Timeout.Infinite);
                     }
-                    isAlarmTimerActive = true;
+                    isNodeChangeTimerEnabled = true;
                 }
                 // Alarm states are refreshed before the alarm watch lists below are read, so their
                 // keys already reflect the current configuration.
@@ -1261,10 +1261,10 @@ namespace JalvoVo
                         nodeStates.Clear();
                     if (pendingGuids != null)
                         pendingGuids.Clear();
-                    if (pendingTagNames != null)
-                        pendingTagNames.Clear();
-                    if (pendingFolderNames != null)
-                        pendingFolderNames.Clear();
+                    if (warnedHistorianNames != null)
+                        warnedHistorianNames.Clear();
+                    if (warnedUnitNames != null)
+                        warnedUnitNames.Clear();
                 }
             }
         }

@@ -271,44 +271,44 @@ namespace JalvoVo
 			{
 				if (e.isMessage)
 				{
-					if (this.alarmVariables == null)
+					if (this.pendingMessageCounts == null)
 					{
-						this.alarmVariables = new Dictionary<NodeId, ReadWriteTasks.AlarmCounts>();
+						this.pendingMessageCounts = new Dictionary<NodeId, ReadWriteTasks.AlarmCounts>();
 					}
-					if (this.alarmVariables.ContainsKey(nodeId))
+					if (this.pendingMessageCounts.ContainsKey(nodeId))
 					{
 						// Deltas for the same node are summed until the refresh runs; if they
 						// cancel to empty the entry is dropped and no refresh is scheduled for it.
-						this.alarmVariables[nodeId].Add(numShelved, numEnabled, numActiveOn, numActiveOff, numActiveOnOff, numNotAck);
-						if (this.alarmVariables[nodeId].IsEmpty)
+						this.pendingMessageCounts[nodeId].Add(numShelved, numEnabled, numActiveOn, numActiveOff, numActiveOnOff, numNotAck);
+						if (this.pendingMessageCounts[nodeId].IsEmpty)
 						{
 							startTimer = false;
-							this.alarmVariables.Remove(nodeId);
+							this.pendingMessageCounts.Remove(nodeId);
 						}
 					}
 					else
 					{
-						this.alarmVariables.Add(nodeId, new ReadWriteTasks.AlarmCounts(source, numShelved, numEnabled, numActiveOn, numActiveOff, numActiveOnOff, numNotAck));
+						this.pendingMessageCounts.Add(nodeId, new ReadWriteTasks.AlarmCounts(source, numShelved, numEnabled, numActiveOn, numActiveOff, numActiveOnOff, numNotAck));
 					}
 				}
 				else
 				{
-					if (this.activeAlarmStates == null)
+					if (this.pendingAlarmCounts == null)
 					{
-						this.activeAlarmStates = new Dictionary<NodeId, ReadWriteTasks.AlarmCounts>();
+						this.pendingAlarmCounts = new Dictionary<NodeId, ReadWriteTasks.AlarmCounts>();
 					}
-					if (this.activeAlarmStates.ContainsKey(nodeId))
+					if (this.pendingAlarmCounts.ContainsKey(nodeId))
 					{
-						this.activeAlarmStates[nodeId].Add(numShelved, numEnabled, numActiveOn, numActiveOff, numActiveOnOff, numNotAck);
-						if (this.activeAlarmStates[nodeId].IsEmpty)
+						this.pendingAlarmCounts[nodeId].Add(numShelved, numEnabled, numActiveOn, numActiveOff, numActiveOnOff, numNotAck);
+						if (this.pendingAlarmCounts[nodeId].IsEmpty)
 						{
 							startTimer = false;
-							this.activeAlarmStates.Remove(nodeId);
+							this.pendingAlarmCounts.Remove(nodeId);
 						}
 					}
 					else
 					{
-						this.activeAlarmStates.Add(nodeId, new ReadWriteTasks.AlarmCounts(source, numShelved, numEnabled, numActiveOn, numActiveOff, numActiveOnOff, numNotAck));
+						this.pendingAlarmCounts.Add(nodeId, new ReadWriteTasks.AlarmCounts(source, numShelved, numEnabled, numActiveOn, numActiveOff, numActiveOnOff, numNotAck));
 					}
 				}
 			}
@@ -323,12 +323,12 @@ namespace JalvoVo
 			object syncLock = this.syncLock;
 			lock (syncLock)
 			{
-				if (!this.hasActiveSampling && this.historyTimer == null)
+				if (!this.hasActiveSampling && this.systemTagTimer == null)
 				{
 					// One-shot timer: the -1 ms period means it fires once after the configured
-					// delay, and a new one starts only while historyTimer is null and no sampling
+					// delay, and a new one starts only while systemTagTimer is null and no sampling
 					// is active.
-					this.historyTimer = new Timer(new TimerCallback(this.RefreshMonitoredValues), this, TimeSpan.FromMilliseconds((double)Properties.Settings.Default.DelayUpdateSystemTags), TimeSpan.FromMilliseconds(-1.0));
+					this.systemTagTimer = new Timer(new TimerCallback(this.RefreshMonitoredValues), this, TimeSpan.FromMilliseconds((double)Properties.Settings.Default.DelayUpdateSystemTags), TimeSpan.FromMilliseconds(-1.0));
 				}
 			}
 		}

@@ -343,12 +343,12 @@ namespace JalvoVo
 
                         // The per-alarm alias map is created only once an alias resolves. An alarm
                         // whose aliases are all empty or unresolved therefore has no entry.
-                        if (!nodeManager.nodeCountsByAlarm.ContainsKey(alarmStatus))
+                        if (!nodeManager.aliasIndexesByAlarm.ContainsKey(alarmStatus))
                         {
-                            nodeManager.nodeCountsByAlarm[alarmStatus] = new Dictionary<NodeId, int>();
+                            nodeManager.aliasIndexesByAlarm[alarmStatus] = new Dictionary<NodeId, int>();
                         }
 
-                        nodeManager.nodeCountsByAlarm[alarmStatus][aliasNodeId] = j;
+                        nodeManager.aliasIndexesByAlarm[alarmStatus][aliasNodeId] = j;
 
                         // RegisterNodeById is called for each resolved alias, including when the
                         // same node appears more than once.

@@ -169,11 +169,11 @@ namespace JalvoVo
                 ExpressionValueConverter converter = default;
                 DataValue convertedValue = null;
 
-                // nodeCountsByAlarm maps each tag NodeId to its slot in TagAliasLastValues. An
+                // aliasIndexesByAlarm maps each tag NodeId to its slot in TagAliasLastValues. An
                 // alarm with no entry keeps its previous alias values.
-                if (nodeManager.nodeCountsByAlarm.ContainsKey(settings) == true)
+                if (nodeManager.aliasIndexesByAlarm.ContainsKey(settings) == true)
                 {
-                    tagIndexes = nodeManager.nodeCountsByAlarm[settings];
+                    tagIndexes = nodeManager.aliasIndexesByAlarm[settings];
 
                     tagEnumerator = tagIndexes.Keys.GetEnumerator();
 

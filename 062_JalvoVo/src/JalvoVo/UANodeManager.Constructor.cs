@@ -39,8 +39,8 @@ namespace JalvoVo
             AliasRoot = UFUAServerInfo.UFUAServerInfo.GetDefaultAliasRootName();
 
             syncLock = new object();
-            syncLock2 = new object();
-            pendingNodeIds = new List<string>();
+            loggerLock = new object();
+            prototypesInBuild = new List<string>();
             objectTypeStates = new Dictionary<string, BaseObjectTypeState>();
             enumStrings = new List<UFUAEnumString>();
             alarmThresholds = new List<DorsaNexThreshold>();
@@ -59,7 +59,7 @@ namespace JalvoVo
             alarmsByHighLimitTag = new Dictionary<NodeId, List<AlarmStatus>>();
             alarmsByLowLimitTag = new Dictionary<NodeId, List<AlarmStatus>>();
             alarmsByLowLowLimitTag = new Dictionary<NodeId, List<AlarmStatus>>();
-            nodeCountsByAlarm = new Dictionary<AlarmStatus, Dictionary<NodeId, int>>();
+            aliasIndexesByAlarm = new Dictionary<AlarmStatus, Dictionary<NodeId, int>>();
             mapNodeIdToInputArgs = new Dictionary<NodeId, Argument[]>();
             mapNodeIdToOutputArgs = new Dictionary<NodeId, Argument[]>();
             historianEntities = new Dictionary<NodeId, UFUAHistorianLogEntity>();
@@ -75,7 +75,7 @@ namespace JalvoVo
             componentsByNode = new Dictionary<NodeId, List<NodeId>>();
             alarmSources = new Dictionary<NodeId, SourceState>();
             metricsByNode = new Dictionary<NodeId, Measurements.Reading>();
-            countsByNodeAndName = new Dictionary<NodeId, Dictionary<string, int>>();
+            memberOrderByType = new Dictionary<NodeId, Dictionary<string, int>>();
             nodeIdByName = new Dictionary<string, NodeId>();
             nameByNode = new Dictionary<NodeId, string>();
             driversByNodeState = new Dictionary<NodeState, List<ICommunicationDriver>>();

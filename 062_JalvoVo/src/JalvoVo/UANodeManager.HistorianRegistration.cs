@@ -276,9 +276,9 @@ namespace JalvoVo
             //Killing the thread
             lock (Lock)
             {
-                if (eventStopEvent != null)
+                if (pendingChangesSignal != null)
                 {
-                    eventStopEvent.Set();
+                    pendingChangesSignal.Set();
                 }
             }
 

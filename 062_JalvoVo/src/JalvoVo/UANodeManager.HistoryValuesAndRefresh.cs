@@ -141,8 +141,8 @@ namespace JalvoVo
                 pendingNodeStates.Clear();
                 // The timer is dropped under the same lock that guards the list, so a later queued
                 // change can start a new one.
-                alarmTimer?.Dispose();
-                alarmTimer = null;
+                nodeChangeTimer?.Dispose();
+                nodeChangeTimer = null;
             }
             nodes.ForEach(ApplyNodeChangeMasks);
         }
@@ -164,27 +164,27 @@ namespace JalvoVo
             conditionCounts = new List<ReadWriteTasks.AlarmCounts>();
             lock (syncLock)
             {
-                if (activeAlarmStates != null)
+                if (pendingAlarmCounts != null)
                 {
-                    alarmCounts.AddRange(activeAlarmStates.Values);
+                    alarmCounts.AddRange(pendingAlarmCounts.Values);
                     // Clearing drains the pending set; entries added during processing go into the
                     // emptied dictionaries and are picked up by the check at the end.
-                    activeAlarmStates.Clear();
+                    pendingAlarmCounts.Clear();
                 }
-                if (alarmVariables != null)
+                if (pendingMessageCounts != null)
                 {
-                    conditionCounts.AddRange(alarmVariables.Values);
-                    alarmVariables.Clear();
+                    conditionCounts.AddRange(pendingMessageCounts.Values);
+                    pendingMessageCounts.Clear();
                 }
                 // The flag stays true until the second lock block clears it, marking that a
                 // refresh pass is running.
                 hasActiveSampling = true;
-                if (historyTimer != null)
+                if (systemTagTimer != null)
                 {
                     // The timer is disposed and nulled here and re-created below only if more work
                     // arrived meanwhile.
-                    historyTimer.Dispose();
-                    historyTimer = null;
+                    systemTagTimer.Dispose();
+                    systemTagTimer = null;
                 }
             }
 
@@ -211,8 +211,8 @@ namespace JalvoVo
                 hasActiveSampling = false;
                 // Anything queued while the lock was released is left in these dictionaries, so a
                 // new timer is started to handle it instead of dropping it.
-                if ((activeAlarmStates != null && activeAlarmStates.Count > 0) ||
-                    (alarmVariables != null && alarmVariables.Count > 0))
+                if ((pendingAlarmCounts != null && pendingAlarmCounts.Count > 0) ||
+                    (pendingMessageCounts != null && pendingMessageCounts.Count > 0))
                 {
                     StartSystemTagTimer();
                 }

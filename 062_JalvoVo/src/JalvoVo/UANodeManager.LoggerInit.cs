@@ -93,9 +93,9 @@ namespace JalvoVo
       /// </summary>
       private void InitTagLogger()
       {
-         // syncLock2 is shared by all logger initializers, so concurrent first calls create only
+         // loggerLock is shared by all logger initializers, so concurrent first calls create only
          // one instance of each logger.
-         lock (syncLock2)
+         lock (loggerLock)
          {
             if (tagLogger == null)
             {
@@ -106,14 +106,15 @@ namespace JalvoVo
 
       protected void InitEventLogger()
       {
-         lock (syncLock2)
+         lock (loggerLock)
          {
-            // The warning is written at most once per manager, guarded by isAlarmsEnabled; it runs
-            // before the null check so it can fire even when the logger already exists.
+            // The warning is written at most once per manager, guarded by
+            // isEventProtectionWarningLogged; it runs before the null check so it can fire even
+            // when the logger already exists.
             if (server.UFUAConfiguration.EnableEventDataProtection &&
-                !server.IsRunningAsCFR21IdentityUser && !isAlarmsEnabled)
+                !server.IsRunningAsCFR21IdentityUser && !isEventProtectionWarningLogged)
             {
-               isAlarmsEnabled = true;
+               isEventProtectionWarningLogged = true;
                Logger.WriteToEventLog(LoggerSource, EventDataProtectionNotSupported, EventLogEntryType.Warning,
                   LoggerDestination.File);
             }
@@ -165,13 +166,14 @@ namespace JalvoVo
 
       private void InitHistorianLogger(bool dataProtection = false)
       {
-         lock (syncLock2)
+         lock (loggerLock)
          {
             // The data protection warning is logged only the first time it applies, guarded by
-            // isHistoryStarted, and independent of whether the logger already exists.
-            if (dataProtection && !server.IsRunningAsCFR21IdentityUser && !isHistoryStarted)
+            // isHistorianProtectionWarningLogged, and independent of whether the logger already
+            // exists.
+            if (dataProtection && !server.IsRunningAsCFR21IdentityUser && !isHistorianProtectionWarningLogged)
             {
-               isHistoryStarted = true;
+               isHistorianProtectionWarningLogged = true;
                Logger.WriteToEventLog(LoggerSource, HistorianDataProtectionNotSupported, EventLogEntryType.Warning,
                   LoggerDestination.File);
             }
@@ -224,7 +226,7 @@ namespace JalvoVo
 
       private void InitDataLogger(bool dataProtection = false)
       {
-         lock (syncLock2)
+         lock (loggerLock)
          {
             // Same one-time warning rule as the other loggers, guarded by isDataLoggerErrorLogged.
             if (dataProtection && !server.IsRunningAsCFR21IdentityUser && !isDataLoggerErrorLogged)

@@ -280,14 +280,14 @@ namespace JalvoVo
 			{
 				if (!eventsSuspended)
 				{
-					eventStopEvent.WaitOne();
+					pendingChangesSignal.WaitOne();
 				}
 				List<ChangeRecord> items;
 				lock (base.Lock)
 				{
 					items = pendingChanges.ToList();
 					pendingChanges.Clear();
-					eventStopEvent.Reset();
+					pendingChangesSignal.Reset();
 				}
 				List<List<ChangeRecord>> list = new List<List<ChangeRecord>>();
 				while (items.Count > 0)

@@ -127,7 +127,7 @@ namespace JalvoVo
         if (eventThread == null)
         {
           pendingChanges = new Queue<ChangeRecord>();
-          eventStopEvent = new ManualResetEvent(false);
+          pendingChangesSignal = new ManualResetEvent(false);
           eventThread = new Thread(ProcessPendingMonitoredItems);
           eventThread.Start();
         }
@@ -135,7 +135,7 @@ namespace JalvoVo
         pendingChanges.Enqueue(nodeVariableItemInfo);
         // Setting the event wakes the worker for each queued record; the event is never reset
         // here.
-        eventStopEvent.Set();
+        pendingChangesSignal.Set();
       }
     }
 

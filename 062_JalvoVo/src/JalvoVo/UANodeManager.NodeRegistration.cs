@@ -143,13 +143,13 @@ namespace JalvoVo
                 }
                 // Only one timer exists at a time; later calls just add to the pending list until
                 // the timer is cleared.
-                if (this.alarmTimer == null)
+                if (this.nodeChangeTimer == null)
                 {
                     // A due time of -1 ms creates the timer disabled, so ClearPendingChanges does
-                    // not run while isAlarmTimerActive is false.
-                    TimeSpan dueTime = this.isAlarmTimerActive ? TimeSpan.FromMilliseconds(500d) : TimeSpan.FromMilliseconds(-1d);
+                    // not run while isNodeChangeTimerEnabled is false.
+                    TimeSpan dueTime = this.isNodeChangeTimerEnabled ? TimeSpan.FromMilliseconds(500d) : TimeSpan.FromMilliseconds(-1d);
                     // A period of -1 ms makes the timer fire at most once per start.
-                    this.alarmTimer = new Timer(this.ClearPendingChanges, this, dueTime, TimeSpan.FromMilliseconds(-1d));
+                    this.nodeChangeTimer = new Timer(this.ClearPendingChanges, this, dueTime, TimeSpan.FromMilliseconds(-1d));
                 }
             }
         }

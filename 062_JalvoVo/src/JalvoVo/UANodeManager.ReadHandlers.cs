@@ -263,9 +263,9 @@ namespace JalvoVo
             return accessRestricted;
         }
 
-        private bool IsTranslationEnabled()
+        private bool HasStatisticsTags()
         {
-            return isConfigLoaded;
+            return hasStatisticsTags;
         }
 
         public ServiceResult OnReadTagValue(

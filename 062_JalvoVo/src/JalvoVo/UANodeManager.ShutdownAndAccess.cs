@@ -48,25 +48,25 @@ namespace JalvoVo
 
             using (new Utilities.Logger.StopWatcherLogger(Properties.Resources.LoggerSource, Utilities.Logger.LoggerDestination.EventLog, Properties.Resources.StoppingPendingTask, Properties.Resources.StoppedPendingTask))
             {
-                // Worker threads are stopped before the alarm timer is disposed so no thread can
+                // Worker threads are stopped before the node change timer is disposed so no thread can
                 // re-arm or queue work against a timer that no longer exists.
                 StopThreads();
 
-                // The alarm timer is swapped out under the pendingNodeStates lock, the same lock
+                // The node change timer is swapped out under the pendingNodeStates lock, the same lock
                 // its callback state uses, so a running tick cannot observe a half-disposed timer.
                 lock (pendingNodeStates)
                 {
-                    if (alarmTimer != null)
+                    if (nodeChangeTimer != null)
                     {
                         timerDisposed = new AutoResetEvent(false);
                         // Setting the due time to 0 with an infinite period makes the timer fire
                         // at most once more and never again before Dispose takes effect.
-                        alarmTimer.Change(0, Timeout.Infinite);
+                        nodeChangeTimer.Change(0, Timeout.Infinite);
                         // Dispose(WaitHandle) signals the event only after any callback already in
-                        // progress has returned, so waiting on it guarantees no alarm tick runs
+                        // progress has returned, so waiting on it guarantees no timer tick runs
                         // past this point.
-                        alarmTimer.Dispose(timerDisposed);
-                        alarmTimer = null;
+                        nodeChangeTimer.Dispose(timerDisposed);
+                        nodeChangeTimer = null;
                     }
                 }
 
@@ -101,14 +101,14 @@ namespace JalvoVo
                     SourceState.ExitPendingThreads();
                     UserToken.RemoveAll();
 
-                    // The history timer reuses timerDisposed; this is only valid because the
-                    // alarm-timer wait above has already consumed and reset it to null.
-                    if (historyTimer != null)
+                    // The system tag timer reuses timerDisposed; this is only valid because the
+                    // node-change-timer wait above has already consumed and reset it to null.
+                    if (systemTagTimer != null)
                     {
                         timerDisposed = new AutoResetEvent(false);
-                        historyTimer.Change(0, Timeout.Infinite);
-                        historyTimer.Dispose(timerDisposed);
-                        historyTimer = null;
+                        systemTagTimer.Change(0, Timeout.Infinite);
+                        systemTagTimer.Dispose(timerDisposed);
+                        systemTagTimer = null;
                     }
 
                     // Every lookup table is emptied while still holding Lock, so a concurrent
@@ -124,7 +124,7 @@ namespace JalvoVo
                     alarmsByHighLimitTag.Clear();
                     alarmsByLowLimitTag.Clear();
                     alarmsByLowLowLimitTag.Clear();
-                    nodeCountsByAlarm.Clear();
+                    aliasIndexesByAlarm.Clear();
                     mapNodeStateToAccessSettings.Clear();
                     mapNodeIdToNodeState.Clear();
                     nodeIdByName.Clear();
@@ -148,7 +148,7 @@ namespace JalvoVo
                     alarmSources.Clear();
                 }
 
-                // This wait is still inside Lock, which assumes a history timer callback never
+                // This wait is still inside Lock, which assumes a system tag timer callback never
                 // takes Lock; if it did, shutdown would deadlock here.
                 if (timerDisposed != null)
                 {
@@ -158,9 +158,9 @@ namespace JalvoVo
                 }
             }
 
-            // Loggers are closed under syncLock2, the lock that guards logger use, so no write can
+            // Loggers are closed under loggerLock, the lock that guards logger use, so no write can
             // reach a logger after it is disposed.
-            lock (syncLock2)
+            lock (loggerLock)
             {
                 using (new Utilities.Logger.StopWatcherLogger(Properties.Resources.LoggerSource, Utilities.Logger.LoggerDestination.EventLog, Properties.Resources.StoppingHistoricalData, Properties.Resources.StoppedHistoricalData))
                 {

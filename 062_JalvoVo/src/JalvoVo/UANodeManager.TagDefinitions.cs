@@ -201,7 +201,7 @@ namespace JalvoVo
             return -1;
         }
         /// <summary>
-        /// Builds one level of tag definitions, in the order given by countsByNodeAndName for
+        /// Builds one level of tag definitions, in the order given by memberOrderByType for
         /// typeId. Children with no configured order are dropped, and so is any child whose order
         /// is already taken by an earlier child. The result is sorted by MemberOrder.
         /// </summary>
@@ -225,9 +225,9 @@ namespace JalvoVo
                     key = $"{AddDisplayFolderName}.{key}";
                 }
                 int order = -1;
-                if (countsByNodeAndName.ContainsKey(typeId) && countsByNodeAndName[typeId].ContainsKey(key))
+                if (memberOrderByType.ContainsKey(typeId) && memberOrderByType[typeId].ContainsKey(key))
                 {
-                    order = countsByNodeAndName[typeId][key];
+                    order = memberOrderByType[typeId][key];
                 }
                 // The first child that claims an order wins. A later child with the same order
                 // value is silently skipped.

@@ -248,10 +248,10 @@ namespace JalvoVo
                         if (parent == null || IsReservedFolder(parent) || !insideObject)
                             objectNodeId = FromGuidToNodeId(tag.NodeId);
 
-                        // pendingNodeIds holds the prototype names currently being built. If the
+                        // prototypesInBuild holds the prototype names currently being built. If the
                         // same name appears again, the prototype contains itself, and the check
                         // stops the recursion with a warning.
-                        if (pendingNodeIds.Contains(tag.PrototypeName))
+                        if (prototypesInBuild.Contains(tag.PrototypeName))
                         {
                             Logger.WriteToEventLog(Properties.Resources.LoggerSource,
                                 String.Format(Properties.Resources.PrototypeModelIsRecursive, tag.PrototypeName, tag.Name), EventLogEntryType.Warning, LoggerDestination.EventLog);
@@ -263,12 +263,12 @@ namespace JalvoVo
                         {
                             // The finally block removes the name even if CreateObject throws, so a
                             // failed build does not block later instances of the same prototype.
-                            pendingNodeIds.Add(tag.PrototypeName);
+                            prototypesInBuild.Add(tag.PrototypeName);
                             baseObject = CreateObject(tag, parent, objectNodeId, scope.creatingType, forceRetentive);
                         }
                         finally
                         {
-                            pendingNodeIds.Remove(tag.PrototypeName);
+                            prototypesInBuild.Remove(tag.PrototypeName);
                         }
 
                         if (baseObject == null)
@@ -303,14 +303,14 @@ namespace JalvoVo
                                 List<UFUATagPrototype> prototypes = new XPQuery<UFUATagPrototype>(uow).AsParallel().Where(prototypeMatcher.MatchesPrototypeName).ToList();
                                 // Only the first matching prototype is used. Member ordering is
                                 // computed once per prototype NodeId and cached in
-                                // countsByNodeAndName.
+                                // memberOrderByType.
                                 if (prototypes.Count > 0)
                                 {
                                     UFUATagPrototype prototype = prototypes[0];
-                                    if (!countsByNodeAndName.ContainsKey(FromGuidToNodeId(prototype.NodeId)))
+                                    if (!memberOrderByType.ContainsKey(FromGuidToNodeId(prototype.NodeId)))
                                     {
-                                        countsByNodeAndName.Add(FromGuidToNodeId(prototype.NodeId), new Dictionary<string, int>());
-                                        AssignMemberOrder(prototype, countsByNodeAndName[FromGuidToNodeId(prototype.NodeId)]);
+                                        memberOrderByType.Add(FromGuidToNodeId(prototype.NodeId), new Dictionary<string, int>());
+                                        AssignMemberOrder(prototype, memberOrderByType[FromGuidToNodeId(prototype.NodeId)]);
                                     }
                                 }
                             }
@@ -685,13 +685,13 @@ namespace JalvoVo
 
                         if (units.Count > 1)
                         {
-                            // pendingFolderNames works as a set of names that have already been
+                            // warnedUnitNames works as a set of names that have already been
                             // warned about, so each duplicate unit name is logged only once.
-                            if (pendingFolderNames == null)
-                                pendingFolderNames = new List<string>();
-                            if (!pendingFolderNames.Contains(units[0].Name))
+                            if (warnedUnitNames == null)
+                                warnedUnitNames = new List<string>();
+                            if (!warnedUnitNames.Contains(units[0].Name))
                             {
-                                pendingFolderNames.Add(units[0].Name);
+                                warnedUnitNames.Add(units[0].Name);
                                 Logger.WriteToEventLog(Properties.Resources.LoggerSource,
                                     String.Format(Properties.Resources.DuplicatedEngineeringUnits, units[0].Name), EventLogEntryType.Warning, LoggerDestination.EventLog);
                             }
@@ -848,7 +848,7 @@ namespace JalvoVo
                 statistics.Binding = scope;
                 // Statistics need the tag logger's entry for this node. One is created here if the
                 // retention branch above did not already create it.
-                isConfigLoaded = true;
+                hasStatisticsTags = true;
                 InitTagLogger();
 
                 if (!tagLogEntities.ContainsKey(statistics.Binding.variable.NodeId))
@@ -1010,13 +1010,13 @@ namespace JalvoVo
 
                     if (historianContext.Settings.Count > 1)
                     {
-                        // pendingTagNames works as a set of names that have already been warned
+                        // warnedHistorianNames works as a set of names that have already been warned
                         // about, so each duplicated historian name is logged only once.
-                        if (pendingTagNames == null)
-                            pendingTagNames = new List<string>();
-                        if (!pendingTagNames.Contains(historianContext.Settings[0].Name))
+                        if (warnedHistorianNames == null)
+                            warnedHistorianNames = new List<string>();
+                        if (!warnedHistorianNames.Contains(historianContext.Settings[0].Name))
                         {
-                            pendingTagNames.Add(historianContext.Settings[0].Name);
+                            warnedHistorianNames.Add(historianContext.Settings[0].Name);
                             Logger.WriteToEventLog(Properties.Resources.LoggerSource,
                                 String.Format(Properties.Resources.DuplicatedHistoricalPrototypeName, historianContext.Settings[0].Name), EventLogEntryType.Warning, LoggerDestination.EventLog);
                         }

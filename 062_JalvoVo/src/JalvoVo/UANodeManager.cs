@@ -27,7 +27,7 @@ namespace JalvoVo
 
     public partial class UANodeManager : CustomNodeManager2
     {
-        private readonly List<string> pendingNodeIds;
+        private readonly List<string> prototypesInBuild;
         private long activeAlarmCount;
         private readonly Dictionary<string, BaseObjectTypeState> objectTypeStates;
         private bool isLoggingEnabled;
@@ -44,8 +44,8 @@ namespace JalvoVo
         protected UFUAEventLogger eventLogger;
         private Queue<EventQueueModels.ChangeRecord> pendingChanges;
         private Thread eventThread;
-        private ManualResetEvent eventStopEvent;
-        private readonly object syncLock2;
+        private ManualResetEvent pendingChangesSignal;
+        private readonly object loggerLock;
         protected BaseObjectState baseFolderTags;
         private BaseObjectState alarmsRootFolder;
         private BaseObjectState driversRootFolder;
@@ -55,8 +55,8 @@ namespace JalvoVo
         private List<DorsaNexThreshold> alarmThresholds;
         private List<NodeState> nodeStates;
         private List<Guid> pendingGuids;
-        private List<string> pendingTagNames;
-        private List<string> pendingFolderNames;
+        private List<string> warnedHistorianNames;
+        private List<string> warnedUnitNames;
         private readonly UAServerConfiguration serverConfiguration;
         protected readonly UAServer server;
         protected readonly Dictionary<NodeId, NodeState> mapNodeIdToNodeState;
@@ -73,7 +73,7 @@ namespace JalvoVo
         private readonly Dictionary<NodeId, List<AlarmStatus>> alarmsByHighLimitTag;
         private readonly Dictionary<NodeId, List<AlarmStatus>> alarmsByLowLimitTag;
         private readonly Dictionary<NodeId, List<AlarmStatus>> alarmsByLowLowLimitTag;
-        private readonly Dictionary<AlarmStatus, Dictionary<NodeId, int>> nodeCountsByAlarm;
+        private readonly Dictionary<AlarmStatus, Dictionary<NodeId, int>> aliasIndexesByAlarm;
         protected readonly Dictionary<NodeId, Argument[]> mapNodeIdToInputArgs;
         protected readonly Dictionary<NodeId, Argument[]> mapNodeIdToOutputArgs;
         private readonly Dictionary<NodeId, UFUAHistorianLogEntity> historianEntities;
@@ -89,7 +89,7 @@ namespace JalvoVo
         private readonly Dictionary<NodeId, List<NodeId>> componentsByNode;
         private readonly Dictionary<NodeId, SourceState> alarmSources;
         private readonly Dictionary<NodeId, Measurements.Reading> metricsByNode;
-        private readonly Dictionary<NodeId, Dictionary<string, int>> countsByNodeAndName;
+        private readonly Dictionary<NodeId, Dictionary<string, int>> memberOrderByType;
         private readonly Dictionary<string, NodeId> nodeIdByName;
         private readonly Dictionary<NodeId, string> nameByNode;
         private readonly Dictionary<NodeState, List<ICommunicationDriver>> driversByNodeState;
@@ -101,19 +101,19 @@ namespace JalvoVo
         private readonly List<Action> deferredActions;
         private readonly List<NodeState> pendingNodeStates;
         private readonly List<NodeId> pendingIds;
-        private Timer alarmTimer;
-        private bool isAlarmTimerActive;
+        private Timer nodeChangeTimer;
+        private bool isNodeChangeTimerEnabled;
         private readonly object syncLock;
-        private Dictionary<NodeId, ReadWriteTasks.AlarmCounts> activeAlarmStates;
-        private Dictionary<NodeId, ReadWriteTasks.AlarmCounts> alarmVariables;
-        private Timer historyTimer;
+        private Dictionary<NodeId, ReadWriteTasks.AlarmCounts> pendingAlarmCounts;
+        private Dictionary<NodeId, ReadWriteTasks.AlarmCounts> pendingMessageCounts;
+        private Timer systemTagTimer;
         private bool hasActiveSampling;
-        private bool isConfigLoaded;
+        private bool hasStatisticsTags;
         private bool accessRestricted;
         private bool isShutdownRequested;
         private uint nextSequence;
-        private bool isHistoryStarted;
-        private bool isAlarmsEnabled;
+        private bool isHistorianProtectionWarningLogged;
+        private bool isEventProtectionWarningLogged;
         private bool isDataLoggerErrorLogged;
 
         protected override void Dispose(
