@@ -113,7 +113,7 @@ namespace JalvoVo
         private sealed partial class AlarmUpdateScope
         {
             public UANodeManager Owner;
-            public List<string> SourceNames;
+            public List<string> Errors;
             public Dictionary<SourceState, List<AlarmStatus>> SourcesByState;
         }
 
@@ -129,7 +129,7 @@ namespace JalvoVo
                 {
                     lock (Entries)
                     {
-                        Entries.Add(new AlarmEntry { NodeId = alarm.nodeId, BrowseName = alarm.Message });
+                        Entries.Add(new AlarmEntry { NodeId = alarm.nodeId, Text = alarm.Message });
                     }
                 }
             }

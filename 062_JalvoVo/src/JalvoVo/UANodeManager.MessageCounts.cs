@@ -222,7 +222,7 @@ namespace JalvoVo
 				// stored both as the value and under index -1.
 				metricsByNode[tag.NodeId] = new Reading
 				{
-					SequenceNumber = 1u,
+					ItemCount = 1u,
 					Value = server.UFUAConfiguration.DefaultDataIOSamplingInterval,
 					ValuesByIndex = new Dictionary<int, double>()
 				};

@@ -50,7 +50,7 @@ namespace JalvoVo
           // A new entry starts with Value set to this item's interval, so previousInterval matches
           // and only the first-item rule sends it on.
           metricsByNode[node.NodeId] =
-              new Reading { SequenceNumber = 0, Value = monitoredItem.SamplingInterval, ValuesByIndex = new Dictionary<int, double>() };
+              new Reading { ItemCount = 0, Value = monitoredItem.SamplingInterval, ValuesByIndex = new Dictionary<int, double>() };
         }
 
         if (!metricsByNode[node.NodeId].ValuesByIndex
@@ -70,7 +70,7 @@ namespace JalvoVo
         // The count goes up on every create, so itemCount == 1 marks the first item on this node.
         // That first item always reaches the drivers, even when its interval equals the stored
         // one.
-        itemCount = ++entity.SequenceNumber;
+        itemCount = ++entity.ItemCount;
         if ((entity.ValuesByIndex.Count) > 0)
         {
           // The node is sampled at the fastest rate any of its items asks for. Example: items at
@@ -159,7 +159,7 @@ namespace JalvoVo
         if (!metricsByNode.ContainsKey(node.NodeId))
         {
           metricsByNode[node.NodeId] =
-              new Reading { SequenceNumber = 0, Value = monitoredItem.SamplingInterval, ValuesByIndex = new Dictionary<int, double>() };
+              new Reading { ItemCount = 0, Value = monitoredItem.SamplingInterval, ValuesByIndex = new Dictionary<int, double>() };
         }
 
         if (!metricsByNode[node.NodeId].ValuesByIndex
@@ -178,7 +178,7 @@ namespace JalvoVo
         previousInterval = entity.Value;
         // A modify leaves the item count unchanged and only refreshes this item's interval before
         // the minimum is recomputed.
-        itemCount = entity.SequenceNumber;
+        itemCount = entity.ItemCount;
         if ((entity.ValuesByIndex.Count) > 0)
         {
           samplingInterval = entity.ValuesByIndex.Values.Min();
@@ -245,16 +245,16 @@ namespace JalvoVo
           // A delete for an untracked node leaves a fresh entry with a count of zero behind, so
           // the drivers and alarm panel are told the node is closed.
           metricsByNode[node.NodeId] =
-              new Reading { SequenceNumber = 0, Value = monitoredItem.SamplingInterval, ValuesByIndex = new Dictionary<int, double>() };
+              new Reading { ItemCount = 0, Value = monitoredItem.SamplingInterval, ValuesByIndex = new Dictionary<int, double>() };
         }
 
         var entity = metricsByNode[node.NodeId];
         previousInterval = entity.Value;
-        itemCount = entity.SequenceNumber;
+        itemCount = entity.ItemCount;
         // The count is never decremented below zero, because it is unsigned and would wrap around.
         if (itemCount > 0)
         {
-          itemCount = --entity.SequenceNumber;
+          itemCount = --entity.ItemCount;
         }
 
         if ((entity.ValuesByIndex.Count) > 0)

@@ -268,7 +268,7 @@ namespace JalvoVo
         private struct AlarmEntry
         {
             public NodeId NodeId;
-            public string BrowseName;
+            public string Text;
         }
     }
 }

@@ -32,14 +32,14 @@ namespace JalvoVo
 
         private sealed class CommentRequiredContext
         {
-            public bool UseAuditSetting;
+            public bool WasWritable;
             public TagVariableScope Binding;
 
             internal ServiceResult ReadCommentRequired(ISystemContext context, NodeState node, NumericRange indexRange, QualifiedName dataEncoding, ref object value, ref StatusCode statusCode, ref DateTime timestamp)
             {
-                // Both must hold: when UseAuditSetting is false the node always reports false,
+                // Both must hold: when WasWritable is false the node always reports false,
                 // whatever the access settings say.
-                value = UseAuditSetting && Binding.accessSettings.IsCommentRequiredOnAudit;
+                value = WasWritable && Binding.accessSettings.IsCommentRequiredOnAudit;
 
                 return Opc.Ua.ServiceResult.Good;
             }
@@ -50,7 +50,7 @@ namespace JalvoVo
             public List<UFUAModel.UFUAHistorianSettings> Settings;
             public TagVariableScope Binding;
 
-            internal void DetachHistorianHandler()
+            internal void ApplyHistorianSettings()
             {
                 // Outside shutdown this registers the node with the historian using only the first
                 // settings entry, so Settings must hold at least one item; the handler is removed

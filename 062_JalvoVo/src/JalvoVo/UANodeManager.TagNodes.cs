@@ -923,9 +923,9 @@ namespace JalvoVo
                 commentContext.Binding.accessSettings.IsCommentRequiredOnAudit = commentContext.Binding.tag.EnterCommentOnAudit;
                 commentContext.Binding.accessSettings.IsPasswordRequiredOnAudit = commentContext.Binding.tag.EnterPasswordOnAudit;
                 commentContext.Binding.accessSettings.MinAccessLevelRequiredOnAudit = commentContext.Binding.tag.MinAccessLevelRequiredOnAudit;
-                // UseAuditSetting records whether the tag was writable before any comment
+                // WasWritable records whether the tag was writable before any comment
                 // restriction removes the write bit below.
-                commentContext.UseAuditSetting = (commentContext.Binding.variable.AccessLevel & 2) == 2;
+                commentContext.WasWritable = (commentContext.Binding.variable.AccessLevel & 2) == 2;
 
                 if (commentContext.Binding.accessSettings.IsCommentRequiredOnAudit)
                 {
@@ -1004,7 +1004,7 @@ namespace JalvoVo
                         if (historianLogger != null)
                         {
                             historianContext.Binding.variable.StateChanged += new NodeStateChangedHandler(this.OnNodeStateChangedHistorian);
-                            deferredActions.Add(new Action(historianContext.DetachHistorianHandler));
+                            deferredActions.Add(new Action(historianContext.ApplyHistorianSettings));
                         }
                     }
 

@@ -21,7 +21,7 @@ namespace JalvoVo
             /// <summary>
             /// An entry resolves in three steps: node to source node, source node to its alarm
             /// list, list to the alarm with the same NodeId. When a step fails, one formatted error
-            /// naming the entry's NodeId goes into SourceNames and the entry is dropped.
+            /// naming the entry's NodeId goes into Errors and the entry is dropped.
             /// </summary>
             internal void RegisterAlarm(AlarmEntry entry)
             {
@@ -44,17 +44,17 @@ namespace JalvoVo
                         alarm = Owner.alarmStatuses[nodeId].Where(matcher.MatchesNodeId).FirstOrDefault();
                         if (alarm != null)
                         {
-                            alarm.Message = matcher.target.BrowseName;
+                            alarm.Message = matcher.target.Text;
                             // An alarm with no mapped source state still gets its Message set, but
                             // it is not queued for any source update.
                             if (Owner.sourceStateByAlarm.ContainsKey(alarm))
                             {
                                 DorsaNex.SourceState source = Owner.sourceStateByAlarm[alarm];
-                                // SourceNames is the lock object for both SourceNames and
+                                // Errors is the lock object for both Errors and
                                 // SourcesByState. RegisterAlarm can run for several entries at
                                 // once, so any new access to either collection has to take this
                                 // same lock.
-                                lock (SourceNames)
+                                lock (Errors)
                                 {
                                     if (!SourcesByState.ContainsKey(source))
                                     {
@@ -66,25 +66,25 @@ namespace JalvoVo
                         }
                         else
                         {
-                            lock (SourceNames)
+                            lock (Errors)
                             {
-                                SourceNames.Add(string.Format(Properties.Resources.RuntimeAlarmErrorAlarmNotFound, matcher.target.NodeId.ToString()));
+                                Errors.Add(string.Format(Properties.Resources.RuntimeAlarmErrorAlarmNotFound, matcher.target.NodeId.ToString()));
                             }
                         }
                     }
                     else
                     {
-                        lock (SourceNames)
+                        lock (Errors)
                         {
-                            SourceNames.Add(string.Format(Properties.Resources.RuntimeAlarmErrorTagNotFound, matcher.target.NodeId.ToString()));
+                            Errors.Add(string.Format(Properties.Resources.RuntimeAlarmErrorTagNotFound, matcher.target.NodeId.ToString()));
                         }
                     }
                 }
                 else
                 {
-                    lock (SourceNames)
+                    lock (Errors)
                     {
-                        SourceNames.Add(string.Format(Properties.Resources.RuntimeAlarmErrorNodeId, matcher.target.NodeId.ToString()));
+                        Errors.Add(string.Format(Properties.Resources.RuntimeAlarmErrorNodeId, matcher.target.NodeId.ToString()));
                     }
                 }
             }

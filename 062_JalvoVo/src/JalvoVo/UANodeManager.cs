@@ -261,7 +261,7 @@ namespace JalvoVo
                     {
                         AlarmRuntimeSetting row = new AlarmRuntimeSetting(uow);
                         row.AlarmStatusNodeId = alarm.NodeId;
-                        row.AlarmText = alarm.BrowseName;
+                        row.AlarmText = alarm.Text;
                     }
                     uow.CommitChanges();
                 }
@@ -311,7 +311,7 @@ namespace JalvoVo
                                     new AlarmEntry()
                                     {
                                         NodeId = row.AlarmStatusNodeId,
-                                        BrowseName = row.AlarmText
+                                        Text = row.AlarmText
                                     }
                                 );
                             }
@@ -331,8 +331,8 @@ namespace JalvoVo
 
         /// <summary>
         /// Reapplies the saved alarm texts to the live alarm states. Returns BadNoData when nothing
-        /// is saved or the database cannot be read, and Bad when any source name was collected as a
-        /// warning.
+        /// is saved or the database cannot be read, and Bad when any error was collected for an
+        /// entry.
         /// </summary>
         private ServiceResult RefreshAlarmStates()
         {
@@ -343,7 +343,7 @@ namespace JalvoVo
             if (alarms == null || alarms.Count == 0)
                 return new ServiceResult(StatusCodes.BadNoData);
 
-            scope.SourceNames = new List<string>();
+            scope.Errors = new List<string>();
             scope.SourcesByState = new Dictionary<SourceState, List<AlarmStatus>>();
 
             // Entries are first grouped by source state, then each source is updated once with all
@@ -353,11 +353,11 @@ namespace JalvoVo
             if (scope.SourcesByState.Count > 0)
                 Parallel.ForEach(scope.SourcesByState.Keys, source => scope.UpdateSourceAlarms(source));
 
-            if (scope.SourceNames.Count > 0)
+            if (scope.Errors.Count > 0)
             {
-                // Every collected name is logged before Bad is returned, so one failing source
+                // Every collected error is logged before Bad is returned, so one failing source
                 // does not hide the others.
-                Parallel.ForEach(scope.SourceNames, warning => DelegateCache.Instance.LogErrorMessage(warning));
+                Parallel.ForEach(scope.Errors, warning => DelegateCache.Instance.LogErrorMessage(warning));
                 return new ServiceResult(StatusCodes.Bad);
             }
 

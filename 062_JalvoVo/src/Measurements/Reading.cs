@@ -4,7 +4,7 @@ namespace Measurements
 {
     internal struct Reading
     {
-        public uint SequenceNumber;
+        public uint ItemCount;
         public double Value;
 
         /// <summary>
