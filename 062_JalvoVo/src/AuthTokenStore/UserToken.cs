@@ -144,6 +144,6 @@ namespace AuthTokenStore {
             }
         }
 
-        private void OnExpired(object _) => RemoveById((Guid) _);
+        private void OnExpired(object state) => RemoveById((Guid) state);
     }
 }

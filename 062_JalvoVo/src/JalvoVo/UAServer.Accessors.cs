@@ -49,21 +49,21 @@ namespace JalvoVo
             lock (lockObject)
             {
                 // we check if session was already there
-                if (pendingFiles.ContainsKey(sessionEventArgs.SessionIdentity))
+                if (sessionUserNames.ContainsKey(sessionEventArgs.SessionIdentity))
                 {
                     // if so we store the old userIdentity
-                    sessionEventArgs.OldUserNameIndentity = pendingFiles[sessionEventArgs.SessionIdentity];
+                    sessionEventArgs.OldUserNameIndentity = sessionUserNames[sessionEventArgs.SessionIdentity];
                 }
                 // we clear it if we have a session closing reason
                 if (reason == SessionEventReason.Closing)
                 {
                     // Removing on close means a later session reusing this id starts without an
                     // old user.
-                    pendingFiles.Remove(sessionEventArgs.SessionIdentity);
+                    sessionUserNames.Remove(sessionEventArgs.SessionIdentity);
                 }
                 else
                 {
-                    pendingFiles[sessionEventArgs.SessionIdentity] = sessionEventArgs.NewUserNameIndentity;
+                    sessionUserNames[sessionEventArgs.SessionIdentity] = sessionEventArgs.NewUserNameIndentity;
                 }
             }
 
@@ -91,11 +91,11 @@ namespace JalvoVo
         /// </summary>
         public bool IsStarted
         {
-            get { return isDiagnosticsReady; }
+            get { return isStarted; }
         }
 
-        internal Dictionary<string, ICommunicationDriver> CommDrivers => channelDrivers;
-        internal Dictionary<string, ICommunicationDriver> CommDriversDisabled => deviceDrivers;
+        internal Dictionary<string, ICommunicationDriver> CommDrivers => activeDrivers;
+        internal Dictionary<string, ICommunicationDriver> CommDriversDisabled => disabledDrivers;
         internal Dictionary<string, ICommunicationDriver> CommDriversFaulted => faultedCommDriverMap;
         internal List<SystemEventArgs> PendingSystemEvents => pendingSystemEvents;
 

@@ -116,7 +116,7 @@ namespace JalvoVo
         /// Creates the user model data layer.
         /// </summary>
         /// <returns>IDataLayer.</returns>
-        private IDataLayer CreateDataLayer(string a)
+        private IDataLayer CreateDataLayer(string connectionString)
 		{
 			/*
              ** register oid converter and xpo helper assemblies
@@ -129,7 +129,7 @@ namespace JalvoVo
 
 			try
 			{
-				var helper=new ConnectionStringParser(a);
+				var helper=new ConnectionStringParser(connectionString);
 				// Only file-backed stores take this branch: the file is copied to a temporary path
 				// and the connection string is rewritten to point at the copy, so the source file
 				// is never opened directly.
@@ -139,7 +139,7 @@ namespace JalvoVo
 					var tempFilePath=Path.GetTempFileName();
 					File.Copy(fileName, tempFilePath,true);
 					helper.UpdatePartByName(ConnectionStringPartName,tempFilePath);
-					a = helper.GetConnectionString();
+					connectionString = helper.GetConnectionString();
 					fileName = tempFilePath;
 					// Temporary copies are recorded so they can be tracked after the layer is
 					// built.
@@ -194,7 +194,7 @@ namespace JalvoVo
 				}
 			}
 
-			if (string.IsNullOrEmpty(a))
+			if (string.IsNullOrEmpty(connectionString))
 			{
 				return null;
 			}
@@ -279,7 +279,7 @@ namespace JalvoVo
 			{
                 // Non-file connection strings go to the provider chosen by XPO, creating the
                 // database and schema when absent.
-                var provider=XpoDefault.GetConnectionProvider(a,AutoCreateOption.DatabaseAndSchema);
+                var provider=XpoDefault.GetConnectionProvider(connectionString,AutoCreateOption.DatabaseAndSchema);
                 return new ThreadSafeDataLayer(reflectionDictionary,provider);
 			}
 			catch (Exception exception)
@@ -288,7 +288,7 @@ namespace JalvoVo
                  ** log to console
                  */
 
-                string msg = string.Format(Resources.ErrorOpeningDocument, XpoHelper.GetConnectionStringWithoutPassword(a), exception.InnerException != null ? exception.InnerException.Message : exception.Message);
+                string msg = string.Format(Resources.ErrorOpeningDocument, XpoHelper.GetConnectionStringWithoutPassword(connectionString), exception.InnerException != null ? exception.InnerException.Message : exception.Message);
 
                 Utils.Trace(msg);
                 Logger.WriteToEventLog(Resources.LoggerSource, msg, EventLogEntryType.Error, Utilities.Logger.LoggerDestination.Log);

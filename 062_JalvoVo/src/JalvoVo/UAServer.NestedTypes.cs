@@ -97,26 +97,26 @@ namespace JalvoVo
                             initialized = commDriver.Init(server.ActiveConnectionString);
                         }
 
-                        // A driver that returns false from Init goes into deviceDrivers. A driver
+                        // A driver that returns false from Init goes into disabledDrivers. A driver
                         // that throws goes into faultedCommDriverMap. Each driver therefore ends
                         // up in exactly one of the three maps.
                         if (initialized)
                         {
                             // Drivers may be initialized concurrently, so each shared map and the
                             // event list is locked on its own object.
-                            lock (server.channelDrivers)
+                            lock (server.activeDrivers)
                             {
                                 // Dictionary.Add throws ArgumentException on a duplicate name.
                                 // That exception is then caught below and the driver is also put
                                 // in the faulted map.
-                                server.channelDrivers.Add(Driver.Name, commDriver);
+                                server.activeDrivers.Add(Driver.Name, commDriver);
                             }
                         }
                         else
                         {
-                            lock (server.deviceDrivers)
+                            lock (server.disabledDrivers)
                             {
-                                server.deviceDrivers.Add(Driver.Name, commDriver);
+                                server.disabledDrivers.Add(Driver.Name, commDriver);
                             }
 
                             string message = String.Format(Properties.Resources.InitDriverNotInitialized, Driver.Name);

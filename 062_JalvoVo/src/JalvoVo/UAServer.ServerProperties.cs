@@ -118,8 +118,8 @@ namespace JalvoVo
                                     });
                                 }
 
-                                // Each loaded driver is initialized and so lands in channelDrivers
-                                // (running), deviceDrivers (Init returned false) or
+                                // Each loaded driver is initialized and so lands in activeDrivers
+                                // (running), disabledDrivers (Init returned false) or
                                 // faultedCommDriverMap (Init threw).
                                 var initializer = new DriverInitializer
                                 {

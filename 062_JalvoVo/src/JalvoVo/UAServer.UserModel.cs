@@ -43,11 +43,11 @@ namespace JalvoVo
         internal bool IsUserManagerEnabled()
         {
             // The flag is set before the lookup, so the database is read at most once; later calls
-            // return the cached isRunning even if the first read found no data layer or no
+            // return the cached userManagerEnabled even if the first read found no data layer or no
             // settings row.
-            if (!dataLayerInitialized)
+            if (!userManagerChecked)
             {
-                dataLayerInitialized = true;
+                userManagerChecked = true;
                 IDataLayer dl = CreateUserModelDataLayer();
                 if (dl == null)
                 {
@@ -60,13 +60,13 @@ namespace JalvoVo
                     // off.
                     if (lstSettings.Count > 0)
                     {
-                        isRunning = lstSettings[0].EnableUserManager;
-                        return isRunning;
+                        userManagerEnabled = lstSettings[0].EnableUserManager;
+                        return userManagerEnabled;
                     }
                     return false;
                 }
             }
-            return isRunning;
+            return userManagerEnabled;
         }
         internal bool TryLoadUserAccess(string strUserName, ref int nAccessMask, ref int nAccessLevel)
         {
@@ -158,7 +158,7 @@ namespace JalvoVo
         /// Unlike IsUserManagerEnabled this reads the settings every call, so a change to
         /// EnableValidationOnOS takes effect without a restart.
         /// </summary>
-        private bool _bDoOSchecksIfEnabled()
+        private bool IsValidationOnOSEnabled()
         {
             IDataLayer dl = CreateUserModelDataLayer();
             if (dl == null)
@@ -178,11 +178,11 @@ namespace JalvoVo
 
 
         #endregion
-        internal byte GetUserPermission(Opc.Ua.UserIdentity userIdentity, int nHighestAccessLeveRequestedViaHistoricalACL, int nAccessLevelsFlags, int accessFlags)
+        internal byte GetUserPermission(Opc.Ua.UserIdentity userIdentity, int requiredAccessLevel, int readAccessMask, int writeAccessMask)
         {
             int accessMask, accessLevel;
-            bool usersOn = false;
-            bool highestAccessLevelPermissionOn = false;
+            bool canRead = false;
+            bool canWrite = false;
             // Identities not created by this server, anonymous ones included, fall back to the
             // server defaults instead of a per-user mask and level.
             if (!(userIdentity is UAServer.UserIdentityEx))
@@ -197,30 +197,30 @@ namespace JalvoVo
             }
             // A positive historical ACL level acts as a hard floor: a user below it gets 0 no
             // matter what the mask allows, e.g. required 5 with level 3 gives 0.
-            if (nHighestAccessLeveRequestedViaHistoricalACL > 0 && accessLevel < nHighestAccessLeveRequestedViaHistoricalACL)
+            if (requiredAccessLevel > 0 && accessLevel < requiredAccessLevel)
             {
                 return 0;
             }
             // A zero flag set means no restriction, so the check passes even when the mask is 0.
-            if (nAccessLevelsFlags == 0 || ((accessMask & nAccessLevelsFlags) != 0))
+            if (readAccessMask == 0 || ((accessMask & readAccessMask) != 0))
             {
-                usersOn = true;
+                canRead = true;
             }
-            if (accessFlags == 0 || ((accessMask & accessFlags) != 0))
+            if (writeAccessMask == 0 || ((accessMask & writeAccessMask) != 0))
             {
-                highestAccessLevelPermissionOn = true;
+                canWrite = true;
             }
-            // Result is a two-bit value: bit 0 from the level flags, bit 1 from the access flags,
-            // so 3 means both passed, 1 only the level flags, 2 only the access flags.
-            if (usersOn && highestAccessLevelPermissionOn)
+            // Result is a two-bit value: bit 0 from the read mask, bit 1 from the write mask, so
+            // 3 means both passed, 1 only the read mask, 2 only the write mask.
+            if (canRead && canWrite)
             {
                 return 3;
             }
-            else if (usersOn)
+            else if (canRead)
             {
                 return 1;
             }
-            else if (highestAccessLevelPermissionOn)
+            else if (canWrite)
             {
                 return 2;
             }

@@ -32,21 +32,21 @@ namespace JalvoVo
         protected bool isProtected;
         FileSystemWatcher configWatcher;
         string connectionString;
-        readonly Dictionary<string, string> pendingFiles = new Dictionary<string, string>();
-        bool isDiagnosticsReady;
+        readonly Dictionary<string, string> sessionUserNames = new Dictionary<string, string>();
+        bool isStarted;
         System.Threading.ManualResetEvent stopEvent;
         object lockObject = new object(); // 对象锁
         System.Threading.Timer housekeepingTimer;
         bool isLicenceValid;
         readonly static string ConnectionStringPartName;
         IDataLayer dataLayer;
-        bool dataLayerInitialized;
-        bool isRunning;
+        bool userManagerChecked;
+        bool userManagerEnabled;
         bool isLicenceChecked;
         readonly object driverLock = new object();
         X509CertificateValidator certificateValidator;
-        Dictionary<string, ICommunicationDriver> channelDrivers;
-        Dictionary<string, ICommunicationDriver> deviceDrivers;
+        Dictionary<string, ICommunicationDriver> activeDrivers;
+        Dictionary<string, ICommunicationDriver> disabledDrivers;
         Dictionary<string, ICommunicationDriver> faultedCommDriverMap;
         List<SystemEventArgs> pendingSystemEvents;
         ConfigurationBase configuration;
@@ -71,8 +71,8 @@ namespace JalvoVo
         #region Constructors
         public UAServer()
         {
-            channelDrivers = new Dictionary<string, ICommunicationDriver>();
-            deviceDrivers = new Dictionary<string, ICommunicationDriver>();
+            activeDrivers = new Dictionary<string, ICommunicationDriver>();
+            disabledDrivers = new Dictionary<string, ICommunicationDriver>();
             faultedCommDriverMap = new Dictionary<string, ICommunicationDriver>();
             pendingSystemEvents = new List<SystemEventArgs>();
         }
@@ -154,25 +154,25 @@ namespace JalvoVo
         /// notifies subscribers of the State variable; any exception is swallowed, so callers get
         /// no failure signal.
         /// </summary>
-        public void SetSecondsAndReason(uint i, string p)
+        public void SetSecondsAndReason(uint seconds, string reason)
         {
             try
             {
                 if (ServerInternal.Status != null)
                 {
-                    ServerInternal.Status.Value.ShutdownReason = p;
-                    ServerInternal.Status.Value.SecondsTillShutdown = i;
+                    ServerInternal.Status.Value.ShutdownReason = reason;
+                    ServerInternal.Status.Value.SecondsTillShutdown = seconds;
                     ServerInternal.CurrentState = ServerState.Shutdown;
-                    ServerObjectState loggerNode =
+                    ServerObjectState serverNode =
                         (ServerObjectState)((CustomNodeManager2)ServerInternal.DiagnosticsNodeManager)
                             .FindPredefinedNode(
                             ObjectIds.Server, typeof(ServerObjectState));
-                    if (loggerNode != null)
+                    if (serverNode != null)
                     {
-                        loggerNode.ServerStatus.State
+                        serverNode.ServerStatus.State
                             .UpdateChangeMasks(
                             NodeStateChangeMasks.NonValue);
-                        loggerNode.ServerStatus.State
+                        serverNode.ServerStatus.State
                             .ClearChangeMasks(
                             ServerInternal.DefaultSystemContext,
                             true);
@@ -192,15 +192,15 @@ namespace JalvoVo
             if (ServerInternal.DiagnosticsNodeManager == null)
                 return;
 
-            ServerObjectState loggerNode =
+            ServerObjectState serverNode =
                 (ServerObjectState)((CustomNodeManager2)ServerInternal.DiagnosticsNodeManager)
                     .FindPredefinedNode(
                     ObjectIds.Server, typeof(ServerObjectState));
-            if (loggerNode != null)
+            if (serverNode != null)
             {
                 // Service level is a byte, so only 0 to 255 can be published; the write goes
                 // straight to the node value.
-                loggerNode.ServiceLevel.Value = value;
+                serverNode.ServiceLevel.Value = value;
             }
         }
         #endregion
@@ -292,10 +292,10 @@ namespace JalvoVo
                     stopEvent = null;
                 }
                 // File.Delete does not throw for a file that no longer exists, but it does throw
-                // for an invalid path or a locked file, and that would skip clearing pendingFiles.
+                // for an invalid path or a locked file, and that would skip clearing sessionUserNames.
                 serverListTempFile.ForEach(File.Delete);
                 // 清除缓存
-                pendingFiles.Clear();
+                sessionUserNames.Clear();
             }
         }
 
@@ -384,7 +384,7 @@ namespace JalvoVo
                 }
             }
             // Set last, after auditing, redundancy and history capabilities have been written.
-            isDiagnosticsReady = true;
+            isStarted = true;
         }
 
         /// <summary>
