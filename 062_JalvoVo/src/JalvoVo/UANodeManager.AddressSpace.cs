@@ -86,7 +86,7 @@ namespace JalvoVo
                                         Console.WriteLine(string.Format(CommConstants.StatusPrint,
                                             DateTime.Now,
                                             Properties.Resources.CreatingAlarms,
-                                            (int)((count * 100) / totalCount)));
+                                            (count * 100) / totalCount));
                                     }
                                     // A null result means the area produced no node; it gets no
                                     // notifier or Objects folder reference.
@@ -136,7 +136,7 @@ namespace JalvoVo
                                         Console.WriteLine(string.Format(CommConstants.StatusPrint,
                                             DateTime.Now,
                                             Properties.Resources.CreatingDriverMethods,
-                                            (int)((count * 100) / totalCount)));
+                                            (count * 100) / totalCount));
                                     }
 
                                     // Every driver gets both a write and a read method under the
@@ -177,7 +177,7 @@ namespace JalvoVo
                                         Console.WriteLine(string.Format(CommConstants.StatusPrint,
                                             DateTime.Now,
                                             Properties.Resources.CreatingDiagnostic,
-                                            (int)((count * 100) / totalCount)));
+                                            (count * 100) / totalCount));
                                     }
                                     BuildDiagnosticsNodes(driver, diagnosticsRootFolder.NodeId, diagnosticsRootFolder);
                                 }
@@ -258,7 +258,7 @@ namespace JalvoVo
                                         Console.WriteLine(string.Format(CommConstants.StatusPrint,
                                             DateTime.Now,
                                             Properties.Resources.CreatingAddressSpace,
-                                            (int)((count * 100) / totalCount)));
+                                            (count * 100) / totalCount));
                                     }
                                     BuildTagNode(rootTag, baseFolderTags.NodeId, baseFolderTags);
                                 }
@@ -273,7 +273,7 @@ namespace JalvoVo
                                         Console.WriteLine(string.Format(CommConstants.StatusPrint,
                                             DateTime.Now,
                                             Properties.Resources.CreatingAddressSpace,
-                                            (int)((count * 100) / totalCount)));
+                                            (count * 100) / totalCount));
                                     }
                                     CreateFolder(folder, baseFolderTags.NodeId, baseFolderTags);
                                 }
@@ -339,7 +339,7 @@ namespace JalvoVo
                                                 Console.WriteLine(string.Format(CommConstants.StatusPrint,
                                                     DateTime.Now,
                                                     Properties.Resources.InitializingDataLoggers,
-                                                    (int)((count * 100) / totalCount)));
+                                                    (count * 100) / totalCount));
                                             }
                                             // Only columns that pass IsColumnNodeRegistered are
                                             // set up; the rest are excluded from the logger
@@ -1012,7 +1012,7 @@ namespace JalvoVo
                                 Console.WriteLine(string.Format(CommConstants.StatusPrint,
                                     DateTime.Now,
                                     Properties.Resources.CreatingDynamics,
-                                    (int)((count * 100) / totalDrivers)));
+                                    (count * 100) / totalDrivers));
                             }
                             Dictionary<UFUATag, string> dynamicsDefinition = new Dictionary<UFUATag, string>();
                             // Driver keys are matched case-insensitively against the bracketed
@@ -1059,7 +1059,7 @@ namespace JalvoVo
                                             MonitoredItemParameter =
                                             new MonitoredItemParameter()
                                             {
-                                                SamplingInterval = (int)(tag.InputTagPollingTime == 0 ? ConfigPollingTime : tag.InputTagPollingTime),
+                                                SamplingInterval = tag.InputTagPollingTime == 0 ? ConfigPollingTime : tag.InputTagPollingTime,
                                                 AnalogCorrectActive = tag.AnalogCorrect,
                                                 AnalogCorrectRangeVariation = tag.AnalogCorrectRangVariation,
                                                 AnalogCorrectPercentVariation = tag.AnalogCorrectPercentVariation,
@@ -1090,7 +1090,7 @@ namespace JalvoVo
                                             MonitoredItemParameter =
                                             new MonitoredItemParameter()
                                             {
-                                                SamplingInterval = (int)(tag.OutputTagPollingTime == 0 ? ConfigPollingTime : tag.OutputTagPollingTime),
+                                                SamplingInterval = tag.OutputTagPollingTime == 0 ? ConfigPollingTime : tag.OutputTagPollingTime,
                                                 AnalogCorrectActive = tag.AnalogCorrect,
                                                 AnalogCorrectRangeVariation = tag.AnalogCorrectRangVariation,
                                                 AnalogCorrectPercentVariation = tag.AnalogCorrectPercentVariation,
@@ -1177,10 +1177,10 @@ namespace JalvoVo
                                     switch (tag.TagDataArea)
                                     {
                                         case TagDataArea.Input:
-                                            UpdateInputAddressStatus(tag.Id, (uint)(StatusCodes.Bad | StatusCodes.SourceNotSupported));
+                                            UpdateInputAddressStatus(tag.Id, StatusCodes.Bad | StatusCodes.SourceNotSupported);
                                             break;
                                         case TagDataArea.Output:
-                                            UpdateOutputAddressStatus(tag.Id, (uint)(StatusCodes.Bad | StatusCodes.SourceNotSupported));
+                                            UpdateOutputAddressStatus(tag.Id, StatusCodes.Bad | StatusCodes.SourceNotSupported);
                                             break;
                                     }
                                 }
@@ -1212,10 +1212,10 @@ namespace JalvoVo
                                 switch (tag.TagDataArea)
                                 {
                                     case TagDataArea.Input:
-                                        UpdateInputAddressStatus(tag.Id, (uint)(StatusCodes.Bad | StatusCodes.SourceNotSupported));
+                                        UpdateInputAddressStatus(tag.Id, StatusCodes.Bad | StatusCodes.SourceNotSupported);
                                         break;
                                     case TagDataArea.Output:
-                                        UpdateOutputAddressStatus(tag.Id, (uint)(StatusCodes.Bad | StatusCodes.SourceNotSupported));
+                                        UpdateOutputAddressStatus(tag.Id, StatusCodes.Bad | StatusCodes.SourceNotSupported);
                                         break;
                                 }
                             });

@@ -41,7 +41,7 @@ namespace JalvoVo
             };
             // Display and symbolic names are taken from the browse name, so all three always match
             // the area name.
-            folder.DisplayName = (LocalizedText)folder.BrowseName.Name;
+            folder.DisplayName = folder.BrowseName.Name;
             folder.SymbolicName = folder.BrowseName.Name;
             //--------------- EVENT ----------------
             // Enables the generation of events and subscribing to events
@@ -209,7 +209,7 @@ namespace JalvoVo
             method.SymbolicName = method.BrowseName.Name;
             // Display and symbolic names repeat the browse name so clients see the same method
             // name everywhere.
-            method.DisplayName = (LocalizedText)method.BrowseName.Name;
+            method.DisplayName = method.BrowseName.Name;
             // Reference Type Id
             method.ReferenceTypeId = ReferenceTypeIds.HasComponent;
             // User Executable
@@ -223,13 +223,13 @@ namespace JalvoVo
             {
                 // Id
                 NodeId = new NodeId($"{methodName}/{Resources.IIgGpXaVqR_cQ3ioIvvFt}", NamespaceIndex),
-                BrowseName = (QualifiedName)Resources.IIgGpXaVqR_cQ3ioIvvFt,
+                BrowseName = Resources.IIgGpXaVqR_cQ3ioIvvFt,
                 ValueRank = 1
             };
             // The input argument property follows the standard layout for method arguments: a
             // PropertyType variable of Argument values, referenced by HasProperty, with ValueRank
             // 1 because it holds a one-dimensional array.
-            method.InputArguments.DisplayName = (LocalizedText)method.InputArguments.BrowseName.Name;
+            method.InputArguments.DisplayName = method.InputArguments.BrowseName.Name;
             method.InputArguments.TypeDefinitionId = VariableTypeIds.PropertyType;
             method.InputArguments.ReferenceTypeId = ReferenceTypeIds.HasProperty;
             method.InputArguments.DataType = DataTypeIds.Argument;
@@ -256,12 +256,12 @@ namespace JalvoVo
             {
                 // Id
                 NodeId = new NodeId($"{methodName}/{Resources.IIgGpXaVqR_ai8YbKQGLk}", NamespaceIndex),
-                BrowseName = (QualifiedName)Resources.IIgGpXaVqR_ai8YbKQGLk,
+                BrowseName = Resources.IIgGpXaVqR_ai8YbKQGLk,
                 ValueRank = 1
             };
             // The output property uses the same argument layout as the input property, with its
             // own node id built from the method name.
-            method.OutputArguments.DisplayName = (LocalizedText)method.OutputArguments.BrowseName.Name;
+            method.OutputArguments.DisplayName = method.OutputArguments.BrowseName.Name;
             method.OutputArguments.TypeDefinitionId = VariableTypeIds.PropertyType;
             method.OutputArguments.ReferenceTypeId = ReferenceTypeIds.HasProperty;
             method.OutputArguments.DataType = DataTypeIds.Argument;

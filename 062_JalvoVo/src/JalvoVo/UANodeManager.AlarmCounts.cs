@@ -37,42 +37,42 @@ namespace JalvoVo
 					// The delta is added to the current value, so counts stay right only if every
 					// change is reported exactly once.
 					alarmPanel.AlarmsNumEnabled.Value += e.NumEnabled;
-					((BaseVariableState)alarmPanel.AlarmsNumEnabled).Timestamp = System.DateTime.UtcNow;
+					alarmPanel.AlarmsNumEnabled.Timestamp = System.DateTime.UtcNow;
 					QueueNodeChange(alarmPanel.AlarmsNumEnabled);
 				}
 
 				if (e.NumShelved != 0)
 				{
 					alarmPanel.AlarmsNumShelved.Value += e.NumShelved;
-					((BaseVariableState)alarmPanel.AlarmsNumShelved).Timestamp = System.DateTime.UtcNow;
+					alarmPanel.AlarmsNumShelved.Timestamp = System.DateTime.UtcNow;
 					QueueNodeChange(alarmPanel.AlarmsNumShelved);
 				}
 
 				if (e.NumActiveOn != 0)
 				{
 					alarmPanel.AlarmsNumActiveOn.Value += e.NumActiveOn;
-					((BaseVariableState)alarmPanel.AlarmsNumActiveOn).Timestamp = System.DateTime.UtcNow;
+					alarmPanel.AlarmsNumActiveOn.Timestamp = System.DateTime.UtcNow;
 					QueueNodeChange(alarmPanel.AlarmsNumActiveOn);
 				}
 
 				if (e.NumActiveOff != 0)
 				{
 					alarmPanel.AlarmsNumActiveOff.Value += e.NumActiveOff;
-					((BaseVariableState)alarmPanel.AlarmsNumActiveOff).Timestamp = System.DateTime.UtcNow;
+					alarmPanel.AlarmsNumActiveOff.Timestamp = System.DateTime.UtcNow;
 					QueueNodeChange(alarmPanel.AlarmsNumActiveOff);
 				}
 
 				if (e.NumActiveOnOff != 0)
 				{
 					alarmPanel.AlarmsNumActiveOnOff.Value += e.NumActiveOnOff;
-					((BaseVariableState)alarmPanel.AlarmsNumActiveOnOff).Timestamp = System.DateTime.UtcNow;
+					alarmPanel.AlarmsNumActiveOnOff.Timestamp = System.DateTime.UtcNow;
 					QueueNodeChange(alarmPanel.AlarmsNumActiveOnOff);
 				}
 
 				if (e.NumNotAck != 0)
 				{
 					alarmPanel.AlarmsNumNotAck.Value += e.NumNotAck;
-					((BaseVariableState)alarmPanel.AlarmsNumNotAck).Timestamp = System.DateTime.UtcNow;
+					alarmPanel.AlarmsNumNotAck.Timestamp = System.DateTime.UtcNow;
 					QueueNodeChange(alarmPanel.AlarmsNumNotAck);
 				}
 			}
@@ -115,7 +115,7 @@ namespace JalvoVo
 								nodeStateVal = nodeStateVal + e.NumShelved;
 								// The sum is turned back into the node's declared built-in type so
 								// the variable keeps its data type.
-								BuiltInType builtInType = TypeInfo.GetBuiltInType(shelvedStateNode.DataType, (ITypeTable)(base.Server.TypeTree));
+								BuiltInType builtInType = TypeInfo.GetBuiltInType(shelvedStateNode.DataType, base.Server.TypeTree);
 								// When the value cannot be converted, or the sum does not fit the
 								// target type (for example, a negative result in an unsigned
 								// counter), the exception is swallowed. The node then keeps its
@@ -145,7 +145,7 @@ namespace JalvoVo
 								nodeStateVal = Convert.ToInt64(enabledStateNode.Value);
 
 								nodeStateVal = nodeStateVal + e.NumEnabled;
-								BuiltInType builtInType = TypeInfo.GetBuiltInType(enabledStateNode.DataType, (ITypeTable)(base.Server.TypeTree));
+								BuiltInType builtInType = TypeInfo.GetBuiltInType(enabledStateNode.DataType, base.Server.TypeTree);
 								enabledStateNode.Value = ConvertValue(nodeStateVal, builtInType, 0u, null, false);
 								QueueNodeChange(enabledStateNode);
 							}
@@ -170,7 +170,7 @@ namespace JalvoVo
 								nodeStateVal = Convert.ToInt64(activeOnStateNode.Value);
 
 								nodeStateVal = nodeStateVal + e.NumActiveOn;
-								BuiltInType builtInType = TypeInfo.GetBuiltInType(activeOnStateNode.DataType, (ITypeTable)(base.Server.TypeTree));
+								BuiltInType builtInType = TypeInfo.GetBuiltInType(activeOnStateNode.DataType, base.Server.TypeTree);
 								activeOnStateNode.Value = ConvertValue(nodeStateVal, builtInType, 0u, null, false);
 								QueueNodeChange(activeOnStateNode);
 							}
@@ -195,7 +195,7 @@ namespace JalvoVo
 								nodeStateVal = Convert.ToInt64(activeOffStateNode.Value);
 
 								nodeStateVal = nodeStateVal + e.NumActiveOff;
-								BuiltInType builtInType = TypeInfo.GetBuiltInType(activeOffStateNode.DataType, (ITypeTable)(base.Server.TypeTree));
+								BuiltInType builtInType = TypeInfo.GetBuiltInType(activeOffStateNode.DataType, base.Server.TypeTree);
 								activeOffStateNode.Value = ConvertValue(nodeStateVal, builtInType, 0u, null, false);
 								QueueNodeChange(activeOffStateNode);
 							}
@@ -220,7 +220,7 @@ namespace JalvoVo
 								nodeStateVal = Convert.ToInt64(activeOnOffStateNode.Value);
 
 								nodeStateVal = nodeStateVal + e.NumActiveOnOff;
-								BuiltInType builtInType = TypeInfo.GetBuiltInType(activeOnOffStateNode.DataType, (ITypeTable)(base.Server.TypeTree));
+								BuiltInType builtInType = TypeInfo.GetBuiltInType(activeOnOffStateNode.DataType, base.Server.TypeTree);
 								activeOnOffStateNode.Value = ConvertValue(nodeStateVal, builtInType, 0u, null, false);
 								QueueNodeChange(activeOnOffStateNode);
 							}
@@ -245,7 +245,7 @@ namespace JalvoVo
 								nodeStateVal = Convert.ToInt64(notAckStateNode.Value);
 
 								nodeStateVal = nodeStateVal + e.NumNotAck;
-								BuiltInType builtInType = TypeInfo.GetBuiltInType(notAckStateNode.DataType, (ITypeTable)(base.Server.TypeTree));
+								BuiltInType builtInType = TypeInfo.GetBuiltInType(notAckStateNode.DataType, base.Server.TypeTree);
 								notAckStateNode.Value = ConvertValue(nodeStateVal, builtInType, 0u, null, false);
 								QueueNodeChange(notAckStateNode);
 							}

@@ -328,7 +328,7 @@ namespace JalvoVo
 					// One-shot timer: the -1 ms period means it fires once after the configured
 					// delay, and a new one starts only while systemTagTimer is null and no sampling
 					// is active.
-					this.systemTagTimer = new Timer(new TimerCallback(this.RefreshMonitoredValues), this, TimeSpan.FromMilliseconds((double)Properties.Settings.Default.DelayUpdateSystemTags), TimeSpan.FromMilliseconds(-1.0));
+					this.systemTagTimer = new Timer(new TimerCallback(this.RefreshMonitoredValues), this, TimeSpan.FromMilliseconds(Properties.Settings.Default.DelayUpdateSystemTags), TimeSpan.FromMilliseconds(-1.0));
 				}
 			}
 		}

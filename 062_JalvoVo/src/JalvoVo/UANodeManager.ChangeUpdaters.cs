@@ -266,7 +266,7 @@ namespace JalvoVo
 
                 // The state is treated as a bit mask, and only the Enabled bit decides
                 // whether the nodes are removed.
-                if (((DorsaNex.AlarmState)statusHolder.alarmStatus.state & DorsaNex.AlarmState.Enabled) == DorsaNex.AlarmState.Enabled)
+                if ((statusHolder.alarmStatus.state & DorsaNex.AlarmState.Enabled) == DorsaNex.AlarmState.Enabled)
                 {
                     List<NodeId> alarmNodeIds;
                     alarmNodeIds = (from dictTmp in nodeManager.alarmStatuses where statusHolder.MatchesAlarmStatus(dictTmp) select dictTmp.Key).ToList();
@@ -309,7 +309,7 @@ namespace JalvoVo
                 }
                 statusHolder.alarmStatus.ActivationValueQuality = dataValue.StatusCode.Code;
 
-                if (((DorsaNex.AlarmState)statusHolder.alarmStatus.state & DorsaNex.AlarmState.Enabled) != DorsaNex.AlarmState.Enabled)
+                if ((statusHolder.alarmStatus.state & DorsaNex.AlarmState.Enabled) != DorsaNex.AlarmState.Enabled)
                 {
                     return;
                 }

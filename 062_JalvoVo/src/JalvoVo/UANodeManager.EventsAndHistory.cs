@@ -302,12 +302,12 @@ namespace JalvoVo
                      // instead of the start, which reverses the order in which they are returned.
                      if (readState.hasOverflowed)
                      {
-                         newvalue = (BaseEventState)readState.pendingEvents.Last.Value;
+                         newvalue = readState.pendingEvents.Last.Value;
                          readState.pendingEvents.RemoveLast();
                      }
                      else
                      {
-                         newvalue = (BaseEventState)readState.pendingEvents.First.Value;
+                         newvalue = readState.pendingEvents.First.Value;
                          readState.pendingEvents.RemoveFirst();
                      }
                      values.Events.Add(BuildEventFields(readState, newvalue));

@@ -291,7 +291,7 @@ namespace JalvoVo
             var sourceMessage = string.Format(Resources.SourceNodeLogWithName, e.nodeId, e.name);
 
             var eventMessage = string.Format(Resources.RecyclingDataEventLog, e.count);
-            RaiseSystemEvents((NodeId)e.nodeId, sourceMessage, eventMessage, EventSeverity.Low, DateTime.UtcNow, null, false);
+            RaiseSystemEvents(e.nodeId, sourceMessage, eventMessage, EventSeverity.Low, DateTime.UtcNow, null, false);
         }
 
         private void OnDataFlushed(object sender, FlushedDataArgs e)

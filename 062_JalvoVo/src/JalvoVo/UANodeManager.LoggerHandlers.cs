@@ -243,7 +243,7 @@ namespace JalvoVo
                 };
                 // The current value is read into a fresh DataValue. Its server timestamp is set to
                 // the moment of the change.
-                result = node.ReadAttribute(context, (uint)Attributes.Value, NumericRange.Empty, null, dNewValue);
+                result = node.ReadAttribute(context, Attributes.Value, NumericRange.Empty, null, dNewValue);
             }
             else
             {
@@ -283,7 +283,7 @@ namespace JalvoVo
                 StatusCode = StatusCodes.Good
             };
 
-            node.ReadAttribute(context, (uint)Attributes.Value, NumericRange.Empty, null, updater.dataValue);
+            node.ReadAttribute(context, Attributes.Value, NumericRange.Empty, null, updater.dataValue);
 
             // All settings share one updater, so ApplyRecordingSetting runs on the same instance
             // from several threads at once.
@@ -317,7 +317,7 @@ namespace JalvoVo
                 SourceTimestamp = DateTime.MinValue,
                 StatusCode = StatusCodes.Good
             };
-            node.ReadAttribute(writer.systemContext, (uint)Attributes.Value, NumericRange.Empty, null, counterValue);
+            node.ReadAttribute(writer.systemContext, Attributes.Value, NumericRange.Empty, null, counterValue);
 
             // A zero counter means nothing to record. This check also ends the callback that fires
             // again after the counter is written back to zero below.
@@ -345,7 +345,7 @@ namespace JalvoVo
             };
 
             // 記録カウンタをデフォルト値(0)に戻す。
-            if (!ServiceResult.IsGood(node.WriteAttribute(writer.systemContext, (uint)Attributes.Value, NumericRange.Empty, newValue)))
+            if (!ServiceResult.IsGood(node.WriteAttribute(writer.systemContext, Attributes.Value, NumericRange.Empty, newValue)))
             {
                 return;
             }
@@ -373,7 +373,7 @@ namespace JalvoVo
                 SourceTimestamp = DateTime.MinValue,
                 StatusCode = StatusCodes.Good
             };
-            node.ReadAttribute(context, (uint)Attributes.Value, NumericRange.Empty, null, dNewValue);
+            node.ReadAttribute(context, Attributes.Value, NumericRange.Empty, null, dNewValue);
 
             // Only a non-zero reset signal acts. Writing the signal back to its default fires this
             // handler again, and that call stops here.
@@ -396,7 +396,7 @@ namespace JalvoVo
                 };
 
                 // リセット信号をデフォルトの値に戻す
-                if (!ServiceResult.IsGood(node.WriteAttribute(context, (uint)Attributes.Value, NumericRange.Empty, newValue)))
+                if (!ServiceResult.IsGood(node.WriteAttribute(context, Attributes.Value, NumericRange.Empty, newValue)))
                 {
                     return;
                 }
@@ -428,7 +428,7 @@ namespace JalvoVo
                 SourceTimestamp = DateTime.MinValue,
                 StatusCode = StatusCodes.Good
             };
-            updater.nodeState.ReadAttribute(updater.systemContext, (uint)Attributes.Value, NumericRange.Empty, null, updater.dataValue);
+            updater.nodeState.ReadAttribute(updater.systemContext, Attributes.Value, NumericRange.Empty, null, updater.dataValue);
 
             // Every setting for the node is updated concurrently through a single shared updater.
             Parallel.ForEach(dataLoggerSettingsByNode[updater.nodeState.NodeId],
@@ -454,7 +454,7 @@ namespace JalvoVo
                     SourceTimestamp = DateTime.MinValue,
                     StatusCode = StatusCodes.Good
                 };
-                node.ReadAttribute(state.systemContext, (uint)Attributes.Value, NumericRange.Empty, null, state.dataValue);
+                node.ReadAttribute(state.systemContext, Attributes.Value, NumericRange.Empty, null, state.dataValue);
             }
             else
             {

@@ -226,7 +226,7 @@ namespace JalvoVo
 					Value = server.UFUAConfiguration.DefaultDataIOSamplingInterval,
 					ValuesByIndex = new Dictionary<int, double>()
 				};
-				metricsByNode[tag.NodeId].ValuesByIndex.Add(-1, (double)server.UFUAConfiguration.DefaultDataIOSamplingInterval);
+				metricsByNode[tag.NodeId].ValuesByIndex.Add(-1, server.UFUAConfiguration.DefaultDataIOSamplingInterval);
 			}
 		}
 

@@ -65,9 +65,9 @@ namespace JalvoVo
                                 IsAbstract = false,
                                 NodeId = FromGuidToNodeId(ufuaPrototype.NodeId),
                                 BrowseName = new QualifiedName(ufuaPrototype.Name, NamespaceIndex),
-                                DisplayName = (LocalizedText)ufuaPrototype.Name,
+                                DisplayName = ufuaPrototype.Name,
                                 SymbolicName = ufuaPrototype.Name,
-                                Description = (LocalizedText)ufuaPrototype.Description,
+                                Description = ufuaPrototype.Description,
                             };
 
                             // Folders and members are ordered by the integer value of their Type,
@@ -185,7 +185,7 @@ namespace JalvoVo
                 BaseObjectState object_SingleInstance = new BaseObjectState(parentFolder)
                 {
                     BrowseName = new QualifiedName(ufuaTag.Name, base.NamespaceIndex),
-                    DisplayName = (LocalizedText)ufuaTag.Name,
+                    DisplayName = ufuaTag.Name,
                     SymbolicName = ufuaTag.Name,
                     TypeDefinitionId = typeDefinitionId,
                     ReferenceTypeId = ReferenceTypeIds.HasComponent,

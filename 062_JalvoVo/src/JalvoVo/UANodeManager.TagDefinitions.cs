@@ -274,7 +274,7 @@ namespace JalvoVo
                         NodeId = child.NodeId,
                         DynamicSettings = dynamicSettings,
                         DataType = (child as BaseVariableState).DataType,
-                        ArrayDimension = (uint)((child as BaseVariableState).ArrayDimensions != null && (child as BaseVariableState).ArrayDimensions.Count > 0 ? (child as BaseVariableState).ArrayDimensions[0] : 0),
+                        ArrayDimension = (child as BaseVariableState).ArrayDimensions != null && (child as BaseVariableState).ArrayDimensions.Count > 0 ? (child as BaseVariableState).ArrayDimensions[0] : 0,
                         MemberOrder = tags.Count + startIndex,
                         InitialValue = (child as BaseVariableState).Value,
                         Name = $"{child.BrowseName.NamespaceIndex}_{child.BrowseName.Name}"

@@ -115,10 +115,9 @@ namespace JalvoVo
             // 更新节点状态
             SetServerState(newstate);
 
-            // The Server node belongs to the diagnostics node manager; the cast assumes that
-            // manager derives from CustomNodeManager2.
+            // The Server node belongs to the diagnostics node manager.
             ServerObjectState serverNode =
-                (ServerObjectState)((CustomNodeManager2)ServerInternal.DiagnosticsNodeManager)
+                (ServerObjectState)ServerInternal.DiagnosticsNodeManager
                     .FindPredefinedNode(
                     ObjectIds.Server, typeof(ServerObjectState));
 
@@ -164,7 +163,7 @@ namespace JalvoVo
                     ServerInternal.Status.Value.SecondsTillShutdown = seconds;
                     ServerInternal.CurrentState = ServerState.Shutdown;
                     ServerObjectState serverNode =
-                        (ServerObjectState)((CustomNodeManager2)ServerInternal.DiagnosticsNodeManager)
+                        (ServerObjectState)ServerInternal.DiagnosticsNodeManager
                             .FindPredefinedNode(
                             ObjectIds.Server, typeof(ServerObjectState));
                     if (serverNode != null)
@@ -193,7 +192,7 @@ namespace JalvoVo
                 return;
 
             ServerObjectState serverNode =
-                (ServerObjectState)((CustomNodeManager2)ServerInternal.DiagnosticsNodeManager)
+                (ServerObjectState)ServerInternal.DiagnosticsNodeManager
                     .FindPredefinedNode(
                     ObjectIds.Server, typeof(ServerObjectState));
             if (serverNode != null)
@@ -339,7 +338,7 @@ namespace JalvoVo
 
             LicenseView.Read();
 
-            serverNode = (ServerObjectState)((CustomNodeManager2)ServerInternal.DiagnosticsNodeManager)
+            serverNode = (ServerObjectState)ServerInternal.DiagnosticsNodeManager
                 .FindPredefinedNode(ObjectIds.Server, typeof(ServerObjectState));
             if (serverNode != null)
             {
@@ -350,7 +349,7 @@ namespace JalvoVo
             }
             // Each history capability property is looked up by browse name and set to true only
             // when it exists and is a PropertyState; missing ones are skipped.
-            historyCapabilitiesNode = (BaseObjectState)((CustomNodeManager2)ServerInternal.DiagnosticsNodeManager)
+            historyCapabilitiesNode = (BaseObjectState)ServerInternal.DiagnosticsNodeManager
                 .FindPredefinedNode(ObjectIds.HistoryServerCapabilities, typeof(BaseObjectState));
             if (historyCapabilitiesNode != null)
             {
