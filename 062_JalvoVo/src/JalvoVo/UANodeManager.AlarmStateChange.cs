@@ -25,7 +25,7 @@ namespace JalvoVo
 				SourceTimestamp = DateTime.MinValue,
 				StatusCode = StatusCodes.Good
 			};
-			node.ReadAttribute(context, 13U, NumericRange.Empty, null, value);
+			node.ReadAttribute(context, Attributes.Value, NumericRange.Empty, null, value);
 			// Any nonzero value counts as on; a null value converts to 0.0 and so reads as off.
 			bool state = !(Convert.ToDouble(value.Value) == 0.0);
 			// Tags are fired in parallel, so no order among them is kept; the node must have an
@@ -47,7 +47,7 @@ namespace JalvoVo
 					SourceTimestamp = DateTime.MinValue,
 					StatusCode = StatusCodes.Good
 				};
-				node.ReadAttribute(context, 13U, NumericRange.Empty, null, value);
+				node.ReadAttribute(context, Attributes.Value, NumericRange.Empty, null, value);
 				if (this.historianEntities.ContainsKey(node.NodeId))
 				{
 					UFUAHistorianLogEntity ufuahistorianLogEntity = this.historianEntities[node.NodeId];
@@ -75,7 +75,7 @@ namespace JalvoVo
 					SourceTimestamp = DateTime.MinValue,
 					StatusCode = StatusCodes.Good
 				};
-				node.ReadAttribute(context, 13U, NumericRange.Empty, null, value);
+				node.ReadAttribute(context, Attributes.Value, NumericRange.Empty, null, value);
 				if (this.auditEntries.ContainsKey(node.NodeId) && this.mapNodeStateToAccessSettings.ContainsKey(node))
 				{
 					UFUAHistorianLogEntity ufuahistorianLogEntity = this.auditEntries[node.NodeId];

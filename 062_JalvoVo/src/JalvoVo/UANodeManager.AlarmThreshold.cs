@@ -197,7 +197,7 @@ namespace JalvoVo
                     {
                         // The quality is set before the tag is resolved. An activation tag that
                         // does not resolve still leaves this quality in place.
-                        alarmStatus.ActivationValueQuality = 0x40920000u;
+                        alarmStatus.ActivationValueQuality = StatusCodes.UncertainInitialValue;
 
                         NodeId tagActivationValueResolvedNodeId = Threshold.ActivationValueTag.ResolveNodeId(nodeManager.NamespaceIndex);
 
@@ -223,7 +223,7 @@ namespace JalvoVo
                     if (Threshold.HighHighLimitTag.IsEmpty() == false)
                     {
                         // Index 0 matches Limits[0], the HighHigh limit.
-                        alarmStatus.LimitsQuality[0] = 0x40920000u;
+                        alarmStatus.LimitsQuality[0] = StatusCodes.UncertainInitialValue;
 
                         NodeId tagHighHighLimitResolvedNodeId = Threshold.HighHighLimitTag.ResolveNodeId(nodeManager.NamespaceIndex);
 
@@ -249,7 +249,7 @@ namespace JalvoVo
                     if (Threshold.HighLimitTag.IsEmpty() == false)
                     {
                         // Index 1 matches Limits[1], the High limit.
-                        alarmStatus.LimitsQuality[1] = 0x40920000u;
+                        alarmStatus.LimitsQuality[1] = StatusCodes.UncertainInitialValue;
 
                         NodeId tagHighLimitResolvedNodeId = Threshold.HighLimitTag.ResolveNodeId(nodeManager.NamespaceIndex);
 
@@ -275,7 +275,7 @@ namespace JalvoVo
                     if (Threshold.LowLimitTag.IsEmpty() == false)
                     {
                         // Index 2 matches Limits[2], the Low limit.
-                        alarmStatus.LimitsQuality[2] = 0x40920000u;
+                        alarmStatus.LimitsQuality[2] = StatusCodes.UncertainInitialValue;
 
                         NodeId tagLowLimitResolvedNodeId = Threshold.LowLimitTag.ResolveNodeId(nodeManager.NamespaceIndex);
 
@@ -301,7 +301,7 @@ namespace JalvoVo
                     if (Threshold.LowLowLimitTag.IsEmpty() == false)
                     {
                         // Index 3 matches Limits[3], the LowLow limit.
-                        alarmStatus.LimitsQuality[3] = 0x40920000u;
+                        alarmStatus.LimitsQuality[3] = StatusCodes.UncertainInitialValue;
 
                         NodeId tagLowLowLimitResolvedNodeId = Threshold.LowLowLimitTag.ResolveNodeId(nodeManager.NamespaceIndex);
 
