@@ -1129,11 +1129,9 @@ namespace JalvoVo
                                 {
                                     tag.DataType = (mapNodeIdToNodeState[tag.NodeId] as MethodState).ReferenceTypeId;
                                 }
-                                NodeState node1 = mapNodeIdToNodeState[tag.NodeId];
-
                                 // Each node is bound to its driver before the driver receives its
                                 // dynamics.
-                                BindDriver(node1, driver);
+                                BindDriver(mapNodeIdToNodeState[tag.NodeId], driver);
 
                                 dynamicTagslist.Add(tag);
                             }

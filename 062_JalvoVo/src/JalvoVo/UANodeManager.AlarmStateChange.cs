@@ -266,8 +266,7 @@ namespace JalvoVo
 			SourceState source = (SourceState)sender;
 			NodeId nodeId = ((NodeState)source).NodeId;
 			bool startTimer = true;
-			object obj = this.syncLock;
-			lock (obj)
+			lock (this.syncLock)
 			{
 				if (e.isMessage)
 				{
@@ -320,8 +319,7 @@ namespace JalvoVo
 
 		private void StartSystemTagTimer()
 		{
-			object syncLock = this.syncLock;
-			lock (syncLock)
+			lock (this.syncLock)
 			{
 				if (!this.hasActiveSampling && this.systemTagTimer == null)
 				{

@@ -281,8 +281,7 @@ namespace JalvoVo
         {
             public AlarmStatus alarmStatus;
             internal bool MatchesAlarmStatus(KeyValuePair<NodeId, List<AlarmStatus>> c) {
-                KeyValuePair<NodeId, List<AlarmStatus>> kvp = c;
-                return (kvp.Value.Contains(alarmStatus));
+                return (c.Value.Contains(alarmStatus));
             }
         }
 
@@ -327,8 +326,7 @@ namespace JalvoVo
         {
             public AlarmStatus alarmStatus;
             internal bool MatchesActivationStatus(KeyValuePair<NodeId, List<AlarmStatus>> c) {
-                KeyValuePair<NodeId, List<AlarmStatus>> kvp = c;
-                return (kvp.Value.Contains(alarmStatus));
+                return (c.Value.Contains(alarmStatus));
             }
         }
 

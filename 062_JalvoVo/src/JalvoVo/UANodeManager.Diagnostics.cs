@@ -101,10 +101,10 @@ namespace JalvoVo
 
 			// The driver name is passed as the instance so BindDriver can tie each method to this
 			// driver.
-			var resumeNode = CreateMethod(ResourceDecryptor.GetResourceString(760), new GenericMethodCalledEventHandler(OnResumeDiagnostic), name, Methods.NodeId, Methods);
-			var suspendNode = CreateMethod(ResourceDecryptor.GetResourceString(796), new GenericMethodCalledEventHandler(OnSuspendDiagnostic), name, Methods.NodeId, Methods);
+			CreateMethod(ResourceDecryptor.GetResourceString(760), new GenericMethodCalledEventHandler(OnResumeDiagnostic), name, Methods.NodeId, Methods);
+			CreateMethod(ResourceDecryptor.GetResourceString(796), new GenericMethodCalledEventHandler(OnSuspendDiagnostic), name, Methods.NodeId, Methods);
 
-			var resetNode = CreateMethod(ResourceDecryptor.GetResourceString(834), new GenericMethodCalledEventHandler(OnResetDiagnostic), name, Methods.NodeId, Methods);
+			CreateMethod(ResourceDecryptor.GetResourceString(834), new GenericMethodCalledEventHandler(OnResetDiagnostic), name, Methods.NodeId, Methods);
 
 			return CommDriver;
 		}

@@ -300,8 +300,7 @@ namespace JalvoVo
 
             // The list is both the lock object and the guarded set, so every reader and writer of
             // activeErrors must lock this same instance.
-            List<string> connList = activeErrors;
-            lock (connList)
+            lock (activeErrors)
             {
                 string connString = string.Format(Resources.FlushedDbConnectionStringRemoved, ResourceTextTwo, e.connection);
                 activeErrors.Remove(connString);
@@ -354,8 +353,7 @@ namespace JalvoVo
             bool localError = false;
             bool alert = false;
 
-            List<string> connList = activeErrors;
-            lock (connList)
+            lock (activeErrors)
             {
                 string connString = string.Format(Resources.FlushedDbConnectionStringRemoved, ResourceTextTwo, e.connection);
                 // Only the first failure per connection is logged to file and shown as a balloon;
@@ -373,8 +371,6 @@ namespace JalvoVo
             // The password is stripped from the connection string before it reaches events, the
             // file log and the alert text.
             var eventMessage = string.Format(Resources.ErrorFlushingData, XpoHelper.GetConnectionStringWithoutPassword(e.connection), e.exception);
-            var evMessage = Resources.RecordingDataInError;
-
             RaiseSystemEvents(null, Resources.FlushedDataEventLogSource, eventMessage, EventSeverity.High, DateTime.UtcNow, null, alert);
 
             // Same transition check as in OnDataFlushed: alert only when recording goes from no
@@ -386,7 +382,7 @@ namespace JalvoVo
 
                 if (localError)
                 {
-                    server.OnAlertEvent(evMessage.Replace(@"<br />", Environment.NewLine));
+                    server.OnAlertEvent(Resources.RecordingDataInError.Replace(@"<br />", Environment.NewLine));
                 }
             }
 

@@ -192,8 +192,7 @@ namespace JalvoVo
 
 		private void ClearNodeChangeMasks(NodeState node)
 		{
-			NodeState node2 = node;
-			node2.ClearChangeMasks(base.SystemContext, includeChildren: true);
+			node.ClearChangeMasks(base.SystemContext, includeChildren: true);
 		}
 
 		/// <summary>

@@ -168,7 +168,6 @@ namespace JalvoVo
 
             if (objDrivers == null || objDrivers.Count == 0)
                 return StatusCodes.BadNodeIdInvalid;
-            string strInputValue = inputArguments[0].ToString();
             List<object> lstOutputArgs = new List<object>();
             if (inputArguments[1] is Variant[])
                 foreach (var item in inputArguments[1] as Variant[])

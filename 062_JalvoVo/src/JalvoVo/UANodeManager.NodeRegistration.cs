@@ -132,8 +132,7 @@ namespace JalvoVo
         {
             // The lock is taken on the pending list itself, so any other code that touches
             // pendingNodeStates must lock the same list object.
-            List<NodeState> _nodeStates = this.pendingNodeStates;
-            lock (_nodeStates)
+            lock (this.pendingNodeStates)
             {
                 // A state already waiting is not added again, so repeated changes before the timer
                 // fires are processed once.

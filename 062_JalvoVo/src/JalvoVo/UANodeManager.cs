@@ -297,8 +297,7 @@ namespace JalvoVo
             {
                 using (UnitOfWork uow = new UnitOfWork(dataLayer, new IDisposable[] { }))
                 {
-                    XPQuery<AlarmRuntimeSetting> AlarmsStrings = new XPQuery<AlarmRuntimeSetting>(uow);
-                    List<AlarmRuntimeSetting> rows = AlarmsStrings.Select(row => row).ToList();
+                    List<AlarmRuntimeSetting> rows = new XPQuery<AlarmRuntimeSetting>(uow).Select(row => row).ToList();
 
                     if (rows.Count > 0)
                     {

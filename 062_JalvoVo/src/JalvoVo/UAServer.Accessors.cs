@@ -201,11 +201,9 @@ namespace JalvoVo
 
         private void QueueSystemEvent(object sender, SystemEventArgs systemEvent)
         {
-            var list = pendingSystemEvents;
-
             // The list instance itself is the lock, so any other access to PendingSystemEvents
             // must lock the same list.
-            lock (list)
+            lock (pendingSystemEvents)
             {
                 pendingSystemEvents.Add(systemEvent);
             }
@@ -217,9 +215,7 @@ namespace JalvoVo
         /// </summary>
         private void HandleConfigFileChanged(object sender, System.IO.FileSystemEventArgs e)
         {
-            object locker = lockObject;
-
-            lock (locker)
+            lock (lockObject)
             {
                 if (dataLayer != null)
                 {
