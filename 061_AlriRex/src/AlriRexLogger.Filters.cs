@@ -183,9 +183,9 @@ namespace AlriRex
             // database lookup in between runs outside the lock.
             lock (lockObject)
             {
-                if (nodeIntervals.ContainsKey(entity.NodeId))
+                if (lastLoggedValues.ContainsKey(entity.NodeId))
                 {
-                    lastLoggedValue = nodeIntervals[entity.NodeId];
+                    lastLoggedValue = lastLoggedValues[entity.NodeId];
                 }
             }
 
@@ -208,7 +208,7 @@ namespace AlriRex
                 {
                     // The baseline is cached before the comparison, so later calls skip the
                     // database read even when this value is rejected.
-                    nodeIntervals[entity.NodeId] = lastLoggedValue.Value;
+                    lastLoggedValues[entity.NodeId] = lastLoggedValue.Value;
                 }
             }
 
@@ -250,7 +250,7 @@ namespace AlriRex
             {
                 lock (lockObject)
                 {
-                    nodeIntervals[entity.NodeId] = Convert.ToDouble(entity.value.Value);
+                    lastLoggedValues[entity.NodeId] = Convert.ToDouble(entity.value.Value);
                 }
             }
             return exceeded;

@@ -32,12 +32,12 @@ namespace AlriRex
             {
                 return false;
             }
-            lock (lastRestoreTimes)
+            lock (nextDeletionTimes)
             {
                 bool result = false;
                 // The check and the new hold are set under one lock, so two callers cannot both
                 // claim the same node.
-                if (!lastRestoreTimes.ContainsKey(log.NodeId) || lastRestoreTimes[log.NodeId] < DateTime.UtcNow)
+                if (!nextDeletionTimes.ContainsKey(log.NodeId) || nextDeletionTimes[log.NodeId] < DateTime.UtcNow)
                 {
                     // Add some holding time so other nodes also have the chance to be checked in the same intervals
                     // Add small random time to compensate possibility of same timestamps
@@ -65,7 +65,7 @@ namespace AlriRex
                         // For example, 30 s becomes 30.0 to 30.499 s.
                         addTextTime = log.MaxAge + TimeSpan.FromMilliseconds(random.Next(500));
                     }
-                    lastRestoreTimes[log.NodeId] = DateTime.UtcNow + addTextTime;
+                    nextDeletionTimes[log.NodeId] = DateTime.UtcNow + addTextTime;
                     result = true;
                 }
                 return result;
@@ -269,18 +269,18 @@ namespace AlriRex
         {
             lock (lockObject)
             {
-                if (deletionInProgress.Contains(log.HistoricalConnection))
+                if (preparedConnections.Contains(log.HistoricalConnection))
                 {
                     return true;
                 }
-                if (!activeNodeIds.Contains(log.HistoricalConnection))
+                if (!preparingConnections.Contains(log.HistoricalConnection))
                 {
-                    activeNodeIds.Add(log.HistoricalConnection);
+                    preparingConnections.Add(log.HistoricalConnection);
                     threadPool.QueueWorkItem(() =>
                     {
-                        lock (deletionInProgress)
+                        lock (preparedConnections)
                         {
-                            deletionInProgress.Add(log.HistoricalConnection);
+                            preparedConnections.Add(log.HistoricalConnection);
                         }
                     });
                 }
@@ -358,7 +358,7 @@ namespace AlriRex
             lock (lockObject)
             {
                 handler.Dispose();
-                completedNames.Remove(nodeId);
+                runningDeleteNodeIds.Remove(nodeId);
                 UpdateStatistics();
                 if (deleteNodeIds.Count <= 0)
                 {

@@ -21,9 +21,9 @@ namespace AlriRex
             // the flush wait for the next pass instead of being lost or handled twice.
             lock (this.lockObject)
             {
-                currentEntries.AddRange(this.suspendedEntities);
+                currentEntries.AddRange(this.failedEntries);
 
-                this.suspendedEntities.Clear();
+                this.failedEntries.Clear();
 
                 this.dataInfo.FailsEntriesRunning += currentEntries.Count;
 

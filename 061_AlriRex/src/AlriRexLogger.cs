@@ -75,21 +75,21 @@ namespace AlriRex
                             || (this.lastFlushTimes[update.entry.NodeId] + update.entry.MinTimeInterval <= update.scheduledTime))
                 {
                     // Remove pending save timer if the node is changed
-                    if ((this.cleanupTimers.ContainsKey(update.entry.NodeId)))
+                    if ((this.delayedSaveTimers.ContainsKey(update.entry.NodeId)))
                     {
                         // Dispose current timer
-                        this.cleanupTimers[update.entry.NodeId].Dispose();
-                        this.cleanupTimers.Remove(update.entry.NodeId);
+                        this.delayedSaveTimers[update.entry.NodeId].Dispose();
+                        this.delayedSaveTimers.Remove(update.entry.NodeId);
                     }
                     this.RecordEntity(update.entry.NodeId, update.scheduledTime, false);
                 }
                 else
                 {
-                    if ((this.cleanupTimers.ContainsKey(update.entry.NodeId)))
+                    if ((this.delayedSaveTimers.ContainsKey(update.entry.NodeId)))
                     {
                         // Dispose current timer
-                        this.cleanupTimers[update.entry.NodeId].Dispose();
-                        this.cleanupTimers.Remove(update.entry.NodeId);
+                        this.delayedSaveTimers[update.entry.NodeId].Dispose();
+                        this.delayedSaveTimers.Remove(update.entry.NodeId);
                     }
                     // Delay the save until the minimum time interval is reached
                     update.retryDelay = update.entry.MinTimeInterval - (update.scheduledTime - this.lastFlushTimes[update.entry.NodeId]);
@@ -97,7 +97,7 @@ namespace AlriRex
                     // the node was disposed above, so only the latest sample is saved when it
                     // fires.
                     System.Threading.Timer delayedSaveTimer = new System.Threading.Timer(new TimerCallback(update.OnTimerElapsed), update.entry, update.retryDelay, TimeSpan.FromMilliseconds(-1));
-                    this.cleanupTimers[update.entry.NodeId] = delayedSaveTimer;
+                    this.delayedSaveTimers[update.entry.NodeId] = delayedSaveTimer;
                 }
             }
         }
@@ -161,11 +161,11 @@ namespace AlriRex
                         this.pendingEntries.Add(entity);
                         needFlush = true;
                         this.flushPending = false;
-                        if (!this.isStopped && this.ClaimDeletionSlot(entity) && !this.completedNames.Contains(entity.NodeId))
+                        if (!this.isStopped && this.ClaimDeletionSlot(entity) && !this.runningDeleteNodeIds.Contains(entity.NodeId))
                         {
                             if (!this.deleteNodeIds.Contains(entity.NodeId))
                             {
-                                this.deferredEntries.Add(entity);
+                                this.pendingDeletes.Add(entity);
                                 this.deleteNodeIds.Add(entity.NodeId);
                             }
                             needDequeue = true;
@@ -241,9 +241,9 @@ namespace AlriRex
                 else
                 {
                     if ((!forceFlush)
-                                && (this.suspendedEntities.Count < this.configuration.MaxPendingEntities))
+                                && (this.failedEntries.Count < this.configuration.MaxPendingEntities))
                     {
-                        this.suspendedEntities.AddRange(entities);
+                        this.failedEntries.AddRange(entities);
                         processEntities = true;
                     }
 
@@ -258,12 +258,12 @@ namespace AlriRex
                             this.errorRetryTimers.Remove(entities[0].HistoricalConnection);
                         }
                         // Recover values of rejected connection
-                        var pendingRejectedConnectionEntities = this.suspendedEntities.Where(a => a.HistoricalConnection.Equals(entities[0].HistoricalConnection)).ToList();
+                        var pendingRejectedConnectionEntities = this.failedEntries.Where(a => a.HistoricalConnection.Equals(entities[0].HistoricalConnection)).ToList();
                         // Add it to pending list
                         pendingEntries.AddRange(pendingRejectedConnectionEntities);
                         needFlush = true;
                         // Delete from rejected connection
-                        this.suspendedEntities.RemoveAll(a => ((a.HistoricalConnection == entities[0].HistoricalConnection)));
+                        this.failedEntries.RemoveAll(a => ((a.HistoricalConnection == entities[0].HistoricalConnection)));
                         // A forced flush reports no rejection. Otherwise a batch with no error
                         // interval is reported as rejected after its held entities are moved.
                         reject = !forceFlush;
@@ -292,7 +292,7 @@ namespace AlriRex
             {
                 this.EnsureDeleteWorkGroup();
             }
-            // The fail work group is started only for new batches that were stored in suspendedEntities,
+            // The fail work group is started only for new batches that were stored in failedEntries,
             // not for entities replayed from the cache.
             if (!cachedEntity & processEntities)
             {
@@ -328,11 +328,11 @@ namespace AlriRex
                 // Get the last saved value to know the delay between cache initialization and dead-band timer
                 context.entry = this.entitiesByNodeId[nodeId];
                 // Check if a previous timer have been created for this nodeId
-                if ((this.enabledTimers.ContainsKey(context.entry.NodeId)))
+                if ((this.intervalTimers.ContainsKey(context.entry.NodeId)))
                 {
                     // Dispose the current timer
-                    this.enabledTimers[context.entry.NodeId].Dispose();
-                    this.enabledTimers.Remove(context.entry.NodeId);
+                    this.intervalTimers[context.entry.NodeId].Dispose();
+                    this.intervalTimers.Remove(context.entry.NodeId);
                 }
                 if (!this.enabledFlag)
                 {
@@ -365,7 +365,7 @@ namespace AlriRex
                 }
                 // Create the next save timer
                 System.Threading.Timer nextSaveTimer = new System.Threading.Timer(new TimerCallback(context.OnRetryTimer), context.entry, context.retryDelay, TimeSpan.FromMilliseconds(-1));
-                this.enabledTimers[context.entry.NodeId] = nextSaveTimer;
+                this.intervalTimers[context.entry.NodeId] = nextSaveTimer;
             }
             finally
             {

@@ -38,10 +38,10 @@ namespace AlriRex
 				{
 					if (isStopped)
 					{
-						// On stop, entries held in suspendedEntities move to the deferred list and the
+						// On stop, entries held in failedEntries move to the deferred list and the
 						// loop returns only after pending entries are empty.
-						deferredEntities.AddRange(suspendedEntities);
-						suspendedEntities.Clear();
+						deferredEntities.AddRange(failedEntries);
+						failedEntries.Clear();
 						EnsureDeleteWorkGroup();
 						if (pendingEntries.Count == 0)
 						{

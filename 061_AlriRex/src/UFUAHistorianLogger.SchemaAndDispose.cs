@@ -38,13 +38,13 @@ namespace AlriRex
                 // Monitor.Enter with lockTaken lets the finally block release the lock only if it
                 // was actually acquired.
                 Monitor.Enter(objLock, ref lockTaken);
-                if (this.activeNodeIds.Contains(c))
+                if (this.preparingConnections.Contains(c))
                 {
                     return false;
                 }
                 // Marks c as in progress before the lock is released, so a second caller for the
                 // same c sees it and returns at once.
-                this.activeNodeIds.Add(c);
+                this.preparingConnections.Add(c);
             }
             finally
             {
@@ -82,12 +82,12 @@ namespace AlriRex
                 try
                 {
                     Monitor.Enter(objLock, ref lockTaken);
-                    this.activeNodeIds.Remove(c);
-                    // Only a successful update queues c in deletionInProgress, and the Contains
+                    this.preparingConnections.Remove(c);
+                    // Only a successful update queues c in preparedConnections, and the Contains
                     // check keeps it from being added twice.
-                    if (blnResult && !this.deletionInProgress.Contains(c))
+                    if (blnResult && !this.preparedConnections.Contains(c))
                     {
-                        this.deletionInProgress.Add(c);
+                        this.preparedConnections.Add(c);
                     }
                 }
                 finally
@@ -128,16 +128,16 @@ namespace AlriRex
                     this.restoreWorkGroup.OnIdle -= new WorkItemsGroupIdleHandler(this.OnFailGroupIdle);
                 }
                 this.threadPool.Dispose();
-                foreach (var timer in this.enabledTimers.Values)
+                foreach (var timer in this.intervalTimers.Values)
                 {
                     timer.Dispose();
                 }
-                this.enabledTimers.Clear();
-                foreach (var timer in this.cleanupTimers.Values)
+                this.intervalTimers.Clear();
+                foreach (var timer in this.delayedSaveTimers.Values)
                 {
                     timer.Dispose();
                 }
-                this.cleanupTimers.Clear();
+                this.delayedSaveTimers.Clear();
                 foreach (var timer in this.errorRetryTimers.Values)
                 {
                     timer.Dispose();

@@ -149,8 +149,8 @@ namespace AlriRex
          dataInfo.FlushEntriesPending = deferredEntities.Count;
          dataInfo.DischargingEntriesMode = flushPending;
          dataInfo.DeleteEntriesPending = deleteNodeIds.Count;
-         dataInfo.DeleteEntriesRunning = completedNames.Count;
-         dataInfo.FailsEntriesPending = suspendedEntities.Count;
+         dataInfo.DeleteEntriesRunning = runningDeleteNodeIds.Count;
+         dataInfo.FailsEntriesPending = failedEntries.Count;
 
          // Handlers get the previous and the new snapshot, so currentStatistics is replaced only
          // after they return.
@@ -194,26 +194,26 @@ namespace AlriRex
             if (isStopped == true)
                return;
 
-            if (deferredEntries.Count == 0)
+            if (pendingDeletes.Count == 0)
             {
                return;
             }
 
             // Caps concurrent deletes at MaxDeleteProcess. With a cap of 2 and two names running,
             // the entry stays queued.
-            if (completedNames.Count >= configuration.MaxDeleteProcess)
+            if (runningDeleteNodeIds.Count >= configuration.MaxDeleteProcess)
             {
                return;
             }
 
-            UFUAHistorianLogEntity entityToDelete = deferredEntries[0];
-            deferredEntries.RemoveAt(0);
+            UFUAHistorianLogEntity entityToDelete = pendingDeletes[0];
+            pendingDeletes.RemoveAt(0);
 
             // The Contains check keeps a node id listed once even when several of its entries are
             // queued.
-            if (completedNames.Contains(entityToDelete.NodeId) == false)
+            if (runningDeleteNodeIds.Contains(entityToDelete.NodeId) == false)
             {
-               completedNames.Add(entityToDelete.NodeId);
+               runningDeleteNodeIds.Add(entityToDelete.NodeId);
             }
 
             deleteNodeIds.Remove(entityToDelete.NodeId);
@@ -223,7 +223,7 @@ namespace AlriRex
             if (RunDeleteTool(entityToDelete) == false)
             {
                // A failed delete frees its slot right away, so another entry can be taken.
-               completedNames.Remove(entityToDelete.NodeId);
+               runningDeleteNodeIds.Remove(entityToDelete.NodeId);
             }
          }
          finally
@@ -288,7 +288,7 @@ namespace AlriRex
          {
             Monitor.Enter(syncLock);
 
-            if (suspendedEntities.Count > 0)
+            if (failedEntries.Count > 0)
             {
                if (restoreWorkGroup == null)
                {
@@ -318,7 +318,7 @@ namespace AlriRex
 
             // The fail group is re-armed when it goes idle only while the error cache is larger
             // than MaxErrorCacheSize; smaller backlogs wait for the next EnsureFailWorkGroup call.
-            if (suspendedEntities.Count > configuration.MaxErrorCacheSize)
+            if (failedEntries.Count > configuration.MaxErrorCacheSize)
             {
                EnsureFailWorkGroup();
             }

@@ -142,29 +142,29 @@ namespace AlriRex
         private readonly List<UFUAHistorianLogEntity> deferredEntities = new List<UFUAHistorianLogEntity>();
         private readonly Dictionary<string, IDataLayer> dataLayers = new Dictionary<string, IDataLayer>();
         private readonly Dictionary<IDataLayer, UnitOfWork> unitsOfWork = new Dictionary<IDataLayer, UnitOfWork>();
-        private readonly Dictionary<string, double> nodeIntervals = new Dictionary<string, double>();
+        private readonly Dictionary<string, double> lastLoggedValues = new Dictionary<string, double>();
         private readonly Dictionary<string, DateTime> lastFlushTimes = new Dictionary<string, DateTime>();
-        private readonly Dictionary<string, Timer> enabledTimers = new Dictionary<string, Timer>();
-        private readonly Dictionary<string, Timer> cleanupTimers = new Dictionary<string, Timer>();
+        private readonly Dictionary<string, Timer> intervalTimers = new Dictionary<string, Timer>();
+        private readonly Dictionary<string, Timer> delayedSaveTimers = new Dictionary<string, Timer>();
         private readonly Dictionary<string, UFUAHistorianLogEntity> entitiesByNodeId = new Dictionary<string, UFUAHistorianLogEntity>();
 
-        private readonly List<UFUAHistorianLogEntity> suspendedEntities = new List<UFUAHistorianLogEntity>();
+        private readonly List<UFUAHistorianLogEntity> failedEntries = new List<UFUAHistorianLogEntity>();
 
         private readonly Dictionary<string, System.Threading.Timer> errorRetryTimers = new Dictionary<string, System.Threading.Timer>();
         private readonly Dictionary<string, byte> errorCounts = new Dictionary<string, byte>();
         private readonly Dictionary<string, string> errorMessages = new Dictionary<string, string>();
 
-        private readonly List<UFUAHistorianLogEntity> deferredEntries = new List<UFUAHistorianLogEntity>();
+        private readonly List<UFUAHistorianLogEntity> pendingDeletes = new List<UFUAHistorianLogEntity>();
         private readonly List<string> deleteNodeIds = new List<string>();
-        private readonly List<string> completedNames = new List<string>();
-        private readonly Dictionary<string, DateTime> lastRestoreTimes = new Dictionary<string, DateTime>();
+        private readonly List<string> runningDeleteNodeIds = new List<string>();
+        private readonly Dictionary<string, DateTime> nextDeletionTimes = new Dictionary<string, DateTime>();
         private readonly RestoreDataHelper restoreHelper;
 
         #endregion
 
         private readonly List<string> pendingResumeNames = new List<string>();
-        private readonly List<string> deletionInProgress = new List<string>();
-        private readonly List<string> activeNodeIds = new List<string>();
+        private readonly List<string> preparedConnections = new List<string>();
+        private readonly List<string> preparingConnections = new List<string>();
 
         private Thread workerThread = null;
         private System.Threading.AutoResetEvent wakeSignal;
@@ -306,20 +306,20 @@ namespace AlriRex
                 // running.
                 if (!isStandaloneServer) return;
 
-                if (enabledTimers.ContainsKey(temp.NodeId))
+                if (intervalTimers.ContainsKey(temp.NodeId))
                 {
                     // Each timer is disposed before its key is removed so no callback is left
                     // without an owning entry.
-                    enabledTimers[temp.NodeId].Dispose();
+                    intervalTimers[temp.NodeId].Dispose();
 
-                    enabledTimers.Remove(temp.NodeId);
+                    intervalTimers.Remove(temp.NodeId);
                 }
 
-                if (cleanupTimers.ContainsKey(temp.NodeId))
+                if (delayedSaveTimers.ContainsKey(temp.NodeId))
                 {
-                    cleanupTimers[temp.NodeId].Dispose();
+                    delayedSaveTimers[temp.NodeId].Dispose();
 
-                    cleanupTimers.Remove(temp.NodeId);
+                    delayedSaveTimers.Remove(temp.NodeId);
                 }
             }
         }
