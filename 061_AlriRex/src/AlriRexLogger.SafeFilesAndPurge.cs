@@ -42,30 +42,30 @@ namespace AlriRex
                     // Add some holding time so other nodes also have the chance to be checked in the same intervals
                     // Add small random time to compensate possibility of same timestamps
                     Random random = new Random();
-                    TimeSpan addTextTime;
+                    TimeSpan holdTime;
                     // Only the Days, Hours and Minutes components are tested, not the total. A
                     // MaxAge of 1 day 0 hours takes the first branch, giving a hold of 1 h plus 0
                     // to 29 min.
                     if (log.MaxAge.Days > 0)
                     {
-                        addTextTime = TimeSpan.FromHours(1) + TimeSpan.FromMinutes(random.Next(30));
+                        holdTime = TimeSpan.FromHours(1) + TimeSpan.FromMinutes(random.Next(30));
                     }
                     else if (log.MaxAge.Hours > 0)
                     {
                         // The hour and minute ranges get the same hold: 1 min plus 0 to 29 s.
-                        addTextTime = TimeSpan.FromMinutes(1) + TimeSpan.FromSeconds(random.Next(30));
+                        holdTime = TimeSpan.FromMinutes(1) + TimeSpan.FromSeconds(random.Next(30));
                     }
                     else if (log.MaxAge.Minutes > 0)
                     {
-                        addTextTime = TimeSpan.FromMinutes(1) + TimeSpan.FromSeconds(random.Next(30));
+                        holdTime = TimeSpan.FromMinutes(1) + TimeSpan.FromSeconds(random.Next(30));
                     }
                     else
                     {
                         // For ages under a minute the hold is the age itself plus up to 499 ms.
                         // For example, 30 s becomes 30.0 to 30.499 s.
-                        addTextTime = log.MaxAge + TimeSpan.FromMilliseconds(random.Next(500));
+                        holdTime = log.MaxAge + TimeSpan.FromMilliseconds(random.Next(500));
                     }
-                    nextDeletionTimes[log.NodeId] = DateTime.UtcNow + addTextTime;
+                    nextDeletionTimes[log.NodeId] = DateTime.UtcNow + holdTime;
                     result = true;
                 }
                 return result;

@@ -173,13 +173,13 @@ namespace AlriRex
 
             public DateTime scheduledTime;
 
-            public TimeSpan retryDelay;
+            public TimeSpan saveDelay;
 
             internal void OnTimerElapsed(object state)
             {
-                // The next recording time is the scheduled time plus the retry delay, e.g.
+                // The next recording time is the scheduled time plus the save delay, e.g.
                 // 10:00:00 with a 30 s delay gives 10:00:30.
-                this.logger.RecordEntity(this.entry.NodeId, this.scheduledTime + this.retryDelay, false);
+                this.logger.RecordEntity(this.entry.NodeId, this.scheduledTime + this.saveDelay, false);
             }
         }
 
@@ -189,15 +189,15 @@ namespace AlriRex
 
             public UFUAHistorianLogger logger;
 
-            internal bool IsSameConnectionAsFirst(UFUAHistorianLogEntity c)
+            internal bool IsSameConnectionAsFirst(UFUAHistorianLogEntity entry)
             {
                 // This reads pendingEntries[0], so it must not be called on an empty list.
-                return c.HistoricalConnection == this.pendingEntries[0].HistoricalConnection;
+                return entry.HistoricalConnection == this.pendingEntries[0].HistoricalConnection;
             }
 
-            internal bool IsSameConnection(UFUAHistorianLogEntity c)
+            internal bool IsSameConnection(UFUAHistorianLogEntity entry)
             {
-                return c.HistoricalConnection == this.pendingEntries[0].HistoricalConnection;
+                return entry.HistoricalConnection == this.pendingEntries[0].HistoricalConnection;
             }
 
             internal void OnFlushTimer(object state)
@@ -214,11 +214,11 @@ namespace AlriRex
 
             public DateTime scheduledTime;
 
-            public TimeSpan retryDelay;
+            public TimeSpan saveDelay;
 
-            internal void OnRetryTimer(object state)
+            internal void OnIntervalElapsed(object state)
             {
-                this.logger.RecordEntity(this.entry.NodeId, this.scheduledTime + this.retryDelay, true);
+                this.logger.RecordEntity(this.entry.NodeId, this.scheduledTime + this.saveDelay, true);
             }
         }
 
@@ -267,21 +267,21 @@ namespace AlriRex
 
             public Func<UFUAHistorianLogEntity, bool> predicate;
 
-            internal bool Matches(UFUAHistorianLogEntity c)
+            internal bool Matches(UFUAHistorianLogEntity entry)
             {
                 // An entry passes only if it has the first entry's connection and passes both the
                 // deadband check and the quality check, in that order.
-                if (c.HistoricalConnection != this.entries[0].HistoricalConnection)
+                if (entry.HistoricalConnection != this.entries[0].HistoricalConnection)
                 {
                     return false;
                 }
 
-                if (!this.logger.PassesDeadband(c))
+                if (!this.logger.PassesDeadband(entry))
                 {
                     return false;
                 }
 
-                return this.logger.PassesQualityFilter(c);
+                return this.logger.PassesQualityFilter(entry);
             }
         }
 
@@ -293,14 +293,14 @@ namespace AlriRex
 
             public BatchFilter filter;
 
-            internal bool MatchesFirstEntry(UFUAHistorianLogEntity c)
+            internal bool MatchesFirstEntry(UFUAHistorianLogEntity entry)
             {
-                return c.HistoricalConnection == this.entries[0].HistoricalConnection;
+                return entry.HistoricalConnection == this.entries[0].HistoricalConnection;
             }
 
-            internal bool MatchesConnection(UFUAHistorianLogEntity c)
+            internal bool MatchesConnection(UFUAHistorianLogEntity entry)
             {
-                return c.HistoricalConnection == this.connectionName;
+                return entry.HistoricalConnection == this.connectionName;
             }
         }
 

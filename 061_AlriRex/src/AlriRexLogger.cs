@@ -92,11 +92,11 @@ namespace AlriRex
                         this.delayedSaveTimers.Remove(update.entry.NodeId);
                     }
                     // Delay the save until the minimum time interval is reached
-                    update.retryDelay = update.entry.MinTimeInterval - (update.scheduledTime - this.lastFlushTimes[update.entry.NodeId]);
+                    update.saveDelay = update.entry.MinTimeInterval - (update.scheduledTime - this.lastFlushTimes[update.entry.NodeId]);
                     // A period of -1 ms makes this a one-shot timer. Any earlier pending timer for
                     // the node was disposed above, so only the latest sample is saved when it
                     // fires.
-                    System.Threading.Timer delayedSaveTimer = new System.Threading.Timer(new TimerCallback(update.OnTimerElapsed), update.entry, update.retryDelay, TimeSpan.FromMilliseconds(-1));
+                    System.Threading.Timer delayedSaveTimer = new System.Threading.Timer(new TimerCallback(update.OnTimerElapsed), update.entry, update.saveDelay, TimeSpan.FromMilliseconds(-1));
                     this.delayedSaveTimers[update.entry.NodeId] = delayedSaveTimer;
                 }
             }
@@ -353,7 +353,7 @@ namespace AlriRex
                 // ticks, not to the last save. For example, with a 10 minute interval at 12:07:00
                 // the remainder is 7 minutes, so the timer fires 3 minutes later, at 12:10:00.
                 TimeSpan delayOfSave = new TimeSpan(context.scheduledTime.Ticks % context.entry.MaxTimeInterval.Ticks);
-                context.retryDelay = context.entry.MaxTimeInterval - delayOfSave;
+                context.saveDelay = context.entry.MaxTimeInterval - delayOfSave;
 
                 // When the reference time is later than now, one extra interval is added so the
                 // timer lands on the following grid point. StartNodeTimer passes
@@ -361,10 +361,10 @@ namespace AlriRex
                 if ((context.scheduledTime < referenceTime))
                 {
                     // Increment the delay of the next save
-                    context.retryDelay = context.retryDelay + context.entry.MaxTimeInterval;
+                    context.saveDelay = context.saveDelay + context.entry.MaxTimeInterval;
                 }
                 // Create the next save timer
-                System.Threading.Timer nextSaveTimer = new System.Threading.Timer(new TimerCallback(context.OnRetryTimer), context.entry, context.retryDelay, TimeSpan.FromMilliseconds(-1));
+                System.Threading.Timer nextSaveTimer = new System.Threading.Timer(new TimerCallback(context.OnIntervalElapsed), context.entry, context.saveDelay, TimeSpan.FromMilliseconds(-1));
                 this.intervalTimers[context.entry.NodeId] = nextSaveTimer;
             }
             finally

@@ -18,7 +18,7 @@ namespace AlriRex
 		/// Background loop that writes pending entries one connection per pass until the logger is
 		/// stopped and nothing is pending.
 		/// </summary>
-		private void FlushEntries(object configuration)
+		private void FlushEntries(object state)
 		{
 			var filter = new BatchFilter();
 			filter.logger = this;

@@ -198,9 +198,9 @@ namespace AlriRex
         {
             public List<UFUAHistorianLogEntity> Entries;
 
-            internal bool MatchesHistoricalName(UFUAHistorianLogEntity c)
+            internal bool MatchesHistoricalName(UFUAHistorianLogEntity entry)
             {
-                return c.HistoricalName == Entries[0].HistoricalName;
+                return entry.HistoricalName == Entries[0].HistoricalName;
             }
         }
 
@@ -208,9 +208,9 @@ namespace AlriRex
         {
             public string Name;
 
-            internal bool MatchesName(UFUAHistorianLogEntity c)
+            internal bool MatchesName(UFUAHistorianLogEntity entry)
             {
-                return c.HistoricalName == Name;
+                return entry.HistoricalName == Name;
             }
         }
     }

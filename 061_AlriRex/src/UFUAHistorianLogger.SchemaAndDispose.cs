@@ -23,11 +23,11 @@ namespace AlriRex
 
         #region Private Methods
         /// <summary>
-        /// Updates the audit schema for connection string c. Returns false without touching the
-        /// database when an update for the same c is already running, and false when the update
+        /// Updates the audit schema for the connection string. Returns false without touching the
+        /// database when an update for the same connection is already running, and false when the update
         /// fails.
         /// </summary>
-        private bool TryUpdateSchema(string c)
+        private bool TryUpdateSchema(string connectionString)
         {
 
             bool blnResult = false;
@@ -38,13 +38,13 @@ namespace AlriRex
                 // Monitor.Enter with lockTaken lets the finally block release the lock only if it
                 // was actually acquired.
                 Monitor.Enter(objLock, ref lockTaken);
-                if (this.preparingConnections.Contains(c))
+                if (this.preparingConnections.Contains(connectionString))
                 {
                     return false;
                 }
-                // Marks c as in progress before the lock is released, so a second caller for the
-                // same c sees it and returns at once.
-                this.preparingConnections.Add(c);
+                // Marks the connection as in progress before the lock is released, so a second caller for the
+                // same connection sees it and returns at once.
+                this.preparingConnections.Add(connectionString);
             }
             finally
             {
@@ -58,7 +58,7 @@ namespace AlriRex
 
                 // Runs outside the lock so updates of different connections can proceed in
                 // parallel.
-                HistorianHelper.UpdateSchema<UFUAAuditDataItem>(c, new Type[] { typeof(UFUAAuditDataLog) });
+                HistorianHelper.UpdateSchema<UFUAAuditDataItem>(connectionString, new Type[] { typeof(UFUAAuditDataLog) });
 
                 blnResult = true;
             }
@@ -68,7 +68,7 @@ namespace AlriRex
                 // trace with the password removed from the connection string.
                 if (!(ex is UpdateSchemaTimeoutException))
                 {
-                    string strMessage = string.Format(Properties.Resources.FailedUpdateDatabase, XpoHelper.GetConnectionStringWithoutPassword(c), ex.InnerException != null ? ex.InnerException.Message : ex.Message);
+                    string strMessage = string.Format(Properties.Resources.FailedUpdateDatabase, XpoHelper.GetConnectionStringWithoutPassword(connectionString), ex.InnerException != null ? ex.InnerException.Message : ex.Message);
                     Logger.WriteToEventLog(Properties.Resources.LoggerSource, strMessage, EventLogEntryType.Error, LoggerDestination.EventLog);
                     Utils.Trace(Utils.TraceMasks.Error, "{0:G} : {1}", DateTime.Now, strMessage);
                 }
@@ -76,18 +76,18 @@ namespace AlriRex
             finally
             {
                 // The in-progress mark is always cleared, even after a failure, so a later call
-                // for c can try again.
+                // for the connection can try again.
                 objLock = this.lockObject;
                 lockTaken = false;
                 try
                 {
                     Monitor.Enter(objLock, ref lockTaken);
-                    this.preparingConnections.Remove(c);
-                    // Only a successful update queues c in preparedConnections, and the Contains
+                    this.preparingConnections.Remove(connectionString);
+                    // Only a successful update queues the connection in preparedConnections, and the Contains
                     // check keeps it from being added twice.
-                    if (blnResult && !this.preparedConnections.Contains(c))
+                    if (blnResult && !this.preparedConnections.Contains(connectionString))
                     {
-                        this.preparedConnections.Add(c);
+                        this.preparedConnections.Add(connectionString);
                     }
                 }
                 finally
