@@ -127,11 +127,10 @@ namespace AlriRex
             // The periodic timer is rescheduled before the lock is taken. ScheduleIntervalTimer
             // takes the same lock itself.
             this.ScheduleIntervalTimer(nodeId, recordTime);
-            object lockPrimitive = this.lockObject;
             bool lockTaken = false;
             try
             {
-                System.Threading.Monitor.Enter(lockPrimitive, ref lockTaken);
+                System.Threading.Monitor.Enter(this.lockObject, ref lockTaken);
                 // A clone is queued so that later updates to the live entity do not change a
                 // sample that is already pending.
                 UFUAHistorianLogEntity entity = this.entitiesByNodeId[nodeId].Clone() as UFUAHistorianLogEntity;
@@ -199,7 +198,7 @@ namespace AlriRex
             finally
             {
                 if (lockTaken)
-                    System.Threading.Monitor.Exit(lockPrimitive);
+                    System.Threading.Monitor.Exit(this.lockObject);
             }
             // Save data
             if (needFlush)
@@ -319,12 +318,11 @@ namespace AlriRex
             IntervalTimerContext context = new IntervalTimerContext();
             context.logger = this;
 
-            object lockPrimitive = this.lockObject;
             bool lockTaken = false;
 
             try
             {
-                System.Threading.Monitor.Enter(lockPrimitive, ref lockTaken);
+                System.Threading.Monitor.Enter(this.lockObject, ref lockTaken);
                 // Get the last saved value to know the delay between cache initialization and dead-band timer
                 context.entry = this.entitiesByNodeId[nodeId];
                 // Check if a previous timer have been created for this nodeId
@@ -370,7 +368,7 @@ namespace AlriRex
             finally
             {
                 if (lockTaken)
-                    System.Threading.Monitor.Exit(lockPrimitive);
+                    System.Threading.Monitor.Exit(this.lockObject);
             }
         }
 
@@ -380,11 +378,10 @@ namespace AlriRex
         /// <param name="nodeId"></param>
         private void MarkNodeRecorded(string nodeId)
         {
-            object lockPrimitive = this.lockObject;
             bool lockTaken = false;
             try
             {
-                System.Threading.Monitor.Enter(lockPrimitive, ref lockTaken);
+                System.Threading.Monitor.Enter(this.lockObject, ref lockTaken);
                 // The first time a node is seen, its last save time is set to now. The first
                 // minimum interval is therefore counted from registration.
                 if (!this.lastFlushTimes.ContainsKey(nodeId))
@@ -395,7 +392,7 @@ namespace AlriRex
             finally
             {
                 if (lockTaken)
-                    System.Threading.Monitor.Exit(lockPrimitive);
+                    System.Threading.Monitor.Exit(this.lockObject);
             }
         }
 

@@ -31,13 +31,12 @@ namespace AlriRex
         {
 
             bool blnResult = false;
-            object objLock = this.lockObject;
             bool lockTaken = false;
             try
             {
                 // Monitor.Enter with lockTaken lets the finally block release the lock only if it
                 // was actually acquired.
-                Monitor.Enter(objLock, ref lockTaken);
+                Monitor.Enter(this.lockObject, ref lockTaken);
                 if (this.preparingConnections.Contains(connectionString))
                 {
                     return false;
@@ -50,7 +49,7 @@ namespace AlriRex
             {
                 if (lockTaken)
                 {
-                    Monitor.Exit(objLock);
+                    Monitor.Exit(this.lockObject);
                 }
             }
             try
@@ -77,11 +76,10 @@ namespace AlriRex
             {
                 // The in-progress mark is always cleared, even after a failure, so a later call
                 // for the connection can try again.
-                objLock = this.lockObject;
                 lockTaken = false;
                 try
                 {
-                    Monitor.Enter(objLock, ref lockTaken);
+                    Monitor.Enter(this.lockObject, ref lockTaken);
                     this.preparingConnections.Remove(connectionString);
                     // Only a successful update queues the connection in preparedConnections, and the Contains
                     // check keeps it from being added twice.
@@ -94,7 +92,7 @@ namespace AlriRex
                 {
                     if (lockTaken)
                     {
-                        Monitor.Exit(objLock);
+                        Monitor.Exit(this.lockObject);
                     }
                 }
             }

@@ -18,10 +18,9 @@ namespace AlriRex
          Thread backgroundThread = workerThread;
          List<IWorkItemsGroup> groups = new List<IWorkItemsGroup>();
 
-         object syncLock = lockObject;
          try
          {
-            Monitor.Enter(syncLock);
+            Monitor.Enter(lockObject);
 
             if (wakeSignal != null)
             {
@@ -35,7 +34,7 @@ namespace AlriRex
          }
          finally
          {
-            Monitor.Exit(syncLock);
+            Monitor.Exit(lockObject);
          }
 
          // Work items are cancelled outside the lock, so cancellation callbacks that need
@@ -59,10 +58,9 @@ namespace AlriRex
       {
          List<WaitHandle> waitHandles = new List<WaitHandle>();
 
-         object syncLock = lockObject;
          try
          {
-            Monitor.Enter(syncLock);
+            Monitor.Enter(lockObject);
 
             foreach (Timer timer in errorRetryTimers.Values)
             {
@@ -78,7 +76,7 @@ namespace AlriRex
          }
          finally
          {
-            Monitor.Exit(syncLock);
+            Monitor.Exit(lockObject);
          }
 
          if (waitHandles.Count > 0)
@@ -160,11 +158,9 @@ namespace AlriRex
 
       private void Start()
       {
-         object syncLock = lockObject;
-
          try
          {
-            Monitor.Enter(syncLock);
+            Monitor.Enter(lockObject);
             if (workerThread == null)
             {
                if (wakeSignal == null)
@@ -180,16 +176,15 @@ namespace AlriRex
          }
          finally
          {
-            Monitor.Exit(syncLock);
+            Monitor.Exit(lockObject);
          }
       }
 
       private void DequeueEntries()
       {
-         object syncLock = lockObject;
          try
          {
-            Monitor.Enter(syncLock);
+            Monitor.Enter(lockObject);
 
             if (isStopped == true)
                return;
@@ -228,16 +223,15 @@ namespace AlriRex
          }
          finally
          {
-            Monitor.Exit(syncLock);
+            Monitor.Exit(lockObject);
          }
       }
 
       private void EnsureDeleteWorkGroup()
       {
-         object syncLock = lockObject;
          try
          {
-            Monitor.Enter(syncLock);
+            Monitor.Enter(lockObject);
 
             if (deferredEntities.Count > 0)
             {
@@ -258,17 +252,15 @@ namespace AlriRex
          }
          finally
          {
-            Monitor.Exit(syncLock);
+            Monitor.Exit(lockObject);
          }
       }
 
       private void OnDeleteGroupIdle(IWorkItemsGroup workItemsGroup)
       {
-         object syncLock = lockObject;
-
          try
          {
-            Monitor.Enter(syncLock);
+            Monitor.Enter(lockObject);
 
             if (deferredEntities.Count > 0)
             {
@@ -277,16 +269,15 @@ namespace AlriRex
          }
          finally
          {
-            Monitor.Exit(syncLock);
+            Monitor.Exit(lockObject);
          }
       }
 
       private void EnsureFailWorkGroup()
       {
-         object syncLock = lockObject;
          try
          {
-            Monitor.Enter(syncLock);
+            Monitor.Enter(lockObject);
 
             if (failedEntries.Count > 0)
             {
@@ -305,16 +296,15 @@ namespace AlriRex
          }
          finally
          {
-            Monitor.Exit(syncLock);
+            Monitor.Exit(lockObject);
          }
       }
 
       private void OnFailGroupIdle(IWorkItemsGroup workItemsGroup)
       {
-         object syncLock = lockObject;
          try
          {
-            Monitor.Enter(syncLock);
+            Monitor.Enter(lockObject);
 
             // The fail group is re-armed when it goes idle only while the error cache is larger
             // than MaxErrorCacheSize; smaller backlogs wait for the next EnsureFailWorkGroup call.
@@ -325,7 +315,7 @@ namespace AlriRex
          }
          finally
          {
-            Monitor.Exit(syncLock);
+            Monitor.Exit(lockObject);
          }
       }
    }
