@@ -1273,7 +1273,7 @@ namespace AlriRex
             // For example, 120 MB against a 100 MB limit removes at least 20 MB.
             if (folderSizeOverall.LastBytesSize > _config.MaxTotalSafelyFilesSize)
             {
-                long bytesToRemove = (long)(folderSizeOverall.LastBytesSize - _config.MaxTotalSafelyFilesSize);
+                long bytesToRemove = folderSizeOverall.LastBytesSize - _config.MaxTotalSafelyFilesSize;
                 var tempBytes = folderSizeOverall.DischargeOldestFiles(bytesToRemove);
                 if (tempBytes > 0)
                 {

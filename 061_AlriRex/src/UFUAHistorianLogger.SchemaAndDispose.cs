@@ -148,7 +148,7 @@ namespace AlriRex
                 this.unitsOfWork.Clear();
                 foreach (IDataLayer dataLayer in this.dataLayers.Values)
                 {
-                    ((IDisposable)dataLayer).Dispose();
+                    dataLayer.Dispose();
                 }
                 this.dataLayers.Clear();
                 if (this.restoreHelper != null)
