@@ -33,18 +33,18 @@ namespace AlriRex
         private readonly Dictionary<IDataLayer, UnitOfWork> mapOfUnitOfWorks = new Dictionary<IDataLayer, UnitOfWork>();
 
         private readonly List<UFUAEventLogEntity> listOfErrorEntityLogs = new List<UFUAEventLogEntity>();
-        private Timer timeOut;
+        private Timer retryTimer;
         private long timesInErrorCounter;
-        private bool errorCount;
+        private bool lastWriteFailed;
         private string errorMessage;
 
         private readonly List<UFUAEventLogEntity> deletingPendingEntityLogs = new List<UFUAEventLogEntity>();
-        private readonly List<string> deleteOpPathsPending = new List<string>();
-        private readonly List<string> deleteOpPathsRunning = new List<string>();
+        private readonly List<string> pendingDeleteNodes = new List<string>();
+        private readonly List<string> runningDeleteNodes = new List<string>();
         private DateTime nextPossibleDelOpStart = DateTime.MinValue;
 
-        private readonly List<string> safeRestoringOpPaths = new List<string>();
-        private readonly List<string> recordRestoringOpPaths = new List<string>();
+        private readonly List<string> schemaUpdatedConnections = new List<string>();
+        private readonly List<string> schemaUpdatingConnections = new List<string>();
 
         private Thread entityWriterThread;
         private AutoResetEvent entityWriterEvent;
@@ -207,12 +207,12 @@ namespace AlriRex
                     writeToSafelyMode = false;
 
                     if (!closeInvoked && RecyclingRequired(entity) &&
-                        !deleteOpPathsRunning.Contains(entity.SourceNode))
+                        !runningDeleteNodes.Contains(entity.SourceNode))
                     {
-                        if (!deleteOpPathsPending.Contains(entity.SourceNode))
+                        if (!pendingDeleteNodes.Contains(entity.SourceNode))
                         {
                             deletingPendingEntityLogs.Add(entity);
-                            deleteOpPathsPending.Add(entity.SourceNode);
+                            pendingDeleteNodes.Add(entity.SourceNode);
                         }
                         startDeleting = true;
                     }
@@ -294,10 +294,10 @@ namespace AlriRex
 
                     if (forceSafely || _config.ErrorTimeInterval == TimeSpan.Zero)
                     {
-                        if (timeOut != null)
+                        if (retryTimer != null)
                         {
-                            timeOut.Dispose();
-                            timeOut = null;
+                            retryTimer.Dispose();
+                            retryTimer = null;
                         }
 
                         listOfEntityLogs.AddRange(listOfErrorEntityLogs);
@@ -306,12 +306,12 @@ namespace AlriRex
                         listOfErrorEntityLogs.Clear();
                         returnVal = !forceSafely;
                     }
-                    else if (timeOut == null)
+                    else if (retryTimer == null)
                     {
                         // This is a one-shot timer (period -1). Its callback passes forceSafely,
                         // so it moves the error list back to the main queue and disposes this
                         // timer.
-                        timeOut = new Timer(state => AddToMonitoredQueueList(entityList, true), entityList[0],
+                        retryTimer = new Timer(state => AddToMonitoredQueueList(entityList, true), entityList[0],
                                             _config.ErrorTimeInterval, TimeSpan.FromMilliseconds(-1));
                         returnVal = true;
                     }
@@ -406,11 +406,11 @@ namespace AlriRex
 
             lock (cacheQueueLock)
             {
-                if (timeOut != null)
+                if (retryTimer != null)
                 {
                     timerDisposed = new AutoResetEvent(false);
-                    timeOut.Change(0, -1);
-                    timeOut.Dispose(timerDisposed);
+                    retryTimer.Change(0, -1);
+                    retryTimer.Dispose(timerDisposed);
                 }
             }
 
@@ -450,8 +450,8 @@ namespace AlriRex
         {
             _newLoggerData.RecordEntriesPending = listOfEntityLogs.Count;
             _newLoggerData.FailsEntriesPending = listOfErrorEntityLogs.Count;
-            _newLoggerData.DeleteEntriesPending = deleteOpPathsPending.Count;
-            _newLoggerData.DeleteEntriesRunning = deleteOpPathsRunning.Count;
+            _newLoggerData.DeleteEntriesPending = pendingDeleteNodes.Count;
+            _newLoggerData.DeleteEntriesRunning = runningDeleteNodes.Count;
             _newLoggerData.FlushEntriesPending = listOfPendingWriteEntityLogs.Count;
             _newLoggerData.DischargingEntriesMode = writeToSafelyMode;
 
@@ -489,20 +489,20 @@ namespace AlriRex
                 if (deletingPendingEntityLogs.Count == 0)
                     return;
 
-                if (deleteOpPathsRunning.Count >= _config.MaxDeleteProcess)
+                if (runningDeleteNodes.Count >= _config.MaxDeleteProcess)
                     return;
 
                 var entity = deletingPendingEntityLogs[0];
                 deletingPendingEntityLogs.RemoveAt(0);
 
-                if (!deleteOpPathsRunning.Contains(entity.SourceNode))
-                    deleteOpPathsRunning.Add(entity.SourceNode);
+                if (!runningDeleteNodes.Contains(entity.SourceNode))
+                    runningDeleteNodes.Add(entity.SourceNode);
 
-                deleteOpPathsPending.Remove(entity.SourceNode);
+                pendingDeleteNodes.Remove(entity.SourceNode);
                 UpdateStatisticData();
 
                 if (!StartDeleteTool(entity))
-                    deleteOpPathsRunning.Remove(entity.SourceNode);
+                    runningDeleteNodes.Remove(entity.SourceNode);
             }
         }
 
@@ -624,7 +624,7 @@ namespace AlriRex
             // A delete only starts after the schema check for this connection has finished; the
             // first call queues that check and returns false, so the delete is dropped until a
             // later entry asks again.
-            if (!RecordsRestored(entity))
+            if (!IsSchemaUpdated(entity))
                 return false;
 
             try
@@ -726,10 +726,10 @@ namespace AlriRex
             lock (cacheQueueLock)
             {
                 process.Dispose();
-                deleteOpPathsRunning.Remove(sourceNode);
+                runningDeleteNodes.Remove(sourceNode);
                 UpdateStatisticData();
 
-                if (deleteOpPathsPending.Count > 0)
+                if (pendingDeleteNodes.Count > 0)
                     StartPendingDeletes();
             }
         }
@@ -908,21 +908,21 @@ namespace AlriRex
         /// false while an update is running, and also on the first call for a connection, which
         /// just queues the update.
         /// </summary>
-        private bool RecordsRestored(UFUAEventLogEntity c)
+        private bool IsSchemaUpdated(UFUAEventLogEntity entity)
         {
             lock (cacheQueueLock)
             {
-                if (safeRestoringOpPaths.Contains(c.EventConnection))
+                if (schemaUpdatedConnections.Contains(entity.EventConnection))
                 {
                     return true;
                 }
 
-                if (recordRestoringOpPaths.Contains(c.EventConnection))
+                if (schemaUpdatingConnections.Contains(entity.EventConnection))
                 {
                     return false;
                 }
 
-                recordRestoringOpPaths.Add(c.EventConnection);
+                schemaUpdatingConnections.Add(entity.EventConnection);
 
                 _flushOpThreadPool.QueueWorkItem(
                     () =>
@@ -930,15 +930,15 @@ namespace AlriRex
                         // This runs on the pool. It clears both lists for the connection and marks
                         // it restored only when the update succeeded, so a failed update is tried
                         // again on the next call.
-                        var updated = HistorianHelper.TryUpdateSchema<UFUAAuditLogItem>(c.EventConnection);
+                        var updated = HistorianHelper.TryUpdateSchema<UFUAAuditLogItem>(entity.EventConnection);
 
                         lock (cacheQueueLock)
                         {
-                            safeRestoringOpPaths.Remove(c.EventConnection);
-                            recordRestoringOpPaths.Remove(c.EventConnection);
+                            schemaUpdatedConnections.Remove(entity.EventConnection);
+                            schemaUpdatingConnections.Remove(entity.EventConnection);
 
                             if (updated)
-                                safeRestoringOpPaths.Add(c.EventConnection);
+                                schemaUpdatedConnections.Add(entity.EventConnection);
                         }
                     });
 
@@ -1017,7 +1017,7 @@ namespace AlriRex
         public IList<UFUAAuditLogItem> GetEvents(UFUAEventLogEntity uFUAEventLogEntity, DateTime start, DateTime end,
                                                    int maxValues = 0)
         {
-            if (!RecordsRestored(uFUAEventLogEntity))
+            if (!IsSchemaUpdated(uFUAEventLogEntity))
                 throw new ServiceResultException(StatusCodes.BadOutOfService);
 
             // This semaphore caps concurrent history queries at MaxConcurrentAccess.
@@ -1138,14 +1138,14 @@ namespace AlriRex
                 while (entityList.Count > 0)
                 {
                     var connection = entityList[0].EventConnection;
-                    var safelyEntityList = entityList.Where(
+                    var connectionEntities = entityList.Where(
                         entity => entity.EventConnection == connection)
                         .ToList();
 
                     var failed = false;
                     // A connection whose data layer cannot be created fails as a whole batch and
                     // goes to retry.
-                    var unitOfWork = GetUnitOfWork(GetIDataLayer(safelyEntityList[0], false));
+                    var unitOfWork = GetUnitOfWork(GetIDataLayer(connectionEntities[0], false));
 
                     if (unitOfWork == null)
                     {
@@ -1164,7 +1164,7 @@ namespace AlriRex
                                 protectedConnections.Add(connection);
                             }
 
-                            safelyEntityList.ForEach(
+                            connectionEntities.ForEach(
                                 entity =>
                                 {
                                     var auditLog = new UFUAAuditLogItem(unitOfWork);
@@ -1176,7 +1176,7 @@ namespace AlriRex
                             RaiseFlushedEvent(new FlushedDataArgs
                             {
                                 connection = connection,
-                                count = safelyEntityList.Count
+                                count = connectionEntities.Count
                             });
                         }
                         catch (Exception x)
@@ -1194,9 +1194,9 @@ namespace AlriRex
 
                     if (failed)
                     {
-                        errorCount = true;
+                        lastWriteFailed = true;
                         Interlocked.Increment(ref timesInErrorCounter);
-                        AddToMonitoredQueueList(safelyEntityList, false, false);
+                        AddToMonitoredQueueList(connectionEntities, false, false);
                         entityList.RemoveAll(entity => entity.EventConnection == connection);
                     }
                     else
@@ -1209,7 +1209,7 @@ namespace AlriRex
                         }
 
                         Interlocked.Exchange(ref timesInErrorCounter, 0);
-                        errorCount = false;
+                        lastWriteFailed = false;
 
                         entityList.RemoveAll(entity => entity.EventConnection == connection);
                         _newLoggerData.RecordEntriesRunning = entityList.Count;
@@ -1229,7 +1229,7 @@ namespace AlriRex
 
             lock (cacheQueueLock)
             {
-                if (!errorCount)
+                if (!lastWriteFailed)
                 {
                     listOfEntityLogs.AddRange(listOfPendingWriteEntityLogs);
                     listOfPendingWriteEntityLogs.Clear();
@@ -1274,8 +1274,8 @@ namespace AlriRex
             if (folderSizeOverall.LastBytesSize > _config.MaxTotalSafelyFilesSize)
             {
                 long bytesToRemove = folderSizeOverall.LastBytesSize - _config.MaxTotalSafelyFilesSize;
-                var tempBytes = folderSizeOverall.DischargeOldestFiles(bytesToRemove);
-                if (tempBytes > 0)
+                var removedBytes = folderSizeOverall.DischargeOldestFiles(bytesToRemove);
+                if (removedBytes > 0)
                 {
                     Logger.WriteToEventLog(Resources.LoggerSource,
                                            Resources.SafelyFilesRemoved,
