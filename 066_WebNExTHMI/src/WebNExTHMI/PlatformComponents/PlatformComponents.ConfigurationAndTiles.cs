@@ -260,34 +260,34 @@ namespace WebNExTHMI.PlatformComponents
 		}
 
 		/// <summary>
-		/// Builds the tile for one screen under the controller in sender and returns it even when
+		/// Builds the tile for one screen under the controller and returns it even when
 		/// the screen is hidden, so hidden screens yield a tile with only Section set. Visible
 		/// screens are added to list and to listTilesFlat, and also to listMapPinsFlat when they
 		/// carry geo coordinates.
 		/// </summary>
-		private static TileInfo RetrieveSubLists(object sender, object pathExtension, List<TileInfo> list)
+		private static TileInfo RetrieveSubLists(object controller, object screenUri, List<TileInfo> list)
 		{
 			TileInfo tileInfo = new TileInfo
 			{
-				Section = ((IScreenController)sender).GetTitle()
+				Section = ((IScreenController)controller).GetTitle()
 			};
 			// The path is made relative to the screen component first, because the visibility
 			// check, the tile name and the Url all work on this relative form.
-			pathExtension = projectDocument.MakeRelativeUri((System.Uri)pathExtension, (IDocumentManager)ScreenComponent);
-			if (projectDocument.IsVisible((System.Uri)pathExtension))
+			screenUri = projectDocument.MakeRelativeUri((System.Uri)screenUri, (IDocumentManager)ScreenComponent);
+			if (projectDocument.IsVisible((System.Uri)screenUri))
 			{
 				// The name is the relative path with its extension removed, the type label pieces
 				// stripped, and both slash kinds turned into spaces, so "folder/Pump" becomes
 				// "folder Pump".
-				tileInfo.Name = Path.ChangeExtension(Utilities.UriExtension.GetPathString((System.Uri)pathExtension), (string)null);
+				tileInfo.Name = Path.ChangeExtension(Utilities.UriExtension.GetPathString((System.Uri)screenUri), (string)null);
 				tileInfo.Name = tileInfo.Name.Replace(string.Format(UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(2968), ScreenComponent.TypeLabel), "");
 				tileInfo.Name = tileInfo.Name.Replace(string.Format(UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3196), ScreenComponent.TypeLabel), "");
 				tileInfo.Name = tileInfo.Name.Replace('/', ' ');
 				tileInfo.Name = tileInfo.Name.Replace('\\', ' ');
-				((IScreenController)sender).GetIdentityColor((System.Uri)pathExtension);
-				tileInfo.Url = Utilities.UriExtension.GetPathString((System.Uri)pathExtension);
+				((IScreenController)controller).GetIdentityColor((System.Uri)screenUri);
+				tileInfo.Url = Utilities.UriExtension.GetPathString((System.Uri)screenUri);
 				// Any other tile size leaves all three size flags false.
-				switch (((IScreenController)sender).TileSize((System.Uri)pathExtension))
+				switch (((IScreenController)controller).TileSize((System.Uri)screenUri))
 				{
 				case TileSize.XSmall:
 					tileInfo.IsExtraSmall = true;
@@ -301,30 +301,30 @@ namespace WebNExTHMI.PlatformComponents
 				}
 				// The image is looked up beside the screen file under the same name with a
 				// different extension. ImageUrl is set only when that path resolves to an absolute
-				// uri and can be made relative to the application base directory; otherwise it
+				// imageUri and can be made relative to the application base directory; otherwise it
 				// stays unset.
-				System.Uri uri = new System.Uri(Path.ChangeExtension(Utilities.UriExtension.GetPathString((System.Uri)pathExtension), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3208)), System.UriKind.RelativeOrAbsolute);
-				System.Uri uri2 = projectDocument.MakeAbosoluteUri(uri, (IDocumentManager)ScreenComponent);
-				if (uri2 != null && uri2.IsAbsoluteUri)
+				System.Uri imageUri = new System.Uri(Path.ChangeExtension(Utilities.UriExtension.GetPathString((System.Uri)screenUri), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3208)), System.UriKind.RelativeOrAbsolute);
+				System.Uri resolvedImageUri = projectDocument.MakeAbosoluteUri(imageUri, (IDocumentManager)ScreenComponent);
+				if (resolvedImageUri != null && resolvedImageUri.IsAbsoluteUri)
 				{
-					uri2 = projectDocument.MakeRelativeUri(uri2, System.AppDomain.CurrentDomain.BaseDirectory);
-					if (uri2 != null)
+					resolvedImageUri = projectDocument.MakeRelativeUri(resolvedImageUri, System.AppDomain.CurrentDomain.BaseDirectory);
+					if (resolvedImageUri != null)
 					{
-						tileInfo.ImageUrl = uri2.ToString();
+						tileInfo.ImageUrl = resolvedImageUri.ToString();
 					}
 				}
 				// Section is set again after the visibility check; it holds the same controller
 				// title as the initializer.
-				tileInfo.Section = ((IScreenController)sender).GetTitle();
-				tileInfo.HasGeoCoordinates = ((IScreenController)sender).GetHasGeoCoordinates((System.Uri)pathExtension);
-				tileInfo.Latitude = ((IScreenController)sender).GetLatitude((System.Uri)pathExtension);
-				tileInfo.Longitude = ((IScreenController)sender).GetLongitude((System.Uri)pathExtension);
-				tileInfo.UsersVisibility = ((IScreenController)sender).GetUsersVisibility((System.Uri)pathExtension);
-				tileInfo.RolesVisibility = ((IScreenController)sender).GetRolesVisibility((System.Uri)pathExtension);
-				tileInfo.MinZoomLevel = ((IScreenController)sender).GetMapMinZoomLevelVisibility((System.Uri)pathExtension);
-				tileInfo.MaxZoomLevel = ((IScreenController)sender).GetMapMaxZoomLevelVisibility((System.Uri)pathExtension);
-				tileInfo.LatTag = ((IScreenController)sender).GetLatitudeTag((System.Uri)pathExtension);
-				tileInfo.LonTag = ((IScreenController)sender).GetLongitudeTag((System.Uri)pathExtension);
+				tileInfo.Section = ((IScreenController)controller).GetTitle();
+				tileInfo.HasGeoCoordinates = ((IScreenController)controller).GetHasGeoCoordinates((System.Uri)screenUri);
+				tileInfo.Latitude = ((IScreenController)controller).GetLatitude((System.Uri)screenUri);
+				tileInfo.Longitude = ((IScreenController)controller).GetLongitude((System.Uri)screenUri);
+				tileInfo.UsersVisibility = ((IScreenController)controller).GetUsersVisibility((System.Uri)screenUri);
+				tileInfo.RolesVisibility = ((IScreenController)controller).GetRolesVisibility((System.Uri)screenUri);
+				tileInfo.MinZoomLevel = ((IScreenController)controller).GetMapMinZoomLevelVisibility((System.Uri)screenUri);
+				tileInfo.MaxZoomLevel = ((IScreenController)controller).GetMapMaxZoomLevelVisibility((System.Uri)screenUri);
+				tileInfo.LatTag = ((IScreenController)controller).GetLatitudeTag((System.Uri)screenUri);
+				tileInfo.LonTag = ((IScreenController)controller).GetLongitudeTag((System.Uri)screenUri);
 				list.Add(tileInfo);
 				listTilesFlat.Add(tileInfo);
 				if (tileInfo.HasGeoCoordinates)
@@ -340,38 +340,38 @@ namespace WebNExTHMI.PlatformComponents
 		/// controller adds its own tile to list, while the child's screens are collected into a
 		/// separate list that the recursion fills.
 		/// </summary>
-		private static void IterateScreenLists(object sender, List<TileInfo> list)
+		private static void IterateScreenLists(object controller, List<TileInfo> list)
 		{
-			((IScreenController)sender).GetScreenLists((IDocumentManager)ScreenComponent).ForEach(delegate(System.Uri currentSender)
+			((IScreenController)controller).GetScreenLists((IDocumentManager)ScreenComponent).ForEach(delegate(System.Uri screenUri)
 			{
-				RetrieveSubLists(sender, currentSender, list);
+				RetrieveSubLists(controller, screenUri, list);
 			});
-			((IScreenController)sender).GetScreenControllers((IDocumentManager)ScreenComponent).ForEach(delegate(IScreenController currentSender)
+			((IScreenController)controller).GetScreenControllers((IDocumentManager)ScreenComponent).ForEach(delegate(IScreenController childController)
 			{
-				List<TileInfo> list5 = new List<TileInfo>();
+				List<TileInfo> childTiles = new List<TileInfo>();
 				// The child's tile is added to list even when the child is hidden, because
 				// RetrieveSubLists returns the bare tile in that case.
-				TileInfo tileInfo3 = RetrieveSubLists(currentSender, currentSender.GetFilePath(), list5);
-				list.Add(tileInfo3);
-				IterateScreenLists(currentSender, list5);
+				TileInfo childTile = RetrieveSubLists(childController, childController.GetFilePath(), childTiles);
+				list.Add(childTile);
+				IterateScreenLists(childController, childTiles);
 			});
 		}
 
 		/// <summary>
 		/// Fills mapTiles from the top-level controllers. A controller's tiles are kept only when
-		/// mapTiles already has a key equal to its title; otherwise list3 is built and then
+		/// mapTiles already has a key equal to its title; otherwise controllerTiles is built and then
 		/// dropped, though the flat tile and pin lists still receive its entries.
 		/// </summary>
 		private static void IterateScreenControllers()
 		{
-			projectDocument.GetScreenControllers((IDocumentManager)ScreenComponent).ForEach(delegate(IScreenController currentSender)
+			projectDocument.GetScreenControllers((IDocumentManager)ScreenComponent).ForEach(delegate(IScreenController controller)
 			{
-				List<TileInfo> list3 = new List<TileInfo>();
+				List<TileInfo> controllerTiles = new List<TileInfo>();
 				// This lookup depends on mapTiles being filled beforehand, so the map state pass
 				// has to run before this one.
-				List<TileInfo> list4 = ((mapTiles.ContainsKey(((IScreenController)currentSender).GetTitle())) ? mapTiles[((IScreenController)currentSender).GetTitle()] as List<TileInfo> : null);
-				IterateScreenLists(currentSender, list3);
-				list4?.AddRange(list3);
+				List<TileInfo> sectionTiles = ((mapTiles.ContainsKey(((IScreenController)controller).GetTitle())) ? mapTiles[((IScreenController)controller).GetTitle()] as List<TileInfo> : null);
+				IterateScreenLists(controller, controllerTiles);
+				sectionTiles?.AddRange(controllerTiles);
 			});
 		}
 
@@ -379,20 +379,20 @@ namespace WebNExTHMI.PlatformComponents
 		/// Builds a tile like RetrieveSubLists, but groups it in mapTiles under a key made from its
 		/// own name instead of adding it to a caller's list. Hidden screens add nothing.
 		/// </summary>
-		private static void GetMapZoomLevelsForAllTiles(object sender, object currentSender)
+		private static void GetMapZoomLevelsForAllTiles(object controller, object screenUri)
 		{
 			TileInfo tileInfo = new TileInfo();
-			currentSender = projectDocument.MakeRelativeUri((System.Uri)currentSender, (IDocumentManager)ScreenComponent);
-			if (projectDocument.IsVisible((System.Uri)currentSender))
+			screenUri = projectDocument.MakeRelativeUri((System.Uri)screenUri, (IDocumentManager)ScreenComponent);
+			if (projectDocument.IsVisible((System.Uri)screenUri))
 			{
-				tileInfo.Name = Path.ChangeExtension(Utilities.UriExtension.GetPathString((System.Uri)currentSender), (string)null);
+				tileInfo.Name = Path.ChangeExtension(Utilities.UriExtension.GetPathString((System.Uri)screenUri), (string)null);
 				tileInfo.Name = tileInfo.Name.Replace(string.Format(UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(2968), ScreenComponent.TypeLabel), "");
 				tileInfo.Name = tileInfo.Name.Replace(string.Format(UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3196), ScreenComponent.TypeLabel), "");
 				tileInfo.Name = tileInfo.Name.Replace('/', ' ');
 				tileInfo.Name = tileInfo.Name.Replace('\\', ' ');
-				((IScreenController)sender).GetIdentityColor((System.Uri)currentSender);
-				tileInfo.Url = Utilities.UriExtension.GetPathString((System.Uri)currentSender);
-				switch (((IScreenController)sender).TileSize((System.Uri)currentSender))
+				((IScreenController)controller).GetIdentityColor((System.Uri)screenUri);
+				tileInfo.Url = Utilities.UriExtension.GetPathString((System.Uri)screenUri);
+				switch (((IScreenController)controller).TileSize((System.Uri)screenUri))
 				{
 				case TileSize.XSmall:
 					tileInfo.IsExtraSmall = true;
@@ -404,14 +404,14 @@ namespace WebNExTHMI.PlatformComponents
 					tileInfo.IsExtraLarge = true;
 					break;
 				}
-				System.Uri uri = new System.Uri(Path.ChangeExtension(Utilities.UriExtension.GetPathString((System.Uri)currentSender), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3208)), System.UriKind.RelativeOrAbsolute);
-				System.Uri uri2 = projectDocument.MakeAbosoluteUri(uri, (IDocumentManager)ScreenComponent);
-				if (uri2 != null && uri2.IsAbsoluteUri)
+				System.Uri imageUri = new System.Uri(Path.ChangeExtension(Utilities.UriExtension.GetPathString((System.Uri)screenUri), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3208)), System.UriKind.RelativeOrAbsolute);
+				System.Uri resolvedImageUri = projectDocument.MakeAbosoluteUri(imageUri, (IDocumentManager)ScreenComponent);
+				if (resolvedImageUri != null && resolvedImageUri.IsAbsoluteUri)
 				{
-					uri2 = projectDocument.MakeRelativeUri(uri2, System.AppDomain.CurrentDomain.BaseDirectory);
-					if (uri2 != null)
+					resolvedImageUri = projectDocument.MakeRelativeUri(resolvedImageUri, System.AppDomain.CurrentDomain.BaseDirectory);
+					if (resolvedImageUri != null)
 					{
-						tileInfo.ImageUrl = (string)uri2.ToString();
+						tileInfo.ImageUrl = (string)resolvedImageUri.ToString();
 					}
 				}
 				// The section key is the tile name with any slashes turned into underscores. The
@@ -419,15 +419,15 @@ namespace WebNExTHMI.PlatformComponents
 				tileInfo.Section = tileInfo.Name;
 				tileInfo.Section = tileInfo.Section.Replace('/', '_');
 				tileInfo.Section = tileInfo.Section.Replace('\\', '_');
-				tileInfo.HasGeoCoordinates = ((IScreenController)sender).GetHasGeoCoordinates((System.Uri)currentSender);
-				tileInfo.Latitude = ((IScreenController)sender).GetLatitude((System.Uri)currentSender);
-				tileInfo.Longitude = ((IScreenController)sender).GetLongitude((System.Uri)currentSender);
-				tileInfo.UsersVisibility = ((IScreenController)sender).GetUsersVisibility((System.Uri)currentSender);
-				tileInfo.RolesVisibility = ((IScreenController)sender).GetRolesVisibility((System.Uri)currentSender);
-				tileInfo.MinZoomLevel = ((IScreenController)sender).GetMapMinZoomLevelVisibility((System.Uri)currentSender);
-				tileInfo.MaxZoomLevel = ((IScreenController)sender).GetMapMaxZoomLevelVisibility((System.Uri)currentSender);
-				tileInfo.LatTag = ((IScreenController)sender).GetLatitudeTag((System.Uri)currentSender);
-				tileInfo.LonTag = ((IScreenController)sender).GetLongitudeTag((System.Uri)currentSender);
+				tileInfo.HasGeoCoordinates = ((IScreenController)controller).GetHasGeoCoordinates((System.Uri)screenUri);
+				tileInfo.Latitude = ((IScreenController)controller).GetLatitude((System.Uri)screenUri);
+				tileInfo.Longitude = ((IScreenController)controller).GetLongitude((System.Uri)screenUri);
+				tileInfo.UsersVisibility = ((IScreenController)controller).GetUsersVisibility((System.Uri)screenUri);
+				tileInfo.RolesVisibility = ((IScreenController)controller).GetRolesVisibility((System.Uri)screenUri);
+				tileInfo.MinZoomLevel = ((IScreenController)controller).GetMapMinZoomLevelVisibility((System.Uri)screenUri);
+				tileInfo.MaxZoomLevel = ((IScreenController)controller).GetMapMaxZoomLevelVisibility((System.Uri)screenUri);
+				tileInfo.LatTag = ((IScreenController)controller).GetLatitudeTag((System.Uri)screenUri);
+				tileInfo.LonTag = ((IScreenController)controller).GetLongitudeTag((System.Uri)screenUri);
 				// The first tile with a given section creates its bucket, and each later tile with
 				// the same name is appended to that bucket rather than replacing it.
 				if (!mapTiles.ContainsKey(tileInfo.Section))
@@ -445,13 +445,13 @@ namespace WebNExTHMI.PlatformComponents
 		private static void GetMapStateForScreenController(object sender)
 		{
 			IScreenController controller = (IScreenController)sender;
-			controller.GetScreenLists((IDocumentManager)ScreenComponent).ForEach(delegate(System.Uri currentInnerSender)
+			controller.GetScreenLists((IDocumentManager)ScreenComponent).ForEach(delegate(System.Uri screenUri)
 			{
-				GetMapZoomLevelsForAllTiles(controller, currentInnerSender);
+				GetMapZoomLevelsForAllTiles(controller, screenUri);
 			});
-			controller.GetScreenControllers((IDocumentManager)ScreenComponent).ForEach(delegate(IScreenController currentSender)
+			controller.GetScreenControllers((IDocumentManager)ScreenComponent).ForEach(delegate(IScreenController childController)
 			{
-				GetMapStateForScreenController(currentSender);
+				GetMapStateForScreenController(childController);
 			});
 		}
 

@@ -144,7 +144,7 @@ namespace WebNExTHMI.PlatformComponents
         sealed class AuditQueryContext
         {
             public TagQueryContext tag;
-            public UFUAHistorianModel.UFUAAuditDataLog _uFUAAuditDataLog;
+            public UFUAHistorianModel.UFUAAuditDataLog dataLog;
             public bool useDateTime;
             public DateTime utcStart;
             public DateTime utcEnd;

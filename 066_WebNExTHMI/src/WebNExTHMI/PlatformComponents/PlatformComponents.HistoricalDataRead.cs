@@ -139,31 +139,31 @@ namespace WebNExTHMI.PlatformComponents
             return lst;
         }
 
-        static bool IsHistoryReadRequired(object dataAdapter, object columnList)
+        static bool IsHistoryReadRequired(object settings, object series)
         {
-            DateTime dateTimeNow = GetDateTimeEnd(dataAdapter);
-            DateTime timeStampOfMinute = GetDateTimeStart(dataAdapter);
+            DateTime dateTimeEnd = GetDateTimeEnd(settings);
+            DateTime dateTimeStart = GetDateTimeStart(settings);
 
             // When this check on the column list fails, no history read is made, whatever the
             // times are.
-            if (!GetUseTableAggregation(columnList))
+            if (!GetUseTableAggregation(series))
                 return false;
 
-            if (!DateTimeEquals(dateTimeNow, timeStampOfMinute))
+            if (!DateTimeEquals(dateTimeEnd, dateTimeStart))
             {
-                TimeSpan variable = SubtractDateTimes(timeStampOfMinute, dateTimeNow);
+                TimeSpan span = SubtractDateTimes(dateTimeStart, dateTimeEnd);
                 // The read is refused when the gap between the two times is 10 minutes or less.
-                if (!(variable.TotalMinutes > 10))
+                if (!(span.TotalMinutes > 10))
                     return false;
             }
 
-            if (GetMinAggregation(columnList))
+            if (GetMinAggregation(series))
                 return true;
 
-            if (GetMaxAggregation(columnList))
+            if (GetMaxAggregation(series))
                 return true;
 
-            return GetAvgAggregation(columnList);
+            return GetAvgAggregation(series);
         }
 
         /// <summary>Уменьшает размер списка, усредняя значения по группам</summary>
@@ -197,19 +197,19 @@ namespace WebNExTHMI.PlatformComponents
             return dst;
         }
 
-        static bool IsHistoricalSourceAvailable(object State)
+        static bool IsHistoricalSourceAvailable(object series)
         {
-            if (string.IsNullOrEmpty((string)GetSerieHistoricalName(State)))
+            if (string.IsNullOrEmpty((string)GetSerieHistoricalName(series)))
                 return false;
 
-            if (!GetUseTableAggregation(State))
+            if (!GetUseTableAggregation(series))
                 return false;
 
             // Without DLRSorce set, the series never counts as having a historical source.
-            if (!((WPFPenHelpers.SerieSettings)State).DLRSorce)
+            if (!((WPFPenHelpers.SerieSettings)series).DLRSorce)
                 return false;
 
-            return UsesAggregatedTables(LanroTixComponent, projectDocument, ((WPFPenHelpers.SerieSettings)State).HistoricalName);
+            return UsesAggregatedTables(LanroTixComponent, projectDocument, ((WPFPenHelpers.SerieSettings)series).HistoricalName);
         }
     }
 }

@@ -338,13 +338,13 @@ namespace WebNExTHMI.PlatformComponents
                 query.tag = tag;
                 // The audit log entry must match name, historical name and node. Without it the
                 // tag is not considered recorded and an empty result is returned.
-                query._uFUAAuditDataLog = new DevExpress.Xpo.XPQuery<UFUAHistorianModel.UFUAAuditDataLog>(uow)
+                query.dataLog = new DevExpress.Xpo.XPQuery<UFUAHistorianModel.UFUAAuditDataLog>(uow)
                     .Where(L => L.Name == query.tag.realTagname && L.HistoricalName == query.tag.series.historicalname && L.NodeId == query.tag.series.seriesettings.NodeID)
                     .FirstOrDefault();
-                if (query._uFUAAuditDataLog == null)
+                if (query.dataLog == null)
                     return rawData;
                 // Values are restricted to this log's Oid only when the series names a data log.
-                if (!string.IsNullOrEmpty(query.tag.series.seriesettings.DataLogName) && query._uFUAAuditDataLog != null)
+                if (!string.IsNullOrEmpty(query.tag.series.seriesettings.DataLogName) && query.dataLog != null)
                     query.tag.bUseOid = true;
 
                 // True unless both bounds are the SQL sentinels, in which case no time condition
@@ -375,7 +375,7 @@ namespace WebNExTHMI.PlatformComponents
                             rawData.Values = new DevExpress.Xpo.XPQuery<UFUAHistorianModel.UFUAAuditDataItem>(uow)
                                 .Where(M => M.Name == query.tag.realTagname && M.RecordDateTimeUtc != null &&
                                     (!query.useDateTime || (query.useDateTime && M.RecordDateTimeUtc >= query.utcStart && M.RecordDateTimeUtc <= query.utcEnd)) &&
-                                    (!query.tag.bUseOid || (M.DataLogRef == query._uFUAAuditDataLog.Oid && query.tag.bUseOid)))
+                                    (!query.tag.bUseOid || (M.DataLogRef == query.dataLog.Oid && query.tag.bUseOid)))
                                 .OrderByDescending(M => M.RecordDateTimeUtc)
                                 .Select(M => new WPFPenHelpers.MyDataValue(M.RecordDateTimeUtc.ToLocalTime(), M.dValue))
                                 .Take(desireRecord).ToList();
@@ -400,7 +400,7 @@ namespace WebNExTHMI.PlatformComponents
                             rawData.Values = new DevExpress.Xpo.XPQuery<UFUAHistorianModel.UFUAAuditDataItem>(uow)
                                 .Where(M => M.Name == query.tag.realTagname && M.SourceTimeStamp != null &&
                                     (!query.useDateTime || (query.useDateTime && M.SourceTimeStamp >= query.utcStart && M.SourceTimeStamp <= query.utcEnd)) &&
-                                    (!query.tag.bUseOid || (M.DataLogRef == query._uFUAAuditDataLog.Oid && query.tag.bUseOid)))
+                                    (!query.tag.bUseOid || (M.DataLogRef == query.dataLog.Oid && query.tag.bUseOid)))
                                 .OrderByDescending(M => M.SourceTimeStamp)
                                 .Select(M => new WPFPenHelpers.MyDataValue(query.tag.series.localize ? M.SourceTimeStamp.ToLocalTime() : M.SourceTimeStamp, M.dValue))
                                 .Take(desireRecord).ToList();

@@ -128,18 +128,18 @@ namespace WebNExTHMI.PlatformComponents
         /// <summary>
         /// Removes current folder from start of [string] potential URL 
         /// </summary>
-        /// <param name="c"></param>
+        /// <param name="url"></param>
         /// <returns></returns>
-        private static string StripCurrentPathFromUrl(object c)
+        private static string StripCurrentPathFromUrl(object url)
         {
             // Every occurrence of the folder path is removed, not only a leading one. An empty or
             // null folder path leaves the string unchanged.
-            string p = projectDocument.FolderPath;
+            string folderPath = projectDocument.FolderPath;
 
-            if (!string.IsNullOrEmpty(p))
-                return ((string)c).Replace(p, "");
+            if (!string.IsNullOrEmpty(folderPath))
+                return ((string)url).Replace(folderPath, "");
             else
-                return (string)c;
+                return (string)url;
 
         }
 
@@ -239,11 +239,11 @@ namespace WebNExTHMI.PlatformComponents
         }
 
 
-        private static string FixValidAbsoluteUri(object c)
+        private static string FixValidAbsoluteUri(object name)
         {
             {
                 {   // converting relative url to absolute URI...
-                    string file = (string)c;
+                    string file = (string)name;
 
                     // With no project open, the name is returned as given, without an added
                     // extension.
@@ -253,10 +253,10 @@ namespace WebNExTHMI.PlatformComponents
 
                         // An absolute URI keeps only its path, made relative to the project
                         // folder. A relative name keeps its form with the extension added.
-                        Uri test = new Uri(file, UriKind.RelativeOrAbsolute);
-                        if (test.IsAbsoluteUri)
+                        Uri uri = new Uri(file, UriKind.RelativeOrAbsolute);
+                        if (uri.IsAbsoluteUri)
                         {
-                            return ((string)StripCurrentPathFromUrl((string)test.AbsolutePath));
+                            return ((string)StripCurrentPathFromUrl((string)uri.AbsolutePath));
                         }
                         else
                         {
@@ -274,9 +274,9 @@ namespace WebNExTHMI.PlatformComponents
         }
 
         #region "Documents"
-        private static void LoadAllScreens(object c, UFProjectDocument caller = null)
+        private static void LoadAllScreens(object document, UFProjectDocument caller = null)
         {
-            UFProjectDocument project = (UFProjectDocument)c;
+            UFProjectDocument project = (UFProjectDocument)document;
 
             // The folder cache is rebuilt for each opened project, so entries from a previous
             // project never survive.
@@ -418,11 +418,11 @@ namespace WebNExTHMI.PlatformComponents
 
             // The height comes from loading the screen file and is read before the document is
             // disposed. With no bottom screen the height is 0.
-            using (var doc2 = ScreenSettings.ScreenDocument.
+            using (var doc = ScreenSettings.ScreenDocument.
                 FromFile(FormatUriString(popup.AbsolutePath),
                 projectDocument))
             {
-                return doc2.Height;
+                return doc.Height;
             }
         }
         public static string GetConfigurationLeftScreen()
