@@ -26,13 +26,13 @@ namespace WebNExTHMI.PlatformComponents
 		/// </summary>
 		public static double GetConfigurationLeftScreenWidth()
 		{
-			System.Uri screenUri = projectDocument.GetLeftScreen((IDocumentManager)ScreenComponent);
+			System.Uri screenUri = projectDocument.GetLeftScreen(ScreenComponent);
 			if (screenUri == null)
 			{
 				return 0.0;
 			}
 			double result;
-			using (ScreenSettings.ScreenDocument screenDocument = ScreenSettings.ScreenDocument.FromFile(Utilities.UriExtension.GetPathString(screenUri), (IDocument)projectDocument))
+			using (ScreenSettings.ScreenDocument screenDocument = ScreenSettings.ScreenDocument.FromFile(Utilities.UriExtension.GetPathString(screenUri), projectDocument))
 			{
 				result = screenDocument.Width;
 			}
@@ -41,14 +41,14 @@ namespace WebNExTHMI.PlatformComponents
 
 		public static string GetConfigurationRightScreen()
 		{
-			System.Uri screenUri = projectDocument.GetRightScreen((IDocumentManager)ScreenComponent);
+			System.Uri screenUri = projectDocument.GetRightScreen(ScreenComponent);
 			if (screenUri == null)
 			{
 				return null;
 			}
 			// The path is made relative to the screen component. Null means no right screen is
 			// configured.
-			return Utilities.UriExtension.GetPathString(projectDocument.MakeRelativeUri(screenUri, (IDocumentManager)ScreenComponent));
+			return Utilities.UriExtension.GetPathString(projectDocument.MakeRelativeUri(screenUri, ScreenComponent));
 		}
 
 		/// <summary>
@@ -57,12 +57,12 @@ namespace WebNExTHMI.PlatformComponents
 		/// </summary>
 		public static double GetConfigurationRightScreenWidth()
 		{
-			System.Uri rightScreenUri = projectDocument.GetRightScreen((IDocumentManager)ScreenComponent);
+			System.Uri rightScreenUri = projectDocument.GetRightScreen(ScreenComponent);
 			if (rightScreenUri == null)
 			{
 				return 0.0;
 			}
-			using (ScreenSettings.ScreenDocument screenDocument = ScreenSettings.ScreenDocument.FromFile(Utilities.UriExtension.GetPathString(rightScreenUri), (IDocument)projectDocument))
+			using (ScreenSettings.ScreenDocument screenDocument = ScreenSettings.ScreenDocument.FromFile(Utilities.UriExtension.GetPathString(rightScreenUri), projectDocument))
 			{
 				return screenDocument.Width;
 			}
@@ -70,66 +70,66 @@ namespace WebNExTHMI.PlatformComponents
 
 		public static string GetConfigurationAppBarTopScreen()
 		{
-			System.Uri appBarTopScreenUri = projectDocument.GetAppBarTopScreen((IDocumentManager)ScreenComponent);
+			System.Uri appBarTopScreenUri = projectDocument.GetAppBarTopScreen(ScreenComponent);
 			if (appBarTopScreenUri == null)
 			{
 				return null;
 			}
-			return Utilities.UriExtension.GetPathString(projectDocument.MakeRelativeUri(appBarTopScreenUri, (IDocumentManager)ScreenComponent));
+			return Utilities.UriExtension.GetPathString(projectDocument.MakeRelativeUri(appBarTopScreenUri, ScreenComponent));
 		}
 
 		public static string GetConfigurationAppBarBottomScreen()
 		{
-			System.Uri appBarBottomScreenUri = projectDocument.GetAppBarBottomScreen((IDocumentManager)ScreenComponent);
+			System.Uri appBarBottomScreenUri = projectDocument.GetAppBarBottomScreen(ScreenComponent);
 			if (appBarBottomScreenUri == null)
 			{
 				return null;
 			}
-			return Utilities.UriExtension.GetPathString(projectDocument.MakeRelativeUri(appBarBottomScreenUri, (IDocumentManager)ScreenComponent));
+			return Utilities.UriExtension.GetPathString(projectDocument.MakeRelativeUri(appBarBottomScreenUri, ScreenComponent));
 		}
 
 		public static string GetConfigurationAppBarLeftScreen()
 		{
-			System.Uri appBarLeftScreenUri = projectDocument.GetAppBarLeftScreen((IDocumentManager)ScreenComponent);
+			System.Uri appBarLeftScreenUri = projectDocument.GetAppBarLeftScreen(ScreenComponent);
 			if (appBarLeftScreenUri == null)
 			{
 				return null;
 			}
-			return Utilities.UriExtension.GetPathString(projectDocument.MakeRelativeUri(appBarLeftScreenUri, (IDocumentManager)ScreenComponent));
+			return Utilities.UriExtension.GetPathString(projectDocument.MakeRelativeUri(appBarLeftScreenUri, ScreenComponent));
 		}
 
 		public static string GetConfigurationAppBarRightScreen()
 		{
-			System.Uri appBarRightScreenUri = projectDocument.GetAppBarRightScreen((IDocumentManager)ScreenComponent);
+			System.Uri appBarRightScreenUri = projectDocument.GetAppBarRightScreen(ScreenComponent);
 			if (appBarRightScreenUri == null)
 			{
 				return null;
 			}
-			return Utilities.UriExtension.GetPathString((System.Uri)projectDocument.MakeRelativeUri(appBarRightScreenUri, (IDocumentManager)ScreenComponent));
+			return Utilities.UriExtension.GetPathString(projectDocument.MakeRelativeUri(appBarRightScreenUri, ScreenComponent));
 		}
 
 		public static string GetResetStatisticsNodeId()
 		{
 			// Resolves the node id under the root tags.
-			return (string)LanroTixComponent.GetNodeIdEntityReference((IDocument)projectDocument, UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3094), UFUAServerInfo.Guids.RootTagsGuid.ToString());
+			return LanroTixComponent.GetNodeIdEntityReference(projectDocument, UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3094), UFUAServerInfo.Guids.RootTagsGuid.ToString());
 		}
 
 		public static string GetToggleAlarmSoundNodeId()
 		{
 			// The two alarm sound ids share one format string and differ only in the last part,
 			// and both are looked up under the system tags rather than the root tags.
-			return (string)LanroTixComponent.GetNodeIdEntityReference((IDocument)projectDocument, string.Format(UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(2980), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3128), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3144)), UFUAServerInfo.Guids.SystemTagsGuid.ToString());
+			return LanroTixComponent.GetNodeIdEntityReference(projectDocument, string.Format(UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(2980), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3128), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3144)), UFUAServerInfo.Guids.SystemTagsGuid.ToString());
 		}
 
 		public static string GetAlarmsSoundBuzzingNameNodeId()
 		{
-			return LanroTixComponent.GetNodeIdEntityReference((IDocument)projectDocument, string.Format(UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(2980), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3128), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3168)), UFUAServerInfo.Guids.SystemTagsGuid.ToString());
+			return LanroTixComponent.GetNodeIdEntityReference(projectDocument, string.Format(UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(2980), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3128), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3168)), UFUAServerInfo.Guids.SystemTagsGuid.ToString());
 		}
 
 		public static bool IsRemoteServer()
 		{
-			string sessionServer = (string)LanroTixComponent.GetDefApplicationName((IDocument)projectDocument);
-			return RealTimeConnectionManagerViewModel.IsSessionServerRemote((string)projectDocument.FileName, sessionServer);
+			string sessionServer = LanroTixComponent.GetDefApplicationName(projectDocument);
+			return RealTimeConnectionManagerViewModel.IsSessionServerRemote(projectDocument.FileName, sessionServer);
 		}
 
 		/// <summary>
@@ -137,22 +137,22 @@ namespace WebNExTHMI.PlatformComponents
 		/// </summary>
 		public static int GetConfigurationAutoLogoutSeconds(string user = null)
 		{
-			return UFUserEditorComponent.GetAutoLogoutSeconds((IDocument)projectDocument, user);
+			return UFUserEditorComponent.GetAutoLogoutSeconds(projectDocument, user);
 		}
 
 		public static bool GetConfigurationEnableUserManager()
 		{
-			return UFUserEditorComponent.GetEnableUserManager((IDocument)projectDocument);
+			return UFUserEditorComponent.GetEnableUserManager(projectDocument);
 		}
 
 		public static int GetConfigurationMinRequiredPasswordLength()
 		{
-			return UFUserEditorComponent.GetMinRequiredPasswordLength((IDocument)projectDocument);
+			return UFUserEditorComponent.GetMinRequiredPasswordLength(projectDocument);
 		}
 
 		public static System.Collections.Generic.IEnumerable<string> GetAvailableLanguages()
 		{
-			return StringEditorComponent.GetListAvailableCultures((IDocument)projectDocument);
+			return StringEditorComponent.GetListAvailableCultures(projectDocument);
 		}
 
 		/// <summary>
@@ -166,7 +166,7 @@ namespace WebNExTHMI.PlatformComponents
 
 		public static System.Collections.Generic.IDictionary<string, string> GetListStringForCulture(string culture)
 		{
-			return StringEditorComponent.GetListStringForCulture((IDocument)projectDocument, culture);
+			return StringEditorComponent.GetListStringForCulture(projectDocument, culture);
 		}
 
 		/// <summary>
@@ -175,32 +175,32 @@ namespace WebNExTHMI.PlatformComponents
 		/// </summary>
 		public static int ValidateUser(string user, string password)
 		{
-			return UFUserEditorComponent.VerifyUser((IDocument)projectDocument, user, password);
+			return UFUserEditorComponent.VerifyUser(projectDocument, user, password);
 		}
 
 		public static string GetUserRole(string user)
 		{
-			return (string)UFUserEditorComponent.GetUserRole((IDocument)projectDocument, user);
+			return (string)UFUserEditorComponent.GetUserRole(projectDocument, user);
 		}
 
 		public static int GetUserAccessLevel(string user)
 		{
-			return UFUserEditorComponent.GetUserAccessLevel((IDocument)projectDocument, user);
+			return UFUserEditorComponent.GetUserAccessLevel(projectDocument, user);
 		}
 
 		public static int GetUserAccessMask(string user)
 		{
-			return UFUserEditorComponent.GetUserAccessMask((IDocument)projectDocument, user);
+			return UFUserEditorComponent.GetUserAccessMask(projectDocument, user);
 		}
 
 		public static string GetUserElectronicSignature(string user)
 		{
-			return (string)UFUserEditorComponent.GetUserElectronicSignature((IDocument)projectDocument, user);
+			return (string)UFUserEditorComponent.GetUserElectronicSignature(projectDocument, user);
 		}
 
 		public static bool UpdateUser(string user, string oldpassword, string newpassword)
 		{
-			return UFUserEditorComponent.UpdateUser((IDocument)projectDocument, user, oldpassword, newpassword);
+			return UFUserEditorComponent.UpdateUser(projectDocument, user, oldpassword, newpassword);
 		}
 
 		public static UFProjectManagerComponent UFProjectManagerComponent
@@ -273,13 +273,13 @@ namespace WebNExTHMI.PlatformComponents
 			};
 			// The path is made relative to the screen component first, because the visibility
 			// check, the tile name and the Url all work on this relative form.
-			screenUri = projectDocument.MakeRelativeUri((System.Uri)screenUri, (IDocumentManager)ScreenComponent);
+			screenUri = projectDocument.MakeRelativeUri((System.Uri)screenUri, ScreenComponent);
 			if (projectDocument.IsVisible((System.Uri)screenUri))
 			{
 				// The name is the relative path with its extension removed, the type label pieces
 				// stripped, and both slash kinds turned into spaces, so "folder/Pump" becomes
 				// "folder Pump".
-				tileInfo.Name = Path.ChangeExtension(Utilities.UriExtension.GetPathString((System.Uri)screenUri), (string)null);
+				tileInfo.Name = Path.ChangeExtension(Utilities.UriExtension.GetPathString((System.Uri)screenUri), null);
 				tileInfo.Name = tileInfo.Name.Replace(string.Format(UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(2968), ScreenComponent.TypeLabel), "");
 				tileInfo.Name = tileInfo.Name.Replace(string.Format(UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3196), ScreenComponent.TypeLabel), "");
 				tileInfo.Name = tileInfo.Name.Replace('/', ' ');
@@ -304,7 +304,7 @@ namespace WebNExTHMI.PlatformComponents
 				// imageUri and can be made relative to the application base directory; otherwise it
 				// stays unset.
 				System.Uri imageUri = new System.Uri(Path.ChangeExtension(Utilities.UriExtension.GetPathString((System.Uri)screenUri), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3208)), System.UriKind.RelativeOrAbsolute);
-				System.Uri resolvedImageUri = projectDocument.MakeAbosoluteUri(imageUri, (IDocumentManager)ScreenComponent);
+				System.Uri resolvedImageUri = projectDocument.MakeAbosoluteUri(imageUri, ScreenComponent);
 				if (resolvedImageUri != null && resolvedImageUri.IsAbsoluteUri)
 				{
 					resolvedImageUri = projectDocument.MakeRelativeUri(resolvedImageUri, System.AppDomain.CurrentDomain.BaseDirectory);
@@ -342,11 +342,11 @@ namespace WebNExTHMI.PlatformComponents
 		/// </summary>
 		private static void IterateScreenLists(object controller, List<TileInfo> list)
 		{
-			((IScreenController)controller).GetScreenLists((IDocumentManager)ScreenComponent).ForEach(delegate(System.Uri screenUri)
+			((IScreenController)controller).GetScreenLists(ScreenComponent).ForEach(delegate(System.Uri screenUri)
 			{
 				RetrieveSubLists(controller, screenUri, list);
 			});
-			((IScreenController)controller).GetScreenControllers((IDocumentManager)ScreenComponent).ForEach(delegate(IScreenController childController)
+			((IScreenController)controller).GetScreenControllers(ScreenComponent).ForEach(delegate(IScreenController childController)
 			{
 				List<TileInfo> childTiles = new List<TileInfo>();
 				// The child's tile is added to list even when the child is hidden, because
@@ -364,12 +364,12 @@ namespace WebNExTHMI.PlatformComponents
 		/// </summary>
 		private static void IterateScreenControllers()
 		{
-			projectDocument.GetScreenControllers((IDocumentManager)ScreenComponent).ForEach(delegate(IScreenController controller)
+			projectDocument.GetScreenControllers(ScreenComponent).ForEach(delegate(IScreenController controller)
 			{
 				List<TileInfo> controllerTiles = new List<TileInfo>();
 				// This lookup depends on mapTiles being filled beforehand, so the map state pass
 				// has to run before this one.
-				List<TileInfo> sectionTiles = ((mapTiles.ContainsKey(((IScreenController)controller).GetTitle())) ? mapTiles[((IScreenController)controller).GetTitle()] as List<TileInfo> : null);
+				List<TileInfo> sectionTiles = ((mapTiles.ContainsKey(controller.GetTitle())) ? mapTiles[controller.GetTitle()] as List<TileInfo> : null);
 				IterateScreenLists(controller, controllerTiles);
 				sectionTiles?.AddRange(controllerTiles);
 			});
@@ -382,10 +382,10 @@ namespace WebNExTHMI.PlatformComponents
 		private static void GetMapZoomLevelsForAllTiles(object controller, object screenUri)
 		{
 			TileInfo tileInfo = new TileInfo();
-			screenUri = projectDocument.MakeRelativeUri((System.Uri)screenUri, (IDocumentManager)ScreenComponent);
+			screenUri = projectDocument.MakeRelativeUri((System.Uri)screenUri, ScreenComponent);
 			if (projectDocument.IsVisible((System.Uri)screenUri))
 			{
-				tileInfo.Name = Path.ChangeExtension(Utilities.UriExtension.GetPathString((System.Uri)screenUri), (string)null);
+				tileInfo.Name = Path.ChangeExtension(Utilities.UriExtension.GetPathString((System.Uri)screenUri), null);
 				tileInfo.Name = tileInfo.Name.Replace(string.Format(UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(2968), ScreenComponent.TypeLabel), "");
 				tileInfo.Name = tileInfo.Name.Replace(string.Format(UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3196), ScreenComponent.TypeLabel), "");
 				tileInfo.Name = tileInfo.Name.Replace('/', ' ');
@@ -405,13 +405,13 @@ namespace WebNExTHMI.PlatformComponents
 					break;
 				}
 				System.Uri imageUri = new System.Uri(Path.ChangeExtension(Utilities.UriExtension.GetPathString((System.Uri)screenUri), UWnwWZYeU0XWY0e2jE.VmcJdQhwpmoA767OiN.Xr5YEfQwnU(3208)), System.UriKind.RelativeOrAbsolute);
-				System.Uri resolvedImageUri = projectDocument.MakeAbosoluteUri(imageUri, (IDocumentManager)ScreenComponent);
+				System.Uri resolvedImageUri = projectDocument.MakeAbosoluteUri(imageUri, ScreenComponent);
 				if (resolvedImageUri != null && resolvedImageUri.IsAbsoluteUri)
 				{
 					resolvedImageUri = projectDocument.MakeRelativeUri(resolvedImageUri, System.AppDomain.CurrentDomain.BaseDirectory);
 					if (resolvedImageUri != null)
 					{
-						tileInfo.ImageUrl = (string)resolvedImageUri.ToString();
+						tileInfo.ImageUrl = resolvedImageUri.ToString();
 					}
 				}
 				// The section key is the tile name with any slashes turned into underscores. The
@@ -445,11 +445,11 @@ namespace WebNExTHMI.PlatformComponents
 		private static void GetMapStateForScreenController(object sender)
 		{
 			IScreenController controller = (IScreenController)sender;
-			controller.GetScreenLists((IDocumentManager)ScreenComponent).ForEach(delegate(System.Uri screenUri)
+			controller.GetScreenLists(ScreenComponent).ForEach(delegate(System.Uri screenUri)
 			{
 				GetMapZoomLevelsForAllTiles(controller, screenUri);
 			});
-			controller.GetScreenControllers((IDocumentManager)ScreenComponent).ForEach(delegate(IScreenController childController)
+			controller.GetScreenControllers(ScreenComponent).ForEach(delegate(IScreenController childController)
 			{
 				GetMapStateForScreenController(childController);
 			});

@@ -103,7 +103,7 @@ namespace WebNExTHMI.PlatformComponents
                 {
                     dataLoggerConnections = new Dictionary<string, string>();
                     List<string> loggerNames = new List<string>();
-                    IList<string> settingsNames = LanroTixComponent.GetDataLoggerSettingsNameList((IDocument)projectDocument, false, true);
+                    IList<string> settingsNames = LanroTixComponent.GetDataLoggerSettingsNameList(projectDocument, false, true);
                     if (settingsNames != null)
                         loggerNames.AddRange(settingsNames);
                     loggerNames.ForEach(new Action<string>(series.AddDataLoggerConnection));
@@ -146,7 +146,7 @@ namespace WebNExTHMI.PlatformComponents
                     return rawData;
 
                 logger.ds = null;
-                List<string> loggerSettings = ((IEnumerable<List<string>>)LanroTixComponent.GetDataLoggerSettings((IDocument)projectDocument)).ToList().Cast<List<string>>()
+                List<string> loggerSettings = LanroTixComponent.GetDataLoggerSettings(projectDocument).ToList().Cast<List<string>>()
                     .Where(new Func<List<string>, bool>(series.IsCurrentDataLogger)).FirstOrDefault();
                 if (loggerSettings != null)
                 {
@@ -157,7 +157,7 @@ namespace WebNExTHMI.PlatformComponents
                         UtcTimeColumnName = loggerSettings[2]
                     };
                     logger.ds.Columns = new DataLoggerColumnListControl.DataLoggerColumns();
-                    var columnSettings = LanroTixComponent.GetDataLoggerColumnSettingList((IDocument)projectDocument, logger.ds.Name) as List<List<string>>;
+                    var columnSettings = LanroTixComponent.GetDataLoggerColumnSettingList(projectDocument, logger.ds.Name) as List<List<string>>;
                     if (columnSettings != null)
                         columnSettings.ForEach(new Action<List<string>>(logger.AddColumnSetting));
                 }

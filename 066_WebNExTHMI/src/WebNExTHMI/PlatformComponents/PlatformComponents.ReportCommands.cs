@@ -22,7 +22,7 @@ namespace WebNExTHMI.PlatformComponents
             ExportFileType eExportFileType;
             ReportCommandType eReportCommandType;
             MemoryStream memoryStream = null;
-            XtraReport xtraReport = (XtraReport)XtraReport.FromJsonString(jsonoptions);
+            XtraReport xtraReport = XtraReport.FromJsonString(jsonoptions);
             try
             {
                 IList<string> component;
@@ -75,7 +75,7 @@ namespace WebNExTHMI.PlatformComponents
                         }
                         break;
                     case ReportCommandType.Send:
-                        chEmailToAdd = (string)(JToken)jobj[Tags_XtraReport.Data];
+                        chEmailToAdd = (string)jobj[Tags_XtraReport.Data];
                         chEmailListTo = new Dictionary<string, string>();
                         component = UFUserEditorComponent.GetSMTPSettings(projectDocument);
                         if (!String.IsNullOrEmpty(chEmailToAdd) && chEmailToAdd.Split(':').Count() > 1)

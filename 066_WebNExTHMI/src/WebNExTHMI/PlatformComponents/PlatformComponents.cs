@@ -256,17 +256,17 @@ namespace WebNExTHMI.PlatformComponents
                         Uri uri = new Uri(file, UriKind.RelativeOrAbsolute);
                         if (uri.IsAbsoluteUri)
                         {
-                            return ((string)StripCurrentPathFromUrl((string)uri.AbsolutePath));
+                            return StripCurrentPathFromUrl(uri.AbsolutePath);
                         }
                         else
                         {
-                            return ((string)file);
+                            return file;
                         }
                     }
                     else
                     {
                         // no project file...
-                        return ((string)file);
+                        return file;
                     }
                 }
 
