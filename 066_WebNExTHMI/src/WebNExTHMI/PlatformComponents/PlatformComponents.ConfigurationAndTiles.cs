@@ -31,12 +31,10 @@ namespace WebNExTHMI.PlatformComponents
 			{
 				return 0.0;
 			}
-			double result;
 			using (ScreenSettings.ScreenDocument screenDocument = ScreenSettings.ScreenDocument.FromFile(Utilities.UriExtension.GetPathString(screenUri), projectDocument))
 			{
-				result = screenDocument.Width;
+				return screenDocument.Width;
 			}
-			return result;
 		}
 
 		public static string GetConfigurationRightScreen()

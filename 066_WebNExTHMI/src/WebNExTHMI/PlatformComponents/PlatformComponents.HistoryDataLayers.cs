@@ -17,11 +17,9 @@ namespace WebNExTHMI.PlatformComponents
         /// </summary>
         private static IDataLayer GetOrCreateCurveItemIDataLayer(object fullName, object expression, int timerInterval)
         {
-            Dictionary<string, IDataLayer> dics = dataLayers;
-
             // Lookup, creation and insert all run under the one lock, so two requests for the same
             // name never both add it, which would make Add throw a duplicate-key exception.
-            lock (dics)
+            lock (dataLayers)
             {
                 // The key is fullName as string, so a non-string fullName becomes a null key and
                 // the dictionary throws ArgumentNullException.
@@ -56,9 +54,7 @@ namespace WebNExTHMI.PlatformComponents
         /// </summary>
         private static IDataLayer GetOrCreateRecipeItemIDataLayer(object fullName, object expression, int timerInterval)
         {
-            Dictionary<string, IDataLayer> dics = historianDataLayers;
-
-            lock (dics)
+            lock (historianDataLayers)
             {
                 if (historianDataLayers.ContainsKey(fullName as string))
                     return historianDataLayers[fullName as string];
@@ -88,9 +84,7 @@ namespace WebNExTHMI.PlatformComponents
         /// </summary>
         private static IDataLayer CreateRecipeItemIDataLayer(object fullName, object expression, int timerInterval)
         {
-            Dictionary<string, IDataLayer> dics = historianDataLayers;
-
-            lock (dics)
+            lock (historianDataLayers)
             {
                 if (historianDataLayers.ContainsKey(fullName as string))
                     return historianDataLayers[fullName as string];

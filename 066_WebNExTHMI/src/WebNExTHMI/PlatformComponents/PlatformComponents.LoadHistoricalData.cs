@@ -28,7 +28,6 @@ namespace WebNExTHMI.PlatformComponents
             series.localize = localize;
             series.sessionString = sessionString;
             WPFPenHelpers.AggregatedValues rawData = new WPFPenHelpers.AggregatedValues();
-            string tagName1 = tagName;
             string serieKey = tagName;
             if (!string.IsNullOrEmpty(serieTitle))
                 serieKey = serieTitle;
@@ -94,7 +93,7 @@ namespace WebNExTHMI.PlatformComponents
                 }
 
                 string historicalName = series.historicalname;
-                logger.realTagname = tagName1.Replace(GetString(3264), GetString(3270));
+                logger.realTagname = tagName.Replace(GetString(3264), GetString(3270));
                 string dataProvider = connectionProvider;
                 string dataConnectionString = plainConnectionString;
 
@@ -324,7 +323,7 @@ namespace WebNExTHMI.PlatformComponents
             // The tag name is normalised to the form stored in the historian: separators are
             // replaced, one leading separator is dropped, and the required prefix is added if
             // missing.
-            tag.realTagname = tagName1.Replace(GetString(3256), GetString(3264));
+            tag.realTagname = tagName.Replace(GetString(3256), GetString(3264));
             tag.realTagname = tag.realTagname.Replace(GetString(3264), GetString(3270));
             if (tag.realTagname.StartsWith(GetString(3270)))
                 tag.realTagname = tag.realTagname.Substring(1);
