@@ -207,9 +207,9 @@ namespace WebNExTHMI.PlatformComponents
 			{
 				e.reference.MonitoredItemViewModel.WriteValue(e.value);
 			}
-			catch (Exception n)
+			catch (Exception ex)
 			{
-				_messageSender.SendAsync(ValueWriteErrorMethod, _connectionId, e.reference.HumanReadable, e.value, n.Message);
+				_messageSender.SendAsync(ValueWriteErrorMethod, _connectionId, e.reference.HumanReadable, e.value, ex.Message);
 			}
 		}
 		/// <summary>
@@ -352,19 +352,19 @@ namespace WebNExTHMI.PlatformComponents
 
 		public List<ConditionData> GetConditionStateList(int idreference, bool bSortByTimeDescending = false)
 		{
-			OPCUAEntityReference itemToReset = null;
+			OPCUAEntityReference item = null;
 			lock (_lock)
 			{
 				if (mapIDReference.ContainsKey(idreference))
-					itemToReset = mapIDReference[idreference];
+					item = mapIDReference[idreference];
 			}
-			if (itemToReset == null)
+			if (item == null)
 				throw new ArgumentException(Properties.Resources.CannotFindVariableToSetValue);
-			if (itemToReset.MonitoredItemViewModel == null)
+			if (item.MonitoredItemViewModel == null)
 				throw new ArgumentException(Properties.Resources.VariableToSetValueNotConnected);
 
 			List<ConditionData> conditionList = new List<ConditionData>();
-			IList<ConditionStateViewModel> lActiveConditions = itemToReset.MonitoredItemViewModel.GetCurrentConditionStateList(bSortByTimeDescending);
+			IList<ConditionStateViewModel> lActiveConditions = item.MonitoredItemViewModel.GetCurrentConditionStateList(bSortByTimeDescending);
 			foreach (ConditionStateViewModel condition in lActiveConditions)
 			{
 				conditionList.Add(new ConditionData(condition));
@@ -653,7 +653,7 @@ namespace WebNExTHMI.PlatformComponents
 			// or bad status is left out of expression inputs and current values.
 			return dataValue.StatusCode == UncertainLastUsableValue;
 		}
-		void UpdatePushedData(OPCUAEntityReference c, DataValue e, bool bPing = false)
+		void UpdatePushedData(OPCUAEntityReference reference, DataValue e, bool bPing = false)
 		{
 			DataValue dataValue = e;
 			if (!bPing && dataValue != null && IsValidDataValue(dataValue))
@@ -664,12 +664,12 @@ namespace WebNExTHMI.PlatformComponents
 					// bucket computes the expression and the result comes back through
 					// OnExpressionEvaluated as a ping, which skips this branch and is pushed as
 					// is.
-					if (mapExpressions.ContainsKey(c) && IsValidDataValue(c.MonitoredItemViewModel?.DataValue))
+					if (mapExpressions.ContainsKey(reference) && IsValidDataValue(reference.MonitoredItemViewModel?.DataValue))
 					{
 						// The converter is handed a copy of the monitored item's current value
 						// rather than the incoming one.
-						dataValue = new DataValue(c.MonitoredItemViewModel.DataValue);
-						GetExpressionBucket(c).CalculateExpression(c, mapExpressions[c], dataValue, mapCurrentValues, false);
+						dataValue = new DataValue(reference.MonitoredItemViewModel.DataValue);
+						GetExpressionBucket(reference).CalculateExpression(reference, mapExpressions[reference], dataValue, mapCurrentValues, false);
 						return;
 					}
 				}
@@ -680,29 +680,29 @@ namespace WebNExTHMI.PlatformComponents
 			bool isWritable = true;
 			Opc.Ua.Range range = null;
 			EUInformation euInformation = null;
-			NodeIdViewModel NodeIdViewModel = c.NodeIdViewModel;
-			if (NodeIdViewModel != null)
+			NodeIdViewModel nodeIdViewModel = reference.NodeIdViewModel;
+			if (nodeIdViewModel != null)
 			{
-				isUserReadable = NodeIdViewModel.IsUserReadable;
-				isReadable = NodeIdViewModel.IsReadable;
-				isUserWritable = NodeIdViewModel.IsUserWritable;
-				isWritable = NodeIdViewModel.IsWritable;
-				range = NodeIdViewModel.Range;
-				euInformation = NodeIdViewModel.EUInformation;
+				isUserReadable = nodeIdViewModel.IsUserReadable;
+				isReadable = nodeIdViewModel.IsReadable;
+				isUserWritable = nodeIdViewModel.IsUserWritable;
+				isWritable = nodeIdViewModel.IsWritable;
+				range = nodeIdViewModel.Range;
+				euInformation = nodeIdViewModel.EUInformation;
 			}
 			// Only the newest value per reference is kept until the next idle pass, so a tag that
 			// changes several times within one cache delay is sent once, with its latest value.
 			lock (mapPushedData)
 			{
-				if (mapPushedData.ContainsKey(c))
-					mapPushedData.Remove(c);
+				if (mapPushedData.ContainsKey(reference))
+					mapPushedData.Remove(reference);
 				// References without a client ID, such as variables found only inside expressions,
 				// are never pushed; they only feed mapCurrentValues.
-				if (mapReferenceID.ContainsKey(c))
+				if (mapReferenceID.ContainsKey(reference))
 				{
 					mapPushedData.Add(
-						c,
-						new PushedData(dataValue, mapReferenceID[c])
+						reference,
+						new PushedData(dataValue, mapReferenceID[reference])
 						{
 							isUserReadable = isUserReadable,
 							isReadable = isReadable,
@@ -730,19 +730,19 @@ namespace WebNExTHMI.PlatformComponents
 		/// Each reference is bound to its formula only once, and the bucket events are attached
 		/// once per bucket, before its first formula is handed in, so that formula's parse is seen.
 		/// </summary>
-		void AddExpression(OPCUAEntityReference c)
+		void AddExpression(OPCUAEntityReference reference)
 		{
-			if (!mapDescrBindings.ContainsKey(c))
+			if (!mapDescrBindings.ContainsKey(reference))
 				return;
-			if (monitoredReferences.Contains(c))
+			if (monitoredReferences.Contains(reference))
 				return;
 			if (isDisposed)
 				return;
-			monitoredReferences.Add(c);
+			monitoredReferences.Add(reference);
 			ExpressionValueConverter converter = new ExpressionValueConverter();
-			converter.Formula = mapDescrBindings[c].Item1;
-			converter.ReverseFormula = mapDescrBindings[c].Item2;
-			if (c.IsLocalVariable)
+			converter.Formula = mapDescrBindings[reference].Item1;
+			converter.ReverseFormula = mapDescrBindings[reference].Item2;
+			if (reference.IsLocalVariable)
 			{
 				if (!bLocalBucketSubscribed)
 				{
@@ -750,7 +750,7 @@ namespace WebNExTHMI.PlatformComponents
 					session.LocalExpressionBucket.ExpressionEvaluated += OnExpressionEvaluated;
 					session.LocalExpressionBucket.ParsedFormula += Item_modifiedExpression;
 				}
-				session.LocalExpressionBucket.AddExpression(c, converter);
+				session.LocalExpressionBucket.AddExpression(reference, converter);
 			}
 			else
 			{
@@ -760,13 +760,13 @@ namespace WebNExTHMI.PlatformComponents
 					WebNExTHMI.Session.Session.GlobalExpressionBucket.ExpressionEvaluated += OnExpressionEvaluated;
 					WebNExTHMI.Session.Session.GlobalExpressionBucket.ParsedFormula += Item_modifiedExpression;
 				}
-				WebNExTHMI.Session.Session.GlobalExpressionBucket.AddExpression(c, converter);
+				WebNExTHMI.Session.Session.GlobalExpressionBucket.AddExpression(reference, converter);
 			}
 			lock (_lock)
 			{
-				if (mapExpressions.ContainsKey(c))
-					mapExpressions.Remove(c);
-				mapExpressions.Add(c, converter);
+				if (mapExpressions.ContainsKey(reference))
+					mapExpressions.Remove(reference);
+				mapExpressions.Add(reference, converter);
 			}
 		}
 		/// <summary>
