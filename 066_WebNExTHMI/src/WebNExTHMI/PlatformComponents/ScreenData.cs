@@ -118,7 +118,7 @@ namespace WebNExTHMI.PlatformComponents
 			{
 				lReferenceNames.ForEach(variable =>
 				{
-					string strxml = (string)PlatformComponents.LanroTixComponent.GetTagEntityReference(doc, variable, null, true, false);
+					string strxml = PlatformComponents.LanroTixComponent.GetTagEntityReference(doc, variable, null, true, false);
 					OPCUAEntityReference reference = null;
 					if (!string.IsNullOrEmpty(strxml))
 						reference = XmlHelper.FromXml<OPCUAEntityReference>(strxml);
@@ -166,7 +166,7 @@ namespace WebNExTHMI.PlatformComponents
 							});
 						});
 					lPropertyObserver.Add(observer);
-					reference.Resolve((string)doc.SessionString, doc);
+					reference.Resolve(doc.SessionString, doc);
 					reference.SetInUse(this, true);
 					listExpressions.Add(reference);
 				});
@@ -465,15 +465,15 @@ namespace WebNExTHMI.PlatformComponents
 				if (string.IsNullOrEmpty(documentPath))
 				{
 					Uri uri = new Uri(doc.Parent.rootBase, UriKind.RelativeOrAbsolute);
-					SchedulerDocument = (SchedulerEditorDocument)SchedulerEditorDocument.FromFile(uri.GetPathString(), null, doc, true, true);
+					SchedulerDocument = SchedulerEditorDocument.FromFile(uri.GetPathString(), null, doc, true, true);
 				}
 				else
 				{
-					SchedulerDocument = (SchedulerEditorDocument)SchedulerEditorDocument.FromConnectionString(documentPath, doc);
+					SchedulerDocument = SchedulerEditorDocument.FromConnectionString(documentPath, doc);
 				}
 				if (SchedulerDocument != null)
 				{
-					UnitOfWork = (NestedUnitOfWork)SchedulerDocument.BeginNestedUnitOfWork();
+					UnitOfWork = SchedulerDocument.BeginNestedUnitOfWork();
 				}
 			}
 			return SchedulerDocument;
@@ -492,7 +492,7 @@ namespace WebNExTHMI.PlatformComponents
 			{
 				return;
 			}
-			VariantCollection outputArguments = (VariantCollection)GET_SCHEDULERS_LIST_reference.NodeIdViewModel.CallMethod((Variant)schedulerName);
+			VariantCollection outputArguments = GET_SCHEDULERS_LIST_reference.NodeIdViewModel.CallMethod((Variant)schedulerName);
 			if (outputArguments.Count == 0)
 			{
 				return;
@@ -577,7 +577,7 @@ namespace WebNExTHMI.PlatformComponents
 				if (isDisposed)
 					return;
 				if (doc == null)
-					doc = (ScreenDocument)ScreenDocument.FromFile(_screenPath, documentRoot);
+					doc = ScreenDocument.FromFile(_screenPath, documentRoot);
 				if (doc == null)
 				{
 					string fileName = string.Empty;
@@ -619,7 +619,7 @@ namespace WebNExTHMI.PlatformComponents
 				{
 					// The value Session takes the parameter file from the session instead of from
 					// a fixed path; a fixed path is kept as the session's.
-					string path = parameterPath == SessionParameterPath ? (string)session.GetParameterPath(_fullSessionPath) : (session.ParameterPath = parameterPath);
+					string path = parameterPath == SessionParameterPath ? session.GetParameterPath(_fullSessionPath) : (session.ParameterPath = parameterPath);
 					Dictionary<string, string> mapCurrentParameteItems = doc.LoadParameterFile(path);
 					lock (_lock)
 					{
@@ -632,7 +632,7 @@ namespace WebNExTHMI.PlatformComponents
 				doc.UpdateSessionSettings();
 				// The reset-statistics method node is resolved here so ResetStatistics can call it
 				// later.
-				RESET_STATISTICS_reference = XmlHelper.FromXml<OPCUAEntityReference>((string)PlatformComponents.GetResetStatisticsNodeId());
+				RESET_STATISTICS_reference = XmlHelper.FromXml<OPCUAEntityReference>(PlatformComponents.GetResetStatisticsNodeId());
 				RESET_STATISTICS_reference.Resolve(sessionString, doc);
 				RESET_STATISTICS_reference.SetInUse(this, true);
 				SubscribeReferences();
