@@ -111,7 +111,7 @@ namespace WebNExTHMI.ImageDetection
             }
         }
 
-        internal static DetectionProcessStatus asyncDetectionRequest(byte[] pImage, string pageId, IClientProxy client, int id, string CIDimageML)
+        internal static DetectionProcessStatus asyncDetectionRequest(byte[] pImage, string pageId, IClientProxy client, int id, string connectionId)
         {
             //  Process Status
             DetectionProcessStatus status = null;
@@ -157,7 +157,7 @@ namespace WebNExTHMI.ImageDetection
                 pageId,
                 client,
                 id, 
-                CIDimageML);
+                connectionId);
 
             // Publish image queue 
             lock (_unsentImages)
@@ -181,7 +181,7 @@ namespace WebNExTHMI.ImageDetection
             return status;
         }
 
-        private static void InitiateDetectionProcessConnection(object c)
+        private static void InitiateDetectionProcessConnection(object status)
         {
             if (!DPConnectionStarted)
             {
@@ -199,7 +199,7 @@ namespace WebNExTHMI.ImageDetection
                 }
                 catch (Exception ex)
                 {
-                    ((DetectionProcessStatus)c).lastError = ex.Message;
+                    ((DetectionProcessStatus)status).lastError = ex.Message;
 
                     return;
                 }
