@@ -14,7 +14,7 @@ namespace WebNExTHMI.PlatformComponents
     {
         private List<OPCUAViewModel.OPCUAEntityReference> entities = new List<OPCUAViewModel.OPCUAEntityReference>();
         private Dictionary<OPCUAEntityReference, TileInfo> entityInfo = new Dictionary<OPCUAEntityReference, TileInfo>();
-        private List<OPCUAEntityReference> intValues = new List<OPCUAEntityReference>();
+        private List<OPCUAEntityReference> latitudeReferences = new List<OPCUAEntityReference>();
 
         private List<PropertyObserver<OPCUAEntityReference>> entityObservers = new List<PropertyObserver<OPCUAEntityReference>>();
         private Dictionary<OPCUAEntityReference, PropertyObserver<MonitoredItemViewModel>> monitoredItemObservers = new Dictionary<OPCUAEntityReference, PropertyObserver<MonitoredItemViewModel>>();
@@ -29,10 +29,10 @@ namespace WebNExTHMI.PlatformComponents
         static readonly TimeSpan keepAliveExpiration = TimeSpan.FromSeconds(30);
 
         private bool disposing = false;
-        public MapData(string id, List<TileInfo> list, IClientProxy c, string sessionName) : base()
+        public MapData(string id, List<TileInfo> list, IClientProxy client, string sessionName) : base()
         {
             _mapId = id;
-            _client = c;
+            _client = client;
             _values = list;
             _sessionName = sessionName;
             PromoteIdleExecution(1,false);
@@ -60,7 +60,7 @@ namespace WebNExTHMI.PlatformComponents
             LoadEntities();
 
             // The cache dictionary is swapped by no code here, so locking the snapshot reference
-            // locks the same object that fulfillTask locks; draining under that lock means a
+            // locks the same object that CacheReading locks; draining under that lock means a
             // reading that arrives mid-copy waits and goes into the next batch instead of being
             // lost by Clear.
             var cachesnapshot = valueCache;
@@ -84,15 +84,15 @@ namespace WebNExTHMI.PlatformComponents
             }
         }
 
-        void fulfillTask(DataValue d, TileInfo _value, bool islat = false)
+        void CacheReading(DataValue dataValue, TileInfo tile, bool islat = false)
         {
-            if (d == null) { return; }
+            if (dataValue == null) { return; }
             // Only good readings, or ones flagged as the last usable value, reach the map; bad or
             // missing data leaves the previous position on the client.
-            if (!StatusCode.IsGood(d.StatusCode) && d.StatusCode != StatusCodes.UncertainLastUsableValue) { return; }
+            if (!StatusCode.IsGood(dataValue.StatusCode) && dataValue.StatusCode != StatusCodes.UncertainLastUsableValue) { return; }
             try
             {
-                double value = Convert.ToDouble(d.Value);
+                double value = Convert.ToDouble(dataValue.Value);
                 bool lockTaken = false;
                 try
                 {
@@ -101,14 +101,14 @@ namespace WebNExTHMI.PlatformComponents
                     // One entry is kept per tile Url and axis: a newer reading of the same axis
                     // replaces the older one, so each batch carries the latest latitude and
                     // longitude of a tile.
-                    string key = _value.Url + (islat ? "|lat" : "|lon");
+                    string key = tile.Url + (islat ? "|lat" : "|lon");
                     if (valueCache.ContainsKey(key))
                     {
                         valueCache.Remove(key);
                     }
                     valueCache.Add(key, new PushedMapData
                     {
-                        screenUri = _value.Url,
+                        screenUri = tile.Url,
                         islat = islat,
                         value = value
                     });
@@ -143,7 +143,7 @@ namespace WebNExTHMI.PlatformComponents
                 entityInfo.Add(latEntity, i);
                 // Only latitude references are listed here, so membership in this list is what
                 // marks a reading as latitude when it is cached.
-                intValues.Add(latEntity);
+                latitudeReferences.Add(latEntity);
                 entities.Add(lonEntity);
                 entityInfo.Add(lonEntity, i);
             }
@@ -204,9 +204,9 @@ namespace WebNExTHMI.PlatformComponents
             }
             // The current value is pushed both before and after the handler is registered, so a
             // change arriving in between is not missed.
-            fulfillTask(reference.MonitoredItemViewModel.DataValue, entityInfo[reference], intValues.Contains(reference));
-            NewObserver.RegisterHandler(monitoredItem => monitoredItem.DataValue, monitoredItem => fulfillTask(monitoredItem.DataValue, entityInfo[reference], intValues.Contains(reference)));
-            fulfillTask(reference.MonitoredItemViewModel.DataValue, entityInfo[reference], intValues.Contains(reference));
+            CacheReading(reference.MonitoredItemViewModel.DataValue, entityInfo[reference], latitudeReferences.Contains(reference));
+            NewObserver.RegisterHandler(monitoredItem => monitoredItem.DataValue, monitoredItem => CacheReading(monitoredItem.DataValue, entityInfo[reference], latitudeReferences.Contains(reference)));
+            CacheReading(reference.MonitoredItemViewModel.DataValue, entityInfo[reference], latitudeReferences.Contains(reference));
         }
 
         #region IEntityReference Members
@@ -262,7 +262,7 @@ namespace WebNExTHMI.PlatformComponents
                     previousentities = new List<OPCUAEntityReference>(entities);
                     entities.Clear();
                     entityInfo.Clear();
-                    intValues.Clear();
+                    latitudeReferences.Clear();
                 }
                 ClearObservers();
             }
