@@ -20,8 +20,8 @@ namespace WebNExTHMI.PlatformComponents
         {
             DefaultSourceType kind = DefaultSourceType.Document;
             JObject dynObj = (JObject)JsonConvert.DeserializeObject(jsonoptions);
-            string strRefReport = (string)dynObj["refReport"], rep;
-            List<Parameter> li;
+            string strRefReport = (string)dynObj["refReport"], reportPath;
+            List<Parameter> parameters;
             ReportDocument reportDoc;
             ReportPeriodType reportPeriodType;
             DateTime time, startDate, endDate;
@@ -36,24 +36,24 @@ namespace WebNExTHMI.PlatformComponents
             else if (!MSZ.MSZView.GetModules("ReportXT", null))
                 throw new Exception(Resources.NoReportLicense);
 
-            rep = (string)dynObj["refScreen"];
-            if (string.IsNullOrEmpty(rep))
-                rep = (string)dynObj["refReportDocument"];
+            reportPath = (string)dynObj["refScreen"];
+            if (string.IsNullOrEmpty(reportPath))
+                reportPath = (string)dynObj["refReportDocument"];
 
-            li = new List<Parameter>();
+            parameters = new List<Parameter>();
 
             JToken list = dynObj["ReportParameters"];
             if (list != null)
             {
                 foreach (JToken item in list)
                 {
-                    Parameter li1 = new Parameter();
-                    li.Add(li1);
-                    li1.Name = (string)item["Name"];
-                    li1.StringRef = (string)item["StringRef"];
-                    li1.Description = (string)item["Description"];
-                    li1.Type = (ParameterType)(int)item["Type"];
-                    li1.Value = (string)item["Value"];
+                    Parameter parameter = new Parameter();
+                    parameters.Add(parameter);
+                    parameter.Name = (string)item["Name"];
+                    parameter.StringRef = (string)item["StringRef"];
+                    parameter.Description = (string)item["Description"];
+                    parameter.Type = (ParameterType)(int)item["Type"];
+                    parameter.Value = (string)item["Value"];
                 }
             }
 
@@ -109,10 +109,10 @@ namespace WebNExTHMI.PlatformComponents
                         break;
                 }
 
-                li.Add(new Parameter() { Name = "StartDate", Type = ParameterType.DateTime, Value = startDate });
-                li.Add(new Parameter() { Name = "EndDate", Type = ParameterType.DateTime, Value = endDate });
-                li.Add(new Parameter() { Name = "Period", Type = ParameterType.Integer, Value = (int)reportPeriodType });
-                li.Add(new Parameter() { Name = "Filter", Type = ParameterType.String, Value = dynObj["filter"] });
+                parameters.Add(new Parameter() { Name = "StartDate", Type = ParameterType.DateTime, Value = startDate });
+                parameters.Add(new Parameter() { Name = "EndDate", Type = ParameterType.DateTime, Value = endDate });
+                parameters.Add(new Parameter() { Name = "Period", Type = ParameterType.Integer, Value = (int)reportPeriodType });
+                parameters.Add(new Parameter() { Name = "Filter", Type = ParameterType.String, Value = dynObj["filter"] });
 
                 try
                 {
@@ -137,8 +137,8 @@ namespace WebNExTHMI.PlatformComponents
             }
             else
             {
-                rep = System.IO.Path.Combine(GetProjectDocument().rootBase, MakeAbsolute(rep, null).Item1.TrimStart('/', '\\'));
-                reportDoc = ReportDocument.FromFile(rep, GetProjectDocument(), false, true);
+                reportPath = System.IO.Path.Combine(GetProjectDocument().rootBase, MakeAbsolute(reportPath, null).Item1.TrimStart('/', '\\'));
+                reportDoc = ReportDocument.FromFile(reportPath, GetProjectDocument(), false, true);
             }
 
             reportDoc.Parent = GetProjectDocument();
@@ -149,7 +149,7 @@ namespace WebNExTHMI.PlatformComponents
             if (startIndex > 0)
                 helper.StartIndex = startIndex;
 
-            XtraReport result = helper.PrepareXtraReportDocument((IList<Parameter>)li);
+            XtraReport result = helper.PrepareXtraReportDocument((IList<Parameter>)parameters);
             result.Extensions["InfoDataSource"] = "DataSerializer";
             result.CreateDocument();
 
