@@ -67,11 +67,11 @@ namespace WebNExTHMI
 				hubOptions.MaximumReceiveMessageSize = 40 * 1024 * 1024;	//set to 40MB
 				// A configured CommHubMaxMessageSize overrides the 40 MB default; 0 removes the
 				// limit (null), and an unparsable value keeps 40 MB.
-				if (!string.IsNullOrEmpty((string)Configuration["CommHubMaxMessageSize"]))
+				if (!string.IsNullOrEmpty(Configuration["CommHubMaxMessageSize"]))
 				{
 					long val;
-					if (long.TryParse((string)Configuration["CommHubMaxMessageSize"], out val))
-						hubOptions.MaximumReceiveMessageSize = (val == 0) ? (long?)null : (long)val;
+					if (long.TryParse(Configuration["CommHubMaxMessageSize"], out val))
+						hubOptions.MaximumReceiveMessageSize = (val == 0) ? (long?)null : val;
 				}
 			}).AddMessagePackProtocol();
 
@@ -99,9 +99,9 @@ namespace WebNExTHMI
 		{
 			// BasePath takes precedence; ASPNETCORE_BASEPATH is only consulted when BasePath is
 			// absent.
-			string basePath = (string)Configuration.GetValue<string>("BasePath");
+			string basePath = Configuration.GetValue<string>("BasePath");
 			if (basePath == null)
-				basePath = (string)Configuration["ASPNETCORE_BASEPATH"];
+				basePath = Configuration["ASPNETCORE_BASEPATH"];
 			Console.WriteLine("Base path: "+basePath);
 
 			var appHostName = Configuration["appHostName"];

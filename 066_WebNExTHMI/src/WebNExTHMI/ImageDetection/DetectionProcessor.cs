@@ -342,7 +342,7 @@ namespace WebNExTHMI.ImageDetection
                     foreach (JToken det in dets["detections"])
                     {
                         // max ml screen naming configuration
-                        string screen = (string)PlatformComponents.PlatformComponents.GetConfigurationDetectedScreen((string)det["detected_screen"]);
+                        string screen = PlatformComponents.PlatformComponents.GetConfigurationDetectedScreen((string)det["detected_screen"]);
 
                         det["detected_screen"] = new JValue(screen);
                     }

@@ -133,8 +133,8 @@ namespace WebNExTHMI.PlatformComponents
             foreach (var i in _values)
             {
                 if (disposing) { return; }
-                OPCUAViewModel.OPCUAEntityReference latEntity = Utilities.XmlHelper.FromXml<OPCUAViewModel.OPCUAEntityReference>((string)i.LatTag);
-                OPCUAViewModel.OPCUAEntityReference lonEntity = Utilities.XmlHelper.FromXml<OPCUAViewModel.OPCUAEntityReference>((string)i.LonTag);
+                OPCUAViewModel.OPCUAEntityReference latEntity = Utilities.XmlHelper.FromXml<OPCUAViewModel.OPCUAEntityReference>(i.LatTag);
+                OPCUAViewModel.OPCUAEntityReference lonEntity = Utilities.XmlHelper.FromXml<OPCUAViewModel.OPCUAEntityReference>(i.LonTag);
                 // A tile is skipped unless both its latitude and longitude tags parse; registering
                 // only one would leave the tile half-watched.
                 if (latEntity == null || lonEntity == null) { continue; }

@@ -133,7 +133,7 @@ namespace WebNExTHMI.PlatformComponents
                 }
                 catch { }
 
-                reportDoc = new ReportAlarms.ReportAlarms(alarmReportType, (IDocument)projectDocument).GetReportDocument();
+                reportDoc = new ReportAlarms.ReportAlarms(alarmReportType, projectDocument).GetReportDocument();
             }
             else
             {
@@ -143,13 +143,13 @@ namespace WebNExTHMI.PlatformComponents
 
             reportDoc.Parent = GetProjectDocument();
 
-            ReportServiceHelper helper = new ReportServiceHelper(reportDoc, (ILanroTixManager)LanroTixComponent, kind);
+            ReportServiceHelper helper = new ReportServiceHelper(reportDoc, LanroTixComponent, kind);
             if (take > 0)
                 helper.MaxTake = take;
             if (startIndex > 0)
                 helper.StartIndex = startIndex;
 
-            XtraReport result = helper.PrepareXtraReportDocument((IList<Parameter>)parameters);
+            XtraReport result = helper.PrepareXtraReportDocument(parameters);
             result.Extensions["InfoDataSource"] = "DataSerializer";
             result.CreateDocument();
 
