@@ -16,10 +16,10 @@ namespace WebNExTHMI.PlatformComponents {
 
         private Dictionary<OPCUAEntityReference, Tuple<ExpressionValueConverter, object, bool, Dictionary<string, object>>> calculateExpressions = new Dictionary<OPCUAEntityReference, Tuple<ExpressionValueConverter, object, bool, Dictionary<string, object>>>();
         private Dictionary<OPCUAEntityReference, ExpressionValueConverter> expressions = new Dictionary<OPCUAEntityReference, ExpressionValueConverter>();
-        private Dictionary<OPCUAEntityReference, ExpressionValueConverter> outputExpressions = new Dictionary<OPCUAEntityReference, ExpressionValueConverter>();
+        private Dictionary<OPCUAEntityReference, ExpressionValueConverter> releasedExpressions = new Dictionary<OPCUAEntityReference, ExpressionValueConverter>();
         private bool taskStarted = false;
         private bool disposedValue = false;
-        private object threadLockTimers = new Object();
+        private object queueLock = new Object();
         private AutoResetEvent resetEvent = new AutoResetEvent(false);
         private Task expressionsTask;
 
@@ -41,7 +41,7 @@ namespace WebNExTHMI.PlatformComponents {
         public void AddExpression(OPCUAEntityReference reference, ExpressionValueConverter converter) {
             this.RunTask();
 
-            lock (threadLockTimers) {
+            lock (queueLock) {
                 // A second add for a reference already waiting is ignored, keeping the first
                 // converter until the worker takes it.
                 if (this.expressions.ContainsKey(reference) == false) {
@@ -51,18 +51,18 @@ namespace WebNExTHMI.PlatformComponents {
             }
         }
         public void RemoveExpression(OPCUAEntityReference reference, ExpressionValueConverter converter) {
-            lock (threadLockTimers) {
+            lock (queueLock) {
                 // A second release for a reference already waiting is ignored, so a converter is
                 // disposed only once per batch.
-                if(this.outputExpressions.ContainsKey(reference) == false) {
-                    this.outputExpressions.Add(reference, converter);
+                if(this.releasedExpressions.ContainsKey(reference) == false) {
+                    this.releasedExpressions.Add(reference, converter);
                     this.resetEvent.Set();
                 }
             }
         }
 
         public void CalculateExpression(OPCUAEntityReference reference, ExpressionValueConverter converter, object value, Dictionary<string, object> mapDynamics, bool convertBack = false) {
-            lock (threadLockTimers) {
+            lock (queueLock) {
                 // Only the newest request per reference is kept; an older value not yet evaluated
                 // is replaced, so intermediate values may never be reported.
                 if (this.calculateExpressions.ContainsKey(reference)) {
@@ -74,7 +74,7 @@ namespace WebNExTHMI.PlatformComponents {
             }
         }
         private void RunTask() {
-            lock (threadLockTimers) {
+            lock (queueLock) {
                 // The flag is set under the lock so that concurrent callers start only one worker
                 // task.
                 if (this.taskStarted) {
@@ -94,36 +94,36 @@ namespace WebNExTHMI.PlatformComponents {
                 while (this.disposedValue == false) {
                     this.resetEvent.WaitOne();
 
-                    Dictionary<OPCUAEntityReference, ExpressionValueConverter> clone = null;
-                    Dictionary<OPCUAEntityReference, ExpressionValueConverter> clone2 = null;
-                    Dictionary<OPCUAEntityReference, Tuple<ExpressionValueConverter, object, bool, Dictionary<string, object>>> clone1 = null;
+                    Dictionary<OPCUAEntityReference, ExpressionValueConverter> parseBatch = null;
+                    Dictionary<OPCUAEntityReference, ExpressionValueConverter> releaseBatch = null;
+                    Dictionary<OPCUAEntityReference, Tuple<ExpressionValueConverter, object, bool, Dictionary<string, object>>> evaluateBatch = null;
 
-                    lock (threadLockTimers) {
+                    lock (queueLock) {
                         if (this.expressions.Count > 0) {
-                            clone = new Dictionary<OPCUAEntityReference, ExpressionValueConverter>(this.expressions);
+                            parseBatch = new Dictionary<OPCUAEntityReference, ExpressionValueConverter>(this.expressions);
                             this.expressions.Clear();
                         }
 
-                        if (this.outputExpressions.Count > 0) {
-                            clone2 = new Dictionary<OPCUAEntityReference, ExpressionValueConverter>(this.outputExpressions);
-                            this.outputExpressions.Clear();
+                        if (this.releasedExpressions.Count > 0) {
+                            releaseBatch = new Dictionary<OPCUAEntityReference, ExpressionValueConverter>(this.releasedExpressions);
+                            this.releasedExpressions.Clear();
                         }
 
                         if (this.calculateExpressions.Count > 0) {
-                            clone1 = new Dictionary<OPCUAEntityReference, Tuple<ExpressionValueConverter, object, bool, Dictionary<string, object>>>();
+                            evaluateBatch = new Dictionary<OPCUAEntityReference, Tuple<ExpressionValueConverter, object, bool, Dictionary<string, object>>>();
 
                             // Each map is copied so the worker can evaluate outside the lock
                             // without a caller changing a dictionary it has already passed in.
                             foreach (var item in this.calculateExpressions) {
-                                clone1.Add(item.Key, new Tuple<ExpressionValueConverter, object, bool, Dictionary<string, object>>(item.Value.Item1, item.Value.Item2, item.Value.Item3, new Dictionary<string, object>(item.Value.Item4)));
+                                evaluateBatch.Add(item.Key, new Tuple<ExpressionValueConverter, object, bool, Dictionary<string, object>>(item.Value.Item1, item.Value.Item2, item.Value.Item3, new Dictionary<string, object>(item.Value.Item4)));
                             }
 
                             this.calculateExpressions.Clear();
                         }
                     }
 
-                    if (clone != null) {
-                        foreach (var item in clone) {
+                    if (parseBatch != null) {
+                        foreach (var item in parseBatch) {
                             item.Value.ParseFormula(item.Value.Formula);
 
                             string error = item.Value.GetParserError();
@@ -146,18 +146,18 @@ namespace WebNExTHMI.PlatformComponents {
                         }
                     }
 
-                    if (clone2 != null) {
-                        foreach (var item in clone2) {
+                    if (releaseBatch != null) {
+                        foreach (var item in releaseBatch) {
                             // A release also drops any evaluation still queued for that reference,
-                            // whether queued after the snapshot or already taken into clone1.
-                            lock (threadLockTimers) {
+                            // whether queued after the snapshot or already taken into evaluateBatch.
+                            lock (queueLock) {
                                 if (this.calculateExpressions.ContainsKey(item.Key)) {
                                     this.calculateExpressions.Remove(item.Key);
                                 }
                             }
 
-                            if (clone1 != null) {
-                                clone1.Remove(item.Key);
+                            if (evaluateBatch != null) {
+                                evaluateBatch.Remove(item.Key);
                             }
 
                             item.Value.Dispose();
@@ -166,9 +166,9 @@ namespace WebNExTHMI.PlatformComponents {
 
                     // Evaluation runs last in each pass, after parsing and release, so a formula
                     // added in the same batch is parsed before it is used.
-                    if (clone1 == null) continue;
+                    if (evaluateBatch == null) continue;
 
-                    foreach (var item in clone1) {
+                    foreach (var item in evaluateBatch) {
                         // A formula that cannot be evaluated (a parse error, a variable with no
                         // value) is reported as an error of its reference; the worker goes on with
                         // the others instead of ending with the exception.
@@ -187,17 +187,17 @@ namespace WebNExTHMI.PlatformComponents {
                             this.OnExpressionEvaluated(eventArg1);
 
                         } else if (item.Value.Item2 is DataValue) {
-                            var d = item.Value.Item2 as DataValue;
+                            var dataValue = item.Value.Item2 as DataValue;
 
                             // The DataValue is changed in place, so the object the caller passed
                             // in holds the converted value when the event fires.
-                            d.Value = item.Value.Item1.Convert(d.Value, null, item.Value.Item4, CultureInfo.InvariantCulture);
+                            dataValue.Value = item.Value.Item1.Convert(dataValue.Value, null, item.Value.Item4, CultureInfo.InvariantCulture);
 
                             ExpressionEvent eventArg1 = new ExpressionEvent();
 
                             eventArg1.reference = item.Key;
                             eventArg1.converter = item.Value.Item1;
-                            eventArg1.value = d;
+                            eventArg1.value = dataValue;
                             eventArg1.convertBack = false;
 
                             this.OnExpressionEvaluated(eventArg1);
@@ -240,10 +240,10 @@ namespace WebNExTHMI.PlatformComponents {
 
             this.resetEvent.Dispose();
 
-            lock (threadLockTimers) {
+            lock (queueLock) {
                 this.expressions.Clear();
                 this.calculateExpressions.Clear();
-                this.outputExpressions.Clear();
+                this.releasedExpressions.Clear();
             }
         }
     }
