@@ -409,7 +409,7 @@ namespace AlriRex
                 if (retryTimer != null)
                 {
                     timerDisposed = new AutoResetEvent(false);
-                    retryTimer.Change(0, -1);
+                    retryTimer.Change(0, Timeout.Infinite);
                     retryTimer.Dispose(timerDisposed);
                 }
             }
