@@ -653,9 +653,8 @@ namespace WebNExTHMI.PlatformComponents
 			// or bad status is left out of expression inputs and current values.
 			return dataValue.StatusCode == UncertainLastUsableValue;
 		}
-		void UpdatePushedData(OPCUAEntityReference reference, DataValue e, bool bPing = false)
+		void UpdatePushedData(OPCUAEntityReference reference, DataValue dataValue, bool bPing = false)
 		{
-			DataValue dataValue = e;
 			if (!bPing && dataValue != null && IsValidDataValue(dataValue))
 			{
 				lock (_lock)
