@@ -17,13 +17,13 @@ using UFUAModel;
 namespace Alarms.Tests
 {
     /// <summary>
-    /// The server program started as its host starts it (095's Program.Start on copies of the
+    /// The server program started as its host starts it (PlatformNextIOServer's Program.Start on copies of the
     /// shipped configuration and project database, its events in an XML store beside them). The
-    /// database holds the alarm area "Area" with the alarm source "Line1", which 062 builds
+    /// database holds the alarm area "Area" with the alarm source "Line1", which JalvoVo builds
     /// (CreateAddressSpace, CreateAlarmSource) with its alarm stores beside the database. Building
     /// the tags stops at a setting read under a hidden key, and the licence grants no alarm, so an
     /// alarm is set up from behind those points: its definition and threshold are written to the
-    /// database, a tag node is wired to 062's OnNodeStateChangedAlarm and 062's AlarmContext
+    /// database, a tag node is wired to JalvoVo's OnNodeStateChangedAlarm and JalvoVo's AlarmContext
     /// applies the threshold, as the tag build does. The licence lets no client session in, so the
     /// test watches the area's events on the Server object, as an event item on the area would.
     /// </summary>
@@ -97,9 +97,9 @@ namespace Alarms.Tests
         }
 
         /// <summary>
-        /// Applies the project's threshold of the definition <paramref name="name"/> as 062's tag
+        /// Applies the project's threshold of the definition <paramref name="name"/> as JalvoVo's tag
         /// build does once the tag's node is made: the node's changes go to OnNodeStateChangedAlarm,
-        /// and 062's AlarmContext, filled as the build fills it, applies the threshold (the
+        /// and JalvoVo's AlarmContext, filled as the build fills it, applies the threshold (the
         /// condition is made and its stored state loaded). Gives the threshold's condition.
         /// </summary>
         public AlarmConditionState Apply(string name)
@@ -135,7 +135,7 @@ namespace Alarms.Tests
         /// <summary>The alarm's settings and state, as the source keeps them.</summary>
         public static AlarmStatus Status(AlarmConditionState condition) => (AlarmStatus)condition.Handle;
 
-        /// <summary>A new reading of the condition's tag, published as 062 publishes a node's change (ApplyNodeChangeMasks).</summary>
+        /// <summary>A new reading of the condition's tag, published as JalvoVo publishes a node's change (ApplyNodeChangeMasks).</summary>
         public void Read(AlarmConditionState condition, double value)
         {
             BaseDataVariableState tag = tags[condition];
@@ -163,7 +163,7 @@ namespace Alarms.Tests
         }
 
         /// <summary>
-        /// The entries 062's event logger wrote to the event store for <paramref name="condition"/>
+        /// The entries JalvoVo's event logger wrote to the event store for <paramref name="condition"/>
         /// (none while the store is written; read without keeping the logger from writing it).
         /// </summary>
         public List<XElement> Logged(string condition)

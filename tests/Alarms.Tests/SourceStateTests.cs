@@ -14,10 +14,10 @@ using Xunit;
 namespace Alarms.Tests
 {
     /// <summary>
-    /// The alarm source (059 SourceState) as the server program (062) builds and drives it: its
-    /// thresholds applied by 062, readings passed in through 062's alarm handler, condition
+    /// The alarm source (DorsaNex SourceState) as the server program (JalvoVo) builds and drives it: its
+    /// thresholds applied by JalvoVo, readings passed in through JalvoVo's alarm handler, condition
     /// methods called on its conditions, its events seen on the Server object and in the event log.
-    /// 062's OnAlarmStateChanged adds each change to the source's pending alarm counts; while they
+    /// JalvoVo's OnAlarmStateChanged adds each change to the source's pending alarm counts; while they
     /// are not back to zero it starts its system-tag timer, whose delay is a setting read under a
     /// hidden key, and the change stops there: the condition has taken it, but it is not reported,
     /// logged or saved. So an alarm coming on, acknowledged, shelved or disabled stops; going off,

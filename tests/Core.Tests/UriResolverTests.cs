@@ -16,7 +16,7 @@ namespace Core.Tests
 
         public UriResolverTests()
         {
-            // The host as the recipe service (043) builds it, without its project manager (054),
+            // The host as the recipe service (RecipeService.Core) builds it, without its project manager (UFProjectManager),
             // whose file type is read under a hidden setting key.
             var host = new ComponentHost();
             host.InternalComponents.Add(new UriResolverComponent());

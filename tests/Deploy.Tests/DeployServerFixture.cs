@@ -30,10 +30,10 @@ namespace Deploy.Tests
 
         public async ValueTask InitializeAsync()
         {
-            // tests/Deploy.Tests/bin/<configuration>/net10.0 -> 027_DeployServer/bin/<configuration>/net10.0
+            // tests/Deploy.Tests/bin/<configuration>/net10.0 -> DeployServer/bin/<configuration>/net10.0
             var testBin = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
             string serverBin = Path.Combine(testBin.Parent.Parent.Parent.Parent.Parent.FullName,
-                "027_DeployServer", "bin", testBin.Parent.Name, "net10.0");
+                "DeployServer", "bin", testBin.Parent.Name, "net10.0");
             File.Copy(Path.Combine(serverBin, "appsettings.json"), Path.Combine(Folder, "appsettings.json"));
             Directory.CreateDirectory(Path.Combine(Folder, "Projects", "Line1", "Screens"));
             File.WriteAllText(Path.Combine(Folder, "Projects", "Line1", "project.json"), "{ \"name\": \"Line1\" }");

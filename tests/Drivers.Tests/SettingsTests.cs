@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Drivers.Tests
 {
-    /// <summary>048's checks of serial port settings, on the MELSEC FX driver's settings.</summary>
+    /// <summary>SerialDriverCodeBase's checks of serial port settings, on the MELSEC FX driver's settings.</summary>
     public class SettingsTests
     {
         private static MelsecFXChannelSettings Serial(Session session, string name, string linuxName = "")

@@ -79,7 +79,7 @@ namespace History.Tests
                 logger.Start();
                 Change(logger, Entity(), 2.5);
 
-                // As 062 does when the logger's enable tag goes to 0.
+                // As JalvoVo does when the logger's enable tag goes to 0.
                 logger.EnableDataLoggerRecording("Line1Log", false);
                 Assert.Equal(2.5, Stores.WaitFor(() => (double)stores.Sql("SELECT Speed FROM Line1Log"), v => true, 10));
                 logger.Dispose();

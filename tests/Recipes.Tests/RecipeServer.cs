@@ -189,9 +189,9 @@ namespace Recipes.Tests
         public string Path { get; }
 
         /// <summary>
-        /// A project file opened as the recipe service (043) opens it, in a host of its components
-        /// in its order: the URI resolver and the server-configuration manager (060), then the
-        /// project manager and the recipe manager (055), which the project serves.
+        /// A project file opened as the recipe service (RecipeService.Core) opens it, in a host of its components
+        /// in its order: the URI resolver and the server-configuration manager (LanroTix), then the
+        /// project manager and the recipe manager (UFRecipeEditor), which the project serves.
         /// </summary>
         public static UFProjectDocument Open(string file)
         {

@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Recipes.Tests
 {
-    /// <summary>The recipe manager (055) behind its licence check, and the recipe service (043).</summary>
+    /// <summary>The recipe manager (UFRecipeEditor) behind its licence check, and the recipe service (RecipeService.Core).</summary>
     [Collection("Recipes")]
     public class ServiceTests
     {

@@ -14,7 +14,7 @@ namespace SerialDrivers.Tests
         [InlineData("MpiPcAdapter.dll", typeof(MpiPcAdapterDriver))]
         public void ServerLoadsTheDriverWhoseInitStaysBehindItsLicence(string assemblyName, Type driverType)
         {
-            // The server's loading step (062 UAServer.ServerProperties): the driver list names the assembly.
+            // The server's loading step (JalvoVo UAServer.ServerProperties): the driver list names the assembly.
             string folder = Path.GetDirectoryName(typeof(PluginTests).Assembly.Location) + Path.DirectorySeparatorChar;
 
             ICommunicationDriver driver = Assert.Single(Utilities.FindAndLoadDLL.LoadDLLs<ICommunicationDriver>(folder, assemblyName, true));

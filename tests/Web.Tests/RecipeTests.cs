@@ -65,7 +65,7 @@ namespace Web.Tests
             Assert.Equal(42.5.ToString("0.0"), temperature.Value);
 
             // RecipeData prepares its helpers without waiting: the connection to the server opens
-            // and monitors the tag on 042's idle work, and until the tag's monitored item is on the
+            // and monitors the tag on OPCUAViewModel's idle work, and until the tag's monitored item is on the
             // recipe value's reference the write helper refuses (as a page opened just before).
             OPCUAViewModel.OPCUAEntityReference tag = recipe.RecipeDocument.RecipeEntity.GetFlatDataValuesCollection().Single().TagIODataValue;
             Assert.True(TestSupport.WaitFor(() => tag.MonitoredItemViewModel != null));

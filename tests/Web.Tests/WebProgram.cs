@@ -10,7 +10,7 @@ using Platform.Tests;
 namespace Web.Tests
 {
     /// <summary>
-    /// The built web HMI program (066's output) started with `dotnet WebNExTHMI.dll`, from its own
+    /// The built web HMI program (WebNExTHMI's output) started with `dotnet WebNExTHMI.dll`, from its own
     /// folder or from a copy of it, on 127.0.0.1 and a free port.
     /// </summary>
     public sealed class WebProgram : IDisposable
@@ -57,13 +57,13 @@ namespace Web.Tests
             process.Dispose();
         }
 
-        /// <summary>The folder of the built program (066_WebNExTHMI/bin/[configuration]/net10.0).</summary>
+        /// <summary>The folder of the built program (WebNExTHMI/bin/[configuration]/net10.0).</summary>
         public static string BuiltFolder
         {
             get
             {
                 string configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
-                return Path.Combine(TestSupport.RepositoryRoot, "066_WebNExTHMI", "bin", configuration, "net10.0");
+                return Path.Combine(TestSupport.RepositoryRoot, "WebNExTHMI", "bin", configuration, "net10.0");
             }
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for AmazedSaint.Elastic (the ElasticObject library): an XML element seen as a dynamic
-// object, as 037 ScreenContainer reads a symbol library's description.
+// object, as LandeVo ScreenContainer reads a symbol library's description.
 using System.Dynamic;
 using System.Linq;
 using System.Xml.Linq;

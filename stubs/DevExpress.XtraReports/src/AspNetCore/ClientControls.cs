@@ -1,6 +1,6 @@
 // Stand-in for the client-control plumbing of DevExpress' web reporting (DevExpress.XtraReports.Web
 // .ClientControls / .Native.ClientControls(.Services) / .Security / .Localization / .Extensions),
-// which the ASP.NET Core reporting glue (004) is built on. No report viewer or designer engine is
+// which the ASP.NET Core reporting glue (DevExpress.AspNetCore.Reporting) is built on. No report viewer or designer engine is
 // rebuilt: a request to the viewer, designer or query builder is answered "501 Not Implemented"
 // (see RequestManager), the storages hold no documents, and the JSON writers write what they are given.
 using System;
@@ -14,7 +14,7 @@ using DevExpress.XtraReports.UI;
 using DevExpress.XtraReports.Web.Native.ClientControls.Services;
 using Newtonsoft.Json;
 
-// 004 overrides members the library declares protected internal.
+// DevExpress.AspNetCore.Reporting overrides members the library declares protected internal.
 [assembly: InternalsVisibleTo("DevExpress.AspNetCore.Reporting")]
 
 namespace DevExpress.XtraReports.Web

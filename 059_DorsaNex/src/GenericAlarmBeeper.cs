@@ -1,8 +1,0 @@
-namespace DorsaNex
-{
-    /// <summary>The alarm beeper: the user its own entries carry, logged with no user name (062).</summary>
-    public static class GenericAlarmBeeper
-    {
-        public const string FBeeperUserName = "Beeper";
-    }
-}
