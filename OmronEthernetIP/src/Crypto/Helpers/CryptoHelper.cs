@@ -11,7 +11,7 @@ namespace Crypto.Helpers {
         private byte[] keyBytes;
 
         // Sine-derived constants of the MD5 algorithm.
-        static readonly uint[] x7vtBjbAyi = { 0xd76aa478, 0xe8c7b756, 0x242070db, 0xc1bdceee, 0xf57c0faf, 0x4787c62a, 0xa8304613, 0xfd469501, 0x698098d8, 0x8b44f7af, 0xffff5bb1, 0x895cd7be, 0x6b901122, 0xfd987193, 0xa679438e, 0x49b40821, 0xf61e2562, 0xc040b340, 0x265e5a51, 0xe9b6c7aa, 0xd62f105d, 0x02441453, 0xd8a1e681, 0xe7d3fbc8, 0x21e1cde6, 0xc33707d6, 0xf4d50d87, 0x455a14ed, 0xa9e3e905, 0xfcefa3f8, 0x676f02d9, 0x8d2a4c8a, 0xfffa3942, 0x8771f681, 0x6d9d6122, 0xfde5380c, 0xa4beea44, 0x4bdecfa9, 0xf6bb4b60, 0xbebfbc70, 0x289b7ec6, 0xeaa127fa, 0xd4ef3085, 0x04881d05, 0xd9d4d039, 0xe6db99e5, 0x1fa27cf8, 0xc4ac5665, 0xf4292244, 0x432aff97, 0xab9423a7, 0xfc93a039, 0x655b59c3, 0x8f0ccc92, 0xffeff47d, 0x85845dd1, 0x6fa87e4f, 0xfe2ce6e0, 0xa3014314, 0x4e0811a1, 0xf7537e82, 0xbd3af235, 0x2ad7d2bb, 0xeb86d391 };
+        static readonly uint[] md5SineConstants = { 0xd76aa478, 0xe8c7b756, 0x242070db, 0xc1bdceee, 0xf57c0faf, 0x4787c62a, 0xa8304613, 0xfd469501, 0x698098d8, 0x8b44f7af, 0xffff5bb1, 0x895cd7be, 0x6b901122, 0xfd987193, 0xa679438e, 0x49b40821, 0xf61e2562, 0xc040b340, 0x265e5a51, 0xe9b6c7aa, 0xd62f105d, 0x02441453, 0xd8a1e681, 0xe7d3fbc8, 0x21e1cde6, 0xc33707d6, 0xf4d50d87, 0x455a14ed, 0xa9e3e905, 0xfcefa3f8, 0x676f02d9, 0x8d2a4c8a, 0xfffa3942, 0x8771f681, 0x6d9d6122, 0xfde5380c, 0xa4beea44, 0x4bdecfa9, 0xf6bb4b60, 0xbebfbc70, 0x289b7ec6, 0xeaa127fa, 0xd4ef3085, 0x04881d05, 0xd9d4d039, 0xe6db99e5, 0x1fa27cf8, 0xc4ac5665, 0xf4292244, 0x432aff97, 0xab9423a7, 0xfc93a039, 0x655b59c3, 0x8f0ccc92, 0xffeff47d, 0x85845dd1, 0x6fa87e4f, 0xfe2ce6e0, 0xa3014314, 0x4e0811a1, 0xf7537e82, 0xbd3af235, 0x2ad7d2bb, 0xeb86d391 };
         byte[] ivBytes;
         static bool fipsChecked = false;
         private static byte[] resourceData = new byte[0];
@@ -167,19 +167,19 @@ namespace Crypto.Helpers {
         /// ac is a 1-based step number, so the constant for step ac is at ac - 1.
         /// </summary>
         private static void Md5F(ref uint a, uint b, uint c, uint d, uint data, ushort shift, uint ac, uint[] x) {
-            a = b + RotateLeft(a + ((b & c) | (~b & d)) + x[data] + x7vtBjbAyi[ac - 1], shift);
+            a = b + RotateLeft(a + ((b & c) | (~b & d)) + x[data] + md5SineConstants[ac - 1], shift);
         }
 
         private static void Md5G(ref uint a, uint b, uint c, uint d, uint data, ushort shift, uint ac, uint[] x) {
-            a = b + RotateLeft(a + ((b & d) | (c & ~d)) + x[data] + x7vtBjbAyi[ac - 1], shift);
+            a = b + RotateLeft(a + ((b & d) | (c & ~d)) + x[data] + md5SineConstants[ac - 1], shift);
         }
 
         private static void Md5H(ref uint a, uint b, uint c, uint d, uint data, ushort shift, uint ac, uint[] x) {
-            a = b + RotateLeft(a + (b ^ c ^ d) + x[data] + x7vtBjbAyi[ac - 1], shift);
+            a = b + RotateLeft(a + (b ^ c ^ d) + x[data] + md5SineConstants[ac - 1], shift);
         }
 
         private static void Md5I(ref uint a, uint b, uint c, uint d, uint data, ushort shift, uint ac, uint[] x) {
-            a = b + RotateLeft(a + (c ^ (b | ~d)) + x[data] + x7vtBjbAyi[ac - 1], shift);
+            a = b + RotateLeft(a + (c ^ (b | ~d)) + x[data] + md5SineConstants[ac - 1], shift);
         }
 
         private static uint RotateLeft(uint x, ushort n) {
