@@ -44,23 +44,23 @@ namespace Addressing
 			{
 				return false;
 			}
-			string[] array = t.Split(new char[]
+			string[] groups = t.Split(new char[]
 			{
 				'/'
 			});
-			if (array.Count<string>() != 3)
+			if (groups.Count<string>() != 3)
 			{
 				return false;
 			}
-			int num;
-			int num2;
-			int num3;
-			if (!int.TryParse(array[0], out num) || !int.TryParse(array[1], out num2) || !int.TryParse(array[2], out num3))
+			int mainGroup;
+			int middleGroup;
+			int subGroup;
+			if (!int.TryParse(groups[0], out mainGroup) || !int.TryParse(groups[1], out middleGroup) || !int.TryParse(groups[2], out subGroup))
 			{
 				return false;
 			}
 			// All-zero "0/0/0" is rejected even though each part is in range.
-			return num >= 0 && num <= 15 && num2 >= 0 && num2 <= 7 && num3 >= 0 && num3 <= 255 && (num != 0 || num2 != 0 || num3 != 0);
+			return mainGroup >= 0 && mainGroup <= 15 && middleGroup >= 0 && middleGroup <= 7 && subGroup >= 0 && subGroup <= 255 && (mainGroup != 0 || middleGroup != 0 || subGroup != 0);
 		}
 
 		public static bool IsValidWord(ushort t)
