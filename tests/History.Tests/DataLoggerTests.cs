@@ -28,6 +28,12 @@ namespace History.Tests
             };
         }
 
+        /// <summary>A data logger writing its tables to <paramref name="database"/>, its safe files beside the stores.</summary>
+        private static DataLogger Logger(Stores stores, string database)
+        {
+            return new DataLogger(new DataLoggerConfiguration { xpoDataConnectionString = database, xpoSafeDataConnectionString = stores.File("Safe.xml"), redundancyServerId = -1, MaxRestoreProcess = 1, MaxTotalSafelyFilesSize = 1 << 20 });
+        }
+
         private static void Change(DataLogger logger, DataLoggerEntity entity, double value)
         {
             entity.listDataColumnEntities[0].columnValue.UpdateValue(Speed, new DataValue(new Variant(value), StatusCodes.Good, DateTime.UtcNow));
@@ -43,7 +49,7 @@ namespace History.Tests
                 string database = stores.MySql();
                 var settings = new DataLoggerSettings(project) { Name = "Line1Log", RecordOnDataChange = true, MaxErrorBeforeFlush = 1, WaitRetryTime = 1 };
                 new DataLoggerColumn(project) { DataLoggerReference = settings, Name = "Speed", DataType = BuiltInType.Double };
-                var logger = new DataLogger(new DataLoggerConfiguration { xpoDataConnectionString = database, xpoSafeDataConnectionString = stores.File("Safe.xml"), redundancyServerId = -1, MaxRestoreProcess = 1, MaxTotalSafelyFilesSize = 1 << 20 });
+                var logger = Logger(stores, database);
                 string safely = null;
                 logger.FlushedDataSafely += (s, e) => { if (e.ErrorMessage == null) safely = e.FilePath; };
                 Assert.True(logger.Init(settings));
@@ -74,7 +80,7 @@ namespace History.Tests
                 string database = stores.MySql();
                 var settings = new DataLoggerSettings(project) { Name = "Line1Log", RecordOnDataChange = true, HysteresisTimeInterval = TimeSpan.FromMinutes(10) };
                 new DataLoggerColumn(project) { DataLoggerReference = settings, Name = "Speed", DataType = BuiltInType.Double };
-                var logger = new DataLogger(new DataLoggerConfiguration { xpoDataConnectionString = database, xpoSafeDataConnectionString = stores.File("Safe.xml"), redundancyServerId = -1, MaxRestoreProcess = 1, MaxTotalSafelyFilesSize = 1 << 20 });
+                var logger = Logger(stores, database);
                 Assert.True(logger.Init(settings));
                 logger.Start();
                 Change(logger, Entity(), 2.5);
@@ -92,7 +98,7 @@ namespace History.Tests
             using (var stores = new Stores())
             using (var project = new UnitOfWork(new SimpleDataLayer(new InMemoryDataStore(AutoCreateOption.DatabaseAndSchema, false))))
             {
-                var logger = new DataLogger(new DataLoggerConfiguration { xpoDataConnectionString = stores.MySql(), xpoSafeDataConnectionString = stores.File("Safe.xml"), redundancyServerId = -1, MaxRestoreProcess = 1, MaxTotalSafelyFilesSize = 1 << 20 });
+                var logger = Logger(stores, stores.MySql());
                 var entities = new List<DataLoggerEntity>();
                 for (int i = 0; i < 65; i++)
                 {
@@ -118,14 +124,7 @@ namespace History.Tests
                 string database = stores.MySql();
                 var settings = new DataLoggerSettings(project) { Name = "Line1Log", RecordOnDataChange = true, LoggingInterval = TimeSpan.FromSeconds(1) };
                 new DataLoggerColumn(project) { DataLoggerReference = settings, Name = "Speed", DataType = BuiltInType.Double, AddStatusCodeColumn = true };
-                var logger = new DataLogger(new DataLoggerConfiguration
-                {
-                    xpoDataConnectionString = database,
-                    xpoSafeDataConnectionString = stores.File("Safe.xml"),
-                    redundancyServerId = -1,
-                    MaxRestoreProcess = 1,
-                    MaxTotalSafelyFilesSize = 1 << 20
-                });
+                var logger = Logger(stores, database);
                 Assert.True(logger.Init(settings));
                 var entity = Entity();
                 // The tag's first value reaches the logger before Start, as the server's address

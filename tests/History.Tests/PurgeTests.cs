@@ -10,7 +10,7 @@ using Xunit;
 
 namespace History.Tests
 {
-    /// <summary>The DeleteHistoryData tool (DeleteHistoryData) as the loggers start it, and the historian
+    /// <summary>The DeleteHistoryData tool as the loggers start it, and the historian
     /// logger starting it for a node whose MaxAge has passed.</summary>
     public class PurgeTests
     {
