@@ -488,17 +488,17 @@ namespace DorsaNex
                         }
                     }
                 }
-            }
 
-            // Queueing happens under a second, separate lock acquisition, after the evaluation
-            // lock is released. Readings that were not evaluated reach this point with any quality
-            // events they produced.
-            if (alarms.Count > 0)
-            {
-                lock (syncLock)
+                // Queueing happens before the evaluation lock is released, so a later reading of
+                // the same alarm cannot queue its events ahead of these. Readings that were not
+                // evaluated reach this point with any quality events they produced.
+                if (alarms.Count > 0)
                 {
-                    pendingAlarms.AddRange(alarms);
-                    workerPool.QueueWorkItem(new Amib.Threading.Action(context.ProcessQueuedAlarms));
+                    lock (syncLock)
+                    {
+                        pendingAlarms.AddRange(alarms);
+                        workerPool.QueueWorkItem(new Amib.Threading.Action(context.ProcessQueuedAlarms));
+                    }
                 }
             }
             return alarms.Count > 0;
