@@ -260,15 +260,15 @@ namespace OPCUAViewModel
                     HasServerConnectionError = false;
                 }
 
+                // Dictionary.Add throws on a duplicate qualified name. A second manager with the
+                // same session, host and application fails here, before it is added to the list
+                // below, so the two collections still agree.
+                ActiveConnectionsByName.Add(FormatSessionName(sessionName, HostName, AppName), this);
+
                 // The list is checked before adding, but the name map is not, so a repeated call
-                // on the same instance throws at the Add below.
+                // on the same instance throws at the Add above.
                 if (!listActiveRealTimeConnectionManagers.Contains(this))
                     listActiveRealTimeConnectionManagers.Add(this);
-
-                // Dictionary.Add throws on a duplicate qualified name. A second manager with the
-                // same session, host and application fails here, after it has already been added
-                // to the list above, so the two collections then disagree.
-                ActiveConnectionsByName.Add(FormatSessionName(sessionName, HostName, AppName), this);
             }
         }
 

@@ -182,6 +182,22 @@ namespace OpcUaClient.Tests
         }
 
         [Fact]
+        public void ASecondManagerOfTheSameNameIsRefusedAndNotListed()
+        {
+            string url = "opc.tcp://127.0.0.1:" + TestSupport.FreePort();
+            RealTimeConnectionManagerViewModel connection = new RealTimeConnectionManagerViewModel("twinSession", "127.0.0.1", "TwinApp", url);
+            try
+            {
+                Assert.Throws<System.ArgumentException>(() => new RealTimeConnectionManagerViewModel("twinSession", "127.0.0.1", "TwinApp", url));
+                Assert.Single(RealTimeConnectionManagerViewModel.listActiveRealTimeConnectionManagers, m => m.AppName == "TwinApp");
+            }
+            finally
+            {
+                connection.Dispose();
+            }
+        }
+
+        [Fact]
         public void ALostServerIsReplacedByItsBackupAndTheItemsInUseFollow()
         {
             using (TestServer backup = new TestServer("RedApp"))
