@@ -330,15 +330,18 @@ namespace OPCUAViewModel
             {
                 // Check to see if there are any new monitor items in the group
                 var newMonitoredItemNodeIds = new NodeIdCollection();
-                monItemNodeIds.ForEach(monItemNodeId =>
+                lock (lockObject)
                 {
-                    bool alreadyMonitored = _monitoredNodeIdViewModels.ContainsKey(monItemNodeId);
-
-                    if (!alreadyMonitored)
+                    monItemNodeIds.ForEach(monItemNodeId =>
                     {
-                        newMonitoredItemNodeIds.Add(monItemNodeId);
-                    }
-                });
+                        bool alreadyMonitored = _monitoredNodeIdViewModels.ContainsKey(monItemNodeId);
+
+                        if (!alreadyMonitored)
+                        {
+                            newMonitoredItemNodeIds.Add(monItemNodeId);
+                        }
+                    });
+                }
 
 
                 if (newMonitoredItemNodeIds.Count > 0)

@@ -206,13 +206,16 @@ namespace OPCUAViewModel
             if (lstNodeIds.Count > 0)
             {
                 NodeIdCollection nodeIdsToMonitor = new NodeIdCollection();
-                lstNodeIds.ForEach(p =>
+                lock (lockObject)
                 {
-                    if (!_monitoredNodeIdViewModels.ContainsKey(p))
+                    lstNodeIds.ForEach(p =>
                     {
-                        nodeIdsToMonitor.Add(p);
-                    }
-                });
+                        if (!_monitoredNodeIdViewModels.ContainsKey(p))
+                        {
+                            nodeIdsToMonitor.Add(p);
+                        }
+                    });
+                }
 
                 if (nodeIdsToMonitor.Count > 0)
                 {
