@@ -17,8 +17,8 @@ namespace DevExpress.ExpressApp.Spa.AspNetCore {
 		private void RestoreViewActionsState(string viewId, ICollection<Controller> controllers, JObject clientDiffs) {
 			var clientViewState = JsonModelUtils.FindView(viewId, clientDiffs);
 			if(clientViewState != null) {
-				var metaModel = (JObject)configProvider.GetClientApplicationModel(null, DeviceTypes.MobileScreen);
-				var applicationConfig = JsonModelUtils.GetGlobalDeviceApplicationConfig(DeviceTypes.MobileScreen, metaModel);
+				var metaModel = (JObject)configProvider.GetClientApplicationModel(null, DeviceTypes.Web);
+				var applicationConfig = JsonModelUtils.GetGlobalDeviceApplicationConfig(DeviceTypes.Web, metaModel);
 				var globalViewActions = JsonModelUtils.FindView(viewId, applicationConfig);
 				if(globalViewActions != null) {
 					Action<object> synchronizeAction = actionInfo => {
