@@ -67,9 +67,7 @@ namespace PelneRen
             ActiveOpacityProperty = DependencyProperty.Register("ActiveOpacity", typeof(double), typeof(EvraraNavigationButton),
                 new FrameworkPropertyMetadata(0.7d));
 
-            // The property is registered as "MagnetButtonStyle", not "NavigationButtonIcon", so
-            // XAML bindings and styles must use that registered name to reach it.
-            NavigationButtonIconProperty = DependencyProperty.Register("MagnetButtonStyle", typeof(NavigationButtonIconEnum),
+            NavigationButtonIconProperty = DependencyProperty.Register("NavigationButtonIcon", typeof(NavigationButtonIconEnum),
                 typeof(EvraraNavigationButton), new FrameworkPropertyMetadata(NavigationButtonIconEnum.Close));
 
             // Makes the control look up its template in a style keyed by its own type, which is
