@@ -282,7 +282,6 @@ namespace IEC61850
 			if (realLength == 0)
 			{
 				retVal = new byte[0];
-				index += 1;
 			}
 			else
 			{
@@ -388,8 +387,7 @@ namespace IEC61850
 			}
 			else
 			{
-				// Steps over a single byte for the empty string, the same as the empty bit string
-				// above.
+				// Steps over the zero length byte, which a zero length leaves unread above.
 				index += 1;
 			}
 
