@@ -21,6 +21,14 @@ namespace DataReaders
                 strings = value.Split('|');
             else
                 throw new ArgumentException("Incorrect Format in Data Provider conversion");
+            // Seven fields are written, so more pieces come from pipes in the connection string
+            // (e.g. |DataDirectory|): they are joined back into it, before the last five fields.
+            if (strings.Length > 7)
+            {
+                strings[1] = string.Join("|", strings, 1, strings.Length - 6);
+                Array.Copy(strings, strings.Length - 5, strings, 2, 5);
+                Array.Resize(ref strings, 7);
+            }
             
             DataReaderModel model;
             if (strings.Length >= 2)

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using DataLoggerManager;
 using DataLoggerModel;
+using DataReader;
 using DevExpress.Xpo;
 using DevExpress.Xpo.DB;
 using Opc.Ua;
@@ -141,6 +143,24 @@ namespace History.Tests
 
                 Assert.Equal(2.5, (double)stores.Sql("SELECT Speed FROM Line1Log WHERE RecordingType = 'Instantly'"));
                 Assert.Equal((long)StatusCodes.Good, Convert.ToInt64(stores.Sql("SELECT MAX(Speed_StatusCode) FROM Line1Log")));
+            }
+        }
+
+        [Fact]
+        public void ConnectionWithTheDataDirectoryPlaceholderReadsBackFromTheProject()
+        {
+            const string connection = "XpoProvider=InMemoryDataStore;Data Source=|DataDirectory|Line1Log.xml";
+            var layer = new SimpleDataLayer(new InMemoryDataStore(AutoCreateOption.DatabaseAndSchema, false));
+            using (var project = new UnitOfWork(layer))
+            {
+                new DataLoggerSettings(project) { Name = "Line1Log", ConnectionSettings = new DataReaderModel { DataProvider = "InMemoryDataStore", Connection = connection, DataSourceName = "Line1Log" } };
+                project.CommitChanges();
+            }
+            using (var project = new UnitOfWork(layer))
+            {
+                DataReaderModel read = new XPQuery<DataLoggerSettings>(project).Single().ConnectionSettings;
+                Assert.Equal(connection, read.Connection);
+                Assert.Equal("Line1Log", read.DataSourceName);
             }
         }
     }
