@@ -210,10 +210,9 @@ namespace RestoreDataManager
                 {
                     restorePoints.Add(destination, new Queue<string>());
                 }
-                // A source that is already queued for this destination is not added again, so
-                // repeated folder scans do not restore the same file twice. A source that is
-                // already running is not checked here.
-                if (!restorePoints[destination].Contains(source))
+                // A source that is already queued for this destination, or already running, is
+                // not added again, so repeated folder scans do not restore the same file twice.
+                if (!restorePoints[destination].Contains(source) && !restoringList.Contains(source))
                 {
                     restorePoints[destination].Enqueue(source);
                 }

@@ -3,6 +3,10 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using AlriRex;
+using DevExpress.Xpo;
+using DevExpress.Xpo.DB;
+using RestoreDataManager;
+using UFUAHistorianModel;
 using Xunit;
 
 namespace History.Tests
@@ -47,6 +51,33 @@ namespace History.Tests
                     var all = Stores.WaitFor(() => logger.ReadHistory(entity, DateTime.MinValue, DateTime.MinValue, false), r => r.Count == 4, 60);
                     Assert.Equal(new[] { 1.0, 2, 3, 4 }, all.Select(i => i.dValue.Value).OrderBy(v => v));
                     Assert.Empty(Stores.WaitFor(() => Directory.GetFiles(safeFolder), f => f.Length == 0));
+                }
+            }
+        }
+
+        /// <summary>A folder scan while a safe file is being restored leaves it to that restore.</summary>
+        [Fact]
+        public void AScanDuringARestoreDoesNotRestoreTheSameFileAgain()
+        {
+            using (var stores = new Stores())
+            {
+                string connection = stores.MySql();
+                string file = Path.Combine(stores.Folder, "Events_1.xml");
+                string source = InMemoryDataStore.GetConnectionString(file);
+                using (var uow = new UnitOfWork(XpoDefault.GetDataLayer(source, AutoCreateOption.DatabaseAndSchema)))
+                {
+                    new UFUAAuditLogItem(uow) { SourceName = "Pump1", EventMessage = "Pump started" };
+                    uow.CommitChanges();
+                }
+                using (var helper = new RestoreDataHelper(DBSchemaType.UFUAHistorianData) { MaxRestoreProcess = 2 })
+                {
+                    helper.AddRestorePoint(source, connection);
+                    helper.StartRestoring(connection);
+                    helper.CheckConnectionPoint(connection, stores.Folder, "Events", ".xml");
+                    helper.StartRestoring(connection);
+
+                    Stores.WaitFor(() => File.Exists(file), exists => !exists, 60);
+                    Assert.Equal(1L, Stores.WaitFor(() => Convert.ToInt64(stores.Sql("SELECT COUNT(*) FROM _tblAuditLog")), n => n > 1, 5));
                 }
             }
         }
