@@ -75,9 +75,10 @@ namespace WebNExTHMI.PlatformComponents
             if (((WPFPenHelpers.SettingsStorage)serieSettings).DateTimeEnd != DateTime.MinValue)
                 dateEnd = ((WPFPenHelpers.SettingsStorage)serieSettings).DateTimeEnd.ToUniversalTime() - timezoneShift;
 
-            // Only one bound goes into the query. The stored procedure case filters by dateStart
-            // alone, and every other case filters by dateEnd alone.
-            if (isStoredProcedure)
+            // The rows just outside the window, nearest first: with isStoredProcedure set (the
+            // caller's next points) those after dateEnd, otherwise (its previous points) those
+            // before dateStart.
+            if (!isStoredProcedure)
             {
                 // The parameter is named after the adapter's own parameter naming, so the
                 // placeholder in the SQL text matches the added parameter.
@@ -86,7 +87,7 @@ namespace WebNExTHMI.PlatformComponents
                 startParameter.ParameterName = ((DbSchemaInfo)schemaInfo).FormatParameterName("dateStart");
                 startParameter.Value = dateStart;
                 ((DbDataAdapter)dataAdapter).SelectCommand.Parameters.Add(startParameter);
-                createSelectQuery.AppendFormat(" AND {0} >= {1}", ((DbSchemaInfo)schemaInfo).QuoteIdentifier((string)fldDateTime), startParameter.ParameterName);
+                createSelectQuery.AppendFormat(" AND {0} < {1}", ((DbSchemaInfo)schemaInfo).QuoteIdentifier((string)fldDateTime), startParameter.ParameterName);
             }
             else
             {
@@ -95,10 +96,10 @@ namespace WebNExTHMI.PlatformComponents
                 endParameter.ParameterName = ((DbSchemaInfo)schemaInfo).FormatParameterName("dateEnd");
                 endParameter.Value = dateEnd;
                 ((DbDataAdapter)dataAdapter).SelectCommand.Parameters.Add(endParameter);
-                createSelectQuery.AppendFormat(" AND {0} <= {1}", ((DbSchemaInfo)schemaInfo).QuoteIdentifier((string)fldDateTime), endParameter.ParameterName);
+                createSelectQuery.AppendFormat(" AND {0} > {1}", ((DbSchemaInfo)schemaInfo).QuoteIdentifier((string)fldDateTime), endParameter.ParameterName);
             }
 
-            createSelectQuery.AppendFormat(" ORDER BY {0}", ((DbSchemaInfo)schemaInfo).QuoteIdentifier((string)fldDateTime));
+            createSelectQuery.AppendFormat(" ORDER BY {0}{1}", ((DbSchemaInfo)schemaInfo).QuoteIdentifier((string)fldDateTime), isStoredProcedure ? "" : " DESC");
 
             ((DbDataAdapter)dataAdapter).SelectCommand.CommandText = createSelectQuery.ToString();
 
