@@ -112,7 +112,7 @@ namespace WebNExTHMI.PlatformComponents
             }
             else
             {
-                table = DataReader.DataReader.DataTableFromDataSet(dataSet, (DbDataAdapter)dataAdapter, maxRows, null);
+                table = DataReader.DataReader.DataTableFromDataSet(dataSet, (DbDataAdapter)dataAdapter, maxRows, (string)tableName);
             }
 
             if (table != null)
