@@ -71,6 +71,9 @@ namespace History.Tests
                 {
                     var entity = Stores.Entity("XpoProvider=InMemoryDataStore;Data Source=" + System.IO.Path.Combine(blocker, i + ".xml"), "ns=2;s=Line1.Speed" + i);
                     entity.ErrorTimeInterval = TimeSpan.FromHours(1);
+                    // Spilled at its first failure, whether or not the retry writer reads the
+                    // connection's error count before the flush loop has raised it.
+                    entity.MaxErrorBeforeFlush = 0;
                     logger.Init(entity);
                     Stores.Change(entity, i, T0);
                     logger.AddLogEntity(entity);
