@@ -494,11 +494,8 @@ namespace DorsaNex
                 // evaluated reach this point with any quality events they produced.
                 if (alarms.Count > 0)
                 {
-                    lock (syncLock)
-                    {
-                        pendingAlarms.AddRange(alarms);
-                        workerPool.QueueWorkItem(new Amib.Threading.Action(context.ProcessQueuedAlarms));
-                    }
+                    pendingAlarms.AddRange(alarms);
+                    workerPool.QueueWorkItem(new Amib.Threading.Action(context.ProcessQueuedAlarms));
                 }
             }
             return alarms.Count > 0;
