@@ -72,9 +72,9 @@ namespace IEC61850
 
 					if (job.TagsList [(int)countInItem].TagNode.DataType != Opc.Ua.DataTypes.String)
 					{
-						// The buffer is sized to the whole message length, not the content, and
-						// any bytes after the content stay zero.
-						retValue = new byte[length];
+						// Any other tag gets a copy of the content bytes, as for a plain octet
+						// string.
+						retValue = new byte[dataLength];
 
 						if (dataLength > 0)
 						{

@@ -75,6 +75,18 @@ namespace IpDrivers.Tests
         }
 
         [Fact]
+        public void CodecGivesNoValueFromAStructuresOctetStringShorterThanTheTag()
+        {
+            var station = new IEC61850Station(new IEC61850Driver(), new IEC61850StationSettings(new UnitOfWork()) { Name = "IED1" });
+            var job = (IEC61850CommJob)station.CreateJob(new IEC61850Tag(DriverRun.Tag("T", DataTypes.UInt32, Setpoint.Replace("FloatingPoint32Bits", "Structure"))));
+            var items = new List<object>();
+
+            // Two content bytes cannot fill the four of a UInt32 tag, as for a plain octet string.
+            Assert.True(new IEC61850Protocol().ParseData(new byte[] { 0xA2, 0x04, 0x89, 0x02, 0x0A, 0xBC }, ref job, ref items));
+            Assert.Empty(items);
+        }
+
+        [Fact]
         public void CodecEndsTheAssociateRequestWithTheMmsInitiate()
         {
             var uow = new UnitOfWork();
