@@ -49,10 +49,10 @@ namespace OPCUAViewModel
             }
             lock (ActiveConnectionsByName)
             {
-                // Session names are matched by prefix, so "Main" also takes in connections of
-                // "Main2".
+                // Keys start with the session name and "_" (FormatSessionName), so "Main" does not
+                // take in connections of "Main2".
                 List<RealTimeConnectionManagerViewModel> connectedManagers = ActiveConnectionsByName
-                    .Where(kp => kp.Key.StartsWith(sessionName) && kp.Value.SessionViewModel != null &&
+                    .Where(kp => kp.Key.StartsWith(sessionName + "_") && kp.Value.SessionViewModel != null &&
                             kp.Value.SessionViewModel.Connected).Select(kp => kp.Value).ToList();
                 // Redundancy data is only trusted when every connected manager of the session has
                 // an app name. Any blank name, or no connection at all, keeps the redirection
@@ -70,7 +70,7 @@ namespace OPCUAViewModel
                         // disconnected managers as well, so a host can be picked while its link is
                         // down.
                         var lstAppnames = ActiveConnectionsByName
-                            .Where(kp => kp.Key.StartsWith(sessionName) && allowedHosts.Contains(kp.Value.AppName))
+                            .Where(kp => kp.Key.StartsWith(sessionName + "_") && allowedHosts.Contains(kp.Value.AppName))
                             .OrderByDescending(kp => kp.Value.ServiceLevel).Select(kp => kp.Value.AppName).ToList();
                         if (lstAppnames.Count > 0)
                         {
@@ -231,10 +231,9 @@ namespace OPCUAViewModel
                     PreferredLocalesByName.Add(sessionname, localeIds);
                 }
 
-                // Here the match is by substring rather than prefix, so any key containing the
-                // session name is updated. With bIgnoreConnection set, disconnected managers are
-                // updated too.
-                List<string> connectionKeys = ActiveConnectionsByName.Where(kp => kp.Key.Contains(sessionname) &&
+                // Every key of the session (its name and "_", see FormatSessionName) is updated.
+                // With bIgnoreConnection set, disconnected managers are updated too.
+                List<string> connectionKeys = ActiveConnectionsByName.Where(kp => kp.Key.StartsWith(sessionname + "_") &&
                                                 (bIgnoreConnection || (kp.Value.SessionViewModel != null &&
                                                 kp.Value.SessionViewModel.Connected))).Select(kp => kp.Key).ToList();
 

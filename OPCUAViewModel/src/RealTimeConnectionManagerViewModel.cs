@@ -290,11 +290,9 @@ namespace OPCUAViewModel
                 // the partial-match scan is running.
                 if (!SessionSettingsByName.ContainsKey(name))
                 {
-                    // An exact key wins outright. Otherwise the first stored key that merely
-                    // contains the name is taken, so "Line1" also matches "Line10@host". Which one
-                    // is first depends on dictionary enumeration order, not on closeness of the
-                    // match.
-                    var qualifiedNameMatches = SessionSettingsByName.Where((s) => s.Key.Contains(name)).Select(s => s.Value).ToList();
+                    // An exact key wins outright. Otherwise a stored key that qualifies the same
+                    // name is taken, so "Line1" matches "Line1@host" but not "Line10@host".
+                    var qualifiedNameMatches = SessionSettingsByName.Where((s) => s.Key.StartsWith(name + SessionNameSeparator)).Select(s => s.Value).ToList();
                     if (qualifiedNameMatches.Count > 0)
                         settings = qualifiedNameMatches[0];
                     else
@@ -303,11 +301,9 @@ namespace OPCUAViewModel
                         var dashInFront=name.LastIndexOf('-');
                         if(dashInFront>=0)
                         {
-                            // Only the text after the last dash is retried. For "Plant-Line1",
-                            // "Line1" is searched. A name ending in a dash retries with the empty
-                            // string, which every key contains, so any stored settings are
-                            // returned.
-                            var matches = SessionSettingsByName.Where((s) => s.Key.Contains(name.Substring(dashInFront+1))).Select(s => s.Value).ToList();
+                            // Only the text after the last dash is retried, as a name of its own
+                            // or qualified. For "Plant-Line1", "Line1" or "Line1@host" is searched.
+                            var matches = SessionSettingsByName.Where((s) => (s.Key + SessionNameSeparator).StartsWith(name.Substring(dashInFront+1) + SessionNameSeparator)).Select(s => s.Value).ToList();
                             if(matches.Count>0)
                                 return matches[0];
 

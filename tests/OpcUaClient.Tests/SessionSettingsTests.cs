@@ -29,6 +29,16 @@ namespace OpcUaClient.Tests
             Assert.Same(replaced, RealTimeConnectionManagerViewModel.GetSession("Line10@gsHost"));
         }
 
+        [Fact]
+        public void ANameIsNotFoundInTheKeyOfALongerName()
+        {
+            SessionSettings line = new SessionSettings();
+            RealTimeConnectionManagerViewModel.AddSessionSettings("pmUnit10@pmHost", line);
+
+            Assert.NotSame(line, RealTimeConnectionManagerViewModel.GetSession("pmUnit1"));
+            Assert.NotSame(line, RealTimeConnectionManagerViewModel.GetSession("Plant-pmUnit1"));
+        }
+
         [Theory]
         [InlineData("XpoProvider=MSSqlServer;Data Source=SRV\\SQLEXPRESS;Initial Catalog=Recipes", "SRV2\\SQLEXPRESS")]
         [InlineData("XpoProvider=MSSqlServer;Data Source=SRV;Initial Catalog=Recipes", "SRV2")]
