@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using MySqlConnector;
 using UFRecipeSettings.Documents;
 using WebNExTHMI;
@@ -35,6 +36,28 @@ namespace Web.Tests
             foreach (var parameter in parameters)
                 command.Parameters.AddWithValue(parameter.Name, parameter.Value);
             return command.ExecuteScalar();
+        }
+
+        /// <summary>
+        /// The sample's recipe copied as Recipes/NAME.UFRecipe (tables of its own), with a group G
+        /// holding one value, Speed, when asked; its tables checked as the recipe manager does.
+        /// </summary>
+        string Copy(string name, bool group = false)
+        {
+            string text = File.ReadAllText(System.IO.Path.Combine(hmi.Sample.Folder, Path));
+            if (group)
+            {
+                string speed = Regex.Match(text, "<UFDataValueEntity>.*</UFDataValueEntity>", RegexOptions.Singleline).Value
+                    .Replace("<Name>Temperature</Name>", "<Name>Speed</Name>").Replace("<NodeId>a0000000", "<NodeId>b0000000");
+                text = text.Replace("</DataValues>", "</DataValues><Groups><UFGroupEntity><DataValues>" + speed + "</DataValues><Name>G</Name><NodeId>" + Guid.NewGuid() + "</NodeId></UFGroupEntity></Groups>");
+            }
+            string path = "Recipes/" + name + ".UFRecipe";
+            File.WriteAllText(System.IO.Path.Combine(hmi.Sample.Folder, path), text);
+            UFRecipeDocument loaded = UFRecipeDocument.FromFile(System.IO.Path.Combine(hmi.Sample.Folder, path), PlatformComponents.GetProjectDocument());
+            loaded.Parent = PlatformComponents.GetProjectDocument();
+            using (var executer = new UFRecipeExecuter.UFRecipeExecuter(loaded))
+                executer.CheckAndVerifyDatabase(false);
+            return path;
         }
 
         /// <summary>
@@ -72,6 +95,26 @@ namespace Web.Tests
             recipe.RecipeDeviceSave(new Dictionary<string, object>(), id, "new_");
             Assert.True(TestSupport.WaitFor(() => Equals(hmi.Server[SampleServer.Temperature], 42.5)));
             Assert.IsType<DateTime>(Sql("SELECT `ActivationDateTime` FROM `Recipe1` WHERE `Recipe1_ID` = @id", ("@id", id)));
+        }
+
+        /// <summary>
+        /// A group shows the chosen recipe's own row, found by its key: a recipe saved with edits
+        /// in its main values alone has no group row, so the group's rows are not in the main
+        /// table's order.
+        /// </summary>
+        [Fact]
+        public void AGroupShowsTheRowOfTheChosenRecipe()
+        {
+            Assert.SkipWhen(hmi.Sample.Database == null, "PLATFORM_TEST_MYSQL is not set");
+            string path = Copy("Grouped", true);
+            string a = "00000000-0000-0000-0000-000000000001", b = "00000000-0000-0000-0000-000000000002";
+            Sql("INSERT INTO `Grouped` (`Grouped_ID`, `Grouped`, `Temperature`) VALUES (@a, 'A', 1), (@b, 'B', 2)", ("@a", a), ("@b", b));
+            Sql("INSERT INTO `Grouped_G` (`Grouped_ID`, `Speed`) VALUES (@b, 5)", ("@b", b));
+
+            using var recipe = new RecipeData(path, 1000);
+
+            Assert.DoesNotContain(recipe.GetRecipeItems("A").items, item => item.GroupName == "G");
+            Assert.Equal(5.0.ToString("0.0"), recipe.GetRecipeItems("B").items.Single(item => item.GroupName == "G").Value);
         }
     }
 }

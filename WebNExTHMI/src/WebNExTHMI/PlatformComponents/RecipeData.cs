@@ -164,7 +164,7 @@ namespace WebNExTHMI.PlatformComponents
             var recipeName = Path.GetFileNameWithoutExtension(recipePath);
 
             // With no name given, the first recipe row is shown. Otherwise the first row whose
-            // name column matches is used. Its index is kept, not its key.
+            // name column matches is used.
             var chosenRecipe = string.IsNullOrEmpty(selectedSubrecipeName)
                 ? new Dictionary<JToken, int> { { jobject[recipeName][0], 0 } }
                 : jobject[recipeName]
@@ -177,11 +177,11 @@ namespace WebNExTHMI.PlatformComponents
 
             if (chosenRecipe != null)
             {
-                // The same row index is applied to every table. This relies on row n of each group
-                // table belonging to the same recipe as row n of the main table.
+                // Each table's row is the one holding the chosen recipe's key; a group table with
+                // no row for the recipe shows no items.
                 groupValues = jobject
                     .Select((KeyValuePair<string, JToken> wordArray) => wordArray)
-                    .ToDictionary(word => word.Key, word => word.Value[chosenRecipe.First().Value]);
+                    .ToDictionary(word => word.Key, word => word.Value.FirstOrDefault(row => (string)row[idKey] == (string)chosenRecipe.First().Key[idKey]) ?? new JObject());
             }
 
             var mainRecipeDataValueNames = RecipeDocument.RecipeEntity.DataValues.Select(dv => dv.DataValueName).ToList();
