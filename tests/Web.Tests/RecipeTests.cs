@@ -116,5 +116,15 @@ namespace Web.Tests
             Assert.DoesNotContain(recipe.GetRecipeItems("A").items, item => item.GroupName == "G");
             Assert.Equal(5.0.ToString("0.0"), recipe.GetRecipeItems("B").items.Single(item => item.GroupName == "G").Value);
         }
+
+        /// <summary>A recipe file with no stored recipe, opened with no name, shows no items.</summary>
+        [Fact]
+        public void ARecipeWithoutRowsShowsNoItems()
+        {
+            Assert.SkipWhen(hmi.Sample.Database == null, "PLATFORM_TEST_MYSQL is not set");
+            using var recipe = new RecipeData(Copy("Empty"), 1000);
+
+            Assert.Empty(recipe.GetRecipeItems(null).items);
+        }
     }
 }

@@ -163,10 +163,10 @@ namespace WebNExTHMI.PlatformComponents
             var jobject = ToJObject(recipeDataSet);
             var recipeName = Path.GetFileNameWithoutExtension(recipePath);
 
-            // With no name given, the first recipe row is shown. Otherwise the first row whose
-            // name column matches is used.
+            // With no name given, the first recipe row is shown, if there is one. Otherwise the
+            // first row whose name column matches is used.
             var chosenRecipe = string.IsNullOrEmpty(selectedSubrecipeName)
-                ? new Dictionary<JToken, int> { { jobject[recipeName][0], 0 } }
+                ? jobject[recipeName].Select(recipe => new Dictionary<JToken, int> { { recipe, 0 } }).FirstOrDefault()
                 : jobject[recipeName]
                     .Where(recipe => (string)recipe[recipeName] == selectedSubrecipeName)
                     .Select(recipe => new Dictionary<JToken, int> { { recipe, (jobject[recipeName] as JArray).IndexOf(recipe) } })
@@ -192,7 +192,8 @@ namespace WebNExTHMI.PlatformComponents
                 items = new List<RecipeItem>()
             };
 
-            // No matching subrecipe returns an empty item list rather than failing.
+            // No matching subrecipe, or no recipe row at all, returns an empty item list rather
+            // than failing.
             if (groupValues == null)
             {
                 return retRecipeItems;
