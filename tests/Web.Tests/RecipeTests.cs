@@ -126,5 +126,18 @@ namespace Web.Tests
 
             Assert.Empty(recipe.GetRecipeItems(null).items);
         }
+
+        /// <summary>A number stored as null shows as empty text.</summary>
+        [Fact]
+        public void ANullNumberShowsEmpty()
+        {
+            Assert.SkipWhen(hmi.Sample.Database == null, "PLATFORM_TEST_MYSQL is not set");
+            string path = Copy("Unset");
+            Sql("INSERT INTO `Unset` (`Unset_ID`, `Unset`, `Temperature`) VALUES (@id, 'Batch1', NULL)", ("@id", Guid.NewGuid().ToString()));
+
+            using var recipe = new RecipeData(path, 1000);
+
+            Assert.Equal("", recipe.GetRecipeItems("Batch1").items.Single().Value);
+        }
     }
 }

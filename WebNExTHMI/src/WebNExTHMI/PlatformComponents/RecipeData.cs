@@ -230,8 +230,8 @@ namespace WebNExTHMI.PlatformComponents
                     // The format string is built from the prefix followed by one digit placeholder
                     // per decimal digit. With DecimalDigits set to 3, the placeholder is appended
                     // three times, so the value shows exactly three decimals. With 0 decimal
-                    // digits, only the prefix is used.
-                    if (dataValue.DataType == UFUAModel.DataType.Float || dataValue.DataType == UFUAModel.DataType.Double)
+                    // digits, only the prefix is used. A null cell stays empty text.
+                    if (dv.Value.Type != JTokenType.Null && (dataValue.DataType == UFUAModel.DataType.Float || dataValue.DataType == UFUAModel.DataType.Double))
                     {
                         var format = Strings.DecimalFormatPrefix;
                         for (int n = 0; n < dataValue.DecimalDigits; n++)
