@@ -89,7 +89,7 @@ namespace History.Tests
 
                 // As JalvoVo does when the logger's enable tag goes to 0.
                 logger.EnableDataLoggerRecording("Line1Log", false);
-                Assert.Equal(2.5, Stores.WaitFor(() => (double)stores.Sql("SELECT Speed FROM Line1Log"), v => true, 10));
+                Assert.Equal(2.5, Stores.WaitFor(() => (double)stores.Sql("SELECT Speed FROM Line1Log"), v => true));
                 logger.Dispose();
             }
         }
@@ -136,7 +136,7 @@ namespace History.Tests
                 logger.Start();
 
                 // A period after the first full one records the current value.
-                Assert.Equal(1.5, Stores.WaitFor(() => (double)stores.Sql("SELECT Speed FROM Line1Log WHERE RecordingType = 'Periodic' LIMIT 1"), v => true, 10));
+                Assert.Equal(1.5, Stores.WaitFor(() => (double)stores.Sql("SELECT Speed FROM Line1Log WHERE RecordingType = 'Periodic' LIMIT 1"), v => true));
                 Change(logger, entity, 2.5);
                 Thread.Sleep(500);
                 logger.Dispose();
