@@ -380,7 +380,7 @@ namespace RestoreDataManager
                     // start fails.
                     tempFileName = Path.GetTempFileName();
                     File.WriteAllText(tempFileName, XmlHelper.ToXml(dataloggerInfo));
-                    sb.AppendFormat(@" -c {0}", tempFileName);
+                    sb.AppendFormat(@" -c ""{0}""", tempFileName);
                 }
 
                 if (IsRedundancyServer)
