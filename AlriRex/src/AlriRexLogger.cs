@@ -232,9 +232,12 @@ namespace AlriRex
             lock (this.lockObject)
             {
                 // While stopped, the whole batch goes to deferredEntities instead of being saved.
+                // The retry timer's batch (forceFlush) is not added again: it went to
+                // failedEntries, which the flush loop's last pass moves there.
                 if (isStopped)
                 {
-                    this.deferredEntities.AddRange(entities);
+                    if (!forceFlush)
+                        this.deferredEntities.AddRange(entities);
                     needCleanup = true;
                 }
                 else

@@ -84,6 +84,56 @@ namespace History.Tests
             }
         }
 
+        /// <summary>A node logging into a store that cannot be written (its folder is a file),
+        /// kept on the retry list for ten failures.</summary>
+        private static UFUAHistorianLogEntity Failing(Stores stores, TimeSpan errorTimeInterval)
+        {
+            string blocker = System.IO.Path.Combine(stores.Folder, "Blocker");
+            System.IO.File.WriteAllText(blocker, "");
+            var entity = Stores.Entity("XpoProvider=InMemoryDataStore;Data Source=" + System.IO.Path.Combine(blocker, "History.xml"));
+            entity.ErrorTimeInterval = errorTimeInterval;
+            entity.MaxErrorBeforeFlush = 10;
+            return entity;
+        }
+
+        /// <summary>The values in the safe files, in order.</summary>
+        private static double[] SafeValues(Stores stores)
+        {
+            return System.IO.Directory.GetFiles(stores.Folder, "*.xml", System.IO.SearchOption.AllDirectories)
+                .SelectMany(file => System.Xml.Linq.XDocument.Load(file).Descendants("dValue"))
+                .Select(v => double.Parse(v.Value, System.Globalization.CultureInfo.InvariantCulture)).OrderBy(v => v).ToArray();
+        }
+
+        /// <summary>
+        /// A value whose write failed waits on the retry list, and its retry comes due while the
+        /// logger stops (a statistics handler holds the logger until then). Stopping moves the
+        /// retry list to the safe files: the value is written there once, not again for the retry.
+        /// </summary>
+        [Fact]
+        public void AFailedValueIsWrittenToTheSafeFilesOnceWhenItsRetryComesDueAtStop()
+        {
+            using (var stores = new Stores())
+            {
+                var entity = Failing(stores, TimeSpan.FromMilliseconds(1));
+                var failed = new System.Threading.ManualResetEventSlim();
+                var resume = new System.Threading.ManualResetEventSlim();
+                var logger = new UFUAHistorianLogger(stores.Configuration(stores.File("History.xml")));
+                logger.StatisticDataChanged += (s, e) => { if (e.newData.FailsEntriesPending > 0 && !failed.IsSet) { failed.Set(); resume.Wait(); } };
+                logger.Init(entity);
+                logger.Enabled = true;
+                Stores.Change(entity, 1.5, T0);
+                logger.AddLogEntity(entity);
+                Assert.True(failed.Wait(TimeSpan.FromSeconds(30), TestContext.Current.CancellationToken));
+                var stop = System.Threading.Tasks.Task.Run(() => logger.Dispose());
+                // By then the retry and the stop both wait for the handler to return.
+                System.Threading.Thread.Sleep(1000);
+                resume.Set();
+                stop.Wait(TestContext.Current.CancellationToken);
+
+                Assert.Equal(new[] { 1.5 }, SafeValues(stores));
+            }
+        }
+
         [Fact]
         public void HistoryUpdateAndDeleteChangeTheRecordedValues()
         {
