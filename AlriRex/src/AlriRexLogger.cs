@@ -233,7 +233,8 @@ namespace AlriRex
             {
                 // While stopped, the whole batch goes to deferredEntities instead of being saved.
                 // The retry timer's batch (forceFlush) is not added again: it went to
-                // failedEntries, which the flush loop's last pass moves there.
+                // failedEntries, which the flush loop's last pass moves there, or straight to
+                // deferredEntities.
                 if (isStopped)
                 {
                     if (!forceFlush)
@@ -242,11 +243,18 @@ namespace AlriRex
                 }
                 else
                 {
+                    // While failedEntries is at MaxPendingEntities, the batch goes to
+                    // deferredEntities instead, so it can still reach a safe file.
                     if ((!forceFlush)
                                 && (this.failedEntries.Count < this.configuration.MaxPendingEntities))
                     {
                         this.failedEntries.AddRange(entities);
                         processEntities = true;
+                    }
+                    else if (!forceFlush)
+                    {
+                        this.deferredEntities.AddRange(entities);
+                        needCleanup = true;
                     }
 
                     // Log entity do not need history log resolution

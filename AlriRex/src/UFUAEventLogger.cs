@@ -259,9 +259,10 @@ namespace AlriRex
         }
 
         /// <summary>
-        /// Failed batches are parked on the error list. With forceSafely set (the timer callback),
-        /// or with no ErrorTimeInterval, the whole error list goes back to the main queue for
-        /// another database attempt. Otherwise a one-shot timer is armed to do that after
+        /// Failed batches are parked on the error list, or sent to the flush path while that list
+        /// is at MaxPendingEntities. With forceSafely set (the timer callback), or with no
+        /// ErrorTimeInterval, the whole error list goes back to the main queue for another
+        /// database attempt. Otherwise a one-shot timer is armed to do that after
         /// ErrorTimeInterval. The return value is true when a retry was scheduled or queued by this
         /// call.
         /// </summary>
@@ -274,7 +275,7 @@ namespace AlriRex
                 // During shutdown, retries are skipped and the batch goes straight to the flush
                 // path, so it can still reach a local file. The retry timer's batch (forceSafely)
                 // is not added again: it went to the error list, which the writer's last pass
-                // moves there.
+                // moves there, or straight to the flush path.
                 if (closeInvoked)
                 {
                     if (!forceSafely)
@@ -284,12 +285,17 @@ namespace AlriRex
                 else
                 {
                     // If the error list is already at MaxPendingEntities, this batch is not added
-                    // to it.
+                    // to it: it goes to the flush path instead, so it can still reach a local file.
                     if (!forceSafely &&
                         listOfErrorEntityLogs.Count < _config.MaxPendingEntities)
                     {
                         listOfErrorEntityLogs.AddRange(entityList);
                         placedOnError = true;
+                    }
+                    else if (!forceSafely)
+                    {
+                        listOfPendingWriteEntityLogs.AddRange(entityList);
+                        flushPending = true;
                     }
 
                     if (forceSafely || _config.ErrorTimeInterval == TimeSpan.Zero)

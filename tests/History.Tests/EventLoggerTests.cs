@@ -101,6 +101,35 @@ namespace History.Tests
         }
 
         /// <summary>
+        /// With the retry list full (MaxPendingEntities 1), the next failed write goes to the safe
+        /// files while the logger runs, and the retry list follows when it stops: no event is lost.
+        /// </summary>
+        [Fact]
+        public void AFailedEventIsWrittenToTheSafeFilesWhenTheRetryListIsFull()
+        {
+            using (var stores = new Stores())
+            {
+                UFUAHistorianConfiguration configuration = stores.Configuration(Failing);
+                configuration.ErrorTimeInterval = TimeSpan.FromHours(1);
+                configuration.MaxErrorBeforeFlush = 10;
+                configuration.MaxPendingEntities = 1;
+                UFUAEventLogEntity first = Event(Failing, "ns=2;s=Pump1", "Pump started", 0);
+                UFUAEventLogEntity second = Event(Failing, "ns=2;s=Pump1", "Pump stopped", 1);
+                var failed = new ManualResetEventSlim();
+                using (var logger = new UFUAEventLogger(configuration))
+                {
+                    logger.StatisticDataChanged += (sender, e) => { if (e.newData.FailsEntriesPending > 0) failed.Set(); };
+                    logger.AddLogEntity(first);
+                    Assert.True(failed.Wait(TimeSpan.FromSeconds(30), TestContext.Current.CancellationToken));
+                    logger.AddLogEntity(second);
+                    Stores.WaitFor(() => SafeEventIds(stores), found => found.Length > 0);
+                }
+
+                Assert.Equal(new[] { first.EventId.ToString(), second.EventId.ToString() }.OrderBy(id => id), SafeEventIds(stores).OrderBy(id => id));
+            }
+        }
+
+        /// <summary>
         /// Each failed write of a batch is counted: once the count reaches MaxErrorBeforeFlush,
         /// the retry writer sends the batch to the safe files while the logger still runs.
         /// </summary>

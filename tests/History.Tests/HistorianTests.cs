@@ -134,6 +134,36 @@ namespace History.Tests
             }
         }
 
+        /// <summary>
+        /// With the retry list full (MaxPendingEntities 1), the next failed value goes to the safe
+        /// files while the logger runs, and the retry list follows when it stops: no value is lost.
+        /// </summary>
+        [Fact]
+        public void AFailedValueIsWrittenToTheSafeFilesWhenTheRetryListIsFull()
+        {
+            using (var stores = new Stores())
+            {
+                var entity = Failing(stores, TimeSpan.FromHours(1));
+                UFUAHistorianConfiguration configuration = stores.Configuration(stores.File("History.xml"));
+                configuration.MaxPendingEntities = 1;
+                var failed = new System.Threading.ManualResetEventSlim();
+                using (var logger = new UFUAHistorianLogger(configuration))
+                {
+                    logger.StatisticDataChanged += (s, e) => { if (e.newData.FailsEntriesPending > 0) failed.Set(); };
+                    logger.Init(entity);
+                    logger.Enabled = true;
+                    Stores.Change(entity, 1.5, T0);
+                    logger.AddLogEntity(entity);
+                    Assert.True(failed.Wait(TimeSpan.FromSeconds(30), TestContext.Current.CancellationToken));
+                    Stores.Change(entity, 2.5, T0.AddSeconds(10));
+                    logger.AddLogEntity(entity);
+                    Stores.WaitFor(() => SafeValues(stores), found => found.Length > 0);
+                }
+
+                Assert.Equal(new[] { 1.5, 2.5 }, SafeValues(stores));
+            }
+        }
+
         [Fact]
         public void HistoryUpdateAndDeleteChangeTheRecordedValues()
         {
