@@ -67,6 +67,16 @@ namespace History.Tests
         /// <summary>No SQL Server here: every write to this connection fails.</summary>
         private const string Failing = "XpoProvider=MSSqlServer;Data Source=localhost;Initial Catalog=Events";
 
+        /// <summary>A configuration whose failed events wait an hour on the retry list, for up to ten
+        /// failures.</summary>
+        private static UFUAHistorianConfiguration Retrying(Stores stores)
+        {
+            UFUAHistorianConfiguration configuration = stores.Configuration(Failing);
+            configuration.ErrorTimeInterval = TimeSpan.FromHours(1);
+            configuration.MaxErrorBeforeFlush = 10;
+            return configuration;
+        }
+
         /// <summary>The ids of the events in the safe files.</summary>
         private static string[] SafeEventIds(Stores stores)
         {
@@ -84,9 +94,7 @@ namespace History.Tests
         {
             using (var stores = new Stores())
             {
-                UFUAHistorianConfiguration configuration = stores.Configuration(Failing);
-                configuration.ErrorTimeInterval = TimeSpan.FromHours(1);
-                configuration.MaxErrorBeforeFlush = 10;
+                UFUAHistorianConfiguration configuration = Retrying(stores);
                 UFUAEventLogEntity entity = Event(Failing, "ns=2;s=Pump1", "Pump started", 0);
                 var failed = new ManualResetEventSlim();
                 using (var logger = new UFUAEventLogger(configuration))
@@ -109,9 +117,7 @@ namespace History.Tests
         {
             using (var stores = new Stores())
             {
-                UFUAHistorianConfiguration configuration = stores.Configuration(Failing);
-                configuration.ErrorTimeInterval = TimeSpan.FromHours(1);
-                configuration.MaxErrorBeforeFlush = 10;
+                UFUAHistorianConfiguration configuration = Retrying(stores);
                 configuration.MaxPendingEntities = 1;
                 UFUAEventLogEntity first = Event(Failing, "ns=2;s=Pump1", "Pump started", 0);
                 UFUAEventLogEntity second = Event(Failing, "ns=2;s=Pump1", "Pump stopped", 1);
